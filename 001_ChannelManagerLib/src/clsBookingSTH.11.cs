@@ -1,0 +1,753 @@
+using System;
+using System.Data;
+
+using ADODB;
+using System.Data.SqlClient;
+using System.Collections;
+using wsInit;
+using System.Net.Mail;
+using Newtonsoft.Json;
+using CommonFunction;
+using System.Xml.Serialization;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using Newtonsoft.Json.Linq;
+using System.Net.Http.Headers;
+using WinTariffPosting;
+using System.Data.OleDb;
+using System.Net.Http;
+
+namespace ChannelManagerLib
+{
+    public partial class clsBookingSTH
+    {
+        private bool CreateResDetail(int Sno, SqlCommand cmdTran)
+        {
+            String cs = String.Empty;
+            String cv = String.Empty;
+            String cy = String.Empty;
+            try
+            {
+                cmdTran.Parameters.Clear();
+                if (DefaultNameInd == 1 || DefaultNameInd == 0) vGstNm = wsGlnm.Trim() + ", " + wsGfnm.Trim(); else if (DefaultNameInd == 2) vGstNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
+                cs = "Company_Id,Reserve_No,Guest_Sno,Guest_Title_Id,Guest_NM";
+                cv = "'" + crCompanyID + "','" + wsPmrno + "','" + Sno + "'," + fnAddResParam(cmdTran, wsGtit.Trim()) + ",LEFT(" + fnAddResParam(cmdTran, vGstNm) + ",40)";
+
+                if (DefaultNameInd == 1 || DefaultNameInd == 2 || DefaultNameInd == 0)
+                {
+                    cs += ",C2_N1,C2_N2";
+                    cv += ",LEFT(" + fnAddResParam(cmdTran, wsGfnm) + ",30),LEFT(" + fnAddResParam(cmdTran, wsGlnm) + ",25)";
+                }
+                if (wsPGid.ToString().Trim() != "")
+                {
+                    cs += ",G_Id"; cv = cv + "," + fnAddResParam(cmdTran, wsPGid.ToString().Trim());
+                }
+
+                if (K2_IND == 2)
+                {
+                    if (wsP_IND != 0)
+                    {
+                        cs += ",F_IND"; cv = cv + "," + wsP_IND + "";
+                    }
+                    if (wsA_FL != "")
+                    {
+                        cs += ",F_No"; cv = cv + "," + fnAddResParam(cmdTran, wsA_FL);
+                    }
+                    if (wsA_DT != "")
+                    {
+                        cs += ",F_TM"; cv = cv + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (wsPT_TY != "")
+                    {
+                        cs += ",F_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsPT_TY);
+                    }
+                    if (wsP_DR != "")
+                    {
+                        cs += ",H_ID"; cv = cv + "," + fnAddResParam(cmdTran, wsP_DR);
+                    }
+                    if (wsD_IND != 0)
+                    {
+                        cs += ",DF_Ind"; cv = cv + "," + wsD_IND + "";
+                    }
+                    if (wsD_FL != "")
+                    {
+                        cs += ",DF_No"; cv = cv + "," + fnAddResParam(cmdTran, wsD_FL);
+                    }
+                    if (wsD_DT != "")
+                    {
+                        cs += ",DF_TM"; cv = cv + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (wsDT_TY != "")
+                    {
+                        cs += ",DF_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsDT_TY);
+                    }
+                    if (wsD_DR != "")
+                    {
+                        cs += ",AA_IND"; cv = cv + "," + fnAddResParam(cmdTran, wsD_DR);
+                    }
+                }
+                if (Gend_Ind == 1)
+                {
+                    if (wsGgend.Trim() != "")
+                    {
+                        cs += ",Gend_Id"; cv = cv + "," + fnAddResParam(cmdTran, wsGgend);
+                    }
+                }
+
+                if (wgRm_Ex != "")
+                {
+                    cs += ",RM_EX"; cv = cv + "," + fnAddResParam(cmdTran, wgRm_Ex);
+                }
+                if (wsInf_Ind == 1)
+                {
+                    cs += ",AB_IND"; cv = cv + "," + wsInf_Ind + "";
+                }
+                if (wsA_Amt != "")
+                {
+                    cs += ",F_AM"; cv = cv + "," + fnAddResParam(cmdTran, wsA_Amt);
+                }
+                if (wsD_Amt != "")
+                {
+                    cs += ",DF_AM"; cv = cv + "," + fnAddResParam(cmdTran, wsD_Amt);
+                }
+                if (K2_IND == 3 || K2_IND == 4)
+                {
+                    if (wsP_IND != 0)
+                    {
+                        cs += ",F_IND"; cv = cv + "," + wsP_IND + "";
+                    }
+                    if (wsA_FL != "")
+                    {
+                        cs += ",F_No"; cv = cv + "," + fnAddResParam(cmdTran, wsA_FL);
+                    }
+                    if (wsA_DT != "")
+                    {
+                        cs += ",F_TM"; cv = cv + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (wsPT_TY != "")
+                    {
+                        cs += ",F_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsPT_TY);
+                    }
+                    if (wsP_DR != "")
+                    {
+                        cs += ",H_ID"; cv = cv + "," + fnAddResParam(cmdTran, wsP_DR);
+                    }
+                    if (wsD_IND != 0)
+                    {
+                        cs += ",DF_Ind"; cv = cv + "," + wsD_IND + "";
+                    }
+                    if (wsD_FL != "")
+                    {
+                        cs += ",DF_No"; cv = cv + "," + fnAddResParam(cmdTran, wsD_FL);
+                    }
+                    if (wsD_DT != "")
+                    {
+                        cs += ",DF_TM"; cv = cv + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (wsDT_TY != "")
+                    {
+                        cs += ",DF_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsDT_TY);
+                    }
+                    if (wsD_DR != "")
+                    {
+                        cs += ",AA_IND"; cv = cv + "," + fnAddResParam(cmdTran, wsD_DR);
+                    }
+                    if (SECNAR != "")
+                    {
+                        cs += ",SEC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, SECNAR);
+                    }
+                    if (SECDT != "")
+                    {
+                        cs += ",SEC_DT"; cv = cv + ",'" + csDate.wFormatDate(SECDT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (TRNSNAR != "")
+                    {
+                        cs += ",TRNS_NAR"; cv = cv + "," + fnAddResParam(cmdTran, TRNSNAR);
+                    }
+                    if (TRNSDT != "")
+                    {
+                        cs += ",TRNS_DT"; cv = cv + ",'" + csDate.wFormatDate(TRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (DSECNAR != "")
+                    {
+                        cs += ",DSEC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DSECNAR);
+                    }
+                    if (DSECDT != "")
+                    {
+                        cs += ",DSEC_DT"; cv = cv + ",'" + csDate.wFormatDate(DSECDT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (DTRNSNAR != "")
+                    {
+                        cs += ",DTRNS_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DTRNSNAR);
+                    }
+                    if (DTRNSDT != "")
+                    {
+                        cs += ",DTRNS_DT"; cv = cv + ",'" + csDate.wFormatDate(DTRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
+                    }
+                    if (PTC != "")
+                    {
+                        cs += ",P_T_C"; cv = cv + "," + fnAddResParam(cmdTran, PTC);
+                    }
+                    if (DTC != "")
+                    {
+                        cs += ",D_T_C"; cv = cv + "," + fnAddResParam(cmdTran, DTC);
+                    }
+                    if (PCURID != "")
+                    {
+                        cs += ",P_CUR_ID"; cv = cv + "," + fnAddResParam(cmdTran, PCURID);
+                    }
+                    if (PTRANSID != "")
+                    {
+                        cs += ",P_TRANS_ID"; cv = cv + "," + fnAddResParam(cmdTran, PTRANSID);
+                    }
+                    if (PADLIND != "")
+                    {
+                        cs += ",P_ADL_IND"; cv = cv + "," + fnAddResParam(cmdTran, PADLIND);
+                    }
+                    if (DCURID != "")
+                    {
+                        cs += ",D_CUR_ID"; cv = cv + "," + fnAddResParam(cmdTran, DCURID);
+                    }
+                    if (DTRANSID != "")
+                    {
+                        cs += ",D_TRANS_ID"; cv = cv + "," + fnAddResParam(cmdTran, DTRANSID);
+                    }
+                    if (DADLIND != "")
+                    {
+                        cs += ",D_ADL_IND"; cv = cv + "," + fnAddResParam(cmdTran, DADLIND);
+                    }
+                    if (PTCCHD != "")
+                    {
+                        cs += ",P_T_C_CHD"; cv = cv + "," + fnAddResParam(cmdTran, PTCCHD);
+                    }
+                    if (PDISCADL != "")
+                    {
+                        cs += ",P_DISC_ADL"; cv = cv + "," + fnAddResParam(cmdTran, PDISCADL);
+                    }
+                    if (PDISCCHD != "")
+                    {
+                        cs += ",P_DISC_CHD"; cv = cv + "," + fnAddResParam(cmdTran, PDISCCHD);
+                    }
+                    if (PDISCNAR != "")
+                    {
+                        cs += ",P_DISC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, PDISCNAR);
+                    }
+                    if (DTCCHD != "")
+                    {
+                        cs += ",D_T_C_CHD"; cv = cv + "," + fnAddResParam(cmdTran, DTCCHD);
+                    }
+                    if (DDISCADL != "")
+                    {
+                        cs += ",D_DISC_ADL"; cv = cv + "," + fnAddResParam(cmdTran, DDISCADL);
+                    }
+                    if (DDISCCHD != "")
+                    {
+                        cs += ",D_DISC_CHD"; cv = cv + "," + fnAddResParam(cmdTran, DDISCCHD);
+                    }
+                    if (DDISCNAR != "")
+                    {
+                        cs += ",D_DISC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DDISCNAR);
+                    }
+                    if (PTRANSNO != "")
+                    {
+                        cs += ",P_TRANS_NO"; cv = cv + "," + fnAddResParam(cmdTran, PTRANSNO);
+                    }
+                    if (DTRANSNO != "")
+                    {
+                        cs += ",D_TRANS_NO"; cv = cv + "," + fnAddResParam(cmdTran, DTRANSNO);
+                    }
+                }
+                cy = "Insert into Fo_Reserve_Det(" + cs + ")values(" + cv + ")";
+                cmdTran.CommandText = cy;  
+
+                cmdTran.ExecuteNonQuery();
+                cmdTran.Parameters.Clear();
+                return true;
+
+            }
+            catch (Exception ex)
+            {
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+        }
+
+        private string fnAddResParam(SqlCommand cmdTran, string value)
+        {
+            string name = "@p" + cmdTran.Parameters.Count;
+            cmdTran.Parameters.AddWithValue(name, value ?? string.Empty);
+            return name;
+        }
+
+        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        {
+            float wFOTrnSno = 0;
+            String strSql = " Select *  from FO_Trn_Type where Company_ID = '" + strCommonCmpId + "' and  Upper(Trn_Ty_Id) = '" + Trn_Type_Id.ToUpper().Trim() + "'";
+            cmdTran.CommandText = strSql;
+            SqlDataAdapter adapBook = new SqlDataAdapter(cmdTran);
+            DataSet objDSO11 = new DataSet();
+            adapBook.Fill(objDSO11);
+            if (objDSO11.Tables[0].Rows.Count != 0)
+            {
+                wFOTrnSno = Convert.ToSingle(objDSO11.Tables[0].Rows[0]["Trn_Sno"]);
+                wFOTrnSno = wFOTrnSno + 1;
+                
+                strSql = " Update FO_Trn_Type Set  TRN_Sno = " + wFOTrnSno + " Where  Company_ID = '"+ strCommonCmpId +"' And Upper(Trn_Ty_ID) = '" + Trn_Type_Id.ToUpper().Trim() + "' ";
+                cmdTran.CommandText = strSql;
+                cmdTran.ExecuteNonQuery();
+                
+            }
+            if (wFOTrnSno == 0) return 0;
+            return Convert.ToInt64(wFOTrnSno.ToString());
+
+        }
+
+        private string fnGetTime(SqlCommand cmdTran)
+        {
+            GreenwichMeanTime clsGMT = new GreenwichMeanTime();
+            string sLocalTime = clsGMT.fnGetGMTTime(this.crCompanyID, this.crConString, "1");
+            string xSpace = "";
+            string sGmtTime = clsGMT.fnGetGMT((GreenwichMeanTime.wGMT)9, sLocalTime, out xSpace);
+            cmdTran.CommandText = "SELECT " + sGmtTime;
+            string sysTm = Convert.ToString(cmdTran.ExecuteScalar());
+
+            sysTm = sysTm.Remove(sysTm.Length - 3);//ss in format HH:mm:ss
+            return sysTm;
+        }
+
+        private bool fnRoomPosDelete(string cCompanyID, string cStatus, string cRoomReserveNo, string cTrnInd, string cMode, SqlCommand cmdTran)
+        {
+            string cs = string.Empty;
+            try
+            {
+                cs = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = '" + cCompanyID.Trim() + "' AND Upper(STATUS_IND) = '" +
+                cStatus.ToUpper().Trim() + "' AND Upper(ROOM_RESERVE_NO) = '" + cRoomReserveNo.ToUpper().Trim() + "'";
+                if (cTrnInd.Trim() != "") cs = cs + " And Trn_Ind = " + Convert.ToInt32(cTrnInd) + ""; else cs = cs + " And Trn_Ind = 1";
+                cmdTran.CommandText = cs;
+                cmdTran.ExecuteNonQuery();
+
+                if (cTrnInd == "1")
+                {
+                    string wsReBlkNo = string.Empty;
+                    //Getting Block Number against Reservation Number
+                    cs = "select Block_SNo from FO_RESERVE  WHERE COMPANY_ID = '" + cCompanyID.Trim() + "' AND Reserve_No=" + cRoomReserveNo;
+                    cmdTran.CommandText = cs;
+                    wsReBlkNo = Convert.ToString(cmdTran.ExecuteScalar());
+
+                    string wReference = "Cancelled by Dranovia";
+
+                    if (wsReBlkNo != "" && cMode.Trim() == "C")//Calcel Request
+                    {
+                        cs = "Delete from FO_ROOM_POS where COMPANY_ID = '" + cCompanyID.Trim() + "' AND status_Ind='G' AND Reg_Block_NO=" + Convert.ToInt32(wsReBlkNo);
+                        cmdTran.CommandText = cs;
+                        cmdTran.ExecuteNonQuery();
+                        cs = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION='" + wReference + "' WHERE COMPANY_ID='" + crCompanyID.Trim() + "' AND Reserve_No=" + cRoomReserveNo + " AND BLOCK_SNO=" + Convert.ToInt32(wsReBlkNo);
+                        cmdTran.CommandText = cs;
+                        cmdTran.ExecuteNonQuery();
+                    }
+
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogErr = ex.Message + "<br>" + ex.InnerException + "<br>" + ex.Source + "<br>" + ex.StackTrace + "<br>" + ex.TargetSite;
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+            finally
+            {
+            }
+        }
+
+        private bool fnRoomPosDeleteForTrvAgent_Backup(string cCompanyID, string cStatus, string cRoomReserveNo, string cTrnInd, string cMode, SqlCommand cmdTran)
+        {
+            string cs = string.Empty;
+            try
+            {
+                cs = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = '" + cCompanyID.Trim() + "' AND Upper(STATUS_IND) = '" +
+                cStatus.ToUpper().Trim() + "' AND Upper(REG_BLOCK_NO) = '" + cRoomReserveNo.ToUpper().Trim() + "'";
+                if (cTrnInd.Trim() != "") cs = cs + " And Trn_Ind = " + Convert.ToInt32(cTrnInd) + ""; else cs = cs + " And Trn_Ind = 1";
+                cmdTran.CommandText = cs;
+                cmdTran.ExecuteNonQuery();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogErr = ex.Message + "<br>" + ex.InnerException + "<br>" + ex.Source + "<br>" + ex.StackTrace + "<br>" + ex.TargetSite;
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+            finally
+            {
+            }
+        }
+
+
+
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo,
+        string cTrnInd, string cWLInd, SqlCommand cmdTran)
+        {
+            bool wlRetVal = false;
+            DateTime wlDate, wlEDt;
+            string xdbs = string.Empty;
+            string Ms = string.Empty;
+            string RMs = string.Empty;
+            Int16 Nos = 0;
+            string Rps = string.Empty;
+            string Rps1 = string.Empty;
+            string id = "";
+            short wUpdSts = 0;
+            string xNos = string.Empty;
+
+            wlDate = cFromDt;
+            if (cToDt > cFromDt)
+            {
+                cToDt = cToDt.AddDays(-1);
+            }
+            int iAry = cRooms;
+
+            try
+            {
+                TimeSpan ssDays;
+
+                ssDays = cToDt - cFromDt;
+                int loopDay = Convert.ToInt32(ssDays.TotalDays.ToString().Replace('-', ' '));
+                int iLoop = 0;
+                do
+                {
+                    string sql = "Insert into FO_RM_BLK_POS(COMPANY_ID,RM_BLK_NO, STATUS_DT,ROOM_TY_ID,TRN_TYPE,RES_NO,ROOM";
+                    if (wsFlxiRmTy.Trim() != "") sql = sql + ",RES_RM_TY";
+                    if (wsOvrBlkBk == 1) sql = sql + ",A_IND";
+                    sql = sql + ")values('" + cCompanyID + "','" + cRegBlockNo + "','" + csDate.wFormatDate(wlDate, csDate.wDateFormat.cYearMMDD, false) + "','" + cRoomType + "','" + cTrnInd + "'," + cRoomReserveNo + ",-" + cRooms + "";
+                    if (wsFlxiRmTy.Trim() != "") sql = sql + ",'" + wsRmty + "'";
+                    if (wsOvrBlkBk == 1) sql = sql + ",1";
+                    sql = sql + ")";
+                    cmdTran.CommandText = sql;
+                    cmdTran.ExecuteNonQuery();
+                    wlDate = wlDate.AddDays(1);
+                    iLoop = iLoop + 1;
+                } while (iLoop <= ssDays.TotalDays);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogErr = ex.Message + "<br>" + ex.InnerException + "<br>" + ex.Source + "<br>" + ex.StackTrace + "<br>" + ex.TargetSite;
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+            finally
+            {
+            }
+        }
+
+        /// <summary>
+        /// This Function creates entries only in FO_ROOM_POS
+        /// </summary>
+        private bool fnFORoomPosCreateAgnstBlkNew(string cCompanyID, string cStatus, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo,
+                                                            string cTrnInd, string cStartTm, string cEndTm, string cWLInd, SqlCommand cmdTran)
+        {
+            bool wlRetVal = false;
+            DateTime wlDate, DtSysDt;
+            string wsSIOInd = string.Empty;
+            string Ms = string.Empty;
+            Int16 Nos = 0;
+            string Rps = string.Empty;
+
+            try
+            {
+                string sql = "SELECT CONVERT(VARCHAR, CUR_DT,111) FROM FO_CONTROL WHERE COMPANY_ID = '" + cCompanyID.Trim() + "'";
+                cmdTran.CommandText = sql;
+                string cDate = Convert.ToString(cmdTran.ExecuteScalar());
+                if (cDate != "")
+                { DtSysDt = Convert.ToDateTime(cDate); }
+                else
+                { return false; }
+
+                TimeSpan tsDate = cFromDt - DtSysDt;
+
+                if (Convert.ToInt32(tsDate.TotalDays) > 0)
+                {
+                    wlDate = cFromDt;
+                }
+                else
+                {
+                    wlDate = DtSysDt;
+                }
+
+                TimeSpan ssDays;
+
+                string wsStTm, wsEdTm;
+
+                ssDays = cToDt - cFromDt;
+                int loopDay = Convert.ToInt32(ssDays.TotalDays.ToString().Replace('-', ' '));
+                int iLoop;
+                iLoop = 0;
+
+                Int16 iRec;
+                iRec = 0;
+
+
+                string Str = "";
+                Hashtable Hat = null;
+
+                do
+                {
+
+                    if (cFromDt.ToString().Trim() != wlDate.ToString().Trim()) wsStTm = "00:00"; else wsStTm = cStartTm.Trim();
+                    if (cToDt.ToString().Trim() != wlDate.ToString().Trim()) wsEdTm = "23:59"; else wsEdTm = cEndTm.Trim();
+
+                    Int16 wtTrnInd;
+                    if (cTrnInd.Trim() != "") wtTrnInd = Convert.ToInt16(cTrnInd); else wtTrnInd = 1;
+
+                    string sTim;
+
+                    if (wsStTm.Trim() != "") sTim = wsStTm.Replace(":", "."); else sTim = fnGetTime(cmdTran).ToString().Replace(":", ".");
+
+                    string sTim1;
+
+                    if (wsEdTm.Trim() != "") sTim1 = wsEdTm.Replace(":", "."); else sTim1 = fnGetTime(cmdTran).ToString().Replace(":", ".");
+
+                    Str = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = '" + crCompanyID + "' And Status_Dt = '" + wsInit.csDate.wFormatDate(wlDate, csDate.wDateFormat.cYearMMDD) + "' And Room_Ty_Id = '" +
+                    cRoomType.Trim() + "' And Status_Ind = 'A' And Room_Reserve_No = '" + cRoomReserveNo.Trim() + "' And Trn_Ind = 6";
+                    cmdTran.CommandText = Str;
+                    Ms = Convert.ToString(cmdTran.ExecuteScalar());
+
+                    if (Ms.Trim() == "") Ms = "0";
+                    Ms = Convert.ToString(Convert.ToInt16(Ms) + 1);
+
+                    if (Ms.Trim() != "") Nos = Convert.ToInt16(Ms); else Nos = 0;
+                    String xRmNo = "";
+
+                    if (cWLInd == "7")
+                    {
+                        cWLInd = "1";
+                    }
+                    if (cWLInd == "6")
+                    {
+                        cWLInd = "2";
+                    }
+                    if (cWLInd == "5")
+                    {
+                        cWLInd = ""; //for Any Reservation
+                    }
+                    if (cWLInd.Trim() != "") xRmNo = cWLInd.ToString(); else xRmNo = "NULL";
+
+                    Hat = new Hashtable();
+
+                    Hat.Add("COMPANY_ID", cCompanyID);
+                    Hat.Add("STATUS_DT", csDate.wFormatDate(wlDate, csDate.wDateFormat.cYearMMDD));
+                    Hat.Add("ROOM_TY_ID", cRoomType.Trim());
+                    Hat.Add("STATUS_IND", cStatus.Trim());
+                    Hat.Add("ROOM_RESERVE_NO", cRoomReserveNo.Trim());
+                    Hat.Add("#ROOMS", cRooms.ToString().Trim());
+                    Hat.Add("#TRN_IND", wtTrnInd);
+                    Hat.Add("IN_OUT_IND", wsSIOInd);
+                    Hat.Add("#REG_BLOCK_NO", cRegBlockNo.ToString().Trim());
+                    Hat.Add("#START_TM", sTim);
+                    Hat.Add("#END_TM", sTim1);
+                    Hat.Add("SR_NO", Nos);
+                    Hat.Add("#W_IND", xRmNo);
+
+
+                    Rps = clsCommonData.Insert_DataBulk("FO_ROOM_POS", Hat, Rps);
+
+                    if (iRec == 100 || iLoop >= ssDays.TotalDays - 1)
+                    {
+                        String xDbStr;
+                        xDbStr = "";
+                        xDbStr = Rps + ";";
+                        if (xDbStr != "")
+                        {
+                            cmdTran.CommandText = xDbStr;
+                            cmdTran.ExecuteNonQuery();
+                        }
+                        iRec = 0;
+                        Rps = "";
+                    }
+                    wlDate = wlDate.AddDays(1);
+                    iRec++;
+
+                    iLoop = iLoop + 1;
+                } while (iLoop < ssDays.TotalDays);
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogErr = ex.Message + "<br>" + ex.InnerException + "<br>" + ex.Source + "<br>" + ex.StackTrace + "<br>" + ex.TargetSite;
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// This Function creates entries only in FO_ROOM_POS
+        /// </summary>
+        private bool fnFORoomPosCreateAgnstBlkReverseEntry(string cCompanyID, string cStatus, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType,
+                                                string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cStartTm, string cEndTm, string cWLInd, SqlCommand cmdTran, Int64 BlockNumber)
+        {
+            bool wlRetVal = false;
+            DateTime wlDate, DtSysDt;
+            string wsSIOInd = string.Empty;
+            string Ms = string.Empty;
+            Int16 Nos = 0;
+            string Rps = string.Empty;
+
+            try
+            {
+                string sql = "SELECT CONVERT(VARCHAR, CUR_DT,111) FROM FO_CONTROL WHERE COMPANY_ID = '" + cCompanyID.Trim() + "'";
+                cmdTran.CommandText = sql;
+                string cDate = Convert.ToString(cmdTran.ExecuteScalar());
+                if (cDate != "")
+                { DtSysDt = Convert.ToDateTime(cDate); }
+                else
+                { return false; }
+
+                TimeSpan tsDate = cFromDt - DtSysDt;
+
+                if (Convert.ToInt32(tsDate.TotalDays) > 0)
+                {
+                    wlDate = cFromDt;
+                }
+                else
+                {
+                    wlDate = DtSysDt;
+                }
+
+                sql = "Delete From FO_ROOM_POS Where Company_Id = '" + crCompanyID + "'  And Room_Ty_Id = '" + cRoomType.Trim() + "' And Status_Ind = '" + cStatus + "' And Room_Reserve_No = " + BlockNumber + " And Trn_Ind = 6 and reg_block_no=" + cRoomReserveNo.Trim();
+                cmdTran.CommandText = sql;
+                cmdTran.ExecuteNonQuery();
+
+                TimeSpan ssDays;
+
+                string wsStTm, wsEdTm;
+
+                ssDays = cToDt - cFromDt;
+                int loopDay = Convert.ToInt32(ssDays.TotalDays.ToString().Replace('-', ' '));
+                int iLoop;
+                iLoop = 0;
+
+                Int16 iRec;
+                iRec = 0;
+
+
+                string Str = "";
+                Hashtable Hat = null;
+
+                do
+                {
+
+                    if (cFromDt.ToString().Trim() != wlDate.ToString().Trim()) wsStTm = "00:00"; else wsStTm = cStartTm.Trim();
+                    if (cToDt.ToString().Trim() != wlDate.ToString().Trim()) wsEdTm = "23:59"; else wsEdTm = cEndTm.Trim();
+
+                    Int16 wtTrnInd;
+                    if (cTrnInd.Trim() != "") wtTrnInd = Convert.ToInt16(cTrnInd); else wtTrnInd = 1;
+
+                    string sTim;
+
+                    if (wsStTm.Trim() != "") sTim = wsStTm.Replace(":", "."); else sTim = fnGetTime(cmdTran).ToString().Replace(":", ".");
+
+                    string sTim1;
+
+                    if (wsEdTm.Trim() != "") sTim1 = wsEdTm.Replace(":", "."); else sTim1 = fnGetTime(cmdTran).ToString().Replace(":", ".");
+
+                    Str = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = '" + crCompanyID + "' And Status_Dt = '" + wsInit.csDate.wFormatDate(wlDate, csDate.wDateFormat.cYearMMDD) + "' And Room_Ty_Id = '" + cRoomType.Trim() + "' And Status_Ind = 'A' And Room_Reserve_No = '" + BlockNumber + "' And Trn_Ind = 6";
+                    cmdTran.CommandText = Str;
+                    Ms = Convert.ToString(cmdTran.ExecuteScalar());
+
+                    if (Ms.Trim() == "") Ms = "0";
+                    Ms = Convert.ToString(Convert.ToInt16(Ms) + 1);
+
+                    if (Ms.Trim() != "") Nos = Convert.ToInt16(Ms); else Nos = 0;
+                    String xRmNo = "NULL";
+                    Hat = new Hashtable();
+
+                    Hat.Add("COMPANY_ID", cCompanyID);
+                    Hat.Add("STATUS_DT", csDate.wFormatDate(wlDate, csDate.wDateFormat.cYearMMDD));
+                    Hat.Add("ROOM_TY_ID", cRoomType.Trim());
+                    Hat.Add("STATUS_IND", cStatus.Trim());
+                    Hat.Add("ROOM_RESERVE_NO", BlockNumber);
+                    Hat.Add("#ROOMS", cRooms.ToString().Trim());
+                    Hat.Add("#TRN_IND", wtTrnInd);
+                    Hat.Add("IN_OUT_IND", wsSIOInd);
+                    Hat.Add("#REG_BLOCK_NO", cRoomReserveNo.Trim());
+                    Hat.Add("#START_TM", sTim);
+                    Hat.Add("#END_TM", sTim1);
+                    Hat.Add("SR_NO", Nos);
+                    Hat.Add("#W_IND", xRmNo);
+
+
+                    Rps = clsCommonData.Insert_DataBulk("FO_ROOM_POS", Hat, Rps);
+
+                    cmdTran.CommandText = Rps;
+                    cmdTran.ExecuteNonQuery();
+                    Rps = "";
+                    wlDate = wlDate.AddDays(1);
+                    iRec++;
+
+                    iLoop = iLoop + 1;
+                } while (iLoop < ssDays.TotalDays);
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogErr = ex.Message + "<br>" + ex.InnerException + "<br>" + ex.Source + "<br>" + ex.StackTrace + "<br>" + ex.TargetSite;
+                try
+                {
+                    ClsDataBaseLog clsDataBaseLog = new ClsDataBaseLog();
+                    clsDataBaseLog.fnCreateLogtoDB(ex.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception lx)
+                {
+
+                }
+                throw new Exception(ex.Message + ex.StackTrace);
+            }
+        }
+
+
+
+    }
+}

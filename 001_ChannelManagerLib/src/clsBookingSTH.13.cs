@@ -1,0 +1,280 @@
+namespace ChannelManagerLib
+{
+    using System;
+    using System.Data.SqlClient;
+    using System.Threading;
+    using System.Xml;
+    using System.Data;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using System.Net.Http;
+    using System.Linq;
+    using CommonFunction;
+    using WinMail;
+    using WinTariffPosting;
+    using System.Net.Http.Headers;
+
+    public partial class clsBookingSTH
+    {
+        private static string fnSqlText(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
+        }
+
+        public bool crCancelBooking(string crTknNo)
+        {
+            string crErrMessage = "OTA_CancelRS";
+            string crResStatus = "";
+            clsException objException = new clsException();
+            XmlDocument crXmlDs;
+            XmlElement crSuccessElement;
+            crXmlDs = new XmlDocument();
+            CommonFunction.GreenwichMeanTime objTz = new CommonFunction.GreenwichMeanTime();
+            clsGDSInterSTH objGDSInt = new clsGDSInterSTH();
+            objGDSInt.crConString = crConString;
+            long criNewTrnNo = 0;
+            try
+            {
+                string ShortDateFormat = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+                if (ShortDateFormat.Substring(0, 1).ToString().ToUpper() == "M") IsDBool = false;
+                else if (ShortDateFormat.Substring(0, 1).ToString().ToUpper() == "D") IsDBool = true;
+
+                if (criHResId.Trim() == "")
+                {
+                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                    crResult = "Unique Id should not be empty";
+                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
+                    crResult = crXmlDs.InnerXml.ToString();
+                    return false;
+                }
+
+                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS IN(1,2,3)";
+                objDb.wsOpenConnection(crConString);
+                DataTable drRow = objDb.wsGetRows(crSql);
+                objDb.wsCloseConnection();
+
+                long crResNo = 0;
+                if(drRow.Rows.Count !=0)
+                {
+                for(int iCntR = 0; iCntR < drRow.Rows.Count; iCntR++)
+                {
+                  bool ibool = false;
+                crCrsNo = Convert.ToInt32(drRow.Rows[iCntR]["R_NO"]);
+                 crResNo = Convert.ToInt32(drRow.Rows[iCntR]["RESERVE_NO"].ToString());
+                
+                crArrival = Convert.ToDateTime(drRow.Rows[iCntR]["ARRIVAL_DT"]);
+                crDeparture = Convert.ToDateTime(drRow.Rows[iCntR]["DEPARTURE_DT"]);
+                crResStatus = drRow.Rows[iCntR]["RESERVE_STATUS"].ToString().Trim();
+                crCurrency = drRow.Rows[iCntR]["CURRENCY_ID"].ToString().Trim();
+                if (crResStatus != "9")
+                {
+                    SqlCommand crSqlComm = objDb.wsOpenConnection(crConString, true);
+                    clsCommonData objcdata = new clsCommonData();
+                    crTimeSpan = objcdata.fnGetGlobalTime(crSqlComm, crCompanyID);
+                    string[] crTimeSts = crTimeSpan.Split(' ');
+                    string crDateValue = crTimeSts[0];
+                    string crTimeValue = crTimeSts[1];
+                    crDateValue = crDateValue.Replace("/", "-");
+                    crTimeSpan = crDateValue + "T" + crTimeValue;
+
+                    string crGMTFormat = "";
+                    string cGMTTime2 = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
+                    string cGMTTime5 = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cGMTTime2, ref crGMTFormat);
+                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND TRN_TY_ID='C'";
+                    crSqlComm.CommandText = crSql;
+                    String sTempValue1 = crSqlComm.ExecuteScalar().ToString();
+                    if (sTempValue1 != "" && sTempValue1 != String.Empty)
+                    {
+                        criNewTrnNo = Convert.ToInt64(sTempValue1);
+                    }
+                    SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + " AND A_DT IS NULL";
+                    crSqlComm.CommandText = SQL;
+                    crSqlComm.ExecuteNonQuery();
+
+                    SQL = "";
+                    
+                     SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A  INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT  AND A.RESERVE_NO = " + crResNo + " WHERE A.COMPANY_ID = '" + fnSqlText(crCompanyID) + "'";
+                    crSqlComm.CommandText = SQL;
+                    #region Start Added for Checking Booking History
+                    cnt = Convert.ToInt16(crSqlComm.ExecuteScalar());
+                    if (cnt == 0)
+                    {
+                        SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + "";
+                        crSqlComm.CommandText = SQL;
+                        crSqlComm.ExecuteNonQuery();
+                    }
+                    #endregion End Added for Checking Booking History
+
+                    ibool = fnRoomPosDelete(crCompanyID, "A", crResNo.ToString(), "1", "C", crSqlComm);
+                    if (ibool == false)
+                        throw new Exception("fnRoomPosDelete");
+                    ibool = fnRoomPosDelete(crCompanyID, "A", crResNo.ToString(), "7", "C", crSqlComm);
+                    if (ibool == false)
+                        throw new Exception("RoomShift Block:- fnRoomPosDelete");
+
+                    SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "'  And RESERVE_NO = " + crResNo + "";
+                    crSqlComm.CommandText = SQL;
+                    int iBlockNO = Convert.ToInt32(crSqlComm.ExecuteScalar());
+                    if (iBlockNO != -1)
+                    {
+                        SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "'  And RES_NO = " + crResNo + "";
+                        crSqlComm.CommandText = SQL;
+                        crSqlComm.ExecuteNonQuery();
+                    }
+
+                    try
+                    {
+
+                        int iConInd = 0;
+                        crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "'";
+                        crSqlComm.CommandText = crSql;
+                        iConInd = Convert.ToInt16(crSqlComm.ExecuteScalar());
+
+                        switch (iConInd)
+                        {
+                            case 4:
+                            case 1:
+                            case 5:
+                                SQL = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = " + crResNo + "";
+                                crSql = SQL;
+                                crSqlComm.CommandText = crSql;
+                                crSqlComm.ExecuteNonQuery();
+                                break;
+                        }
+
+                    }
+                    catch (Exception exp) { }
+                    try
+                    {
+                        // For deleting the Travel Agent Block
+                        ibool = objcdata.fnRoomPosDeleteForTrvAgent(crCompanyID, "A", crResNo.ToString(), "6", "C", crSqlComm);
+                    }
+                    catch (Exception exp) { }
+                    #region "Start Advance Amount Refunding"
+                    try
+                    {
+                        SQL = "SELECT GUEST1_NM,ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND RESERVE_NO=" + crResNo + "";
+                        crSqlComm.CommandText = SQL;
+                        DataTable dtadvdetails = new DataTable();
+                        SqlDataReader rdradvdetails = crSqlComm.ExecuteReader();
+                        dtadvdetails.Load(rdradvdetails);
+                        string crGuestname = dtadvdetails.Rows[0]["GUEST1_NM"].ToString().Trim();
+                        decimal crGussetadvanceamount = Convert.ToDecimal(dtadvdetails.Rows[0]["DEPOSIT_AMT"].ToString().Trim());
+                        int advamtind = 0;
+                        crSqlComm.CommandText = "SELECT ISNULL(ADV_AMT_IND,0) AS ADV_AMT_IND FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND INT_HOTEL_ID='" + fnSqlText(crHotelCode) + "' AND CM_ID='" + fnSqlText(crGdsCode) + "' AND A_IND=1";
+
+                        advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
+                        if (advamtind == 1 && crGussetadvanceamount > 0)
+                        {
+                            string[] crttsy = cGMTTime5.Split(' ');
+                            objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
+                        }
+                    }
+                    catch (Exception exp) { }
+                    #endregion
+                    SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
+                          "Canc_No = " + criNewTrnNo + ", Canc_Reason = '" + fnSqlText(crWebSourceCode) + "', Canc_Req_By = '" + fnSqlText(crUser) + "'," +
+                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = '" + fnSqlText(crUser.Trim()) + "', Update_Dt = " + cGMTTime5 + "," +
+                          " Update_By = '" + fnSqlText(crUser.Trim()) + "', A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
+                          "  Where  Company_ID = '" + fnSqlText(crCompanyID) + "'" +
+                          "  And Reserve_No = " + crResNo + "" +
+                          " AND RESERVE_STATUS IN (1,2,3)";
+
+                    crSqlComm.CommandText = SQL;
+                    crSqlComm.ExecuteNonQuery();
+                    SQL = " Update Fo_Trn_Type Set Trn_Sno = " + criNewTrnNo + " Where Company_ID = '" + fnSqlText(crCompanyID) + "'" +
+                          "  And Trn_Ty_Id = 'C'";
+
+                    crSqlComm.CommandText = SQL;
+                    crSqlComm.ExecuteNonQuery();
+                    if (iCntR == drRow.Rows.Count - 1)
+                    {
+                        crXmlDs.InsertBefore(crXmlDs.CreateProcessingInstruction("xml", "version='1.0' encoding='UTF-8'"), crXmlDs.ChildNodes[0]);
+                        XmlElement crRootElement;
+                        crRootElement = crXmlDs.CreateElement("OTA_CancelRS");
+                        crRootElement.SetAttribute("Status", "Cancelled");
+                        crRootElement.SetAttribute("EchoToken", crTknNo);
+                        crRootElement.SetAttribute("TimeStamp", crTimeSpan);
+                        crRootElement.SetAttribute("Version", "1.000");
+                        crXmlDs.AppendChild(crRootElement);
+                        XmlElement crElement1;
+                        crSuccessElement = crXmlDs.CreateElement("Success");
+                        crRootElement.AppendChild(crSuccessElement);
+                        crElement1 = crXmlDs.CreateElement("UniqueID");
+                        crElement1.SetAttribute("Type", "14");
+                        crElement1.SetAttribute("ID", criHResId);
+                        crRootElement.AppendChild(crElement1);
+                        crElement1 = crXmlDs.CreateElement("UniqueID");
+                        crElement1.SetAttribute("Type", "10");
+                        crElement1.SetAttribute("ID", crCrsNo.ToString());
+                        crRootElement.AppendChild(crElement1);
+                        crResult = crXmlDs.InnerXml.ToString();
+                    }
+                    objDb.wsCloseConnection(true, false);
+                }
+                else
+                {
+                    crResult = "Reservation Already Cancelled";
+                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
+                    crResult = crXmlDs.InnerXml.ToString();
+                    return false;
+                }
+                }
+                }
+                else
+                {
+                    crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS =9";
+                    objDb.wsOpenConnection(crConString);
+                    drRow = objDb.wsGetRows(crSql);
+                    objDb.wsCloseConnection();
+                    if (drRow.Rows.Count > 0)
+                        crResult = "Reservation Already Cancelled";
+                    else
+                        crResult = "Reservation does not exist";
+                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
+                    crResult = crXmlDs.InnerXml.ToString();
+                    return false;
+                }
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                if (e.ToString().Contains("Block Rooms not available"))
+                    crResult = "Block Rooms not available in Travel Agent Block";
+                else if (e.ToString().Contains("ROOMS NOT AVAILABLE"))
+                    crResult = "Rooms Not Available";
+                else if (e.ToString().Contains("ERROR: PAX CAN NOT"))
+                    crResult = "Pax can not be zero";
+                else if (e.ToString().Contains("Tariff is not available for the selected Rate Type"))
+                    crResult = "Tariff is not available for the selected Rate Type";
+                else if(e.ToString().Contains("The request was aborted: The operation has timed out"))               
+                    crResult = "The operation has timed out";               
+                else if(e.ToString().ToUpper().Contains("PMS PROPERTY CONNECTION FAILED"))
+                    crResult= "PMS PROPERTY CONNECTION FAILED";               
+                else if(e.ToString().ToUpper().Contains("TIMEOUT EXPIRED"))                
+                    crResult= "TIMEOUT EXPIRED";
+                 else if(e.ToString().ToUpper().Contains("DEADLOCKED ON LOCK RESOURCES"))
+                    crResult= "DEADLOCKED ON LOCK RESOURCES";
+                else if(e.ToString().ToUpper().Contains("THE UNDERLYING CONNECTION WAS CLOSED"))                
+                    crResult= "THE UNDERLYING CONNECTION WAS CLOSED";
+   
+                else
+                    crResult = "Reservation Error";
+                crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
+                crResult = crXmlDs.InnerXml.ToString();
+                try
+                {
+                    CommonFunction.ClsDataBaseLog objDbLog = new CommonFunction.ClsDataBaseLog();
+                    objDbLog.fnCreateLogtoDB(e.ToString(), crCompanyID, crGdsCode, crConString, crGdsCode, "");
+                }
+                catch (Exception exp)
+                {
+                }
+
+                return false;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,26 @@
+namespace ChannelManagerLib
+{
+    /// <summary>
+    /// Same layout as crGroup but a distinct type, so values have to be copied field by field.
+    /// </summary>
+    public struct crGroupCHMGR
+    {
+        public string grCode;
+        public string grName;
+        public string grAdd1;
+        public string grAdd2;
+        public string grAdd3;
+        public string grCity;
+        public string grZip;
+        public string grState;
+        public string grCountry;
+        public string grTel1;
+        public string grTel2;
+        public string grFax;
+        public string grMobile;
+        public string grEmail1;
+        public string grEmail2;
+        public string grWeb;
+        public string grContNm;
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+
+namespace ChannelManagerLib
+{
+    /// <summary>
+    /// Adds a byte array and a second identity document to the base guest layout, with no card
+    /// holder name.
+    /// </summary>
+    public struct crGuestTC
+    {
+        public Int32 gsCode;
+        public string gsTitle;
+        public string gsSalut;
+        public string gsFirstName;
+        public string gsMidName;
+        public string gsLastName;
+        public string gsGender;
+        public string gsAdd1Home;
+        public string gsAdd2Home;
+        public string gsAdd3Home;
+        public string gsCityHome;
+        public string gsZipHome;
+        public string gsCountry;
+        public string gsAdd1Off;
+        public string gsAdd2Off;
+        public string gsAdd3Off;
+        public string gsCityOff;
+        public string gsZipOff;
+        public string gsNation;
+        public string gsTelRes;
+        public string gsTelOff;
+        public string gsMobile;
+        public string gsFax;
+        public string gsEmail1;
+        public string gsEmail2;
+        /// <summary>
+        /// Unset dates default to DateTime.MinValue.
+        /// </summary>
+        public DateTime gsDob;
+        public string gsPob;
+        public string gsProfession;
+        public string gsLanguage;
+        public string gsCompany;
+        public string gsDoa;
+        public Boolean gsHotelWed;
+        public string gsSpouceName;
+        public string gsSpouceDob;
+        public string gsChild1Name;
+        public DateTime gsChild1Dob;
+        public string gsChild2Name;
+        public DateTime gsChild2Dob;
+        public string gsChild3Name;
+        public DateTime gsChild3Dob;
+        public string gsCardType;
+        public string gsCardNo;
+        public string gsCardExp;
+        public string gsPanNo;
+        public string gsPassNo;
+        public string gsPassPoi;
+        public DateTime gsPassDoi;
+        public DateTime gsPassDoe;
+        public string gsVisaNo;
+        public string gsVisaPoi;
+        public DateTime gsVisaDoi;
+        public DateTime gsVisaDoe;
+        public string gsIdType;
+        public string gsIdNo;
+        public string gsProf;
+        /// <summary>
+        /// An array is a reference, so copying the struct shares the same bytes rather than
+        /// duplicating them.
+        /// </summary>
+        public Byte[] gsData1;
+        public string gsPassIdType;
+        public string gsPassIdNo;
+        /// <summary>
+        /// Defaults to DateTime.MinValue when no expiry is supplied.
+        /// </summary>
+        public DateTime gsPassExpDate;
+        public string gsBankIdMode;
+        public ChannelManagerLib.crPickDrop gsPickDrop;
+    }
+
+}

@@ -1,0 +1,948 @@
+using System;
+using System.Linq;
+using System.Data.OleDb;
+using System.Threading;
+using CommonFunction;
+
+namespace CommonFunction
+{
+    /// <summary>
+    /// Date Class used for formating dates to user  and file and database date format. This class support Indian(DD/MM/YYYY) as well US(MM/DD/YYYY) date format.
+    /// </summary>
+    public static class csDate
+    {
+        #region "Enum"
+        /// <summary>
+        /// wDateFormat - To specify date format must be one of the enum values.
+        /// </summary>
+        public enum wDateFormat
+        {
+            /// <summary>
+            /// Use wDDMMYYYY in case date format is DD/MM/YYYY
+            /// </summary>
+            wDDMMYYYY = 1,
+            /// <summary>
+            /// Use wMMDDYYY in case date format is MM/DD/YYYY
+            /// </summary>
+            wMMDDYYY = 2,            
+            wMMYY = 3,
+            wYYMM = 5,
+            wYYMMDD = 7,
+            wMMDD = 9,
+            wDDMMM = 10,
+            wYYYYMMDD = 11,
+
+            wYYYY = 12,
+        }
+        #endregion
+        private static Common objCmn = new Common();  
+        
+        /// <summary>
+        /// wFormatDate - This function returns DateTime in US(MM/DD/YYYY) format
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <returns></returns>
+        public static DateTime wFormatDate(string wDate)
+        {
+            DateTime wRtDate = new DateTime();
+
+            try
+            {
+                 
+                string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+                bool isMDY = false;
+                if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                    isMDY = false;
+                else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                    isMDY = true;
+
+                if (isMDY)
+                {
+                    wRtDate = Convert.ToDateTime(wDate.Trim()); 
+                }    
+                else
+                {
+                    string[] p_strRt = null;
+                    if (wDate.Contains("/"))
+                    {
+                        p_strRt = wDate.Split('/');
+                        if (p_strRt[0].Length < 1) p_strRt[0] = "0" + p_strRt[0];
+                        if (p_strRt[1].Length < 1) p_strRt[1] = "0" + p_strRt[1];
+                        wRtDate = Convert.ToDateTime(p_strRt[1] + "/" + p_strRt[0] + "/" + p_strRt[2]);
+                    }
+                    else if (wDate.Contains("-"))
+                    {
+                        p_strRt = wDate.Split('-');
+                        if (p_strRt[0].Length < 1) p_strRt[0] = "0" + p_strRt[0];
+                        if (p_strRt[1].Length < 1) p_strRt[1] = "0" + p_strRt[1];
+                        wRtDate = Convert.ToDateTime(p_strRt[1] + "/" + p_strRt[0] + "/" + p_strRt[2]);
+                    }  
+                }    
+            }
+            catch (Exception dtEx)
+            {
+
+            }    
+
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function returns string date from DateTime in US(MM/DD/YYYY) format
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <returns></returns>
+        public static string wFormatDate(DateTime wDate)
+        {
+            string wRtDate = "";
+            string p_strRtDate;
+            string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            bool isMDY = false;
+            if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                isMDY = false;
+            else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                isMDY = true;
+            if (isMDY)
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];      
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+            }    
+            else
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+            }
+            
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function returns DateTime in US(MM/DD/YYYY) format
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <returns></returns>
+        public static string wFormatDate(DateTime wDate, bool wIncTime)
+        {
+            string wRtDate = "";
+            string p_strRtDate;
+            string wTimePart = string.Empty;
+            string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            bool isMDY = false;
+            if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                isMDY = false;
+            else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                isMDY = true;
+
+            if (isMDY)
+            {
+                p_strRtDate = wDate.ToString(); 
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                wTimePart = wTimePart.Trim();
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+                if (wIncTime)  wRtDate = wRtDate + ' ' + wTimePart;
+            }
+            else
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wTimePart = wtemp[1] + ' ' + wtemp[2];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+                if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+            }
+
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function returns string date from DateTime accordingly to formate mentioned in function.
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <returns></returns>
+        public static string wFormatDate(DateTime wDate, wDateFormat wDtF)
+        {
+            string wRtDate = "";
+            string p_strRtDate;
+            string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;         
+            bool isMDY = false;
+            if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                isMDY = false;
+            else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                isMDY = true;
+
+            if (isMDY && (wDtF == wDateFormat.wDDMMYYYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];             
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+            }
+            else if (isMDY && (wDtF == wDateFormat.wMMDDYYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+            }
+            else if (isMDY && (wDtF == wDateFormat.wMMYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[1] + wtemp[2].Substring(2));
+            }
+            else if (isMDY && (wDtF == wDateFormat.wYYMM))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[2].Substring(2) + wtemp[1]);
+            }
+            else if (isMDY && (wDtF == wDateFormat.wYYMMDD))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[2].Substring(2) + wtemp[1] + wtemp[0]);
+            }
+            else if (isMDY && (wDtF == wDateFormat.wMMDD))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[1] + wtemp[0]);
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wDDMMYYYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                }
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wMMDDYYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wMMYY))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[0] + wtemp[2].Substring(2));
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wYYMM))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[2].Substring(2) + wtemp[0]);
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wYYMMDD))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[2].Substring(2) + wtemp[0] + wtemp[1]);
+            }
+            else if (!isMDY && (wDtF == wDateFormat.wMMDD))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[0] + wtemp[1]);
+            }
+            else if (isMDY && (wDtF == wDateFormat.wYYYYMMDD))
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wtemp.Length; x++)
+                {
+                    if (wtemp[x].Length == 1)
+                    {
+                        wtemp[x] = "0" + wtemp[x];
+                    }
+                }
+                wRtDate = Convert.ToString(wtemp[2].Substring(0, 4) + wtemp[1] + wtemp[0]);
+            }
+            else 
+            {
+                p_strRtDate = wDate.ToString();
+                string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                wtemp = null;
+                if (p_strRtDate.Contains("/"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('/');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+                else if (p_strRtDate.Contains("-"))
+                {
+                    wtemp = p_strRtDate.ToString().Split('-');
+                    if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                    if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                    wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                }
+            }
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function returns string date from DateTime accordingly to formate mentioned in function.
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <returns></returns>
+        public static string wFormatDate(DateTime wDate, wDateFormat wDtF, bool wIncTime)
+        {
+
+            string wRtDate = "";
+            string p_strRtDate;
+            string wTimePart = string.Empty;
+            string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            try
+            {
+                bool isMDY = false;
+                if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                    isMDY = false;
+                else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                    isMDY = true;
+                if (isMDY && (wDtF == wDateFormat.wDDMMYYYY))
+                {
+                    p_strRtDate = wDate.ToString();
+                    string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                    for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                    wTimePart = wTimePart.Trim();
+                    wtemp = null;
+                    if (p_strRtDate.Contains("/"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('/');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    else if (p_strRtDate.Contains("-"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('-');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+                else if (isMDY && (wDtF == wDateFormat.wMMDDYYY))
+                {
+                    p_strRtDate = wDate.ToString();
+                    string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                    for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                    wTimePart = wTimePart.Trim();
+                    wtemp = null;
+                    if (p_strRtDate.Contains("/"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('/');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                    }
+                    else if (p_strRtDate.Contains("-"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('-');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                    }
+                    if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+                else if (!isMDY && (wDtF == wDateFormat.wDDMMYYYY))
+                {
+                    p_strRtDate = wDate.ToString();
+                    string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                    for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                    wTimePart = wTimePart.Trim();
+                    wtemp = null;
+                    if (p_strRtDate.Contains("/"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('/');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                    }
+                    else if (p_strRtDate.Contains("-"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('-');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+                    }
+                    if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+                else if (!isMDY && (wDtF == wDateFormat.wMMDDYYY))
+                {
+                    p_strRtDate = wDate.ToString();
+                    string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                    for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                    wTimePart = wTimePart.Trim();
+                    wtemp = null;
+                    if (p_strRtDate.Contains("/"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('/');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    else if (p_strRtDate.Contains("-"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('-');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+                else
+                {
+                    p_strRtDate = wDate.ToString();
+                    string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+                    for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+                    wTimePart = wTimePart.Trim();
+                    wtemp = null;
+                    if (p_strRtDate.Contains("/"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('/');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    else if (p_strRtDate.Contains("-"))
+                    {
+                        wtemp = p_strRtDate.ToString().Split('-');
+                        if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                        if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                        wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
+                    }
+                    if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+            }
+            catch (Exception myEx)
+            {
+            }
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function returns DateTime formate from string date to US(MM/DD/YYYY) date.
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <param name="wIncTime"></param>
+        /// <returns></returns>
+        public static DateTime wFormatDate(string wDate, bool wIncTime)
+        {
+            DateTime wRtDate = new DateTime();
+            string wTimePart = string.Empty;
+            string dtFmt = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            bool isMDY = false;
+            if (dtFmt.Substring(0, 1).ToString().ToUpper() == "M")
+                isMDY = false;
+            else if (dtFmt.Substring(0, 1).ToString().ToUpper() == "D")
+                isMDY = true;
+            if (isMDY)
+            {
+                wRtDate = Convert.ToDateTime(wDate.Trim()); 
+            }    
+            else
+            {
+            string p_strRtDate = wDate.ToString();
+            string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
+            for (int x = 1; x < wtemp.Length; x++) wTimePart = wTimePart + wtemp[x] + ' ';
+            wTimePart = wTimePart.Trim();
+            wtemp = null;
+            if (p_strRtDate.Contains("/"))
+            {
+                wtemp = p_strRtDate.ToString().Split('/');
+                if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                wRtDate = Convert.ToDateTime(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+            }
+            else if (p_strRtDate.Contains("-"))
+            {
+                wtemp = p_strRtDate.ToString().Split('-');
+                if (wtemp[0].Length < 1) wtemp[0] = "0" + wtemp[0];
+                if (wtemp[1].Length < 1) wtemp[1] = "0" + wtemp[1];
+                wRtDate = Convert.ToDateTime(wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2]);
+            }
+            if (wIncTime)
+            {
+                p_strRtDate = wtemp[1] + "/" + wtemp[0] + "/" + wtemp[2] + ' ' + wTimePart.Trim();
+                wRtDate = Convert.ToDateTime(p_strRtDate);
+            }
+            }
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function accepts string wDate and returns it accordingly wDateFormat.
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <param name="wDtF"></param>
+        /// <returns></returns>
+        public static string wFormatDate(string wDate, wDateFormat wDtF)
+        {
+            string wRtDate = string.Empty;
+            if (wDtF == wDateFormat.wDDMMYYYY)
+            {
+                wRtDate = wDate.Trim();
+            }
+            else if (wDtF == wDateFormat.wMMDDYYY)
+            {
+                string[] wDateArr = null;
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.Split('/');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    if (wDateArr[1].Length < 1) wDateArr[1] = "0" + wDateArr[1];
+                    wRtDate = wDateArr[1] + "/" + wDateArr[0] + "/" + wDateArr[2];
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.Split('-');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    if (wDateArr[1].Length < 1) wDateArr[1] = "0" + wDateArr[1];
+                    wRtDate = wDateArr[1] + "/" + wDateArr[0] + "/" + wDateArr[2];
+                }
+            }
+            else if (wDtF == wDateFormat.wMMYY)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[1] + wDateArr[2].Substring(2);
+            }
+            else if (wDtF == wDateFormat.wYYMM)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[2].Substring(2) + wDateArr[1];
+            }
+            else if (wDtF == wDateFormat.wYYMMDD)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[2].Substring(2) + wDateArr[1] + wDateArr[0];
+            }
+            else if (wDtF == wDateFormat.wMMDD)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[1] + wDateArr[0];
+            }
+            else if (wDtF == wDateFormat.wDDMMM)
+            {
+                string wTempDate = string.Empty;
+                string wDt = wDate.ToString(); string[] wDtArr = wDt.Split(' '); wTempDate = wDtArr[0];
+                if (wTempDate.Contains("/"))
+                {
+                    string[] wDateArr = null;
+                    wDateArr = wTempDate.ToString().Split('/');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    wRtDate = wDateArr[0] + string.Format("{0:MMMM}", wFormatDate(wDate)).Substring(0, 3).ToUpper();
+                }
+                else if (wTempDate.Contains("-"))
+                {
+                    string[] wDateArr = null;
+                    wDateArr = wTempDate.ToString().Split('-');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    wRtDate = wDateArr[0] + string.Format("{0:MMMM}", wFormatDate(wDate)).Substring(0, 3).ToUpper();
+                }
+            }            
+            else if (wDtF == wDateFormat.wYYYYMMDD)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[2].Substring(0,4) + wDateArr[1] + wDateArr[0];
+            }
+            else if (wDtF == wDateFormat.wYYYY)
+            {
+                string[] wDateArr = null;
+
+                if (wDate.Contains("/"))
+                {
+                    wDateArr = wDate.ToString().Split('/');
+                }
+                else if (wDate.Contains("-"))
+                {
+                    wDateArr = wDate.ToString().Split('-');
+                }
+                for (int x = 0; x < wDateArr.Length; x++)
+                {
+                    if (wDateArr[x].Length == 1)
+                    {
+                        wDateArr[x] = "0" + wDateArr[x];
+                    }
+                }
+                wRtDate = wDateArr[2].Substring(0, 4);
+            }
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatDate - This function accepts string wDate and returns it accordingly wDateFormat.
+        /// </summary>
+        /// <param name="wDate"></param>
+        /// <param name="wDtF"></param>
+        /// <returns></returns>
+        public static string wFormatDate(string wDate, wDateFormat wDtF, bool wIncTime)
+        {
+            string wRtDate = string.Empty;
+            string wTimePart = string.Empty;
+            if (wDtF == wDateFormat.wDDMMYYYY)
+            {
+                wRtDate = wDate.Trim();
+            }
+            else if (wDtF == wDateFormat.wMMDDYYY)
+            {
+                string[] wDateArr = null;
+                string wTempDate = wDate.ToString(); wDateArr = wTempDate.Split(' '); wTempDate = wDateArr[0]; 
+                for (int x = 1; x < wDateArr.Length; x++) wTimePart = wTimePart + wDateArr[x] + ' '; wTimePart = wTimePart.Trim();
+                if (wTempDate.Contains("/"))
+                {
+                    wDateArr = wTempDate.Split('/');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    if (wDateArr[1].Length < 1) wDateArr[1] = "0" + wDateArr[1];
+                    wRtDate = wDateArr[1] + "/" + wDateArr[0] + "/" + wDateArr[2];
+                }
+                else if (wTempDate.Contains("-"))
+                {
+                    wDateArr = wTempDate.Split('-');
+                    if (wDateArr[0].Length < 1) wDateArr[0] = "0" + wDateArr[0];
+                    if (wDateArr[1].Length < 1) wDateArr[1] = "0" + wDateArr[1];
+                    wRtDate = wDateArr[1] + "/" + wDateArr[0] + "/" + wDateArr[2];
+                }
+                if (wIncTime)
+                {
+                    wRtDate = wRtDate + ' ' + wTimePart.ToString();
+                }
+            }            
+            return wRtDate;
+        }
+    }
+}
