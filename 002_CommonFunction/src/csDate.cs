@@ -2,9 +2,8 @@ using System;
 using System.Linq;
 using System.Data.OleDb;
 using System.Threading;
-using CommonFunction;
 
-namespace CommonFunction
+namespace wsInit
 {
     /// <summary>
     /// Date Class used for formating dates to user  and file and database date format. This class support Indian(DD/MM/YYYY) as well US(MM/DD/YYYY) date format.
@@ -33,16 +32,82 @@ namespace CommonFunction
             wYYYYMMDD = 11,
 
             wYYYY = 12,
+            DDMMYY = 13,
+            DDMMYYYY = 14,
+            DD_MM_YYYY = 15,
+            DD_MM_YYYY_SLASH = 16,
+            DF_YMD = 17,
+            DMY_H = 18,
+            DTYY = 19,
+            DT_YMD = 20,
+            D_M_Y = 21,
+            DateA = 22,
+            DateTime = 23,
+            DbaseDateFormat = 24,
+            EDMY4Slash = 25,
+            Fmt20 = 26,
+            ISO = 27,
+            ISO_ = 28,
+            Iso = 29,
+            Jump = 30,
+            MMDDYY = 31,
+            MMDDYYYY = 32,
+            MMDDYYYY_HYPHEN = 33,
+            MM_DD_YYYY = 34,
+            MM_dd_yyyy = 35,
+            MMddyyyy = 36,
+            NonUSFormat = 37,
+            PickDateOnly = 38,
+            SQLFormat = 39,
+            System = 40,
+            UKDATEF = 41,
+            USFormat = 42,
+            YMD_HMS = 43,
+            YYMMDD = 44,
+            YYYYMMDD = 45,
+            Ymd = 46,
+            cMONTH_DATE = 47,
+            cYearMMDD = 48,
+            dMY = 49,
+            dateclarion1 = 50,
+            datesql = 51,
+            dd_MM_yyyy = 52,
+            dd_mm_yyyy = 53,
+            ddmmyyyy = 54,
+            defFormat = 55,
+            dfDateYYYYMMDD = 56,
+            dfdDMY = 57,
+            dfdMDY = 58,
+            dmy = 59,
+            dsDate_YMD = 60,
+            dtmDD_MMM_YYYY = 61,
+            dtmDisplay = 62,
+            eDateFormat_mmddyy = 63,
+            gYMD = 64,
+            mm_dd_yyyy = 65,
+            mmddy = 66,
+            wDBStandardFormat = 67,
+            wDMY = 68,
+            wDateFormat_DD_MM_YY = 69,
+            wDateFormat_YY_MM_DD = 70,
+            wDmy = 71,
+            wSQLDateFormat6 = 72,
+            wYMD = 73,
+            ymd = 74,
+            yymmdd = 75,
+            yyyyMMdd = 76,
+            yyyy_MM_dd = 77,
+            yyyy_mm_dd = 78,
+            yyyymmdd = 79,
         }
         #endregion
-        private static Common objCmn = new Common();  
         
         /// <summary>
         /// wFormatDate - This function returns DateTime in US(MM/DD/YYYY) format
         /// </summary>
         /// <param name="wDate"></param>
         /// <returns></returns>
-        public static DateTime wFormatDate(string wDate)
+        public static DateTime wFormatDate(this string wDate)
         {
             DateTime wRtDate = new DateTime();
 
@@ -92,7 +157,7 @@ namespace CommonFunction
         /// </summary>
         /// <param name="wDate"></param>
         /// <returns></returns>
-        public static string wFormatDate(DateTime wDate)
+        public static string wFormatDate(this DateTime wDate)
         {
             string wRtDate = "";
             string p_strRtDate;
@@ -151,7 +216,7 @@ namespace CommonFunction
         /// </summary>
         /// <param name="wDate"></param>
         /// <returns></returns>
-        public static string wFormatDate(DateTime wDate, bool wIncTime)
+        public static string wFormatDate(this DateTime wDate, bool wIncTime)
         {
             string wRtDate = "";
             string p_strRtDate;
@@ -217,7 +282,7 @@ namespace CommonFunction
         /// </summary>
         /// <param name="wDate"></param>
         /// <returns></returns>
-        public static string wFormatDate(DateTime wDate, wDateFormat wDtF)
+        public static string wFormatDate(this DateTime wDate, wDateFormat wDtF)
         {
             string wRtDate = "";
             string p_strRtDate;
@@ -539,7 +604,7 @@ namespace CommonFunction
         /// </summary>
         /// <param name="wDate"></param>
         /// <returns></returns>
-        public static string wFormatDate(DateTime wDate, wDateFormat wDtF, bool wIncTime)
+        public static string wFormatDate(this DateTime wDate, wDateFormat wDtF, bool wIncTime)
         {
 
             string wRtDate = "";
@@ -681,7 +746,7 @@ namespace CommonFunction
         /// <param name="wDate"></param>
         /// <param name="wIncTime"></param>
         /// <returns></returns>
-        public static DateTime wFormatDate(string wDate, bool wIncTime)
+        public static DateTime wFormatDate(this string wDate, bool wIncTime)
         {
             DateTime wRtDate = new DateTime();
             string wTimePart = string.Empty;
@@ -731,7 +796,7 @@ namespace CommonFunction
         /// <param name="wDate"></param>
         /// <param name="wDtF"></param>
         /// <returns></returns>
-        public static string wFormatDate(string wDate, wDateFormat wDtF)
+        public static string wFormatDate(this string wDate, wDateFormat wDtF)
         {
             string wRtDate = string.Empty;
             if (wDtF == wDateFormat.wDDMMYYYY)
@@ -910,7 +975,7 @@ namespace CommonFunction
         /// <param name="wDate"></param>
         /// <param name="wDtF"></param>
         /// <returns></returns>
-        public static string wFormatDate(string wDate, wDateFormat wDtF, bool wIncTime)
+        public static string wFormatDate(this string wDate, wDateFormat wDtF, bool wIncTime)
         {
             string wRtDate = string.Empty;
             string wTimePart = string.Empty;

@@ -605,7 +605,7 @@ namespace WinTariffPosting
                     // Pickup charges are never treated as tax-inclusive, even when A22_IND is on.
                     if (AccPostRev == 1 && bPickupChrg == false)
                     {
-                        TaxExcludedAmt = objTaxCalc.fnTaxCalculationExcl(Db_Type, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd, "G", "C", strTaxStructureID, NewTotAmt, C_REV_ID, curDt, SP_OUTLET_ID, 0, C_ROOM_NO, C_REG_NO);
+                        TaxExcludedAmt = objTaxCalc.fnTaxCalculationExcl(Db_Type, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd, "G", "C", strTaxStructureID, NewTotAmt, C_REV_ID, curDt, SP_OUTLET_ID, 0, C_ROOM_NO, C_REG_NO, null, 0, 0);
 
                         // The excluded tax is only subtracted when it is positive, so the net
                         // amount never goes up because of this step.

@@ -13,7 +13,7 @@ namespace WinTariffPosting
         /// C_Ac_Dt. It returns 0 when there are no billable package rows.
         /// </summary>
         public double fnGetPckgAmt(string C_ROOM_NO, Int64 C_REG_NO, string C_Ac_Dt, string aRoom_Ty_Id, string aRate_Ty, string C_CURR,
-            int C_PAX, double PckgDisc, double sale_Conv, int Effective_Dt_Conv_Appl_Ind, int Z6_Ind, int Currency_Gain_Appl_Ind, bool bCreateForReservation)
+            int C_PAX, double PckgDisc, double sale_Conv, int Effective_Dt_Conv_Appl_Ind, int Z6_Ind, int Currency_Gain_Appl_Ind, bool bCreateForReservation, DataTable dtPckgItems = null)
         {
             bool TaxDone = false;
             bool bRet = false;
@@ -451,6 +451,10 @@ namespace WinTariffPosting
                     }
                     strSql = "SELECT TAX_STRUCTURE_ID FROM FC_REVENUE WHERE COMPANY_ID = '" + fnSqlStr(Company_Id.Trim()) + "' AND REVENUE_ID = '" + fnSqlStr(aRevenue_ID) + "'";
                     aTax_Structure_Id = objConn.GetStr(Db_Type, strSql, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
+                    // clsPackagePosting posts each item from these rows: revenue head, outlet,
+                    // amount and the tax structure when tax applies.
+                    if (dtPckgItems != null)
+                        dtPckgItems.Rows.Add(aRevenue_ID, aRevenue_Outlet_Id, aRoom_Amt, (aBB_Incl == 1 || aBB_Incl == 2) ? "" : aTax_Structure_Id);
                     
                     aTax_Amt = 0;
                     // Tax is added only when the revenue head has a tax structure and BB_IND is
@@ -605,15 +609,6 @@ namespace WinTariffPosting
                
                 return false;
             }
-        }
-
-        /// <summary>
-        /// Single quotes are doubled so that values can sit inside SQL string literals. A null
-        /// value becomes an empty string.
-        /// </summary>
-        private static string fnSqlStr(string value)
-        {
-            return value == null ? "" : value.Replace("'", "''");
         }
     }
 }

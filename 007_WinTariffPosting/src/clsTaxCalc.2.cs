@@ -227,13 +227,5 @@ namespace WinTariffPosting
             return TotTxamt;
         }
         #endregion
-
-        /// <summary>
-        /// Doubles quotes for SQL literals; null is returned unchanged.
-        /// </summary>
-        private static string fnSqlStr(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
     }
 }

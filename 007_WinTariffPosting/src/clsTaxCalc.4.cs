@@ -8,15 +8,6 @@ using System.Data.OracleClient;
    public partial class clsTaxCalc
        {
         /// <summary>
-        /// Doubles each single quote so a value can sit inside a quoted SQL literal. A null input
-        /// returns null.
-        /// </summary>
-        private static string fnSqlStr(string sValue)
-        {
-            return sValue == null ? null : sValue.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Returns the net tax percentage for tax structure cTiD, summed over its rows in
         /// tax_struct_srno order. sRetFirstSlabPer receives the percentage of the row whose Tax_Id
         /// equals sFirstTaxId. It is taken after the slab lookup but before the exemption-day check

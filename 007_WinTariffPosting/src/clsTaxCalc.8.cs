@@ -43,7 +43,7 @@ namespace WinTariffPosting
             string sTaxId = "";
 
             double GTax;
-            double OTax, TaxOTax, iGrandTaxPer, VTaxBeforeDIP;
+            double OTax = 0, TaxOTax, iGrandTaxPer, VTaxBeforeDIP;
             double dSTBase;
 
             double sVAL_TAX;
@@ -78,7 +78,7 @@ namespace WinTariffPosting
             // First pass on the gross charge amount: GTax is the grand rate and OTax comes back as
             // the rate of sTaxId.
             GTax = FnGetNetTaxPerNew(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, cTiD, bRRTperOnly, bRRTskip, dTariffChargeAmt, C_Chr_Trn_Ty_Id,
-                C_REG_NO, C_Account_Dt, out OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, false, false, 0);
+                C_REG_NO, C_Account_Dt, ref OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, false, false, 0);
 
             // Strips the grand rate out of an inclusive amount, e.g. 1180 at GTax 18 gives
             // 1180*100/118 = 1000.
@@ -125,7 +125,7 @@ namespace WinTariffPosting
             // Second pass on the tax-exclusive base, since the slab may depend on the base amount
             // rather than the gross.
             sVAL_TAX = FnGetNetTaxPerNew(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, cTiD, bRRTperOnly, bRRTskip, TaxOTax, C_Chr_Trn_Ty_Id,
-                C_REG_NO, C_Account_Dt, out OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, false, false, 0);
+                C_REG_NO, C_Account_Dt, ref OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, false, false, 0);
 
             if (iDD_Ind == 1)
             {
@@ -167,7 +167,7 @@ namespace WinTariffPosting
             // Third pass with bCallfrmSlbChk, which is forced true above when the passed tax has
             // no VAL target, so the calculation is not skipped.
             iGrandTaxPer = FnGetNetTaxPerNew(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, cTiD, bRRTperOnly, bRRTskip, dSTBase, C_Chr_Trn_Ty_Id,
-                C_REG_NO, C_Account_Dt, out OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, bCallfrmSlbChk, false, 0);
+                C_REG_NO, C_Account_Dt, ref OTax, Tax_appl_Ind, Diplomat_Appl_Taxes, sTaxId, bCallfrmSlbChk, false, 0);
 
             // If the third pass confirms the second pass rate, the lower slab holds; otherwise the
             // method falls back to the first pass values.

@@ -7,13 +7,12 @@ using wsInit;
 
 namespace WinTariffPosting
 {
-    public class clsTaxCalc
+    public partial class clsTaxCalc
     {
         string Company_Id;
         string UserID;
         DataTable dtTaxArray;
         DataTable dtTRoomTax, dtTExtra, dtTRoom, dtSpItemTax;
-        private clsConn objConn;
         public string COMPANY_ID
         {
             get { return Company_Id; }
