@@ -576,6 +576,10 @@ namespace wsInit
                 }
                 wRtDate = Convert.ToString(wtemp[2].Substring(0, 4) + wtemp[1] + wtemp[0]);
             }
+            else if (wNewFormat(wDtF) != "")
+            {
+                wRtDate = wFormatNew(wDate, wDtF, false, true);
+            }
             else 
             {
                 p_strRtDate = wDate.ToString();
@@ -709,6 +713,10 @@ namespace wsInit
                         wRtDate = Convert.ToString(wtemp[0] + "/" + wtemp[1] + "/" + wtemp[2]);
                     }
                     if (wIncTime) wRtDate = wRtDate + ' ' + wTimePart;
+                }
+                else if (wNewFormat(wDtF) != "")
+                {
+                    wRtDate = wFormatNew(wDate, wDtF, wIncTime, true);
                 }
                 else
                 {
@@ -966,6 +974,10 @@ namespace wsInit
                 }
                 wRtDate = wDateArr[2].Substring(0, 4);
             }
+            else if (wNewFormat(wDtF) != "")
+            {
+                wRtDate = wFormatNew(wDate, wDtF, false);
+            }
             return wRtDate;
         }
 
@@ -1007,6 +1019,130 @@ namespace wsInit
                     wRtDate = wRtDate + ' ' + wTimePart.ToString();
                 }
             }            
+            else if (wNewFormat(wDtF) != "")
+            {
+                wRtDate = wFormatNew(wDate, wDtF, wIncTime);
+            }
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wNewFormat - The layout (a DateTime format string, "G" for the system's own) of the wDateFormat values
+        /// not handled above; "" for those that are.
+        /// </summary>
+        private static string wNewFormat(wDateFormat wDtF)
+        {
+            string wFmt = "";
+            if (wDtF == wDateFormat.dMY || wDtF == wDateFormat.dmy || wDtF == wDateFormat.ddmmyyyy || wDtF == wDateFormat.dd_mm_yyyy ||
+                wDtF == wDateFormat.mmddy || wDtF == wDateFormat.PickDateOnly || wDtF == wDateFormat.UKDATEF || wDtF == wDateFormat.ISO ||
+                wDtF == wDateFormat.DT_YMD || wDtF == wDateFormat.ymd || wDtF == wDateFormat.DDMMYYYY || wDtF == wDateFormat.DD_MM_YYYY ||
+                wDtF == wDateFormat.DD_MM_YYYY_SLASH || wDtF == wDateFormat.wDmy || wDtF == wDateFormat.wDMY || wDtF == wDateFormat.D_M_Y ||
+                wDtF == wDateFormat.dd_MM_yyyy || wDtF == wDateFormat.EDMY4Slash || wDtF == wDateFormat.dfdDMY || wDtF == wDateFormat.dfdMDY ||
+                wDtF == wDateFormat.Iso || wDtF == wDateFormat.YYMMDD || wDtF == wDateFormat.DateA)
+                wFmt = "dd/MM/yyyy";
+            else if (wDtF == wDateFormat.DTYY || wDtF == wDateFormat.wDateFormat_DD_MM_YY)
+                wFmt = "dd/MM/yy";
+            else if (wDtF == wDateFormat.DMY_H)
+                wFmt = "dd-MM-yyyy";
+            else if (wDtF == wDateFormat.dtmDD_MMM_YYYY || wDtF == wDateFormat.dtmDisplay)
+                wFmt = "dd-MMM-yyyy";
+            else if (wDtF == wDateFormat.wSQLDateFormat6)
+                wFmt = "dd MMM yy";
+            else if (wDtF == wDateFormat.DDMMYY || wDtF == wDateFormat.MMDDYY || wDtF == wDateFormat.MMDDYYYY || wDtF == wDateFormat.MM_DD_YYYY ||
+                wDtF == wDateFormat.MM_dd_yyyy || wDtF == wDateFormat.MMddyyyy || wDtF == wDateFormat.mm_dd_yyyy || wDtF == wDateFormat.yyyy_mm_dd ||
+                wDtF == wDateFormat.cMONTH_DATE || wDtF == wDateFormat.defFormat || wDtF == wDateFormat.USFormat || wDtF == wDateFormat.NonUSFormat ||
+                wDtF == wDateFormat.DateTime || wDtF == wDateFormat.DbaseDateFormat || wDtF == wDateFormat.Jump)
+                wFmt = "MM/dd/yyyy";
+            else if (wDtF == wDateFormat.eDateFormat_mmddyy || wDtF == wDateFormat.dateclarion1)
+                wFmt = "MM/dd/yy";
+            else if (wDtF == wDateFormat.MMDDYYYY_HYPHEN)
+                wFmt = "MM-dd-yyyy";
+            else if (wDtF == wDateFormat.yyyy_MM_dd || wDtF == wDateFormat.Ymd || wDtF == wDateFormat.ISO_ || wDtF == wDateFormat.SQLFormat ||
+                wDtF == wDateFormat.gYMD || wDtF == wDateFormat.datesql || wDtF == wDateFormat.dsDate_YMD || wDtF == wDateFormat.wYMD ||
+                wDtF == wDateFormat.DF_YMD || wDtF == wDateFormat.wDBStandardFormat || wDtF == wDateFormat.dfDateYYYYMMDD || wDtF == wDateFormat.wDateFormat_YY_MM_DD)
+                wFmt = "yyyy-MM-dd";
+            else if (wDtF == wDateFormat.yyyymmdd || wDtF == wDateFormat.cYearMMDD)
+                wFmt = "yyyy/MM/dd";
+            else if (wDtF == wDateFormat.yyyyMMdd || wDtF == wDateFormat.YYYYMMDD)
+                wFmt = "yyyyMMdd";
+            else if (wDtF == wDateFormat.yymmdd)
+                wFmt = "yyMMdd";
+            else if (wDtF == wDateFormat.YMD_HMS || wDtF == wDateFormat.Fmt20)
+                wFmt = "yyyy-MM-dd HH:mm:ss";
+            else if (wDtF == wDateFormat.System)
+                wFmt = "G";
+            return wFmt;
+        }
+
+        /// <summary>
+        /// wFormatNew - DateTime in the layout of wDtF. With wIncTime (and a time in the value) a layout without time
+        /// gets the time after it as HH:mm:ss.
+        /// </summary>
+        private static string wFormatNew(DateTime wDate, wDateFormat wDtF, bool wIncTime, bool wHasTime)
+        {
+            string wFmt = wNewFormat(wDtF);
+            string wRtDate;
+            if (wFmt == "G") wRtDate = wDate.ToString();
+            else wRtDate = wDate.ToString(wFmt, System.Globalization.CultureInfo.InvariantCulture);
+            if (wIncTime && wHasTime && !wFmt.Contains("H")) wRtDate = wRtDate + ' ' + wDate.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            return wRtDate;
+        }
+
+        /// <summary>
+        /// wFormatNew - string date in the layout of wDtF; "" when it holds no date. A date written year first
+        /// (yyyy-MM-dd with or without a time, yyyy/MM/dd, yyyyMMdd) is read as such; any other is DD/MM/YYYY
+        /// (MM/DD/YYYY for MMDDYY, NonUSFormat and mm_dd_yyyy), with or without a time after a space, and failing
+        /// that in the system's own format.
+        /// </summary>
+        private static string wFormatNew(string wDate, wDateFormat wDtF, bool wIncTime)
+        {
+            string wRtDate = string.Empty;
+            System.Globalization.CultureInfo wInv = System.Globalization.CultureInfo.InvariantCulture;
+            try
+            {
+                string wTempDate = wDate.Trim();
+                DateTime wDt;
+                bool wHasTime = false;
+                if (wTempDate.Length == 8 && wTempDate.All(char.IsDigit))
+                {
+                    wDt = DateTime.ParseExact(wTempDate, "yyyyMMdd", wInv);
+                }
+                else if (wTempDate.Length >= 8 && wTempDate.Substring(0, 4).All(char.IsDigit) && (wTempDate[4] == '-' || wTempDate[4] == '/'))
+                {
+                    wDt = DateTimeOffset.Parse(wTempDate, wInv).DateTime;
+                    wHasTime = wTempDate.Trim().Length > 10;
+                }
+                else
+                {
+                    string[] wDtArr = wTempDate.Split(new char[] { ' ' }, 2);
+                    string[] wDateArr = wDtArr[0].Split('/', '-', '.');
+                    string wDay = wDateArr[0], wMonth = wDateArr[1];
+                    if (wDtF == wDateFormat.MMDDYY || wDtF == wDateFormat.NonUSFormat || wDtF == wDateFormat.mm_dd_yyyy)
+                    {
+                        wDay = wDateArr[1]; wMonth = wDateArr[0];
+                    }
+                    try
+                    {
+                        int wMon;
+                        if (!int.TryParse(wMonth, out wMon)) wMon = DateTime.ParseExact(wMonth.Substring(0, 3), "MMM", wInv).Month;
+                        int wYear = Convert.ToInt32(wDateArr[2]);
+                        if (wYear < 100) wYear = wInv.Calendar.ToFourDigitYear(wYear);
+                        wDt = new DateTime(wYear, wMon, Convert.ToInt32(wDay));
+                        wHasTime = wDtArr.Length > 1 && wDtArr[1].Trim() != "";
+                        if (wHasTime) wDt = wDt + DateTime.Parse(wDtArr[1].Trim(), wInv).TimeOfDay;
+                    }
+                    catch (Exception)
+                    {
+                        wDt = Convert.ToDateTime(wTempDate);
+                        wHasTime = wDtArr.Length > 1;
+                    }
+                }
+                wRtDate = wFormatNew(wDt, wDtF, wIncTime, wHasTime);
+            }
+            catch (Exception)
+            {
+                wRtDate = string.Empty;
+            }
             return wRtDate;
         }
     }

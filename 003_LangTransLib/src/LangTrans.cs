@@ -9,6 +9,9 @@ namespace LangTransLib
 {
     public class LangTrans
     {
+        /// <summary>The language-detect address; appSettings "DetectLangUrl" or this field points it at another server.</summary>
+        public static string DetectLangUrl = System.Configuration.ConfigurationManager.AppSettings["DetectLangUrl"] ?? "http://ws.detectlanguage.com/0.2/detect";
+
         private string DetectLangVal;
         public string DetectLangKey
         {
@@ -96,8 +99,8 @@ namespace LangTransLib
             {
                 string encodedTxt = Uri.EscapeDataString(lngTxt ?? string.Empty);
                 string encodedKey = Uri.EscapeDataString(DetectLangKey ?? string.Empty);
-                string detectLanguageUrl = "http://ws.detectlanguage.com/0.2/detect?q=" + encodedTxt + "&key=" + encodedKey;
-                string loggedDetectUrl = "http://ws.detectlanguage.com/0.2/detect?q=" + encodedTxt + "&key=***";
+                string detectLanguageUrl = DetectLangUrl + "?q=" + encodedTxt + "&key=" + encodedKey;
+                string loggedDetectUrl = DetectLangUrl + "?q=" + encodedTxt + "&key=***";
                 LogFileErr("langDetect 1. Before Detect post Url=" + loggedDetectUrl);
 
                 string postResponse = wsInit.cHttpPost.wHttpPost(detectLanguageUrl, "");

@@ -1,0 +1,430 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SqlServerStandIn
+{
+    // The declared T-SQL column types of one database, read from SQLite's table_info.
+    sealed class SchemaInfo
+    {
+        public readonly Dictionary<string, Dictionary<string, string>> Tables =
+            new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+
+        public string Decl(string table, string column) =>
+            table != null && Tables.TryGetValue(table, out var cols) && cols.TryGetValue(column, out var d) ? d : null;
+
+        // The declared type of a column named so in one of the given tables (any table if none has it).
+        public string ColumnDecl(string column, ICollection<string> tables)
+        {
+            foreach (var tb in tables)
+                if (Tables.TryGetValue(tb, out var cols) && cols.TryGetValue(column, out var d)) return d;
+            if (tables.Count > 0) return null;
+            foreach (var cols in Tables.Values)
+                if (cols.TryGetValue(column, out var d)) return d;
+            return null;
+        }
+
+        public static string BaseType(string decl)
+        {
+            if (string.IsNullOrEmpty(decl)) return "";
+            int i = decl.IndexOfAny(new[] { '(', ' ' });
+            return (i < 0 ? decl : decl.Substring(0, i)).ToUpperInvariant();
+        }
+
+        public static bool IsText(string decl) => BaseType(decl) is "CHAR" or "VARCHAR" or "NCHAR" or "NVARCHAR" or "TEXT" or "NTEXT" or "XML" or "SYSNAME" or "UNIQUEIDENTIFIER";
+        public static bool IsDate(string decl) => BaseType(decl) is "DATETIME" or "SMALLDATETIME" or "DATETIME2" or "DATE";
+    }
+
+    // Rewrites one T-SQL statement into SQLite's dialect, token by token, covering only the forms the
+    // project's code sends. What it does not know is passed on unchanged, so SQLite's error names it.
+    sealed class Rewriter
+    {
+        static readonly HashSet<string> Hints = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "NOLOCK", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "READPAST", "READUNCOMMITTED", "READCOMMITTED", "TABLOCK", "TABLOCKX", "XLOCK", "PAGLOCK", "NOWAIT", "SERIALIZABLE" };
+        static readonly HashSet<string> StringFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "TSQL_LEFT", "TSQL_RIGHT", "SUBSTRING", "SUBSTR", "LTRIM", "RTRIM", "TRIM", "UPPER", "LOWER", "REPLACE", "DATENAME", "group_concat", "CHAR", "NCHAR", "SPACE" };
+        static readonly HashSet<string> DateFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "GETDATE", "DATEADD", "SWITCHOFFSET", "SYSDATETIMEOFFSET", "TSQL_DT" };
+        const string SysObjects = "(SELECT name COLLATE NOCASE AS name, rowid AS object_id, 'U' AS type, 'U' AS xtype FROM sqlite_master WHERE type = 'table')";
+        const string InfoTables = "(SELECT name COLLATE NOCASE AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'BASE TABLE' AS TABLE_TYPE FROM sqlite_master WHERE type = 'table')";
+
+        readonly List<Tok> t;
+        readonly SchemaInfo schema;
+        readonly HashSet<string> tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        Rewriter(List<Tok> toks, SchemaInfo s) { t = new List<Tok>(toks); schema = s; }
+
+        public static string Rewrite(List<Tok> toks, SchemaInfo s) => new Rewriter(toks, s).Run();
+
+        string Run()
+        {
+            foreach (var k in t)
+                if (k.IsName && schema.Tables.ContainsKey(k.Name)) tables.Add(k.Name);
+            Names();
+            Functions();
+            NumericScale();
+            Top();
+            StatementStart();
+            Concatenation();
+            DateComparisons();
+            return Lexer.Join(t);
+        }
+
+        bool OpenAt(int i) => i < t.Count && t[i].Is("(");
+        static Tok Raw(string s) => new Tok(TK.Raw, s);
+
+        // @params (case-insensitive in T-SQL), dbo. prefixes, table hints, catalog views.
+        void Names()
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                var k = t[i];
+                if (k.K == TK.Var)
+                {
+                    if (k.U.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)) t[i] = new Tok(TK.Raw, "last_insert_rowid()", k.Lead);
+                    else if (k.U.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase)) t[i] = new Tok(TK.Raw, "changes()", k.Lead);
+                    else if (!k.T.StartsWith("@@")) k.T = k.T.ToLowerInvariant();
+                    continue;
+                }
+                if (k.IsName && k.U == "DBO" && i + 1 < t.Count && t[i + 1].Is("."))
+                {
+                    int from = i;
+                    if (i >= 2 && t[i - 1].Is(".") && t[i - 2].IsName) from = i - 2; // db.dbo.table
+                    t[i + 2].Lead = t[from].Lead;
+                    t.RemoveRange(from, i + 2 - from);
+                    i = from - 1;
+                    continue;
+                }
+                if (k.Is("(") && i + 2 < t.Count && Hints.Contains(t[i + 1].Name))
+                {
+                    int close = Lexer.Close(t, i);
+                    bool onlyHints = close > 0 && Enumerable.Range(i + 1, close - i - 1).All(j => t[j].Is(",") || Hints.Contains(t[j].Name));
+                    if (onlyHints)
+                    {
+                        int from = i > 0 && t[i - 1].IsWord("WITH") ? i - 1 : i;
+                        t.RemoveRange(from, close + 1 - from);
+                        i = from - 1;
+                    }
+                    continue;
+                }
+                if (k.IsName && (k.U == "SYS" || k.U == "INFORMATION_SCHEMA") && i + 2 < t.Count && t[i + 1].Is("."))
+                {
+                    string view = t[i + 2].U;
+                    string sub = k.U == "SYS" && (view == "OBJECTS" || view == "TABLES" || view == "SYSOBJECTS") ? SysObjects
+                        : k.U == "INFORMATION_SCHEMA" && view == "TABLES" ? InfoTables : null;
+                    if (sub != null) { t[i] = new Tok(TK.Raw, sub, k.Lead); t.RemoveRange(i + 1, 2); }
+                    continue;
+                }
+                if (k.IsName && k.U == "SYSOBJECTS" && !(i > 0 && t[i - 1].Is(".")))
+                    t[i] = new Tok(TK.Raw, SysObjects, k.Lead);
+            }
+        }
+
+        // Function calls whose T-SQL form SQLite does not take.
+        void Functions()
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                var k = t[i];
+                if (k.K != TK.Word || !OpenAt(i + 1)) continue;
+                switch (k.U)
+                {
+                    case "ISNULL": k.T = "IFNULL"; break;
+                    case "LEFT": k.T = "TSQL_LEFT"; break;
+                    case "RIGHT": k.T = "TSQL_RIGHT"; break;
+                    case "STRING_AGG": k.T = "group_concat"; break;
+                    case "SCOPE_IDENTITY": k.T = "last_insert_rowid"; break;
+                    case "CONVERT": TypeToString(i + 2); break;
+                    case "CAST": CastToConvert(i); break;
+                    case "DATEADD":
+                    case "DATEDIFF":
+                    case "DATENAME":
+                    case "DATEPART":
+                        if (i + 2 < t.Count && (t[i + 2].IsName || t[i + 2].K == TK.Str))
+                            t[i + 2] = new Tok(TK.Str, "'" + (t[i + 2].K == TK.Str ? t[i + 2].StrValue : t[i + 2].Name) + "'", t[i + 2].Lead);
+                        break;
+                    case "GETDATE": GetDateArithmetic(i); break;
+                    case "OBJECT_ID":
+                        {
+                            int close = Lexer.Close(t, i + 1);
+                            if (close == i + 3 || (close == i + 5 && t[i + 3].Is(",")))
+                            {
+                                if (t[i + 2].K != TK.Str) break;
+                                string name = t[i + 2].StrValue;
+                                if (name.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase)) name = name.Substring(4);
+                                name = name.Trim('[', ']');
+                                t[i] = new Tok(TK.Raw, "(SELECT rowid FROM sqlite_master WHERE type = 'table' AND name = " + Tok.Str(name).T + " COLLATE NOCASE)", k.Lead);
+                                t.RemoveRange(i + 1, close - i);
+                            }
+                            break;
+                        }
+                }
+            }
+        }
+
+        // CONVERT(VARCHAR(10), x, 101): the type becomes a string argument of our CONVERT function.
+        void TypeToString(int j)
+        {
+            if (j >= t.Count || !t[j].IsName) return;
+            int end = j + 1;
+            if (OpenAt(end)) end = Lexer.Close(t, end) + 1;
+            if (end <= 0) return;
+            var s = Tok.Str(Lexer.Compact(t, j, end).Replace("[", "").Replace("]", "").ToUpperInvariant());
+            s.Lead = t[j].Lead;
+            t.RemoveRange(j, end - j);
+            t.Insert(j, s);
+        }
+
+        // CONVERT(VARCHAR, x) of a NUMERIC(p,s) column writes s decimals, as SQL Server does: SQLite keeps
+        // the value as a plain number, so TSQL_SCALE(x, s) gives the digits first.
+        void NumericScale()
+        {
+            for (int i = 0; i + 4 < t.Count; i++)
+            {
+                if (!t[i].IsWord("CONVERT") || !t[i + 1].Is("(") || t[i + 2].K != TK.Str || !SchemaInfo.IsText(t[i + 2].StrValue) || !t[i + 3].Is(",")) continue;
+                int s = i + 4, e = SpanForward(s);
+                if (e < 0 || e + 1 >= t.Count || !(t[e + 1].Is(")") || t[e + 1].Is(","))) continue;
+                int col = e;
+                if (t[s].K == TK.Word && (t[s].U is "SUM" or "MAX" or "MIN") && e == s + 3) col = s + 2;
+                else if (t[s].K == TK.Word && OpenAt(s + 1)) continue;
+                if (!t[col].IsName) continue;
+                string decl = schema.ColumnDecl(t[col].Name, tables);
+                string b = SchemaInfo.BaseType(decl);
+                int scale = b.EndsWith("MONEY") ? 4 : b is "NUMERIC" or "DECIMAL" && decl.Contains(",") ? int.Parse(decl.Substring(decl.IndexOf(',') + 1).TrimEnd(')', ' ')) : 0;
+                if (scale <= 0) continue;
+                t.Insert(e + 1, new Tok(TK.Op, ")", ""));
+                t.Insert(e + 1, new Tok(TK.Num, scale.ToString()));
+                t.Insert(e + 1, new Tok(TK.Op, ",", ""));
+                t.Insert(s, new Tok(TK.Op, "(", ""));
+                t.Insert(s, new Tok(TK.Word, "TSQL_SCALE", t[s].Lead));
+                t[s + 2].Lead = "";
+            }
+        }
+
+        // CAST(x AS type) becomes CONVERT('type', x).
+        void CastToConvert(int i)
+        {
+            int open = i + 1, close = Lexer.Close(t, open);
+            if (close < 0) return;
+            int asAt = -1, depth = 0;
+            for (int j = open + 1; j < close; j++)
+            {
+                if (t[j].Is("(")) depth++;
+                else if (t[j].Is(")")) depth--;
+                else if (depth == 0 && t[j].IsWord("AS")) asAt = j;
+            }
+            if (asAt < 0) return;
+            string type = Lexer.Compact(t, asAt + 1, close).ToUpperInvariant();
+            t.RemoveRange(asAt, close - asAt);
+            t.Insert(open + 1, Tok.Str(type));
+            t.Insert(open + 2, new Tok(TK.Op, ","));
+            t[i].T = "CONVERT";
+        }
+
+        // GETDATE()-n and GETDATE()+n add days.
+        void GetDateArithmetic(int i)
+        {
+            if (i + 4 >= t.Count || !t[i + 2].Is(")") || !(t[i + 3].Is("-") || t[i + 3].Is("+"))) return;
+            int a = i + 4, b;
+            if (t[a].K == TK.Num || t[a].K == TK.Var || (t[a].IsName && !OpenAt(a + 1) && !(a + 1 < t.Count && t[a + 1].Is(".")))) b = a;
+            else if (t[a].Is("(")) b = Lexer.Close(t, a);
+            else return;
+            if (b < 0) return;
+            var repl = new List<Tok> { new Tok(TK.Word, "DATEADD", t[i].Lead), new Tok(TK.Op, "(", ""), Tok.Str("day"), new Tok(TK.Op, ",", "") };
+            if (t[i + 3].Is("-")) repl.Add(new Tok(TK.Op, "-"));
+            repl.AddRange(t.GetRange(a, b - a + 1));
+            repl.Add(new Tok(TK.Op, ",", ""));
+            repl.Add(new Tok(TK.Word, "GETDATE"));
+            repl.Add(new Tok(TK.Op, "(", ""));
+            repl.Add(new Tok(TK.Op, ")", ""));
+            repl.Add(new Tok(TK.Op, ")", ""));
+            t.RemoveRange(i, b - i + 1);
+            t.InsertRange(i, repl);
+        }
+
+        // SELECT TOP n ... becomes SELECT ... LIMIT n at the end of that SELECT.
+        void Top()
+        {
+            for (int i = 1; i < t.Count; i++)
+            {
+                if (!t[i].IsWord("TOP") || !(t[i - 1].IsWord("SELECT") || t[i - 1].IsWord("DISTINCT") || t[i - 1].IsWord("ALL"))) continue;
+                List<Tok> n;
+                int after;
+                if (i + 1 < t.Count && (t[i + 1].K == TK.Num || t[i + 1].K == TK.Var)) { n = t.GetRange(i + 1, 1); after = i + 2; }
+                else if (OpenAt(i + 1)) { int c = Lexer.Close(t, i + 1); if (c < 0) continue; n = t.GetRange(i + 1, c - i); after = c + 1; }
+                else continue;
+                int end = t.Count, depth = 0;
+                for (int j = after; j < t.Count; j++)
+                {
+                    if (t[j].Is("(")) depth++;
+                    else if (t[j].Is(")")) { if (depth == 0) { end = j; break; } depth--; }
+                    else if (depth == 0 && (t[j].Is(";") || t[j].IsWord("UNION") || t[j].IsWord("EXCEPT") || t[j].IsWord("INTERSECT"))) { end = j; break; }
+                }
+                var limit = new List<Tok> { new Tok(TK.Word, "LIMIT") };
+                limit.AddRange(n.Select(x => new Tok(x.K, x.T, x.Lead)));
+                t.InsertRange(end, limit);
+                t.RemoveRange(i, after - i);
+            }
+        }
+
+        // DELETE T (no FROM), INSERT T (no INTO), TRUNCATE TABLE T.
+        void StatementStart()
+        {
+            if (t.Count < 2) return;
+            if (t[0].IsWord("DELETE") && !t[1].IsWord("FROM")) t.Insert(1, new Tok(TK.Word, "FROM"));
+            else if (t[0].IsWord("INSERT") && !t[1].IsWord("INTO")) t.Insert(1, new Tok(TK.Word, "INTO"));
+            else if (t[0].IsWord("TRUNCATE") && t[1].IsWord("TABLE")) { t[0].T = "DELETE"; t[1].T = "FROM"; }
+        }
+
+        // String + string is || in SQLite.
+        void Concatenation()
+        {
+            for (int i = 1; i + 1 < t.Count; i++)
+                if (t[i].Is("+") && IsOperandEnd(i - 1) && (StringBefore(i) || StringAfter(i + 1)))
+                    t[i].T = "||";
+        }
+
+        bool IsOperandEnd(int j) => t[j].K is TK.Str or TK.Num or TK.Var or TK.QIdent or TK.Raw || t[j].Is(")") ||
+            (t[j].K == TK.Word && !IsKeyword(t[j].U)) || t[j].IsWord("END");
+
+        static bool IsKeyword(string u) => u is "SELECT" or "WHERE" or "AND" or "OR" or "NOT" or "ON" or "SET" or "VALUES" or "THEN" or "ELSE" or "WHEN" or "CASE" or "IN" or "LIKE" or "BETWEEN" or "IS" or "BY" or "FROM" or "RETURN";
+
+        bool TextColumn(string name) => SchemaInfo.IsText(schema.ColumnDecl(name, tables));
+
+        // Is the operand that ends at index j (just before a +) a string?
+        bool StringBefore(int plus)
+        {
+            int j = plus - 1;
+            var k = t[j];
+            if (k.K == TK.Str) return true;
+            if (k.IsName) return TextColumn(k.Name);
+            if (k.Is(")"))
+            {
+                int open = Lexer.Open(t, j);
+                if (open < 0) return false;
+                if (open > 0 && t[open - 1].K == TK.Word && !IsKeyword(t[open - 1].U)) return StringFunction(open - 1);
+                return StringAfter(open + 1);
+            }
+            return false;
+        }
+
+        // Is the operand that starts at index j (just after a +) a string?
+        bool StringAfter(int j)
+        {
+            if (j >= t.Count) return false;
+            var k = t[j];
+            if (k.K == TK.Str) return true;
+            if (k.K == TK.Word && OpenAt(j + 1)) return StringFunction(j);
+            if (k.IsName)
+            {
+                if (j + 2 < t.Count && t[j + 1].Is(".") && t[j + 2].IsName) return TextColumn(t[j + 2].Name);
+                return TextColumn(k.Name);
+            }
+            if (k.Is("(")) return StringAfter(j + 1);
+            return false;
+        }
+
+        bool StringFunction(int f)
+        {
+            string name = t[f].U;
+            if (StringFunctions.Contains(name)) return true;
+            if (name == "CONVERT" && f + 2 < t.Count && t[f + 2].K == TK.Str)
+                return SchemaInfo.IsText(t[f + 2].StrValue);
+            if (name == "IFNULL" || name == "COALESCE") return StringAfter(f + 2);
+            return false;
+        }
+
+        // A DATETIME column compared with a string ('01/05/2024', @param, CONVERT(VARCHAR, ..)) compares
+        // as a date in T-SQL. DATETIME values are kept as 'yyyy-MM-ddTHH:mm:ss' text, so the other side
+        // is brought to that form.
+        void DateComparisons()
+        {
+            for (int i = 1; i + 1 < t.Count; i++)
+            {
+                var op = t[i];
+                if (op.K == TK.Op && op.T is "=" or "<>" or "!=" or "<" or ">" or "<=" or ">=")
+                {
+                    int ls = SpanBack(i - 1), re = SpanForward(i + 1);
+                    if (ls < 0 || re < 0) continue;
+                    bool ld = IsDate(ls, i - 1), rd = IsDate(i + 1, re);
+                    if (ld && !rd) i += Normalise(i + 1, re);
+                    else if (rd && !ld) i += Normalise(ls, i - 1);
+                }
+                else if (op.IsWord("BETWEEN"))
+                {
+                    int ls = SpanBack(i - 1);
+                    if (ls < 0 || !IsDate(ls, i - 1)) continue;
+                    int a = i + 1, ae = SpanForward(a);
+                    if (ae < 0 || ae + 1 >= t.Count || !t[ae + 1].IsWord("AND")) continue;
+                    int grown = Normalise(a, ae);
+                    int b = ae + grown + 2, be = SpanForward(b);
+                    if (be >= 0) Normalise(b, be);
+                }
+            }
+        }
+
+        static bool Arith(Tok k) => k.K == TK.Op && k.T is "+" or "-" or "*" or "/" or "||" or "%";
+
+        // Start index of the simple operand that ends at j, or -1.
+        int SpanBack(int j)
+        {
+            int s;
+            if (t[j].Is(")"))
+            {
+                s = Lexer.Open(t, j);
+                if (s > 0 && t[s - 1].K == TK.Word && !IsKeyword(t[s - 1].U)) s--;
+            }
+            else if (t[j].IsName) s = j >= 2 && t[j - 1].Is(".") && t[j - 2].IsName ? j - 2 : j;
+            else if (t[j].K is TK.Str or TK.Var or TK.Num) s = j;
+            else return -1;
+            if (s < 0 || (s > 0 && Arith(t[s - 1]))) return -1;
+            return s;
+        }
+
+        // End index of the simple operand that starts at j, or -1.
+        int SpanForward(int j)
+        {
+            if (j >= t.Count) return -1;
+            int e;
+            if (t[j].K == TK.Word && OpenAt(j + 1)) e = Lexer.Close(t, j + 1);
+            else if (t[j].Is("(")) { if (j + 1 < t.Count && t[j + 1].IsWord("SELECT")) return -1; e = Lexer.Close(t, j); }
+            else if (t[j].IsName) e = j + 2 < t.Count && t[j + 1].Is(".") && t[j + 2].IsName ? j + 2 : j;
+            else if (t[j].K is TK.Str or TK.Var or TK.Num) e = j;
+            else return -1;
+            if (e < 0 || (e + 1 < t.Count && Arith(t[e + 1]))) return -1;
+            return e;
+        }
+
+        bool IsDate(int s, int e)
+        {
+            var k = t[s];
+            if (k.IsName && e == s) return SchemaInfo.IsDate(schema.ColumnDecl(k.Name, tables));
+            if (k.IsName && e == s + 2 && t[s + 1].Is(".")) return SchemaInfo.IsDate(schema.ColumnDecl(t[e].Name, tables));
+            if (k.K == TK.Word && OpenAt(s + 1))
+            {
+                if (DateFunctions.Contains(k.U)) return true;
+                if (k.U == "CONVERT" && s + 2 < t.Count && t[s + 2].K == TK.Str) return SchemaInfo.IsDate(t[s + 2].StrValue);
+                if ((k.U == "MAX" || k.U == "MIN") && e == s + 3) return IsDate(s + 2, s + 2);
+            }
+            if (k.Is("(") && e > s + 1) return IsDate(s + 1, e - 1);
+            return false;
+        }
+
+        // Brings the operand s..e to the stored date form; returns how many tokens were added.
+        int Normalise(int s, int e)
+        {
+            var k = t[s];
+            if (k.K == TK.Num) return 0;
+            if (s == e && k.K == TK.Str)
+            {
+                if (TsqlValues.TryParseDate(k.StrValue, 0, out var d)) t[s] = new Tok(TK.Str, Tok.Str(TsqlValues.Canonical(d)).T, k.Lead);
+                return 0;
+            }
+            t.Insert(e + 1, new Tok(TK.Op, ")", ""));
+            t.Insert(s, new Tok(TK.Op, "(", ""));
+            t.Insert(s, new Tok(TK.Word, "TSQL_DT", k.Lead));
+            k.Lead = "";
+            return 3;
+        }
+    }
+}
