@@ -208,6 +208,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objACP.USERID = userid;
                         objACP.OBJSQLCON = objSqlCon;
                         objACP.OBJSQLCMD = objSqlCmd;
+                        objACP.BASE_CURRENCY_ID = Base_Currency_Id;
                         bool blAcpResult = false;
                         blAcpResult = objACP.FN_AUTO_CHRG_POST(curDt, regNo, bCreateReservation, bCheckIn);
                         if (!blAcpResult)
@@ -307,12 +308,12 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                     if (Db_Type == "1")
                     {
                         objSqlCmd.CommandText = strSql;
-                        planAmt = Convert.ToDouble(objSqlCmd.ExecuteScalar());
+                        this.planAmt = Convert.ToDouble(objSqlCmd.ExecuteScalar());
                     }
                     else
                     {
                         objOrlCmd.CommandText = strSql;
-                        planAmt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
+                        this.planAmt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
 
 
@@ -412,7 +413,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                                 transAmt = revenueAmt * taxPer / taxon_per;
                                 PkgAmt = pkgAmt * taxPer / taxon_per;
                                 ExtraAmt = extRevAmt * taxPer / taxon_per;
-                                PlanAmt = planAmt * taxPer / taxon_per;
+                                PlanAmt = this.planAmt * taxPer / taxon_per;
                                 mRevenue1Amt = revenue1Amt * taxPer / taxon_per;
                                 mRevenue2Amt = revenue2Amt * taxPer / taxon_per;
                                 mRevenue3Amt = revenue3Amt * taxPer / taxon_per;
@@ -429,7 +430,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                                     transAmt = revenueAmt * taxPer / (100 + surCharge);
                                     PkgAmt = pkgAmt * taxPer / (100 + surCharge);
                                     ExtraAmt = extRevAmt * taxPer / (100 + surCharge);
-                                    PlanAmt = planAmt * taxPer / (100 + surCharge);
+                                    PlanAmt = this.planAmt * taxPer / (100 + surCharge);
                                     mRevenue1Amt = revenue1Amt * taxPer / (100 + surCharge);
                                     mRevenue2Amt = revenue2Amt * taxPer / (100 + surCharge);
                                     mRevenue3Amt = revenue3Amt * taxPer / (100 + surCharge);
@@ -466,7 +467,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         revenueAmt = revenueAmt - withRevenueAmt;
                         pkgAmt = pkgAmt - pkgAmount;
                         extRevAmt = extRevAmt - ExtRevAmount;
-                        planAmt = planAmt - withPlanAmt;
+                        this.planAmt = this.planAmt - withPlanAmt;
                         revenue1Amt = revenue1Amt - withRevenue1Amt;
                         revenue2Amt = revenue2Amt - withRevenue2Amt;
                         revenue3Amt = revenue3Amt - withRevenue3Amt;

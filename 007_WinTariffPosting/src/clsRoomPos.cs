@@ -172,7 +172,7 @@ namespace WinTariffPosting
                     if (cTrnInd.Trim() == "2") strupdt = cSrNo.ToString();
                     else if (cTrnInd.Trim() == "4")
                     {
-                        strupdt = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = " + csDate.wFormatDate(stdate, csDate.wDateFormat.DD_MM_YYYY) + " And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @ReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd) + "";
+                        strupdt = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = '" + csDate.wFormatDate(stdate, csDate.wDateFormat.MMDDYYYY) + "' And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @ReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd) + "";
                         cmd.Parameters.Clear();
                         AddParam(cmd, "@CompanyId", Compid);
                         AddParam(cmd, "@RoomTyId", RmtyId.Trim());
@@ -203,7 +203,7 @@ namespace WinTariffPosting
                     if (cStatus.Trim() == "G") WInd = "NULL";
                     strupdt = "Insert into FO_ROOM_POS(COMPANY_ID,STATUS_DT,ROOM_TY_ID,STATUS_IND,ROOM_RESERVE_NO,ROOMS,"
                         + "TRN_IND,IN_OUT_IND,REG_BLOCK_NO,Start_Tm,End_Tm,Sr_No,W_IND,C_DT)"
-                        + " values(@CompanyId,'" + csDate.wFormatDate(stdate, csDate.wDateFormat.DD_MM_YYYY) + "',@RoomTyId,@StatusInd,@ReserveNo,@Rooms"
+                        + " values(@CompanyId,'" + csDate.wFormatDate(stdate, csDate.wDateFormat.MMDDYYYY) + "',@RoomTyId,@StatusInd,@ReserveNo,@Rooms"
                         + ",'" + Trn2 + "','" + InOut + "',@RegBlockNo,@StartTm,@EndTm," + SrNo2 + "," + WInd + "";
                     cmd.Parameters.Clear();
                     AddParam(cmd, "@CompanyId", Compid);

@@ -37,6 +37,7 @@ namespace SqlServerStandIn
         public readonly SqliteConnection Conn;
         public bool NoCount;
         public bool Trace;
+        public HashSet<string> DeferredTriggers; // while the schema scripts run: tables whose date triggers are made at the end
         SchemaInfo schema;
         long schemaVersion = -1;
 
@@ -101,6 +102,15 @@ namespace SqlServerStandIn
         bool Statement(List<Tok> st, IDictionary<string, object> prms, List<Result> results)
         {
             string sqlite = null;
+            for (int i = st.Count - 2; i >= 0; i--) // [db].dbo.T and dbo.T name T
+                if (st[i].IsName && st[i].U == "DBO" && st[i + 1].Is("."))
+                {
+                    int from = i >= 2 && st[i - 1].Is(".") && st[i - 2].IsName ? i - 2 : i;
+                    st = new List<Tok>(st);
+                    st[i + 2 < st.Count ? i + 2 : i + 1].Lead = st[from].Lead;
+                    st.RemoveRange(from, i + 2 - from);
+                    i = from;
+                }
             try
             {
                 string first = st[0].U, second = st.Count > 1 ? st[1].U : "";
@@ -133,16 +143,16 @@ namespace SqlServerStandIn
                         Tables.Create(this, st);
                         results.Add(new Result { Verb = first });
                         return true;
-                    case "ALTER" when second == "TABLE" && st.Count > 4 && st[4].U == "ADD" && !(st.Count > 5 && st[5].U is "CONSTRAINT" or "PRIMARY" or "UNIQUE" or "FOREIGN" or "CHECK" or "DEFAULT"):
-                        Tables.Add(this, st[2].Name, st.GetRange(5, st.Count - 5));
+                    case "ALTER" when second == "TABLE" && st.Count > 4 && st[3].U == "ADD" && !(st[4].U is "CONSTRAINT" or "PRIMARY" or "UNIQUE" or "FOREIGN" or "CHECK" or "DEFAULT"):
+                        Tables.Add(this, st[2].Name, st.GetRange(4, st.Count - 4));
                         results.Add(new Result { Verb = first });
                         return true;
-                    case "ALTER" when second == "TABLE" && st.Count > 4 && (st[4].U == "ALTER" || st[4].U == "ADD"):
+                    case "ALTER" when second == "TABLE" && st.Count > 3 && (st[3].U == "ALTER" || st[3].U == "ADD"):
                         results.Add(new Result { Verb = first }); // column type changes and constraints: nothing to do in SQLite
                         return true;
                 }
-                sqlite = Rewriter.Rewrite(st, Schema);
-                results.Add(Run(sqlite, prms, first));
+                sqlite = Rewriter.Rewrite(st, Schema, out var types);
+                results.Add(Run(sqlite, prms, first, types));
                 return true;
             }
             catch (Exception e)
@@ -153,7 +163,7 @@ namespace SqlServerStandIn
             }
         }
 
-        public Result Run(string sql, IDictionary<string, object> prms, string verb)
+        public Result Run(string sql, IDictionary<string, object> prms, string verb, List<string> types = null)
         {
             if (Trace) Console.Error.WriteLine("  sqlite> " + sql);
             using var cmd = Conn.CreateCommand();
@@ -170,7 +180,8 @@ namespace SqlServerStandIn
                 cols.Add(new ColumnInfo
                 {
                     Name = r.GetName(i),
-                    Decl = s.Decl(row["BaseTableName"] as string, row["BaseColumnName"] as string),
+                    Decl = s.Decl(row["BaseTableName"] as string, row["BaseColumnName"] as string) ??
+                        (types != null && types.Count == r.FieldCount ? types[i] : null),
                 });
             }
             var rows = new List<object[]>();
@@ -259,7 +270,7 @@ namespace SqlServerStandIn
         {
             if (!Regex.IsMatch(name, @"^[A-Za-z0-9_.\-]+$") || name.Contains(".."))
                 throw new TsqlError(4060, "Cannot open database \"" + name + "\" requested by the login. The login failed.");
-            string path = Path.Combine(DataDir, name + ".db");
+            string path = Path.Combine(DataDir, name.ToLowerInvariant() + ".db"); // names are case-insensitive
             lock (Gate)
             {
                 if (!File.Exists(path)) File.Copy(Template(), path);
@@ -291,7 +302,7 @@ namespace SqlServerStandIn
             {
                 c.Open();
                 TsqlValues.Register(c);
-                var e = new Engine(c) { Trace = Trace };
+                var e = new Engine(c) { Trace = Trace, DeferredTriggers = new HashSet<string>(StringComparer.OrdinalIgnoreCase) };
                 e.Begin();
                 foreach (var f in files)
                 {
@@ -303,6 +314,7 @@ namespace SqlServerStandIn
                             throw new TsqlError(50000, "Schema script " + name + " failed: " + failed.Error.Message);
                     }
                 }
+                foreach (var table in e.DeferredTriggers) Tables.DateTriggers(e, table);
                 e.Commit();
             }
             File.Move(tmp, template, true);

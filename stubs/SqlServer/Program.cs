@@ -1,7 +1,7 @@
 // Stands in for Microsoft SQL Server for this project's tests and runs. No SQL Server can be had here, so
 // this small TDS server speaks what System.Data.SqlClient sends (PRELOGIN without encryption, LOGIN7,
 // SQL batches, sp_executesql RPCs, transaction requests, attention) and hands the SQL to SQLite through
-// Microsoft.Data.Sqlite: one SQLite file <data>/<database>.db per database name, created on first login
+// Microsoft.Data.Sqlite: one SQLite file <data>/<database>.db per database name (lower case), created on first login
 // by running <schema>/*.sql in name order. A token-level rewriter turns the T-SQL forms the project sends
 // (ISNULL, GETDATE, CONVERT styles, TOP, NOLOCK, string +, DATEADD, ...) into SQLite's; a statement it
 // cannot handle comes back as a SqlException carrying SQLite's error and the SQL it was given.

@@ -52,9 +52,19 @@ namespace SqlServerStandIn
         readonly SchemaInfo schema;
         readonly HashSet<string> tables = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        Rewriter(List<Tok> toks, SchemaInfo s) { t = new List<Tok>(toks); schema = s; }
+        Rewriter(List<Tok> toks, SchemaInfo s) { t = toks.Select(k => new Tok(k.K, k.T, k.Lead)).ToList(); schema = s; }
 
         public static string Rewrite(List<Tok> toks, SchemaInfo s) => new Rewriter(toks, s).Run();
+
+        // Also gives the T-SQL type of each item of the SELECT list where the statement says it
+        // (CONVERT(DECIMAL(9,2), x), ISNULL(col, 0), SUM(col), GETDATE()), or null for an item it does not.
+        public static string Rewrite(List<Tok> toks, SchemaInfo s, out List<string> types)
+        {
+            var r = new Rewriter(toks, s);
+            string sql = r.Run();
+            types = r.SelectTypes();
+            return sql;
+        }
 
         string Run()
         {
@@ -70,10 +80,74 @@ namespace SqlServerStandIn
             return Lexer.Join(t);
         }
 
+        List<string> SelectTypes()
+        {
+            if (t.Count < 2 || !t[0].IsWord("SELECT")) return null;
+            int i = 1;
+            if (t[i].IsWord("DISTINCT") || t[i].IsWord("ALL")) i++;
+            var items = new List<(int s, int e)>();
+            int start = i, depth = 0;
+            for (; i <= t.Count; i++)
+            {
+                bool end = i == t.Count || (depth == 0 && (t[i].K == TK.Word && t[i].U is "FROM" or "WHERE" or "GROUP" or "ORDER" or "UNION" or "LIMIT" or "HAVING" || t[i].Is(";")));
+                if (end || (depth == 0 && t[i].Is(",")))
+                {
+                    items.Add((start, i - 1));
+                    start = i + 1;
+                    if (end) break;
+                    continue;
+                }
+                if (t[i].Is("(")) depth++;
+                else if (t[i].Is(")")) depth--;
+            }
+            var types = new List<string>();
+            foreach (var (s, e0) in items)
+            {
+                if (e0 < s || t[e0].Is("*")) return null;
+                int e = e0;
+                int asAt = -1, d = 0;
+                for (int j = s; j <= e0; j++)
+                {
+                    if (t[j].Is("(")) d++;
+                    else if (t[j].Is(")")) d--;
+                    else if (d == 0 && t[j].IsWord("AS")) asAt = j;
+                }
+                if (asAt > s) e = asAt - 1;
+                else if (e > s && (t[e].IsName || t[e].K == TK.Str) && !t[e - 1].Is(".") && (t[e - 1].Is(")") || t[e - 1].K is TK.Str or TK.Num or TK.Var || t[e - 1].IsName || t[e - 1].IsWord("END"))) e--;
+                types.Add(TypeOf(s, e));
+            }
+            return types;
+        }
+
+        string TypeOf(int s, int e)
+        {
+            if (s == e && t[s].IsName) return schema.ColumnDecl(t[s].Name, tables);
+            if (e == s + 2 && t[s].IsName && t[s + 1].Is(".") && t[e].IsName) return schema.ColumnDecl(t[e].Name, tables);
+            if (t[s].Is("(") && Lexer.Close(t, s) == e) return TypeOf(s + 1, e - 1);
+            if (t[s].K != TK.Word || !OpenAt(s + 1) || Lexer.Close(t, s + 1) != e) return null;
+            switch (t[s].U)
+            {
+                case "CONVERT": return s + 2 < e && t[s + 2].K == TK.Str ? t[s + 2].StrValue : null;
+                case "GETDATE": case "DATEADD": return "DATETIME";
+                case "IFNULL": case "SUM": case "MAX": case "MIN":
+                    {
+                        int a = s + 2, depth = 0, b = a;
+                        for (; b < e; b++)
+                        {
+                            if (t[b].Is("(")) depth++;
+                            else if (t[b].Is(")")) depth--;
+                            else if (depth == 0 && t[b].Is(",")) break;
+                        }
+                        return b > a ? TypeOf(a, b - 1) : null;
+                    }
+            }
+            return StringFunctions.Contains(t[s].U) || t[s].U == "TSQL_SCALE" ? "VARCHAR(-1)" : null;
+        }
+
         bool OpenAt(int i) => i < t.Count && t[i].Is("(");
         static Tok Raw(string s) => new Tok(TK.Raw, s);
 
-        // @params (case-insensitive in T-SQL), dbo. prefixes, table hints, catalog views.
+        // @params (case-insensitive in T-SQL), table hints, catalog views. (dbo. prefixes go in Engine.)
         void Names()
         {
             for (int i = 0; i < t.Count; i++)
@@ -84,15 +158,6 @@ namespace SqlServerStandIn
                     if (k.U.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase)) t[i] = new Tok(TK.Raw, "last_insert_rowid()", k.Lead);
                     else if (k.U.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase)) t[i] = new Tok(TK.Raw, "changes()", k.Lead);
                     else if (!k.T.StartsWith("@@")) k.T = k.T.ToLowerInvariant();
-                    continue;
-                }
-                if (k.IsName && k.U == "DBO" && i + 1 < t.Count && t[i + 1].Is("."))
-                {
-                    int from = i;
-                    if (i >= 2 && t[i - 1].Is(".") && t[i - 2].IsName) from = i - 2; // db.dbo.table
-                    t[i + 2].Lead = t[from].Lead;
-                    t.RemoveRange(from, i + 2 - from);
-                    i = from - 1;
                     continue;
                 }
                 if (k.Is("(") && i + 2 < t.Count && Hints.Contains(t[i + 1].Name))
@@ -276,12 +341,16 @@ namespace SqlServerStandIn
             else if (t[0].IsWord("TRUNCATE") && t[1].IsWord("TABLE")) { t[0].T = "DELETE"; t[1].T = "FROM"; }
         }
 
-        // String + string is || in SQLite.
+        // String + string is || in SQLite. T-SQL adds numbers when either side is a number, so + becomes ||
+        // when one side is a string (literal, text column, string function) and the other is not a number.
         void Concatenation()
         {
             for (int i = 1; i + 1 < t.Count; i++)
-                if (t[i].Is("+") && IsOperandEnd(i - 1) && (StringBefore(i) || StringAfter(i + 1)))
-                    t[i].T = "||";
+            {
+                if (!t[i].Is("+") || !IsOperandEnd(i - 1)) continue;
+                char l = KindBefore(i), r = KindAfter(i + 1);
+                if ((l == 'S' && r != 'N') || (r == 'S' && l != 'N')) t[i].T = "||";
+            }
         }
 
         bool IsOperandEnd(int j) => t[j].K is TK.Str or TK.Num or TK.Var or TK.QIdent or TK.Raw || t[j].Is(")") ||
@@ -289,49 +358,54 @@ namespace SqlServerStandIn
 
         static bool IsKeyword(string u) => u is "SELECT" or "WHERE" or "AND" or "OR" or "NOT" or "ON" or "SET" or "VALUES" or "THEN" or "ELSE" or "WHEN" or "CASE" or "IN" or "LIKE" or "BETWEEN" or "IS" or "BY" or "FROM" or "RETURN";
 
-        bool TextColumn(string name) => SchemaInfo.IsText(schema.ColumnDecl(name, tables));
+        // 'S' string, 'N' number, '?' not known.
+        static char KindOfDecl(string decl) =>
+            decl == null ? '?' : SchemaInfo.IsText(decl) ? 'S' : SchemaInfo.IsDate(decl) ? '?' :
+            SchemaInfo.BaseType(decl) is "VARBINARY" or "BINARY" or "IMAGE" ? '?' : 'N';
 
-        // Is the operand that ends at index j (just before a +) a string?
-        bool StringBefore(int plus)
+        char ColumnKind(string name) => KindOfDecl(schema.ColumnDecl(name, tables));
+
+        // The kind of the operand that ends just before the + at plus.
+        char KindBefore(int plus)
         {
             int j = plus - 1;
             var k = t[j];
-            if (k.K == TK.Str) return true;
-            if (k.IsName) return TextColumn(k.Name);
+            if (k.K == TK.Str) return 'S';
+            if (k.K == TK.Num) return 'N';
+            if (k.IsName && !k.IsWord("END")) return ColumnKind(k.Name);
             if (k.Is(")"))
             {
                 int open = Lexer.Open(t, j);
-                if (open < 0) return false;
-                if (open > 0 && t[open - 1].K == TK.Word && !IsKeyword(t[open - 1].U)) return StringFunction(open - 1);
-                return StringAfter(open + 1);
+                if (open < 0) return '?';
+                if (open > 0 && t[open - 1].K == TK.Word && !IsKeyword(t[open - 1].U)) return FunctionKind(open - 1);
+                return KindAfter(open + 1);
             }
-            return false;
+            return '?';
         }
 
-        // Is the operand that starts at index j (just after a +) a string?
-        bool StringAfter(int j)
+        // The kind of the operand that starts at j, just after a +.
+        char KindAfter(int j)
         {
-            if (j >= t.Count) return false;
+            if (j >= t.Count) return '?';
             var k = t[j];
-            if (k.K == TK.Str) return true;
-            if (k.K == TK.Word && OpenAt(j + 1)) return StringFunction(j);
-            if (k.IsName)
-            {
-                if (j + 2 < t.Count && t[j + 1].Is(".") && t[j + 2].IsName) return TextColumn(t[j + 2].Name);
-                return TextColumn(k.Name);
-            }
-            if (k.Is("(")) return StringAfter(j + 1);
-            return false;
+            if (k.K == TK.Str) return 'S';
+            if (k.K == TK.Num) return 'N';
+            if (k.K == TK.Word && OpenAt(j + 1)) return FunctionKind(j);
+            if (k.IsName && !IsKeyword(k.U))
+                return j + 2 < t.Count && t[j + 1].Is(".") && t[j + 2].IsName ? ColumnKind(t[j + 2].Name) : ColumnKind(k.Name);
+            if (k.Is("(")) return KindAfter(j + 1);
+            return '?';
         }
 
-        bool StringFunction(int f)
+        char FunctionKind(int f)
         {
             string name = t[f].U;
-            if (StringFunctions.Contains(name)) return true;
+            if (StringFunctions.Contains(name)) return 'S';
+            if (name is "COUNT" or "SUM" or "AVG" or "ABS" or "LEN" or "CHARINDEX" or "DATEDIFF" or "DATEPART" or "YEAR" or "MONTH" or "DAY" or "ROUND" or "FLOOR" or "CEILING") return 'N';
             if (name == "CONVERT" && f + 2 < t.Count && t[f + 2].K == TK.Str)
-                return SchemaInfo.IsText(t[f + 2].StrValue);
-            if (name == "IFNULL" || name == "COALESCE") return StringAfter(f + 2);
-            return false;
+                return SchemaInfo.IsText(t[f + 2].StrValue) ? 'S' : SchemaInfo.IsDate(t[f + 2].StrValue) ? '?' : 'N';
+            if (name is "IFNULL" or "COALESCE" or "MAX" or "MIN") return KindAfter(f + 2);
+            return '?';
         }
 
         // A DATETIME column compared with a string ('01/05/2024', @param, CONVERT(VARCHAR, ..)) compares

@@ -84,8 +84,8 @@ namespace SqlServerStandIn
                 foreach (var c in columns.Where(c => !existing.Contains(c.Name)))
                     e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + ColumnSql(c, false, true));
             }
-            foreach (var c in columns.Where(c => SchemaInfo.IsDate(c.Type)))
-                DateTriggers(e, table, c);
+            if (e.DeferredTriggers != null) e.DeferredTriggers.Add(table);
+            else DateTriggers(e, table);
         }
 
         static Column ParseColumn(List<Tok> item)
@@ -148,16 +148,21 @@ namespace SqlServerStandIn
             return sql;
         }
 
-        static void DateTriggers(Engine e, string table, Column c)
+        // One insert and one update trigger per table, covering all its date columns.
+        public static void DateTriggers(Engine e, string table)
         {
-            string type = SchemaInfo.BaseType(c.Type) == "DATE" ? "DATE" : "DATETIME";
-            string col = "NEW.\"" + c.Name + "\"";
-            string conv = "CONVERT('" + type + "', " + col + ")";
-            string body = " FOR EACH ROW WHEN " + col + " IS NOT NULL AND " + col + " IS NOT " + conv +
-                " BEGIN UPDATE \"" + table + "\" SET \"" + c.Name + "\" = " + conv + " WHERE rowid = NEW.rowid; END";
-            string trig = "\"tsql_date_" + table + "_" + c.Name;
-            e.Sql("CREATE TRIGGER IF NOT EXISTS " + trig + "_ins\" AFTER INSERT ON \"" + table + "\"" + body);
-            e.Sql("CREATE TRIGGER IF NOT EXISTS " + trig + "_upd\" AFTER UPDATE OF \"" + c.Name + "\" ON \"" + table + "\"" + body);
+            var dates = e.TableInfo(table).Rows.Cast<System.Data.DataRow>()
+                .Where(r => SchemaInfo.IsDate((string)r["type"]))
+                .Select(r => (name: "\"" + r["name"] + "\"", conv: "CONVERT('" + (SchemaInfo.BaseType((string)r["type"]) == "DATE" ? "DATE" : "DATETIME") + "', NEW.\"" + r["name"] + "\")"))
+                .ToList();
+            string trig = "\"tsql_date_" + table;
+            e.Sql("DROP TRIGGER IF EXISTS " + trig + "_ins\"");
+            e.Sql("DROP TRIGGER IF EXISTS " + trig + "_upd\"");
+            if (dates.Count == 0) return;
+            string body = " FOR EACH ROW WHEN " + string.Join(" OR ", dates.Select(d => "NEW." + d.name + " IS NOT " + d.conv)) +
+                " BEGIN UPDATE \"" + table + "\" SET " + string.Join(", ", dates.Select(d => d.name + " = " + d.conv)) + " WHERE rowid = NEW.rowid; END";
+            e.Sql("CREATE TRIGGER " + trig + "_ins\" AFTER INSERT ON \"" + table + "\"" + body);
+            e.Sql("CREATE TRIGGER " + trig + "_upd\" AFTER UPDATE OF " + string.Join(", ", dates.Select(d => d.name)) + " ON \"" + table + "\"" + body);
         }
     }
 }

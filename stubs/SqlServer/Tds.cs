@@ -332,7 +332,8 @@ namespace SqlServerStandIn
                     else if (vals.Count == 0) col.Type = CT.NVarChar;
                     else if (vals.All(v => v is long)) col.Type = vals.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? CT.Int : CT.BigInt;
                     else if (vals.All(v => v is long || v is double)) col.Type = CT.Float;
-                    else if (vals.All(v => v is string s && TsqlValues.IsCanonical(s))) col.Type = CT.DateTime;
+                    // Stored dates (and '' beside them, as ISNULL(date, '') gives: 1900-01-01 in T-SQL).
+                    else if (vals.All(v => v is string s && (s.Length == 0 || TsqlValues.IsCanonical(s))) && vals.Any(v => ((string)v).Length > 0)) col.Type = CT.DateTime;
                     else if (vals.All(v => v is byte[])) col.Type = CT.VarBinary;
                     else col.Type = CT.NVarChar;
                     break;
