@@ -344,12 +344,11 @@ namespace ChannelManagerLib
             if (Options.Trim() == "1")
             {
                 vStrtdt = CurrDt.Trim();
-                vStrtdt = wsInit.csDate.wFormatDate(vStrtdt);
                 // For example, with LEAST_USE_DAY 30 the usage window starts 30 days before the
                 // current date and ends at vToDt. A non-numeric setting makes Convert.ToInt32
                 // throw.
                 qry2 = "SELECT  CONVERT(VARCHAR, DATEADD(D, " + Convert.ToInt32(LeastUseDay) * -1 + ", @p0),111) AS STRDT";
-                fnSetQuery(sCmd, qry2, vStrtdt);
+                fnSetQuery(sCmd, qry2, wsInit.csDate.wFormatDate(vStrtdt));
                 vStrtdt = Convert.ToString(sCmd.ExecuteScalar()).Trim();
             }
 

@@ -98,6 +98,8 @@ namespace ChannelManagerLib
         private string strBusiSrc = "";
         private string CreditInfoSTH = "";
         private static readonly object objLogLock = new object();
+        /// <summary>The name-translation address; appSettings "TranslateUrl" or this field points it at another server.</summary>
+        public static string TranslateUrl = System.Configuration.ConfigurationManager.AppSettings["TranslateUrl"] ?? "https://translate.googleapis.com/translate_a/single";
 
         public ClsInterSTH()
         {
@@ -2695,7 +2697,7 @@ namespace ChannelManagerLib
         internal string fnConvertArabicToEnglish(string word)
         {
             string LangTransConvertedWord = "";
-            string url = "https://translate.googleapis.com/translate_a/single?client=gtx&sl=ar&tl=en&dt=rm&q=" + word;
+            string url = TranslateUrl + "?client=gtx&sl=ar&tl=en&dt=rm&q=" + word;
             try
             {
                 WebClient client = new WebClient { Encoding = Encoding.UTF8 };

@@ -1255,9 +1255,9 @@ namespace ChannelManagerLib
             objGetInv.crConString = conStr;
             int iSuccessTrans = 0;
             string message = "";
+            clsCommonData objValidate = new clsCommonData();
             try
             {
-                clsCommonData objValidate = new clsCommonData();
                 //Get Post URL
                 string postURL = objGetInv.crSelectPostURL(crCompanyID, crGdsCode, iHotelCode.Trim(), "RI");
 
@@ -1365,7 +1365,7 @@ namespace ChannelManagerLib
                     InvRespObj.ReadXml(sreaderResp);
                 }
 
-                if (wsInit.cHttpPost.wHttpRespCode == "200")
+                if (objValidate.wHttpRespCode == "200")
                 {
                     try
                     {
@@ -1484,12 +1484,12 @@ namespace ChannelManagerLib
                     {
                     }
                 }
-                objGetInv.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, iSuccessTrans, wsInit.cHttpPost.wHttpRespCode, message, iGDSLogCount, TknNo);
+                objGetInv.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, iSuccessTrans, objValidate.wHttpRespCode, message, iGDSLogCount, TknNo);
             }
             catch (Exception crExMsg)
             {
 
-                objGetInv.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, iSuccessTrans, wsInit.cHttpPost.wHttpRespCode, message, iGDSLogCount, TknNo);
+                objGetInv.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, iSuccessTrans, objValidate.wHttpRespCode, message, iGDSLogCount, TknNo);
                 try
                 {
                     CommonFunction.ClsDataBaseLog crDbLog = new CommonFunction.ClsDataBaseLog();
@@ -1619,7 +1619,7 @@ namespace ChannelManagerLib
                     InvRespObj.ReadXml(sreaderResp);
                 }
 
-                if (wsInit.cHttpPost.wHttpRespCode == "200")
+                if (objValidate.wHttpRespCode == "200")
                 {
                     #region sucess/failure
                     try

@@ -1169,7 +1169,7 @@ namespace ChannelManagerLib
                     theDataSet1.ReadXml(theReader);
                 }
                 string StrErrorMsg = "";
-                if (cHttpPost.wHttpRespCode == "200")
+                if (objclsCmData.wHttpRespCode == "200")
                 {
                     try
                     {

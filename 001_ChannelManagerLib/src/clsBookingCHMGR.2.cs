@@ -178,7 +178,7 @@ namespace ChannelManagerLib
                                     }
                                     // dVal + 1 passes the one-based line number alongside the
                                     // zero-based dVal.
-                                    resNo = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
+                                    resNo = CREATECRRES(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
                                 }
                                 else
                                 {
@@ -186,7 +186,7 @@ namespace ChannelManagerLib
                                     // is created only if rooms are available.
                                     if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", oWSCountryID, cmdTran) == true)
                                     {
-                                        resNo = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
+                                        resNo = CREATECRRES(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
                                     }
                                     else
                                     {
@@ -225,13 +225,13 @@ namespace ChannelManagerLib
                                             return false;
                                         }
                                     }
-                                    resNo = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
+                                    resNo = CREATECRRES(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
                                 }
                                 else
                                 {
                                     // Agent bookings that are not multi-line checked are created
                                     // without an availability check here.
-                                    resNo = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
+                                    resNo = CREATECRRES(crRMode, dVal + 1, cmdTran, ret, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, DtTariffLog, TentativeInd);
                                 }
                             }
 

@@ -324,7 +324,7 @@ namespace ChannelManagerLib
                                             // GETBLOCKNO also sets iStat and BlockType. A returned
                                             // BlkFlg of 0 means the agent has no usable block for
                                             // these dates and room type.
-                                            BlkFlg = GETBLOCKNO(crArrival, crDeparture, crTrvAgentCode.Trim(), "", crRoomType.Trim(), crRooms, out iStat, cmdTran, isWaitList, out BlockType, amtCrRevNo.ToString());
+                                            BlkFlg = GETBLOCKNO(crArrival, crDeparture, crTrvAgentCode.Trim(), "", crRoomType.Trim(), crRooms, ref iStat, cmdTran, isWaitList, ref BlockType, amtCrRevNo.ToString());
                                             if (BlkFlg == 0)
                                             {
                                                 crResult = "Travel Agent Block Not Available";
@@ -391,7 +391,7 @@ namespace ChannelManagerLib
                                             }
                                         }
                                         /////*---------------------------------------------------------*/
-                                        amtCrCrsNo = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, BlkFlg, true, "", crTknNo, updtResr,roomStyCnt,totRoomStyCnt,dVal,DtTariffLog,"");
+                                        amtCrCrsNo = CREATECRRES(crRMode, dVal + 1, cmdTran, BlkFlg, true, "", crTknNo, updtResr,roomStyCnt,totRoomStyCnt,dVal,DtTariffLog,"");
                                         crPmrNo = amtCrCrsNo;
                                         // The work is committed here, after the rewrite and before
                                         // the response is built. Anything thrown later goes to the
@@ -441,7 +441,7 @@ namespace ChannelManagerLib
 
                                         crResult = xDoc.InnerXml.ToString();
                                         // The method returns the stored reservation number, not
-                                        // the value returned by CREATECRRES_MultiRow.
+                                        // the value returned by CREATECRRES.
                                         crPmrNo = wsPmrno;
 
                                         #endregion

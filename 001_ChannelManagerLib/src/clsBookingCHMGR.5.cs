@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Xml;
 using System.Security.Cryptography;
-using winBookingMail;
 using System.Xml.XPath ;
 using System.Net.Security ;
 using System.Security.Cryptography.X509Certificates;
@@ -14,7 +13,6 @@ using System.Net.Http;
 using System.Data.SqlClient;
 using ChannelManagerLib;
 
-using PMS_API.Repository.General.channelManager;
 
 namespace ChannelManagerLib
 {

@@ -11,7 +11,6 @@ using System.Xml.XPath;
 using Newtonsoft.Json.Linq;
 
 using System.Net.Mail;
-using winmail;
 
 
 
@@ -29,7 +28,7 @@ using System.Net.Http;
 
 namespace ChannelManagerLib
 {
-    public partial class clsBookingCHMGR
+    public partial class clsBookingRTR
     {
         public bool crCancelBooking(string crTknNo, string iHotelCode)
         {

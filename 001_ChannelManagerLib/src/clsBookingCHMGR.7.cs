@@ -262,7 +262,7 @@ namespace ChannelManagerLib
                 if (MODE == "N" && dVal == 0)
                     wsPmEno = fnGetNewFOEventNo(cmdTran);
                 else if (MODE == "A")
-                    wsPmEno = fnGetNewFOEventNo(updRes, cmdTran);
+                    wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
 
                 string qrySql = string.Empty;
 
@@ -825,7 +825,7 @@ namespace ChannelManagerLib
                 // positive amount. A failed posting does not fail the booking.
                 if (Convert.ToDecimal(crCommissionAmtV2) > 0)
                 {
-                    string sPostSts = objCom.fnSaveGuestCharge("NEW", crCompanyID, cmdTran, CRSUserID, wsPmrno.ToString(), crCurrency, Convert.ToDecimal(crCommissionAmtV2), Convert.ToDecimal(crCgstAmt), Convert.ToDecimal(crSgstAmt), true, clsGT, crHotelCode, crGdsCode, crConString);
+                    string sPostSts = objCom.fnSaveGuestCharge("NEW", crCompanyID, cmdTran, CRSUserID, wsPmrno.ToString(), crCurrency, Convert.ToDecimal(crCommissionAmtV2), Convert.ToDecimal(crCgstAmt), Convert.ToDecimal(crSgstAmt), true, clsGT, crHotelCode, crGdsCode, crConString, false, "", 0);
                 }
             }
             catch(Exception ex)

@@ -1694,7 +1694,7 @@ namespace ChannelManagerLib
                                         crSql += "'" + fnSqlText(rcxITId) + "' ,";
                                     else
                                         crSql += "NULL,";
-                                    crSql = crSql + ii + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  "
+                                    crSql = crSql + ii + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  "
                                                     + "1,NULL,'" + fnSqlText(rcxCUr) + "',1,'" + fnSqlText(rcxTtId) + "','" + fnSqlText(rcxName) + "'," + rcxSr + ", " + rcxCost + ", " + rcxRtC2 + ","
                                                     + rcxRtC3 + "," + rcxAmt + ",'" + fnSqlText(strCrDt) + "', " + jj + "," + rcxCInd + ",'" + rcxRId + "',";
                                     if (rcxTrId != "")

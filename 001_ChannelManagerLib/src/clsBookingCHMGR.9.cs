@@ -1841,7 +1841,7 @@ namespace ChannelManagerLib
                                         crSql += "'" + expPkgCode + "' ,";
                                     else
                                         crSql += "NULL,";
-                                    crSql += cntCream + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + cc1 + "',1,'" + cc2 + "','" + expPkgName + "'," +
+                                    crSql += cntCream + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + cc1 + "',1,'" + cc2 + "','" + expPkgName + "'," +
                                         expCrRtA + ", " + expCrRtC1 + ", " + expCrRtC2 + "," + expCrRtC3 + "," + expCrRtRm + ",'" + hdLev1Ty + "', " + expIndB + "," + expIndC + ",'" + expCrCa + "',";
                                     if (strRev != "")
                                         crSql += "'" + strRev + "' ,";

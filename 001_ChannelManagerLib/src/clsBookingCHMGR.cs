@@ -12,8 +12,15 @@ using CommonFunction;
 
 namespace ChannelManagerLib
 {
-    public partial class clsBookingCHMGR
+    public partial class clsBookingCHMGR : clsBookingRTR
     {
+        // Whether the booking's source is a travel agent (1) drawing on its room blocks, or the
+        // system (0); the caller sets it from the party master.
+        public int TrvAgentInd { get; set; }
+        // The type of the room block GETBLOCKNO chose; types 3 and 4 are checked against house
+        // availability.
+        int BlockType = 0;
+        int TARFIXIND = 0;
         public string fnResTrfCompute(SqlCommand cmdTran, string lResNo)
         {
             string _functionReturnValue = "";

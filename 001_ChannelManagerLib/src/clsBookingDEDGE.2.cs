@@ -10,9 +10,7 @@ using System.Xml.Serialization;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
-using SMTPClient;
 using EncryptDecypt;
-using wsInitDEDGE;
 
 using Newtonsoft.Json;
 
@@ -116,6 +114,17 @@ namespace ChannelManagerLib
         #endregion
 
         #region "Variables"
+
+        private crGroupDEDGE km;
+        private crBookerDEDGE kn, ko;
+        private crPackageDEDGE[] kp;
+        private crRouting1DEDGE[] kq;
+        private crRouting2DEDGE[] kr;
+        private crAutoChargeDEDGE[] ks;
+        private crPickDropDEDGE kt;
+        private string ku, kv, kw, kx, ky, kz, la, lb, lc, ld, lh;
+        private Int32 le, lf;
+        private Int64 lg;
 
         string _cmpNm = "";
         private string vGstNm = string.Empty;

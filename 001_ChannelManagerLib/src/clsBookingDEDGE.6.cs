@@ -1468,7 +1468,7 @@ namespace ChannelManagerLib
             {
                 string TranCurrentDate = "";
                 string[] _tempArriveDate;
-                _tempArriveDate = crArrival.Replace("-", "/").Split('/');
+                _tempArriveDate = crArrival.ToString().Replace("-", "/").Split('/');
 
                 if (_tempArriveDate[2].Length > 2)
                     _tempArriveDate[2] = _tempArriveDate[2].Substring(2, 2);
@@ -1619,8 +1619,8 @@ namespace ChannelManagerLib
                                     else
                                         crSql += "NULL,";
 
-                                    crSql += ln + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  " +
-                                            "'" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1" +
+                                    crSql += ln + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  " +
+                                            "'" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1" +
                                             ",NULL,'" + Cvalue + "',1" +
                                             ",'" + IndInit + "','" + DName + "'," + RT_A + ", " + RT_C1 + ", " + RT_C2 + "," + RT_C3 + "," + RT_RM + ",'" + vChType + "', " + chk + "," + cInd + ",'" + Avalue + "',";
                                     if (Tvalue != "")

@@ -29,6 +29,16 @@ namespace ChannelManagerLib
         /// </summary>
         private DataTable fnChkBlkPos(String strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
         {
+            return fnChkBlkPos(strCompID11, wsReqTy, strTravPmsId, VBLKNO, rmTy, wsAdt, depDt, flxRmTy, vUsrBlkPrv, wsRms, ovrBlkNg, cmdTran, crCompanyID, wsPmrno, wsResty);
+        }
+
+        /// <summary>
+        /// The same check for any booking class: the booking's company, its reservation number
+        /// (left out of the count on an amendment) and its reservation type ("E" for an amendment)
+        /// are passed in.
+        /// </summary>
+        internal static DataTable fnChkBlkPos(String strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran, string crCompanyID, long wsPmrno, string wsResty)
+        {
             DataTable dtbProcRates = new DataTable();
 
             dtbProcRates.Columns.Add("RM_TY");
@@ -425,7 +435,7 @@ namespace ChannelManagerLib
         /// 6). It is then lowered to Pax when Pax is smaller. Any error inside the try returns Pax
         /// unchanged.
         /// </summary>
-        private byte fnGetNewTariffCount(string CmpId, string Room_Ty_Id, int Pax, string Currency_Id, string Rate_Ty_Id, string C_ARR_DT, int C_Adult, int R11_Ind, int D21_IND, SqlCommand cmdTran)
+        internal static byte fnGetNewTariffCount(string CmpId, string Room_Ty_Id, int Pax, string Currency_Id, string Rate_Ty_Id, string C_ARR_DT, int C_Adult, int R11_Ind, int D21_IND, SqlCommand cmdTran)
         {
             int mdlTariffCalc;
             string s = "";
@@ -577,7 +587,7 @@ namespace ChannelManagerLib
         /// row. The counter is not updated here, so a caller that uses the number must also write
         /// it back.
         /// </summary>
-        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        internal static float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
         {
             float FOTrnSno1 = 0;
             string sqlComm = " Select *  from FO_Trn_Type where Company_ID = @Company_Id and  Upper(Trn_Ty_Id) = @Trn_Ty_Id";

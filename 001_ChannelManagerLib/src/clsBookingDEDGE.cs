@@ -4,7 +4,7 @@ namespace ChannelManagerLib
     /// Plain data holder for one channel booking. No property is validated on assignment, so every
     /// range or consistency rule below is left to the code that fills or reads the object.
     /// </summary>
-    public class clsBookingDEDGE
+    public partial class clsBookingDEDGE
     {
         public string crProfType { get; set; }
         public string crRMode { get; set; }
@@ -190,8 +190,6 @@ namespace ChannelManagerLib
         public crTrvAgentDEDGE crResTrvAgent { get; set; }
         private crGroupDEDGE crGroup;
         private crBookerDEDGE crBooker;
-        private crBookerDEDGE crResBooker;
-        private crPackageDEDGE[] crResPackage;
         private crRouting1DEDGE[] crResRouting1;
         private crRouting2DEDGE[] crResRouting2;
         private crAutoChargeDEDGE[] crAutoCharge;

@@ -46,6 +46,117 @@ namespace ChannelManagerLib
             sCmd.Parameters.Clear();
             return OTAPer;
         }
+        /// <summary>
+        /// Returns the count of active YYINTM0104 rows for this OTA (the booking's source), hotel
+        /// and channel, as text: "0" when the source is not a mapped OTA. fnGetOTAPer reads the
+        /// same row's percentage.
+        /// </summary>
+        public string fnGetIsOTA(string PartyNM, string HotelCode, string ChmgrType, SqlCommand sCmd)
+        {
+            sCmd.CommandText = "SELECT COUNT(*) FROM YYINTM0104 where COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode " +
+                               "AND CM_ID=@CmID AND OTA_ID=@OtaID AND A_IND=1";
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", HotelCode ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", ChmgrType ?? "");
+            sCmd.Parameters.AddWithValue("@OtaID", PartyNM ?? "");
+            string isOTA = Convert.ToString(sCmd.ExecuteScalar());
+            sCmd.Parameters.Clear();
+            return isOTA;
+        }
+
+        /// <summary>
+        /// Returns the B_IND (rates include tax) flag of the hotel's active YYINTM0105 row for this
+        /// channel; "" when there is no such row.
+        /// </summary>
+        public string crGetTaxInclId(string strGdsCode, string HotelCode, SqlCommand sCmd)
+        {
+            sCmd.CommandText = "SELECT ISNULL(B_IND,0) AS B_IND FROM YYINTM0105 WHERE COMPANY_ID=@CompanyID AND CM_ID=@CmID AND INT_HOTEL_ID=@HotelCode AND A_IND=1";
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", HotelCode ?? "");
+            string taxIncl = Convert.ToString(sCmd.ExecuteScalar());
+            sCmd.Parameters.Clear();
+            return taxIncl;
+        }
+
+        /// <summary>
+        /// Maps the channel's hotel, room type and rate code to this property's: sets crUser (the
+        /// channel manager's login user, YYINTM0101.L_UID), crGdsCode, crRoomType (YYINTM0107) and
+        /// crRateCode (YYINTM0106); when the hotel does not keep individual rate codes (M1_IND 0)
+        /// an unmapped rate becomes "R". With no active channel-manager row nothing is set.
+        /// Returns crUser. The channel booking id only names the booking the look-up is for.
+        /// </summary>
+        public string crGetGDSUserRmRt(string crCompanyName, string crHotelCode, string crGdsRmTy, string crGdsRtTy, string crResId, string strGdsCode)
+        {
+            using (SqlConnection sCon = new SqlConnection(crConString))
+            {
+                sCon.Open();
+                return crGetGDSUserRmRt(crCompanyName, crHotelCode, crGdsRmTy, crGdsRtTy, strGdsCode, sCon.CreateCommand());
+            }
+        }
+
+        /// <summary>
+        /// The same look-up on the caller's command (and its transaction).
+        /// </summary>
+        public string crGetGDSUserRmRt(string crCompanyName, string crHotelCode, string crGdsRmTy, string crGdsRtTy, string strGdsCode, SqlCommand sCmd)
+        {
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", crHotelCode ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+            sCmd.Parameters.AddWithValue("@RmTy", crGdsRmTy ?? "");
+            sCmd.Parameters.AddWithValue("@RtTy", crGdsRtTy ?? "");
+            sCmd.CommandText = "SELECT L_UID FROM YYINTM0101 WHERE COMPANY_ID=@CompanyID AND A_IND=1 AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID";
+            object userId = sCmd.ExecuteScalar();
+            if (userId != null && userId != DBNull.Value)
+            {
+                crUser = userId.ToString().Trim();
+                crGdsCode = strGdsCode;
+                sCmd.CommandText = "SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_ID=@RmTy AND A_IND=1";
+                crRoomType = Convert.ToString(sCmd.ExecuteScalar());
+                sCmd.CommandText = "SELECT RATE_ID FROM YYINTM0106 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_ID=@RtTy AND A_IND=1";
+                crRateCode = Convert.ToString(sCmd.ExecuteScalar());
+                sCmd.CommandText = "SELECT ISNULL(M1_IND,0) AS M1_IND FROM YYINTM0105 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND A_IND=1";
+                if (Convert.ToInt32(sCmd.ExecuteScalar()) == 0)
+                {
+                    if (crRateCode == "")
+                    {
+                        crRateCodeIND = "";
+                        crRateCode = "R";
+                    }
+                    else crRateCodeIND = crRateCode;
+                }
+            }
+            sCmd.Parameters.Clear();
+            return crUser;
+        }
+
+        /// <summary>
+        /// True when the arrival falls on or after the property's account date (FO_CONTROL.CUR_DT).
+        /// A failed look-up returns false with its message in ErrMsg.
+        /// </summary>
+        public bool crChkAccDt(DateTime ArrDt, ref string ErrMsg, SqlCommand sCmd)
+        {
+            try
+            {
+                sCmd.CommandText = "SELECT DATEDIFF(DAY,CONVERT(VARCHAR,CUR_DT,101),@ArrDt) FROM FO_CONTROL WHERE COMPANY_ID=@CompanyID";
+                sCmd.Parameters.Clear();
+                sCmd.Parameters.AddWithValue("@ArrDt", csDate.wFormatDate(ArrDt, csDate.wDateFormat.yyyy_mm_dd, false));
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+                int days = Convert.ToInt32(sCmd.ExecuteScalar());
+                sCmd.Parameters.Clear();
+                return days >= 0;
+            }
+            catch (Exception ex)
+            {
+                sCmd.Parameters.Clear();
+                ErrMsg = ex.Message;
+                return false;
+            }
+        }
+
         private string fnGetChkInOutTime(string Mode, string OTAShrtNm)
         {
             string strOutput = "";
@@ -61,7 +172,7 @@ namespace ChannelManagerLib
             return strOutput;
         }
 
-        private bool wsChkDuplicateRec(string strCmpID, string strUniqId, SqlCommand _sCmd)
+        protected bool wsChkDuplicateRec(string strCmpID, string strUniqId, SqlCommand _sCmd)
         {
             try
             {
@@ -91,9 +202,11 @@ namespace ChannelManagerLib
         /// <summary>
         /// Returns the first room block number that can hold Rms rooms on every night from ADT up
         /// to but not including DDT, or 0 when some night has no usable block. RMSAVAIL is set to 0
-        /// only on those failure paths and is left untouched on success.
+        /// only on those failure paths and is left untouched on success. BlockType is set to the
+        /// BLK_TYPE of the last block looked at; the rooms of ReserveNo (the booking being amended)
+        /// are left out of the block's count.
         /// </summary>
-        private int GETBLOCKNO(DateTime ADT, DateTime DDT, string TID, string RTY, string RMTY, int Rms, ref int RMSAVAIL, SqlCommand cmdTra, bool blnUsrOvrBlk)
+        protected int GETBLOCKNO(DateTime ADT, DateTime DDT, string TID, string RTY, string RMTY, int Rms, ref int RMSAVAIL, SqlCommand cmdTra, bool blnUsrOvrBlk, ref int BlockType, string ReserveNo)
         {
             int rowC = 0;
             string[] dtArr;
@@ -122,7 +235,7 @@ namespace ChannelManagerLib
                 rmbl = 0;
                 tempRmBlk = 0;
                 strBlockNoList = string.Empty;
-                crSql = " SELECT RM_BLK_NO,ROOM FROM FO_RM_BLK WHERE COMPANY_ID=@CompanyID " +
+                crSql = " SELECT RM_BLK_NO,ROOM,ISNULL(BLK_TYPE,0) AS BLK_TYPE FROM FO_RM_BLK WHERE COMPANY_ID=@CompanyID " +
                         " AND '" + csDate.wFormatDate(ADT, csDate.wDateFormat.wYMD) + "'" +
                         " BETWEEN FR_DT AND TO_DT AND " +
                         " TRV_AGENT_ID =@AgentID" +
@@ -170,8 +283,14 @@ namespace ChannelManagerLib
                             crSql += " AND ROOM_TY_ID=@RoomTypeRMTY";
                             cmdTra.Parameters.AddWithValue("@RoomTypeRMTY", RMTY ?? "");
                         }
+                        if (!string.IsNullOrEmpty(ReserveNo))
+                        {
+                            crSql += " AND RES_NO!=@ReserveNo";
+                            cmdTra.Parameters.AddWithValue("@ReserveNo", ReserveNo);
+                        }
                         cmdTra.CommandText = crSql;
                         AllocCnt = Convert.ToInt32(cmdTra.ExecuteScalar());
+                        BlockType = Convert.ToInt32(dtMain.Rows[j]["BLK_TYPE"]);
                         cmdTra.Parameters.Clear();
 
                         rmbl = AllocCnt;
@@ -234,6 +353,24 @@ namespace ChannelManagerLib
                 blkst = Convert.ToInt32(strTemp[0].Trim());
             }
             return blkst;
+        }
+
+        /// <summary>
+        /// Given one comma-separated list of qualifying block numbers a night, returns the first
+        /// block of the first night's list that every other night's list also holds, so one block
+        /// covers the whole stay; 0 when no block does.
+        /// </summary>
+        private int GetBlkNo(string[] s)
+        {
+            foreach (string blk in s[0].Split(','))
+            {
+                bool inAll = true;
+                for (int i = 1; i < s.Length && inAll; i++)
+                    inAll = Array.IndexOf(s[i].Split(','), blk) >= 0;
+                if (inAll)
+                    return Convert.ToInt32(blk.Trim());
+            }
+            return 0;
         }
     }
 }

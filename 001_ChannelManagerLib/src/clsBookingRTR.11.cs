@@ -11,7 +11,7 @@ namespace ChannelManagerLib
 {
     public partial class clsBookingRTR
     {
-        private void CREATEBOOKER(SqlCommand sCmd, GreenwichMeanTime objGlobTime)
+        protected void CREATEBOOKER(SqlCommand sCmd, GreenwichMeanTime objGlobTime)
         {
             string sBKCtny = "";
             string Dend = "";

@@ -2028,8 +2028,8 @@ namespace ChannelManagerLib
                                         crSql += "'" + wPlnId + "' ,";
                                     else
                                         crSql += "NULL,";
-                                    crSql += iCnt + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) +
-                                    "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) +
+                                    crSql += iCnt + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) +
+                                    "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) +
                                     "',  1,NULL,'" + wCRCYcode +
                                     "',1,'" + wItmId + "','" + wPlnDesc +
                                     "'," + wPln_EA + ", " + wPln_C1 + ", " + wPln_C2 + "," + wPln_C3 + "," +

@@ -1914,7 +1914,7 @@ namespace ChannelManagerLib
                                             "VALUES('" + crCompanyID + "'," + wsPmrno + ", " + i2 + ",";
                                     if (wsCity != "" ) crSql = crSql + "'" + wsCity + "' ,"; else crSql = crSql + "NULL,";
 
-                                    crSql = crSql + "" + i2 + ", '" + GetDbDate(csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(csDate.wFormatDate(crDeparture), true) + "',  " +
+                                    crSql = crSql + "" + i2 + ", '" + clsCommonData.GetDbDate(csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(csDate.wFormatDate(crDeparture), true) + "',  " +
                                     "1,NULL,'" + wsCU + "',1,'" + ws_InIt + "','" + wsItNm + "'," + R_A + ", " + R_C1 + ", " + R_C2 + "," + R_C3 + "," + R_RM + ",'" + wsRmTy + "', " +
                                     "" + B_IND + "," + C_IND + ",'" + wsPn_ty + "',"; 
                                     

@@ -10,7 +10,7 @@ namespace ChannelManagerLib
 {
     public partial class clsBookingRTR
     {
-        private DataTable fnChkBlkPos(string strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
+        protected DataTable fnChkBlkPos(string strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
         {
             DataTable wsh = new DataTable();
             wsh.Columns.Add("RM_TY");
@@ -565,7 +565,7 @@ namespace ChannelManagerLib
             return retValue;
 
         }
-        long fnGetNewFOEventNo(SqlCommand cmdTran)
+        protected long fnGetNewFOEventNo(SqlCommand cmdTran)
         {
             string strSql;
             Int64 MaxEventNo = 1;
@@ -589,7 +589,7 @@ namespace ChannelManagerLib
 
             return MaxEventNo;
         }
-        long fnGetNewFOEventNo(string strUpdRes, SqlCommand cmdTran)
+        protected long fnGetNewFOEventNo(string strUpdRes, SqlCommand cmdTran)
         {
             string strSql;
             Int64 MaxEventNo = 1;
@@ -619,7 +619,7 @@ namespace ChannelManagerLib
             return MaxEventNo;
         }
 
-        private long fnGetNewFOReserveNo(SqlCommand cmdTran)
+        protected long fnGetNewFOReserveNo(SqlCommand cmdTran)
         {
             string strSql = string.Empty;
 
@@ -649,7 +649,7 @@ namespace ChannelManagerLib
         }
 
 
-        private bool fnRoomPosDelete(string cCompanyID, string cStatus, string cRoomReserveNo, string cTrnInd, string cMode, SqlCommand cmdTran)
+        protected bool fnRoomPosDelete(string cCompanyID, string cStatus, string cRoomReserveNo, string cTrnInd, string cMode, SqlCommand cmdTran)
         {
             string strSql = string.Empty;
 

@@ -7,7 +7,11 @@ namespace ChannelManagerLib
     public partial class clsBookingRTR
     {
 
-        static bool IsDBool = false;
+        protected bool IsDBool = false;
+
+        // FO_RESERVE.RESERVE_STATUS: 1 to 3 are live bookings (the IN(1,2,3) look-ups), 5 completed,
+        // 8 no-show, 9 cancelled.
+        enum Room_Reservation_Status { Confirm = 1, WaitList = 2, Reserve = 3, Complete = 5, NoShow = 8, Cancel = 9 }
 
         enum opBookingMode //Operation mode
 
@@ -23,7 +27,7 @@ namespace ChannelManagerLib
         /// Overbooked nights are logged through the caller's command and transaction. Returns false
         /// when refused or when control data is missing. Any exception is logged and rethrown.
         /// </summary>
-        private bool fnRoomPosLog(string cCompanyID, string cStatus, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, int cRegBlockNo, int cResSts, string strLogTy, SqlCommand cmdTran, CommonFunction.GreenwichMeanTime objGlobTime)
+        protected bool fnRoomPosLog(string cCompanyID, string cStatus, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, int cRegBlockNo, int cResSts, string strLogTy, SqlCommand cmdTran, CommonFunction.GreenwichMeanTime objGlobTime)
         {
             DateTime wsDt, wsCurBussDt;
             SqlDataAdapter da;
@@ -208,7 +212,7 @@ namespace ChannelManagerLib
         /// Returns how many guests the rate covers, from 1 to 6. The tariff row's highest filled
         /// column sets the upper bound, and the guest count narrows it.
         /// </summary>
-        private byte fnGetNewTariffCount(string CmpId, string Room_Ty_Id, int Pax, string Currency_Id, string Rate_Ty_Id,
+        protected byte fnGetNewTariffCount(string CmpId, string Room_Ty_Id, int Pax, string Currency_Id, string Rate_Ty_Id,
             string C_ARR_DT, int C_Adult, int R11_Ind, int D21_IND, SqlCommand cmdTran)
         {
             int  rate=0;

@@ -11,103 +11,103 @@ namespace ChannelManagerLib
         /// null is stored as given. Arrays and the list are reference types: the caller and this
         /// object share one instance, and later changes by either side are seen by both.
         /// </summary>
-        public crGroup crResGroup { get => pm; set => pm = value; }
-        public crBooker crResBooker { get => pn; set => pn = value; }
+        public crGroup crResGroup { get => resGroup; set => resGroup = value; }
+        public crBooker crResBooker { get => resBooker1; set => resBooker1 = value; }
         /// <summary>
         /// This is a second, separate booker slot of the same type. Setting one of the two booker
         /// properties never changes the other.
         /// </summary>
-        public crBooker crResBooker1 { get => po; set => po = value; }
+        public crBooker crResBooker1 { get => resBooker2; set => resBooker2 = value; }
         /// <summary>
         /// The package, routing and auto-charge arrays may be null or empty. Code that walks them
         /// has to allow for both cases.
         /// </summary>
-        public crPackage[] crResPackage { get => pp; set => pp = value; }
-        public crRouting1[] crResRoute1 { get => pq; set => pq = value; }
-        public crRouting2[] crResRoute2 { get => pr; set => pr = value; }
-        public crAutoCharge[] crResAutoCh { get => ps; set => ps = value; }
-        public crPickDrop crResPickDrop { get => pt; set => pt = value; }
-        public string crWebSource { get => pu; set => pu = value; }
-        public string crWebSourceCode { get => pv; set => pv = value; }
-        public string crWebRefPMS { get => pw; set => pw = value; }
-        public string crWebRefCRS { get => px; set => px = value; }
-        public string crWebToken { get => py; set => py = value; }
-        public string crTimeSpan { get => pz; set => pz = value; }
-        public string crPortal { get => qa; set => qa = value; }
-        public string crOtaShrtNm { get => qb; set => qb = value; }
-        public string crChmgrMode { get => qc; set => qc = value; }
-        public string crChmgrResId { get => qd; set => qd = value; }
+        public crPackage[] crResPackage { get => resPackage; set => resPackage = value; }
+        public crRouting1[] crResRoute1 { get => resRouting1; set => resRouting1 = value; }
+        public crRouting2[] crResRoute2 { get => resRouting2; set => resRouting2 = value; }
+        public crAutoCharge[] crResAutoCh { get => resAutoCharge; set => resAutoCharge = value; }
+        public crPickDrop crResPickDrop { get => resPickDrop; set => resPickDrop = value; }
+        public string crWebSource { get => strValue1; set => strValue1 = value; }
+        public string crWebSourceCode { get => strValue2; set => strValue2 = value; }
+        public string crWebRefPMS { get => strValue3; set => strValue3 = value; }
+        public string crWebRefCRS { get => strValue4; set => strValue4 = value; }
+        public string crWebToken { get => strValue5; set => strValue5 = value; }
+        public string crTimeSpan { get => strValue6; set => strValue6 = value; }
+        public string crPortal { get => strValue7; set => strValue7 = value; }
+        public string crOtaShrtNm { get => strValue8; set => strValue8 = value; }
+        public string crChmgrMode { get => strValue9; set => strValue9 = value; }
+        public string crChmgrResId { get => strValue10; set => strValue10 = value; }
         /// <summary>
         /// The list is held by reference and is not copied. Adding to or clearing it through either
         /// this property or the caller's reference changes the same list.
         /// </summary>
-        public List<string> crLstChmgrIds { get => qe; set => qe = value; }
-        public string crCompanyID { get => qf; set => qf = value; }
+        public List<string> crLstChmgrIds { get => strList; set => strList = value; }
+        public string crCompanyID { get => strValue11; set => strValue11 = value; }
 
         /// <summary>
         /// Working state for one booking starts here. These fields belong to the instance, and the
         /// constructors below do not reset them. An instance used for a second booking therefore
         /// starts with whatever the first one left behind, so use one instance per booking.
         /// </summary>
-        bool IsTrfYrAppl = true;
-        int cnt = 0;
-        string LogErr = string.Empty;
+        protected bool IsTrfYrAppl = true;
+        protected int cnt = 0;
+        protected string LogErr = string.Empty;
         string wsReqFrom = string.Empty;
-        string wsGuestSta = string.Empty;
-        string wschannel = string.Empty;
-        string wsvoucherNo = string.Empty;
-        string wsRefNo = string.Empty;
-        string wsProm = string.Empty;
-        short wsRtFix = 0;
-        string wsResMode = string.Empty;
+        protected string wsGuestSta = string.Empty;
+        protected string wschannel = string.Empty;
+        protected string wsvoucherNo = string.Empty;
+        protected string wsRefNo = string.Empty;
+        protected string wsProm = string.Empty;
+        protected short wsRtFix = 0;
+        protected string wsResMode = string.Empty;
         string wsCrEno = string.Empty;
-        string wsCurid = string.Empty;
-        string CRSUserID = string.Empty;
+        protected string wsCurid = string.Empty;
+        protected string CRSUserID = string.Empty;
         /// <summary>
         /// The language code starts as "E" rather than empty, so it has a value even if nothing
         /// sets it.
         /// </summary>
-        string sLanguage = "E";
-        decimal wsConvr = 0;
-        string wsCrLid = string.Empty;
+        protected string sLanguage = "E";
+        protected decimal wsConvr = 0;
+        protected string wsCrLid = string.Empty;
         string wsCrLnm = string.Empty;
         string wsCrcdt = string.Empty;
-        string wsCrcby = string.Empty;
+        protected string wsCrcby = string.Empty;
         string wsCrudt = string.Empty;
-        string wsPlnid = string.Empty;
-        string wsRemr1 = string.Empty;
-        string wsRemr2 = string.Empty;
-        string wsRemr3 = string.Empty;
-        string wsCheckin = string.Empty;
-        string wsFoIns = string.Empty;
-        string wsVstSts = string.Empty;
-        string wsPaymd = string.Empty;
-        string wsCcid = string.Empty;
+        protected string wsPlnid = string.Empty;
+        protected string wsRemr1 = string.Empty;
+        protected string wsRemr2 = string.Empty;
+        protected string wsRemr3 = string.Empty;
+        protected string wsCheckin = string.Empty;
+        protected string wsFoIns = string.Empty;
+        protected string wsVstSts = string.Empty;
+        protected string wsPaymd = string.Empty;
+        protected string wsCcid = string.Empty;
         string wsCcnm = string.Empty;
-        string wsCcno = string.Empty;
-        string wsCcedt = string.Empty;
-        string wsBsrc = string.Empty;
-        string wsMksgt = string.Empty;
-        string wsGTy = string.Empty;
-        string wsBinst = string.Empty;
-        string wsGrp = string.Empty;
-        string wsSalp = string.Empty;
+        protected string wsCcno = string.Empty;
+        protected string wsCcedt = string.Empty;
+        protected string wsBsrc = string.Empty;
+        protected string wsMksgt = string.Empty;
+        protected string wsGTy = string.Empty;
+        protected string wsBinst = string.Empty;
+        protected string wsGrp = string.Empty;
+        protected string wsSalp = string.Empty;
         string wsCid = string.Empty;
-        string strComPmsId = string.Empty;
-        string wsCnm = string.Empty;
-        string wsCa1 = string.Empty;
-        string wsCa2 = string.Empty;
-        string wsCa3 = string.Empty;
-        string wsCcity = string.Empty;
-        string wsCzip = string.Empty;
+        protected string strComPmsId = string.Empty;
+        protected string wsCnm = string.Empty;
+        protected string wsCa1 = string.Empty;
+        protected string wsCa2 = string.Empty;
+        protected string wsCa3 = string.Empty;
+        protected string wsCcity = string.Empty;
+        protected string wsCzip = string.Empty;
         string wsCcntr = string.Empty;
-        string wsCtel1 = string.Empty;
+        protected string wsCtel1 = string.Empty;
         string wsCtel2 = string.Empty;
         string wsCmob = string.Empty;
         string wsCfax = string.Empty;
         string wsCeml = string.Empty;
-        string strTravCrsId = string.Empty;
-        string strTravPmsId = string.Empty;
+        protected string strTravCrsId = string.Empty;
+        protected string strTravPmsId = string.Empty;
         string strTravIndId = string.Empty;
         string strTravNm = string.Empty;
         string strTravA1 = string.Empty;
@@ -138,152 +138,152 @@ namespace ChannelManagerLib
         string strGroupApp = string.Empty;
         string strBkGend = string.Empty;
         string strBkCrsId = string.Empty;
-        string strBkPmsId = string.Empty;
+        protected string strBkPmsId = string.Empty;
         string strBkTitle = string.Empty;
         string wsBfnm = string.Empty;
         string wsBlnm = string.Empty;
-        string wsBa1 = string.Empty;
-        string wsBa2 = string.Empty;
-        string wsBa3 = string.Empty;
-        string wsBcity = string.Empty;
-        string wsBzip = string.Empty;
+        protected string wsBa1 = string.Empty;
+        protected string wsBa2 = string.Empty;
+        protected string wsBa3 = string.Empty;
+        protected string wsBcity = string.Empty;
+        protected string wsBzip = string.Empty;
         string wsBcntr = string.Empty;
-        string wsBrtel = string.Empty;
+        protected string wsBrtel = string.Empty;
         string wsBotel = string.Empty;
         string wsBmob = string.Empty;
         string wsBfax = string.Empty;
-        string wsBeml = string.Empty;
+        protected string wsBeml = string.Empty;
         string wsBCmId = string.Empty;
         string wsBCId = string.Empty;
         string wsBTId = string.Empty;
-        string Decim_Nm = string.Empty;
+        protected string Decim_Nm = string.Empty;
         /// <summary>
         /// The SQL text is built up in one shared field. Any method that runs while another is
         /// still using it overwrites the text.
         /// </summary>
-        string SQL = string.Empty;
-        int DefaultDtFormat = 0;
-        string CurrencyFormat = "";
-        string CurrencyDeLimit = "";
-        int CurrencyDecLength = 0;
-        string BaseCurId = "";
+        protected string SQL = string.Empty;
+        protected int DefaultDtFormat = 0;
+        protected string CurrencyFormat = "";
+        protected string CurrencyDeLimit = "";
+        protected int CurrencyDecLength = 0;
+        protected string BaseCurId = "";
         bool FornCurAppl = false;
-        int DefaultNameInd = 0;
-        bool MultiLingualInd = false;
-        byte JJ_IND = 0;
-        byte K2_IND = 0;
-        byte J2_IND = 0;
-        byte W3_IND = 0;
-        byte J1_IND = 0;
+        protected int DefaultNameInd = 0;
+        protected bool MultiLingualInd = false;
+        protected byte JJ_IND = 0;
+        protected byte K2_IND = 0;
+        protected byte J2_IND = 0;
+        protected byte W3_IND = 0;
+        protected byte J1_IND = 0;
         string eStr = string.Empty;
-        string wsPsNar = "";
-        string wsVisitPurpose = "";
+        protected string wsPsNar = "";
+        protected string wsVisitPurpose = "";
         string wsLoyalty = "";
         string wsGreenTax = "";
-        string wsSharer = "";
-        string wsGTax = "";
-        string wsPBillNo = "";
-        string wsUPLN = "";
-        string wsAt1Dt = "";
-        string wsED = "";
-        string wsRTCLS = "";
-        bool wsPkChrg = false;
-        bool wsDpChrg = false;
+        protected string wsSharer = "";
+        protected string wsGTax = "";
+        protected string wsPBillNo = "";
+        protected string wsUPLN = "";
+        protected string wsAt1Dt = "";
+        protected string wsED = "";
+        protected string wsRTCLS = "";
+        protected bool wsPkChrg = false;
+        protected bool wsDpChrg = false;
         /// <summary>
         /// This request-type value starts at 1, not 0. Anything that checks for the unset state
         /// must compare against 1.
         /// </summary>
-        short wsReqTy = 1;
+        protected short wsReqTy = 1;
         long wsCrrno = 0;
         long wsCrdno = 0;
-        double wsCrDR_A = 0.0;
-        string wsCrDR_D = string.Empty;
-        int wsDisFood = 0;
+        protected double wsCrDR_A = 0.0;
+        protected string wsCrDR_D = string.Empty;
+        protected int wsDisFood = 0;
         int wsSts_Ind = 0;
-        int wsRes_Ty = 0;
-        string wsReInstB_Dt = string.Empty;
-        string wsReInst_Rson = string.Empty;
-        int wsRmChInd = 0;
-        int wsK_Ind = 0;
-        int wsGr_Ldr = 0;
-        int wsRmBlk_Amd = 0;
-        string wsFlxiRmTy = string.Empty;
-        int wsOvrBlkBk = 0;
-        int wsBlkAdj = 0;
-        int wsC5Id = 0;
-        string wsCmpl_Rem = string.Empty;
-        long wsPmrno = 0;
-        string wsAdt = string.Empty;
-        string wsAtm = string.Empty;
-        string wsAfl = string.Empty;
-        string wsDdt = string.Empty;
-        string wsDtm = string.Empty;
-        string wsDfl = string.Empty;
-        string wsRmty = string.Empty;
-        string wsRms = string.Empty;
-        string wsRtty = string.Empty;
-        string wsUpRms = string.Empty;
-        string wsUpResTy = string.Empty;
-        string wsUpRes = string.Empty;
+        protected int wsRes_Ty = 0;
+        protected string wsReInstB_Dt = string.Empty;
+        protected string wsReInst_Rson = string.Empty;
+        protected int wsRmChInd = 0;
+        protected int wsK_Ind = 0;
+        protected int wsGr_Ldr = 0;
+        protected int wsRmBlk_Amd = 0;
+        protected string wsFlxiRmTy = string.Empty;
+        protected int wsOvrBlkBk = 0;
+        protected int wsBlkAdj = 0;
+        protected int wsC5Id = 0;
+        protected string wsCmpl_Rem = string.Empty;
+        protected long wsPmrno = 0;
+        protected string wsAdt = string.Empty;
+        protected string wsAtm = string.Empty;
+        protected string wsAfl = string.Empty;
+        protected string wsDdt = string.Empty;
+        protected string wsDtm = string.Empty;
+        protected string wsDfl = string.Empty;
+        protected string wsRmty = string.Empty;
+        protected string wsRms = string.Empty;
+        protected string wsRtty = string.Empty;
+        protected string wsUpRms = string.Empty;
+        protected string wsUpResTy = string.Empty;
+        protected string wsUpRes = string.Empty;
         /// <summary>
         /// This one total is decimal, while the amounts around it are double and float. Moving a
         /// value between them needs an explicit cast in C#, and a double to decimal cast throws
         /// OverflowException for values outside decimal's range.
         /// </summary>
-        decimal wsTramt = 0;
-        double wsTramt_f = 0;
-        double wsEaamt_f = 0;
-        double wsEcam1_f = 0;
-        double wsEcam2_f = 0;
-        double wsEcam3_f = 0;
-        double wsPlnAmt_f = 0;
-        double wsPcam1_f = 0;
-        double wsPcam2_f = 0;
-        double wsPcam3_f = 0;
-        double wsEaamt = 0;
-        double wsEcam1 = 0;
-        double wsEcam2 = 0;
-        double wsEcam3 = 0;
+        protected decimal wsTramt = 0;
+        protected double wsTramt_f = 0;
+        protected double wsEaamt_f = 0;
+        protected double wsEcam1_f = 0;
+        protected double wsEcam2_f = 0;
+        protected double wsEcam3_f = 0;
+        protected double wsPlnAmt_f = 0;
+        protected double wsPcam1_f = 0;
+        protected double wsPcam2_f = 0;
+        protected double wsPcam3_f = 0;
+        protected double wsEaamt = 0;
+        protected double wsEcam1 = 0;
+        protected double wsEcam2 = 0;
+        protected double wsEcam3 = 0;
         double wsEcam4 = 0;
-        double wsPlnAmt = 0;
-        double wsPcam1 = 0;
-        double wsPcam2 = 0;
-        double wsPcam3 = 0;
+        protected double wsPlnAmt = 0;
+        protected double wsPcam1 = 0;
+        protected double wsPcam2 = 0;
+        protected double wsPcam3 = 0;
         /// <summary>
         /// These three amounts are float and keep only about seven significant digits. Copying a
         /// double amount into them can drop cents on large values.
         /// </summary>
-        float wsTrdp = 0;
-        float wsTrda = 0;
-        float wsTrdaF = 0;
-        string wsTrdn = string.Empty;
-        string wsTrdty = string.Empty;
-        string wsGgend = string.Empty;
-        long wsPGid = 0;
-        long wsCGid = 0;
+        protected float wsTrdp = 0;
+        protected float wsTrda = 0;
+        protected float wsTrdaF = 0;
+        protected string wsTrdn = string.Empty;
+        protected string wsTrdty = string.Empty;
+        protected string wsGgend = string.Empty;
+        protected long wsPGid = 0;
+        protected long wsCGid = 0;
         string wsStrPGid = "";
-        string wsStrCGid = "";
-        string wsGtit = string.Empty;
-        string wsGfnm = string.Empty;
-        string wsGlnm = string.Empty;
-        string wsGa1 = string.Empty;
-        string wsGa2 = string.Empty;
-        string wsGa3 = string.Empty;
-        string wsGcity = string.Empty;
-        string wsGzip = string.Empty;
-        string wsGcntr = string.Empty;
+        protected string wsStrCGid = "";
+        protected string wsGtit = string.Empty;
+        protected string wsGfnm = string.Empty;
+        protected string wsGlnm = string.Empty;
+        protected string wsGa1 = string.Empty;
+        protected string wsGa2 = string.Empty;
+        protected string wsGa3 = string.Empty;
+        protected string wsGcity = string.Empty;
+        protected string wsGzip = string.Empty;
+        protected string wsGcntr = string.Empty;
         string wsGWa1 = string.Empty;
         string wsGWa2 = string.Empty;
         string wsGWa3 = string.Empty;
         string wsGWcity = string.Empty;
         string wsGWzip = string.Empty;
         string wsGWcntr = string.Empty;
-        string wsGNat = string.Empty;
-        string wsGrtel = string.Empty;
+        protected string wsGNat = string.Empty;
+        protected string wsGrtel = string.Empty;
         string wsGotel = string.Empty;
-        string wsGmob = string.Empty;
+        protected string wsGmob = string.Empty;
         string wsGfax = string.Empty;
-        string wsGeml = string.Empty;
+        protected string wsGeml = string.Empty;
         string wsGeml2 = string.Empty;
         string wsDob = string.Empty;
         string wsGstCmp = string.Empty;
@@ -304,41 +304,41 @@ namespace ChannelManagerLib
         string wsCdt = string.Empty;
         string wsCby = string.Empty;
         float wsPmcno = 0;
-        string wsTDate = string.Empty;
-        string wsTRtty = string.Empty;
-        double wsCTTa1 = 0;
-        double wsCTTa2 = 0;
-        double wsCTTa3 = 0;
-        double wsCTTa4 = 0;
-        double wsCTEcAmt1 = 0;
-        double wsCTEcAmt2 = 0;
-        double wsCTEcAmt3 = 0;
-        double wsCTEaAmt = 0;
+        protected string wsTDate = string.Empty;
+        protected string wsTRtty = string.Empty;
+        protected double wsCTTa1 = 0;
+        protected double wsCTTa2 = 0;
+        protected double wsCTTa3 = 0;
+        protected double wsCTTa4 = 0;
+        protected double wsCTEcAmt1 = 0;
+        protected double wsCTEcAmt2 = 0;
+        protected double wsCTEcAmt3 = 0;
+        protected double wsCTEaAmt = 0;
         /// <summary>
         /// Unlike most string fields, this one and the two identifiers after it start as null, not
         /// empty. String methods called on them throw NullReferenceException until they are
         /// assigned.
         /// </summary>
-        string wsCTRtTyn = null;
-        double wsTrfDPER = 0.0;
-        double wsTrfDAMT = 0.0;
-        string wsETECmpId = null;
-        string wsETETrvId = null;
-        double wsETEaAmt = 0;
-        double wsETEcAmt1 = 0;
-        double wsETEcAmt2 = 0;
-        double wsETEcAmt3 = 0;
-        int wsRS_IND = 0;
-        string wsTERmTy = "";
-        string wsTrfDTY = string.Empty;
-        string wsTrfDRES = string.Empty;
+        protected string wsCTRtTyn = null;
+        protected double wsTrfDPER = 0.0;
+        protected double wsTrfDAMT = 0.0;
+        protected string wsETECmpId = null;
+        protected string wsETETrvId = null;
+        protected double wsETEaAmt = 0;
+        protected double wsETEcAmt1 = 0;
+        protected double wsETEcAmt2 = 0;
+        protected double wsETEcAmt3 = 0;
+        protected int wsRS_IND = 0;
+        protected string wsTERmTy = "";
+        protected string wsTrfDTY = string.Empty;
+        protected string wsTrfDRES = string.Empty;
         string updres = string.Empty;
-        Int64 VBLKNO = 0;
-        Int32 vUsrBlkPrv = 0;
+        protected Int64 VBLKNO = 0;
+        protected Int32 vUsrBlkPrv = 0;
         Int64 vOldBlkNo = 0;
-        string wsSourceID = string.Empty;
+        protected string wsSourceID = string.Empty;
         Int64 BlockNo = 0;
-        string OldBlockSno = "";
+        protected string OldBlockSno = "";
         int wsS_N = 0;
         string wsR_I = string.Empty;
         string wsO_I = string.Empty;
@@ -474,8 +474,8 @@ namespace ChannelManagerLib
         int wsN_NO = 0;
         string wsRm_Ex = string.Empty;
         string wsRm_No = string.Empty;
-        string wgRm_Ex = string.Empty;
-        int wsInf_Ind = 0;
+        protected string wgRm_Ex = string.Empty;
+        protected int wsInf_Ind = 0;
         /// <summary>
         /// This field has no initializer. As a class field it still starts at 0.
         /// </summary>
@@ -500,30 +500,30 @@ namespace ChannelManagerLib
         int wsD_SN = 0;
         string wsAS_S2 = "";
         string wsSP_TX = "";
-        int wsP_IND = 0;
-        int wsD_IND = 0;
-        string wsA_DT = string.Empty;
-        string wsD_DT = string.Empty;
-        string wsA_FL = string.Empty;
-        string wsD_FL = string.Empty;
-        string wsPT_TY = string.Empty;
-        string wsDT_TY = string.Empty;
-        string wsP_DR = string.Empty;
-        string wsD_DR = string.Empty;
-        string wsA_Amt = string.Empty;
-        string wsD_Amt = string.Empty;
+        protected int wsP_IND = 0;
+        protected int wsD_IND = 0;
+        protected string wsA_DT = string.Empty;
+        protected string wsD_DT = string.Empty;
+        protected string wsA_FL = string.Empty;
+        protected string wsD_FL = string.Empty;
+        protected string wsPT_TY = string.Empty;
+        protected string wsDT_TY = string.Empty;
+        protected string wsP_DR = string.Empty;
+        protected string wsD_DR = string.Empty;
+        protected string wsA_Amt = string.Empty;
+        protected string wsD_Amt = string.Empty;
         string wsG_Sal = string.Empty;
         /// <summary>
         /// This flag starts as the text "1", not as empty.
         /// </summary>
         string e4_ind = "1";
-        string OldArrTime = "";
-        string OldDeptTime = "";
-        string OldRmTypeID = "";
-        string OldGuestPartyName = "";
-        int OldNoOfRooms = 0;
+        protected string OldArrTime = "";
+        protected string OldDeptTime = "";
+        protected string OldRmTypeID = "";
+        protected string OldGuestPartyName = "";
+        protected int OldNoOfRooms = 0;
         string wsNewRoomNo = "";
-        bool isRoomReAllocate = false;
+        protected bool isRoomReAllocate = false;
         string wsPPNo = string.Empty;
         string wsPPIPlace = string.Empty;
         string wsPPISDt = string.Empty;
@@ -566,32 +566,32 @@ namespace ChannelManagerLib
         string LcSubNm = "";
         string PmsgstID = "";
         string Gs_No = "";
-        string SECNAR = "";
-        string SECDT = "";
-        string TRNSNAR = "";
-        string TRNSDT = "";
-        string DSECNAR = "";
-        string DSECDT = "";
-        string DTRNSNAR = "";
-        string DTRNSDT = "";
-        string PTC = "";
-        string DTC = "";
-        string PCURID = "";
-        string PTRANSID = "";
-        string PADLIND = "";
-        string DCURID = "";
-        string DTRANSID = "";
-        string DADLIND = "";
-        string PTCCHD = "";
-        string PDISCADL = "";
-        string PDISCCHD = "";
-        string PDISCNAR = "";
-        string DTCCHD = "";
-        string DDISCADL = "";
-        string DDISCCHD = "";
-        string DDISCNAR = "";
-        string PTRANSNO = "";
-        string DTRANSNO = "";
+        protected string SECNAR = "";
+        protected string SECDT = "";
+        protected string TRNSNAR = "";
+        protected string TRNSDT = "";
+        protected string DSECNAR = "";
+        protected string DSECDT = "";
+        protected string DTRNSNAR = "";
+        protected string DTRNSDT = "";
+        protected string PTC = "";
+        protected string DTC = "";
+        protected string PCURID = "";
+        protected string PTRANSID = "";
+        protected string PADLIND = "";
+        protected string DCURID = "";
+        protected string DTRANSID = "";
+        protected string DADLIND = "";
+        protected string PTCCHD = "";
+        protected string PDISCADL = "";
+        protected string PDISCCHD = "";
+        protected string PDISCNAR = "";
+        protected string DTCCHD = "";
+        protected string DDISCADL = "";
+        protected string DDISCCHD = "";
+        protected string DDISCNAR = "";
+        protected string PTRANSNO = "";
+        protected string DTRANSNO = "";
         string GRTX_IND = "";
         string wsRsFdate = "";
         string wsRsFTime = "";
@@ -617,12 +617,12 @@ namespace ChannelManagerLib
         string strNullVal = "NULL";
         string newPrtyId = "";
         string newPrtyNm = "";
-        string crSql = "";
+        protected string crSql = "";
         /// <summary>
         /// Each instance creates its own helper objects and tables when it is constructed,
         /// including through the parameterless constructor. They are not shared between bookings.
         /// </summary>
-        clsDbUtil objDb = new clsDbUtil();
+        protected clsDbUtil objDb = new clsDbUtil();
         int crGstTitId = 0;
         /// <summary>
         /// The two public fields are plain fields, not properties, so any caller can read or
@@ -648,7 +648,7 @@ namespace ChannelManagerLib
         StringBuilder wSub = new StringBuilder();
         string LSno = string.Empty;
         string LType = string.Empty;
-        clsException objErr = new clsException();
+        protected clsException objErr = new clsException();
         DataTable dtTemplt = new DataTable();
         string _cmpNm = "";
 

@@ -92,9 +92,9 @@ namespace ChannelManagerLib
 
                         for (int i = 0; i < dtSno.Rows.Count; i++)
                         {
-                            // The cancel result is not checked, and cmdTran is not passed to it.
-                            // Creation goes ahead whatever each cancel returns.
-                            bool isTrue = crCancelBooking_MultiRow(criHResId.Trim(), dtSno.Rows[i]["RESERVE_NO"].ToString().Trim());
+                            // The cancel result is not checked. Creation goes ahead whatever each
+                            // cancel returns.
+                            bool isTrue = crCancelBooking_MultiRow(criHResId.Trim(), dtSno.Rows[i]["RESERVE_NO"].ToString().Trim(), cmdTran, crHotelCode);
                         }
                     }
                 }

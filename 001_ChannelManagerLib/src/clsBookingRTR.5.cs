@@ -146,7 +146,7 @@ namespace ChannelManagerLib
                         // message. The result of each cancel is not checked.
                         for (int i = 0; i < dtblResExist.Rows.Count; i++)
                         {
-                            bool crOutCancelBooking = crCancelBooking_MultiRow(criHResId.Trim(), dtblResExist.Rows[i]["RESERVE_NO"].ToString().Trim());
+                            bool crOutCancelBooking = crCancelBooking_MultiRow(criHResId.Trim(), dtblResExist.Rows[i]["RESERVE_NO"].ToString().Trim(), cmdTran, crHotelCode);
                         }
                     }
                 }

@@ -164,7 +164,7 @@ namespace ChannelManagerLib
                     if (MODE == "N" && dVal == 0)
                         wsPmEno = fnGetNewFOEventNo(cmdTran);
                     else if (MODE == "A")
-                        wsPmEno = fnGetNewFOEventNo(updRes, cmdTran);
+                        wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
 
                     // For a follow-up stay (dVal > 0), the R_NO of the existing reservation
                     // carrying this channel reference is reused, so all stays share one event

@@ -14,11 +14,6 @@ namespace ChannelManagerLib
 {
     public partial class clsBookingRTR
     {
-        /// <summary>
-        /// Channel-supplied arrival and departure times. They are read with Trim(), so they must be
-        /// set, even to an empty string, before the booking methods run.
-        /// </summary>
-        string ccArrTm, ccDeptTm;
         #region "Reservation Booking"
         /// <summary>
         /// Writes the channel booking into the reservation tables on the caller's transaction and
@@ -213,7 +208,7 @@ namespace ChannelManagerLib
                         cmdTran.Parameters.Clear();
                     }
                     else if ((MODE == "A" && crChmgrMode.ToUpper() == "MODIFY"))
-                        wsPmEno = fnGetNewFOEventNo(updRes, cmdTran);
+                        wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
                     // & on two bools evaluates both sides but gives the same result as &&. A
                     // repeat booking (dVal > 0) re-reads the existing R_NO by channel reference.
                     if ((MODE == "N" & dVal > 0))

@@ -89,7 +89,7 @@ namespace ChannelManagerLib
         /// well as empty before iterating or dereferencing them.
         /// </summary>
         crTariff[] resTariff;
-        crGuestRTR[] resGuest;
+        crGuestCHMGR[] resGuest;
         crCompany resCompany;
         crTrvAgent resTrvAgent;
         crGroup resGroup;
@@ -104,12 +104,12 @@ namespace ChannelManagerLib
         string strValue7, strValue8, strValue9, strValue10;
         List<string> strList;
         string strValue11;
-        short Gend_Ind;
-        bool wsPkup, wsDrop;
-        byte wsStat;
-        string wsResty;
-        byte wsAdl, wsCh1, wsCh2, wsCh3, wsCh4, wsInf;
-        byte wsTrcnt, wsEacnt, wsEccnt;
+        protected short Gend_Ind;
+        protected bool wsPkup, wsDrop;
+        protected byte wsStat;
+        protected string wsResty;
+        protected byte wsAdl, wsCh1, wsCh2, wsCh3, wsCh4, wsInf;
+        protected byte wsTrcnt, wsEacnt, wsEccnt;
         string strPmeNo;
         long SrcId;
         DataTable rDt;
@@ -249,9 +249,24 @@ namespace ChannelManagerLib
         /// the returned array changes the booking's own data.
         /// </summary>
         public crTariff[] crResTariff { get => resTariff; set => resTariff = value; }
-        public crGuestRTR[] crResGuest { get => resGuest; set => resGuest = value; }
+        public crGuestCHMGR[] crResGuest { get => resGuest; set => resGuest = value; }
         public crCompany crResCompany { get => resCompany; set => resCompany = value; }
         public crTrvAgent crResTrvAgent { get => resTrvAgent; set => resTrvAgent = value; }
+        /// <summary>
+        /// The channel's commission, its taxes and the cancellation charges and refund, as the
+        /// channel's totals give them (amounts as text, read with Convert.ToDecimal, so unset is 0).
+        /// </summary>
+        public string crCommissionAmtV2 { get; set; }
+        public string crCgstAmt { get; set; }
+        public string crSgstAmt { get; set; }
+        public string crCancelChargeAmt { get; set; }
+        public string crFairRefund { get; set; }
+        public string crCancelCharCgst { get; set; }
+        public string crCancelCharSgst { get; set; }
+        public string crCancelTarfCgst { get; set; }
+        public string crCancelTarfSgst { get; set; }
+        public string crCancelBankChrges { get; set; }
+        public clsCommission crOTACommission { get; set; }
         #endregion
     }
 }

@@ -45,6 +45,7 @@ namespace ChannelManagerLib
         /// This starts as true, so the flag is on until some step turns it off.
         /// </summary>
         private bool IsTrfYrAppl = true;
+        private bool IsDBool = false;
         private int BlockType = 0;
         int cnt = 0;
         private string LogErr = string.Empty; 

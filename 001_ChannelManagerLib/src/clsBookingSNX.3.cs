@@ -53,7 +53,7 @@ namespace ChannelManagerLib
                 {
                     string sourceId = string.Empty;
 
-                    bool bCreateWubook = wsChkDuplicateRec(crCompanyID.Trim(), criHResId.Trim(), cmdTran);
+                    bool bCreateWubook = clsBookingTC.wsChkDuplicateRec(crCompanyID.Trim(), criHResId.Trim(), cmdTran);
 
                     if (!bCreateWubook)
                     {
@@ -123,7 +123,7 @@ namespace ChannelManagerLib
                                 if (roomStyCnt > 1 && rmStyCntChkFlag)
                                 {
                                     if (!GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", bulkFlag,
-                                        cmdTran, crSoapUserId, crSoapPsw))
+                                        cmdTran))
                                     {
                                         // Every failure return inside the main path calls
                                         // wsCloseConnection(false, true) before the error reply is
@@ -142,7 +142,7 @@ namespace ChannelManagerLib
                                 else
                                 {
                                     if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", bulkFlag,
-                                       cmdTran, crSoapUserId, crSoapPsw))
+                                       cmdTran))
                                     {
 
                                         reservNo = CREATECRRES(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr,
@@ -173,7 +173,7 @@ namespace ChannelManagerLib
                                 {
                                     if (BlockType == 3 || BlockType == 4)
                                         if (!GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", bulkFlag,
-                                            cmdTran, crSoapUserId, crSoapPsw))
+                                            cmdTran))
                                         {
                                             objDb.wsCloseConnection(false, true);
                                             crResult = objExcep.crError(notifRq, "Rooms Not Available", crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, reservNo.ToString());
@@ -187,7 +187,7 @@ namespace ChannelManagerLib
 
                                     if (BlockType == 3 || BlockType == 4)
                                     {
-                                        if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", bulkFlag, cmdTran, crSoapUserId, crSoapPsw))
+                                        if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", bulkFlag, cmdTran))
                                         {
                                             reservNo = CREATECRRES(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr,
                                                 roomStyCnt, totRoomStyCnt, dVal, dtMulRtType);

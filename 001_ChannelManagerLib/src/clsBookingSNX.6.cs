@@ -40,7 +40,7 @@ namespace ChannelManagerLib
             string strWGmtTm = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.wtm, wsLcTm, ref wsErr);
 
             intResStat = wsAdl + wsCh1 + wsCh2 + wsCh3;
-            wsTrcnt = fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), intResStat, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
+            wsTrcnt = clsBookingDEDGE.fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), intResStat, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
             wsPlnid = objCmnData.getPlanTrf(crCompanyID, wsRmty.Trim(), wsRtty, wsCurid, wsInit.csDate.wFormatDate(wsAdt), cmdTran, IsDBool);
             try
             {
@@ -887,7 +887,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        DataTable dtRmBlk = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
+                        DataTable dtRmBlk = clsBookingDEDGE.fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran, crCompanyID, wsPmrno, wsResty);
                         for (int k = 0; k < 2; k++)  //First Run For fixed Roomtype and then if flexi exist loop Run Again with flexi room type
                         {
                             if (k == 1)
@@ -1297,8 +1297,8 @@ namespace ChannelManagerLib
                                         crSql = crSql + "NULL,";
 
                                     crSql = crSql + cnt2 +
-                                             ", '" + this.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
-                                             " '" + this.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "', " +
+                                             ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
+                                             " '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "', " +
                                              " " + 1 + ",NULL,'" +
                                              sc_ur + "'," + 1 + ",'" + sit_nm + "','" + sit_id + "'," + dsr_a + ", " +
                                              "" + dsr_c1 + ", " + dsr_c2 + "," + dsr_c3 + "," + dsr_rm + ",'" + sc_n + "', " + bln + "," +

@@ -139,7 +139,7 @@ namespace ChannelManagerLib
                         }
                         else if (cTrnInd.Trim() == "4")
                         {
-                            sql = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = " + wsInit.csDate.wFormatDate(dFromDt, wsInit.csDate.wDateFormat.cMONTH_DATE) + " And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @RoomReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd) + "";
+                            sql = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = '" + wsInit.csDate.wFormatDate(dFromDt, wsInit.csDate.wDateFormat.cMONTH_DATE) + "' And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @RoomReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd) + "";
                             using (SqlCommand cmdQuery = new SqlCommand(sql, cmdTran.Connection, cmdTran.Transaction))
                             {
                                 cmdQuery.Parameters.AddWithValue("@CompanyId", (object)crCompanyID ?? DBNull.Value);

@@ -15,6 +15,10 @@ namespace ChannelManagerLib
         {
             string NullString = "NULL";
             string wsCcname = "";
+            string crCCNoEnc = "", strCompanyID = "", strNo = "", wsLoyalty_Id = "", wsGreenTax_Id = "", crResrGcntr = "", crResrGNat = "";
+            string StrMergeGMT = "", WSStrMergeSysDate = "", wsStr = "";
+            bool RecordMatched = false, isRecord = false;
+            int sBookingType = 0, sRate_Calcm_Method = 0;
             CRSUserID = crUser;
             try
             {
@@ -339,7 +343,7 @@ namespace ChannelManagerLib
 
                     if (isRecord == false)
                     {
-                        strNo = FOTrnSno("G", cmdTran, strCompanyID).ToString();
+                        strNo = clsBookingDEDGE.FOTrnSno("G", cmdTran, strCompanyID).ToString();
                         wsPGid = Convert.ToInt64(strNo);
                         if (strNo == "")
                         {

@@ -1931,7 +1931,7 @@ namespace ChannelManagerLib
                                         crSql = crSql + "NULL,";
 
                                     crSql = crSql + "" + intPStep + ", '" +
-                                            GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  " +
+                                            clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  " +
                                             " 1,NULL," + SqlParam(strPPID) + ",1," + SqlParam(strPPPkey) + "," + SqlParam(strChgNm) + "," +
                                             " " + dblCRateA + ", " + dblCRateCh + ", " + dblCRateCh2 + "," + dblCRateCh3 + "," +
                                             " " + dblCRate + "," + SqlParam(strCTYP) + ", " + intOBits + "," + intCIn + "," + SqlParam(strPPDesc) + ",";

@@ -280,6 +280,162 @@ namespace ChannelManagerLib
             }
         }
 
+        /// <summary>
+        /// Creates or updates the guest profile (FO_GUEST) of each booking guest and leaves its id
+        /// in wsPGid. Guests are kept under "WS" when MST_INST_CONT has C1_IND and J1_IND set (one
+        /// profile list for all properties), otherwise under crCompanyID; that company id is
+        /// returned in gstCompanyId. An existing profile with the same names (and mobile or e-mail,
+        /// when the booking gives one) is updated; without mobile and e-mail a new profile is made.
+        /// Returns "" (errors are logged), or a message when no guest id can be had.
+        /// </summary>
+        private string CreateGuest(SqlCommand cmdTran, GreenwichMeanTime objGlobTime, ref string gstCompanyId)
+        {
+            CRSUserID = crUser;
+            try
+            {
+                DataTable dtInst = new DataTable();
+                dtInst.Load(fnParamCommand(cmdTran, "SELECT ISNULL(C1_IND,0) AS C1_IND, ISNULL(J1_IND,0) AS J1_IND, DEFAULT_LANG_ID FROM MST_INST_CONT").ExecuteReader());
+                if (Convert.ToInt16(dtInst.Rows[0]["C1_IND"]) == 1 && Convert.ToInt16(dtInst.Rows[0]["J1_IND"]) == 1)
+                    gstCompanyId = "WS";
+                else
+                    gstCompanyId = crCompanyID;
+                sLanguage = dtInst.Rows[0]["DEFAULT_LANG_ID"].ToString();
+
+                e4_ind = Convert.ToString(fnParamCommand(cmdTran, "SELECT ISNULL(E_ID,'') AS E_ID FROM YYINTM0105 WHERE COMPANY_ID=@CompanyId AND CM_ID=@CmId",
+                    "@CompanyId", crCompanyID, "@CmId", crGdsCode).ExecuteScalar());
+                string caller = "";
+                string gstGmttime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, objGlobTime.fnGetGMTTime(crCompanyID, crConString, "1"), ref caller);
+
+                for (int i = 0; i < crResGuest.Length; i++)
+                {
+                    string gsTelRes = (crResGuest[i].gsTelRes ?? "").Trim();
+                    string gsEmail1 = (crResGuest[i].gsEmail1 ?? "").Trim();
+                    string gsFirst = (crResGuest[i].gsFirstName ?? "").Trim();
+                    string gsLast = (crResGuest[i].gsLastName ?? "").Trim();
+
+                    // Card details are kept only when YYINTM0105.E_ID is 1; the number is masked
+                    // to its last 4 digits.
+                    if (crResGuest[i].gsCardType != null)
+                        wsCctype = crResGuest[i].gsCardType.Length > 6 ? crResGuest[i].gsCardType.Substring(0, 6) : crResGuest[i].gsCardType;
+                    if (crResGuest[i].gsCardNo != null)
+                    {
+                        wsCcnum = crResGuest[i].gsCardNo.Length > 20 ? crResGuest[i].gsCardNo.Substring(0, 20) : crResGuest[i].gsCardNo;
+                        if (wsCcnum.Length > 4 && wsCcnum.Length <= 16)
+                            wsCcnum = new string('*', wsCcnum.Length - 4) + wsCcnum.Substring(wsCcnum.Length - 4);
+                    }
+                    if (!string.IsNullOrEmpty(crResGuest[i].gsCardExp))
+                        wsCcexp = crResGuest[i].gsCardExp;
+
+                    string gsCountry = (crResGuest[i].gsCountry ?? "").Trim();
+                    if (gsCountry != "")
+                    {
+                        string cntCol = gsCountry.Length == 2 ? "ISO_CD2" : (gsCountry.Length == 3 ? "ISO_CD3" : "COUNTRY_NM");
+                        wsGcntr = Convert.ToString(fnParamCommand(cmdTran, "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE " + cntCol + "=@Country", "@Country", gsCountry).ExecuteScalar());
+                    }
+                    else
+                        wsGcntr = fnGetCountryID(cmdTran);
+                    wsGNat = wsGcntr;
+
+                    // Names are matched as given (an empty first name matches a profile without
+                    // one), narrowed by mobile and/or e-mail when the booking has them.
+                    bool noIdMatch = (gsTelRes == "" && gsEmail1 == "");
+                    string gstSql = "SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID=@GstCompanyId AND ISNULL(O1_NM,'')=@FirstNm AND ISNULL(P1_NM,'')=@LastNm";
+                    if (gsTelRes != "" && gsEmail1 != "")
+                        gstSql += " AND (MOBILE=@Mobile OR EMAIL=@Email)";
+                    else if (gsEmail1 != "")
+                        gstSql += " AND EMAIL=@Email";
+                    else if (gsTelRes != "")
+                        gstSql += " AND MOBILE=@Mobile";
+                    DataTable dtGst = new DataTable();
+                    dtGst.Load(fnParamCommand(cmdTran, gstSql, "@GstCompanyId", gstCompanyId, "@FirstNm", gsFirst, "@LastNm", gsLast, "@Mobile", gsTelRes, "@Email", gsEmail1).ExecuteReader());
+
+                    if (wsGtit == "")
+                    {
+                        wsGtit = Convert.ToString(fnParamCommand(cmdTran, "SELECT GUEST_INFORM_ID FROM FO_GUEST_INFORM WHERE COMPANY_ID=@GstCompanyId AND GUEST_INFORM_TY_ID='T' AND GUEST_INFORM_NM=' '", "@GstCompanyId", gstCompanyId).ExecuteScalar()).Trim();
+                        if (wsGtit == "")
+                            wsGtit = Convert.ToString(fnParamCommand(cmdTran, "SELECT GUEST_INFORM_ID FROM FO_GUEST_INFORM WHERE COMPANY_ID=@GstCompanyId AND GUEST_INFORM_TY_ID='T' AND GUEST_INFORM_NM='Mr.'", "@GstCompanyId", gstCompanyId).ExecuteScalar()).Trim();
+                    }
+
+                    bool gstFound = dtGst.Rows.Count > 0 && !noIdMatch;
+                    if (gstFound)
+                        wsPGid = Convert.ToInt64(dtGst.Rows[0]["GUEST_ID"]);
+                    else
+                    {
+                        wsPGid = Convert.ToInt64(FOTrnSno("G", cmdTran, gstCompanyId));
+                        if (wsPGid == 0)
+                            return "Can't create Guest Id";
+                        // A counter behind the stored ids moves on past the highest one.
+                        if (Convert.ToInt32(fnParamCommand(cmdTran, "SELECT COUNT(*) FROM FO_GUEST WHERE COMPANY_ID=@GstCompanyId AND GUEST_ID=@GuestId", "@GstCompanyId", gstCompanyId, "@GuestId", wsPGid).ExecuteScalar()) > 0)
+                        {
+                            wsPGid = Convert.ToInt64(fnParamCommand(cmdTran, "SELECT MAX(GUEST_ID)+1 FROM FO_GUEST WHERE COMPANY_ID=@GstCompanyId", "@GstCompanyId", gstCompanyId).ExecuteScalar());
+                            fnParamCommand(cmdTran, "UPDATE FO_TRN_TYPE SET TRN_SNO=@GuestId WHERE COMPANY_ID=@GstCompanyId AND UPPER(TRN_TY_ID)='G'", "@GstCompanyId", gstCompanyId, "@GuestId", wsPGid).ExecuteNonQuery();
+                        }
+                    }
+
+                    if (DefaultNameInd == 2)
+                        vGstNm = gsFirst.ToUpper() + " " + gsLast.ToUpper();
+                    else
+                        vGstNm = gsLast.ToUpper() + ", " + gsFirst.ToUpper();
+                    wsGfnm = gsFirst;
+                    wsGlnm = gsLast;
+                    if (crResGuest[i].gsAdd1Home != null) wsGa1 = crResGuest[i].gsAdd1Home.Trim();
+                    if (crResGuest[i].gsAdd2Home != null) wsGa2 = crResGuest[i].gsAdd2Home.Trim();
+                    if (crResGuest[i].gsAdd3Home != null) wsGa3 = crResGuest[i].gsAdd3Home.Trim();
+                    if (crResGuest[i].gsCityHome != null) wsGcity = crResGuest[i].gsCityHome.Trim();
+                    if (crResGuest[i].gsZipHome != null) wsGzip = crResGuest[i].gsZipHome.Trim();
+                    wsGrtel = gsTelRes;
+                    wsGeml = gsEmail1;
+                    wsGgend = crResGuest[i].gsGender != null ? crResGuest[i].gsGender.Trim() : "M";
+
+                    SqlCommand cmdGst = fnParamCommand(cmdTran, "",
+                        "@GstCompanyId", gstCompanyId, "@GuestId", wsPGid, "@TitleId", wsGtit, "@GuestNm", Left(vGstNm, 40), "@FirstNm", Left(wsGfnm, 30), "@LastNm", Left(wsGlnm, 40),
+                        "@Add1", Left(wsGa1, 40), "@Add2", Left(wsGa2, 40), "@Add3", Left(wsGa3, 40), "@Place", Left(wsGcity, 25), "@PinCd", Left(wsGzip, 10),
+                        "@Mobile", Left(wsGrtel, 40), "@Email", Left(wsGeml, 40), "@ResTel", Left(wsGmob, 40), "@OffTel", wsGotel, "@LangId", sLanguage,
+                        "@MarkSeg", wsMksgt, "@GuestTy", wsGTy, "@Gender", wsGgend, "@DocTy", wsDocTy, "@DocNo", wsDocNo, "@Prof", wsProf, "@Sal", wsG_Sal,
+                        "@Binst", wsBinst, "@Bsrc", wsBsrc, "@GuestSta", wsGuestSta, "@PartyId", crCompanyCode, "@UserId", CRSUserID, "@CrGid", wsCGid,
+                        "@OA1", wsGWa1, "@OA2", wsGWa2, "@OA3", wsGWa3, "@OA5", wsGWcity, "@OA6", wsGWzip, "@OA7", wsGWcntr);
+                    cmdGst.Parameters.AddWithValue("@CountryId", wsGcntr != "" ? (object)wsGcntr : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@Dob", crResGuest[i].gsDob != DateTime.MinValue ? (object)crResGuest[i].gsDob : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@Loyalty", wsLoyalty != "" ? (object)wsLoyalty : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@GreenTax", wsGreenTax != "" ? (object)wsGreenTax : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@CardTy", e4_ind.Trim() == "1" && wsCctype.Trim() != "" ? (object)wsCctype.Trim() : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@CardNo", e4_ind.Trim() == "1" && wsCcnum.Trim() != "" ? (object)wsCcnum.Trim() : DBNull.Value);
+                    cmdGst.Parameters.AddWithValue("@CardExp", e4_ind.Trim() == "1" && wsCcexp.Trim() != "" ? (object)wsCcexp.Trim() : DBNull.Value);
+                    if (!gstFound)
+                        cmdGst.CommandText = "INSERT INTO FO_GUEST(COMPANY_ID,GUEST_ID,GUEST_TITLE_ID,GUEST_NM,O1_NM,P1_NM,ADD1,ADD2,ADD3,PLACE,PIN_CD,COUNTRY_ID,RES_TEL,EMAIL,LANG_ID,MARK_SEGMENT_ID,GUEST_TY_ID,GEND_ID,CNTRY_RES_ID,UPDATE_BY,UPDATE_DT,CR_G_ID,M1_IND,DOB,DOC_TY_ID,PASS_NO,O_A4,MOBILE,OFF_TEL,G_S,B1_ID,C1_ID,GUEST_STATUS,GUEST_PARTY_ID,C_TY,C_NO,C_E,C_BY,C_DT,D1_ID,GRTX_IND,O_A1,O_A2,O_A3,O_A5,O_A6,O_A7,R_CNT_ID)" +
+                            " VALUES(@GstCompanyId,@GuestId,@TitleId,@GuestNm,@FirstNm,@LastNm,@Add1,@Add2,@Add3,@Place,@PinCd,@CountryId,@ResTel,@Email,@LangId,@MarkSeg,@GuestTy,@Gender,@CountryId,LEFT(@UserId,6)," + gstGmttime + ",@CrGid,1,@Dob,@DocTy,@DocNo,@Prof,@Mobile,@OffTel,@Sal,@Binst,@Bsrc,@GuestSta,@PartyId,@CardTy,@CardNo,@CardExp,@UserId," + gstGmttime + ",@Loyalty,@GreenTax,@OA1,@OA2,@OA3,@OA5,@OA6,@OA7,@CountryId)";
+                    else
+                        cmdGst.CommandText = "UPDATE FO_GUEST SET M1_IND=1,GUEST_NM=@GuestNm,O1_NM=@FirstNm,P1_NM=@LastNm" +
+                            (wsProf != "" ? ",O_A4=@Prof" : "") + (crResGuest[i].gsDob != DateTime.MinValue ? ",DOB=@Dob" : "") + (wsDocTy != "" ? ",DOC_TY_ID=@DocTy" : "") + (wsDocNo != "" ? ",PASS_NO=@DocNo" : "") +
+                            (wsGtit != "" ? ",GUEST_TITLE_ID=@TitleId" : "") + ",CNTRY_RES_ID=@CountryId" + (wsGa1 != "" ? ",ADD1=@Add1" : "") + (wsGa2 != "" ? ",ADD2=@Add2" : "") + (wsGa3 != "" ? ",ADD3=@Add3" : "") +
+                            (wsGcity != "" ? ",PLACE=@Place" : "") + (wsGzip != "" ? ",PIN_CD=@PinCd" : "") + (wsGmob != "" ? ",RES_TEL=@ResTel" : "") + (wsGeml != "" ? ",EMAIL=@Email" : "") +
+                            ",COUNTRY_ID=@CountryId,R_CNT_ID=@CountryId" + (wsGrtel != "" ? ",MOBILE=@Mobile" : "") + (wsGotel != "" ? ",OFF_TEL=@OffTel" : "") + (wsG_Sal != "" ? ",G_S=@Sal" : "") +
+                            ",MARK_SEGMENT_ID=@MarkSeg,GUEST_TY_ID=@GuestTy,B1_ID=@Binst,C1_ID=@Bsrc,GUEST_STATUS=@GuestSta,GUEST_PARTY_ID=@PartyId,C_TY=@CardTy,C_NO=@CardNo,C_E=@CardExp" +
+                            ",UPDATE_BY=@UserId,UPDATE_DT=" + gstGmttime + ",D1_ID=@Loyalty,GRTX_IND=@GreenTax,O_A1=@OA1,O_A2=@OA2,O_A3=@OA3,O_A5=@OA5,O_A6=@OA6,O_A7=@OA7" +
+                            " WHERE COMPANY_ID=@GstCompanyId AND GUEST_ID=@GuestId";
+                    cmdGst.ExecuteNonQuery();
+                }
+            }
+            catch (Exception Ex)
+            {
+                try
+                {
+                    ClsDataBaseLog objLogFb = new ClsDataBaseLog();
+                    objLogFb.fnCreateLogtoDB(Ex.ToString(), crCompanyID, crGdsCode, crConString, crGdsCode, "", null, null, null, null, null);
+                }
+                catch (Exception ex2)
+                {
+                }
+            }
+            return "";
+        }
+
+        private static string Left(string value, int length)
+        {
+            value = value ?? "";
+            return value.Length > length ? value.Substring(0, length) : value;
+        }
+
         private string fnAddResParam(SqlCommand cmdTran, string value)
         {
             string name = "@p" + cmdTran.Parameters.Count;
@@ -315,7 +471,7 @@ namespace ChannelManagerLib
             GreenwichMeanTime clsGMT = new GreenwichMeanTime();
             string sLocalTime = clsGMT.fnGetGMTTime(this.crCompanyID, this.crConString, "1");
             string xSpace = "";
-            string sGmtTime = clsGMT.fnGetGMT((GreenwichMeanTime.wGMT)9, sLocalTime, out xSpace);
+            string sGmtTime = clsGMT.fnGetGMT((GreenwichMeanTime.wGMT)9, sLocalTime, ref xSpace);
             cmdTran.CommandText = "SELECT " + sGmtTime;
             string sysTm = Convert.ToString(cmdTran.ExecuteScalar());
 

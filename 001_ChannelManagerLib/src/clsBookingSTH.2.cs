@@ -12,15 +12,6 @@ namespace ChannelManagerLib
     public partial class clsBookingSTH
     {
         /// <summary>
-        /// Doubles single quotes so values can sit inside '...' literals in the SQL built by
-        /// concatenation. A null input returns null.
-        /// </summary>
-        private static String fnSqlText(String crValue)
-        {
-            return crValue == null ? null : crValue.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Resolves the channel mapping for a hotel: login user, travel agent, room type and rate
         /// code. The results are stored in instance fields, and the user id is returned.
         /// crCompanyName is not used; crCompanyID filters every query. If no mapping row exists,

@@ -9,21 +9,8 @@ namespace ChannelManagerLib
     using CommonFunction;
     using wsInit;
 
-    public class clsBookingSTH
+    public partial class clsBookingSTH
     {     
-        #region Fields       
-
-        private string crSql;
-        public string crGdsCode;
-        public string crResult { get; set; }
-        public string crConString { get; set; }
-        public byte crStatus { get; set; }
-        public string crTimeSpan { get; set; }
-        public string crCompanyID { get; set; }
-        public string notifRq;
-        private clsException objErr;
-        #endregion Fields
-        
         public void LogFileErr_1(string Logerrors)
         {
             string ErrLogFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile";

@@ -296,7 +296,7 @@ namespace ChannelManagerLib
                         )
                         wsPmEno = fnGetNewFOEventNo(cmdTran);
                     else if (MODE == "A")
-                        wsPmEno = fnGetNewFOEventNo(updRes, cmdTran);
+                        wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
                     if (MODE == "A") //update Possible
                         wsResty = "E";
                     else if (MODE == "N")
@@ -366,7 +366,7 @@ namespace ChannelManagerLib
                     wsCh2 = crChild2;
                     wsCh3 = crChild3;
                     wsCh4 = 0;
-                    wsInf = (int)crInfant;
+                    wsInf = (byte)crInfant;
                     wsRtty = crRateCode;
 
 
@@ -1024,7 +1024,7 @@ namespace ChannelManagerLib
                     wsCh2 = crChild2;
                     wsCh3 = crChild3;
                     wsCh4 = 0;
-                    wsInf = (int)crInfant;
+                    wsInf = (byte)crInfant;
                     wsRtty = crRateCode;
 
 

@@ -234,7 +234,7 @@ namespace ChannelManagerLib
                     else
                     {
                         if (MODE == "A" && this.crChmgrMode.ToUpper() == "MODIFY")
-                            this.wsPmEno = this.fnGetNewFOEventNo(updRes, cmdTran);
+                            this.wsPmEno = this.fnGetNewFOEventNo(updRes.ToString(), cmdTran);
                     }
                     // "E" marks an amendment and "N" a new stay. Any other MODE leaves wsResty
                     // unchanged.

@@ -1770,8 +1770,8 @@ namespace ChannelManagerLib
                                         strSQL = strSQL + "'" + strID1 + "' ,";
                                     else
                                         strSQL = strSQL + "NULL,";
-                                    strSQL = strSQL + "" + intResCnt + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
-                                    " '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + strC_UR + "'" +
+                                    strSQL = strSQL + "" + intResCnt + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
+                                    " '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + strC_UR + "'" +
                                     ",1,'" + strIT_ID + "','" + strIT_NM + "'," + dblRT_A + ", " + dblRT_C1 + ", " + dblRT_C2 + "," + dblRT_C3 + "" +
                                     "," + dblRT_RM + ",'" + strCH_TY + "', " + intB_IND + "," + intC_IND + ",'" + strType + "',";
 

@@ -40,9 +40,39 @@ namespace ChannelManagerLib
         public string crChmgrMode { get { return aae; } set { aae = value; } }
         public string crChmgrResId { get { return aaf; } set { aaf = value; } }
         public string crCompanyID { get { return aag; } set { aag = value; } }
+        private string ze;
+        private crTariff[] zf;
+        private crGuest[] zg;
+        private crCompany zh;
+        private crTrvAgent zi;
+        private crGroup zj;
+        private crBooker zk;
+        private crBooker zl;
+        private crPackage[] zm;
+        private crRouting1[] zn;
+        private crRouting2[] zo;
+        private crAutoCharge[] zp;
+        private crPickDrop zq;
+        private string zr;
+        private string zs;
+        private string zt;
+        private string zu;
+        private string zv;
+        private string zw;
+        private string zx;
+        private string zy;
+        private string zz;
+        private string aaa;
+        private bool aab;
+        private List<clsAddon> aac;
+        private long aad;
+        private string aae;
+        private string aaf;
+        private string aag;
        
         private int BlockType = 0;
         private bool IsTrfYrAppl = true;
+        private bool IsDBool = false;
         string vGstNm = string.Empty;
         string OldBlockSno = "";
         string OldArrTime = "";

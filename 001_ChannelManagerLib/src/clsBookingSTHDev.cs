@@ -896,5 +896,22 @@ namespace ChannelManagerLib
             }
             return RoomBlockNo;
         }
+
+        /// <summary>
+        /// Returns the first block of the first night's list that every other night's list also
+        /// holds, so one block covers the whole stay; 0 when no block does.
+        /// </summary>
+        private int GetBlkNo(string[] s)
+        {
+            foreach (string blk in s[0].Split(','))
+            {
+                bool inAll = true;
+                for (int i = 1; i < s.Length && inAll; i++)
+                    inAll = Array.IndexOf(s[i].Split(','), blk) >= 0;
+                if (inAll)
+                    return Convert.ToInt32(blk.Trim());
+            }
+            return 0;
+        }
     }
 }

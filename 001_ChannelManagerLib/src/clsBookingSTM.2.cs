@@ -13,6 +13,30 @@ namespace ChannelManagerLib
         string _cmpNm = "";
 
         string strTrvAgentId = string.Empty;
+        private crCompanySTM aex;
+        private crTrvAgentSTM aey;
+        private crGroupSTM aez;
+        private crBookerSTM afa;
+        private crBookerSTM afb;
+        private crPackageSTM[] afc;
+        private crRouting1STM[] afd;
+        private crRouting2STM[] afe;
+        private crAutoChargeSTM[] aff;
+        private crPickDropSTM afg;
+        private string afh;
+        private string afi;
+        private string afj;
+        private string afk;
+        private string afl;
+        private string afm;
+        private string afn;
+        private string afo;
+        private string afp;
+        private string afq;
+        private Int32 afr;
+        private Int32 afs;
+        private long aft;
+        private string afu;
 
         public crCompanySTM crResCompany
         {
@@ -596,7 +620,7 @@ namespace ChannelManagerLib
             wsPPNo = string.Empty, wsPPIPlace = string.Empty, wsPPISDt = string.Empty, wsPPEDt = string.Empty,
             wsCctype = string.Empty, wsCcnum = string.Empty, wsCcexp = string.Empty, wsCldNm1 = string.Empty, wsCldDob1 = string.Empty,
             wsCldNm2 = string.Empty, wsCldDob2 = string.Empty, wsVisaNo = string.Empty, wsVisaIPlace = string.Empty, wsVisaISDt = string.Empty,
-            wsVisaEDt = string.Empty;
+            wsVisaEDt = string.Empty, wsCcName = string.Empty, wsCcenc = string.Empty;
 
         string wsTNT_DT = string.Empty;
 
@@ -781,6 +805,149 @@ namespace ChannelManagerLib
 
 
             return obuilder.ToString();
+        }
+
+        /// <summary>
+        /// Maps the channel's hotel, room type and rate code to this property's on the caller's
+        /// command: sets crUser (YYINTM0101.L_UID), crGdsCode, crRoomType (YYINTM0107) and
+        /// crRateCode (YYINTM0106); when the hotel does not keep individual rate codes (M1_IND 0)
+        /// an unmapped rate becomes "R". With no active channel row nothing is set. Returns crUser.
+        /// </summary>
+        public string crGetGDSUserRmRtTran(string crCompanyName, string crHotelCode, string crGdsRmTy, string crGdsRtTy, string strGdsCode, SqlCommand sCmd)
+        {
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", crHotelCode ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+            sCmd.Parameters.AddWithValue("@RmTy", crGdsRmTy ?? "");
+            sCmd.Parameters.AddWithValue("@RtTy", crGdsRtTy ?? "");
+            sCmd.CommandText = "SELECT L_UID FROM YYINTM0101 WHERE COMPANY_ID=@CompanyID AND A_IND=1 AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID";
+            object userId = sCmd.ExecuteScalar();
+            if (userId != null && userId != DBNull.Value)
+            {
+                crUser = userId.ToString().Trim();
+                crGdsCode = strGdsCode;
+                sCmd.CommandText = "SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_ID=@RmTy AND A_IND=1";
+                crRoomType = Convert.ToString(sCmd.ExecuteScalar());
+                sCmd.CommandText = "SELECT RATE_ID FROM YYINTM0106 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_ID=@RtTy AND A_IND=1";
+                crRateCode = Convert.ToString(sCmd.ExecuteScalar());
+                sCmd.CommandText = "SELECT ISNULL(M1_IND,0) AS M1_IND FROM YYINTM0105 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND A_IND=1";
+                if (Convert.ToInt32(sCmd.ExecuteScalar()) == 0)
+                {
+                    if (crRateCode == "")
+                    {
+                        crRateCodeIND = "";
+                        crRateCode = "R";
+                    }
+                    else crRateCodeIND = crRateCode;
+                }
+            }
+            sCmd.Parameters.Clear();
+            return crUser;
+        }
+
+        /// <summary>
+        /// The same look-up on a connection of its own.
+        /// </summary>
+        public string crGetGDSUserRmRt(string crCompanyName, string crHotelCode, string crGdsRmTy, string crGdsRtTy, string strGdsCode)
+        {
+            using (SqlConnection sCon = new SqlConnection(crConString))
+            {
+                sCon.Open();
+                return crGetGDSUserRmRtTran(crCompanyName, crHotelCode, crGdsRmTy, crGdsRtTy, strGdsCode, sCon.CreateCommand());
+            }
+        }
+
+        /// <summary>
+        /// True when the arrival falls on or after the account date (FO_CONTROL.CUR_DT); a failed
+        /// look-up returns false with its message in ErrMsg.
+        /// </summary>
+        public bool crChkAccDtTrans(DateTime ArrDt, ref string ErrMsg, SqlCommand sCmd)
+        {
+            try
+            {
+                sCmd.Parameters.Clear();
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+                sCmd.Parameters.Add("@ArrDt", SqlDbType.DateTime).Value = ArrDt.Date;
+                sCmd.CommandText = "SELECT DATEDIFF(DAY,CUR_DT,@ArrDt) FROM FO_CONTROL WHERE COMPANY_ID=@CompanyID";
+                int days = Convert.ToInt32(sCmd.ExecuteScalar());
+                sCmd.Parameters.Clear();
+                return days >= 0;
+            }
+            catch (Exception ex)
+            {
+                sCmd.Parameters.Clear();
+                ErrMsg = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The B_IND (rates include tax) flag of the hotel's active YYINTM0105 row for this
+        /// channel; "" when there is no such row.
+        /// </summary>
+        public string crGetTaxInclId(string strGdsCode, string HotelCode, SqlCommand sCmd)
+        {
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", HotelCode ?? "");
+            sCmd.CommandText = "SELECT ISNULL(B_IND,0) AS B_IND FROM YYINTM0105 WHERE COMPANY_ID=@CompanyID AND CM_ID=@CmID AND INT_HOTEL_ID=@HotelCode AND A_IND=1";
+            string taxIncl = Convert.ToString(sCmd.ExecuteScalar());
+            sCmd.Parameters.Clear();
+            return taxIncl;
+        }
+
+        /// <summary>
+        /// The tax flags (C_IND, D_IND) of the booking's OTA in the hotel's active OTA mapping
+        /// (YYINTM0104) for this channel; no rows when the OTA is not mapped.
+        /// </summary>
+        public DataTable FnGetOTABasedTaxType(string strCompanyID, string HotelCode, string strGdsCode, string OtaID, SqlCommand sCmd)
+        {
+            sCmd.Parameters.Clear();
+            sCmd.Parameters.AddWithValue("@CompanyID", strCompanyID ?? "");
+            sCmd.Parameters.AddWithValue("@HotelCode", HotelCode ?? "");
+            sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+            sCmd.Parameters.AddWithValue("@OtaID", OtaID ?? "");
+            sCmd.CommandText = "SELECT ISNULL(C_IND,0) AS C_IND, ISNULL(D_IND,0) AS D_IND FROM YYINTM0104 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND OTA_ID=@OtaID AND A_IND=1";
+            DataTable dtTax = new DataTable();
+            dtTax.Load(sCmd.ExecuteReader());
+            sCmd.Parameters.Clear();
+            return dtTax;
+        }
+
+        /// <summary>
+        /// The property's room type mapped to the channel's room type (YYINTM0107); "" when none.
+        /// </summary>
+        public string fnGetRoomTypeID(string strConString, string strCompanyID, string HotelCode, string strGdsCode, string strRmType)
+        {
+            using (SqlConnection sCon = new SqlConnection(strConString))
+            {
+                sCon.Open();
+                SqlCommand sCmd = sCon.CreateCommand();
+                sCmd.Parameters.AddWithValue("@CompanyID", strCompanyID ?? "");
+                sCmd.Parameters.AddWithValue("@HotelCode", HotelCode ?? "");
+                sCmd.Parameters.AddWithValue("@CmID", strGdsCode ?? "");
+                sCmd.Parameters.AddWithValue("@RmTy", strRmType ?? "");
+                sCmd.CommandText = "SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_ID=@RmTy AND A_IND=1";
+                return Convert.ToString(sCmd.ExecuteScalar()).Trim();
+            }
+        }
+
+        /// <summary>
+        /// GETPOSITION on a connection of its own: false, with ErrMsg set, when some night lacks
+        /// the rooms in the PMS.
+        /// </summary>
+        public bool fnChkRoomsAvailability(DateTime ADT, DateTime DDT, string RTY, int RMS, string LocId, string strConString, ref string ErrMsg)
+        {
+            using (SqlConnection sCon = new SqlConnection(strConString))
+            {
+                sCon.Open();
+                if (GETPOSITION(ADT, DDT, RTY, RMS, LocId, "N", 1, sCon.CreateCommand()))
+                    return true;
+                ErrMsg = "Rooms Not Available in PMS";
+                return false;
+            }
         }
 
     }

@@ -811,6 +811,95 @@ namespace ChannelManagerLib
             // null, and concatenating null into the query gives an empty literal.
             return value == null ? null : value.Replace("'", "''");
         }
+
+        /// <summary>
+        /// True when every night from ADT up to but not including DDT has RMS rooms of type RTY
+        /// free: total rooms plus the over-booking allowance (OVER_BOOK_PER of them, rounded down)
+        /// less the rooms FO_ROOM_POS holds that night. Status 7 skips the check. A room type that
+        /// is not active, or a failed query, leaves its reason in crResult.
+        /// </summary>
+        public bool GETPOSITION(DateTime ADT, DateTime DDT, string RTY, int RMS, string LocId, string Mode, int Indx, SqlCommand cmdTran)
+        {
+            if (crStatus == 7)
+                return true;
+            try
+            {
+                cmdTran.Parameters.Clear();
+                cmdTran.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+                cmdTran.Parameters.AddWithValue("@RoomTyID", RTY ?? "");
+                cmdTran.CommandText = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS, ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE WHERE COMPANY_ID=@CompanyID AND ROOM_TY_ID=@RoomTyID AND A_IND IS NULL AND (C_IND IS NULL OR C_IND <> 1)";
+                DataTable dtRmType = new DataTable();
+                dtRmType.Load(cmdTran.ExecuteReader());
+                if (dtRmType.Rows.Count == 0)
+                {
+                    crResult = "ROOM TYPE IS NOT ACTIVE";
+                    return false;
+                }
+                int totRooms = Convert.ToInt32(dtRmType.Rows[0]["TOT_ROOMS"]);
+                int overBook = (int)Math.Floor(totRooms * Convert.ToDecimal(dtRmType.Rows[0]["OVER_BOOK_PER"]) / 100);
+                cmdTran.CommandText = "SELECT ISNULL(N6_IND,0) AS N6_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompanyID";
+                // With N6_IND 1, status R rooms count only when their A_IND is 1.
+                string statusCond = Convert.ToString(cmdTran.ExecuteScalar()) == "1" ? "(STATUS_IND IN ('A','M','B','V') OR (STATUS_IND='R' AND A_IND=1))" : "STATUS_IND IN ('A','M','B','R','V')";
+                SqlParameter statusDt = cmdTran.Parameters.Add("@StatusDt", SqlDbType.DateTime);
+                for (int i = 0; i < DDT.Subtract(ADT).Days; i++)
+                {
+                    statusDt.Value = ADT.Date.AddDays(i);
+                    cmdTran.CommandText = "SELECT ISNULL(SUM(ROOMS),0) FROM FO_ROOM_POS WHERE COMPANY_ID=@CompanyID AND ROOM_TY_ID=@RoomTyID AND STATUS_DT=@StatusDt AND " + statusCond + " AND IN_OUT_IND IN (' ','I') AND (W_IND <> 1 OR W_IND IS NULL)";
+                    if (RMS > totRooms + overBook - Convert.ToInt32(cmdTran.ExecuteScalar()))
+                        return false;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                crResult = ex.Message;
+                return false;
+            }
+            finally
+            {
+                cmdTran.Parameters.Clear();
+            }
+        }
+
+        /// <summary>
+        /// False when a reservation of the company that is not cancelled (status 9) already
+        /// carries this channel id (O_NM), or when the look-up fails.
+        /// </summary>
+        private bool wsChkDuplicateRec(string strCmpID, string strUniqId, SqlCommand sCmd)
+        {
+            try
+            {
+                sCmd.Parameters.Clear();
+                sCmd.Parameters.AddWithValue("@CompanyId", strCmpID ?? "");
+                sCmd.Parameters.AddWithValue("@UniqueId", strUniqId ?? "");
+                sCmd.CommandText = "SELECT RESERVE_NO FROM FO_RESERVE WHERE COMPANY_ID=@CompanyId AND O_NM=@UniqueId AND RESERVE_STATUS != 9";
+                string vno = Convert.ToString(sCmd.ExecuteScalar());
+                sCmd.Parameters.Clear();
+                return vno == "";
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// STM's success reply: the envelope and reply element of clsExceptionSTM.crError for the
+        /// mode, holding Success and the reservation: the message GUID it answers (UniqueID Type
+        /// 16) and the PMS reservation number (HotelReservationID ResID_Type 14).
+        /// </summary>
+        private string fnSuccessResp(string crTknNo, string crTimeSpan, string criHRMsgId, string crRMode, string crPmsNo, string crSoapUserId, string crSoapPsw)
+        {
+            string otaNs = clsException.OtaNs;
+            XmlDocument xDoc = objErr.crError("", crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, "", crRMode);
+            XmlNode xErrors = xDoc.GetElementsByTagName("Errors", otaNs)[0];
+            XmlElement xRs = (XmlElement)xErrors.ParentNode;
+            xRs.ReplaceChild(xDoc.CreateElement("Success", otaNs), xErrors);
+            XmlElement xRes = clsException.fnElement(clsException.fnElement(xRs, otaNs, "HotelReservations"), otaNs, "HotelReservation");
+            clsException.fnElement(xRes, otaNs, "UniqueID", "Type", "16", "ID", criHRMsgId);
+            clsException.fnElement(clsException.fnElement(clsException.fnElement(xRes, otaNs, "ResGlobalInfo"), otaNs, "HotelReservationIDs"), otaNs, "HotelReservationID", "ResID_Type", "14", "ResID_Value", crPmsNo);
+            return xDoc.InnerXml;
+        }
         #endregion
     }
 }

@@ -1626,7 +1626,7 @@ namespace ChannelManagerLib
                                     crSql = crSql + "VALUES('" + crCompanyID + "'," + wsPmrno + ", " + h + ",";
                                     if (vId1 != "") crSql = crSql + "'" + fnSqlText(vId1) + "' ,"; else crSql = crSql + "NULL,";
 
-                                    crSql = crSql + h + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + fnSqlText(vCurr) + "',1,'" + fnSqlText(vItCat) + "','" + fnSqlText(vName) + "'," + vRt_Adl + ", " +
+                                    crSql = crSql + h + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + fnSqlText(vCurr) + "',1,'" + fnSqlText(vItCat) + "','" + fnSqlText(vName) + "'," + vRt_Adl + ", " +
                                     vRt_C1 + ", " + vRt_C2 + "," + vRt_C3 + "," + vRt_Rm + ",'" + fnSqlText(vChrg) + "', " + vBplus + "," + vCind + ",'" + vScr + "',";
 
                                     if (vId3 != "") crSql = crSql + "'" + fnSqlText(vId3) + "' ,"; else crSql = crSql + "NULL,";

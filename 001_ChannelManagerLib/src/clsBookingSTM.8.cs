@@ -1,4 +1,3 @@
-using BookingsAPProject.App_Code;
 
 using System;
 using System.Linq;
@@ -14,7 +13,6 @@ using System.Diagnostics;
 using wsInit;
 using EncryptDecypt;
 using Newtonsoft.Json;
-using clsAppCommonFunc;
 namespace ChannelManagerLib
 {
     //inv type :2 reservation 
@@ -861,7 +859,7 @@ namespace ChannelManagerLib
                     {
                         // For Trn_Ind 4 each day gets the next Sr_No after the highest one already
                         // stored for that day and reservation, starting at 1 when none exist.
-                        cSExec = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = " + wsInit.csDate.wFormatDate(wsFdate, wsInit.csDate.wDateFormat.yymmdd) + " And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @RoomReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd);
+                        cSExec = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @CompanyId And Status_Dt = '" + wsInit.csDate.wFormatDate(wsFdate, wsInit.csDate.wDateFormat.yymmdd) + "' And Room_Ty_Id = @RoomTyId And Status_Ind = @StatusInd And Room_Reserve_No = @RoomReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd);
                         cmdTran.CommandText = cSExec;
                         cmdTran.Parameters.Clear();
                         cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID ?? "");

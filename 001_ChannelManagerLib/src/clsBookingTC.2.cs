@@ -12,6 +12,16 @@ namespace ChannelManagerLib
     public partial class clsBookingTC
     {
         private bool IsTrfYrAppl = true;
+        private bool IsDBool = false;
+        private crGroup ajw;
+        private crBooker ajx, ajy;
+        private crPackage[] ajz;
+        private crRouting1[] aka;
+        private crRouting2[] akb;
+        private crAutoCharge[] akc;
+        private crPickDrop akd;
+        private string ake, akf, akg, akh, aki, akj, akk, akl, akm, akn, akp;
+        private long ako;
 
         private string OldBlockSno = "";
         private string OldArrTime = "";
@@ -475,7 +485,7 @@ namespace ChannelManagerLib
         /// match was found or the lookup threw, so a database error is treated the same as a
         /// duplicate and the booking is refused.
         /// </summary>
-        private Boolean wsChkDuplicateRec(string strCmpID, string strUniqId, SqlCommand sCmd)
+        internal static Boolean wsChkDuplicateRec(string strCmpID, string strUniqId, SqlCommand sCmd)
         {
             try
             {

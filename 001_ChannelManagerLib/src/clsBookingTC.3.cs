@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Xml;
 using wsInit;
 using CommonFunction;
-using WinTariffPostingClass;
 using WinMail;
 
 using Newtonsoft.Json;

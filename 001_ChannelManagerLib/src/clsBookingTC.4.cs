@@ -236,7 +236,7 @@ namespace ChannelManagerLib
                     if (MODE == "N" && dVal == 0)
                         wsPmEno = fnGetNewFOEventNo(cmdTran);
                     else if (MODE == "A")
-                        wsPmEno = fnGetNewFOEventNo(updRes, cmdTran);
+                        wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
 
                     if (MODE == "A")
                         wsResty = "E";

@@ -1232,8 +1232,8 @@ namespace ChannelManagerLib
                     else
                     {
                         //-- Block Adjustment
-                        DataTable dtBlkPos = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt,
-                                                wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
+                        DataTable dtBlkPos = clsBookingDEDGE.fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt,
+                                                wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran, crCompanyID, wsPmrno, wsResty);
 
 
 
@@ -1646,7 +1646,7 @@ namespace ChannelManagerLib
                                         crSql = crSql + "'" + _ls_P_Id + "' ,";
                                     else
                                         crSql = crSql + "NULL,";
-                                    crSql = crSql + nno + ", '" + GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,";
+                                    crSql = crSql + nno + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,";
 
                                     crSql = crSql + "'" + ls_C_Ur + "',1,'" + _ls_IT_Id + "',";
                                     crSql = crSql + "'" + _ls_IT_Nm + "'," + ld_Rt_A + ", " + ld_Rt_C1 + ", " + ld_Rt_C2 + "," + ld_Rt_C3 + "," + ld_Rt_R + ",";

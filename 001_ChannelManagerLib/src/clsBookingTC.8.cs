@@ -287,7 +287,7 @@ namespace ChannelManagerLib
                     {
                         // Convert.ToInt64 runs before the empty check, so an empty number throws
                         // here and the "Can't create Guest Id" branch is never reached.
-                        wsGstID = FOTrnSno("G", cmdTran, sComid).ToString();
+                        wsGstID = clsBookingDEDGE.FOTrnSno("G", cmdTran, sComid).ToString();
                         wsPGid = Convert.ToInt64(wsGstID);
                         if (wsGstID == "")
                         {

@@ -1,13 +1,11 @@
 using System;
 using static CommonFunction.clsCommon;
-using static CommonFunction.clsDbQueries;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Data;
 using static System.Configuration.ConfigurationManager;
-using static LangTransLib.clsLangTrans;
 
 namespace ChannelManagerLib
 {
@@ -155,25 +153,25 @@ namespace ChannelManagerLib
 		public string crPromotion { get; set; }
 		
 		/// <summary>
-		/// The booking's child objects start as null rather than empty arrays, so any code that
+		/// The booking's child arrays start as null rather than empty arrays, so any code that
 		/// reads them must check for null before indexing or looping.
 		/// </summary>
 		public crTariff[] crResTariff { get; set; } = null;
 		public crGuest[] crResGuest { get; set; } = null;
-		public crCompany crResCompany { get; set; } = null;
-		public crTrvAgent crResTrvAgent { get; set; } = null;
+		public crCompany crResCompany { get; set; }
+		public crTrvAgent crResTrvAgent { get; set; }
 		/// <summary>
-		/// These private detail objects are also null until filled, and stay null for a booking
-		/// that lacks that detail.
+		/// These private detail arrays are also null until filled (the single records are structs),
+		/// and stay null for a booking that lacks that detail.
 		/// </summary>
-		crGroup ctlBooker = null;
-		crBooker ctlBookerRefDet = null;
-		crBooker ctlBookerComsDet = null;
+		crGroup ctlBooker;
+		crBooker ctlBookerRefDet;
+		crBooker ctlBookerComsDet;
 		crPackage[] ctlResPac = null;
 		crRouting1[] ctlResRout1 = null;
 		crRouting2[] ctlResRout2 = null;
 		crAutoCharge[] ctlResAddCharges = null;
-		crPickDrop ctlPickDrop = null; //================COACH TRANSFER
+		crPickDrop ctlPickDrop; //================COACH TRANSFER
 		
 		/// <summary>
 		/// These strings start empty rather than null, so they can be concatenated or compared

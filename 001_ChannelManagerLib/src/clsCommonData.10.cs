@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using WinWebMail;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;

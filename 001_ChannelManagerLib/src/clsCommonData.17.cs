@@ -500,7 +500,7 @@ namespace ChannelManagerLib
         /// Reorders a date string's first two parts into month/day/year order for the database. "-"
         /// is treated like "/". Input needs at least three parts, or indexing throws.
         /// </summary>
-        protected string GetDbDate(string ConDt, bool IsUserDate)
+        public static string GetDbDate(string ConDt, bool IsUserDate)
         {
             string sDbConDt = string.Empty;
             bool IsDate = false;

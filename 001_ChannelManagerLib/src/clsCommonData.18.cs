@@ -2,10 +2,8 @@ using System;
 using System.Data;
 using CommonFunction;
 using ChannelManagerLib;
-using static ChannelManagerLib.clsEnum;
 using EncryptDecypt;
 using System.Collections.Generic;
-using Winmail;
 using Newtonsoft.Json;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -18,7 +16,7 @@ namespace ChannelManagerLib
 {
     public partial class clsCommonData
     {
-        private async Task<DataTable> fnGetRmPosRecord(string connection, string strPMSCurDt, string crCompId, string crHotelCode, string crGDSCode, int intAGDSInd, int intGDSInd, int OTAAgendaInd, int intT1Ind, int intO6Ind, int intClUPLInd, clsDatabase objDb)
+        private async Task<DataTable> fnGetRmPosRecord(SqlConnection connection, string strPMSCurDt, string crCompId, string crHotelCode, string crGDSCode, int intAGDSInd, int intGDSInd, int OTAAgendaInd, int intT1Ind, int intO6Ind, int intClUPLInd, clsDbUtil objDb)
         {
             DataTable dtRmPosFilter = new DataTable();
             string strSQL = "";
@@ -419,11 +417,6 @@ namespace ChannelManagerLib
             #endregion
 
             return dtRmPosFilter;
-        }
-
-        private static string fnSqlEsc(string strValue)
-        {
-            return strValue == null ? "" : strValue.Replace("'", "''");
         }
     }
 }

@@ -8,7 +8,7 @@ namespace ChannelManagerLib
 {
     public partial class clsCommonData
     {
-        public async Task<DataTable> GetOccupancy_BookingCount(string strCompID, string strArrDt, string strDeptDt, string strRmType, clsDbUtil objUtil, int TrnId, string RegBlockNo, string GdsCode, int N6Ind, int intConnectInd, int TrvAgentInd, int vT1_IND, int IsAddOvrBook, string RoomNum, SqlConnection connection)
+        public async Task<DataTable> FnGetRmPosForGDSAsync(string strCompID, string strArrDt, string strDeptDt, string strRmType, clsDbUtil objUtil, int TrnId, string RegBlockNo, string GdsCode, int N6Ind, int intConnectInd, int TrvAgentInd, int vT1_IND, int IsAddOvrBook, int ResSts, string RoomNum, SqlConnection connection)
         {
             DataTable dtBkgOcc = new DataTable();
             string strSql = "";

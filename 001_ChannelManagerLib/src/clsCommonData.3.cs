@@ -10,7 +10,6 @@ using EncryptDecypt;
 using CommonFunction;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WSInit;
 using System.Net.Http;
 
 namespace ChannelManagerLib

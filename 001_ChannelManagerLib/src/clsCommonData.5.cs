@@ -193,7 +193,7 @@ namespace ChannelManagerLib
                             if (IsAddOvrBook == 1 && TrvAgentInd == 0)
                             {
                                 strsql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + fnSqlText(dt.Rows[j]["ROOM_TY_ID"].ToString().Trim()) + "'";
-                                wvROC = objUtil.wsGetStringValAsync(strsql, connection);
+                                wvROC = objUtil.wsGetStringValAsync_NEW(strsql, connection);
                                 wRoc = Convert.ToDecimal(wvROC);
                                 // The allowance is the overbook percentage of total rooms, rounded
                                 // down. With 40 rooms at 5% it is 2. At 12% it is floor(4.8) = 4.
@@ -378,50 +378,6 @@ namespace ChannelManagerLib
                 // GROUP BY returns no row when nothing matches, so the result stays 0 whenever the
                 // call yields an empty string.
                 string rmposval = objUtil.wsGetVal(rmpos_stsql);
-                if (rmposval != "") wvRooms = Convert.ToInt16(rmposval);
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(ex.ToString());
-            }
-            return wvRooms;
-        }
-
-        public async Task<int> fnGetBookedRoomsAsync(string strCompID, string strRmType, clsDbUtil objUtil, int vT1_IND, string strArrDt,
-                                                        int N6Ind ,int intConnectInd, string RegBlockNo,int TrnId, SqlConnection connection)
-        {
-            int wvRooms = 0;
-            
-            try
-            {
-                string rmpos_stsql = "SELECT ISNULL(SUM(ROOMS),0) AS ROOMS "
-                                       + "FROM FO_ROOM_POS (NOLOCK) "
-                                       + "WHERE COMPANY_ID  = '" + fnSqlText(strCompID) + "'    "
-                                       + "AND  STATUS_DT  >= '" + fnSqlText(strArrDt) + "' "
-                                       + "AND STATUS_DT  <= '" + fnSqlText(strArrDt) + "' ";
-
-                if (N6Ind == 1)
-                    rmpos_stsql += " AND (STATUS_IND IN ('A', 'M','B','V') OR (STATUS_IND = 'R' AND A_IND = 1 )) ";
-                else
-                    rmpos_stsql += " AND STATUS_IND IN ('A', 'M','B','R','V') ";
-
-                rmpos_stsql += "AND IN_OUT_IND IN (' ', 'I')  ";
-
-                if (vT1_IND == 1)
-                    rmpos_stsql += " AND (W_IND IS NULL) ";
-                else
-                    rmpos_stsql += " AND (W_IND IS NULL OR W_IND = 2) ";
-
-                if ((intConnectInd == 4 || intConnectInd == 5) && RegBlockNo != "0")
-                {
-                    rmpos_stsql += " AND (ROOM_TY_ID='" + fnSqlText(strRmType) + "' OR ROOM_TY_ID IN (SELECT DISTINCT ROOM_TY_ID FROM FO_ROOM_POS (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID) + "' AND STATUS_IND='V' AND TRN_IND=" + TrnId + " AND REG_BLOCK_NO='" + fnSqlText(RegBlockNo) + "')) ";         
-                }
-                else
-                    rmpos_stsql += " AND ROOM_TY_ID='" + fnSqlText(strRmType) + "' ";
-
-                rmpos_stsql += "GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
-
-                string rmposval = objUtil.wsGetStringValAsync_NEW(rmpos_stsql,connection);
                 if (rmposval != "") wvRooms = Convert.ToInt16(rmposval);
             }
             catch (Exception ex)

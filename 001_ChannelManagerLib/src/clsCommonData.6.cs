@@ -265,12 +265,12 @@ namespace ChannelManagerLib
                     catch (Exception)
                     {
                     }
-                    ah<long, long, long, string, string> results = new ah<long, long, long, string, string>(wAllocRst_Success, wAllocRst_Count, wMinReserveRooms, "1", "Rooms Allocated Successfully");
+                    Tuple<long, long, long, string, string> results = new Tuple<long, long, long, string, string>(wAllocRst_Success, wAllocRst_Count, wMinReserveRooms, "1", "Rooms Allocated Successfully");
                     wData = Newtonsoft.Json.JsonConvert.SerializeObject(results);
                 }
                 else
                 { 
-                    ah<long, long, long, string, string> results = new ah<long, long, long, string, string>(wAllocRst_Success, wAllocRst_Count, wMinReserveRooms, "0", "Rooms Auto Allocation not Completed");
+                    Tuple<long, long, long, string, string> results = new Tuple<long, long, long, string, string>(wAllocRst_Success, wAllocRst_Count, wMinReserveRooms, "0", "Rooms Auto Allocation not Completed");
                     wData = Newtonsoft.Json.JsonConvert.SerializeObject(results);
                 }
                 return wData;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using System.Data.Common;
-using WTPost = WinTariffPosting.Interface_Tariff;
 using WinMail;
 using Newtonsoft.Json;
 using System.Net.Http;
@@ -29,10 +28,10 @@ namespace ChannelManagerLib
            int vDrcr = 2;
            int vRRevTrNo = 0, vRRevTrNo1 = 0;
            DataTable dtCB = new DataTable();
-           string vUserLogin = "2", vIoca, varAudit;
+           string vUserLogin = "2", vIoca = "", varAudit;
            CommonFunction.GreenwichMeanTime pGMT = new CommonFunction.GreenwichMeanTime();
            varAudit = pGMT.fnGetGMTTime(CompId, crConString, "1");
-           vPType = pGMT.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.GMTDate,varAudit, out vIoca);
+           vPType = pGMT.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.GMTDate,varAudit, ref vIoca);
            Query = "SELECT " + vPType;
            sCmd.CommandText = Query;
            // The GMT expression from fnGetGMT is evaluated by the server, so the stored create and

@@ -14,8 +14,16 @@ using WinMail;
 
 namespace ChannelManagerLib
 {
-    public class clsCommonData
+    public partial class clsCommonData
     {
+        // Codes the reservation writers store (the other channels' copies write the same numbers).
+        public enum wResType { eResNew = 1, eResEdit = 2 }
+        public enum wNameForm { eDefault = 0, eLastFirst = 1, eFirstLast = 2 }
+        public enum eResStatus { eResConfirmed = 1, eResCancelled = 2, eResTentative = 3 }
+        public enum eResRoomPosStat { eRoomIn = 1, eRoomHold = 2 }
+        // FO_RM_BLK_POS.TRN_TYPE
+        public enum wStockTran { eStockTranReservation = 2, eStockTranFlxi = 3, eStockTranResFlxiRoom = 6 }
+
         private string httpRespCode;
         private string httpRespMessage;
         private static RemoteCertificateValidationCallback certValidationCallback1;
@@ -35,11 +43,6 @@ namespace ChannelManagerLib
         {
             get => httpRespMessage;
             set => httpRespMessage = value;
-        }
-
-        private static string fnSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         public string fnGetDefaultArrDeptTime(string strCompId, SqlCommand sCmd)

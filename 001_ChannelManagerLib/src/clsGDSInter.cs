@@ -28,7 +28,7 @@ namespace ChannelManagerLib
 
         public void delInvRec( string crCompId,string crGDSCode,string crLocId)
         {         
-            new GetInventory()
+            new clsSyncInventorySNX()
             { crConString = crConString }.delInvRec(crCompId, crGDSCode, crLocId);   
         }
 

@@ -260,4 +260,10 @@ namespace ChannelManagerLib
       }
     }
   }
+
+  // CHMGR and RTR are one channel manager under two names: the CHMGR classes log and look up URLs
+  // through the same methods.
+  public class clsGDSInterCHMGR : clsGDSInterRTR
+  {
+  }
 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using EncryptDecypt;
 using System.IO;
-using WinWSInit;
 
 namespace ChannelManagerLib
 {

@@ -971,7 +971,7 @@ namespace ChannelManagerLib
 
                         bool cnlBkg = false;
 
-                        cnlBkg = book3.crCancelBooking(book3.crWebToken);
+                        cnlBkg = book3.crCancelBooking(book3.crWebToken, pmsId);
 
                         crData = book3.crResult;
 

@@ -3634,7 +3634,7 @@ namespace ChannelManagerLib
                                 crRefNo = "",
                                 crResInst = crResInst,
                                 crGstSpReq = strSpReq,
-                                crStatus = BookingStatus.Confirm,
+                                crStatus = 5,
                                 crTntDate = DateTime.MinValue,
                                 crDepReqDt = DateTime.MinValue,
                                 crDepReqAmt = 0,
@@ -3862,7 +3862,7 @@ namespace ChannelManagerLib
             {
                 criHResId = strHResId,
                 criHRMsgId = iIDHotelMsgID,
-                crStatus = BookingStatus.Cancel,
+                crStatus = 9,
                 crWebSourceCode = strCmpCode,
                 crRMode = crResMode,
                 crPortal = iPortal,

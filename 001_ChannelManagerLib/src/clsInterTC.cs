@@ -4,7 +4,6 @@ using System.Xml;
 using wsInit;
 using System.IO;
 
-using VELDEZO_ProcessLang;
 
 namespace ChannelManagerLib
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using CommonFunction;
-using Gen;
 using Newtonsoft.Json;
 using ChannelManagerLib.DAL;
 

@@ -837,21 +837,21 @@ namespace ChannelManagerLib
             set { _guests = value; }
         }
 
-        private crCompany _company = null;
+        private crCompany _company;
         public crCompany Company
         {
             get { return _company; }
             set { _company = value; }
         }
 
-        private crTrvAgent _trvAgent = null;
+        private crTrvAgent _trvAgent;
         public crTrvAgent TrvAgent
         {
             get { return _trvAgent; }
             set { _trvAgent = value; }
         }
 
-        private crGroup _group = null;
+        private crGroup _group;
         public crGroup Group
         {
             get { return _group; }
@@ -863,14 +863,14 @@ namespace ChannelManagerLib
         /// to two different objects. They can also share one instance, in which case a change made
         /// through one is visible through the other.
         /// </summary>
-        private crBooker _member = null;
+        private crBooker _member;
         public crBooker Member
         {
             get { return _member; }
             set { _member = value; }
         }
 
-        private crBooker _booker = null;
+        private crBooker _booker;
         public crBooker Booker
         {
             get { return _booker; }
@@ -913,7 +913,7 @@ namespace ChannelManagerLib
         /// Pickup and drop details sit in one object. The private wsPkup and wsDrop flags above are
         /// separate fields and are not derived from this property.
         /// </summary>
-        private crPickDrop _pkupDrop = null;
+        private crPickDrop _pkupDrop;
         public crPickDrop PkupDrop
         {
             get { return _pkupDrop; }

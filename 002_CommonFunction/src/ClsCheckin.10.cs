@@ -12,9 +12,9 @@ using System.Web.UI.HtmlControls;
 
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
-using ChannelManagerLib.CommonFunctions;
 using wsInit;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
 using EncryptDecypt;
 
 namespace CommonFunction
@@ -527,7 +527,7 @@ namespace CommonFunction
                 StrQry = "Select TAX_RK_RT as DD_TY_ID FROM AAFO0M0005 Where Company_Id  = '" + fnSqlText(compId) + "' And" +
                         " Rm_Ty = '" + fnSqlText(vRoomTyId) + "' And " +
                         "Rt_Ty = '" + fnSqlText(vRateTyId) + "' And " +
-                        "= '" + fnSqlText(vCurrencyId) + "' And " +
+                        "Cr_Id = '" + fnSqlText(vCurrencyId) + "' And " +
                         "Sno = (Select Distinct Sno from AAFO0M0006 Where Company_Id  = '" + fnSqlText(compId) + "' And " +
                         "Rm_Ty = '" + fnSqlText(vRoomTyId) + "' And Rt_Ty = '" + fnSqlText(vRateTyId) + "' And   Cr_Id = '" + fnSqlText(vCurrencyId) + "' And  RT_DT = '" + fnSqlText(vConDt) + "' And Ap_Ind = 1 )";
             }

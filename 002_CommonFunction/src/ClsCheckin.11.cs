@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using System.IO;
 using System.Xml.Serialization;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
 
 namespace CommonFunction
 {
@@ -494,7 +495,7 @@ namespace CommonFunction
             {
                 strSql = "Select TAX_RK_RT as DD_TY_ID FROM AAFO0M0005 Where Company_Id  = @COMPANY_ID "
                         + "And Rm_Ty = @RM_TY And "
-                        + "Rt_Ty = @RT_TY And = @CR_ID And "
+                        + "Rt_Ty = @RT_TY And Cr_Id = @CR_ID And "
                         + "Sno = (Select Distinct Sno from AAFO0M0006 Where Company_Id  = @COMPANY_ID "
                         + "And Rm_Ty = @RM_TY And Rt_Ty = @RT_TY And "
                         + "  Cr_Id = @CR_ID And  RT_DT = @RT_DT And Ap_Ind = 1 )";

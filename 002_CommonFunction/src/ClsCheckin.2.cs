@@ -904,5 +904,114 @@ namespace CommonFunction
             return vOutput;
         }
 
+        /// <summary>
+        /// Records the check-in in one transaction on the shared scmd: takes the next registration
+        /// number (transaction type 'W'), moves the reservation's counters, writes FO_CHECKIN and its
+        /// guest lines, copies splits, routing, auto postings, guest items, discounts and the
+        /// deposit, and marks the room occupied. Returns "" on success with vReg set, otherwise the
+        /// error text, and nothing is kept.
+        /// </summary>
+        private string prcCheckInReserve(ref long vReg, string FrmDt, string ToDt, string vArrTm, string vDepTm, string vResvNo, string RoomNo,
+            string Room_Ty_Id, string vAdult, string vChild, string GstId, string Rooms, string Sharer, string ShrGst, bool blnShr,
+            string ResSts, string ReqFrm, string USERID, string cmnConString, string j1_Ind, int intHskInv, bool blnSharer,
+            string m_CompId, string SysNm, string DYN1, string DYN2, string PAXSNO)
+        {
+            string ErrMsg = "";
+            int cntGst = 0, cntAdult = 0, H3_IND = 0, Routing_Appl_Ind = 0, Currency_Gain_Appl_Ind = 0;
+            double vDepositAmt = 0;
+            string vRNo = "";
+            SqlDataReader sDR = null;
+
+            DataTable dtTrnSno = fnTransactionSno(2, compId, 0, "W");
+            if (dtTrnSno != null && dtTrnSno.Rows.Count > 0 && dtTrnSno.Rows[0]["TRN_SNO"].ToString().Trim() != "")
+                vReg = Convert.ToInt64(dtTrnSno.Rows[0]["TRN_SNO"].ToString().Trim()) + 1;
+            else
+                vReg = 0;
+            if (vReg == 0)
+                return "Registration No. not defined.";
+
+            sqlconn.Open();
+            sqlTrans = sqlconn.BeginTransaction();
+            scmd = new SqlCommand();
+            scmd.Connection = sqlconn;
+            scmd.Transaction = sqlTrans;
+            try
+            {
+                ErrMsg = fnCheckFOReserve("W", vReg.ToString());
+                if (ErrMsg == "")
+                {
+                    fnTransactionSno1(4, compId, (int)vReg, "W");
+
+                    scmd.Parameters.Clear();
+                    scmd.Parameters.AddWithValue("@CompId", compId ?? "");
+                    scmd.Parameters.AddWithValue("@ResNo", vResvNo ?? "");
+                    scmd.CommandText = "SELECT ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT, R_NO, (SELECT ISNULL(ROUTING_APPL_IND,0) FROM FO_CONTROL WHERE COMPANY_ID = @CompId) AS ROUTING_APPL_IND, (SELECT ISNULL(EXT_CHRG_EDIT_IND,0) FROM FO_CONTROL WHERE COMPANY_ID = @CompId) AS EXT_CHRG_EDIT_IND FROM FO_RESERVE WHERE COMPANY_ID = @CompId AND RESERVE_NO = @ResNo";
+                    DataTable dtRes = new DataTable();
+                    sDR = scmd.ExecuteReader();
+                    dtRes.Load(sDR);
+                    sDR.Close();
+                    sDR.Dispose();
+                    sDR = null;
+                    scmd.Parameters.Clear();
+                    if (dtRes != null && dtRes.Rows.Count > 0)
+                    {
+                        vDepositAmt = Convert.ToDouble(dtRes.Rows[0]["DEPOSIT_AMT"].ToString().Trim());
+                        vRNo = dtRes.Rows[0]["R_NO"].ToString().Trim();
+                        if (dtRes.Rows[0]["ROUTING_APPL_IND"].ToString().Trim() != "")
+                            Routing_Appl_Ind = Convert.ToInt32(dtRes.Rows[0]["ROUTING_APPL_IND"].ToString().Trim());
+                        if (dtRes.Rows[0]["EXT_CHRG_EDIT_IND"].ToString().Trim() != "")
+                            Currency_Gain_Appl_Ind = Convert.ToInt32(dtRes.Rows[0]["EXT_CHRG_EDIT_IND"].ToString().Trim());
+                    }
+
+                    // prcUpdateReserve counts the guests and adults that FO_CHECKIN is written with.
+                    prcUpdateReserve(vResvNo, Rooms, GstId, vAdult, Sharer, ShrGst, ref cntGst, ref cntAdult, ref H3_IND, SysNm);
+                    if (!PrcRecordDataChkIn(vResvNo, vReg.ToString(), RoomNo, vAdult, vChild, GstId, vArrTm, cntGst, cntAdult, USERID, SysNm, ReqFrm, DYN1, DYN2))
+                        ErrMsg = "Checkin not saved.";
+                    else if (!prcRecordDetailsChkIn(vResvNo, vReg.ToString(), vReg, PAXSNO != "", GstId, USERID, j1_Ind, m_CompId, PAXSNO))
+                        ErrMsg = "Checkin guest details not saved.";
+                }
+                if (ErrMsg == "")
+                {
+                    prcUpdateReserveDet(ReqFrm, vResvNo, RoomNo, GstId, vReg.ToString(), PAXSNO);
+                    // A routing message only tells that the split fell back to split 1; the check-in
+                    // goes on.
+                    string vRouteMsg = "";
+                    PrcCopyResBsToChkBs(vResvNo, vRNo, vReg.ToString(), Routing_Appl_Ind, FrmDt, ToDt, RoomNo, Room_Ty_Id, ref vRouteMsg);
+                    prcCopyResAutoToChkAuto(vResvNo, vReg.ToString(), FrmDt, ToDt);
+                    prcAddGuestItemChkIn(vResvNo, vReg.ToString());
+                    prcRecordDiscountChkIn(vResvNo, vReg.ToString());
+                    if (vDepositAmt != 0)
+                        prcDepositAmountDetail(vDepositAmt, vReg, vResvNo, RoomNo, FrmDt, 0, Currency_Gain_Appl_Ind, USERID);
+
+                    // A sharer joins a room that is already occupied; its registration and position stay.
+                    if (!blnShr)
+                    {
+                        scmd.Parameters.Clear();
+                        scmd.Parameters.AddWithValue("@RegNo", vReg);
+                        scmd.Parameters.AddWithValue("@CompId", compId ?? "");
+                        scmd.Parameters.AddWithValue("@RoomNo", RoomNo ?? "");
+                        scmd.CommandText = "Update FO_ROOM Set Reg_No = @RegNo, Room_Status_Ind = 'O' Where Company_Id = @CompId And Room_No = @RoomNo";
+                        scmd.ExecuteNonQuery();
+                        scmd.Parameters.Clear();
+                        if (!fnRoomPosCreate("B", FrmDt, ToDt, 1, Room_Ty_Id, RoomNo, vReg, "0", vArrTm, vDepTm, "", "", ""))
+                            ErrMsg = "Room position not saved.";
+                    }
+                }
+                if (ErrMsg == "")
+                    sqlTrans.Commit();
+                else
+                    sqlTrans.Rollback();
+            }
+            catch (Exception ex)
+            {
+                sqlTrans.Rollback();
+                ErrMsg = ex.Message;
+            }
+            finally
+            {
+                sqlconn.Close();
+            }
+            return ErrMsg;
+        }
     }
 }

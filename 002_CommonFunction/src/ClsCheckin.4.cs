@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Collections;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
 using System.Data.SqlClient;
 
 using wsInit;
@@ -20,7 +21,7 @@ namespace CommonFunction
         public string GetCurDt()
         {
             string strQry = "";
-            DBCon objOdbcHelper = new CommonFunction.DAL.DBCon(cmnConString);
+            DBCon objOdbcHelper = new ChannelManagerLib.DAL.DBCon(cmnConString);
 
             // glbalTm is put straight into the query text as a SWITCHOFFSET offset, so it must be
             // an offset string SQL Server accepts, such as "+05:30". Any other value makes the

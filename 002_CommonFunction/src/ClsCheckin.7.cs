@@ -515,7 +515,7 @@ namespace CommonFunction
             long cRegBlockNo, string cTrnInd, string cStartTm, string cEndTm, string cSrNo, string cWLInd, string cOutInd)
         {
             bool functionReturnValue = false;
-            CommonFunction.DAL.DBCon dbo = new CommonFunction.DAL.DBCon(cmnConString);
+            ChannelManagerLib.DAL.DBCon dbo = new ChannelManagerLib.DAL.DBCon(cmnConString);
             try
             {
 

@@ -202,7 +202,7 @@ namespace CommonFunction
         {
             try
             {
-                CommonFunction.DAL.DBCon wDbcon = new CommonFunction.DAL.DBCon(cmnConString);
+                ChannelManagerLib.DAL.DBCon wDbcon = new ChannelManagerLib.DAL.DBCon(cmnConString);
                 string strDay = "";
                 bool ret = false;
                 DataTable dtTmp = new DataTable();
@@ -316,7 +316,7 @@ namespace CommonFunction
         /// </summary>
         public DataTable fnTransactionSno(int icase, string compid, int blockno, string Ary)
         {
-            CommonFunction.DAL.DBCon wDbcon = new CommonFunction.DAL.DBCon(cmnConString);
+            ChannelManagerLib.DAL.DBCon wDbcon = new ChannelManagerLib.DAL.DBCon(cmnConString);
             string strqry = "";
             strqry = "Select *  from FO_Trn_Type ";
             string sqlstatemnt;

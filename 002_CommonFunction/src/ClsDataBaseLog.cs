@@ -11,6 +11,8 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
+using Util = ChannelManagerLib.DAL.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web.Routing;
@@ -29,7 +31,7 @@ namespace CommonFunction
         ClsTokenChk objToken = new ClsTokenChk();
         string Error = "";
         string ErrMsg = "";
-        public void fnCreateLogtoDB(string Errortxt, string CompId, string UserId, string Connstring, string ModuleId, string ProgramId, [System.Runtime.InteropServices.Optional]string SqlDesc, [System.Runtime.InteropServices.Optional]string MacId, [System.Runtime.InteropServices.Optional]string SystemNm, [System.Runtime.InteropServices.Optional]string SystemIP, [System.Runtime.InteropServices.Optional]string Param5)
+        public void fnCreateLogtoDB(string Errortxt, string CompId, string UserId, string Connstring, string ModuleId, [System.Runtime.InteropServices.Optional, System.Runtime.InteropServices.DefaultParameterValue("")]string ProgramId, [System.Runtime.InteropServices.Optional]string SqlDesc, [System.Runtime.InteropServices.Optional]string MacId, [System.Runtime.InteropServices.Optional]string SystemNm, [System.Runtime.InteropServices.Optional]string SystemIP, [System.Runtime.InteropServices.Optional]string Param5)
         {
             if (Connstring.Contains("~"))
             {

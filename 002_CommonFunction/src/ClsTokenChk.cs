@@ -33,7 +33,7 @@ namespace CommonFunction
                         string conSTR = GetConnectionStringByName(UID);
                         if (conSTR == "")
                         {
-                            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(DefconnString);
+                            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(DefconnString);
 
                             sqlFormattedDate = " select ISNULL(MULT_USR_LOGIN,0) AS MULTUSRLOG,* from AAMST0M0114 (NOLOCK) where P_ID='" + SqlEscape(UID) + "'";
 
@@ -46,7 +46,7 @@ namespace CommonFunction
                                 string WEBSERVICES_SECURITY_PASSWORD = lobj.fnDecrypt(dsgetConnectionstring.Rows[0]["US_PS"].ToString().Trim(), strEncryptKey1).Replace("\0", "").Trim();
                                 connstring = "Server=" + dsgetConnectionstring.Rows[0]["SR_N"].ToString().Trim() + ";Database= " + dsgetConnectionstring.Rows[0]["DB_N"].ToString().Trim() + ";User ID=" + dsgetConnectionstring.Rows[0]["US_ID"].ToString().Trim() + ";Password=" + WEBSERVICES_SECURITY_PASSWORD + ";Max pool size=100;Pooling=yes;Connection Timeout=900;";
 
-                                CommonFunction.DAL.DBCon objDB1 = new CommonFunction.DAL.DBCon(connstring);
+                                ChannelManagerLib.DAL.DBCon objDB1 = new ChannelManagerLib.DAL.DBCon(connstring);
                                 sqlFormattedDate = " select TOKEN_ID from MST_USER (NOLOCK) where USER_ID='" + SqlEscape(UserId.Trim()) + "'";
                                 string gTknStr = objDB1.Getstringvalue(sqlFormattedDate);
                                 if(dsgetConnectionstring.Rows[0]["MULTUSRLOG"].ToString().Trim()!="1")
@@ -71,12 +71,12 @@ namespace CommonFunction
                         }
                         else
                         {
-                            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(DefconnString);
+                            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(DefconnString);
 
                             sqlFormattedDate = " select ISNULL(MULT_USR_LOGIN,0) AS MULTUSRLOG from AAMST0M0114 (NOLOCK) where P_ID='" + SqlEscape(UID) + "'";
                             string wCtrl1 = objDB.Getstringvalue(sqlFormattedDate);
                             connstring = conSTR;
-                            CommonFunction.DAL.DBCon objDB1 = new CommonFunction.DAL.DBCon(connstring);
+                            ChannelManagerLib.DAL.DBCon objDB1 = new ChannelManagerLib.DAL.DBCon(connstring);
                             sqlFormattedDate = " select TOKEN_ID from MST_USER (NOLOCK) where USER_ID='" + SqlEscape(UserId.Trim()) + "'";
                             string gTknStr = objDB1.Getstringvalue(sqlFormattedDate);
                             if (wCtrl1.Trim() != "1")
@@ -145,7 +145,7 @@ namespace CommonFunction
 
         public Hashtable FnPswdStringChk(string Company_id, string Pswd, string connstring )
         {
-            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(connstring);
+            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(connstring);
             Hashtable ht = new Hashtable();
 
 
@@ -257,7 +257,7 @@ namespace CommonFunction
         public  Hashtable FnPswdExpChk(string Company_id,string  User_id,string connstring)
         {
             fngetGlobaltime(Company_id, connstring);
-            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(connstring);
+            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(connstring);
             Hashtable ht = new Hashtable();
 
             string sqlFormattedDate = " select datediff(d," + GMTCurDt + " , convert (varchar,dateadd(d,isnull(px_ex,7),isnull(a.pass_l_dt,a.update_dt)),101)) as diffdays  ,datediff(d," + GMTCurDt + ",convert (varchar,dateadd(d,isnull(px_ex,7),isnull(a.pass_l_dt,a.update_dt)),101)) as diffdays1  ,isnull(b.px_ind,0) as vpx_ind  from mst_user a  inner join mst_company b on b.company_id=a.company_id where a.company_id='" + SqlEscape(Company_id.Trim()) + "' and a.user_id ='" + SqlEscape(User_id.Trim()) + "'";
@@ -302,7 +302,7 @@ namespace CommonFunction
         }
         public Hashtable FnPswdHistryChk(string Company_id, string DecryptPswd, string connstring, string UserId)
         {
-            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(connstring);
+            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(connstring);
             Hashtable ht = new Hashtable();
 
             string sqlFormattedDate = " select isnull(px_ind,0) as px_ind,isnull(px_his,0) as px_his  from mst_company where company_id='" + SqlEscape(Company_id.Trim()) + "'";
@@ -338,7 +338,7 @@ namespace CommonFunction
         }
         public Hashtable FnWeakPswdChk(string Company_id, string DecryptPswd, string connstring)
         {
-            CommonFunction.DAL.DBCon objDB = new CommonFunction.DAL.DBCon(connstring);
+            ChannelManagerLib.DAL.DBCon objDB = new ChannelManagerLib.DAL.DBCon(connstring);
             Hashtable ht = new Hashtable();
             string sqlFormattedDate = " select isnull(px_ind,0) as px_ind  from mst_company where company_id='" + SqlEscape(Company_id.Trim()) + "'";
       

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
 using EncryptDecypt;
 
 namespace CommonFunction

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Globalization;
-using AuditService;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Text;
@@ -10,7 +9,6 @@ using Newtonsoft.Json;
 using wsInit;
 using System.Web;
 using System.Xml.Linq;
-using wsGI;
 
 namespace CommonFunction
 {
@@ -674,7 +672,60 @@ namespace CommonFunction
             wHHMMSSMSEC = 10,
             wYYYYMMDDHHMMSS = 11,
             wYYYYMMDD = 12,
-            wYYMMDD = 13
+            wYYMMDD = 13,
+            UpdateDT = 14,
+            wGMT0 = 15,
+            gmtFront = 16,
+            GMT_LOCAL = 17,
+            DateTime = 18,
+            TIMEGMTLONG = 19,
+            GMT = 20,
+            GMTDate = 21,
+            czHost = 22,
+            wSystemUnitGmtTime = 23,
+            GCMardT = 24,
+            SYS_GMT = 25,
+            wGMT_TT_1 = 26,
+            GMT_DT = 27,
+            sqldate = 28,
+            gUpdateDt = 29,
+            GMTLocal = 30,
+            REC_DT_TM = 31,
+            TMODE = 32,
+            Date = 33,
+            SQLDateTime = 34,
+            GMTTIME = 35,
+            eGMT_Time = 36,
+            GMT_DATE = 37,
+            DATE = 38,
+            wUTCNOW = 39,
+            wGMT_DateTime = 40,
+            NORMAL = 41,
+            Now = 42,
+            ISTTIMESTAMP = 43,
+            ISt = 44,
+            hhmm = 45,
+            CRS = 46,
+            fromGMT = 47,
+            BockAfter = 48,
+            TimeLy = 49,
+            GmtDdMmYYyyWithT = 50,
+            OnlyDate = 51,
+            wtm = 52,
+            eGMT_TimeSys = 53,
+            TimeWw = 54,
+            cHH_MM = 55,
+            System = 56,
+            Time = 57,
+            dsTimeIN12Hrs = 58,
+            GMTTm = 59,
+            wGMT_Time = 60,
+            dtTime = 61,
+            VarDtFormat = 62,
+            UMO = 63,
+            SYSDATE = 64,
+            Gmt_DT_YMDs1 = 65,
+            yyyymmdd = 66
         }
 
         public string fnGetGMT(wGMT wGMTFormat, string utcTm, ref string ErrMsg)
@@ -682,14 +733,14 @@ namespace CommonFunction
             try
             {
                 utcTm = utcTm.Replace("'", "''");
-                if (wGMTFormat == wGMT.wMMDDYYYYHHMMSS)
+                if (wGMTFormat == wGMT.wMMDDYYYYHHMMSS || wGMTFormat == wGMT.UpdateDT || wGMTFormat == wGMT.wGMT0 || wGMTFormat == wGMT.gmtFront || wGMTFormat == wGMT.GMT_LOCAL || wGMTFormat == wGMT.DateTime || wGMTFormat == wGMT.TIMEGMTLONG || wGMTFormat == wGMT.GMT || wGMTFormat == wGMT.GMTDate || wGMTFormat == wGMT.czHost || wGMTFormat == wGMT.wSystemUnitGmtTime || wGMTFormat == wGMT.GCMardT || wGMTFormat == wGMT.SYS_GMT || wGMTFormat == wGMT.wGMT_TT_1 || wGMTFormat == wGMT.GMT_DT || wGMTFormat == wGMT.sqldate || wGMTFormat == wGMT.gUpdateDt || wGMTFormat == wGMT.GMTLocal || wGMTFormat == wGMT.REC_DT_TM || wGMTFormat == wGMT.TMODE || wGMTFormat == wGMT.Date || wGMTFormat == wGMT.SQLDateTime || wGMTFormat == wGMT.GMTTIME || wGMTFormat == wGMT.eGMT_Time || wGMTFormat == wGMT.GMT_DATE || wGMTFormat == wGMT.DATE || wGMTFormat == wGMT.wUTCNOW || wGMTFormat == wGMT.wGMT_DateTime || wGMTFormat == wGMT.NORMAL || wGMTFormat == wGMT.Now || wGMTFormat == wGMT.ISTTIMESTAMP || wGMTFormat == wGMT.ISt || wGMTFormat == wGMT.hhmm || wGMTFormat == wGMT.CRS || wGMTFormat == wGMT.fromGMT || wGMTFormat == wGMT.BockAfter || wGMTFormat == wGMT.TimeLy)
                 {
                     if (utcTm.Trim() == "")
                         return " CONVERT(VARCHAR,GETDATE(),101)+' '+CONVERT(VARCHAR,GETDATE(),108)";
                     else
                         return " (CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + utcTm.Trim() + "')) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')) ,108),8)";
                 }
-                else if (wGMTFormat == wGMT.wDDMMYYYYHHMMSS)
+                else if (wGMTFormat == wGMT.wDDMMYYYYHHMMSS || wGMTFormat == wGMT.GmtDdMmYYyyWithT)
                 {
                     if (utcTm.Trim() == "")
                         return " CONVERT(VARCHAR,GETDATE(),103)+' '+CONVERT(VARCHAR,GETDATE(),108)";
@@ -710,7 +761,7 @@ namespace CommonFunction
                     else
                         return " (CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + utcTm.Trim() + "')) ,103))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')) ,114),12)";
                 }
-                else if (wGMTFormat == wGMT.wMMDDYYYY)
+                else if (wGMTFormat == wGMT.wMMDDYYYY || wGMTFormat == wGMT.OnlyDate || wGMTFormat == wGMT.wtm || wGMTFormat == wGMT.eGMT_TimeSys || wGMTFormat == wGMT.TimeWw)
                 {
                     if (utcTm.Trim() == "")
                         return " CONVERT(VARCHAR,GETDATE(),101)";
@@ -738,7 +789,7 @@ namespace CommonFunction
                     else
                         return " LEFT(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')) ,108),5)";
                 }
-                else if (wGMTFormat == wGMT.wHHMMSS)
+                else if (wGMTFormat == wGMT.wHHMMSS || wGMTFormat == wGMT.cHH_MM || wGMTFormat == wGMT.System || wGMTFormat == wGMT.Time || wGMTFormat == wGMT.dsTimeIN12Hrs || wGMTFormat == wGMT.GMTTm || wGMTFormat == wGMT.wGMT_Time)
                 {
                     if (utcTm.Trim() == "")
                         return " LEFT(CONVERT(VARCHAR,GETDATE(),108),8)";
@@ -752,7 +803,7 @@ namespace CommonFunction
                     else
                         return " LEFT(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')) ,114),12)";
                 }
-                else if (wGMTFormat == wGMT.wYYYYMMDDHHMMSS)
+                else if (wGMTFormat == wGMT.wYYYYMMDDHHMMSS || wGMTFormat == wGMT.dtTime || wGMTFormat == wGMT.VarDtFormat || wGMTFormat == wGMT.UMO || wGMTFormat == wGMT.SYSDATE || wGMTFormat == wGMT.Gmt_DT_YMDs1)
                 {
                     if (utcTm.Trim() == "")
                     {
@@ -783,6 +834,17 @@ namespace CommonFunction
                     else
                     {
                         return " SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),3,2)+''+SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),6,2)+''+  SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),9,2)";
+                    }
+                }
+                else if (wGMTFormat == wGMT.yyyymmdd)
+                {
+                    if (utcTm.Trim() == "")
+                    {
+                        return " SUBSTRING(CONVERT(VARCHAR,GETDATE(),102),1,4)+'/'+SUBSTRING(CONVERT(VARCHAR,GETDATE(),102),6,2)+'/'+  SUBSTRING(CONVERT(VARCHAR,GETDATE(),102),9,2)";
+                    }
+                    else
+                    {
+                        return " SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),1,4)+'/'+SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),6,2)+'/'+  SUBSTRING(CONVERT(VARCHAR,(SWITCHOFFSET (SYSDATETIMEOFFSET(),  '" + utcTm.Trim() + "')),102),9,2)";
                     }
                 }
                 else

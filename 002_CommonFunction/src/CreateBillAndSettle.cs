@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using CommonFunction.DAL;
+using DBCon = ChannelManagerLib.DAL.DBCon;
+using Util = ChannelManagerLib.DAL.Util;
 using System.Xml;
 
 namespace CommonFunction
@@ -1101,7 +1103,7 @@ namespace CommonFunction
                         // rolled back and the text returned to the caller reports the failure.
                         Ret_Orig_BillNo = 0;
                         retValue = "Transaction Serial No for Type [" + m_refbilltyp + "]";
-                        objTrn.CloseConnection(Succeeded: false);
+                        objTrn.CloseConnection(false);
                         return retValue;
                     }
 
@@ -1183,13 +1185,13 @@ namespace CommonFunction
                 if (retValue == "1")
                 {
                     retValue = "";
-                    objTrn.CloseConnection(Succeeded: true);
+                    objTrn.CloseConnection(true);
                 }
                 else
                 {
                     Ret_Orig_BillNo = 0;
                     retValue = "Error";
-                    objTrn.CloseConnection(Succeeded: false);
+                    objTrn.CloseConnection(false);
                 }
 
 
@@ -1200,7 +1202,7 @@ namespace CommonFunction
                 Ret_Orig_BillNo = 0;
                 retValue = "Error";
                 LogFileError(ex.ToString());
-                objTrn.CloseConnection(Succeeded: false);
+                objTrn.CloseConnection(false);
             }
             return retValue;
         }
@@ -1695,11 +1697,11 @@ namespace CommonFunction
                 }
 
 
-                objTrn.CloseConnection(Succeeded: true);
+                objTrn.CloseConnection(true);
             }
             catch (Exception)
             {
-                objTrn.CloseConnection(Succeeded: false);
+                objTrn.CloseConnection(false);
                 return Ret = false;
             }
 

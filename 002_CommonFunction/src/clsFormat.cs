@@ -20,7 +20,7 @@ namespace CommonFunction
         }
         public string FloatFormat(double Balance_Amt, string strCurId, string BaseCurId, int CurrencyDecLength)
         {
-            CommonFunction.DAL.DBCon  dbCon = new CommonFunction.DAL.DBCon(Connstr);
+            ChannelManagerLib.DAL.DBCon  dbCon = new ChannelManagerLib.DAL.DBCon(Connstr);
             string strBalanceAmt = "";
             // An empty currency id is treated as the base currency, so no lookup is made for it.
             if (strCurId == "") strCurId = BaseCurId;

@@ -1,8 +1,7 @@
 using System;using System.Data;using System.Data.SqlClient;using System.Xml;using System.IO;
-using System.Text.RegularExpressions;using ZalmeRiainInt;using System.Collections;
-using WinTariffPosting;using Newtonsoft.Json;using clsEncrypt3DASE;using System.Linq;
+using System.Text.RegularExpressions;using System.Collections;
+using WinTariffPosting;using wsInit;using Newtonsoft.Json;using System.Linq;
 
-using RentaraInitCommon;
 
 namespace CommonFunction{
     public class clsTariffPosting{
@@ -10,7 +9,7 @@ namespace CommonFunction{
         
         XmlElement eSingleH =null;XmlElement eSingleV =null;
 
-        private CommonFunction.DAL.DBCon objCon;
+        private ChannelManagerLib.DAL.DBCon objCon;
         private CommonFunction.DAL.DBConTrn objTrn;
 
         #region "Functions"
@@ -22,7 +21,7 @@ namespace CommonFunction{
 
                 try {
                 objFmt = new clsFormat(ConString ); 
-                objCon = new CommonFunction.DAL.DBCon(ConString);
+                objCon = new ChannelManagerLib.DAL.DBCon(ConString);
                 
                 objCmn.USERID = UserID;   
                 objCmn.COMPANYID = CompId;   

@@ -114,7 +114,7 @@ namespace RennoLio
 
         /// <summary>
         /// Handlers are attached before the timers are enabled, so no tick fires unhandled. The
-        /// intervals are 10 s for timer1, 30 s for timerInv, and 60000 × 180 = 10,800,000 ms, or 3
+        /// intervals are 10 s for timer1, 30 s for timerInv and timerInvFull, and 60000 × 180 = 10,800,000 ms, or 3
         /// h, for timer2.
         /// </summary>
         protected override void OnStart(string[] args)
@@ -126,11 +126,14 @@ namespace RennoLio
             timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.OnElapsedTime);
             timer2.Elapsed += new System.Timers.ElapsedEventHandler(this.timer2_Elapsed);
             timerInv.Elapsed += new System.Timers.ElapsedEventHandler(this.OnPartialInventory);
+            timerInvFull.Elapsed += new System.Timers.ElapsedEventHandler(this.OnFullInventory);
             eventLog1.WriteEntry("Service Started");
             timer1.Interval = 10000;
             timer1.Enabled = true;
             timerInv.Interval = 30000;
             timerInv.Enabled = true;
+            timerInvFull.Interval = 30000;
+            timerInvFull.Enabled = true;
             timer2.Interval = 60000 * 180;
             timer2.Enabled = true;
             // getPanel runs after the timers are enabled; the first timer1 tick comes 10 seconds

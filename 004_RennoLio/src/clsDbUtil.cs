@@ -1,5 +1,7 @@
+global using RennoLio;
 using System.Data.SqlClient;
 using System.Data;
+using System.Threading.Tasks;
 
 using System;
 
@@ -127,7 +129,7 @@ namespace RennoLio
             }
         }
 
-        public void wsOpenConnection(string wsConSrr)
+        public bool wsOpenConnection(string wsConSrr)
         {
             if ((wsCon == null || wsCon.State == ConnectionState.Closed || wsCon.State == ConnectionState.Broken))
             {
@@ -145,6 +147,7 @@ namespace RennoLio
                     throw new Exception(Ex.Message);
                 }
             }
+            return wsCon.State == ConnectionState.Open;
         }
 
         public SqlCommand wsOpenConnection(bool isTrans)
@@ -216,9 +219,10 @@ namespace RennoLio
         #endregion
 
         #region Close
-        public void wsCloseConnection()
+        public bool wsCloseConnection()
         {
             if (wsCon != null) { wsCon.Close(); }
+            return wsCon == null || wsCon.State == ConnectionState.Closed;
         }
 
         /// <summary>
@@ -278,6 +282,67 @@ namespace RennoLio
             wsResInt = Convert.ToInt32(wsCmd.ExecuteScalar());
 
             return wsResInt;
+        }
+
+        public DataSet wsGetDataSet(string wsQry)
+        {
+            DataSet wsDs = new DataSet();
+            wsCmd.Connection = wsCon;
+            wsCmd.CommandText = wsQry;
+            new SqlDataAdapter(wsCmd).Fill(wsDs);
+            return wsDs;
+        }
+
+        // Forms that run on a connection the caller owns and has opened.
+        public string wsGetStringValAsync_NEW(string wsQry, SqlConnection wsConn)
+        {
+            return Convert.ToString(new SqlCommand(wsQry, wsConn).ExecuteScalar());
+        }
+
+        public DataTable wsGetDataTableAsync_NEW(string wsQry, SqlConnection wsConn)
+        {
+            DataTable wsDt = new DataTable();
+            wsDt.Load(new SqlCommand(wsQry, wsConn).ExecuteReader());
+            return wsDt;
+        }
+
+        public async Task<string> wsGetStringValAsync(string wsQry, SqlConnection wsConn)
+        {
+            return Convert.ToString(await new SqlCommand(wsQry, wsConn).ExecuteScalarAsync());
+        }
+
+        public async Task<DataTable> wsGetDataTableAsync(string wsQry, SqlConnection wsConn)
+        {
+            DataTable wsDt = new DataTable();
+            wsDt.Load(await new SqlCommand(wsQry, wsConn).ExecuteReaderAsync());
+            return wsDt;
+        }
+
+        public Task<DataTable> wsGetRowsAsync(string wsQry, SqlConnection wsConn)
+        {
+            return wsGetDataTableAsync(wsQry, wsConn);
+        }
+
+        // Forms that run on the caller's command (and its transaction); the same as clsCommonData's.
+        public DataTable fnGetDataTable(SqlCommand sCmd, string sQry)
+        {
+            return new ChannelManagerLib.clsCommonData().fnGetDataTable(sCmd, sQry);
+        }
+
+        public string fnGetStringVal(SqlCommand sCmd, string sQry)
+        {
+            return new ChannelManagerLib.clsCommonData().fnGetStringValue(sCmd, sQry);
+        }
+
+        public int fnGetIntegerVal(SqlCommand sCmd, string sQry)
+        {
+            return new ChannelManagerLib.clsCommonData().fnGetIntegerValue(sCmd, sQry);
+        }
+
+        public void fnExecuteQuery(SqlCommand sCmd, string sQry)
+        {
+            sCmd.CommandText = sQry;
+            sCmd.ExecuteNonQuery();
         }
         #endregion
 

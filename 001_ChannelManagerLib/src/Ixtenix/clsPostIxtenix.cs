@@ -84,7 +84,7 @@ namespace ChannelManagerLib.Ixtenix
                         if (REMARKS == "04")
                         {
                             res = fnCreateDataIxtenix(LocCompId, CAM_RES_NO, "O", REMARKS, HotelCode);
-                            str = "DELETE FROM ZACRSM0001 WHRE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
+                            str = "DELETE FROM ZACRSM0001 WHERE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
                         }
                         else
                         {
@@ -123,17 +123,17 @@ namespace ChannelManagerLib.Ixtenix
                             else if (STATUS_IND == "2")
                             {
                                 res = fnCreateDataIxtenix(LocCompId, CAM_RES_NO, "W", REMARKS, HotelCode);
-                                str = "DELETE FROM ZACRSM0001 WHRE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
+                                str = "DELETE FROM ZACRSM0001 WHERE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
                             }
                             else if (STATUS_IND == "5")
                             {
                                 res = fnCreateDataIxtenix(LocCompId, CAM_RES_NO, "I", REMARKS, HotelCode);
-                                str = "DELETE FROM ZACRSM0001 WHRE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
+                                str = "DELETE FROM ZACRSM0001 WHERE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "'";
                             }
                             else if (STATUS_IND == "9")
                             {
                                 res = fnCreateDataIxtenix(LocCompId, CAM_RES_NO, "C", REMARKS, HotelCode);
-                                str = "DELETE FROM ZACRSM0001 WHRE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "' ";
+                                str = "DELETE FROM ZACRSM0001 WHERE COMPANY_ID='WS' AND G_N=" + CAM_RES_NO + " AND T_TY='" + REMARKS + "' ";
                             }
                             else
                             {
@@ -316,7 +316,7 @@ namespace ChannelManagerLib.Ixtenix
                 string glocDtWIP = gObjGt.fnGetGMTTime(LocCompId, LocConStr, "2");
                 string gCParam = "";
 
-                string gQry = gObjGt.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.GmtDdMmYYyyWithT, glocDtWIP, out gCParam);
+                string gQry = gObjGt.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.GmtDdMmYYyyWithT, glocDtWIP, ref gCParam);
                 gQry = "SELECT " + gQry + " AS CURDT";
 
                 gMeanTiem = objDb.wsGetVal(gQry);

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Xml;
+using ChannelManagerLib;
+using CommonFunction;
+using RennoLio;
+using Xunit;
+
+namespace Tests
+{
+    // The shared core the channel jobs rest on (clsCommonData and friends in 001_ChannelManagerLib):
+    // inventory counts, room positions, routing, OTA commission, input cleaning and the error reply.
+    [Collection("sql")]
+    public class ChannelManagerCoreTests
+    {
+        private readonly SqlServerFixture f;
+        public ChannelManagerCoreTests(SqlServerFixture f) { this.f = f; }
+
+        // clsDbUtil reads wins.xml beside the program when it is made (as the service does).
+        private static clsDbUtil OpenUtil(string cs)
+        {
+            string xml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wins.xml");
+            if (!File.Exists(xml))
+                File.WriteAllText(xml, "<NewDataSet><Table><SNM>x</SNM><DNM>x</DNM><USR>x</USR><PWD>x</PWD><POSTURL></POSTURL>"
+                    + "<PARTIAL_INV_INTERVAL></PARTIAL_INV_INTERVAL><STOP_INVENTORY></STOP_INVENTORY></Table></NewDataSet>");
+            var u = new clsDbUtil();
+            u.wsOpenConnection(cs);
+            return u;
+        }
+
+        private void Pos(string db, string comp, string date, string rmTy, string sts, string inOut, int rooms, string aInd, string wInd)
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, A_IND, W_IND) VALUES ('"
+                + comp.Replace("'", "''") + "', '" + date + "', '" + rmTy + "', '" + sts + "', '" + inOut + "', " + rooms + ", " + aInd + ", " + wInd + ")");
+        }
+
+        [Fact]
+        public void BookedRooms_FollowStatusWaitlistAndMovementRules()
+        {
+            string db = f.NewDatabase("cmcore");
+            const string comp = "O'H";   // a quote in the key must stay inside the SQL literal
+            Pos(db, comp, "05/10/2024", "DLX", "A", "I", 2, "NULL", "NULL");
+            Pos(db, comp, "05/10/2024", "DLX", "R", " ", 1, "NULL", "NULL");   // released: only without N6
+            Pos(db, comp, "05/10/2024", "DLX", "R", " ", 4, "1", "NULL");      // released but held (A_IND 1)
+            Pos(db, comp, "05/10/2024", "DLX", "A", " ", 16, "NULL", "2");     // waitlisted: only without T1
+            Pos(db, comp, "05/10/2024", "DLX", "M", "O", 8, "NULL", "NULL");   // departing: never
+            Pos(db, comp, "05/10/2024", "STD", "A", " ", 32, "NULL", "NULL");  // other room type
+            Pos(db, comp, "05/11/2024", "DLX", "A", " ", 64, "NULL", "NULL");  // other day
+            Pos(db, "OTHER", "05/10/2024", "DLX", "A", " ", 128, "NULL", "NULL");
+
+            var cd = new clsCommonData();
+            clsDbUtil u = OpenUtil(f.ConnectionString(db));
+            Assert.Equal(23, cd.fnGetBookedRooms(comp, "DLX", u, 0, "2024/05/10", 0, 0, "0", 1));
+            Assert.Equal(22, cd.fnGetBookedRooms(comp, "DLX", u, 0, "2024/05/10", 1, 0, "0", 1));
+            Assert.Equal(7, cd.fnGetBookedRooms(comp, "DLX", u, 1, "2024/05/10", 0, 0, "0", 1));
+            Assert.Equal(0, cd.fnGetBookedRooms(comp, "SUI", u, 0, "2024/05/10", 0, 0, "0", 1));
+            u.wsCloseConnection();
+        }
+
+        [Fact]
+        public void RoomPosCreate_WritesEachNightFromArrivalToDeparture_AndCountsAsBooked()
+        {
+            string db = f.NewDatabase("cmcore");
+            string cs = f.ConnectionString(db);
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT) VALUES ('H1', '05/01/2024')");
+            using (var con = new SqlConnection(cs))
+            {
+                con.Open();
+                var cmd = new SqlCommand { Connection = con, Transaction = con.BeginTransaction() };
+                Assert.True(new clsCommonData().fnRoomPosCreate("H1", "A", new DateTime(2024, 5, 10), new DateTime(2024, 5, 12), 2, "DLX", "5001", 0,
+                    "1", "14:00", "12:00", "", "", cmd, cs));
+                cmd.Transaction.Commit();
+            }
+            DataTable t = f.Query(db, "SELECT CONVERT(VARCHAR, STATUS_DT, 111) AS D, IN_OUT_IND, ROOMS, STATUS_IND, ROOM_RESERVE_NO FROM FO_ROOM_POS ORDER BY STATUS_DT");
+            Assert.Equal(new[] { "2024/05/10", "2024/05/11", "2024/05/12" }, new[] { t.Rows[0]["D"], t.Rows[1]["D"], t.Rows[2]["D"] });
+            Assert.Equal(new[] { "I", " ", "O" }, new[] { t.Rows[0]["IN_OUT_IND"], t.Rows[1]["IN_OUT_IND"], t.Rows[2]["IN_OUT_IND"] });
+            Assert.Equal(3, t.Rows.Count);
+            foreach (DataRow r in t.Rows) { Assert.Equal(2, Convert.ToInt32(r["ROOMS"])); Assert.Equal("A", r["STATUS_IND"]); Assert.Equal("5001", r["ROOM_RESERVE_NO"].ToString()); }
+
+            clsDbUtil u = OpenUtil(cs);
+            Assert.Equal(2, new clsCommonData().fnGetBookedRooms("H1", "DLX", u, 0, "2024/05/11", 0, 0, "0", 1));
+            u.wsCloseConnection();
+        }
+
+        private static Routing GuestRouting() => new Routing
+        {
+            Split = new List<Splits> { new Splits { Split = "1", Type = "G", Bill_Name = "Doe John", Settlement = "1", Add1 = "", Add2 = "", Add3 = "", Add4 = "",
+                GID = "900", Guest_Sno = "1", UserId = "CM", Title = "MR", FirstName = "John", LastName = "Doe", ArrivalDt = "10-05-2024", DepartureDt = "12-05-2024" } },
+            Route = new List<Route> { new Route { Type = "S", Assign_To = "1", Entire_Stay = "1", Start_Dt = "2024-05-10", End_Dt = "2024-05-12" } }
+        };
+
+        [Fact]
+        public void Routing_DefaultGuestRouteWithAudit_OnlyWhenPropertyRoutes()
+        {
+            string db = f.NewDatabase("cmcore");
+            string cs = f.ConnectionString(db);
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, NN_IND) VALUES ('H1', 1)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, NN_IND) VALUES ('H2', 0)");
+            f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO) VALUES ('H1', 7001)");
+            f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO) VALUES ('H2', 7001)");
+            using (var con = new SqlConnection(cs))
+            {
+                con.Open();
+                var cmd = new SqlCommand { Connection = con };
+                new clsCommonData().fnCreateRouting(GuestRouting(), cmd, "H1", 7001, "1");
+                new clsCommonData().fnCreateRouting(GuestRouting(), cmd, "H2", 7001, "1");
+            }
+            DataTable bs = f.Query(db, "SELECT COMPANY_ID, BS, G_TY, G_SNO, G_NM, G_ID FROM FO_BS_RES WHERE REG_NO = 7001");
+            Assert.Single(bs.Rows);
+            Assert.Equal("H1", bs.Rows[0]["COMPANY_ID"]);
+            Assert.Equal("G", bs.Rows[0]["G_TY"]);
+            Assert.Equal("MR Doe , John", bs.Rows[0]["G_NM"]);
+            Assert.Equal("900", bs.Rows[0]["G_ID"]);
+            Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT BS FROM FO_RESERVE WHERE COMPANY_ID = 'H1'")));
+            Assert.Equal("Doe John", f.Scalar(db, "SELECT BL_NM FROM AAFO0M0764 WHERE COMPANY_ID = 'H1' AND TY = 'R' AND R_NO = 7001 AND SNO = 1"));
+            Assert.Equal(0, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0764 WHERE COMPANY_ID = 'H2'")));
+        }
+
+        [Fact]
+        public void OtaCommission_SplitsGstAndIsCancelled_OnlyForChannelsThatTrackIt()
+        {
+            string db = f.NewDatabase("cmcore");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, CM_ID, A_IND, COMMISSION_IND) VALUES ('H1', 'HT', 'CHMGR', 1, 2)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, CM_ID, A_IND, COMMISSION_IND) VALUES ('H1', 'HT', 'RTR', 1, 1)");
+            var comm = new clsCommission { CommissionAmount = "118", AmountBeforeTax = "1000", CommissionTaxes = new clsCommissionTaxes { Tax5 = "2.5", Tax6 = "1" } };
+            using (var con = new SqlConnection(f.ConnectionString(db)))
+            {
+                con.Open();
+                var cmd = new SqlCommand { Connection = con };
+                var cd = new clsCommonData();
+                cd.fnCreateOTACommission("N", comm, "H1", "CHMGR", "BK-1", "8001", "8001", cmd, "HT", "P9");
+                cd.fnCreateOTACommission("N", comm, "H1", "RTR", "BK-2", "8002", "8002", cmd, "HT", "P9");
+                DataTable t = f.Query(db, "SELECT RESR_NO, COMMIS_AMT, TAX1, TAX5, TAX6, OTA_ID, REF_NO, STATUS FROM FO_RESERVE_OTA");
+                Assert.Single(t.Rows);
+                Assert.Equal(8001L, Convert.ToInt64(t.Rows[0]["RESR_NO"]));
+                Assert.Equal(100m, Math.Round(Convert.ToDecimal(t.Rows[0]["COMMIS_AMT"]), 2));
+                Assert.Equal(18m, Math.Round(Convert.ToDecimal(t.Rows[0]["TAX1"]), 2));
+                Assert.Equal(2.5m, Convert.ToDecimal(t.Rows[0]["TAX5"]));
+                Assert.Equal("P9", t.Rows[0]["OTA_ID"]);
+                Assert.Equal("BK-1", t.Rows[0]["REF_NO"]);
+                Assert.Equal(1, Convert.ToInt32(t.Rows[0]["STATUS"]));
+
+                cd.fnCreateOTACommission("C", comm, "H1", "CHMGR", "BK-1", "8001", "8001", cmd, "HT", "P9");
+                Assert.Equal(9, Convert.ToInt32(f.Scalar(db, "SELECT STATUS FROM FO_RESERVE_OTA WHERE RESR_NO = 8001")));
+            }
+        }
+
+        [Fact]
+        public void ChannelSwitches_InventoryAndRatePostingFollowInterfaceRows()
+        {
+            string db = f.NewDatabase("cmcore");
+            f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, A_IND) VALUES ('H1', 'HT', 'STH', 'RI', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, A_IND) VALUES ('H1', 'HT', 'STH', 'RT', 0)");
+            f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, A_IND) VALUES ('H1', 'HT', 'STM', 'RI', 0)");
+            var cd = new clsCommonData();
+            clsDbUtil u = OpenUtil(f.ConnectionString(db));
+            Assert.Equal(1, cd.fnCheckAvailInv("H1", "HT", "STH", u));
+            Assert.Equal(0, cd.fnCheckAvailInv("H1", "HT", "STM", u));
+            Assert.Equal(0, cd.fnCheckAvailRateMsg("H1", "HT", "STH", u));
+            u.wsCloseConnection();
+        }
+
+        [Fact]
+        public void InputCleaning_StripsSqlSymbolsOnlyFromSuspectText_AndNonAscii()
+        {
+            string err = "";
+            var inj = new SQLInjection();
+            Assert.Equal("OBrien DROP x", inj.RemoveSQLInjectionChar("O'Brien; DROP-- x", ref err));
+            Assert.Equal("Caf-Plaza", inj.RemoveSQLInjectionChar("Café-Plaza", ref err));
+            Assert.Equal("", err);
+        }
+
+        [Fact]
+        public void ErrorReplies_CarryTheMessageWhereTheChannelReadsIt()
+        {
+            var ex = new clsException { HotelCodeEr = "HT" };
+            XmlDocument doc = ex.crError("OTA_HotelResNotifRS", "Rooms Not Available", "T1", "2024-05-10T9:5:3");
+            var ds = new DataSet();
+            ds.ReadXml(new StringReader(doc.InnerXml));
+            Assert.Equal("Rooms Not Available", ds.Tables["Error"].Rows[0]["ShortText"]);
+            Assert.Equal("OTA_HotelResNotifRS", doc.DocumentElement.Name);
+            Assert.Equal("HT", doc.DocumentElement.GetAttribute("HotelCode"));
+
+            var ns = new XmlNamespaceManager(new NameTable());
+            ns.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
+            ns.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05");
+            XmlDocument stm = new clsExceptionSTM().crError("Timeout Expired", "T2", "ts", "usr", "pwd", "GUID-1", "C");
+            Assert.Equal("Timeout Expired", stm.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS/o:Errors/o:Error/@ShortText", ns).Value);
+            Assert.Equal("GUID-1", stm.SelectSingleNode("//o:UniqueID[@Type='16']/@ID", ns).Value);
+            Assert.Equal("usr", stm.SelectSingleNode("//*[local-name()='Username']").InnerText);
+
+            var snx = new XmlDocument();
+            snx.LoadXml(new clsExceptionSNX().crError("OTA_HotelResModifyNotifRS", "Invalid Hotel", "T3", "ts", "usr", "pwd", "CRS9", "77"));
+            Assert.Equal("Invalid Hotel", snx.SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Errors/o:Error/@ShortText", ns).Value);
+            Assert.Equal("CRS9", snx.SelectSingleNode("//o:UniqueID[@ID_Context='CrsConfirmNumber']/@ID", ns).Value);
+            Assert.Equal("77", snx.SelectSingleNode("//o:HotelReservationID[@ResID_SourceContext='PmsConfirmNumber']/@ResID_Value", ns).Value);
+        }
+    }
+}
