@@ -13,7 +13,7 @@ using System.Web.UI.HtmlControls;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using wsInit;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 using EncryptDecypt;
 

@@ -13,7 +13,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using System.IO;
 using System.Xml.Serialization;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 
 namespace CommonFunction

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Collections;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 using System.Data.SqlClient;
 

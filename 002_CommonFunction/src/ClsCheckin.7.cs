@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 
 namespace CommonFunction
 {

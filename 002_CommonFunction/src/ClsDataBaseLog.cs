@@ -10,7 +10,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 using Util = ChannelManagerLib.DAL.Util;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 using EncryptDecypt;
 

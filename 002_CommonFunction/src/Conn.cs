@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 
 namespace CommonFunction
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using CommonFunction.DAL;
+using ChannelManagerLib.DAL;
 using DBCon = ChannelManagerLib.DAL.DBCon;
 using Util = ChannelManagerLib.DAL.Util;
 using System.Xml;

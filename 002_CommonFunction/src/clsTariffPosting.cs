@@ -10,7 +10,7 @@ namespace CommonFunction{
         XmlElement eSingleH =null;XmlElement eSingleV =null;
 
         private ChannelManagerLib.DAL.DBCon objCon;
-        private CommonFunction.DAL.DBConTrn objTrn;
+        private ChannelManagerLib.DAL.DBConTrn objTrn;
 
         #region "Functions"
 
