@@ -198,5 +198,32 @@ namespace Tests
             Assert.Equal("CRS9", snx.SelectSingleNode("//o:UniqueID[@ID_Context='CrsConfirmNumber']/@ID", ns).Value);
             Assert.Equal("77", snx.SelectSingleNode("//o:HotelReservationID[@ResID_SourceContext='PmsConfirmNumber']/@ResID_Value", ns).Value);
         }
+
+        [Fact]
+        public void PartialInventoryData_FreeRoomsOfEachNightTouchedByChangedReservationsAndCheckins()
+        {
+            string db = f.NewDatabase("cmcore");
+            DateTime t = DateTime.Today;
+            Func<int, string> d = n => t.AddDays(n).ToString("MM/dd/yyyy");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, N6_IND, CONNECT_IND, J_IND) VALUES ('H1', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('H1', 'DLX', 10)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, CM_ID, A_IND, O1_IND, T1_IND) VALUES ('H1', 'HT', 'STH', 1, 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('H1', 'HT', 'STH', 'DLX', 'DBL', 1)");
+            // Changed since the last push: a booking for nights 0 and 1, and a check-in for night 2.
+            f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('H1', 501, 1, 'DLX', '" + d(0) + "', '" + d(2) + "', '" + DateTime.Now.AddMinutes(5).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+            f.Exec(db, "INSERT INTO FO_CHECKIN (COMPANY_ID, REG_NO, RESERVE_NO, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('H1', 77, NULL, 'DLX', '" + d(2) + "', '" + d(3) + "', '" + DateTime.Now.AddMinutes(5).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+            Pos(db, "H1", d(0), "DLX", "A", "I", 2, "NULL", "NULL");
+            Pos(db, "H1", d(1), "DLX", "A", " ", 2, "NULL", "NULL");
+            Pos(db, "H1", d(2), "DLX", "A", "I", 5, "NULL", "NULL");
+            // Unchanged: nothing for night 5.
+            Pos(db, "H1", d(5), "DLX", "A", "I", 9, "NULL", "NULL");
+
+            clsDbUtil u = OpenUtil(f.ConnectionString(db));
+            DataTable r = new clsCommonData().fnGetPartialInventoryData("H1", u, "HT", "STH", t.ToString("yyyy/MM/dd"));
+            u.wsCloseConnection();
+            var got = new List<string>();
+            foreach (DataRow row in r.Rows) got.Add(row["STATUS_DT"] + " " + row["ROOM_TY_ID"] + " " + row["ROOMS"]);
+            Assert.Equal(new[] { t.ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(1).ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(2).ToString("yyyy/MM/dd") + " DLX 5" }, got);
+        }
     }
 }

@@ -2635,6 +2635,7 @@ namespace ChannelManagerLib
                         objResult = objException.crError("OTA_CancelRS", ex.Message.ToString(), "", crUniqueId);
                     else
                         objResult = objException.crError("OTA_HotelResNotifRS", ex.Message.ToString(), "", crUniqueId);
+                    crError = objResult.InnerXml.ToString();
                     objDb.wsCloseConnection(false, true);
 
                     try

@@ -1407,7 +1407,7 @@ namespace ChannelManagerLib
 
                 //Check For HTTP Response Code = 200 for valid response - Start
 
-                if (wsInit.cHttpPost.wHttpRespCode == "200")
+                if (clsCD.wHttpRespCode == "200")
                 {
                     try
                     {
@@ -1526,7 +1526,7 @@ namespace ChannelManagerLib
                 }
                 //Check For HTTP Response Code = 200 for valid response - End
 
-                objGDSInterface.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, ValidResp, wsInit.cHttpPost.wHttpRespCode, lastPollTimeRemarks, lastPollTimeHistoryID, TknNo);
+                objGDSInterface.UpdateGDSLog(crCompanyID, crGdsCode, iHotelCode, strCurDt, ValidResp, clsCD.wHttpRespCode, lastPollTimeRemarks, lastPollTimeHistoryID, TknNo);
                 #endregion
             }
             #region Error Handling
@@ -1680,7 +1680,7 @@ namespace ChannelManagerLib
 
                 //Check For HTTP Response Code = 200 for valid response - Start
 
-                if (wsInit.cHttpPost.wHttpRespCode == "200")
+                if (clsCD.wHttpRespCode == "200")
                 {
                     try
                     {

@@ -1213,7 +1213,7 @@ namespace ChannelManagerLib
                 }
 
                 string status2 = "";
-                if (wsInit.cHttpPost.wHttpRespCode == "200")
+                if (objCommonData.wHttpRespCode == "200")
                 {
                     try
                     {

@@ -374,7 +374,7 @@ namespace ChannelManagerLib
                         }
                         else
                         {
-                            crSql = " Update FO_Trn_Type Set  TRN_Sno = " + strNo.Trim() + "Where  Company_ID = '" + fnEscapeSqlText(strCompanyID) + "' And Upper(Trn_Ty_ID) = 'G' ";
+                            crSql = " Update FO_Trn_Type Set  TRN_Sno = " + strNo.Trim() + " Where  Company_ID = '" + fnEscapeSqlText(strCompanyID) + "' And Upper(Trn_Ty_ID) = 'G' ";
 
                             cmdTran.CommandText = crSql;
                             cmdTran.ExecuteNonQuery();

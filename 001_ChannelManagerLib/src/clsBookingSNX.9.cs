@@ -14,7 +14,7 @@ namespace ChannelManagerLib
         {
             string crErrMessage = "OTA_CancelRS";
             string crResStatus = "";
-            clsException objException = new clsException();
+            clsExceptionSNX objException = new clsExceptionSNX();
             XmlDocument crXmlDs;
             XmlElement crSuccessElement;
             crXmlDs = new XmlDocument();
@@ -32,8 +32,7 @@ namespace ChannelManagerLib
                 {
                     crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
                     crResult = "Unique Id should not be empty";
-                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
-                    crResult = crXmlDs.InnerXml.ToString();
+                    crResult = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, "");
                     return false;
                 }
 
@@ -178,34 +177,36 @@ namespace ChannelManagerLib
                     crSqlComm.ExecuteNonQuery();
                     if (iCntR == drRow.Rows.Count - 1)
                     {
-                        crXmlDs.InsertBefore(crXmlDs.CreateProcessingInstruction("xml", "version='1.0' encoding='UTF-8'"), crXmlDs.ChildNodes[0]);
                         XmlElement crRootElement;
-                        crRootElement = crXmlDs.CreateElement("OTA_CancelRS");
+                        crRootElement = crXmlDs.CreateElement("OTA_CancelRS", "http://www.opentravel.org/OTA/2003/05");
                         crRootElement.SetAttribute("Status", "Cancelled");
                         crRootElement.SetAttribute("EchoToken", crTknNo);
                         crRootElement.SetAttribute("TimeStamp", crTimeSpan);
                         crRootElement.SetAttribute("Version", "1.000");
                         crXmlDs.AppendChild(crRootElement);
                         XmlElement crElement1;
-                        crSuccessElement = crXmlDs.CreateElement("Success");
+                        crSuccessElement = crXmlDs.CreateElement("Success", crRootElement.NamespaceURI);
                         crRootElement.AppendChild(crSuccessElement);
-                        crElement1 = crXmlDs.CreateElement("UniqueID");
+                        crElement1 = crXmlDs.CreateElement("UniqueID", crRootElement.NamespaceURI);
                         crElement1.SetAttribute("Type", "14");
                         crElement1.SetAttribute("ID", criHResId);
                         crRootElement.AppendChild(crElement1);
-                        crElement1 = crXmlDs.CreateElement("UniqueID");
+                        crElement1 = crXmlDs.CreateElement("UniqueID", crRootElement.NamespaceURI);
                         crElement1.SetAttribute("Type", "10");
                         crElement1.SetAttribute("ID", crCrsNo.ToString());
                         crRootElement.AppendChild(crElement1);
-                        crResult = crXmlDs.InnerXml.ToString();
+                        // The reply goes in the SOAP envelope and HTNG header of this channel's other replies.
+                        crResult = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
+                            + "<HTNGHeader xmlns=\"http://htng.org/1.1/Header/\"><From><systemId>WinHMS</systemId><Credential><userName>" + crSoapUserId + "</userName><password>" + crSoapPsw
+                            + "</password></Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + crTimeSpan + "</timeStamp><echoToken>" + crTknNo
+                            + "</echoToken><transactionId></transactionId><action>Response</action></HTNGHeader></soap:Header><soap:Body>" + crXmlDs.InnerXml + "</soap:Body></soap:Envelope>";
                     }
                     objDb.wsCloseConnection(true, false);
                 }
                 else
                 {
                     crResult = "Reservation Already Cancelled";
-                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
-                    crResult = crXmlDs.InnerXml.ToString();
+                    crResult = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, "");
                     return false;
                 }
                 }
@@ -220,8 +221,7 @@ namespace ChannelManagerLib
                         crResult = "Reservation Already Cancelled";
                     else
                         crResult = "Reservation does not exist";
-                    crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
-                    crResult = crXmlDs.InnerXml.ToString();
+                    crResult = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, "");
                     return false;
                 }
 
@@ -250,8 +250,7 @@ namespace ChannelManagerLib
    
                 else
                     crResult = "Reservation Error";
-                crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
-                crResult = crXmlDs.InnerXml.ToString();
+                crResult = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, "");
                 try
                 {
                     CommonFunction.ClsDataBaseLog objDbLog = new CommonFunction.ClsDataBaseLog();

@@ -40,6 +40,7 @@ namespace ChannelManagerLib
 
         public string CreditCardInformation(string connString, string CompanyId, long ReserNo, string BookingUniqueId, string iHotelCode)
         {          
+            objCon = new DBCon(connString);
             // The GMT expression is built before the token check because CheckTokenFun puts
             // GMTCurDtTm straight into its SQL, and that SQL fails while the field is still empty.
             glbalTm = clsGMT.fnGetGMTTime(CompanyId.Trim(), connString, "1");

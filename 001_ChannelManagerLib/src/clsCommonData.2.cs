@@ -132,10 +132,10 @@ namespace ChannelManagerLib
                             CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, serialno, blkroomno);
                         if (dtResult1.Rows.Count > 0)
                         {
-                            // Contains is a substring test, so any SOURCE_STATUS containing "0"
-                            // passes, not only the exact value "0".
-                            var addRows = dtResult1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
-                            addRows.ForEach(dtMain.Rows.Add);
+                            // Rows with an empty date or room type are dropped; the rest are
+                            // copied into dtMain.
+                            var addRows = dtResult1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList();
+                            addRows.ForEach(r => dtMain.ImportRow(r));
                         }
                     }
                 }
@@ -172,8 +172,8 @@ namespace ChannelManagerLib
                                     CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1, "");
                                 if (dtResvMod1.Rows.Count > 0)
                                 {
-                                    var addRows = dtResvMod1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
-                                    addRows.ForEach(dtMain.Rows.Add);
+                                    var addRows = dtResvMod1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList();
+                                    addRows.ForEach(r => dtMain.ImportRow(r));
                                 }
                             }
                         }
@@ -252,9 +252,9 @@ namespace ChannelManagerLib
                         dtBlkRoom1 = FnGetRmPosForGDS(crCompId, RESDT_F, RESDT_T, lstrRmTypeId, objDb, 0, "0", crGDSCode, CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                         if (dtBlkRoom1.Rows.Count > 0)
                         {
-                            // Only rows whose SOURCE_STATUS contains "2" are kept. Each one is
+                            // Rows with an empty date or room type are dropped. Each one is
                             // copied into a new dtMain row rather than added as is.
-                            dtBlkRoom1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("2") == true).Select(Rm =>
+                            dtBlkRoom1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").Select(Rm =>
                             {
                                 DataRow newRow = dtMain.NewRow();
                                 newRow["STATUS_DT"] = Rm.Field<string>("STATUS_DT");
@@ -300,12 +300,11 @@ namespace ChannelManagerLib
                             lstrRmTypeId = dtCkin.Rows[i]["ROOM_TY_ID"].ToString().Trim();
                             DataTable dtCkin1 = new DataTable();
                             // Check-ins are looked up by registration number with the 0 marker.
-                            // Only rows whose SOURCE_STATUS contains "1" are kept.
                             dtCkin1 = FnGetRmPosForGDS(crCompId, RESDT_F, RESDT_T, lstrRmTypeId, objDb, 0, llngRegNo, crGDSCode,
                                 CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                             if (dtCkin1.Rows.Count > 0)
                             {
-                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(dtMain.Rows.Add);
+                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(r => dtMain.ImportRow(r));
                             }
                         }
                     }
@@ -343,7 +342,7 @@ namespace ChannelManagerLib
                                             CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                                         if (dtCkin3.Rows.Count > 0)
                                         {
-                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(dtMain.Rows.Add);
+                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(r => dtMain.ImportRow(r));
                                         }
                                     }
                                 }
@@ -371,8 +370,7 @@ namespace ChannelManagerLib
 
                     DataRow dR = null;
                     if (dtMain.Rows.Count > 0)
-                        dtMain.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true
-                        || r.Field<string>("SOURCE_STATUS").Contains("2") == true).ToList().ForEach(z =>
+                        dtMain.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(z =>
                         {
 
                             // A row is written for the previous date when the date changes. The

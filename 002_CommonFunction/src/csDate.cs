@@ -1036,14 +1036,12 @@ namespace wsInit
             if (wDtF == wDateFormat.dMY || wDtF == wDateFormat.dmy || wDtF == wDateFormat.ddmmyyyy || wDtF == wDateFormat.dd_mm_yyyy ||
                 wDtF == wDateFormat.mmddy || wDtF == wDateFormat.PickDateOnly || wDtF == wDateFormat.UKDATEF || wDtF == wDateFormat.ISO ||
                 wDtF == wDateFormat.DT_YMD || wDtF == wDateFormat.ymd || wDtF == wDateFormat.DDMMYYYY || wDtF == wDateFormat.DD_MM_YYYY ||
-                wDtF == wDateFormat.DD_MM_YYYY_SLASH || wDtF == wDateFormat.wDmy || wDtF == wDateFormat.wDMY || wDtF == wDateFormat.D_M_Y ||
+                wDtF == wDateFormat.DD_MM_YYYY_SLASH || wDtF == wDateFormat.wDmy ||
                 wDtF == wDateFormat.dd_MM_yyyy || wDtF == wDateFormat.EDMY4Slash || wDtF == wDateFormat.dfdDMY || wDtF == wDateFormat.dfdMDY ||
-                wDtF == wDateFormat.Iso || wDtF == wDateFormat.YYMMDD || wDtF == wDateFormat.DateA)
+                wDtF == wDateFormat.Iso || wDtF == wDateFormat.YYMMDD)
                 wFmt = "dd/MM/yyyy";
             else if (wDtF == wDateFormat.DTYY || wDtF == wDateFormat.wDateFormat_DD_MM_YY)
                 wFmt = "dd/MM/yy";
-            else if (wDtF == wDateFormat.DMY_H)
-                wFmt = "dd-MM-yyyy";
             else if (wDtF == wDateFormat.dtmDD_MMM_YYYY || wDtF == wDateFormat.dtmDisplay)
                 wFmt = "dd-MMM-yyyy";
             else if (wDtF == wDateFormat.wSQLDateFormat6)
@@ -1059,7 +1057,8 @@ namespace wsInit
                 wFmt = "MM-dd-yyyy";
             else if (wDtF == wDateFormat.yyyy_MM_dd || wDtF == wDateFormat.Ymd || wDtF == wDateFormat.ISO_ || wDtF == wDateFormat.SQLFormat ||
                 wDtF == wDateFormat.gYMD || wDtF == wDateFormat.datesql || wDtF == wDateFormat.dsDate_YMD || wDtF == wDateFormat.wYMD ||
-                wDtF == wDateFormat.DF_YMD || wDtF == wDateFormat.wDBStandardFormat || wDtF == wDateFormat.dfDateYYYYMMDD || wDtF == wDateFormat.wDateFormat_YY_MM_DD)
+                wDtF == wDateFormat.DF_YMD || wDtF == wDateFormat.wDBStandardFormat || wDtF == wDateFormat.dfDateYYYYMMDD || wDtF == wDateFormat.wDateFormat_YY_MM_DD ||
+                wDtF == wDateFormat.DMY_H || wDtF == wDateFormat.DateA || wDtF == wDateFormat.D_M_Y || wDtF == wDateFormat.wDMY)
                 wFmt = "yyyy-MM-dd";
             else if (wDtF == wDateFormat.yyyymmdd || wDtF == wDateFormat.cYearMMDD)
                 wFmt = "yyyy/MM/dd";

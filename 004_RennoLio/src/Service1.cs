@@ -561,6 +561,9 @@ namespace RennoLio
                                         strRequest = string.Empty; strResponse = string.Empty; strEchoTkn = string.Empty;
                                         string chgMode = "3";
                                         string ResPullMode = "";
+                                        // As in the STM block, the central database is named again
+                                        // before YYINTM0100 is read.
+                                        objDb.FnGetServerName();
                                         crSql = "SELECT * FROM YYINTM0100 WHERE COMPANY_ID='" + strCluster + "' AND CM_ID IN ('RTR') AND A_IND=1 AND PUSH_METHOD_IND IS NULL";
                                         objDb.wsOpenConnection();
                                         DataTable dtCRSHotelDetails = objDb.wsGetRows(crSql);

@@ -37,7 +37,7 @@ namespace SqlServerStandIn
         public readonly SqliteConnection Conn;
         public bool NoCount;
         public bool Trace;
-        public HashSet<string> DeferredTriggers; // while the schema scripts run: tables whose date triggers are made at the end
+        public Dictionary<string, Tables.Deferred> Deferred; // while the schema scripts run: tables made at the end (Tables.MakeDeferred)
         SchemaInfo schema;
         long schemaVersion = -1;
 
@@ -114,6 +114,7 @@ namespace SqlServerStandIn
             try
             {
                 string first = st[0].U, second = st.Count > 1 ? st[1].U : "";
+                if (Deferred?.Count > 0 && !(first == "CREATE" && second == "TABLE")) Tables.MakeDeferred(this);
                 switch (first)
                 {
                     case "SET":
@@ -151,8 +152,8 @@ namespace SqlServerStandIn
                         results.Add(new Result { Verb = first }); // column type changes and constraints: nothing to do in SQLite
                         return true;
                 }
-                sqlite = Rewriter.Rewrite(st, Schema, out var types);
-                results.Add(Run(sqlite, prms, first, types));
+                sqlite = Rewriter.Rewrite(st, Schema, out var types, out var names);
+                results.Add(Run(sqlite, prms, first, types, names));
                 return true;
             }
             catch (Exception e)
@@ -163,7 +164,7 @@ namespace SqlServerStandIn
             }
         }
 
-        public Result Run(string sql, IDictionary<string, object> prms, string verb, List<string> types = null)
+        public Result Run(string sql, IDictionary<string, object> prms, string verb, List<string> types = null, List<string> names = null)
         {
             if (Trace) Console.Error.WriteLine("  sqlite> " + sql);
             using var cmd = Conn.CreateCommand();
@@ -179,7 +180,7 @@ namespace SqlServerStandIn
                 var row = info.Rows[i];
                 cols.Add(new ColumnInfo
                 {
-                    Name = r.GetName(i),
+                    Name = names != null && names.Count == r.FieldCount && names[i] != null ? names[i] : r.GetName(i),
                     Decl = s.Decl(row["BaseTableName"] as string, row["BaseColumnName"] as string) ??
                         (types != null && types.Count == r.FieldCount ? types[i] : null),
                 });
@@ -275,7 +276,11 @@ namespace SqlServerStandIn
             {
                 if (!File.Exists(path)) File.Copy(Template(), path);
             }
-            var c = new SqliteConnection("Data Source=" + path + ";Pooling=False;Default Timeout=20");
+            // WAL: a read on one connection goes on while another holds an open transaction with writes (it
+            // sees what is committed). Writes take turns for the whole file, where SQL Server locks only rows: a
+            // write that waits on another connection's open transaction (a log row written beside a job's
+            // transaction) fails after 5 s with SQLite's "database is locked" (error 1222).
+            var c = new SqliteConnection("Data Source=" + path + ";Pooling=False;Default Timeout=5");
             c.Open();
             TsqlValues.Register(c);
             var e = new Engine(c) { Trace = Trace };
@@ -302,7 +307,7 @@ namespace SqlServerStandIn
             {
                 c.Open();
                 TsqlValues.Register(c);
-                var e = new Engine(c) { Trace = Trace, DeferredTriggers = new HashSet<string>(StringComparer.OrdinalIgnoreCase) };
+                var e = new Engine(c) { Trace = Trace, Deferred = new Dictionary<string, Tables.Deferred>(StringComparer.OrdinalIgnoreCase) };
                 e.Begin();
                 foreach (var f in files)
                 {
@@ -314,7 +319,7 @@ namespace SqlServerStandIn
                             throw new TsqlError(50000, "Schema script " + name + " failed: " + failed.Error.Message);
                     }
                 }
-                foreach (var table in e.DeferredTriggers) Tables.DateTriggers(e, table);
+                Tables.MakeDeferred(e);
                 e.Commit();
             }
             File.Move(tmp, template, true);

@@ -57,12 +57,14 @@ namespace SqlServerStandIn
         public static string Rewrite(List<Tok> toks, SchemaInfo s) => new Rewriter(toks, s).Run();
 
         // Also gives the T-SQL type of each item of the SELECT list where the statement says it
-        // (CONVERT(DECIMAL(9,2), x), ISNULL(col, 0), SUM(col), GETDATE()), or null for an item it does not.
-        public static string Rewrite(List<Tok> toks, SchemaInfo s, out List<string> types)
+        // (CONVERT(DECIMAL(9,2), x), ISNULL(col, 0), SUM(col), GETDATE()), or null for an item it does not,
+        // and the column names SQL Server would give them (see SelectNames).
+        public static string Rewrite(List<Tok> toks, SchemaInfo s, out List<string> types, out List<string> names)
         {
             var r = new Rewriter(toks, s);
             string sql = r.Run();
             types = r.SelectTypes();
+            names = r.SelectNames();
             return sql;
         }
 
@@ -80,19 +82,33 @@ namespace SqlServerStandIn
             return Lexer.Join(t);
         }
 
-        List<string> SelectTypes()
+        // The items of the first SELECT list: where each expression starts and ends, and its alias (AS x, x, AS 'x').
+        List<(int s, int e, string alias)> SelectItems()
         {
             if (t.Count < 2 || !t[0].IsWord("SELECT")) return null;
             int i = 1;
             if (t[i].IsWord("DISTINCT") || t[i].IsWord("ALL")) i++;
-            var items = new List<(int s, int e)>();
+            var items = new List<(int s, int e, string alias)>();
             int start = i, depth = 0;
             for (; i <= t.Count; i++)
             {
                 bool end = i == t.Count || (depth == 0 && (t[i].K == TK.Word && t[i].U is "FROM" or "WHERE" or "GROUP" or "ORDER" or "UNION" or "LIMIT" or "HAVING" || t[i].Is(";")));
                 if (end || (depth == 0 && t[i].Is(",")))
                 {
-                    items.Add((start, i - 1));
+                    int s = start, e = i - 1, asAt = -1, d = 0;
+                    if (e < s) return null;
+                    for (int j = s; j <= e; j++)
+                    {
+                        if (t[j].Is("(")) d++;
+                        else if (t[j].Is(")")) d--;
+                        else if (d == 0 && t[j].IsWord("AS")) asAt = j;
+                    }
+                    string alias = null;
+                    if (asAt > s) { alias = t[e].K == TK.Str ? t[e].StrValue : t[e].Name; e = asAt - 1; }
+                    else if (e > s && (t[e].IsName || t[e].K == TK.Str) && !t[e].IsWord("END") && !t[e - 1].Is(".") &&
+                        (t[e - 1].Is(")") || t[e - 1].K is TK.Str or TK.Num or TK.Var || t[e - 1].IsName || t[e - 1].IsWord("END")))
+                    { alias = t[e].K == TK.Str ? t[e].StrValue : t[e].Name; e--; }
+                    items.Add((s, e, alias));
                     start = i + 1;
                     if (end) break;
                     continue;
@@ -100,24 +116,29 @@ namespace SqlServerStandIn
                 if (t[i].Is("(")) depth++;
                 else if (t[i].Is(")")) depth--;
             }
-            var types = new List<string>();
-            foreach (var (s, e0) in items)
-            {
-                if (e0 < s || t[e0].Is("*")) return null;
-                int e = e0;
-                int asAt = -1, d = 0;
-                for (int j = s; j <= e0; j++)
-                {
-                    if (t[j].Is("(")) d++;
-                    else if (t[j].Is(")")) d--;
-                    else if (d == 0 && t[j].IsWord("AS")) asAt = j;
-                }
-                if (asAt > s) e = asAt - 1;
-                else if (e > s && (t[e].IsName || t[e].K == TK.Str) && !t[e - 1].Is(".") && (t[e - 1].Is(")") || t[e - 1].K is TK.Str or TK.Num or TK.Var || t[e - 1].IsName || t[e - 1].IsWord("END"))) e--;
-                types.Add(TypeOf(s, e));
-            }
-            return types;
+            return items;
         }
+
+        List<string> SelectTypes()
+        {
+            var items = SelectItems();
+            if (items == null || items.Any(x => t[x.e].Is("*"))) return null;
+            return items.Select(x => TypeOf(x.s, x.e)).ToList();
+        }
+
+        // SQL Server names a result column by its alias or its column; an expression without alias has
+        // no name (''). Null for an item SQLite names rightly (a column), or for the whole list when it has *.
+        List<string> SelectNames()
+        {
+            var items = SelectItems();
+            if (items == null || items.Any(x => t[x.e].Is("*"))) return null;
+            return items.Select(x => x.alias ?? (IsColumnRef(x.s, x.e) ? null : "")).ToList();
+        }
+
+        // A column, bare or in brackets: DISTINCT(CM_ID) is named CM_ID.
+        bool IsColumnRef(int s, int e) =>
+            (s == e && t[s].IsName && !t[s].IsWord("NULL")) || (e == s + 2 && t[s].IsName && t[s + 1].Is(".") && t[e].IsName) ||
+            (e > s + 1 && t[s].Is("(") && Lexer.Close(t, s) == e && IsColumnRef(s + 1, e - 1));
 
         string TypeOf(int s, int e)
         {
@@ -408,9 +429,10 @@ namespace SqlServerStandIn
             return '?';
         }
 
-        // A DATETIME column compared with a string ('01/05/2024', @param, CONVERT(VARCHAR, ..)) compares
-        // as a date in T-SQL. DATETIME values are kept as 'yyyy-MM-ddTHH:mm:ss' text, so the other side
-        // is brought to that form.
+        // A DATETIME column compared with a string ('01/05/2024', @param, CONVERT(VARCHAR, ..) + ' ' + ..)
+        // compares as a date in T-SQL. DATETIME values are kept as 'yyyy-MM-ddTHH:mm:ss' text, so the
+        // other side is brought to that form. x BETWEEN a AND b: when any of the three is a date, the
+        // others are too.
         void DateComparisons()
         {
             for (int i = 1; i + 1 < t.Count; i++)
@@ -426,20 +448,22 @@ namespace SqlServerStandIn
                 }
                 else if (op.IsWord("BETWEEN"))
                 {
-                    int ls = SpanBack(i - 1);
-                    if (ls < 0 || !IsDate(ls, i - 1)) continue;
-                    int a = i + 1, ae = SpanForward(a);
-                    if (ae < 0 || ae + 1 >= t.Count || !t[ae + 1].IsWord("AND")) continue;
-                    int grown = Normalise(a, ae);
-                    int b = ae + grown + 2, be = SpanForward(b);
-                    if (be >= 0) Normalise(b, be);
+                    int ls = SpanBack(i - 1), a = i + 1, ae = SpanForward(a);
+                    if (ls < 0 || ae < 0 || ae + 1 >= t.Count || !t[ae + 1].IsWord("AND")) continue;
+                    int b = ae + 2, be = SpanForward(b);
+                    if (be < 0) continue;
+                    bool xd = IsDate(ls, i - 1), ad = IsDate(a, ae), bd = IsDate(b, be);
+                    if (!xd && !ad && !bd) continue;
+                    if (!bd) Normalise(b, be); // right to left, so the earlier indexes hold
+                    if (!ad) Normalise(a, ae);
+                    if (!xd) i += Normalise(ls, i - 1);
                 }
             }
         }
 
         static bool Arith(Tok k) => k.K == TK.Op && k.T is "+" or "-" or "*" or "/" or "||" or "%";
 
-        // Start index of the simple operand that ends at j, or -1.
+        // Start index of the operand that ends at j (a simple one, or string pieces joined by ||), or -1.
         int SpanBack(int j)
         {
             int s;
@@ -451,11 +475,12 @@ namespace SqlServerStandIn
             else if (t[j].IsName) s = j >= 2 && t[j - 1].Is(".") && t[j - 2].IsName ? j - 2 : j;
             else if (t[j].K is TK.Str or TK.Var or TK.Num) s = j;
             else return -1;
+            if (s >= 2 && t[s - 1].Is("||")) return SpanBack(s - 2);
             if (s < 0 || (s > 0 && Arith(t[s - 1]))) return -1;
             return s;
         }
 
-        // End index of the simple operand that starts at j, or -1.
+        // End index of the operand that starts at j (a simple one, or string pieces joined by ||), or -1.
         int SpanForward(int j)
         {
             if (j >= t.Count) return -1;
@@ -465,22 +490,24 @@ namespace SqlServerStandIn
             else if (t[j].IsName) e = j + 2 < t.Count && t[j + 1].Is(".") && t[j + 2].IsName ? j + 2 : j;
             else if (t[j].K is TK.Str or TK.Var or TK.Num) e = j;
             else return -1;
+            if (e >= 0 && e + 2 < t.Count && t[e + 1].Is("||")) return SpanForward(e + 2);
             if (e < 0 || (e + 1 < t.Count && Arith(t[e + 1]))) return -1;
             return e;
         }
 
+        // Whether the operand s..e is a date: a date column, a date function, CONVERT(DATETIME, ..), MAX/MIN of a date column.
         bool IsDate(int s, int e)
         {
             var k = t[s];
             if (k.IsName && e == s) return SchemaInfo.IsDate(schema.ColumnDecl(k.Name, tables));
             if (k.IsName && e == s + 2 && t[s + 1].Is(".")) return SchemaInfo.IsDate(schema.ColumnDecl(t[e].Name, tables));
-            if (k.K == TK.Word && OpenAt(s + 1))
+            if (k.K == TK.Word && OpenAt(s + 1) && Lexer.Close(t, s + 1) == e)
             {
                 if (DateFunctions.Contains(k.U)) return true;
                 if (k.U == "CONVERT" && s + 2 < t.Count && t[s + 2].K == TK.Str) return SchemaInfo.IsDate(t[s + 2].StrValue);
                 if ((k.U == "MAX" || k.U == "MIN") && e == s + 3) return IsDate(s + 2, s + 2);
             }
-            if (k.Is("(") && e > s + 1) return IsDate(s + 1, e - 1);
+            if (k.Is("(") && Lexer.Close(t, s) == e && e > s + 1) return IsDate(s + 1, e - 1);
             return false;
         }
 

@@ -152,6 +152,11 @@ namespace SqlServerStandIn
         {
             foreach (var res in results)
             {
+                if (res.Columns != null)
+                {
+                    try { reply.Rows(res); }
+                    catch (TsqlError e) { res.Error = e; }
+                }
                 if (res.Error != null)
                 {
                     reply.Error(ErrorNumber(res.Error), res.Error.Message);
@@ -162,7 +167,6 @@ namespace SqlServerStandIn
                 ushort count = engine.NoCount ? (ushort)0 : TokenWriter.DoneCount;
                 if (res.Columns != null)
                 {
-                    reply.Rows(res);
                     reply.DoneToken(doneToken, (ushort)(TokenWriter.DoneMore | count), 0xC1, res.Rows.Count);
                 }
                 else if (res.Verb is "INSERT" or "UPDATE" or "DELETE")

@@ -71,21 +71,49 @@ namespace SqlServerStandIn
                 columns.Add(ParseColumn(item));
             }
 
-            var existing = new HashSet<string>(e.TableInfo(table).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["name"]), StringComparer.OrdinalIgnoreCase);
+            // While the schema scripts run, a table's definitions are gathered and it is made once at the end
+            // (MakeDeferred): adding columns one by one with ALTER TABLE reloads the whole schema each time.
+            Deferred later = null;
+            if (e.Deferred != null && !e.Deferred.TryGetValue(table, out later) && e.TableInfo(table).Rows.Count == 0)
+                e.Deferred[table] = later = new Deferred();
+            var existing = later != null ? later.Names
+                : new HashSet<string>(e.TableInfo(table).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["name"]), StringComparer.OrdinalIgnoreCase);
+            var defs = new List<string>();
             if (existing.Count == 0)
             {
                 bool identity = columns.Any(c => c.Identity);
-                var defs = columns.Select(c => ColumnSql(c, identity, false)).ToList();
+                defs.AddRange(columns.Select(c => ColumnSql(c, identity, false)));
                 defs.AddRange(constraints.Select(c => identity && c.StartsWith("PRIMARY") ? "UNIQUE " + c.Substring(12) : c));
-                e.Sql("CREATE TABLE \"" + table + "\" (" + string.Join(", ", defs) + ")");
+                if (later == null) e.Sql("CREATE TABLE \"" + table + "\" (" + string.Join(", ", defs) + ")");
             }
             else
             {
                 foreach (var c in columns.Where(c => !existing.Contains(c.Name)))
-                    e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + ColumnSql(c, false, true));
+                {
+                    defs.Add(ColumnSql(c, false, true));
+                    if (later == null) e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + defs[defs.Count - 1]);
+                }
             }
-            if (e.DeferredTriggers != null) e.DeferredTriggers.Add(table);
-            else DateTriggers(e, table);
+            if (later == null) { DateTriggers(e, table); return; }
+            later.Defs.AddRange(defs);
+            foreach (var c in columns) later.Names.Add(c.Name);
+        }
+
+        public sealed class Deferred
+        {
+            public readonly List<string> Defs = new List<string>();
+            public readonly HashSet<string> Names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        }
+
+        // Makes the gathered tables, with their date triggers.
+        public static void MakeDeferred(Engine e)
+        {
+            foreach (var (table, d) in e.Deferred)
+            {
+                e.Sql("CREATE TABLE \"" + table + "\" (" + string.Join(", ", d.Defs) + ")");
+                DateTriggers(e, table);
+            }
+            e.Deferred.Clear();
         }
 
         static Column ParseColumn(List<Tok> item)
@@ -132,7 +160,7 @@ namespace SqlServerStandIn
         {
             string name = "\"" + c.Name + "\"";
             if (c.Identity && !adding) return name + " INTEGER PRIMARY KEY AUTOINCREMENT";
-            string sql = name + " " + (c.Identity ? "INTEGER" : c.Type);
+            string sql = name + " " + (c.Identity ? "INTEGER" : StoredType(c.Type));
             if (SchemaInfo.IsText(c.Type)) sql += " COLLATE NOCASE";
             if (adding)
             {
@@ -146,6 +174,16 @@ namespace SqlServerStandIn
             if (c.NotNull) sql += " NOT NULL";
             if (c.Default != null) sql += " DEFAULT (" + c.Default + ")";
             return sql;
+        }
+
+        // NUMERIC(p,s) with s > 0 and MONEY keep their fraction in T-SQL arithmetic (T_TR * D_P / 100 with 999
+        // and 5 is 49.95), so they get SQLite's REAL affinity: a type name with FLOAT in it, NUMERIC FLOAT(18,2),
+        // whose first word and arguments still give the declared type.
+        static string StoredType(string type)
+        {
+            string b = SchemaInfo.BaseType(type);
+            bool scaled = b is "NUMERIC" or "DECIMAL" && type.Contains(",") && !type.EndsWith(",0)");
+            return scaled || b.EndsWith("MONEY") ? b + " FLOAT" + type.Substring(b.Length) : type;
         }
 
         // One insert and one update trigger per table, covering all its date columns.

@@ -376,12 +376,26 @@ namespace SqlServerStandIn
                     case CT.NVarChar: w.Write((byte)0xE7); w.Write((ushort)c.MaxBytes); w.Write(Collation); break;
                     case CT.VarBinary: w.Write((byte)0xA5); w.Write((ushort)c.MaxBytes); break;
                 }
-                BVarchar(w, r.Columns[i].Name ?? "");
+                string name = r.Columns[i].Name ?? "";
+                BVarchar(w, name.Length > 128 ? name.Substring(0, 128) : name); // a name is at most 128 characters, as in SQL Server
             }
             foreach (var row in r.Rows)
             {
-                w.Write((byte)0xD1);
-                for (int i = 0; i < cols.Count; i++) Value(cols[i], row[i]);
+                w.Flush();
+                long at = ms.Position;
+                try
+                {
+                    w.Write((byte)0xD1);
+                    for (int i = 0; i < cols.Count; i++) Value(cols[i], row[i]);
+                }
+                catch (TsqlError)
+                {
+                    // A value that does not convert (ISNULL(numeric, '')) fails the statement as in SQL Server:
+                    // the rows before it stand, the half-written row goes, and the caller sends the error.
+                    w.Flush();
+                    ms.SetLength(at);
+                    throw;
+                }
             }
         }
 

@@ -336,6 +336,25 @@ namespace SqlServerStandIn
             return Dto(src.ToOffset(off));
         }
 
+        // PATINDEX(pattern, s): where the LIKE pattern (%, _, [..]) first matches s, from 1; 0 when it does not.
+        // The pattern covers all of s, so a pattern without a leading % matches only at the start.
+        static long PatIndex(string pattern, string s)
+        {
+            string rest = pattern.TrimStart('%');
+            var rx = new System.Text.StringBuilder();
+            for (int i = 0; i < rest.Length; i++)
+            {
+                char c = rest[i];
+                int close = c == '[' ? rest.IndexOf(']', i + 1) : -1;
+                if (c == '%') rx.Append(".*");
+                else if (c == '_') rx.Append('.');
+                else if (close > i + 1) { rx.Append('[').Append(rest, i + 1, close - i - 1).Append(']'); i = close; }
+                else rx.Append(Regex.Escape(c.ToString()));
+            }
+            var m = Regex.Match(s, (rest.Length < pattern.Length ? "^.*?(" : "^(") + rx + ")$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return m.Success ? m.Groups[1].Index + 1 : 0;
+        }
+
         public static void Register(SqliteConnection c)
         {
             c.CreateFunction("GETDATE", () => Canonical(DateTime.Now), false);
@@ -360,6 +379,7 @@ namespace SqlServerStandIn
             c.CreateFunction("CHARINDEX", (string find, object s, long start) => s == null || find == null ? (long?)null :
                 Text(s).IndexOf(find, (int)Math.Min(Math.Max(start - 1, 0), Text(s).Length), StringComparison.OrdinalIgnoreCase) + 1);
             c.CreateFunction("SPACE", (long n) => new string(' ', (int)Math.Max(n, 0)));
+            c.CreateFunction("PATINDEX", (string pattern, object s) => s == null || pattern == null ? (long?)null : PatIndex(pattern, Text(s)));
         }
     }
 

@@ -38,8 +38,10 @@ namespace CDO
                 AddList(mail.CC, CC);
                 AddList(mail.Bcc, BCC);
                 mail.Subject = Subject ?? "";
-                mail.Body = HTMLBody ?? "";
-                mail.IsBodyHtml = true;
+                // Quoted-printable keeps a long one-line HTML body within SMTP's line length.
+                AlternateView html = AlternateView.CreateAlternateViewFromString(HTMLBody ?? "", null, "text/html");
+                html.TransferEncoding = System.Net.Mime.TransferEncoding.QuotedPrintable;
+                mail.AlternateViews.Add(html);
                 using (SmtpClient smtp = new SmtpClient(Convert.ToString(f.Get(Schema + "smtpserver")), Convert.ToInt32(f.Get(Schema + "smtpserverport") ?? 25)))
                 {
                     smtp.DeliveryMethod = SmtpDeliveryMethod.Network;

@@ -1,0 +1,397 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using ChannelManagerLib;
+using Xunit;
+
+namespace Tests
+{
+    // The CHMGR/RTR channel manager (001_ChannelManagerLib): channel-manager setup (CM-SETUP), the
+    // inventory and rate pushes (I-CHMGR, R-CHMGR) and the reservation imports (B-CHMGR, B-RTR).
+    [Collection("sql")]
+    public class ChannelCHMGRTests
+    {
+        private readonly SqlServerFixture f;
+        public ChannelCHMGRTests(SqlServerFixture f)
+        {
+            this.f = f;
+            // clsDbUtil reads wins.xml beside the program when it is made (as the service does).
+            string xml = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wins.xml");
+            if (!File.Exists(xml))
+                File.WriteAllText(xml, "<NewDataSet><Table><SNM>x</SNM><DNM>x</DNM><USR>x</USR><PWD>x</PWD><POSTURL></POSTURL>"
+                    + "<PARTIAL_INV_INTERVAL></PARTIAL_INV_INTERVAL><STOP_INVENTORY></STOP_INVENTORY></Table></NewDataSet>");
+        }
+
+        // The channel's HTTP end: keeps each posted body and answers the OTA request with its RS and <Success/>.
+        private sealed class Channel : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            public readonly List<string> Posts = new List<string>();
+            public string Url { get; }
+            public Channel()
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                Url = "http://127.0.0.1:" + port + "/cm/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var ctx = listener.GetContext();
+                            string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                            lock (Posts) Posts.Add(body);
+                            var doc = new XmlDocument();
+                            doc.LoadXml(body);
+                            string rs = doc.DocumentElement.LocalName.Replace("RQ", "RS");
+                            byte[] answer = Encoding.UTF8.GetBytes("<" + rs + " xmlns=\"" + doc.DocumentElement.NamespaceURI + "\"><Success/></" + rs + ">");
+                            ctx.Response.ContentType = "application/xml";
+                            ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                            ctx.Response.Close();
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+            }
+            public void Dispose() { listener.Close(); }
+        }
+
+        private static XmlDocument Doc(string xml) { var d = new XmlDocument(); d.LoadXml(xml); return d; }
+        private static XmlNamespaceManager Ota(XmlDocument d) { var n = new XmlNamespaceManager(d.NameTable); n.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05"); return n; }
+
+        // A property with one channel manager CHM mapped to hotel H1 (channel hotel code CMH1), room type DLX
+        // (channel code DBL, 10 rooms) and rate RACK (channel code BAR), posting to url for the method meth.
+        private string Property(string meth, string url)
+        {
+            string db = f.NewDatabase("chmgr");
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO) VALUES ('C1', 'Hotel One', 1)");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('C1', GETDATE(), 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', 'CHM', 'H1', 'CMUSER', 3, 'INR', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'H1', 'CHM', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('C1', 'H1', 'CMH1', 'CHM', 1, 1, 'u1', 'secret', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'H1', 'CHM', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'H1', 'CHM', 'RACK', 'BAR', 1)");
+            return db;
+        }
+
+        private void Held(string db, DateTime night, int rooms)
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
+                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+        }
+
+        private static Dictionary<string, string> Limits(string post)
+        {
+            var d = Doc(post);
+            var res = new Dictionary<string, string>();
+            foreach (XmlElement m in d.SelectNodes("//o:AvailStatusMessage", Ota(d)))
+            {
+                var c = (XmlElement)m.FirstChild;
+                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = m.GetAttribute("BookingLimit");
+            }
+            return res;
+        }
+
+        [Fact]
+        public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
+        {
+            using (var ch = new Channel())
+            {
+                string db = Property("RI", ch.Url);
+                string cs = f.ConnectionString(db);
+                DateTime today = DateTime.Today;
+                Held(db, today, 3);
+                Held(db, today.AddDays(1), 10);
+
+                var inv = new GetInventoryCHMGR { crConString = cs };
+                Assert.Equal("", inv.crInvCHMGR("C1", "CHM", "H1", "F"));
+                Assert.Single(ch.Posts);
+                var d = Doc(ch.Posts[0]);
+                var ns = Ota(d);
+                Assert.Equal("OTA_HotelAvailNotifRQ", d.DocumentElement.LocalName);
+                Assert.Equal("CMH1", ((XmlElement)d.SelectSingleNode("//o:AvailStatusMessages", ns)).GetAttribute("HotelCode"));
+                Assert.Equal("u1", ((XmlElement)d.SelectSingleNode("//o:RequestorID", ns)).GetAttribute("ID"));
+                var limits = Limits(ch.Posts[0]);
+                Assert.Equal(3, limits.Count);                                  // RES_MAX nights
+                Assert.Equal("7", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("0", limits["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='CHM' AND ROOM_TY='DLX'")));
+
+                // A booking changed since: only the night whose free count moved goes out.
+                Held(db, today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
+                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                Assert.Equal("", inv.crInvCHMGRPartial("C1", "CHM", "H1"));
+                Assert.Equal(2, ch.Posts.Count);
+                limits = Limits(ch.Posts[1]);
+                Assert.Single(limits);
+                Assert.Equal("5", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("5", f.Scalar(db, "SELECT BAL_RM FROM YYINTT0102 WHERE TRN_DT='" + today.ToString("MM/dd/yyyy") + "'").ToString());
+                Assert.Equal("Records Not Available", inv.crInvCHMGRPartial("C1", "CHM", "H1"));   // nothing new
+
+                // The over-booking share counts only when the hotel's channel row allows it.
+                f.Exec(db, "UPDATE YYINTM0105 SET O1_IND=1");
+                Assert.Equal("", inv.crInvCHMGR("C1", "CHM", "H1", "F"));
+                Assert.Equal("7", Limits(ch.Posts[2])["DBL " + today.ToString("yyyy-MM-dd")]);
+            }
+        }
+
+        [Fact]
+        public void Inventory_NotSentWithoutActiveRiUrl()
+        {
+            using (var ch = new Channel())
+            {
+                string db = Property("RT", ch.Url);
+                var inv = new GetInventoryCHMGR { crConString = f.ConnectionString(db) };
+                Assert.Equal("Inventory not applicable", inv.crInvCHMGR("C1", "CHM", "H1", "F"));
+                Assert.Equal("Inventory not applicable", inv.crInvCHMGRPartial("C1", "CHM", "H1"));
+                Assert.Empty(ch.Posts);
+            }
+        }
+
+        [Fact]
+        public void Rates_PushSendsMappedTariffsToTheRtUrl()
+        {
+            using (var ch = new Channel())
+            {
+                string db = Property("RT", ch.Url);
+                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
+                string from = DateTime.Today.ToString("yyMMdd"), to = DateTime.Today.AddDays(1).ToString("yyMMdd");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + from + "', '" + to + "', 100, 150, 0, 0, 0, 0)");
+
+                new GetRateMsgCHMGR { crConString = f.ConnectionString(db) }.crRateMsgCHMGR("C1", "CHM", "H1", "F");
+
+                Assert.Single(ch.Posts);
+                var d = Doc(ch.Posts[0]);
+                var ns = Ota(d);
+                Assert.Equal("OTA_HotelRateAmountNotifRQ", d.DocumentElement.LocalName);
+                var ctl = (XmlElement)d.SelectSingleNode("//o:RateAmountMessage/o:StatusApplicationControl", ns);
+                Assert.Equal("DBL", ctl.GetAttribute("InvTypeCode"));
+                Assert.Equal("BAR", ctl.GetAttribute("RatePlanCode"));
+                Assert.Equal("100", ((XmlElement)d.SelectSingleNode("//o:BaseByGuestAmt[@NumberOfGuests='1']", ns)).GetAttribute("AmountBeforeTax").Split('.')[0]);
+            }
+        }
+
+        // A property ready to take channel bookings from channel manager cm (hotel H1, room DLX = DBL, rate RACK = BAR).
+        private string BookingProperty(string cm)
+        {
+            string db = f.NewDatabase("chmgrbk");
+            foreach (string sql in new[]
+            {
+                "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, COUNTRY_ID, BASE_CURRENCY_ID, CURRENCY_FORMAT, CURRENCY_DELIMIT, VAL_DECIM_LIMIT, MULTI_LN_IND, DEF_DT_FORMAT, D_IND) VALUES ('C1', 'Hotel One', 1, 'IN', 'INR', '#,##0.00', ',', 2, 0, 1, 0)",
+                "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3, DECIM_NM) VALUES ('INR', 'INR', 'Paise')",
+                "INSERT INTO MST_INST_CONT (C1_IND, J1_IND, DEFAULT_LANG_ID) VALUES (0, 0, 'E')",
+                "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND, GEND_IND) VALUES ('C1', GETDATE(), 0, 0, 0, 0)",
+                "INSERT INTO FO_CONT (COMPANY_ID, A5_A, A5_B, JJ_IND, K2_IND, J1_IND, J2_IND, W3_IND, Z3_IND) VALUES ('C1', '14:00', '12:00', 0, 0, 0, 0, 1, 0)",
+                "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', 'F', 100)",
+                "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', 'R', 500)",
+                "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', 'G', 900)",
+                "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('C1', 'DLX', 10)",
+                "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', '" + cm + "', 'H1', 'CMUSER', 3, 'INR', 1)",
+                "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'RS', 'http://127.0.0.1:1/rs', 1)",
+                "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, RES_IND, G_USR, G_PWD, B_IND, M1_IND, V1_IND) VALUES ('C1', 'H1', 'H1', '" + cm + "', 1, 1, 1, 'u1', 'p1', 1, 1, 1)",
+                "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'DLX', 'DBL', 1)",
+                "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'RACK', 'BAR', 1)",
+            })
+                f.Exec(db, sql);
+            return db;
+        }
+
+        // The booking channel: CHMGR reads its name as a plain element, RTR as an element with a code.
+        private const string Pos = "<POS><Source><RequestorID ID=\"CM\"/><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS>";
+        private const string PosRtr = "<POS><Source><RequestorID ID=\"CM\"/><BookingChannel Type=\"7\"><CompanyName Code=\"OTA\">Booking.com</CompanyName></BookingChannel></Source></POS>";
+
+        // One reservation (element item, e.g. HotelReservation) for channel id resId, 2 adults in DBL/BAR from arrival to departure.
+        private static string Reservation(string item, string status, string resId, DateTime arr, DateTime dep, string roomStay, string pos)
+        {
+            string a = arr.ToString("yyyy-MM-dd"), d = dep.ToString("yyyy-MM-dd"), total = (100 * (dep - arr).Days).ToString();
+            return "<" + item + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"" + status + "\">" + pos + "<UniqueID Type=\"14\" ID=\"" + resId + "\"/>"
+                + "<RoomStays><RoomStay" + roomStay + "><RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes><RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>"
+                + "<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\"><Rates><Rate EffectiveDate=\"" + a + "\" ExpireDate=\"" + d + "\" UnitMultiplier=\"1\">"
+                + "<Base AmountBeforeTax=\"100\" AmountAfterTax=\"100\" CurrencyCode=\"INR\"/></Rate></Rates></RoomRate></RoomRates>"
+                + "<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts><TimeSpan Start=\"" + a + "\" End=\"" + d + "\"/>"
+                + "<Total AmountBeforeTax=\"" + total + "\" AmountAfterTax=\"" + total + "\" CurrencyCode=\"INR\"/><BasicPropertyInfo HotelCode=\"H1\"/><ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs></RoomStay></RoomStays>"
+                + "<ResGuests><ResGuest ResGuestRPH=\"1\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer><PersonName><GivenName>John</GivenName><Surname>Smith</Surname></PersonName>"
+                + "<Telephone PhoneNumber=\"9800000000\"/><Email>john@example.com</Email></Customer></Profile></ProfileInfo></Profiles></ResGuest></ResGuests>"
+                + "<ResGlobalInfo><Total AmountBeforeTax=\"" + total + "\" AmountAfterTax=\"" + total + "\" CurrencyCode=\"INR\"/></ResGlobalInfo></" + item + ">";
+        }
+
+        private static string Cancel(string resId, DateTime arr, DateTime dep) =>
+            "<Verification><PersonName><GivenName>John</GivenName><Surname>Smith</Surname></PersonName><ReservationTimeSpan Start=\"" + arr.ToString("yyyy-MM-dd")
+            + "\" End=\"" + dep.ToString("yyyy-MM-dd") + "\"/><BasicPropertyInfo HotelCode=\"H1\"/></Verification>";
+
+        private const string Ns = " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"E1\" TimeStamp=\"2025-01-01T10:00:00\" Version=\"1.0\"";
+
+        private clsInterCHMGR Chmgr(string db) => new clsInterCHMGR { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "CHM", crGDSCde = "CHM",
+            crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy") };
+
+        private DataRow Booking(string db, string resId) => f.Query(db, "SELECT RESERVE_NO, R_NO, RESERVE_STATUS, ROOM_TY_ID, RATE_TY_ID, ARRIVAL_DT, DEPARTURE_DT, GUEST_ID FROM FO_RESERVE WHERE O_NM='" + resId + "'").Rows[0];
+
+        [Fact]
+        public void ChmgrBooking_NewModifyCancel()
+        {
+            string db = BookingProperty("CHM");
+            DateTime arr = DateTime.Today.AddDays(7);
+
+            var inter = Chmgr(db);
+            Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>"
+                + Reservation("HotelReservation", "Commit", "BK1", arr, arr.AddDays(2), "", "") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
+            var rs = Doc(inter.crData);
+            Assert.NotNull(rs.SelectSingleNode("//*[local-name()='Success']"));
+            DataRow bk = Booking(db, "BK1");
+            Assert.Equal(((XmlElement)rs.SelectSingleNode("//*[@ResID_Type='3']")).GetAttribute("ResID_Value"), bk["R_NO"].ToString());
+            Assert.Equal("1", bk["RESERVE_STATUS"].ToString());
+            Assert.Equal("DLX", bk["ROOM_TY_ID"].ToString().Trim());
+            Assert.Equal(arr.AddDays(2), Convert.ToDateTime(bk["DEPARTURE_DT"]));
+            Assert.Equal("SMITH, JOHN", f.Scalar(db, "SELECT GUEST_NM FROM FO_GUEST WHERE GUEST_ID='" + bk["GUEST_ID"] + "'").ToString().Trim());
+            Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO='" + bk["RESERVE_NO"] + "' AND STATUS_DT='" + arr.ToString("MM/dd/yyyy") + "'")));
+
+            inter = Chmgr(db);
+            Assert.True(inter.crProcessBooking("<OTA_HotelResModifyNotifRQ" + Ns + " ResStatus=\"Modify\">" + Pos + "<HotelResModifies>"
+                + Reservation("HotelResModify", "Modify", "BK1", arr, arr.AddDays(3), "", "") + "</HotelResModifies></OTA_HotelResModifyNotifRQ>"), inter.crError);
+            Assert.Equal(arr.AddDays(3), Convert.ToDateTime(Booking(db, "BK1")["DEPARTURE_DT"]));
+
+            inter = Chmgr(db);
+            Assert.True(inter.crProcessBooking("<OTA_CancelRQ" + Ns + " CancelType=\"Cancel\">" + Pos + "<UniqueID Type=\"14\" ID=\"BK1\"/>"
+                + Cancel("BK1", arr, arr.AddDays(3)) + "</OTA_CancelRQ>"), inter.crError);
+            Assert.Equal("Cancelled", Doc(inter.crData).DocumentElement.GetAttribute("Status"));
+            Assert.Equal("9", Booking(db, "BK1")["RESERVE_STATUS"].ToString());
+        }
+
+        [Fact]
+        public void ChmgrBooking_RejectsIncompleteUnmappedAndDuplicateMessages()
+        {
+            string db = BookingProperty("CHM");
+            DateTime arr = DateTime.Today.AddDays(7);
+            string ok = Reservation("HotelReservation", "Commit", "BK2", arr, arr.AddDays(1), "", "");
+
+            // A message without its room stays is answered with the missing element, and nothing is booked.
+            var inter = Chmgr(db);
+            string noStays = System.Text.RegularExpressions.Regex.Replace(ok, "<RoomStays>.*</RoomStays>", "");
+            Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + noStays + "</HotelReservations></OTA_HotelResNotifRQ>"));
+            Assert.Contains("Element Missing - RoomStays", inter.crError);
+
+            // A room type the hotel has not mapped for this channel is refused.
+            inter = Chmgr(db);
+            Assert.False(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + ok.Replace("\"DBL\"", "\"STE\"")
+                + "</HotelReservations></OTA_HotelResNotifRQ>"));
+            Assert.Contains("Invalid Room Type", inter.crError);
+            Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+
+            // The same channel booking id is taken once.
+            string msg = "<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + ok + "</HotelReservations></OTA_HotelResNotifRQ>";
+            Assert.True(Chmgr(db).crProcessBooking(msg));
+            inter = Chmgr(db);
+            Assert.False(inter.crProcessBooking(msg));
+            Assert.Contains("Cannot create Duplicate Booking", inter.crError);
+            Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+        }
+
+        [Fact]
+        public void RtrBooking_RetrievedReservationsAreCommittedModifiedAndCancelled()
+        {
+            string db = BookingProperty("RESAV");
+            DateTime arr = DateTime.Today.AddDays(7);
+            Func<string, clsInterRTR> rtr = mode => new clsInterRTR { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "RESAV", crGDSCde = "RESAV",
+                crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy"), crResMode = mode };
+            Func<string, string> rs = body => "<OTA_ResRetrieveRS" + Ns + "><Success/><ReservationsList>" + body + "</ReservationsList></OTA_ResRetrieveRS>";
+
+            var inter = rtr("N");
+            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Commit", "RT1", arr, arr.AddDays(2), " roomreservation_id=\"L1\" roomstaystatus=\"New\"", PosRtr))), inter.crError);
+            Assert.Equal("1", Booking(db, "RT1")["RESERVE_STATUS"].ToString());
+
+            inter = rtr("A");
+            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Modify", "RT1", arr, arr.AddDays(4), " roomreservation_id=\"L1\" roomstaystatus=\"Modify\"", PosRtr))), inter.crError);
+            Assert.Equal(arr.AddDays(4), Convert.ToDateTime(Booking(db, "RT1")["DEPARTURE_DT"]));
+
+            inter = rtr("C");
+            Assert.True(inter.crProcessBooking(rs("<HotelReservation ResStatus=\"Cancel\">" + PosRtr + "<UniqueID Type=\"14\" ID=\"RT1\"/>" + Cancel("RT1", arr, arr.AddDays(4)) + "</HotelReservation>")), inter.crError);
+            Assert.Equal("9", Booking(db, "RT1")["RESERVE_STATUS"].ToString());
+        }
+
+        [Fact]
+        public void FailureMail_ReachesTheMailServer()
+        {
+            using (var smtp = new Tests.Support.SmtpServer())
+            {
+                var inter = new clsInterCHMGR { smResSts = "", smgstNm = "John Smith", smChnlCRSNo = "BK9", smrmType = "DBL", smrtType = "BAR", smHotelNm = "H1" };
+                inter.SendMail("Rooms Not Available", "", "127.0.0.1", smtp.Port, false, "", "", "pms@hotel.test", "ops@hotel.test", "", "", 0, "N", "0");
+                Assert.Contains("Subject: Channel Manager Reservation failed to create in PMS", smtp.WaitFor("failed to create in PMS"));
+
+                new clsInterRTR().SendMail("Reservation Not Found", "", "127.0.0.1", smtp.Port, false, "", "", "pms@hotel.test", "ops@hotel.test", "", "", 0, "C", "0");
+                Assert.Contains("Subject: Channel Manager Reservation failed to cancel in PMS", smtp.WaitFor("failed to cancel in PMS"));
+            }
+        }
+
+        [Fact]
+        public void Setup_SavesChannelManagerMappingsAndUrls()
+        {
+            string db = f.NewDatabase("chmgrsetup");
+            string cs = f.ConnectionString(db);
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID) VALUES ('C1')");
+            var trans = new GetChannelManagerTrans { crConString = cs };
+            trans.objChmgrMaster = new clsChmgrMaster { CompanyId = "C1", chmrgCode = "chm", chmrgName = "Channel", chmrgUser = "CMUSER", HotalCode = "H1",
+                Currency = "INR", ReservationNext = "30", Inclusivetax = "1", Active = "1", PMSInvAppl = "2", LinkCode = "CHM" };
+            trans.fnSaveChannelManager("New", "U1", cs);
+            trans.fnGetSavePropertyLink(new List<clsPropertyLinkData> { new clsPropertyLinkData { CompanyId = "C1", ChmgrId = "CHM", HotelCode = "H1", UserName = "u1",
+                UserPassword = "p1", IDContext = "CTX", Active = "1", ResInd = "1", InvInd = "1", RateInd = "0" } }, "U1", cs);
+            trans.fnGetSaveRoomType(new List<clsRoomTypeLinkData> { new clsRoomTypeLinkData { CompanyId = "C1", ChmgrId = "CHM", HotelCode = "H1", RTypeID = "DLX", txtRoomTypeCode = "DBL", Active = "1" } }, "U1", cs);
+            trans.fnGetSaveRateTypeLink(new List<clsRateTypeLinkData> { new clsRateTypeLinkData { CompanyId = "C1", ChmgrId = "CHM", HotelCode = "H1", RateTypeID = "RACK", chrmgRateType = "BAR", Active = "1" } }, "U1", cs);
+            trans.fnGetInfo(new List<clsInfoData> { new clsInfoData { CompanyId = "C1", ChmgrId = "CHM", hdnHotelCode_RS = "H1", ddlGdsInf_RS = "RI", txtGdsUrl_RS = "http://cm/ri", chk_RS = "1" } }, "U1", cs);
+
+            DataTable cm = f.Query(db, "SELECT CM_ID, CM_NM, C_ID, B_IND, A_IND, RES_MAX, L_UID FROM YYINTM0101");
+            Assert.Single(cm.Rows);
+            Assert.Equal("CHM", cm.Rows[0]["CM_ID"].ToString().Trim());          // upper-cased
+            Assert.Equal("CMUSER", cm.Rows[0]["L_UID"].ToString().Trim());
+            Assert.Equal("2", f.Scalar(db, "SELECT F24_IND FROM FO_CONTROL").ToString());
+            Assert.Equal("u1", f.Scalar(db, "SELECT G_USR FROM YYINTM0105 WHERE CM_ID='CHM' AND INT_HOTEL_ID='H1' AND A_IND=1 AND INV_IND=1 AND RT_IND IS NULL").ToString());
+            Assert.Equal("DBL", f.Scalar(db, "SELECT A_ID FROM YYINTM0107 WHERE RM_TY='DLX' AND A_IND=1").ToString());
+            Assert.Equal("BAR", f.Scalar(db, "SELECT A_ID FROM YYINTM0106 WHERE RATE_ID='RACK' AND A_IND=1").ToString());
+            Assert.Equal("http://cm/ri", f.Scalar(db, "SELECT I_URL FROM YYINTM0102 WHERE I_METH='RI' AND A_IND=1").ToString());
+
+            // A second save of the same keys updates the rows in place; "0" clears a flag.
+            trans.objChmgrMaster.chmrgName = "Renamed"; trans.objChmgrMaster.Active = "0";
+            trans.fnSaveChannelManager("Open", "U2", cs);
+            trans.fnGetSaveRoomType(new List<clsRoomTypeLinkData> { new clsRoomTypeLinkData { CompanyId = "C1", ChmgrId = "CHM", HotelCode = "H1", RTypeID = "DLX", txtRoomTypeCode = "KNG", Active = "1" } }, "U2", cs);
+            Assert.Equal("Renamed", f.Scalar(db, "SELECT CM_NM FROM YYINTM0101").ToString());
+            Assert.Equal(DBNull.Value, f.Scalar(db, "SELECT A_IND FROM YYINTM0101"));
+            Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTM0107")));
+            Assert.Equal("KNG", f.Scalar(db, "SELECT A_ID FROM YYINTM0107").ToString());
+
+            Assert.True(new clsCrsConfig { wsConString = cs, wsCompanyID = "C1" }.ccLoadSettings_1("H1", "U1"));
+            Assert.False(new clsCrsConfig { wsConString = cs, wsCompanyID = "C2" }.ccLoadSettings_1("H1", "U1"));
+        }
+
+        [Fact]
+        public void Setup_PropertyNameAndHotelPairAreUnique()
+        {
+            string db = f.NewDatabase("chmgrprop");
+            string cs = f.ConnectionString(db);
+            var page = new clsControlpagetTrn { objclsData = new clsControlpagetTrn.clsObjCM { PropertyName = "hotel one", ChannelMngCode = "CHM", CompanyID = "C1",
+                CMHotelID = "CMH1", InternalHotelID = "H1", ServerName = f.Server, DBName = db, User = "sa", Password = "sa", ChkActive = "1" } };
+            Assert.Equal("", page.fnSaveChannelManager("New", "U1", cs));
+            Assert.Equal("HOTEL ONE", f.Scalar(db, "SELECT COMPANY_NM FROM YYINTM0100 WHERE WIN_PROP_ID='C1' AND COMPANY_ID='WS' AND VACT_HOTEL_ID='0'").ToString());
+            Assert.Equal("Property Name already exists!...", page.fnSaveChannelManager("New", "U1", cs));
+            page.objclsData.PropertyName = "Hotel Two";
+            Assert.Equal("CM Hotel ID Name already exists!...", page.fnSaveChannelManager("New", "U1", cs));
+            page.objclsData.PropertyName = "Hotel One"; page.objclsData.DBName = "other";
+            Assert.Equal("", page.fnSaveChannelManager("Open", "U1", cs));
+            Assert.Equal("other", f.Scalar(db, "SELECT DB_N FROM YYINTM0100").ToString());
+        }
+    }
+}

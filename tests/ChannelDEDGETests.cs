@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using ChannelManagerLib;
+using Xunit;
+
+namespace Tests
+{
+    // The channel's HTTP end for the DEDGE, SNX and TC tests: keeps every body posted to it and answers
+    // the OTA request with its RS holding <Success/>, inside a SOAP envelope when the request was one.
+    internal sealed class ChannelEndpoint : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly List<string> Posts = new List<string>();
+        public string Url { get; }
+
+        public ChannelEndpoint()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Url = "http://127.0.0.1:" + port + "/cm/";
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext c;
+                try { c = listener.GetContext(); } catch (Exception) { return; }
+                string body = new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                lock (Posts) Posts.Add(body);
+                var doc = new XmlDocument();
+                doc.LoadXml(body);
+                XmlElement rq = doc.DocumentElement;
+                bool soap = rq.LocalName == "Envelope";
+                if (soap) rq = (XmlElement)doc.GetElementsByTagName("Body", rq.NamespaceURI)[0].FirstChild;
+                string rs = rq.LocalName.Replace("RQ", "RS");
+                string answer = "<" + rs + " xmlns=\"" + rq.NamespaceURI + "\" EchoToken=\"" + rq.GetAttribute("EchoToken") + "\"><Success/></" + rs + ">";
+                if (soap) answer = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + answer + "</soap:Body></soap:Envelope>";
+                byte[] reply = Encoding.UTF8.GetBytes(answer);
+                c.Response.ContentType = "text/xml";
+                c.Response.OutputStream.Write(reply, 0, reply.Length);
+                c.Response.Close();
+            }
+        }
+
+        public static XmlDocument Doc(string xml) { var d = new XmlDocument(); d.LoadXml(xml); return d; }
+        public static XmlNamespaceManager Ota(XmlDocument d)
+        {
+            var n = new XmlNamespaceManager(d.NameTable);
+            n.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05");
+            n.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
+            n.AddNamespace("w", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+            return n;
+        }
+
+        // Every ChannelManagerLib class makes a clsDbUtil, which reads wins.xml beside the program.
+        public static void Wins(SqlServerFixture f)
+        {
+            string wins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wins.xml");
+            if (!File.Exists(wins))
+                File.WriteAllText(wins, "<wins><conn><SNM>" + f.Server + "</SNM><DNM>master</DNM><USR>sa</USR><PWD>sa</PWD><POSTURL></POSTURL>" +
+                    "<PARTIAL_INV_INTERVAL>5</PARTIAL_INV_INTERVAL><STOP_INVENTORY>0</STOP_INVENTORY></conn></wins>");
+        }
+
+        public void Dispose() { listener.Close(); }
+    }
+
+    // The DEDGE channel: F-DEDGE (clsInterDEDGE.xmlFetch_DEDGEDR), I-DEDGE (GetInventoryDEDGE),
+    // R-DEDGE (GetRateMsgDEDGE) and B-DEDGE (clsInterDEDGE.crProcessBooking).
+    [Collection("sql")]
+    public class ChannelDEDGETests
+    {
+        private readonly SqlServerFixture f;
+        public ChannelDEDGETests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
+
+        // Hotel C1 linked to channel DEDGE under hotel code DH1, the same at the channel (user du / dp): the push
+        // classes name the hotel by either; room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR";
+        // every URL at the channel endpoint.
+        private string Property(string url)
+        {
+            string db = f.NewDatabase("dedge");
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('C1', 'Hotel One', 1, 'INR')");
+            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('C1', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', 'DEDGE', 'DH1', 'CMUSER', 3, 'INR', 1)");
+            foreach (string meth in new[] { "RS", "RI", "RT" })
+                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'DH1', 'DEDGE', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('C1', 'DH1', 'DH1', 'DEDGE', 1, 1, 'du', 'dp', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'RACK', 'BAR', 1)");
+            return db;
+        }
+
+        private void Held(string db, DateTime night, int rooms)
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
+                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+        }
+
+        private static Dictionary<string, string> Limits(string post)
+        {
+            var d = ChannelEndpoint.Doc(post);
+            var res = new Dictionary<string, string>();
+            foreach (XmlElement m in d.SelectNodes("//o:AvailStatusMessage", ChannelEndpoint.Ota(d)))
+            {
+                var c = (XmlElement)m.FirstChild;
+                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = m.GetAttribute("BookingLimit");
+            }
+            return res;
+        }
+
+        // F-DEDGE: the SOAP OTA_ReadRQ asking for the hotel's undelivered reservations of one status.
+        [Fact]
+        public void Fetch_AsksForTheHotelsUndeliveredReservations()
+        {
+            var inter = new clsInterDEDGE { crConString = "unused", strGdsCode = "DEDGE" };
+            var d = ChannelEndpoint.Doc(inter.xmlFetch_DEDGEDR("usr", "pw", "LOC1", "DH1", "2", "tk"));
+            var ns = ChannelEndpoint.Ota(d);
+            Assert.Equal("usr", d.SelectSingleNode("/s:Envelope/s:Header/w:Security/w:UsernameToken/w:Username", ns).InnerText);
+            Assert.Equal("pw", d.SelectSingleNode("//w:Password", ns).InnerText);
+            Assert.Equal("DH1", ((XmlElement)d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_ReadRQ/o:ReadRequests/o:HotelReadRequest", ns)).GetAttribute("HotelCode"));
+            var crit = (XmlElement)d.SelectSingleNode("//o:SelectionCriteria", ns);
+            Assert.Equal("Undelivered", crit.GetAttribute("SelectionType"));
+            Assert.Equal("Modify", crit.GetAttribute("ResStatus"));
+            // "" asks for new bookings, "1" cancellations, "3" every status.
+            Assert.Contains("ResStatus=\"Book\"", inter.xmlFetch_DEDGEDR("u", "p", "L", "DH1", "", "t"));
+            Assert.Contains("ResStatus=\"Cancel\"", inter.xmlFetch_DEDGEDR("u", "p", "L", "DH1", "1", "t"));
+            Assert.DoesNotContain("ResStatus", inter.xmlFetch_DEDGEDR("u", "p", "L", "DH1", "3", "t"));
+        }
+
+        // I-DEDGE: the full push sends every mapped night's free rooms; the partial one only what changed.
+        [Fact]
+        public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                DateTime today = DateTime.Today;
+                Held(db, today, 3);
+                Held(db, today.AddDays(1), 10);
+
+                var inv = new GetInventoryDEDGE { crConString = f.ConnectionString(db) };
+                string r = inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
+                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
+                Assert.Equal("dp", d.SelectSingleNode("//w:Password", ns).InnerText);
+                var limits = Limits(ch.Posts[0]);
+                Assert.Equal(3, limits.Count);                                   // RES_MAX nights, one range each
+                Assert.Equal("7", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("0", limits["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='DEDGE' AND ROOM_TY='DLX'")));
+
+                // A booking saved since: only the night whose free count moved goes out.
+                Held(db, today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
+                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                r = inv.crInvDEDGEPartial("C1", "DEDGE", "DH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                limits = Limits(ch.Posts[1]);
+                Assert.Single(limits);
+                Assert.Equal("5", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("Records Not Available", inv.crInvDEDGEPartial("C1", "DEDGE", "DH1"));
+
+                // The over-booking share counts only when the hotel's channel row allows it.
+                f.Exec(db, "UPDATE YYINTM0105 SET O1_IND = 1");
+                inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
+                Assert.Equal("7", Limits(ch.Posts[2])["DBL " + today.ToString("yyyy-MM-dd")]);   // 10 + 20% - 5
+            }
+        }
+
+        // R-DEDGE: the mapped room type and rate's tariffs go to the RT URL in a SOAP OTA_HotelRateAmountNotifRQ.
+        [Fact]
+        public void Rates_PushSendsMappedTariffsToTheRtUrl()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
+
+                string r = new GetRateMsgDEDGE { crConString = f.ConnectionString(db) }.crRateMsgDEDGE("C1", "DEDGE", "DH1", "F");
+
+                Assert.True(ch.Posts.Count == 1, r);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
+                var msg = d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages/o:RateAmountMessage", ns);
+                var ctl = (XmlElement)msg.SelectSingleNode("o:StatusApplicationControl", ns);
+                Assert.Equal("DBL", ctl.GetAttribute("InvTypeCode"));
+                Assert.Equal("BAR", ctl.GetAttribute("RatePlanCode"));
+                var rate = (XmlElement)msg.SelectSingleNode("o:Rates/o:Rate", ns);
+                Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
+                Assert.Equal("100.00", ((XmlElement)rate.SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)).GetAttribute("AmountBeforeTax"));
+
+                // The time of the push is kept; a later delta push sends only tariffs changed since.
+                Assert.NotEqual(DBNull.Value, f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID='DEDGE'"));
+                Assert.Equal("Records Not Available", new GetRateMsgDEDGE { crConString = f.ConnectionString(db) }.crRateMsgDEDGE("C1", "DEDGE", "DH1", ""));
+                Assert.Single(ch.Posts);
+            }
+        }
+
+        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
+        // settings, the serial counters and the guest title.
+        private string BookingDb(string url)
+        {
+            string db = Property(url);
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
+            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
+            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('C1', 1)");
+            foreach (string ty in new[] { "C", "F", "G", "R" })
+                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', '" + ty + "', 100)");
+            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('C1', 'MR', 'T', 'Mr.')");
+            return db;
+        }
+
+        // One DEDGE reservation (ResStatus Book, Modify or Cancel) of one room of DBL at BAR for two adults.
+        private static string Message(string status, string id, DateTime arrival, int nights)
+        {
+            var x = new StringBuilder();
+            x.Append("<OTA_HotelResNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"E" + id + "\" Version=\"1.0\">");
+            x.Append("<HotelReservations><HotelReservation CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"" + status + "\">");
+            x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\"/><UniqueID Type=\"16\" ID=\"M" + id + "\"/>");
+            x.Append("<POS><Source><BookingChannel Type=\"7\"><CompanyName Code=\"BKG\">Booking.com</CompanyName></BookingChannel></Source></POS>");
+            x.Append("<RoomStays><RoomStay>");
+            x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\"/></RoomTypes>");
+            x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>");
+            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\"><Rates>");
+            for (int n = 0; n < nights; n++)
+                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                    + "<Total AmountBeforeTax=\"1500.00\" AmountAfterTax=\"1500.00\" CurrencyCode=\"INR\"/></Rate>");
+            x.Append("</Rates></RoomRate></RoomRates>");
+            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+            x.Append("<Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
+            x.Append("<BasicPropertyInfo HotelCode=\"DH1\"/>");
+            x.Append("<ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs>");
+            x.Append("</RoomStay></RoomStays>");
+            x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" PrimaryIndicator=\"true\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer>");
+            x.Append("<PersonName><NamePrefix>Mr</NamePrefix><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+            x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
+            x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName Code=\"IN\">India</CountryName></Address>");
+            x.Append("</Customer></Profile></ProfileInfo></Profiles></ResGuest></ResGuests>");
+            x.Append("<ResGlobalInfo><Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/></ResGlobalInfo>");
+            x.Append("</HotelReservation></HotelReservations></OTA_HotelResNotifRQ>");
+            return x.ToString();
+        }
+
+        private clsInterDEDGE Inter(string db) => new clsInterDEDGE { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "DEDGE",
+            crHotelCode = "DH1", crPropID = "C1", crSoapUserIdInter = "du", crSoapPswInter = "dp", isLangconvert = "0", crEchoTknInter = "20260101120000", crGdsDataDt = DateTime.Today.ToString("yyyyMMdd"), crGdsDataSNo = 1 };
+
+        // B-DEDGE: a new reservation is saved against the mapped room type and rate and answered with the PMS
+        // number; a modification cancels it and books the new stay; the channel's cancel cancels that.
+        [Fact]
+        public void Booking_NewModifyAndCancel()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("Book", "DB1001", arrival, 2)), inter.crData + " / " + inter.crError);
+                var d = ChannelEndpoint.Doc(inter.crData);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelResNotifRS/o:Success", ns));
+                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, GUEST1_NM, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'DB1001'").Rows;
+                Assert.Equal(1, res.Count);
+                string first = res[0]["RESERVE_NO"].ToString();
+                Assert.Equal(first, ((XmlElement)d.SelectSingleNode("//o:HotelReservationID[@ResID_Type='14']", ns)).GetAttribute("ResID_Value"));
+                Assert.Equal("DLX RACK 1 2 1500.00 Rao, Anil", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"] + " " + res[0]["TARIFF"] + " " + res[0]["GUEST1_NM"]);
+                Assert.Equal(arrival + " " + arrival.AddDays(2), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + first + "'")));
+                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0018 WHERE R_NO = " + first)));
+                Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + first).ToString());
+
+                // The modification cancels that reservation and books the new stay under the same channel id.
+                Assert.True(inter.crProcessBooking(Message("Modify", "DB1001", arrival.AddDays(1), 3)), inter.crData);
+                Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + first).ToString());
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + first + "'")));
+                res = f.Query(db, "SELECT RESERVE_NO, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'DB1001' AND RESERVE_STATUS = 1").Rows;
+                Assert.Equal(1, res.Count);
+                string second = res[0]["RESERVE_NO"].ToString();
+                Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
+                Assert.Equal(4L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + second + "'")));
+
+                // The channel's cancel cancels the new stay.
+                Assert.True(inter.crProcessBooking(Message("Cancel", "DB1001", arrival.AddDays(1), 3)), inter.crData);
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + second).ToString());
+            }
+        }
+
+        // B-DEDGE rejected: a message that lacks an element the channel must send is answered with the
+        // error and saves nothing.
+        [Fact]
+        public void Booking_MessageMissingAnElementIsRejected()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                var inter = Inter(db);
+                string msg = Message("Book", "DB3001", DateTime.Today.AddDays(5), 2).Replace("<TimeSpan ", "<Span ");
+                Assert.True(inter.crProcessBooking(msg), inter.crError);
+                Assert.Equal("Element Missing - TimeSpan", inter.crData);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+            }
+        }
+
+        // B-DEDGE cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
+        [Fact]
+        public void Booking_CancelReleasesTheReservation()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('C1', 55, 7, 'DB1001', 1, 'DLX', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
+                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
+
+                var inter = Inter(db);
+                bool ok = inter.crProcessBooking(Message("Cancel", "DB1001", arrival, 2));
+                Assert.True(ok, inter.crData + " / " + inter.crError);
+                var d = ChannelEndpoint.Doc(inter.crData);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS/o:Success", ns));
+                Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
+                Assert.Equal("DB1001", ((XmlElement)d.SelectSingleNode("//o:HotelReservationID[@ResID_Type='14']", ns)).GetAttribute("ResID_Value"));
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 55").ToString());
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '55'")));
+                Assert.Equal(101L, Convert.ToInt64(f.Scalar(db, "SELECT CANC_NO FROM FO_RESERVE WHERE RESERVE_NO = 55")));
+
+                // A second cancel of the same booking finds no live reservation and is refused.
+                Assert.False(inter.crProcessBooking(Message("Cancel", "DB1001", arrival, 2)));
+                Assert.Contains("Reservation does not exist", inter.crData);
+            }
+        }
+    }
+}

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Text;
+using System.Xml;
+using ChannelManagerLib;
+using Xunit;
+
+namespace Tests
+{
+    // The SNX channel: I-SNX (clsSyncInventorySNX, which the service calls), R-SNX (clsSyncRateSNX)
+    // and B-SNX (clsInterSNX.crProcessBooking).
+    [Collection("sql")]
+    public class ChannelSNXTests
+    {
+        private readonly SqlServerFixture f;
+        public ChannelSNXTests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
+
+        // Hotel WS (the company clsBookingSNX works for unless told otherwise) linked to channel SNX under
+        // hotel code SH1, the same at the channel (user su / sp);
+        // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at the channel endpoint.
+        private string Property(string url)
+        {
+            string db = f.NewDatabase("snx");
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('WS', 'Hotel One', 1, 'INR')");
+            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('WS', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('WS', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('WS', 'SNX', 'SH1', 'CMUSER', 3, 'INR', 1)");
+            foreach (string meth in new[] { "RS", "RI", "RT" })
+                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('WS', 'SH1', 'SNX', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('WS', 'SH1', 'SH1', 'SNX', 1, 1, 'su', 'sp', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('WS', 'SH1', 'SNX', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('WS', 'SH1', 'SNX', 'RACK', 'BAR', 1)");
+            return db;
+        }
+
+        private void Held(string db, DateTime night, int rooms)
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('WS', '"
+                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+        }
+
+        private static Dictionary<string, string> Counts(string post)
+        {
+            var d = ChannelEndpoint.Doc(post);
+            var res = new Dictionary<string, string>();
+            foreach (XmlElement c in d.SelectNodes("//o:Inventory/o:StatusApplicationControl", ChannelEndpoint.Ota(d)))
+                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = ((XmlElement)c.NextSibling.FirstChild).GetAttribute("Count");
+            return res;
+        }
+
+        // I-SNX: the full push sends every mapped night's free rooms; the partial one only what changed.
+        [Fact]
+        public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                DateTime today = DateTime.Today;
+                Held(db, today, 3);
+                Held(db, today.AddDays(1), 10);
+
+                var inv = new clsSyncInventorySNX { crConString = f.ConnectionString(db) };
+                string r = inv.crInvSNX("WS", "SNX", "SH1", "F");
+                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
+                Assert.Equal("sp", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
+                Assert.Equal("SH1", ((XmlElement)d.SelectSingleNode("//o:OTA_HotelInvCountNotifRQ/o:Inventories", ChannelEndpoint.Ota(d))).GetAttribute("HotelCode"));
+                var counts = Counts(ch.Posts[0]);
+                Assert.Equal(3, counts.Count);                                   // RES_MAX nights
+                Assert.Equal("7", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("0", counts["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", counts["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+
+                // A booking saved since: only the night whose free count moved goes out.
+                Held(db, today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('WS', 1, 1, 'DLX', '"
+                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                r = inv.crInvSNXPartial("WS", "SNX", "SH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                counts = Counts(ch.Posts[1]);
+                Assert.Single(counts);
+                Assert.Equal("5", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+            }
+        }
+
+        // R-SNX: the mapped room type and rate's tariffs go to the RT URL.
+        [Fact]
+        public void Rates_PushSendsMappedTariffsToTheRtUrl()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('WS', 'RACK')");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                    + "VALUES ('WS', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
+
+                string r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("WS", "SNX", "SH1", "F");
+
+                Assert.True(ch.Posts.Count == 1, r);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
+                var msg = d.SelectSingleNode("//o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages[@HotelCode='SH1']/o:RateAmountMessage", ns);
+                var ctl = (XmlElement)msg.SelectSingleNode("o:StatusApplicationControl", ns);
+                Assert.Equal("DBL BAR", ctl.GetAttribute("InvTypeCode") + " " + ctl.GetAttribute("RatePlanCode"));
+                var rate = (XmlElement)msg.SelectSingleNode("o:Rates/o:Rate", ns);
+                Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
+                var amounts = new List<string>();
+                foreach (XmlElement a in rate.SelectNodes("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)) amounts.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountBeforeTax"));
+                Assert.Equal(new[] { "1:100.00", "2:150.00", "3:0.00", "4:0.00" }, amounts);
+
+                // A later delta push sends only tariffs changed since the last one.
+                r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("WS", "SNX", "SH1", "");
+                Assert.True(ch.Posts.Count == 1, r);
+            }
+        }
+
+        private clsInterSNX Inter(string db) => new clsInterSNX { crConString = f.ConnectionString(db), crCompanyID = "WS", strGdsCode = "SNX",
+            crHotelCode = "SH1", PropertyIdInter = "WS", strGdsUsrId = "su", strGdsPwd = "sp", isLangconvert = "0",
+            crGdsDataDt = DateTime.Today.ToString("yyyyMMdd"), crGdsDataSNo = 1 };
+
+        // The channel's cancel of its booking id (the CRS confirmation number).
+        private static string Cancel(string id) =>
+            "<OTA_CancelRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"C" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" CancelType=\"Cancel\">"
+            + "<POS><Source><RequestorID ID=\"SYNXIS\" Type=\"13\"/></Source></POS>"
+            + "<UniqueID ID=\"" + id + "\" ID_Context=\"CrsConfirmNumber\" Type=\"14\"/>"
+            + "<Verification><PersonName><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>"
+            + "<TPA_Extensions><BasicPropertyInfo HotelCode=\"SH1\"/></TPA_Extensions></Verification></OTA_CancelRQ>";
+
+        // B-SNX cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
+        [Fact]
+        public void Booking_CancelReleasesTheReservation()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                foreach (string ty in new[] { "C", "F", "G", "R" })
+                    f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('WS', '" + ty + "', 100)");
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('WS', 55, 7, 'SX1001', 1, 'DLX', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
+                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('WS', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
+
+                var inter = Inter(db);
+                bool ok = inter.crProcessBooking(Cancel("SX1001"));
+                Assert.True(ok, inter.crData + " / " + inter.crError);
+                var d = ChannelEndpoint.Doc(inter.crData);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS[@Status='Cancelled']/o:Success", ns));
+                Assert.Equal("SX1001", ((XmlElement)d.SelectSingleNode("//o:UniqueID[@Type='14']", ns)).GetAttribute("ID"));
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 55").ToString());
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '55'")));
+                Assert.Equal(101L, Convert.ToInt64(f.Scalar(db, "SELECT CANC_NO FROM FO_RESERVE WHERE RESERVE_NO = 55")));
+
+                // A second cancel of the same booking is refused and says why.
+                Assert.True(inter.crProcessBooking(Cancel("SX1001")));
+                Assert.Contains("Reservation Already Cancelled", inter.crData);
+                // An id the hotel does not hold is refused too.
+                Assert.True(inter.crProcessBooking(Cancel("SX9999")));
+                Assert.Contains("Reservation does not exist", inter.crData);
+            }
+        }
+
+        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
+        // settings, the serial counters and the guest title.
+        private string BookingDb(string url)
+        {
+            string db = Property(url);
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('WS', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                + "VALUES ('WS', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
+            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
+            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('WS', 1)");
+            foreach (string ty in new[] { "C", "F", "G", "R" })
+                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('WS', '" + ty + "', 100)");
+            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('WS', 'MR', 'T', 'Mr.')");
+            return db;
+        }
+
+        // One SNX reservation, new or (modify) its modification: one room of DBL at BAR for two adults.
+        private static string Message(string id, DateTime arrival, int nights, bool modify = false)
+        {
+            string root = modify ? "OTA_HotelResModifyNotifRQ" : "OTA_HotelResNotifRQ", list = modify ? "HotelResModifies" : "HotelReservations", res = modify ? "HotelResModify" : "HotelReservation";
+            var x = new StringBuilder();
+            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
+            x.Append("<POS><Source><RequestorID ID=\"SYNXIS\" Type=\"13\"/><BookingChannel Type=\"7\"><CompanyName Code=\"WEB\">Web</CompanyName></BookingChannel></Source></POS>");
+            x.Append("<" + list + "><" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"Reserved\">");
+            x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\" ID_Context=\"CrsConfirmNumber\"/>");
+            x.Append("<RoomStays><RoomStay>");
+            x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
+            x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"><RatePlanInclusions TaxInclusive=\"false\"/></RatePlan></RatePlans>");
+            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
+                + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
+            for (int n = 0; n < nights; n++)
+                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                    + "<Base AmountBeforeTax=\"1500.00\" AmountAfterTax=\"1500.00\" CurrencyCode=\"INR\"/></Rate>");
+            x.Append("</Rates></RoomRate></RoomRates>");
+            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+            x.Append("<Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
+            x.Append("<BasicPropertyInfo HotelCode=\"SH1\"/>");
+            x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
+            x.Append("</RoomStay></RoomStays>");
+            x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" PrimaryIndicator=\"1\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer>");
+            x.Append("<PersonName><NamePrefix>Mr</NamePrefix><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+            x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
+            x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
+            x.Append("</Customer></Profile></ProfileInfo></Profiles></ResGuest></ResGuests>");
+            x.Append("<ResGlobalInfo><HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\"/></HotelReservationIDs></ResGlobalInfo>");
+            x.Append("</" + res + "></" + list + "></" + root + ">");
+            return x.ToString();
+        }
+
+        // B-SNX: a new reservation is saved against the mapped room type and rate and answered with the PMS
+        // number; its modification moves it; the channel's cancel cancels it.
+        [Fact]
+        public void Booking_NewModifyAndCancel()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("SX2001", arrival, 2)), inter.crData + " / " + inter.crError);
+                var d = ChannelEndpoint.Doc(inter.crData);
+                var ns = ChannelEndpoint.Ota(d);
+                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelResNotifRS/o:Success", ns));
+                var res = f.Query(db, "SELECT RESERVE_NO, R_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, GUEST1_NM, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'SX2001'").Rows;
+                Assert.Equal(1, res.Count);
+                string resNo = res[0]["RESERVE_NO"].ToString();
+                Assert.Equal(resNo, ((XmlElement)d.SelectSingleNode("//o:HotelReservationID", ns)).GetAttribute("ResID_Value"));
+                Assert.Equal("DLX RACK 1 2 1500.00 Rao, Anil", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"] + " " + res[0]["TARIFF"] + " " + res[0]["GUEST1_NM"]);
+                Assert.Equal(arrival, (DateTime)res[0]["ARRIVAL_DT"]);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_IND = 'A'")));
+                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0018 WHERE R_NO = " + resNo + " AND T_DT < '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "'")));
+                Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + resNo).ToString());
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE EMAIL = 'anil@example.com'")));
+
+                // The modification moves the same reservation a day on and makes it three nights.
+                Assert.True(inter.crProcessBooking(Message("SX2001", arrival.AddDays(1), 3, true)), inter.crData);
+                Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
+                res = f.Query(db, "SELECT RESERVE_NO, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'SX2001'").Rows;
+                Assert.Equal(1, res.Count);
+                Assert.Equal(resNo, res[0]["RESERVE_NO"].ToString());
+                Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_DT = '" + arrival.ToString("MM/dd/yyyy") + "'")));
+                Assert.Equal(4L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
+
+                // The channel's cancel cancels it and frees its rooms.
+                Assert.True(inter.crProcessBooking(Cancel("SX2001")), inter.crData);
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + resNo).ToString());
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
+            }
+        }
+
+        // B-SNX rejected: a message that lacks an element the channel must send is answered with the
+        // error and saves nothing.
+        [Fact]
+        public void Booking_MessageMissingAnElementIsRejected()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                var inter = Inter(db);
+                string msg = Message("SX3001", DateTime.Today.AddDays(5), 2).Replace("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>", "");
+                Assert.True(inter.crProcessBooking(msg));
+                Assert.Contains("ShortText=\"Element Missing - Comments\"", inter.crData);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+            }
+        }
+    }
+}

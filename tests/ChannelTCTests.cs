@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Text;
+using System.Xml;
+using ChannelManagerLib;
+using Xunit;
+
+namespace Tests
+{
+    // The TC channel: I-TC (clsSyncInventoryTC), R-TC (clsSyncRateTC)
+    // and B-TC (clsInterTC.crProcessBooking).
+    [Collection("sql")]
+    public class ChannelTCTests
+    {
+        private readonly SqlServerFixture f;
+        public ChannelTCTests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
+
+        // Hotel C1 linked to channel TC under hotel code TH1, the same at the channel (user tu / tp);
+        // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at the channel endpoint.
+        private string Property(string url)
+        {
+            string db = f.NewDatabase("tc");
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('C1', 'Hotel One', 1, 'INR')");
+            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('C1', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', 'TC', 'TH1', 'CMUSER', 3, 'INR', 1)");
+            foreach (string meth in new[] { "RS", "RI", "RT" })
+                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'TH1', 'TC', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('C1', 'TH1', 'TH1', 'TC', 1, 1, 'tu', 'tp', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'TH1', 'TC', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'TH1', 'TC', 'RACK', 'BAR', 1)");
+            return db;
+        }
+
+        private void Held(string db, DateTime night, int rooms)
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
+                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+        }
+
+        private static Dictionary<string, string> Counts(string post)
+        {
+            var d = ChannelEndpoint.Doc(post);
+            var res = new Dictionary<string, string>();
+            foreach (XmlElement c in d.SelectNodes("//Inventory/StatusApplicationControl"))
+                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = ((XmlElement)c.NextSibling.FirstChild).GetAttribute("Count");
+            return res;
+        }
+
+        // I-TC: the full push sends every mapped night's free rooms; the partial one only what changed.
+        [Fact]
+        public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                DateTime today = DateTime.Today;
+                Held(db, today, 3);
+                Held(db, today.AddDays(1), 10);
+
+                var inv = new clsSyncInventoryTC { crConString = f.ConnectionString(db) };
+                string r = inv.crInvTCFull("C1", "TC", "TH1", "F");
+                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                Assert.Equal("OTA_HotelInvCountNotifRQ", d.DocumentElement.Name);
+                Assert.Equal("TH1", ((XmlElement)d.SelectSingleNode("/*/Inventories")).GetAttribute("HotelCode"));
+                var counts = Counts(ch.Posts[0]);
+                Assert.Equal(3, counts.Count);                                   // RES_MAX nights
+                Assert.Equal("7", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("0", counts["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", counts["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+
+                // A booking saved since: only the night whose free count moved goes out.
+                Held(db, today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
+                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                r = inv.crInvTCPartial("C1", "TC", "TH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                counts = Counts(ch.Posts[1]);
+                Assert.Single(counts);
+                Assert.Equal("5", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+            }
+        }
+
+        // R-TC: the mapped room type and rate's tariffs go to the RT URL.
+        [Fact]
+        public void Rates_PushSendsMappedTariffsToTheRtUrl()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
+
+                string r = new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", "F");
+
+                Assert.True(ch.Posts.Count == 1, r);
+                var d = ChannelEndpoint.Doc(ch.Posts[0]);
+                Assert.Equal("TH1", d.DocumentElement.GetAttribute("HotelCode"));
+                var ctl = (XmlElement)d.SelectSingleNode("/OTA_HotelRateAmountNotifRQ/RateAmountMessages/RateAmountMessage/StatusApplicationControl");
+                Assert.Equal("DBL BAR", ctl.GetAttribute("InvTypeCode") + " " + ctl.GetAttribute("RatePlanCode"));
+                var rate = (XmlElement)ctl.SelectSingleNode("../Rates/Rate");
+                Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
+                var amounts = new List<string>();
+                foreach (XmlElement a in rate.SelectNodes("BaseByGuestAmts/BaseByGuestAmt")) amounts.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountBeforeTax"));
+                Assert.Equal(new[] { "1:100.00", "2:150.00" }, amounts);
+
+                // A later delta push sends only tariffs changed since the last one.
+                r = new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", "");
+                Assert.True(ch.Posts.Count == 1, r);
+            }
+        }
+
+        private clsInterTC Inter(string db) => new clsInterTC { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "TC",
+            crHotelCode = "TH1", PropertyIdInter = "C1", crGdsDataDt = DateTime.Today.ToString("yyyyMMdd"), crGdsDataSNo = 1 };
+
+        // The channel's cancel of its booking id.
+        private static string Cancel(string id, DateTime arrival) =>
+            "<OTA_CancelRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"C" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" CancelType=\"Cancel\">"
+            + "<POS><Source><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS>"
+            + "<UniqueID Type=\"14\" ID=\"" + id + "\"/>"
+            + "<Verification><PersonName><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>"
+            + "<ReservationTimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(2).ToString("yyyy-MM-dd") + "\"/></Verification></OTA_CancelRQ>";
+
+        // B-TC cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
+        [Fact]
+        public void Booking_CancelReleasesTheReservation()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = Property(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                foreach (string ty in new[] { "C", "F", "G", "R" })
+                    f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', '" + ty + "', 100)");
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('C1', 55, 7, 'TC1001', 1, 'DLX', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
+                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '"
+                    + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
+
+                var inter = Inter(db);
+                bool ok = inter.crProcessBooking(Cancel("TC1001", arrival));
+                Assert.True(ok, inter.crData + " / " + inter.crError);
+                var d = ChannelEndpoint.Doc(inter.crData);
+                Assert.NotNull(d.SelectSingleNode("/OTA_CancelRS[@Status='Cancelled']/Success"));
+                Assert.Equal("TC1001", ((XmlElement)d.SelectSingleNode("/OTA_CancelRS/UniqueID[@Type='14']")).GetAttribute("ID"));
+                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 55").ToString());
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '55'")));
+                Assert.Equal(101L, Convert.ToInt64(f.Scalar(db, "SELECT CANC_NO FROM FO_RESERVE WHERE RESERVE_NO = 55")));
+
+                // A second cancel of the same booking, and one of an id the hotel does not hold, are refused and say why.
+                Assert.True(inter.crProcessBooking(Cancel("TC1001", arrival)));
+                Assert.Contains("Reservation Already Cancelled", inter.crData);
+                Assert.True(inter.crProcessBooking(Cancel("TC9999", arrival)));
+                Assert.Contains("Reservation does not exist", inter.crData);
+            }
+        }
+
+        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
+        // settings, the serial counters and the guest title.
+        private string BookingDb(string url)
+        {
+            string db = Property(url);
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
+            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
+            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('C1', 1)");
+            foreach (string ty in new[] { "C", "F", "G", "R" })
+                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', '" + ty + "', 100)");
+            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('C1', 'MR', 'T', 'Mr.')");
+            return db;
+        }
+
+        // One TC reservation, new or (modify) its modification: one room of DBL at BAR for two adults.
+        private static string Message(string id, DateTime arrival, int nights, bool modify = false)
+        {
+            string root = modify ? "OTA_HotelResModifyNotifRQ" : "OTA_HotelResNotifRQ", list = modify ? "HotelResModifies" : "HotelReservations", res = modify ? "HotelResModify" : "HotelReservation";
+            var x = new StringBuilder();
+            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
+            x.Append("<POS><Source><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS>");
+            x.Append("<" + list + "><" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" RoomStayReservation=\"true\">");
+            x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\"/>");
+            x.Append("<RoomStays><RoomStay MarketCode=\"\" SourceOfBusiness=\"\">");
+            x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
+            x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>");
+            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
+                + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
+            for (int n = 0; n < nights; n++)
+                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                    + "<Base AmountBeforeTax=\"1500.00\" AmountAfterTax=\"1500.00\" CurrencyCode=\"INR\"/></Rate>");
+            x.Append("</Rates></RoomRate></RoomRates>");
+            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+            x.Append("<Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
+            x.Append("<BasicPropertyInfo HotelCode=\"TH1\"/>");
+            x.Append("<ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs>");
+            x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
+            x.Append("</RoomStay></RoomStays>");
+            x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" AgeQualifyingCode=\"10\" ArrivalTime=\"14:00\" DepartureTime=\"11:00\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer Gender=\"Male\">");
+            x.Append("<PersonName><NameTitle>Mr</NameTitle><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+            x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
+            x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
+            x.Append("</Customer></Profile></ProfileInfo></Profiles>");
+            x.Append("<InHouseTimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/></ResGuest></ResGuests>");
+            x.Append("<ResGlobalInfo><Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
+            x.Append("<HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\" ResID_Source=\"TC\" ResID_Date=\"" + DateTime.Now.ToString("s") + "\"/></HotelReservationIDs></ResGlobalInfo>");
+            x.Append("</" + res + "></" + list + "></" + root + ">");
+            return x.ToString();
+        }
+
+        // B-TC: a new reservation is saved against the mapped room type and rate and answered.
+        [Fact]
+        public void Booking_NewIsSavedAndAnswered()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                DateTime arrival = DateTime.Today.AddDays(5);
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("TC2001", arrival, 2)), inter.crData + " / " + inter.crError);
+                Assert.Null(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//Errors"));
+                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'TC2001'").Rows;
+                Assert.Equal(1, res.Count);
+                Assert.Equal("DLX RACK 1 2", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"]);
+                Assert.Equal(arrival + " " + arrival.AddDays(2), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + res[0]["RESERVE_NO"] + "'")));
+            }
+        }
+
+        // B-TC rejected: a message that lacks an element the channel must send is answered with the
+        // error and saves nothing.
+        [Fact]
+        public void Booking_MessageMissingAnElementIsRejected()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                var inter = Inter(db);
+                string msg = Message("TC3001", DateTime.Today.AddDays(5), 2).Replace("<InHouseTimeSpan ", "<StaySpan ");
+                Assert.True(inter.crProcessBooking(msg));
+                Assert.Equal("Element Missing - InHouseTimeSpan", inter.crError);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+            }
+        }
+    }
+}
