@@ -3812,7 +3812,7 @@ namespace ChannelManagerLib
         {
             string result = "";
 
-            string requestUri = "https://translate.googleapis.com/translate_a/single?client=gtx&sl=ar&tl=en&dt=rm&q=" + word;
+            string requestUri = ClsInterSTH.TranslateUrl + "?client=gtx&sl=ar&tl=en&dt=rm&q=" + word;
 
             try
             {

@@ -90,6 +90,7 @@ namespace SqlServerStandIn
             string db = cchDatabase == 0 ? "master" : Encoding.Unicode.GetString(p, ibDatabase, cchDatabase * 2);
             try
             {
+                if (Databases.Trace) Console.Error.WriteLine("login " + db);
                 engine = Databases.Open(db);
             }
             catch (Exception e)
