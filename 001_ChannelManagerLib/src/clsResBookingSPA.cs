@@ -575,7 +575,7 @@ namespace ChannelManagerLib
                 // Guest Name
                 if (DR_Rooms.Rows.Count > 0)
                 {
-                    vSPA_G_NM_All = DR_Rooms.Rows[0]["SPA_Guest_ID_All"].ToString().Trim();
+                    vSPA_Gst = DR_Rooms.Rows[0]["vSPA_G_NM_All"].ToString().Trim();
                     vSPA_GTit_All = DR_Rooms.Rows[0]["vSPA_GTit_All"].ToString().Trim();
                     vSPA_GF_NM_All = DR_Rooms.Rows[0]["vSPA_GF_NM_All"].ToString().Trim();
                     vSPA_GL_NM_All = DR_Rooms.Rows[0]["vSPA_GL_NM_All"].ToString().Trim();
@@ -583,7 +583,7 @@ namespace ChannelManagerLib
                 }
 
                 // price levle 
-                sqlPackage = "SELECT * FROM AAFO0M0086 WHERE Company_ID='" + CompanyId.Trim() + "' AND FO_P_ID='" + s_id + "' AND R_Ty_ID='" + rateTypeId.Trim() + "'  AND Currency_ID='" + curr + "' AND  '" + FndateFormate(strAdate.Substring(0, 10)) + "' BETWEEN WEF AND Valid_Upto ";
+                sqlPackage = "SELECT * FROM AAFO0M0086 WHERE Company_ID='" + CompanyId.Trim() + "' AND FO_P_ID='" + s_id + "' AND R_Ty_ID='" + rateTypeId.Trim() + "'  AND Currency_ID='" + curr + "' AND  '" + FndateFormate(Convert.ToDateTime(strAdate).ToString("dd-MM-yyyy")) + "' BETWEEN WEF AND Valid_Upto ";
                 LogFileErr("step9" + sqlPackage);
                 DataTable dtPCode;
                 dtPCode = objTrn.GetDataTable(sqlPackage);
@@ -1026,7 +1026,7 @@ namespace ChannelManagerLib
             string gg = qty.ToString("00");
             string str121 = ((int)dec32).ToString("00");
 
-            return Convert.ToString(qty);
+            return gg + ":" + str121;
         }
         public string fnGetRevenue(string cmpId, string oId, string vCatID, string vID)
         {
