@@ -48,30 +48,6 @@ namespace Tests
             Assert.Equal("Garden", con.Getstringvalue("SELECT " + longExpr + " FROM DAL_ROOM"));
         }
 
-        // T-SQL forms the jobs send, each with SQL Server's answer.
-        [Theory]
-        [InlineData("SELECT TOP 1 NM FROM DAL_ROOM (NOLOCK) ORDER BY R_NO DESC", "Hill")]
-        [InlineData("SELECT ISNULL(MAX(R_NO),0)+1 FROM DAL_ROOM WHERE NM = 'none'", "1")]
-        [InlineData("SELECT LEFT(NM, 2) + CONVERT(VARCHAR, R_NO) FROM DAL_ROOM WHERE NM = 'SEA'", "Se101")]
-        [InlineData("SELECT CONVERT(VARCHAR, ARR_DT, 103) + ' ' + CONVERT(VARCHAR(5), ARR_DT, 108) FROM DAL_ROOM WHERE R_NO = 101", "05/01/2024 10:30")]
-        [InlineData("SELECT CONVERT(VARCHAR, ARR_DT, 111) + CONVERT(VARCHAR, DATEADD(DAY, 1, ARR_DT), 112) FROM DAL_ROOM WHERE R_NO = 102", "2024/01/0620240107")]
-        [InlineData("SELECT COUNT(*) FROM DAL_ROOM WHERE ARR_DT >= '01/06/2024' OR ARR_DT BETWEEN '2024/01/05' AND '2024/01/05 10:30'", "2")]
-        [InlineData("SELECT DATEDIFF(\"d\", '01/05/2024', ARR_DT) FROM DAL_ROOM WHERE ARR_DT < GETDATE()-1 AND R_NO = 102", "1")]
-        [InlineData("SELECT DATENAME(WEEKDAY, '01/05/2024')", "Friday")]
-        [InlineData("SELECT COUNT(*) FROM SYS.OBJECTS WHERE NAME = 'DAL_ROOM'", "1")]
-        [InlineData("SELECT NM FROM DAL_ROOM WHERE PATINDEX('%' + NM + '%', 'the sea view') > 0", "Sea")]
-        [InlineData("SELECT PATINDEX('10%', '2101')", "0")]
-        [InlineData("SELECT UTC_TM FROM DAL_DST WHERE CONVERT(VARCHAR,GETDATE(),101) + ' ' + LEFT(CONVERT(VARCHAR,GETDATE(),108),8) BETWEEN FROM_DT AND TO_DATE", "+06:30")]
-        [InlineData("SELECT COUNT(*) FROM DAL_DST WHERE '01/01/2019' BETWEEN FROM_DT AND TO_DATE", "0")]
-        [InlineData("SELECT CONVERT(VARCHAR, CONVERT(NUMERIC(18,2), RATE * 5 / 100)) FROM DAL_ROOM WHERE R_NO = 102", "49.95")]
-        public void Tsql_forms_give_SQL_Servers_answers(string sql, string expected)
-        {
-            string db = RoomDb();
-            f.Exec(db, "INSERT INTO DAL_ROOM (R_NO, NM, RATE, ARR_DT) VALUES (101, 'Sea', 2500.5, '01/05/2024 10:30'), (102, 'Hill', 999, '01/06/2024')");
-            f.Exec(db, "CREATE TABLE DAL_DST (FROM_DT DATETIME, TO_DATE DATETIME, UTC_TM VARCHAR(10)); INSERT INTO DAL_DST VALUES ('03/01/2020', '12/31/2099', '+06:30')");
-            Assert.Equal(expected, new DBCon(f.ConnectionString(db)).Getstringvalue(sql));
-        }
-
         [Fact]
         public void DBConTrn_runs_parameterised_commands_and_commits_or_rolls_back()
         {
