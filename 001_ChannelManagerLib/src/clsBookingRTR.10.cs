@@ -360,7 +360,7 @@ namespace ChannelManagerLib
         /// block of the first night's list that every other night's list also holds, so one block
         /// covers the whole stay; 0 when no block does.
         /// </summary>
-        private int GetBlkNo(string[] s)
+        internal static int GetBlkNo(string[] s)
         {
             foreach (string blk in s[0].Split(','))
             {

@@ -542,7 +542,7 @@ namespace ChannelManagerLib
             // GetBlkNo picks one block across several nights. For a single night, the first listed
             // block is used.
             if (ROOMAVAIL.Length > 1)
-                BlkNo = GetBlkNo(ROOMAVAIL);
+                BlkNo = clsBookingRTR.GetBlkNo(ROOMAVAIL);
             else
             {
                 string[] str = ROOMAVAIL[0].ToString().Trim().Split(',');
@@ -550,24 +550,6 @@ namespace ChannelManagerLib
                 BlkNo = Convert.ToInt32(str[0].Trim());
             }
             return BlkNo;
-        }
-
-        /// <summary>
-        /// Given one comma-separated list of qualifying block numbers a night, returns the first
-        /// block of the first night's list that every other night's list also holds, so one block
-        /// covers the whole stay; 0 when no block does.
-        /// </summary>
-        private int GetBlkNo(string[] s)
-        {
-            foreach (string blk in s[0].Split(','))
-            {
-                bool inAll = true;
-                for (int i = 1; i < s.Length && inAll; i++)
-                    inAll = Array.IndexOf(s[i].Split(','), blk) >= 0;
-                if (inAll)
-                    return Convert.ToInt32(blk.Trim());
-            }
-            return 0;
         }
 
         /// <summary>

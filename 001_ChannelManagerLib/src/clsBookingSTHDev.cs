@@ -888,30 +888,13 @@ namespace ChannelManagerLib
             // For a stay of several nights, GetBlkNo chooses among the per-night lists. A single
             // night takes the first qualifying block.
             if (s.Length > 1)
-                RoomBlockNo = GetBlkNo(s);
+                RoomBlockNo = clsBookingRTR.GetBlkNo(s);
             else
             {
                 String[] ss = s[0].ToString().Trim().Split(',');
                 RoomBlockNo = Convert.ToInt32(ss[0].Trim());
             }
             return RoomBlockNo;
-        }
-
-        /// <summary>
-        /// Returns the first block of the first night's list that every other night's list also
-        /// holds, so one block covers the whole stay; 0 when no block does.
-        /// </summary>
-        private int GetBlkNo(string[] s)
-        {
-            foreach (string blk in s[0].Split(','))
-            {
-                bool inAll = true;
-                for (int i = 1; i < s.Length && inAll; i++)
-                    inAll = Array.IndexOf(s[i].Split(','), blk) >= 0;
-                if (inAll)
-                    return Convert.ToInt32(blk.Trim());
-            }
-            return 0;
         }
     }
 }

@@ -831,7 +831,7 @@ namespace ChannelManagerLib
             // GetBlkNo picks one block across several nights. For a single night, the first listed
             // block is used.
             if (ROOMAVAIL.Length > 1)
-                BlkNo = GetBlkNo(ROOMAVAIL);
+                BlkNo = clsBookingRTR.GetBlkNo(ROOMAVAIL);
             else
             {
                 string[] str = ROOMAVAIL[0].ToString().Trim().Split(',');

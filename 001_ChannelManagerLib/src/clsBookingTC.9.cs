@@ -404,24 +404,6 @@ namespace ChannelManagerLib
         }
 
         /// <summary>
-        /// Given one comma-separated list of qualifying block numbers a night, returns the first
-        /// block of the first night's list that every other night's list also holds, so one block
-        /// covers the whole stay; 0 when no block does.
-        /// </summary>
-        private int GetBlkNo(string[] s)
-        {
-            foreach (string blk in s[0].Split(','))
-            {
-                bool inAll = true;
-                for (int i = 1; i < s.Length && inAll; i++)
-                    inAll = Array.IndexOf(s[i].Split(','), blk) >= 0;
-                if (inAll)
-                    return Convert.ToInt32(blk.Trim());
-            }
-            return 0;
-        }
-
-        /// <summary>
         /// Inserts one guest row into Fo_Reserve_Det for reservation wsPmrno, using guest number
         /// Sno. It runs on the caller's command, so the insert joins whatever transaction that
         /// command carries. It returns true on success and never returns false; any failure is
