@@ -12,7 +12,7 @@ namespace Tests
         private readonly SqlServerFixture f;
         public CommonFunctionBillTests(SqlServerFixture f) { this.f = f; }
 
-        // Registration 9001 in room 201 leaving today; room charge 1000 and payment 1000 unbilled.
+        // Registration 9001 in room 201 leaving today, two extra guests; room charge 1000 and payment 1000 unbilled.
         private string NewDb()
         {
             string db = f.NewDatabase("cfbill");
@@ -29,6 +29,8 @@ namespace Tests
             f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, ROOM_RESERVE_NO, ROOMS, TRN_IND) VALUES ('H1', '" + today + "', 'DLX', 'B', '201', 1, 0)");
             f.Exec(db, "INSERT INTO FO_CHECKIN (COMPANY_ID, REG_NO, ROOM_NO, STATUS_IND, GUEST1_NM, ARRIVAL_DT, DEPARTURE_DT, BS) VALUES ('H1', 9001, '201', 1, 'Rao, Anil', '"
                 + DateTime.Now.AddDays(-2).ToString("MM/dd/yyyy") + " 14:00:00', '" + today + " 12:00:00', 0)");
+            f.Exec(db, "INSERT INTO FO_CHECKIN_DET (COMPANY_ID, REG_NO, GUEST_SNO, GUEST_TITLE_ID, GUEST_NM) VALUES ('H1', 9001, 2, 'MR', 'Rao, Ravi')");
+            f.Exec(db, "INSERT INTO FO_CHECKIN_DET (COMPANY_ID, REG_NO, GUEST_SNO, GUEST_TITLE_ID, GUEST_NM) VALUES ('H1', 9001, 3, 'MR', 'Rao, Ajay')");
             f.Exec(db, "INSERT INTO FC_ROOM_TRN (COMPANY_ID, REG_NO, SNO, ROOM_NO, REVENUE_ID, REF_TRN_TY_ID, DRCR_IND, SPLIT_BILL_SNO, AMT) VALUES ('H1', 9001, 1, '201', 'RM', 'R', 1, 1, 1000)");
             f.Exec(db, "INSERT INTO FC_ROOM_TRN (COMPANY_ID, REG_NO, SNO, ROOM_NO, REVENUE_ID, REF_TRN_TY_ID, DRCR_IND, SPLIT_BILL_SNO, AMT) VALUES ('H1', 9001, 2, '201', 'CASH', 'Y', 2, 1, 1000)");
             return db;
@@ -44,12 +46,13 @@ namespace Tests
             Assert.Equal("Success", r["StatusMsg"]);
             Assert.Equal("Bill&Settle Successfully created", r["ErrMsg"]);
 
-            var bill = f.Query(db, "SELECT BILL_NO, FO_BILL_NO, GS_NO, BILL_STATUS_IND, TARIFF, A_IND FROM FC_BILL WHERE REG_NO = 9001").Rows[0];
+            var bill = f.Query(db, "SELECT BILL_NO, FO_BILL_NO, GS_NO, BILL_STATUS_IND, TARIFF, A_IND, G2_NM, G3_NM FROM FC_BILL WHERE REG_NO = 9001").Rows[0];
             Assert.Equal(101, Convert.ToInt64(bill["BILL_NO"]));
             Assert.Equal("FB51", bill["GS_NO"].ToString().Trim());
             Assert.Equal(5, Convert.ToInt32(bill["BILL_STATUS_IND"]));
             Assert.Equal(1000m, Convert.ToDecimal(bill["TARIFF"]));
             Assert.Equal(1, Convert.ToInt32(bill["A_IND"]));
+            Assert.Equal(new[] { "Rao, Ravi", "Rao, Ajay" }, new[] { bill["G2_NM"].ToString(), bill["G3_NM"].ToString() });
             Assert.Equal(0, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FC_ROOM_TRN WHERE BILL_NO IS NULL")));
             Assert.Equal(11, Convert.ToInt64(f.Scalar(db, "SELECT SETL_NO FROM FC_BILL_SETL WHERE BILL_NO = 101")));
             Assert.Equal(5, Convert.ToInt32(f.Scalar(db, "SELECT STATUS_IND FROM FO_CHECKIN WHERE REG_NO = 9001")));

@@ -15,7 +15,7 @@ namespace Tests
         private static readonly string Dep = DateTime.Now.AddDays(2).ToString("MM/dd/yyyy");
         public CommonFunctionCheckinTests(SqlServerFixture f) { this.f = f; }
 
-        // Reservation 101 for two adults in a DLX room, guest 5001; room 201 vacant; next 'W' number 501.
+        // Reservation 101 in USD for two DLX rooms of two adults, guests 5001 and 5002; rooms 201 and 202 vacant; next 'W' number 501.
         private string NewDb()
         {
             string db = f.NewDatabase("cfchk");
@@ -23,14 +23,14 @@ namespace Tests
             f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID) VALUES ('H1')");
             f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, D_IND, BASE_CURRENCY_ID) VALUES ('H1', 0, 'INR')");
             f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('H1', 'W', 500)");
-            f.Exec(db, "INSERT INTO FO_ROOM (COMPANY_ID, ROOM_NO, ROOM_STATUS_IND, ROOM_CAT_ID) VALUES ('H1', '201', 'V', 'R')");
+            f.Exec(db, "INSERT INTO FO_ROOM (COMPANY_ID, ROOM_NO, ROOM_STATUS_IND, ROOM_CAT_ID) VALUES ('H1', '201', 'V', 'R'), ('H1', '202', 'V', 'R')");
             f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('H1', 'DLX', 10)");
             f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('H1', 'MR', 'T', 'Mr.')");
-            f.Exec(db, "INSERT INTO FO_GUEST (COMPANY_ID, GUEST_ID, COUNTRY_ID) VALUES ('H1', '5001', 'IN')");
+            f.Exec(db, "INSERT INTO FO_GUEST (COMPANY_ID, GUEST_ID, COUNTRY_ID) VALUES ('H1', '5001', 'IN'), ('H1', '5002', 'IN')");
             f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, RESERVE_STATUS, RESERVE_ROOMS, PAX, ADULT, CHILD, CH_2, CH_3, CHECK_IN_RMS, CHECK_IN_PAX, CHECK_IN_ADULT, "
                 + "ARRIVAL_DT, ARRIVAL_TM, DEPARTURE_DT, DEPARTURE_TM, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, GUEST_ID, GUEST1_TITLE_ID, GUEST1_NM, TARIFF, DEPOSIT_AMT) "
-                + "VALUES ('H1', 101, 100, 1, 1, 2, 2, 0, 0, 0, 0, 0, 0, '" + Today + "', '14:00', '" + Dep + "', '12:00', 'DLX', 'RACK', '', '5001', 'MR', 'Rao, Anil', 4000, 0)");
-            f.Exec(db, "INSERT INTO FO_RESERVE_DET (COMPANY_ID, RESERVE_NO, GUEST_SNO, G_ID, GUEST_TITLE_ID, GUEST_NM) VALUES ('H1', 101, 1, '5001', 'MR', 'Rao, Anil')");
+                + "VALUES ('H1', 101, 100, 1, 2, 4, 4, 0, 0, 0, 0, 0, 0, '" + Today + "', '14:00', '" + Dep + "', '12:00', 'DLX', 'RACK', 'USD', '5001', 'MR', 'Rao, Anil', 4000, 0)");
+            f.Exec(db, "INSERT INTO FO_RESERVE_DET (COMPANY_ID, RESERVE_NO, GUEST_SNO, G_ID, GUEST_TITLE_ID, GUEST_NM) VALUES ('H1', 101, 1, '5001', 'MR', 'Rao, Anil'), ('H1', 101, 2, '5002', 'MR', 'Rao, Ravi')");
             return db;
         }
 
@@ -77,8 +77,8 @@ namespace Tests
             Assert.Equal(1, Convert.ToInt32(chk["STATUS_IND"]));
             Assert.Equal("5001", Convert.ToString(f.Scalar(db, "SELECT GUEST_ID FROM FO_CHECKIN_DET WHERE REG_NO = 501 AND GUEST_SNO = 1")));
             var res = Row(db, "SELECT CHECK_IN_RMS, RESERVE_ROOMS, RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 101");
-            Assert.Equal(new[] { 1, 0, 5 }, new[] { Convert.ToInt32(res[0]), Convert.ToInt32(res[1]), Convert.ToInt32(res[2]) });
-            var det = Row(db, "SELECT A_IND, A_NO, E_ID FROM FO_RESERVE_DET WHERE RESERVE_NO = 101");
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { Convert.ToInt32(res[0]), Convert.ToInt32(res[1]), Convert.ToInt32(res[2]) });
+            var det = Row(db, "SELECT A_IND, A_NO, E_ID FROM FO_RESERVE_DET WHERE RESERVE_NO = 101 AND GUEST_SNO = 1");
             Assert.Equal(1, Convert.ToInt32(det["A_IND"]));
             Assert.Equal(501, Convert.ToInt64(det["A_NO"]));
             Assert.Equal("201", det["E_ID"].ToString().Trim());
@@ -88,6 +88,15 @@ namespace Tests
             // One "B" position a night from arrival to departure; check-out deletes them again.
             Assert.Equal(3, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE STATUS_IND = 'B' AND ROOM_RESERVE_NO = '201' AND TRN_IND = 0")));
             Assert.Equal(501, Convert.ToInt64(f.Scalar(db, "SELECT TRN_SNO FROM FO_TRN_TYPE WHERE TRN_TY_ID = 'W'")));
+
+            // The second room closes the reservation, and its allotment ("A") positions go.
+            var req = Request(db);
+            req.ROOMNO = "202"; req.GSTID = "5002"; req.VCHKINROOMS = "1"; req.VCHKINPAX = "2";
+            Assert.Equal(502, (long)JObject.Parse(req.fnFoCheckin())["REGNO"]);
+            Assert.Equal("202", Convert.ToString(f.Scalar(db, "SELECT ROOM_NO FROM FO_CHECKIN WHERE REG_NO = 502")).Trim());
+            res = Row(db, "SELECT CHECK_IN_RMS, RESERVE_ROOMS, RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 101");
+            Assert.Equal(new[] { 2, 0, 5 }, new[] { Convert.ToInt32(res[0]), Convert.ToInt32(res[1]), Convert.ToInt32(res[2]) });
+            Assert.Equal(0, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE STATUS_IND = 'A'")));
         }
 
         [Fact]

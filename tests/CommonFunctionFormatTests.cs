@@ -14,9 +14,9 @@ namespace Tests
         public void FloatFormat_TakesForeignDecimalsFromMstCurrency()
         {
             string db = f.NewDatabase("cffmt");
-            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, VAL_DECIM_LIMIT) VALUES ('KWD', 3)");
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, VAL_DECIM_LIMIT) VALUES ('JPY', 0)");
             var fmt = new clsFormat(f.ConnectionString(db));
-            Assert.Equal("1234.500", fmt.FloatFormat(1234.5, "KWD", "INR", 2));
+            Assert.Equal("1235", fmt.FloatFormat(1234.5678, "JPY", "INR", 2));
             // The base currency (or an empty one) keeps the caller's decimals without a lookup.
             Assert.Equal("1234.50", fmt.FloatFormat(1234.5, "", "INR", 2));
             // An unknown currency keeps the caller's decimals too.

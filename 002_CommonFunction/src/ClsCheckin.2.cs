@@ -965,6 +965,13 @@ namespace CommonFunction
 
                     // prcUpdateReserve counts the guests and adults that FO_CHECKIN is written with.
                     prcUpdateReserve(vResvNo, Rooms, GstId, vAdult, Sharer, ShrGst, ref cntGst, ref cntAdult, ref H3_IND, SysNm);
+                    // The last room in closes the reservation (status 5); its allotment ("A") positions go with it.
+                    scmd.Parameters.Clear();
+                    scmd.Parameters.AddWithValue("@CompId", compId ?? "");
+                    scmd.Parameters.AddWithValue("@ResNo", vResvNo ?? "");
+                    scmd.CommandText = "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE COMPANY_ID = @CompId AND RESERVE_NO = @ResNo";
+                    if (Convert.ToString(scmd.ExecuteScalar()).Trim() == "5")
+                        fnRoomPosDelete("A", vResvNo, "1");
                     if (!PrcRecordDataChkIn(vResvNo, vReg.ToString(), RoomNo, vAdult, vChild, GstId, vArrTm, cntGst, cntAdult, USERID, SysNm, ReqFrm, DYN1, DYN2))
                         ErrMsg = "Checkin not saved.";
                     else if (!prcRecordDetailsChkIn(vResvNo, vReg.ToString(), vReg, PAXSNO != "", GstId, USERID, j1_Ind, m_CompId, PAXSNO))

@@ -198,6 +198,9 @@ namespace CommonFunction
                     if (dt.Rows[0]["CURRENCY_ID"].ToString().Trim() != "")
                     {
                         fnGetDefaultRackRateTrf(room_ty, cntGst, ref temp_forn_tariff_amt, ref extra_units, dt.Rows[0]["CURRENCY_ID"].ToString().Trim(), rate_typ, "", ref decl_tariff_amt, dt.Rows[0]["REGN_ID"].ToString().Trim(), d2_ind, rate_category, arr, dep, 0);
+                        scmd.Parameters.AddWithValue("@CompId", compId ?? "");
+                        scmd.Parameters.AddWithValue("@ResNo", ResNo ?? "");
+                        scmd.Parameters.AddWithValue("@RegNo", RegNo ?? "");
                     }
 
                     if (dt.Rows[0]["TARIFF"].ToString().Trim() != "") tariff = (double)Convert.ToDouble(dt.Rows[0]["TARIFF"].ToString().Trim());

@@ -909,7 +909,7 @@ namespace CommonFunction
                     DataTable tblD = objTrn.GetDataTable(strSqlQry);
                     if (tblD != null && tblD.Rows.Count > 0)
                     {
-                        int sno = 0;
+                        int sno = 1;
                         for (int i = 0; i < tblD.Rows.Count; i++)
                         {
                             strGuestTitle = tblD.Rows[i]["Guest_Nm"].ToString().Trim();

@@ -81,7 +81,7 @@ namespace CommonFunction
                         int ilen = strPT[1].Length;
                         for (int j = ilen; j < decLen; j++) strVal += "0";
                     }
-                    else
+                    else if (decLen > 0)
                     {
                         strVal += ".";
                         for (int j = 0; j < decLen; j++)
