@@ -58,6 +58,8 @@ namespace Tests
             f.Exec(db, "INSERT INTO MMSP0M0104 (COMPANY_ID, O_ID, TR_ID, TR_NM, TR_D, TR_P) VALUES ('S1', 'O1', 'T1', 'Massage', '1', '00:30')");
             f.Exec(db, "INSERT INTO MMSP0M0301 (COMPANY_ID, O_ID, PR_LS, TY_ID, TR_ID, PR_AM, CH_TY) VALUES ('S1', 'O1', 'PL1', 'P', 'SP1', 2000, 1)");
             f.Exec(db, "INSERT INTO MMSP0M0305 (COMPANY_ID, O_ID, PR_ID, PR_NM) VALUES ('S1', 'O1', 'PL1', 'Rack')");
+            // The outlet's SPA reservations are numbered up to 40.
+            f.Exec(db, "INSERT INTO MMSP0M0024 (COMPANY_ID, O_ID, R_TY, S_N) VALUES ('S1', 'O1', 'R', 40)");
 
             var inter = new ClsInterSTH { crConString = f.ConnectionString(db), crCompanyID = "H1", strGdsCode = "STH", crHotelCode = "STH01", crGdsDataDt = DateTime.Now.ToString("MM/dd/yyyy"), crGdsDataSNo = 1 };
             string msg = "<OTA_HotelResNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"E-SP1\" Version=\"1.0\" ResStatus=\"Commit\">"
@@ -79,7 +81,7 @@ namespace Tests
             Assert.Equal("Massage", Convert.ToString(f.Scalar(db, "SELECT IT_NM FROM AAFO0M0121 WHERE P_ID = 'PK1' AND R_NO = " + rno)).Trim());
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0279 WHERE RES_IND = 'R' AND P_ID = 'PK1' AND RESER_NO = " + rno)));
             Assert.Equal("S1/O1", res[0]["SP_CMP_ID"].ToString().Trim() + "/" + res[0]["SP_O_ID"].ToString().Trim());
-            // The SPA outlet's day sheet (numbered from its own counter) and the SPA reservation of package SP1 for the guest.
+            // The SPA outlet's day sheet (numbered from its own counter) and SPA reservation 41, of package SP1 for the guest on the arrival day.
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM MMSP0M0111 WHERE O_ID = 'O1'")));
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT S_N FROM MMSP0M0024 WHERE O_ID = 'O1' AND R_TY = 'D'")));
             var spa = f.Query(db, "SELECT * FROM MMSP0M0001 WHERE COMPANY_ID = 'S1' AND O_ID = 'O1'").Rows;
@@ -87,7 +89,7 @@ namespace Tests
             Assert.Equal("SP1|PL1|REV1|2|2000.00", string.Join("|", new[] { "P_ID", "PR_ID", "RV_ID", "P_X", "PK_AM" }.Select(c => Convert.ToString(spa[0][c], CultureInfo.InvariantCulture).Trim())));
             Assert.Equal(res[0]["GUEST_ID"].ToString().Trim(), spa[0]["GS_ID"].ToString());
             Assert.Contains("Rao", spa[0]["GS_NM"].ToString());
-            Assert.Equal(res[0]["SP_RES_NO"].ToString(), spa[0]["R_NO"].ToString());
+            Assert.Equal("41/41/1/" + arrival.ToString("yyyy-MM-dd"), res[0]["SP_RES_NO"] + "/" + spa[0]["R_NO"] + "/" + spa[0]["D_NO"] + "/" + ((DateTime)spa[0]["T_DT"]).ToString("yyyy-MM-dd"));
             Assert.Equal("MR", Convert.ToString(f.Scalar(db, "SELECT GS_TL FROM MMSP0M0003 WHERE COMPANY_ID = 'S1' AND O_ID = 'O1'")).Trim());
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM MMSP0M0002 WHERE COMPANY_ID = 'S1' AND O_ID = 'O1'")));
         }

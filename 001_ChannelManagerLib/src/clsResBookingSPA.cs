@@ -697,7 +697,7 @@ namespace ChannelManagerLib
                         DateTime RevDate = timeOne;
                         while (RevDate <= checkoutDt)
                         {
-                            Rev_DT = Rev_Dt;
+                            Rev_DT = RevDate.ToString("yyyyMMdd");
                             sqlPackage = "SELECT S_CMP_ID,S_OUT_ID,S_P_ID,S_PR_ID FROM AAFO0M0086 WHERE Company_ID='" + CompanyId.Trim() + "' AND FO_P_ID='" + s_id + "' AND R_Ty_ID='" + rateTypeId.Trim() + "' AND Currency_ID='" + curr.Trim() + "' AND '" + GlobalTime + "' BETWEEN WEF AND Valid_Upto";
                             LogFileErr("step14" + sqlPackage);
                             DataTable dtPCode1;
@@ -722,7 +722,7 @@ namespace ChannelManagerLib
                             string resRno;
                             resRno = objTrn.GetStringVal(sqlPackage);
                             LogFileErr("step16" + sqlPackage);
-                            if (resRno != "")
+                            if (resRno == "")
                             {
                                 RevNo = fnReserveNo(cmpId, oid, "R");
                             }
@@ -733,7 +733,7 @@ namespace ChannelManagerLib
 
                     htRes11["COMPANY_ID"] = cmpId;
                     htRes11["R_No"] = RevNo;
-                    htRes11["D_NO"] = Dyno;
+                    htRes11["D_NO"] = sCurrentOperation == "N" ? dNo1 : Convert.ToString(Dyno);
                     htRes11["O_ID"] = oid;
                     htRes11["T_DT"] = Rev_DT;
                     htRes11["F_TM"] = iCutOff;
