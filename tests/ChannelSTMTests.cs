@@ -145,9 +145,14 @@ namespace Tests
             return string.Join(" ", rows);
         }
 
-        // The nights a reservation holds in the room position (its departure day is kept as 'O').
-        private int Nights(string db, string resNo) =>
-            Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE COMPANY_ID = 'C1' AND ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_IND = 'A' AND IN_OUT_IND IN (' ', 'I')"));
+        // The nights (MMdd) a reservation holds in the room position (its departure day is kept as 'O').
+        private string Nights(string db, string resNo)
+        {
+            var days = new List<string>();
+            foreach (System.Data.DataRow r in f.Query(db, "SELECT STATUS_DT FROM FO_ROOM_POS WHERE COMPANY_ID = 'C1' AND ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_IND = 'A' AND IN_OUT_IND IN (' ', 'I') ORDER BY STATUS_DT").Rows)
+                days.Add(((DateTime)r[0]).ToString("MMdd"));
+            return string.Join(" ", days);
+        }
 
         [Fact]
         public void Booking_NewModifyCancelAndTheRepeatItRejects()
@@ -158,7 +163,7 @@ namespace Tests
             Assert.True(book.crProcessBooking(Message("Book", "STM1001", "m1", "2030-06-10", "2030-06-12", 2)));
             Assert.Equal("Success 701", Reply(book.crData));
             Assert.Equal("101/701:1:0610-0612:2", Reservations(db));
-            Assert.Equal(2, Nights(db, "101"));
+            Assert.Equal("0610 0611", Nights(db, "101"));
             Assert.Equal("RAO, ASHA", f.Scalar(db, "SELECT GUEST_NM FROM FO_GUEST WHERE COMPANY_ID = 'C1'"));
 
             // The same booking again is refused and nothing is added.
@@ -172,14 +177,14 @@ namespace Tests
             Assert.True(modify.crProcessBooking(Message("Modify", "STM1001", "m3", "2030-06-10", "2030-06-13", 3)));
             Assert.Equal("Success 701", Reply(modify.crData));
             Assert.Equal("101/701:9:0610-0612:2 102/701:1:0610-0613:3", Reservations(db));
-            Assert.Equal(0, Nights(db, "101"));
-            Assert.Equal(3, Nights(db, "102"));
+            Assert.Equal("", Nights(db, "101"));
+            Assert.Equal("0610 0611 0612", Nights(db, "102"));
 
             var cancel = Inter(db);
             Assert.True(cancel.crProcessBooking(Message("Cancel", "STM1001", "m4", "", "", 0)));
             Assert.StartsWith("Success", Reply(cancel.crData));
             Assert.Equal("101/701:9:0610-0612:2 102/701:9:0610-0613:3", Reservations(db));
-            Assert.Equal(0, Nights(db, "102"));
+            Assert.Equal("", Nights(db, "102"));
         }
 
         // Refused before anything is written: an arrival before the account date, a room code the hotel does

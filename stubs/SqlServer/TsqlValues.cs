@@ -14,7 +14,7 @@ namespace SqlServerStandIn
         static readonly string[] Months = { "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
         static readonly Regex CanonicalRx = new Regex(@"^\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}( [+-]\d{2}:\d{2})?$", RegexOptions.Compiled);
         static readonly Regex NumericDate = new Regex(@"^(\d{1,4})([/\-.])(\d{1,2})\2(\d{1,4})(?:(?:\s+|T)(.+))?$", RegexOptions.Compiled);
-        static readonly Regex CompactDate = new Regex(@"^(\d{4})(\d{2})(\d{2})(?:\s+(.+))?$", RegexOptions.Compiled);
+        static readonly Regex CompactDate = new Regex(@"^(\d{4}|\d{2})(\d{2})(\d{2})(?:\s+(.+))?$", RegexOptions.Compiled);
         static readonly Regex DayMonthName = new Regex(@"^(\d{1,2})[\s\-/]+([A-Za-z]{3,9})[\s\-/,]+(\d{2,4})(?:\s+(.+))?$", RegexOptions.Compiled);
         static readonly Regex MonthNameDay = new Regex(@"^([A-Za-z]{3,9})\s+(\d{1,2}),?\s+(\d{2,4})(?:\s+(.+))?$", RegexOptions.Compiled);
         static readonly Regex TimeRx = new Regex(@"^(\d{1,2}):(\d{1,2})(?::(\d{1,2})(?:[.:](\d{1,7}))?)?\s*([AaPp][Mm])?(?:\s*([+-]\d{2}:\d{2}))?$", RegexOptions.Compiled);
@@ -43,7 +43,7 @@ namespace SqlServerStandIn
             }
             else if ((x = CompactDate.Match(s)).Success)
             {
-                y = int.Parse(x.Groups[1].Value); m = int.Parse(x.Groups[2].Value); day = int.Parse(x.Groups[3].Value);
+                y = Year(x.Groups[1].Value); m = int.Parse(x.Groups[2].Value); day = int.Parse(x.Groups[3].Value);
                 time = x.Groups[4].Value;
             }
             else if ((x = DayMonthName.Match(s)).Success && (m = Month(x.Groups[2].Value)) > 0)
@@ -86,7 +86,8 @@ namespace SqlServerStandIn
             return 0;
         }
 
-        // Any stored value as a date (text in any accepted form, a day number, or yyyymmdd digits).
+        // Any stored value as a date (text in any accepted form, a day number, or yyyymmdd / yymmdd digits: a DATETIME
+        // column's numeric affinity turns the text '20300320' or '300320' into a number before its trigger reads it).
         public static DateTime ToDate(object v, int style = 0)
         {
             switch (v)
@@ -97,7 +98,7 @@ namespace SqlServerStandIn
                     if (dto.Success && TryParseDate(dto.Groups[1].Value, style, out d)) return d;
                     throw new TsqlError(241, "Conversion failed when converting date and/or time from character string.");
                 case long l:
-                    if (l >= 17530101 && l <= 99991231 && TryParseDate(l.ToString(Inv), 112, out var c)) return c;
+                    if ((l >= 17530101 && l <= 99991231 || l >= 100101 && l <= 991231) && TryParseDate(l.ToString(Inv), 112, out var c)) return c;
                     return new DateTime(1900, 1, 1).AddDays(l);
                 case double f: return new DateTime(1900, 1, 1).AddDays(f);
                 case DateTime dt: return dt;
