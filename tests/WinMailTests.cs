@@ -56,6 +56,7 @@ namespace Tests
                 // smtpSSL 1 asks for TLS, which this server does not offer.
                 Assert.Equal("Server does not support secure connections.", new ClsMail().wMailVB("127.0.0.1", smtp.Port, false, "", "", "desk@hotel.test", "guest@mail.test", "", "", "TLS", "x", 1));
                 Assert.NotEqual("", new ClsMail().wMailVB("nohost.invalid", smtp.Port, "desk@hotel.test", "guest@mail.test", "", "", "Bad host", "x"));
+                Assert.NotEqual("", new ClsMail().wMail("nohost.invalid", smtp.Port, "desk@hotel.test", "guest@mail.test", "Bad host", "x"));
                 Assert.DoesNotContain("MESSAGE FOLLOWS", smtp.Output);
             }
             Assert.Contains("refused", new ClsMail().wMail("127.0.0.1", 1, "desk@hotel.test", "guest@mail.test", "Closed", "x"));

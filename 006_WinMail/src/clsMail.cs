@@ -32,6 +32,7 @@ namespace WinMail
                 mail.Body = wBody.Trim();
                 // Send happens only after all fields and addresses are set. An exception from any
                 // step above skips it, and the catch returns the message.
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }
@@ -64,6 +65,7 @@ namespace WinMail
                 mail.To = wTo.Trim();
                 mail.Subject = wSub.Trim();
                 mail.Body = wBody.Trim();
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }
@@ -89,6 +91,7 @@ namespace WinMail
                 mail.Cc = wCc.Trim();
                 mail.Subject = wSub.Trim();
                 mail.Body = wBody.Trim();
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }
@@ -118,6 +121,7 @@ namespace WinMail
                 mail.Cc = wCc.Trim();
                 mail.Subject = wSub.Trim();
                 mail.Body = wBody.Trim();
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }
@@ -142,6 +146,7 @@ namespace WinMail
                 mail.Bcc = wBCc.Trim();
                 mail.Subject = wSub.Trim();
                 mail.Body = wBody.Trim();
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }
@@ -172,6 +177,7 @@ namespace WinMail
                 mail.Bcc = wBCc.Trim();
                 mail.Subject = wSub.Trim();
                 mail.Body = wBody.Trim();
+                System.Web.Mail.SmtpMail.SmtpServer = wHost.Trim();
                 System.Web.Mail.SmtpMail.Send(mail);
                 return "";
             }

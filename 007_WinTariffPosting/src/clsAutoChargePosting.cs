@@ -493,6 +493,7 @@ namespace WinTariffPosting
 
             clsTaxCalc objTaxCalc = new clsTaxCalc();
             clsCreateTariff objCreateTariff = new clsCreateTariff();
+            objCreateTariff.DB_TYPE = Db_Type;
 
 
             try
@@ -782,6 +783,7 @@ namespace WinTariffPosting
                         intMaxSNo = System.Convert.ToInt32(objConn.GetStr(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd));
                         if (intMaxSNo == 0) intMaxSNo = 1;
                         else intMaxSNo++;
+                        iMaxSNo = intMaxSNo - 1;
                     }
                 }
                 else
@@ -823,8 +825,8 @@ namespace WinTariffPosting
                     }
                 }
 
-                // This increment applies to all paths. On the guest charge path, iMaxSNo has not
-                // been set from intMaxSNo, so it goes from 0 to 1.
+                // This increment applies to all paths. On the guest charge path it brings iMaxSNo
+                // to intMaxSNo, the registration's highest line plus one.
                 iMaxSNo++;
 
                 TmpAdoRecordSet = new System.Collections.Hashtable();

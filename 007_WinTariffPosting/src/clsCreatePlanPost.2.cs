@@ -573,11 +573,11 @@ namespace WinTariffPosting
                                     string[] sMonthYr = C_Account_Dt.Split('/');
 
                                     if (sMonthYr.Length > 0)
-                                        sMnYr1 = sMonthYr[1].Trim() + sMonthYr[0].Trim();
+                                        sMnYr1 = sMonthYr[0].Trim() + sMonthYr[1].Trim();
                                     if (Y3_IND == 1)
                                     {
                                         if (sMonthYr.Length > 0)
-                                            sMnYr1 = sMonthYr[2].Trim().Substring(2, 2) + sMonthYr[1].Trim() + sMonthYr[0].Trim();
+                                            sMnYr1 = sMonthYr[2].Trim().Substring(2, 2) + sMonthYr[0].Trim() + sMonthYr[1].Trim();
                                     }
 
 

@@ -64,6 +64,7 @@ namespace WinTariffPosting
 
             sSql = "SELECT " + Mach_Nm + "(B3_IND,0) AS B3_IND," + Mach_Nm + "(L1_IND,0) AS L1_IND, " + Mach_Nm + "(D2_IND,0) AS D2_IND, " + Mach_Nm + "(R3_IND,0) AS R3_IND," + Mach_Nm + "(C3_IND,0) AS C3_IND," + Mach_Nm + "(M10_IND,0) AS M10_IND, " + Mach_Nm + "(D11_IND,0) AS D11_IND," + Mach_Nm + "(R11_IND,0) AS R11_IND," + Mach_Nm + "(C15_IND,0) AS C15_IND, " + Mach_Nm + "(CC15_PER,0) AS CC15_PER," + Mach_Nm + "(S14_IND,0) AS S14_IND," + Mach_Nm + "(A14_IND,0) AS A14_IND, " + Mach_Nm + "(QQ_IND,0) AS QQ_IND," + Mach_Nm + "(Y3_IND,0) AS Y3_IND,";
             clsCreateTariff cTrf = new clsCreateTariff();
+            cTrf.DB_TYPE = Db_Type;
             string strOffset = cTrf.fnGetOffSetSetting(objSqlCon, objSqlCmd, objOrlCon, objOrlCmd, Company_Id.Trim());
             if (strOffset.Trim() == "")
                 sSql += " CONVERT(VARCHAR,GETDATE(),103) AS CURDT,SUBSTRING(CONVERT(VARCHAR,GETDATE(),114),0,6) AS CURTM, CONVERT(VARCHAR,GETDATE(),101) + ' ' + CONVERT(VARCHAR,GETDATE(),114) AS CURDTTM";

@@ -154,6 +154,7 @@ namespace WinTariffPosting
                             + (Db_Type == "1" ? "ISNULL" : "NVL") + "(Y3_IND,0) AS Y3_IND,";
 
                 clsCreateTariff objTar = new clsCreateTariff(); //Folio Amendment
+                objTar.DB_TYPE = Db_Type;
                 string csOffSetTime = "";
 
                 csOffSetTime = objTar.fnGetOffSetSetting(objSqlCon, objSqlCmd, objOrlCon, objOrlCmd, Company_Id.Trim()); //Folio Amendment

@@ -351,7 +351,7 @@ namespace WinTariffPosting
                         {
                             string[] sDtSeperate = c_Ac_Dt.Split('/');
                             if (sDtSeperate.Length > 0)
-                                sDate = sDtSeperate[1].Trim() + sDtSeperate[0].Trim();
+                                sDate = sDtSeperate[0].Trim() + sDtSeperate[1].Trim();
 
                             if (Y3_IND == 1)
                             {

@@ -306,6 +306,7 @@ namespace WinTariffPosting
             }
 
             clsCreateTariff objCT = new clsCreateTariff();
+            objCT.DB_TYPE = Db_Type;
             strOffSet = objCT.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
 
             if (dt != null && dt.Rows.Count > 0)
@@ -847,7 +848,7 @@ namespace WinTariffPosting
                                 string strDate = acdt;
                                 string[] strPart;
                                 strPart = strDate.Split('/');
-                                if (strPart.Length > 0) dbDate = strPart[1].Trim() + strPart[0].Trim();
+                                if (strPart.Length > 0) dbDate = strPart[0].Trim() + strPart[1].Trim();
                                 if (Y3_IND == 1)
                                 {
                                     if (strPart.Length > 0) dbDate = strPart[2].Trim().Substring(2, 2) + strPart[0].Trim() + strPart[1].Trim();
@@ -1259,10 +1260,10 @@ namespace WinTariffPosting
                 string strDate1 = C_From_Dt;
                 string[] strPart1;
                 strPart1 = strDate1.Split('/');
-                if (strPart1.Length > 0) szTDt = strPart1[1].Trim() + strPart1[0].Trim();
+                if (strPart1.Length > 0) szTDt = strPart1[0].Trim() + strPart1[1].Trim();
                 if (Y3_IND == 1)
                 {
-                    if (strPart1.Length > 0) szTDt = strPart1[2].Trim().Substring(2, 2) + strPart1[1].Trim() + strPart1[0].Trim();
+                    if (strPart1.Length > 0) szTDt = strPart1[2].Trim().Substring(2, 2) + strPart1[0].Trim() + strPart1[1].Trim();
                 }
             }
             else
@@ -1450,10 +1451,10 @@ namespace WinTariffPosting
             string strDate = c_Ac_Dt;
             string[] strPart;
             strPart = strDate.Split('/');
-            if (strPart.Length > 0) vTDt = strPart[1].Trim() + strPart[0].Trim();
+            if (strPart.Length > 0) vTDt = strPart[0].Trim() + strPart[1].Trim();
             if (Y3_IND == 1)
             {
-                if (strPart.Length > 0) vTDt = strPart[2].Trim().Substring(2, 2) + strPart[1].Trim() + strPart[0].Trim();
+                if (strPart.Length > 0) vTDt = strPart[2].Trim().Substring(2, 2) + strPart[0].Trim() + strPart[1].Trim();
             }
 
 

@@ -115,7 +115,7 @@ namespace WinTariffPosting
 
                 // When the arrival date is on or before the business date in FO_CONTROL, the rows
                 // start from the business date instead. Earlier days of the stay are then not
-                // written, but the loop count still comes from arrival to departure.
+                // written, and the loop count runs from that start to departure.
                 TimeSpan ts = stdate1 - date1;
                 if (Convert.ToInt32(ts.TotalDays) <= 0)
                 {
@@ -125,7 +125,7 @@ namespace WinTariffPosting
                 {
                     stdate = stdate1;
                 }
-                TimeSpan ts1 = enddate1 - stdate1;
+                TimeSpan ts1 = enddate1 - stdate;
 
                 // The sign of the day span is dropped by replacing '-' with a space, so a
                 // departure before arrival still gives a positive count. Example: arrival 10/05,

@@ -27,6 +27,7 @@ namespace WinTariffPosting
             int D_Lmt = 0;
             int In_Gst_Ind = 0;
             clsCreateTariff objTrf = new clsCreateTariff();
+            objTrf.DB_TYPE = Db_Type;
 
             string sTimeZoneOffSet = String.Empty;
             // A blank offset means the server clock is used as is; otherwise the time is shifted

@@ -15,6 +15,7 @@ namespace WinTariffPosting
             int Decim_Limit = 0; int In_GST_IND = 0; int iTaxExemIndFO = 0;
             string cOffSetCode = "";
             clsCreateTariff objTariff = new clsCreateTariff();
+            objTariff.DB_TYPE = Db_Type;
             cOffSetCode = objTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
 
 

@@ -24,6 +24,7 @@ namespace WinTariffPosting
 
             string strOffSetStr = "";
             clsCreateTariff clsCrt = new clsCreateTariff();
+            clsCrt.DB_TYPE = Db_Type;
             strOffSetStr = clsCrt.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
 
             if (strOffSetStr.Trim() == "")

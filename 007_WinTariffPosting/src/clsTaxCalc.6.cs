@@ -654,6 +654,7 @@ namespace WinTariffPosting
             int Tax_Val_Dec_Limit = 0;
             string Time_Off_Set = string.Empty;
             clsCreateTariff objCreateTariff = new clsCreateTariff();
+            objCreateTariff.DB_TYPE = Db_Type;
 
             Time_Off_Set = objCreateTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
 

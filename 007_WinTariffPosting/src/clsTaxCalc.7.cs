@@ -51,6 +51,7 @@ namespace WinTariffPosting
             int iDecPlaces = 0;
             string strOffSet = string.Empty;
             clsCreateTariff newclsCreateTariff = new clsCreateTariff();
+            newclsCreateTariff.DB_TYPE = Db_Type;
             strOffSet = newclsCreateTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
             //Current Date and validation amount rounding
             if (strOffSet.Trim() == "")
@@ -301,6 +302,7 @@ namespace WinTariffPosting
             int iDecPlaces = 0;
             string strOffSet = string.Empty;
             clsCreateTariff newclsCreateTariff = new clsCreateTariff();
+            newclsCreateTariff.DB_TYPE = Db_Type;
             strOffSet = newclsCreateTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
             //Current Date and validation amount rounding
             if (strOffSet.Trim() == "")

@@ -208,6 +208,7 @@ namespace WinTariffPosting
             string sOffSet = string.Empty;
 
             clsCreateTariff objTariff = new clsCreateTariff();
+            objTariff.DB_TYPE = Db_Type;
             // A blank offset uses server time; otherwise the timestamp is shifted to the
             // configured offset for UPDATE_DT.
             sOffSet = objTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());

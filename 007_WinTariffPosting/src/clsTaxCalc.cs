@@ -78,6 +78,7 @@ namespace WinTariffPosting
             string cOffset = string.Empty;
 
             clsCreateTariff objclsCreateTariff = new clsCreateTariff();
+            objclsCreateTariff.DB_TYPE = Db_Type;
             cOffset = objclsCreateTariff.fnGetOffSetSetting(SqlCon, SqlCmd, OrlCon, OrlCmd, Company_Id.Trim());
 
             if (cOffset.Trim() == "")
