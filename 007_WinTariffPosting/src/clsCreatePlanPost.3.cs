@@ -196,14 +196,14 @@ namespace WinTariffPosting
 
 
             arrdate = c_Ac_Dt.Split('/');
-            // The date is taken as day/month/year, so "25/12/2023" gives c_dt "1225", month before
+            // The account date is month/day/year, so "12/25/2023" gives c_dt "1225", month before
             // day, to compare against FROM_DT and TO_DT.
-            if (arrdate.Length > 0) c_dt = arrdate[1].Trim() + arrdate[0].Trim();
+            if (arrdate.Length > 0) c_dt = arrdate[0].Trim() + arrdate[1].Trim();
             if (Y3_IND == 1)
             {
-                // With Y3_IND set to 1, the two-digit year is put in front, so "25/12/2023"
+                // With Y3_IND set to 1, the two-digit year is put in front, so "12/25/2023"
                 // becomes "231225". The year part must have at least four characters here.
-                if (arrdate.Length > 0) c_dt = arrdate[2].Trim().Substring(2, 2) + arrdate[1].Trim() + arrdate[0].Trim();
+                if (arrdate.Length > 0) c_dt = arrdate[2].Trim().Substring(2, 2) + arrdate[0].Trim() + arrdate[1].Trim();
             }
 
             // The weekday name is cut to its first three letters, such as "Mon", so it can be

@@ -292,11 +292,11 @@ namespace WinTariffPosting
                     if (rate_type != "V" && wkend_rmrates_ind == false)
                     {
                         sSplitDt = c_Ac_Dt.Split('/');
-                        if (sSplitDt.Length > 0) s_As_On_Dt = sSplitDt[1].Trim() + sSplitDt[0].Trim();
+                        if (sSplitDt.Length > 0) s_As_On_Dt = sSplitDt[0].Trim() + sSplitDt[1].Trim();
 
                         if (Y3_IND == 1)
                         {
-                            if (sSplitDt.Length > 0) s_As_On_Dt = sSplitDt[2].Trim().Substring(2, 2) + sSplitDt[1].Trim() + sSplitDt[0].Trim();
+                            if (sSplitDt.Length > 0) s_As_On_Dt = sSplitDt[2].Trim().Substring(2, 2) + sSplitDt[0].Trim() + sSplitDt[1].Trim();
                         }
 
 
