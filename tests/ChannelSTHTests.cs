@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -382,31 +383,74 @@ namespace Tests
             }
         }
 
+        // stubs/ChannelManager on a free port with its data folder (built with the solution).
+        private sealed class StandIn : IDisposable
+        {
+            readonly System.Diagnostics.Process process;
+            public readonly string Data = Path.Combine(Path.GetTempPath(), "sthcm-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+            public string Url { get; }
+
+            public StandIn()
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                string root = AppDomain.CurrentDomain.BaseDirectory;
+                for (var d = new DirectoryInfo(root); d != null; d = d.Parent)
+                    if (File.Exists(Path.Combine(d.FullName, "HotelBackOffice.slnx"))) { root = d.FullName; break; }
+                string dll = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "ChannelManager"), Path.Combine(root, "stubs", "ChannelManager", "bin") }
+                    .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "ChannelManager.dll", SearchOption.AllDirectories))
+                    .Where(p => File.Exists(Path.ChangeExtension(p, ".runtimeconfig.json"))).OrderByDescending(File.GetLastWriteTimeUtc).First();
+                string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH");
+                process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(string.IsNullOrEmpty(dotnet) || !File.Exists(dotnet) ? "dotnet" : dotnet,
+                    "\"" + dll + "\" --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                var first = process.StandardOutput.ReadLineAsync();
+                if (!first.Wait(TimeSpan.FromSeconds(60)) || first.Result == null) { Dispose(); throw new InvalidOperationException("ChannelManager did not start."); }
+                Url = "http://127.0.0.1:" + port + "/";
+            }
+
+            public void Dispose()
+            {
+                try { if (!process.HasExited) { process.Kill(); process.WaitForExit(5000); } } catch (InvalidOperationException) { }
+                try { Directory.Delete(Data, true); } catch (IOException) { }
+            }
+        }
+
         [Fact]
         public void NewBooking_FetchesAndStoresTheVirtualCard()
         {
-            // The card service: a token for the supplier key, then the card of the booking.
-            using (var cards = new Endpoint(body =>
-                body.Contains("generatekey") ? "{\"status\":\"Success\",\"access_token\":\"TOK1\"}"
-                : body.Contains("\"viewdata\"") ? "{\"status\":\"Success\",\"data\":\"{\\\"data\\\":\\\"4111111111111111\\\",\\\"expiry_date\\\":\\\"12/29\\\",\\\"card_holder_name\\\":\\\"ANIL RAO\\\"}\"}"
-                : "{\"status\":\"Success\",\"data\":\"123\"}"))
+            // The card service and the name translation of stubs/ChannelManager: the booking's card is queued there.
+            using (var cm = new StandIn())
             using (var ep = new Endpoint())
             {
+                Directory.CreateDirectory(Path.Combine(cm.Data, "queue", "STHCC", "STH01"));
+                File.WriteAllText(Path.Combine(cm.Data, "queue", "STHCC", "STH01", "BK7001.json"), "{\"data\":\"4111111111111111\",\"expiry_date\":\"12/29\",\"card_holder_name\":\"ANIL RAO\",\"cvv\":\"123\"}");
+                string translateUrl = ClsInterSTH.TranslateUrl;
+                ClsInterSTH.TranslateUrl = cm.Url + "translate_a/single";
                 string db = NewBookingDb(ep.Url);
                 f.Exec(db, "UPDATE YYINTM0101 SET VCC_APPL_IND = 1");
                 f.Exec(db, "UPDATE MST_COMPANY SET S4_ID = 'K1'");
-                f.Exec(db, "INSERT INTO INTERFACE_SETTINGS (COMPANY_ID, INT_TYPE, CALL_URL, TKN, U_DT) VALUES ('H1', 'STHCC', '" + cards.Url + "', 'SUPPLIER1', '" + DateTime.UtcNow.AddDays(-1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                f.Exec(db, "UPDATE FO_TRN_TYPE SET TRN_SNO = 500 WHERE TRN_TY_ID = 'R'"); // reservation numbers apart from the booking's R_NO
+                f.Exec(db, "INSERT INTO INTERFACE_SETTINGS (COMPANY_ID, INT_TYPE, CALL_URL, TKN, U_DT) VALUES ('H1', 'STHCC', '" + cm.Url + "STHCC', 'SUPPLIER1', '" + DateTime.UtcNow.AddDays(-1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("Commit", "BK7001", DateTime.Now.Date.AddDays(5), 1, ("BK7001-1", "DLX-OTA", 2))), inter.crData);
+                try
+                {
+                    // The booker's surname is Arabic.
+                    Assert.True(inter.crProcessBooking(Message("Commit", "BK7001", DateTime.Now.Date.AddDays(5), 1, ("BK7001-1", "DLX-OTA", 2))
+                        .Replace("<Surname>Rao</Surname></PersonName><Telephone", "<Surname>\u0645\u0646\u0635\u0648\u0631</Surname></PersonName><Telephone")), inter.crData);
+                }
+                finally { ClsInterSTH.TranslateUrl = translateUrl; }
 
-                Assert.Contains("\"supplier_key\":\"SUPPLIER1\"", cards.Posts[0]);
-                Assert.Contains("\"b_id\":\"BK7001\"", cards.Posts[1]);
-                var card = f.Query(db, "SELECT C_ID, C_EX, C_AT_A FROM AAFO0M0919").Rows;
+                var r = f.Query(db, "SELECT RESERVE_NO, R_NO, GUEST_ID FROM FO_RESERVE").Rows[0];
+                Assert.Equal("mnswr", Convert.ToString(f.Scalar(db, "SELECT P1_NM FROM FO_GUEST WHERE GUEST_ID = '" + r["GUEST_ID"].ToString().Trim() + "'")).Trim());
+                var card = f.Query(db, "SELECT C_ID, C_EX, C_AT_A, RS_NO, DISP_RS_NO FROM AAFO0M0919").Rows;
                 Assert.Equal(1, card.Count);
+                Assert.Equal(new[] { r["RESERVE_NO"].ToString(), r["R_NO"].ToString() }, new[] { card[0]["RS_NO"].ToString(), card[0]["DISP_RS_NO"].ToString() });
                 Assert.Equal("12/29", card[0]["C_EX"].ToString().Trim());
                 Assert.Equal("ANIL RAO", card[0]["C_AT_A"].ToString().Trim());
                 Assert.Equal("4111111111111111", new CommonFunction.Encrypt_Decrypt().Decrypt("K1", card[0]["C_ID"].ToString().Trim()));
-                Assert.Equal("TOK1", Convert.ToString(f.Scalar(db, "SELECT TKN FROM INTERFACE_SETTINGS")).Trim());
+                Assert.NotEqual("SUPPLIER1", Convert.ToString(f.Scalar(db, "SELECT TKN FROM INTERFACE_SETTINGS")).Trim());
             }
         }
 

@@ -2604,7 +2604,7 @@ namespace ChannelManagerLib
                                 if (CreditInfoSTH == "Sucess")
                                 {
                                     clsBookingSTHCreditCardInfo objClsCredit = new clsBookingSTHCreditCardInfo();
-                                    string intRecords = objClsCredit.CreditCardInformation(crConString, crCompanyID, eNo, criHResId, AHotelCode);
+                                    string intRecords = objClsCredit.CreditCardInformation(crConString, crCompanyID, Convert.ToInt64(new clsBookingSTH(crCompanyID, crConString, PropertyIdInter).crGetReserveNo(crCompanyID, eNo.ToString())), criHResId, AHotelCode);
                                 }
                             }
                         }

@@ -1,5 +1,6 @@
 // Stand-in for the channel managers' HTTP endpoints (STH/STMX booking fetch and acknowledgement, STM SOAP
-// pull, RTR pull, inventory and rate messages, the language-detect service) and for the hotel system at
+// pull, RTR pull, inventory and rate messages, STH's card service, the language-detect and name-translation
+// services) and for the hotel system at
 // POSTURL, which receives the forwarded reservations. An HTTP/1.1 server on 127.0.0.1:
 //     dotnet ChannelManager.dll --port N --data <dir>
 // Every answer is computed from the files queued under <dir> and from the request.
@@ -20,6 +21,12 @@
 //   envelope for STM) with <Success/> and a ReservationsList of every queued file matching
 //   SelectionCriteria@ResStatus (none or "All" matches all), which move to <dir>/delivered/. With none
 //   matching there is no ReservationsList, which the caller reads as nothing to forward.
+// - STH card service, a JSON POST by its "action": generatekey issues a token for hotel_code; viewdata and
+//   viewpostdata, with that token in X-DRANOVIA-Oauth-Token, answer {"status":"Success","data":...} from
+//   <dir>/queue/STHCC/<hotel_code>/<b_id>.json, a card {"data":<number>,"expiry_date":..,"card_holder_name":..,
+//   "cvv":..}: viewdata's data is that card without its cvv as a JSON text, viewpostdata's the cvv. A card is not
+//   used up. A wrong token or no card: {"status":"Fail","error":...}.
+// - <any path>/translate_a/single?q=<text>: [[[null,null,null,<text transliterated to Latin (ASCII) by ICU>]]].
 // - <any path>/detect?q=<text>: {"data":{"detections":[...]}} with the language of the script most of q's
 //   letters are written in (Kana makes Han Japanese); an empty list when q has no letters of a known script.
 // - GET /_posts lists <dir>/posts/; GET /_posts/<name> returns one stored file.
@@ -35,15 +42,18 @@ using System.Linq;
 using System.Net;
 using System.Security;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Web;
 using System.Xml;
+using ICU4N.Text;
 
 static class Program
 {
     const string Erevmax = "http://service.pull.reservation.rtc.erevmax.com";
     static readonly string[] Channels = { "STH", "STMX", "STM", "RTR" };
     static readonly object Gate = new object();
+    static readonly Dictionary<string, string> Tokens = new Dictionary<string, string>();
     static string Data;
     static int Seq;
 
@@ -79,7 +89,7 @@ static class Program
         {
             string body;
             using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = r.ReadToEnd();
-            lock (Gate) reply = Handle(ctx.Request.Url, body);
+            lock (Gate) reply = Handle(ctx.Request.Url, body, ctx.Request.Headers["X-DRANOVIA-Oauth-Token"]);
         }
         catch (Exception ex)
         {
@@ -98,10 +108,13 @@ static class Program
         catch (Exception ex) { Console.Error.WriteLine(ex.Message); }
     }
 
-    static (string, string) Handle(Uri url, string body)
+    static (string, string) Handle(Uri url, string body, string token)
     {
         string path = url.AbsolutePath;
         if (path == "/_posts" || path.StartsWith("/_posts/")) return Posts(path);
+        if (path.EndsWith("/translate_a/single"))
+            return ("application/json", new JsonArray(new JsonArray(new JsonArray(null, null, null,
+                Transliterator.GetInstance("Any-Latin; Latin-ASCII").Transliterate(HttpUtility.ParseQueryString(url.Query)["q"] ?? "")))).ToJsonString());
         if (path.EndsWith("/detect")) return ("application/json", Detect(HttpUtility.ParseQueryString(url.Query)["q"]));
         string seg = path.Trim('/').Split('/')[0].ToUpperInvariant();
         string channel = Channels.Contains(seg) ? seg : null;
@@ -123,6 +136,9 @@ static class Program
         string t = body.TrimStart();
         if (t.StartsWith("{") || t.StartsWith("["))
         {
+            JsonNode json = null;
+            try { json = JsonNode.Parse(body); } catch (System.Text.Json.JsonException) { }
+            if (json is JsonObject && json["action"] != null) return ("application/json", Card(json, token));
             Store(path, body, "json");
             return ("application/json", "{\"status\":\"success\"}");
         }
@@ -179,6 +195,26 @@ static class Program
         }
         string inner = "<Success/>" + (list.Length > 0 ? "<ReservationsList>" + list + "</ReservationsList>" : "");
         return Wrap("OTA_ResRetrieveRS", rq, inner, envelope);
+    }
+
+    // STH card service: a token for the hotel, then the booking's queued card and its CVV.
+    static string Card(JsonNode rq, string token)
+    {
+        string action = rq["action"].ToString(), hotel = rq["hotel_code"]?.ToString() ?? "", booking = rq["b_id"]?.ToString() ?? "";
+        if (action == "generatekey")
+        {
+            string issued = Guid.NewGuid().ToString("N");
+            Tokens[issued] = hotel;
+            return new JsonObject { ["status"] = "Success", ["access_token"] = issued }.ToJsonString();
+        }
+        string file = Path.Combine(Data, "queue", "STHCC", SafeName(hotel), SafeName(booking) + ".json");
+        string error = token == null || !Tokens.TryGetValue(token, out string h) || h != hotel ? "Invalid token"
+            : !File.Exists(file) ? "No card for booking " + booking : null;
+        if (error != null) return new JsonObject { ["status"] = "Fail", ["error"] = error }.ToJsonString();
+        JsonObject c = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+        string data = action == "viewpostdata" ? c["cvv"]?.ToString()
+            : new JsonObject { ["data"] = c["data"]?.ToString(), ["expiry_date"] = c["expiry_date"]?.ToString(), ["card_holder_name"] = c["card_holder_name"]?.ToString() }.ToJsonString();
+        return new JsonObject { ["status"] = "Success", ["data"] = data }.ToJsonString();
     }
 
     // An OTA reply root in the request's namespace, echoing its EchoToken and Version.
