@@ -86,10 +86,10 @@ namespace Tests
             return db;
         }
 
-        private void Held(string db, DateTime night, int rooms)
+        private void Held(string db, DateTime night, int rooms, string type = "DLX")
         {
             f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
-                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+                + night.ToString("MM/dd/yyyy") + "', '" + type + "', 'A', 'I', " + rooms + ")");
         }
 
         private static Dictionary<string, string> Limits(string post)
@@ -111,6 +111,8 @@ namespace Tests
             {
                 string db = Property("RI", ch.Url);
                 string cs = f.ConnectionString(db);
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'STD', 10, 20)");
+                f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'H1', 'CHM', 'STD', 'SGL', 1)");
                 DateTime today = DateTime.Today;
                 Held(db, today, 3);
                 Held(db, today.AddDays(1), 10);
@@ -124,22 +126,29 @@ namespace Tests
                 Assert.Equal("CMH1", ((XmlElement)d.SelectSingleNode("//o:AvailStatusMessages", ns)).GetAttribute("HotelCode"));
                 Assert.Equal("u1", ((XmlElement)d.SelectSingleNode("//o:RequestorID", ns)).GetAttribute("ID"));
                 var limits = Limits(ch.Posts[0]);
-                Assert.Equal(3, limits.Count);                                  // RES_MAX nights
+                Assert.Equal(6, limits.Count);                                  // RES_MAX nights of each type
                 Assert.Equal("7", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", limits["SGL " + today.ToString("yyyy-MM-dd")]);
                 Assert.Equal("0", limits["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
                 Assert.Equal("10", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='CHM' AND ROOM_TY='DLX'")));
 
-                // A booking changed since: only the night whose free count moved goes out.
+                // A booking of each type changed since: only the types and nights whose free count moved go out.
                 Held(db, today, 2);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
-                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                Held(db, today, 3, "STD");
+                Held(db, today.AddDays(2), 1);                                  // another guest's, the night the DLX booking leaves
+                Action<int, string, int> booked = (no, type, nights) => f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', "
+                    + no + ", 1, '" + type + "', '" + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(nights).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                booked(1, "DLX", 2);
+                booked(2, "STD", 1);
                 Assert.Equal("", inv.crInvCHMGRPartial("C1", "CHM", "H1"));
                 Assert.Equal(2, ch.Posts.Count);
                 limits = Limits(ch.Posts[1]);
-                Assert.Single(limits);
+                Assert.Equal(3, limits.Count);
                 Assert.Equal("5", limits["DBL " + today.ToString("yyyy-MM-dd")]);
-                Assert.Equal("5", f.Scalar(db, "SELECT BAL_RM FROM YYINTT0102 WHERE TRN_DT='" + today.ToString("MM/dd/yyyy") + "'").ToString());
+                Assert.Equal("7", limits["SGL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("9", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+                Assert.Equal("5", f.Scalar(db, "SELECT BAL_RM FROM YYINTT0102 WHERE ROOM_TY='DLX' AND TRN_DT='" + today.ToString("MM/dd/yyyy") + "'").ToString());
                 Assert.Equal("Records Not Available", inv.crInvCHMGRPartial("C1", "CHM", "H1"));   // nothing new
 
                 // The over-booking share counts only when the hotel's channel row allows it.
@@ -171,8 +180,9 @@ namespace Tests
                 f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
                 f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
                 string from = DateTime.Today.ToString("yyMMdd"), to = DateTime.Today.AddDays(1).ToString("yyMMdd");
-                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + from + "', '" + to + "', 100, 150, 0, 0, 0, 0)");
+                // Saturday and Sunday sell at the weekend rate.
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD, W_IND, W_6, W_7, W_ADL1, W_ADL2) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + from + "', '" + to + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120, 170)");
 
                 new GetRateMsgCHMGR { crConString = f.ConnectionString(db) }.crRateMsgCHMGR("C1", "CHM", "H1", "F");
 
@@ -184,10 +194,15 @@ namespace Tests
                 Assert.Equal("DBL", ctl.GetAttribute("InvTypeCode"));
                 Assert.Equal("BAR", ctl.GetAttribute("RatePlanCode"));
                 Assert.Equal("100", ((XmlElement)d.SelectSingleNode("//o:BaseByGuestAmt[@NumberOfGuests='1']", ns)).GetAttribute("AmountBeforeTax").Split('.')[0]);
+                var msgs = d.SelectNodes("//o:RateAmountMessage/o:Rates/o:Rate", ns);
+                Assert.Equal(2, msgs.Count);                                    // the week rate and the weekend rate
+                Assert.Equal("true false false", ((XmlElement)msgs[0]).GetAttribute("Fri") + " " + ((XmlElement)msgs[0]).GetAttribute("Sat") + " " + ((XmlElement)msgs[0]).GetAttribute("Sun"));
+                Assert.Equal("false true true", ((XmlElement)msgs[1]).GetAttribute("Fri") + " " + ((XmlElement)msgs[1]).GetAttribute("Sat") + " " + ((XmlElement)msgs[1]).GetAttribute("Sun"));
+                Assert.Equal("120", ((XmlElement)msgs[1].SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt[@NumberOfGuests='1']", ns)).GetAttribute("AmountBeforeTax").Split('.')[0]);
             }
         }
 
-        // A property ready to take channel bookings from channel manager cm (hotel H1, room DLX = DBL, rate RACK = BAR).
+        // A property ready to take channel bookings from channel manager cm (hotel H1, rooms DLX = DBL and STD = SGL, rate RACK = BAR).
         private string BookingProperty(string cm)
         {
             string db = f.NewDatabase("chmgrbk");
@@ -202,10 +217,12 @@ namespace Tests
                 "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', 'R', 500)",
                 "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', 'G', 900)",
                 "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('C1', 'DLX', 10)",
+                "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('C1', 'STD', 10)",
                 "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', '" + cm + "', 'H1', 'CMUSER', 3, 'INR', 1)",
                 "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'RS', 'http://127.0.0.1:1/rs', 1)",
                 "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, RES_IND, G_USR, G_PWD, B_IND, M1_IND, V1_IND) VALUES ('C1', 'H1', 'H1', '" + cm + "', 1, 1, 1, 'u1', 'p1', 1, 1, 1)",
                 "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'DLX', 'DBL', 1)",
+                "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'STD', 'SGL', 1)",
                 "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'H1', '" + cm + "', 'RACK', 'BAR', 1)",
             })
                 f.Exec(db, sql);
@@ -216,16 +233,18 @@ namespace Tests
         private const string Pos = "<POS><Source><RequestorID ID=\"CM\"/><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS>";
         private const string PosRtr = "<POS><Source><RequestorID ID=\"CM\"/><BookingChannel Type=\"7\"><CompanyName Code=\"OTA\">Booking.com</CompanyName></BookingChannel></Source></POS>";
 
-        // One reservation (element item, e.g. HotelReservation) for channel id resId, 2 adults in DBL/BAR from arrival to departure.
-        private static string Reservation(string item, string status, string resId, DateTime arr, DateTime dep, string roomStay, string pos)
+        // One reservation (element item, e.g. HotelReservation) for channel id resId, 2 adults in DBL/BAR from arrival to departure
+        // (with roomStay2, a second room stay in SGL/BAR).
+        private static string Reservation(string item, string status, string resId, DateTime arr, DateTime dep, string roomStay, string pos, string roomStay2 = null)
         {
             string a = arr.ToString("yyyy-MM-dd"), d = dep.ToString("yyyy-MM-dd"), total = (100 * (dep - arr).Days).ToString();
-            return "<" + item + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"" + status + "\">" + pos + "<UniqueID Type=\"14\" ID=\"" + resId + "\"/>"
-                + "<RoomStays><RoomStay" + roomStay + "><RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes><RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>"
-                + "<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\"><Rates><Rate EffectiveDate=\"" + a + "\" ExpireDate=\"" + d + "\" UnitMultiplier=\"1\">"
+            Func<string, string, string> stay = (attrs, room) => "<RoomStay" + attrs + "><RoomTypes><RoomType RoomTypeCode=\"" + room + "\" NumberOfUnits=\"1\"/></RoomTypes><RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>"
+                + "<RoomRates><RoomRate RoomTypeCode=\"" + room + "\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\"><Rates><Rate EffectiveDate=\"" + a + "\" ExpireDate=\"" + d + "\" UnitMultiplier=\"1\">"
                 + "<Base AmountBeforeTax=\"100\" AmountAfterTax=\"100\" CurrencyCode=\"INR\"/></Rate></Rates></RoomRate></RoomRates>"
                 + "<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts><TimeSpan Start=\"" + a + "\" End=\"" + d + "\"/>"
-                + "<Total AmountBeforeTax=\"" + total + "\" AmountAfterTax=\"" + total + "\" CurrencyCode=\"INR\"/><BasicPropertyInfo HotelCode=\"H1\"/><ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs></RoomStay></RoomStays>"
+                + "<Total AmountBeforeTax=\"" + total + "\" AmountAfterTax=\"" + total + "\" CurrencyCode=\"INR\"/><BasicPropertyInfo HotelCode=\"H1\"/><ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs></RoomStay>";
+            return "<" + item + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"" + status + "\">" + pos + "<UniqueID Type=\"14\" ID=\"" + resId + "\"/>"
+                + "<RoomStays>" + stay(roomStay, "DBL") + (roomStay2 == null ? "" : stay(roomStay2, "SGL")) + "</RoomStays>"
                 + "<ResGuests><ResGuest ResGuestRPH=\"1\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer><PersonName><GivenName>John</GivenName><Surname>Smith</Surname></PersonName>"
                 + "<Telephone PhoneNumber=\"9800000000\"/><Email>john@example.com</Email></Customer></Profile></ProfileInfo></Profiles></ResGuest></ResGuests>"
                 + "<ResGlobalInfo><Total AmountBeforeTax=\"" + total + "\" AmountAfterTax=\"" + total + "\" CurrencyCode=\"INR\"/></ResGlobalInfo></" + item + ">";
@@ -311,17 +330,33 @@ namespace Tests
                 crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy"), crResMode = mode };
             Func<string, string> rs = body => "<OTA_ResRetrieveRS" + Ns + "><Success/><ReservationsList>" + body + "</ReservationsList></OTA_ResRetrieveRS>";
 
-            var inter = rtr("N");
-            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Commit", "RT1", arr, arr.AddDays(2), " roomreservation_id=\"L1\" roomstaystatus=\"New\"", PosRtr))), inter.crError);
-            Assert.Equal("1", Booking(db, "RT1")["RESERVE_STATUS"].ToString());
+            Func<string, int, string> stays = (status, nights) => rs(Reservation("HotelReservation", status == "New" ? "Commit" : status, "RT1", arr, arr.AddDays(nights),
+                " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr, " roomreservation_id=\"L2\" roomstaystatus=\"" + status + "\""));
+            // Each line of RT1 (by channel line id): status, room type and nights.
+            Func<string> lines = () =>
+            {
+                string res = "";
+                foreach (DataRow r in f.Query(db, "SELECT RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM='RT1' ORDER BY O_NM_LINE").Rows)
+                    res += r[0] + " " + r[1].ToString().Trim() + " " + (Convert.ToDateTime(r[3]) - Convert.ToDateTime(r[2])).Days + ";";
+                return res;
+            };
 
+            var inter = rtr("N");
+            Assert.True(inter.crProcessBooking(stays("New", 2)), inter.crError);
+            Assert.Equal("1 DLX 2;1 STD 2;", lines());
+
+            // Modified line by line (the hotel's multi-row amend); without it, the amend changes the booking's first line.
             inter = rtr("A");
-            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Modify", "RT1", arr, arr.AddDays(4), " roomreservation_id=\"L1\" roomstaystatus=\"Modify\"", PosRtr))), inter.crError);
-            Assert.Equal(arr.AddDays(4), Convert.ToDateTime(Booking(db, "RT1")["DEPARTURE_DT"]));
+            Assert.True(inter.crProcessBooking(stays("Modify", 4)), inter.crError);
+            Assert.Equal("1 DLX 4;1 STD 4;", lines());
+            f.Exec(db, "UPDATE YYINTM0105 SET V1_IND=0");
+            inter = rtr("A");
+            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Modify", "RT1", arr, arr.AddDays(3), " roomreservation_id=\"L1\" roomstaystatus=\"Modify\"", PosRtr))), inter.crError);
+            Assert.Equal("1 DLX 3;1 STD 4;", lines());
 
             inter = rtr("C");
-            Assert.True(inter.crProcessBooking(rs("<HotelReservation ResStatus=\"Cancel\">" + PosRtr + "<UniqueID Type=\"14\" ID=\"RT1\"/>" + Cancel("RT1", arr, arr.AddDays(4)) + "</HotelReservation>")), inter.crError);
-            Assert.Equal("9", Booking(db, "RT1")["RESERVE_STATUS"].ToString());
+            Assert.True(inter.crProcessBooking(rs("<HotelReservation ResStatus=\"Cancel\">" + PosRtr + "<UniqueID Type=\"14\" ID=\"RT1\"/>" + Cancel("RT1", arr, arr.AddDays(3)) + "</HotelReservation>")), inter.crError);
+            Assert.Equal("9 DLX 3;9 STD 4;", lines());
         }
 
         [Fact]

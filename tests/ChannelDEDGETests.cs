@@ -104,20 +104,23 @@ namespace Tests
             return db;
         }
 
-        private void Held(string db, DateTime night, int rooms)
+        private void Held(string db, DateTime night, int rooms, string type = "DLX")
         {
             f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
-                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
+                + night.ToString("MM/dd/yyyy") + "', '" + type + "', 'A', 'I', " + rooms + ")");
         }
 
-        private static Dictionary<string, string> Limits(string post)
+        private static Dictionary<string, string> Limits(params string[] posts)
         {
-            var d = ChannelEndpoint.Doc(post);
             var res = new Dictionary<string, string>();
-            foreach (XmlElement m in d.SelectNodes("//o:AvailStatusMessage", ChannelEndpoint.Ota(d)))
+            foreach (string post in posts)
             {
-                var c = (XmlElement)m.FirstChild;
-                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = m.GetAttribute("BookingLimit");
+                var d = ChannelEndpoint.Doc(post);
+                foreach (XmlElement m in d.SelectNodes("//o:AvailStatusMessage", ChannelEndpoint.Ota(d)))
+                {
+                    var c = (XmlElement)m.FirstChild;
+                    res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = m.GetAttribute("BookingLimit");
+                }
             }
             return res;
         }
@@ -148,39 +151,48 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'STD', 10, 20)");
+                f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'STD', 'SGL', 1)");
                 DateTime today = DateTime.Today;
                 Held(db, today, 3);
                 Held(db, today.AddDays(1), 10);
 
                 var inv = new GetInventoryDEDGE { crConString = f.ConnectionString(db) };
                 string r = inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
-                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
+                Assert.True(ch.Posts.Count == 2, r + " / " + ch.Posts.Count);   // one message a room type
                 var d = ChannelEndpoint.Doc(ch.Posts[0]);
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
                 Assert.Equal("dp", d.SelectSingleNode("//w:Password", ns).InnerText);
-                var limits = Limits(ch.Posts[0]);
-                Assert.Equal(3, limits.Count);                                   // RES_MAX nights, one range each
+                var limits = Limits(ch.Posts[0], ch.Posts[1]);
+                Assert.Equal(4, limits.Count);                                   // RES_MAX nights, a range each free count: DLX 3, STD 1
                 Assert.Equal("7", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("10", limits["SGL " + today.ToString("yyyy-MM-dd")]);
                 Assert.Equal("0", limits["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
                 Assert.Equal("10", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='DEDGE' AND ROOM_TY='DLX'")));
 
-                // A booking saved since: only the night whose free count moved goes out.
+                // A booking of each type saved since: only the types and nights whose free count moved go out.
                 Held(db, today, 2);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
-                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                Held(db, today, 3, "STD");
+                Held(db, today.AddDays(2), 1);                                  // another guest's, the night the DLX booking leaves
+                Action<int, string, int> booked = (no, type, nights) => f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', "
+                    + no + ", 1, '" + type + "', '" + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(nights).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                booked(1, "DLX", 2);
+                booked(2, "STD", 1);
                 r = inv.crInvDEDGEPartial("C1", "DEDGE", "DH1");
-                Assert.True(ch.Posts.Count == 2, r);
-                limits = Limits(ch.Posts[1]);
-                Assert.Single(limits);
+                Assert.True(ch.Posts.Count == 3, r);
+                limits = Limits(ch.Posts[2]);
+                Assert.Equal(3, limits.Count);
                 Assert.Equal("5", limits["DBL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("7", limits["SGL " + today.ToString("yyyy-MM-dd")]);
+                Assert.Equal("9", limits["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
                 Assert.Equal("Records Not Available", inv.crInvDEDGEPartial("C1", "DEDGE", "DH1"));
 
                 // The over-booking share counts only when the hotel's channel row allows it.
                 f.Exec(db, "UPDATE YYINTM0105 SET O1_IND = 1");
                 inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
-                Assert.Equal("7", Limits(ch.Posts[2])["DBL " + today.ToString("yyyy-MM-dd")]);   // 10 + 20% - 5
+                Assert.Equal("7", Limits(ch.Posts[3], ch.Posts[4])["DBL " + today.ToString("yyyy-MM-dd")]);   // 10 + 20% - 5
             }
         }
 
@@ -193,8 +205,9 @@ namespace Tests
                 string db = Property(ch.Url);
                 f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
                 f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
-                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
+                // Saturday and Sunday sell at the weekend rate.
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD, W_IND, W_6, W_7, W_ADL1) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120)");
 
                 string r = new GetRateMsgDEDGE { crConString = f.ConnectionString(db) }.crRateMsgDEDGE("C1", "DEDGE", "DH1", "F");
 
@@ -209,6 +222,10 @@ namespace Tests
                 var rate = (XmlElement)msg.SelectSingleNode("o:Rates/o:Rate", ns);
                 Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
                 Assert.Equal("100.00", ((XmlElement)rate.SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)).GetAttribute("AmountBeforeTax"));
+                var wkEnd = (XmlElement)d.SelectNodes("//o:RateAmountMessage/o:Rates/o:Rate", ns)[1];   // then the weekend rate
+                Assert.Equal("1 0 0", rate.GetAttribute("Fri") + " " + rate.GetAttribute("Sat") + " " + rate.GetAttribute("Sun"));
+                Assert.Equal("0 1 1", wkEnd.GetAttribute("Fri") + " " + wkEnd.GetAttribute("Sat") + " " + wkEnd.GetAttribute("Sun"));
+                Assert.Equal("120.00", ((XmlElement)wkEnd.SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)).GetAttribute("AmountBeforeTax"));
 
                 // The time of the push is kept; a later delta push sends only tariffs changed since.
                 Assert.NotEqual(DBNull.Value, f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID='DEDGE'"));

@@ -25,8 +25,8 @@ namespace ChannelManagerLib
         /// changed since the last partial update. It reads changed reservations and their latest
         /// history, room blocks, and check-ins with their latest history. Each one is expanded into
         /// per-date room positions by FnGetRmPosForGDS and gathered in dtMain. The result is
-        /// reduced to one row per status date. If no source returns rows, the table comes back with
-        /// no columns and no rows.
+        /// reduced to one row per status date and room type. If no source returns rows, the table
+        /// comes back with no columns and no rows.
         /// </summary>
         public DataTable fnGetPartialInventoryData(string crCompId, clsDbUtil objDb, string crHotelCode, string crGDSCode, string strPMSCurDt)
         {
@@ -132,9 +132,7 @@ namespace ChannelManagerLib
                             CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, serialno, blkroomno);
                         if (dtResult1.Rows.Count > 0)
                         {
-                            // Rows with an empty date or room type are dropped; the rest are
-                            // copied into dtMain.
-                            var addRows = dtResult1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList();
+                            var addRows = dtResult1.AsEnumerable().ToList();
                             addRows.ForEach(r => dtMain.ImportRow(r));
                         }
                     }
@@ -172,7 +170,7 @@ namespace ChannelManagerLib
                                     CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1, "");
                                 if (dtResvMod1.Rows.Count > 0)
                                 {
-                                    var addRows = dtResvMod1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList();
+                                    var addRows = dtResvMod1.AsEnumerable().ToList();
                                     addRows.ForEach(r => dtMain.ImportRow(r));
                                 }
                             }
@@ -252,9 +250,8 @@ namespace ChannelManagerLib
                         dtBlkRoom1 = FnGetRmPosForGDS(crCompId, RESDT_F, RESDT_T, lstrRmTypeId, objDb, 0, "0", crGDSCode, CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                         if (dtBlkRoom1.Rows.Count > 0)
                         {
-                            // Rows with an empty date or room type are dropped. Each one is
-                            // copied into a new dtMain row rather than added as is.
-                            dtBlkRoom1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").Select(Rm =>
+                            // Each row is copied into a new dtMain row rather than added as is.
+                            dtBlkRoom1.AsEnumerable().Select(Rm =>
                             {
                                 DataRow newRow = dtMain.NewRow();
                                 newRow["STATUS_DT"] = Rm.Field<string>("STATUS_DT");
@@ -304,7 +301,7 @@ namespace ChannelManagerLib
                                 CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                             if (dtCkin1.Rows.Count > 0)
                             {
-                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(r => dtMain.ImportRow(r));
+                                dtCkin1.AsEnumerable().ToList().ForEach(r => dtMain.ImportRow(r));
                             }
                         }
                     }
@@ -342,7 +339,7 @@ namespace ChannelManagerLib
                                             CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"");
                                         if (dtCkin3.Rows.Count > 0)
                                         {
-                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(r => dtMain.ImportRow(r));
+                                            dtCkin3.AsEnumerable().ToList().ForEach(r => dtMain.ImportRow(r));
                                         }
                                     }
                                 }
@@ -363,21 +360,21 @@ namespace ChannelManagerLib
                     dtRmPosFilter = dtMain.Clone();
                     var dtV = dtMain.DefaultView;
                     // STATUS_DT is text in yyyy/MM/dd form, so sorting it as text also sorts it by
-                    // date.
-                    dtV.Sort = "STATUS_DT ASC";
+                    // date; each date's rows are then in room type order.
+                    dtV.Sort = "STATUS_DT ASC, ROOM_TY_ID ASC";
                     dtMain = dtV.ToTable();
                     string strStDt = "", strRmType = "";
 
                     DataRow dR = null;
                     if (dtMain.Rows.Count > 0)
-                        dtMain.AsEnumerable().Where(r => r.Field<string>("STATUS_DT") != "" && r.Field<string>("ROOM_TY_ID") != "").ToList().ForEach(z =>
+                        dtMain.AsEnumerable().ToList().ForEach(z =>
                         {
 
-                            // A row is written for the previous date when the date changes. The
-                            // first row only seeds strStDt, because of the non-empty check.
-                            // ROOM_TY_ID is taken from the last row seen for that date.
-                            if ((z.Field<string>("STATUS_DT") != strStDt && strStDt != ""))
+                            // A row is written for each date and room type, at its first row.
+                            if (z.Field<string>("STATUS_DT") != strStDt || z.Field<string>("ROOM_TY_ID") != strRmType)
                             {
+                                strStDt = z.Field<string>("STATUS_DT");
+                                strRmType = z.Field<string>("ROOM_TY_ID");
                                 dR = dtRmPosFilter.NewRow();
                                 dR["STATUS_DT"] = strStDt;
                                 dR["ROOM_TY_ID"] = strRmType;
@@ -387,8 +384,6 @@ namespace ChannelManagerLib
                                     .Select(p => p.Field<string>("ROOMS")).FirstOrDefault() ?? DBNull.Value;
                                 dtRmPosFilter.Rows.Add(dR);
                             }
-                            strStDt = z.Field<string>("STATUS_DT");
-                            strRmType = z.Field<string>("ROOM_TY_ID");
                         });
                 }
             }

@@ -1074,6 +1074,22 @@ namespace ChannelManagerLib
                             return false;
                         }
 
+                        if (Mode == "A")
+                        {
+                            try
+                            {
+                                for (int intRms = 0; intRms < myTable1.Rows.Count; intRms++)
+                                {
+                                    if (myTable1.Rows[intRms]["roomreservation_id"] != null)
+                                        gfsList.Add(myTable1.Rows[intRms]["roomreservation_id"].ToString().Trim());
+                                }
+                            }
+                            catch (Exception exL)
+                            {
+
+                            }
+                        }
+
                         String resStatusNew = "1";//1.Reserved
 
                         bool flgInsert = false;
@@ -2255,7 +2271,7 @@ namespace ChannelManagerLib
                                         myDataRow = rooms.NewRow();
                                         myDataRow["ArrivalDt"] = Convert.ToDateTime(myRows2[0]["Start"].ToString()).ToShortDateString();
                                         myDataRow["DepartDt"] = Convert.ToDateTime(myRows2[0]["End"].ToString()).ToShortDateString();
-                                        myDataRow["RoomTyId"] = strResHNotes;
+                                        myDataRow["RoomTyId"] = myTable.Select("RoomRates_Id =" + rmStayArr.Rows[i]["RoomStay_Id"].ToString().Trim())[0]["RoomTypeCode"].ToString();
                                         rooms.Rows.Add(myDataRow);
                                     }
                                 }
@@ -2895,6 +2911,7 @@ namespace ChannelManagerLib
                                         }
                                         else
                                         {
+                                            gfsId = book1.crAmendBooking(book1.crWebToken, conn, flgInsert, rmStayLen1, rStalen1, amendInd, j, sortedDt, "");
                                             if (gfsId > 0)
                                                 books = true;
                                         }
