@@ -223,7 +223,7 @@ namespace Tests
             u.wsCloseConnection();
             var got = new List<string>();
             foreach (DataRow row in r.Rows) got.Add(row["STATUS_DT"] + " " + row["ROOM_TY_ID"] + " " + row["ROOMS"]);
-            Assert.Equal(new[] { t.ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(1).ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(2).ToString("yyyy/MM/dd") + " DLX 5" }, got);
+            Assert.Equal(new[] { t.ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(1).ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(2).ToString("yyyy/MM/dd") + " DLX 5", t.AddDays(3).ToString("yyyy/MM/dd") + " DLX 10" }, got);
         }
     }
 }

@@ -141,9 +141,11 @@ namespace Tests
 
                 Assert.Equal(2, ep.Posts.Count);
                 XmlNodeList days = Counts(ep.Posts[1]);
-                Assert.Equal(1, days.Count);
+                Assert.Equal(2, days.Count);
                 Assert.Equal(today.AddDays(2).ToString("yyyy-MM-dd"), ((XmlElement)days[0].FirstChild).GetAttribute("Start"));
                 Assert.Equal("6", ((XmlElement)days[0].LastChild.FirstChild).GetAttribute("Count"));
+                Assert.Equal(today.AddDays(3).ToString("yyyy-MM-dd"), ((XmlElement)days[1].FirstChild).GetAttribute("Start"));
+                Assert.Equal("10", ((XmlElement)days[1].LastChild.FirstChild).GetAttribute("Count"));
             }
         }
 

@@ -254,14 +254,14 @@ namespace Tests
                 Assert.Contains("<wsse:Username>stmuser</wsse:Username>", ep.Posts[0]);
                 Assert.Equal(new[] { "CDBL " + Day(0) + ".." + Day(0) + "=10", "CDBL " + Day(1) + ".." + Day(1) + "=7", "CDBL " + Day(2) + ".." + Day(2) + "=10" }, Availability(ep.Posts[0]));
 
-                // A booking of 2 rooms for day 2, saved after that push: only that day goes out.
+                // A booking of 2 rooms for day 2, saved after that push: only its days go out (day 2 and its departure day 3).
                 Thread.Sleep(1100);
                 f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 102, 1, 'DBL', '"
                     + Day(2) + "', '" + Day(3) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "')");
                 f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '" + Day(2) + "', 'DBL', 'A', ' ', 2, '102', 1)");
                 Assert.Equal("", inv.crInvSTMPartial("C1", "STM", "H100"));
                 Assert.Equal(2, ep.Posts.Count);
-                Assert.Equal(new[] { "CDBL " + Day(2) + ".." + Day(2) + "=8" }, Availability(ep.Posts[1]));
+                Assert.Equal(new[] { "CDBL " + Day(2) + ".." + Day(2) + "=8", "CDBL " + Day(3) + ".." + Day(3) + "=10" }, Availability(ep.Posts[1]));
                 Assert.Equal(8, Convert.ToInt32(f.Scalar(db, "SELECT BAL_RM FROM YYINTT0102 WHERE CM_ID = 'STM' AND ROOM_TY = 'DBL' AND TRN_DT = '" + Day(2) + "'")));
             }
         }
