@@ -307,12 +307,15 @@ namespace Tests
         {
             string central = f.NewDatabase("svc");
             Wins(central);
-            string db = Property("STH", "STM", "SNX", "CHM");
-            Central(central, "P1", "H1", "STH", db);
+            string db = Property("STH", "STM", "SNX", "RTR");
+            Central(central, "P1", "H1", "RTR", db);
+            var svc = NewService();
 
-            Tick(NewService(), "OnFullInventory");
+            // A partial push the same day leaves the day's full push due.
+            Tick(svc, "OnPartialInventory");
+            Tick(svc, "OnFullInventory");
 
-            Assert.Equal("STH=1/1 STM=1/1 SNX=1/1 CHM=1/1", string.Join(" ", new[] { "STH", "STM", "SNX", "CHM" }.Select(cm => cm + "=" + ch.Posts("inv/" + cm).Count + "/" + ch.Posts("rate/" + cm).Count)));
+            Assert.Equal("STH=2/1 STM=2/1 SNX=2/1 RTR=2/1", string.Join(" ", new[] { "STH", "STM", "SNX", "RTR" }.Select(cm => cm + "=" + ch.Posts("inv/" + cm).Count + "/" + ch.Posts("rate/" + cm).Count)));
         }
 
         [Fact]

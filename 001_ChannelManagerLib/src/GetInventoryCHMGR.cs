@@ -121,10 +121,10 @@ namespace ChannelManagerLib
 
                     strResult = fnPostInv(sCmd, objCom, crCompId, crGDSCode, crHotelCode, dtAuth.Rows[0], lstInv, blPartial, dtCur, strCurDate);
 
-                    // The partial look-up starts from these on the next run.
+                    // The partial look-up starts from LAST_INV_DT_PARTIAL on the next run; only the full push marks the day in LAST_INV_DT.
                     sCmd.Parameters.AddWithValue("@InvDt", dtCur.Date);
                     sCmd.Parameters.AddWithValue("@InvDtPartial", dtCur);
-                    fnExec(sCmd, "UPDATE YYINTM0105 SET LAST_INV_DT=@InvDt, LAST_INV_DT_PARTIAL=@InvDtPartial WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId");
+                    fnExec(sCmd, "UPDATE YYINTM0105 SET " + (blPartial ? "" : "LAST_INV_DT=@InvDt, ") + "LAST_INV_DT_PARTIAL=@InvDtPartial WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId");
                 }
             }
             catch (Exception ex)
