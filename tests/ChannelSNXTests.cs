@@ -17,28 +17,28 @@ namespace Tests
         private readonly SqlServerFixture f;
         public ChannelSNXTests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
 
-        // Hotel WS (the company clsBookingSNX works for unless told otherwise) linked to channel SNX under
+        // Hotel HX (not "WS", the company clsBookingSNX falls back on) linked to channel SNX under
         // hotel code SH1, the same at the channel (user su / sp);
         // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at the channel endpoint.
         private string Property(string url)
         {
             string db = f.NewDatabase("snx");
-            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('WS', 'Hotel One', 1, 'INR')");
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('HX', 'Hotel One', 1, 'INR')");
             f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
-            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('WS', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('WS', 'DLX', 10, 20)");
-            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('WS', 'SNX', 'SH1', 'CMUSER', 3, 'INR', 1)");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('HX', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('HX', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('HX', 'SNX', 'SH1', 'CMUSER', 3, 'INR', 1)");
             foreach (string meth in new[] { "RS", "RI", "RT" })
-                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('WS', 'SH1', 'SNX', '" + meth + "', '" + url + "', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('WS', 'SH1', 'SH1', 'SNX', 1, 1, 'su', 'sp', 'CTX', 0, 0)");
-            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('WS', 'SH1', 'SNX', 'DLX', 'DBL', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('WS', 'SH1', 'SNX', 'RACK', 'BAR', 1)");
+                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('HX', 'SH1', 'SNX', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('HX', 'SH1', 'SH1', 'SNX', 1, 1, 'su', 'sp', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('HX', 'SH1', 'SNX', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('HX', 'SH1', 'SNX', 'RACK', 'BAR', 1)");
             return db;
         }
 
         private void Held(string db, DateTime night, int rooms)
         {
-            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('WS', '"
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('HX', '"
                 + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
         }
 
@@ -63,7 +63,7 @@ namespace Tests
                 Held(db, today.AddDays(1), 10);
 
                 var inv = new clsSyncInventorySNX { crConString = f.ConnectionString(db) };
-                string r = inv.crInvSNX("WS", "SNX", "SH1", "F");
+                string r = inv.crInvSNX("HX", "SNX", "SH1", "F");
                 Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
                 var d = ChannelEndpoint.Doc(ch.Posts[0]);
                 Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
@@ -77,9 +77,9 @@ namespace Tests
 
                 // A booking saved since: only the night whose free count moved goes out.
                 Held(db, today, 2);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('WS', 1, 1, 'DLX', '"
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('HX', 1, 1, 'DLX', '"
                     + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
-                r = inv.crInvSNXPartial("WS", "SNX", "SH1");
+                r = inv.crInvSNXPartial("HX", "SNX", "SH1");
                 Assert.True(ch.Posts.Count == 2, r);
                 counts = Counts(ch.Posts[1]);
                 Assert.Single(counts);
@@ -87,7 +87,7 @@ namespace Tests
             }
         }
 
-        // R-SNX: the mapped room type and rate's tariffs go to the RT URL.
+        // R-SNX: the mapped room type and rate's tariffs go to the RT URL; a child charge with no child age band set is left out.
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
         {
@@ -95,11 +95,11 @@ namespace Tests
             {
                 string db = Property(ch.Url);
                 f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('WS', 'RACK')");
+                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('HX', 'RACK')");
                 f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                    + "VALUES ('WS', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
+                    + "VALUES ('HX', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 25)");
 
-                string r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("WS", "SNX", "SH1", "F");
+                string r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", "F");
 
                 Assert.True(ch.Posts.Count == 1, r);
                 var d = ChannelEndpoint.Doc(ch.Posts[0]);
@@ -115,13 +115,13 @@ namespace Tests
                 Assert.Equal(new[] { "1:100.00", "2:150.00", "3:0.00", "4:0.00" }, amounts);
 
                 // A later delta push sends only tariffs changed since the last one.
-                r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("WS", "SNX", "SH1", "");
+                r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", "");
                 Assert.True(ch.Posts.Count == 1, r);
             }
         }
 
-        private clsInterSNX Inter(string db) => new clsInterSNX { crConString = f.ConnectionString(db), crCompanyID = "WS", strGdsCode = "SNX",
-            crHotelCode = "SH1", PropertyIdInter = "WS", strGdsUsrId = "su", strGdsPwd = "sp", isLangconvert = "0",
+        private clsInterSNX Inter(string db) => new clsInterSNX { crConString = f.ConnectionString(db), crCompanyID = "HX", strGdsCode = "SNX",
+            crHotelCode = "SH1", PropertyIdInter = "HX", strGdsUsrId = "su", strGdsPwd = "sp", isLangconvert = "0",
             crGdsDataDt = DateTime.Today.ToString("yyyyMMdd"), crGdsDataSNo = 1 };
 
         // The channel's cancel of its booking id (the CRS confirmation number).
@@ -141,10 +141,10 @@ namespace Tests
                 string db = Property(ch.Url);
                 DateTime arrival = DateTime.Today.AddDays(5);
                 foreach (string ty in new[] { "C", "F", "G", "R" })
-                    f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('WS', '" + ty + "', 100)");
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('WS', 55, 7, 'SX1001', 1, 'DLX', '"
+                    f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('HX', '" + ty + "', 100)");
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('HX', 55, 7, 'SX1001', 1, 'DLX', '"
                     + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
-                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('WS', '"
+                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('HX', '"
                     + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
 
                 var inter = Inter(db);
@@ -173,54 +173,70 @@ namespace Tests
         {
             string db = Property(url);
             f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('WS', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('HX', 'RACK')");
             f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                + "VALUES ('WS', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
+                + "VALUES ('HX', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
             f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
             f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
-            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('WS', 1)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('HX', 1)");
             foreach (string ty in new[] { "C", "F", "G", "R" })
-                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('WS', '" + ty + "', 100)");
-            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('WS', 'MR', 'T', 'Mr.')");
+                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('HX', '" + ty + "', 100)");
+            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('HX', 'MR', 'T', 'Mr.')");
             return db;
         }
 
-        // One SNX reservation, new or (modify) its modification: one room of DBL at BAR for two adults.
-        private static string Message(string id, DateTime arrival, int nights, bool modify = false)
+        // SNX reservations, new or (modify) their modifications, one for each of the comma-separated ids: a room of
+        // DBL at BAR for two adults at each of the nightly rates (one room at 1500 unless told), each further room
+        // arriving a day after the one before.
+        private static string Message(string ids, DateTime arrival, int nights, bool modify = false, params int[] rates)
         {
             string root = modify ? "OTA_HotelResModifyNotifRQ" : "OTA_HotelResNotifRQ", list = modify ? "HotelResModifies" : "HotelReservations", res = modify ? "HotelResModify" : "HotelReservation";
+            if (rates.Length == 0) rates = new[] { 1500 };
             var x = new StringBuilder();
-            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
-            x.Append("<POS><Source><RequestorID ID=\"SYNXIS\" Type=\"13\"/><BookingChannel Type=\"7\"><CompanyName Code=\"WEB\">Web</CompanyName></BookingChannel></Source></POS>");
-            x.Append("<" + list + "><" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"Reserved\">");
-            x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\" ID_Context=\"CrsConfirmNumber\"/>");
-            x.Append("<RoomStays><RoomStay>");
-            x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
-            x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"><RatePlanInclusions TaxInclusive=\"false\"/></RatePlan></RatePlans>");
-            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
-                + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
-            for (int n = 0; n < nights; n++)
-                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
-                    + "<Base AmountBeforeTax=\"1500.00\" AmountAfterTax=\"1500.00\" CurrencyCode=\"INR\"/></Rate>");
-            x.Append("</Rates></RoomRate></RoomRates>");
-            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
-            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
-            x.Append("<Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
-            x.Append("<BasicPropertyInfo HotelCode=\"SH1\"/>");
-            x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
-            x.Append("</RoomStay></RoomStays>");
-            x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" PrimaryIndicator=\"1\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer>");
-            x.Append("<PersonName><NamePrefix>Mr</NamePrefix><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
-            x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
-            x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
-            x.Append("</Customer></Profile></ProfileInfo></Profiles></ResGuest></ResGuests>");
-            x.Append("<ResGlobalInfo><HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\"/></HotelReservationIDs></ResGlobalInfo>");
-            x.Append("</" + res + "></" + list + "></" + root + ">");
+            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + ids + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
+            x.Append("<POS><Source><RequestorID ID=\"SYNXIS\" Type=\"13\"/><BookingChannel Type=\"7\"><CompanyName Code=\"WEB\">Web</CompanyName></BookingChannel></Source></POS><" + list + ">");
+            foreach (string id in ids.Split(','))
+            {
+                x.Append("<" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" ResStatus=\"Reserved\">");
+                x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\" ID_Context=\"CrsConfirmNumber\"/><RoomStays>");
+                for (int k = 0; k < rates.Length; k++)
+                {
+                    int rate = rates[k];
+                    DateTime a = arrival.AddDays(k);
+                    x.Append("<RoomStay><RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
+                    x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"><RatePlanInclusions TaxInclusive=\"false\"/></RatePlan></RatePlans>");
+                    x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + a.ToString("yyyy-MM-dd")
+                        + "\" ExpireDate=\"" + a.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
+                    for (int n = 0; n < nights; n++)
+                        x.Append("<Rate EffectiveDate=\"" + a.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + a.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                            + "<Base AmountBeforeTax=\"" + rate + ".00\" AmountAfterTax=\"" + rate + ".00\" CurrencyCode=\"INR\"/></Rate>");
+                    x.Append("</Rates></RoomRate></RoomRates>");
+                    x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+                    x.Append("<TimeSpan Start=\"" + a.ToString("yyyy-MM-dd") + "\" End=\"" + a.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+                    x.Append("<Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
+                    x.Append("<BasicPropertyInfo HotelCode=\"SH1\"/>");
+                    x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments></RoomStay>");
+                }
+                x.Append("</RoomStays><ResGuests>");
+                foreach (int rate in rates)
+                {
+                    x.Append("<ResGuest ResGuestRPH=\"1\" PrimaryIndicator=\"1\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer>");
+                    x.Append("<PersonName><NamePrefix>Mr</NamePrefix><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+                    x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
+                    x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
+                    x.Append("</Customer></Profile></ProfileInfo></Profiles></ResGuest>");
+                }
+                x.Append("</ResGuests>");
+                x.Append("<ResGlobalInfo><HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\"/></HotelReservationIDs></ResGlobalInfo>");
+                x.Append("</" + res + ">");
+            }
+            x.Append("</" + list + "></" + root + ">");
             return x.ToString();
         }
 
-        // B-SNX: a new reservation is saved against the mapped room type and rate and answered with the PMS
-        // number; its modification moves it; the channel's cancel cancels it.
+        // B-SNX: new reservations are saved against the mapped room type and rate and answered with the PMS
+        // number, each room with its own nightly rates; a message's two modifications move both reservations;
+        // the channel's cancel cancels one.
         [Fact]
         public void Booking_NewModifyAndCancel()
         {
@@ -229,28 +245,36 @@ namespace Tests
                 string db = BookingDb(ch.Url);
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("SX2001", arrival, 2)), inter.crData + " / " + inter.crError);
+                Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival, 2)), inter.crData + " / " + inter.crError);
                 var d = ChannelEndpoint.Doc(inter.crData);
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelResNotifRS/o:Success", ns));
-                var res = f.Query(db, "SELECT RESERVE_NO, R_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, GUEST1_NM, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'SX2001'").Rows;
-                Assert.Equal(1, res.Count);
+                var res = f.Query(db, "SELECT RESERVE_NO, R_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, GUEST1_NM, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('SX2001', 'SX2002') ORDER BY O_NM").Rows;
+                Assert.Equal(2, res.Count);
                 string resNo = res[0]["RESERVE_NO"].ToString();
-                Assert.Equal(resNo, ((XmlElement)d.SelectSingleNode("//o:HotelReservationID", ns)).GetAttribute("ResID_Value"));
+                Assert.Equal(res[1]["RESERVE_NO"].ToString(), ((XmlElement)d.SelectSingleNode("//o:HotelReservationID", ns)).GetAttribute("ResID_Value"));   // the reply names the last one
                 Assert.Equal("DLX RACK 1 2 1500.00 Rao, Anil", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"] + " " + res[0]["TARIFF"] + " " + res[0]["GUEST1_NM"]);
                 Assert.Equal(arrival, (DateTime)res[0]["ARRIVAL_DT"]);
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_IND = 'A'")));
-                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0018 WHERE R_NO = " + resNo + " AND T_DT < '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "'")));
                 Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE EMAIL = 'anil@example.com'")));
 
-                // The modification moves the same reservation a day on and makes it three nights.
-                Assert.True(inter.crProcessBooking(Message("SX2001", arrival.AddDays(1), 3, true)), inter.crData);
+                // Two rooms at different rates, the second a day later: each room's nightly tariff rows are its own, one a night.
+                Assert.True(inter.crProcessBooking(Message("SX2003", arrival, 2, false, 1400, 1800)), inter.crData);
+                var nights = new List<string>();
+                foreach (DataRow n in f.Query(db, "SELECT B.TARIFF, A.T_DT, A.T_TR FROM AAFO0M0018 A JOIN FO_RESERVE B ON B.RESERVE_NO = A.R_NO WHERE B.O_NM = 'SX2003' ORDER BY B.RESERVE_NO, A.T_DT").Rows)
+                    nights.Add(n["TARIFF"] + " " + ((DateTime)n["T_DT"]).ToString("MM/dd") + " " + n["T_TR"]);
+                Assert.Equal(new[] { "1400.00 " + arrival.ToString("MM/dd") + " 1400.00", "1400.00 " + arrival.AddDays(1).ToString("MM/dd") + " 1400.00",
+                    "1800.00 " + arrival.AddDays(1).ToString("MM/dd") + " 1800.00", "1800.00 " + arrival.AddDays(2).ToString("MM/dd") + " 1800.00" }, nights);
+
+                // One message modifies both reservations: each moves a day on and becomes three nights.
+                Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival.AddDays(1), 3, true)), inter.crData);
                 Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
-                res = f.Query(db, "SELECT RESERVE_NO, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'SX2001'").Rows;
-                Assert.Equal(1, res.Count);
+                res = f.Query(db, "SELECT RESERVE_NO, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('SX2001', 'SX2002') ORDER BY O_NM").Rows;
+                Assert.Equal(2, res.Count);
                 Assert.Equal(resNo, res[0]["RESERVE_NO"].ToString());
-                Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
+                foreach (DataRow r in res)
+                    Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_DT = '" + arrival.ToString("MM/dd/yyyy") + "'")));
                 Assert.Equal(4L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
 

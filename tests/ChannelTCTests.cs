@@ -178,44 +178,53 @@ namespace Tests
             return db;
         }
 
-        // One TC reservation, new or (modify) its modification: one room of DBL at BAR for two adults.
-        private static string Message(string id, DateTime arrival, int nights, bool modify = false)
+        // TC reservations, new or (modify) their modifications, one for each of the comma-separated ids: one room of
+        // DBL at BAR for two adults at the id's nightly rate (1500 unless told).
+        private static string Message(string ids, DateTime arrival, int nights, bool modify = false, params int[] rates)
         {
             string root = modify ? "OTA_HotelResModifyNotifRQ" : "OTA_HotelResNotifRQ", list = modify ? "HotelResModifies" : "HotelReservations", res = modify ? "HotelResModify" : "HotelReservation";
             var x = new StringBuilder();
-            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + id + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
-            x.Append("<POS><Source><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS>");
-            x.Append("<" + list + "><" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" RoomStayReservation=\"true\">");
-            x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\"/>");
-            x.Append("<RoomStays><RoomStay MarketCode=\"\" SourceOfBusiness=\"\">");
-            x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
-            x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>");
-            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
-                + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
-            for (int n = 0; n < nights; n++)
-                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
-                    + "<Base AmountBeforeTax=\"1500.00\" AmountAfterTax=\"1500.00\" CurrencyCode=\"INR\"/></Rate>");
-            x.Append("</Rates></RoomRate></RoomRates>");
-            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
-            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
-            x.Append("<Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
-            x.Append("<BasicPropertyInfo HotelCode=\"TH1\"/>");
-            x.Append("<ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs>");
-            x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
-            x.Append("</RoomStay></RoomStays>");
-            x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" AgeQualifyingCode=\"10\" ArrivalTime=\"14:00\" DepartureTime=\"11:00\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer Gender=\"Male\">");
-            x.Append("<PersonName><NameTitle>Mr</NameTitle><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
-            x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
-            x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
-            x.Append("</Customer></Profile></ProfileInfo></Profiles>");
-            x.Append("<InHouseTimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/></ResGuest></ResGuests>");
-            x.Append("<ResGlobalInfo><Total AmountBeforeTax=\"" + (1500 * nights) + ".00\" AmountAfterTax=\"" + (1500 * nights) + ".00\" CurrencyCode=\"INR\"/>");
-            x.Append("<HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\" ResID_Source=\"TC\" ResID_Date=\"" + DateTime.Now.ToString("s") + "\"/></HotelReservationIDs></ResGlobalInfo>");
-            x.Append("</" + res + "></" + list + "></" + root + ">");
+            x.Append("<" + root + " xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"N" + ids + "\" TimeStamp=\"" + DateTime.Now.ToString("s") + "\" Version=\"1.0\" ResStatus=\"" + (modify ? "Modify" : "Commit") + "\">");
+            x.Append("<POS><Source><BookingChannel Type=\"7\"><CompanyName>Booking.com</CompanyName></BookingChannel></Source></POS><" + list + ">");
+            string[] all = ids.Split(',');
+            for (int r = 0; r < all.Length; r++)
+            {
+                string id = all[r];
+                int rate = r < rates.Length ? rates[r] : 1500;
+                x.Append("<" + res + " CreateDateTime=\"" + DateTime.Now.ToString("s") + "\" RoomStayReservation=\"true\">");
+                x.Append("<UniqueID Type=\"14\" ID=\"" + id + "\"/>");
+                x.Append("<RoomStays><RoomStay MarketCode=\"\" SourceOfBusiness=\"\">");
+                x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
+                x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>");
+                x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
+                    + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
+                for (int n = 0; n < nights; n++)
+                    x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                        + "<Base AmountBeforeTax=\"" + rate + ".00\" AmountAfterTax=\"" + rate + ".00\" CurrencyCode=\"INR\"/></Rate>");
+                x.Append("</Rates></RoomRate></RoomRates>");
+                x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+                x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+                x.Append("<Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
+                x.Append("<BasicPropertyInfo HotelCode=\"TH1\"/>");
+                x.Append("<ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs>");
+                x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
+                x.Append("</RoomStay></RoomStays>");
+                x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" AgeQualifyingCode=\"10\" ArrivalTime=\"14:00\" DepartureTime=\"11:00\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer Gender=\"Male\">");
+                x.Append("<PersonName><NameTitle>Mr</NameTitle><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+                x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
+                x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
+                x.Append("</Customer></Profile></ProfileInfo></Profiles>");
+                x.Append("<InHouseTimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/></ResGuest></ResGuests>");
+                x.Append("<ResGlobalInfo><Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
+                x.Append("<HotelReservationIDs><HotelReservationID ResID_Type=\"14\" ResID_Value=\"" + id + "\" ResID_Source=\"TC\" ResID_Date=\"" + DateTime.Now.ToString("s") + "\"/></HotelReservationIDs></ResGlobalInfo>");
+                x.Append("</" + res + ">");
+            }
+            x.Append("</" + list + "></" + root + ">");
             return x.ToString();
         }
 
-        // B-TC: a new reservation is saved against the mapped room type and rate and answered.
+        // B-TC: two new reservations in one message are saved against the mapped room type and rate, each at
+        // its own nightly rates, and answered; one message's two modifications move both.
         [Fact]
         public void Booking_NewIsSavedAndAnswered()
         {
@@ -224,13 +233,22 @@ namespace Tests
                 string db = BookingDb(ch.Url);
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("TC2001", arrival, 2)), inter.crData + " / " + inter.crError);
+                Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival, 2, false, 1750, 2100)), inter.crData + " / " + inter.crError);
                 Assert.Null(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//Errors"));
-                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'TC2001'").Rows;
-                Assert.Equal(1, res.Count);
-                Assert.Equal("DLX RACK 1 2", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"]);
+                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002') ORDER BY O_NM").Rows;
+                Assert.Equal(2, res.Count);
+                Assert.Equal("DLX RACK 1 2 1750.00", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"] + " " + res[0]["TARIFF"]);
+                Assert.Equal("2100.00", res[1]["TARIFF"].ToString());
                 Assert.Equal(arrival + " " + arrival.AddDays(2), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + res[0]["RESERVE_NO"] + "'")));
+                var nights = new List<string>();
+                foreach (DataRow n in f.Query(db, "SELECT R_NO, T_TR FROM AAFO0M0018 ORDER BY R_NO, T_DT").Rows) nights.Add(n["R_NO"] + " " + n["T_TR"]);
+                Assert.Equal(new[] { res[0]["RESERVE_NO"] + " 1750.00", res[0]["RESERVE_NO"] + " 1750.00", res[1]["RESERVE_NO"] + " 2100.00", res[1]["RESERVE_NO"] + " 2100.00" }, nights);
+
+                // One message modifies both: each moves a day on and becomes three nights.
+                Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival.AddDays(1), 3, true, 1750, 2100)), inter.crData);
+                foreach (DataRow r in f.Query(db, "SELECT ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002')").Rows)
+                    Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
             }
         }
 

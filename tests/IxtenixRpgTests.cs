@@ -97,6 +97,10 @@ namespace Tests
         public void Ixtenix_PostsTheQueuedReservationAsJson_AndTakesItOffTheQueue()
         {
             string db = Property("IXTENIX", 1);
+            // A second room of the booking, for guest Jane Roe on another phone.
+            f.Exec(db, "INSERT INTO FO_GUEST (COMPANY_ID, GUEST_ID, O1_NM, P1_NM, GEND_ID, COUNTRY_ID, EMAIL, RES_TEL, AAA_IND, BB_IND, CC_IND) VALUES ('H1', 'G2', 'Jane', 'Roe', 'F', 'IND', 'jane@roe.test', '777', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, R_NO, RESERVE_NO, RESERVE_STATUS, GUEST_ID, ROOM_TY_ID, RATE_TY_ID, TARIFF, CURRENCY_ID, ADULT, CHILD, RESERVE_ROOMS, ARRIVAL_DT, DEPARTURE_DT) VALUES ('H1', 9001, 9002, 1, 'G2', 'DLX', 'BAR', 2500, 'RS', 1, 0, 1, '"
+                + D(DateTime.Today.AddDays(1)) + "', '" + D(DateTime.Today.AddDays(3)) + "')");
             string r = new clsPostIxtenix { LocConStr = f.ConnectionString(db) }.fnPostResData("H1", "IXTENIX", "HX1", false);
 
             Assert.StartsWith("Success:- ", r);
@@ -105,7 +109,8 @@ namespace Tests
             Assert.Equal("9001", (string)res["booking_id"]);
             Assert.Equal("HX1", (string)res["hotel_id"]);
             Assert.Equal("Late arrival", (string)res["booking_comment"]);
-            var stay = (JObject)res["rooms_stay"].Single();
+            Assert.Equal(new[] { "Doe 555", "Roe 777" }, res["rooms_stay"].Select(s => (string)s["primary_guest"]["last_name"] + " " + (string)s["primary_guest"]["phone"]));
+            var stay = (JObject)res["rooms_stay"][0];
             Assert.Equal("DLX", (string)stay["room_code"]);
             Assert.Equal("BAR", (string)stay["rate_code"]);
             Assert.Equal(DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), (string)stay["arrival"]);

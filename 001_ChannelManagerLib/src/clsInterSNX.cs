@@ -673,7 +673,7 @@ namespace ChannelManagerLib
                             }
 
                         }
-                        clsBookingSNX objBook = new clsBookingSNX
+                        clsBookingSNX objBook = new clsBookingSNX(crCompanyID, crConString, PropertyIdInter)
                         {
                             criHResId = CrsConfNo,
                             crStatus = 9,
@@ -767,7 +767,7 @@ namespace ChannelManagerLib
                     {
                         int iSeqRes = 0, iSeqCrs = 0;
                         if (Mode == "A")
-                            iSeqCrs = Convert.ToInt16(drHdRes1["HotelResModifies_Id"]);
+                            iSeqCrs = Convert.ToInt16(drHdRes1["HotelResModify_Id"]);
                         else
                             iSeqRes = Convert.ToInt16(drHdRes1["HotelReservation_Id"]);
 
@@ -2068,27 +2068,30 @@ namespace ChannelManagerLib
                             else
                                 IsTaxInclusive = true;
 
-                            clsBookingSNX objRate = new clsBookingSNX();
+                            clsBookingSNX objRate = new clsBookingSNX(crCompanyID, crConString, PropertyIdInter);
                             objRate.crConString = crConString;
                             decimal dcOTAPer = 0, dcOTAAmt = 0, dcRateAmt = 0;
                             string strOTAPer = "";
                             string strIsOTA = objRate.fnGetIsOTA(crWebSource, HotelCode, strGdsCode, oCommand);
                             //---- one tariff row per night of every room rate
+                            TableValueArray.Clear();
                             for (int j = 0; j < foundRows32.Length; j++)
                             {
-                                DateTime dtEffective = Convert.ToDateTime(dt.Rows[j]["EffectiveDate"].ToString());
-                                DateTime dtExpire = Convert.ToDateTime(dt.Rows[j]["ExpireDate"].ToString());
+                                DateTime dtEffective = Convert.ToDateTime(foundRows32[j]["EffectiveDate"].ToString());
+                                DateTime dtExpire = Convert.ToDateTime(foundRows32[j]["ExpireDate"].ToString());
                                 int iDays = dtExpire.Subtract(dtEffective).Days;
                                 int iStayDays = crDeptDt.Subtract(crArrDt).Days;
                                 if (iDays > iStayDays)
                                     iDays = iStayDays;
                                 if (iDays < 0)
                                     continue;
-                                crUId = objRate.crGetGDSUserRmRtTrans(crWebSource, HotelCode, dt.Rows[j]["RoomTypeCode"].ToString(), dt.Rows[j]["RatePlanCode"].ToString(), strGdsCode, oCommand);
+                                crUId = objRate.crGetGDSUserRmRtTrans(crWebSource, HotelCode, foundRows32[j]["RoomTypeCode"].ToString(), foundRows32[j]["RatePlanCode"].ToString(), strGdsCode, oCommand);
                                 DataTable dtBase = cDs.Tables["Base"];
                                 if (dtBase == null)
                                     return false;
-                                DataRow[] drBase = dtBase.Select("Rate_Id = " + j);
+                                DataRow[] drRate = cDs.Tables["Rates"].Select("RoomRate_Id = " + foundRows32[j]["RoomRate_Id"]);
+                                drRate = cDs.Tables["Rate"].Select("Rates_Id = " + drRate[0]["Rates_Id"]);
+                                DataRow[] drBase = dtBase.Select("Rate_Id = " + drRate[0]["Rate_Id"]);
                                 if (drBase.Length == 0)
                                 {
                                     crError = "Element Missing - Rate/Base";
@@ -2107,11 +2110,11 @@ namespace ChannelManagerLib
                                     dcOTAAmt = dcOTAPer * dcRateAmt / 100;
                                     dcTrfAmt = dcRateAmt + dcOTAAmt;
                                 }
-                                for (int iDay = 0; iDay <= iDays; iDay++)
+                                for (int iDay = 0; iDay < iDays; iDay++)
                                 {
                                     DataRow drValue = TableValueArray.NewRow();
                                     drValue["ClmnArrDt"] = dtEffective;
-                                    drValue["ClmnDeptDt"] = Convert.ToDateTime(dt.Rows[j]["ExpireDate"].ToString()).ToShortDateString();
+                                    drValue["ClmnDeptDt"] = Convert.ToDateTime(foundRows32[j]["ExpireDate"].ToString()).ToShortDateString();
                                     drValue["RoomTyId"] = objRate.crRoomType;
                                     drValue["RateTyId"] = objRate.crRateCode;
                                     drValue["TrfAmt"] = dcTrfAmt;
@@ -2530,7 +2533,7 @@ namespace ChannelManagerLib
                             booker.bkEmail1 = Email1[3];
 
                             //----------------------------
-                            clsBookingSNX objBook = new clsBookingSNX
+                            clsBookingSNX objBook = new clsBookingSNX(crCompanyID, crConString, PropertyIdInter)
                             {
                                 crProfType = HdCustType,
                                 criHResId = CrsConfNo,

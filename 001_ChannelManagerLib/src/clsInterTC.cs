@@ -607,7 +607,7 @@ namespace ChannelManagerLib
                     foreach (DataRow clDr1 in clBookChnnel.Rows)
                     {
                         int lHRes_Id = 0, lHResMod_Id = 0;
-                        if (Mode == "A") lHResMod_Id = Convert.ToInt16(clDr1["HotelResModifies_Id"]);
+                        if (Mode == "A") lHResMod_Id = Convert.ToInt16(clDr1["HotelResModify_Id"]);
                         else lHRes_Id = Convert.ToInt16(clDr1["HotelReservation_Id"]);
                         // RoomStayReservation must be present and true. A false value stops the
                         // whole request with an error.
@@ -1610,13 +1610,10 @@ namespace ChannelManagerLib
                             tblRateArrDep.Columns.Add("TarifAmt");
                             try
                             {
-                                clRmStay = cDs.Tables["Rate"];
+                                clRmStay = crFRow1.CopyToDataTable();
                                 if (clRmStay.Rows.Count > 0)
                                 {
-                                    // This walks every row of the whole Rate table, not only the
-                                    // rows found for this RoomRate above. A message holding
-                                    // several room stays therefore feeds all their nightly rates
-                                    // into this one table.
+                                    // This walks the Rate rows found for this RoomRate above.
                                     for (int i = 0; i < clRmStay.Rows.Count; ++i)
                                     {
                                         DateTime ArrivalDate = new DateTime();
@@ -1647,13 +1644,12 @@ namespace ChannelManagerLib
                                         }
                                         else
                                         {
-                                            // Each Rate row is expanded into one row per calendar
-                                            // day from EffectiveDate to ExpireDate, both ends
-                                            // included. For example, 2024-03-01 to 2024-03-03
-                                            // gives k = 0..2, so three rows each carry that rate's
-                                            // AmountBeforeTax. ArriveDt and DepartDt are both set
-                                            // to the same day.
-                                            for (int k = 0; k <= difference_in_days; ++k)
+                                            // Each Rate row is expanded into one row per night
+                                            // from EffectiveDate up to, not including, ExpireDate.
+                                            // For example, 2024-03-01 to 2024-03-03 gives k = 0..1,
+                                            // so two rows each carry that rate's AmountBeforeTax.
+                                            // ArriveDt and DepartDt are both set to the same day.
+                                            for (int k = 0; k < difference_in_days; ++k)
                                             {
                                                 DataRow Arr_Dep_Row = tblRateArrDep.NewRow();
                                                 Arr_Dep_Row["ArriveDt"] = ArrivalDate.ToString("yyyy/MM/dd");

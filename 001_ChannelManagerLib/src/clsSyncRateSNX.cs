@@ -22,9 +22,9 @@ namespace ChannelManagerLib
         /// <summary>
         /// Each child age limit is a "min-max" band. An empty string disables the band.
         /// </summary>
-        public string crChildAgeLmt1 { get; set; }
-        public string crChildAgeLmt2 { get; set; }
-        public string crChildAgeLmt3 { get; set; }
+        public string crChildAgeLmt1 { get; set; } = "";
+        public string crChildAgeLmt2 { get; set; } = "";
+        public string crChildAgeLmt3 { get; set; } = "";
         clsDbUtil objDb = new clsDbUtil();
         string crSql = "";
         string crTimeSpan = string.Empty; 
@@ -636,8 +636,7 @@ namespace ChannelManagerLib
                                                             if (crEChrgVal1 > 0)
                                                             {
                                                                 string[] arrage1 = null;
-                                                                // A null age limit passes this check and then throws
-                                                                // in Split. Only an empty string skips the band.
+                                                                // An empty age limit, the default, skips the band.
                                                                 if (crChildAgeLmt1 != "")
                                                                 {
                                                                     // The child entry for this band is priced as the

@@ -576,7 +576,7 @@ namespace ChannelManagerLib.Ixtenix
                         objGuest.first_name = recordSet.Rows[i]["FNM"].ToString().Trim();
                         objGuest.last_name = recordSet.Rows[i]["LNM"].ToString().Trim();
                         objGuest.email = recordSet.Rows[i]["EMAIL"].ToString().Trim();
-                        objGuest.phone = recordSet.Rows[0]["PHONE"].ToString().Trim();
+                        objGuest.phone = recordSet.Rows[i]["PHONE"].ToString().Trim();
 
                         clsAddress objAddress = new clsAddress();
                         objAddress.address_line1 = recordSet.Rows[i]["LINE1"].ToString().Trim();
