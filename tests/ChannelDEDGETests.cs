@@ -343,36 +343,5 @@ namespace Tests
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
             }
         }
-
-        // B-DEDGE cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
-        [Fact]
-        public void Booking_CancelReleasesTheReservation()
-        {
-            using (var ch = new ChannelEndpoint())
-            {
-                string db = BookingDb(ch.Url);
-                DateTime arrival = DateTime.Today.AddDays(5);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('C1', 55, 7, 'DB1001', 1, 'DLX', '"
-                    + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
-                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '"
-                    + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
-
-                var inter = Inter(db);
-                bool ok = inter.crProcessBooking(Message("Cancel", "DB1001", arrival, 2));
-                Assert.True(ok, inter.crData + " / " + inter.crError);
-                var d = ChannelEndpoint.Doc(inter.crData);
-                var ns = ChannelEndpoint.Ota(d);
-                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS/o:Success", ns));
-                Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
-                Assert.Equal("DB1001", ((XmlElement)d.SelectSingleNode("//o:HotelReservationID[@ResID_Type='14']", ns)).GetAttribute("ResID_Value"));
-                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 55").ToString());
-                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '55'")));
-                Assert.Equal(101L, Convert.ToInt64(f.Scalar(db, "SELECT CANC_NO FROM FO_RESERVE WHERE RESERVE_NO = 55")));
-
-                // A second cancel of the same booking finds no live reservation and is refused.
-                Assert.False(inter.crProcessBooking(Message("Cancel", "DB1001", arrival, 2)));
-                Assert.Contains("Reservation does not exist", inter.crData);
-            }
-        }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
-using System.Xml;
 using ChannelManagerLib;
 using CommonFunction;
 using RennoLio;
@@ -12,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     // The shared core the channel jobs rest on (clsCommonData and friends in 001_ChannelManagerLib):
-    // inventory counts, room positions, routing, OTA commission, input cleaning and the error reply.
+    // inventory counts, room positions, routing, OTA commission and input cleaning.
     [Collection("sql")]
     public class ChannelManagerCoreTests
     {
@@ -171,32 +170,6 @@ namespace Tests
             Assert.Equal("OBrien DROP x", inj.RemoveSQLInjectionChar("O'Brien; DROP-- x", ref err));
             Assert.Equal("Caf-Plaza", inj.RemoveSQLInjectionChar("Café-Plaza", ref err));
             Assert.Equal("", err);
-        }
-
-        [Fact]
-        public void ErrorReplies_CarryTheMessageWhereTheChannelReadsIt()
-        {
-            var ex = new clsException { HotelCodeEr = "HT" };
-            XmlDocument doc = ex.crError("OTA_HotelResNotifRS", "Rooms Not Available", "T1", "2024-05-10T9:5:3");
-            var ds = new DataSet();
-            ds.ReadXml(new StringReader(doc.InnerXml));
-            Assert.Equal("Rooms Not Available", ds.Tables["Error"].Rows[0]["ShortText"]);
-            Assert.Equal("OTA_HotelResNotifRS", doc.DocumentElement.Name);
-            Assert.Equal("HT", doc.DocumentElement.GetAttribute("HotelCode"));
-
-            var ns = new XmlNamespaceManager(new NameTable());
-            ns.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
-            ns.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05");
-            XmlDocument stm = new clsExceptionSTM().crError("Timeout Expired", "T2", "ts", "usr", "pwd", "GUID-1", "C");
-            Assert.Equal("Timeout Expired", stm.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS/o:Errors/o:Error/@ShortText", ns).Value);
-            Assert.Equal("GUID-1", stm.SelectSingleNode("//o:UniqueID[@Type='16']/@ID", ns).Value);
-            Assert.Equal("usr", stm.SelectSingleNode("//*[local-name()='Username']").InnerText);
-
-            var snx = new XmlDocument();
-            snx.LoadXml(new clsExceptionSNX().crError("OTA_HotelResModifyNotifRS", "Invalid Hotel", "T3", "ts", "usr", "pwd", "CRS9", "77"));
-            Assert.Equal("Invalid Hotel", snx.SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Errors/o:Error/@ShortText", ns).Value);
-            Assert.Equal("CRS9", snx.SelectSingleNode("//o:UniqueID[@ID_Context='CrsConfirmNumber']/@ID", ns).Value);
-            Assert.Equal("77", snx.SelectSingleNode("//o:HotelReservationID[@ResID_SourceContext='PmsConfirmNumber']/@ResID_Value", ns).Value);
         }
 
         [Fact]

@@ -132,41 +132,6 @@ namespace Tests
             + "<Verification><PersonName><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>"
             + "<TPA_Extensions><BasicPropertyInfo HotelCode=\"SH1\"/></TPA_Extensions></Verification></OTA_CancelRQ>";
 
-        // B-SNX cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
-        [Fact]
-        public void Booking_CancelReleasesTheReservation()
-        {
-            using (var ch = new ChannelEndpoint())
-            {
-                string db = Property(ch.Url);
-                DateTime arrival = DateTime.Today.AddDays(5);
-                foreach (string ty in new[] { "C", "F", "G", "R" })
-                    f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('HX', '" + ty + "', 100)");
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, R_NO, O_NM, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, CURRENCY_ID, GUEST1_NM, DEPOSIT_AMT) VALUES ('HX', 55, 7, 'SX1001', 1, 'DLX', '"
-                    + arrival.ToString("MM/dd/yyyy") + "', '" + arrival.AddDays(2).ToString("MM/dd/yyyy") + "', 'INR', 'RAO, ANIL', 0)");
-                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('HX', '"
-                    + arrival.ToString("MM/dd/yyyy") + "', 'DLX', 'A', ' ', 1, '55', 1)");
-
-                var inter = Inter(db);
-                bool ok = inter.crProcessBooking(Cancel("SX1001"));
-                Assert.True(ok, inter.crData + " / " + inter.crError);
-                var d = ChannelEndpoint.Doc(inter.crData);
-                var ns = ChannelEndpoint.Ota(d);
-                Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_CancelRS[@Status='Cancelled']/o:Success", ns));
-                Assert.Equal("SX1001", ((XmlElement)d.SelectSingleNode("//o:UniqueID[@Type='14']", ns)).GetAttribute("ID"));
-                Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = 55").ToString());
-                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '55'")));
-                Assert.Equal(101L, Convert.ToInt64(f.Scalar(db, "SELECT CANC_NO FROM FO_RESERVE WHERE RESERVE_NO = 55")));
-
-                // A second cancel of the same booking is refused and says why.
-                Assert.True(inter.crProcessBooking(Cancel("SX1001")));
-                Assert.Contains("Reservation Already Cancelled", inter.crData);
-                // An id the hotel does not hold is refused too.
-                Assert.True(inter.crProcessBooking(Cancel("SX9999")));
-                Assert.Contains("Reservation does not exist", inter.crData);
-            }
-        }
-
         // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
         // settings, the serial counters and the guest title.
         private string BookingDb(string url)

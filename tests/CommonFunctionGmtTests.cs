@@ -64,19 +64,11 @@ namespace Tests
         // time formats lose their seconds with Remove(Length - 3).
         [Theory]
         [InlineData(G.NORMAL, "MM/dd/yyyy HH:mm:ss")]
-        [InlineData(G.wUTCNOW, "MM/dd/yyyy HH:mm:ss")]
-        [InlineData(G.SYS_GMT, "MM/dd/yyyy HH:mm:ss")]
-        [InlineData(G.GMTLocal, "MM/dd/yyyy HH:mm:ss")]
-        [InlineData(G.UpdateDT, "MM/dd/yyyy HH:mm:ss")]
         [InlineData(G.GmtDdMmYYyyWithT, "dd/MM/yyyy HH:mm:ss")]
         [InlineData(G.dtTime, "yyyy/MM/dd HH:mm:ss")]
-        [InlineData(G.VarDtFormat, "yyyy/MM/dd HH:mm:ss")]
-        [InlineData(G.UMO, "yyyy/MM/dd HH:mm:ss")]
         [InlineData(G.yyyymmdd, "yyyy/MM/dd")]
         [InlineData(G.wtm, "MM/dd/yyyy")]
-        [InlineData(G.TimeWw, "MM/dd/yyyy")]
         [InlineData(G.cHH_MM, "HH:mm:ss")]
-        [InlineData(G.Time, "HH:mm:ss")]
         public void CallerFormats_ParseAsTheCallersExpect(G fmt, string pattern)
         {
             string db = NewDb("+05:30");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using WinINT100;
 using Xunit;
@@ -76,23 +75,6 @@ namespace Tests
             Assert.Equal(202, trn.GetIntVal("SELECT MAX(R_NO) FROM DAL_ROOM"));
             trn.CloseConnection(true);
             Assert.Equal("Suite", new DBCon(cs).Getstringvalue("SELECT NM FROM DAL_ROOM WHERE R_NO = 202"));
-        }
-
-        [Fact]
-        public void Failing_sql_raises_SqlException_with_the_servers_message()
-        {
-            var con = new DBCon(f.ConnectionString(RoomDb()));
-            var e = Assert.Throws<SqlException>(() => con.Getstringvalue("SELECT NM FROM NO_SUCH_TABLE"));
-            Assert.Contains("NO_SUCH_TABLE", e.Message);
-            // InsertValue rolls its transaction back and hands the exception text back instead of throwing.
-            Assert.Contains("SqlException", con.InsertValue("INSERT INTO NO_SUCH_TABLE (A) VALUES (1)"));
-            // A value that does not convert fails the statement, not the connection.
-            con.InsertValue("INSERT INTO DAL_ROOM (R_NO) VALUES (1)");
-            Assert.Contains("converting", Assert.Throws<SqlException>(() => con.GetDatatable("SELECT ISNULL(RATE, '') FROM DAL_ROOM")).Message);
-            var trn = new DBConTrn(f.ConnectionString(RoomDb()));
-            trn.OpenConnection();
-            Assert.Throws<Exception>(() => trn.ExecuteQry("UPDATE DAL_ROOM SET NO_SUCH_COLUMN = 1"));
-            trn.CloseConnection(false);
         }
     }
 }

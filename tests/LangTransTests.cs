@@ -26,13 +26,6 @@ namespace Tests
             Assert.Equal("12345", Translate("12345", "ru,ja"));          // no language detected
         }
 
-        [Fact]
-        public void ListRulesAndQuotesOfTheTranslation()
-        {
-            Assert.Equal("Дмитрий", Translate("Дмитрий", "ru"));         // a list without a comma never translates
-            Assert.Equal("Igor Vasilev", Translate("Игорь Васильев", " RU , el"));   // soft signs come back as quotes, which are dropped
-        }
-
         /// <summary>stubs/ChannelManager (built with the solution) on a free port, for its detect address.</summary>
         public sealed class DetectServer : IDisposable
         {

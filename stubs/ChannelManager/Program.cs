@@ -29,7 +29,6 @@
 // - <any path>/translate_a/single?q=<text>: [[[null,null,null,<text transliterated to Latin (ASCII) by ICU>]]].
 // - <any path>/detect?q=<text>: {"data":{"detections":[...]}} with the language of the script most of q's
 //   letters are written in (Kana makes Han Japanese); an empty list when q has no letters of a known script.
-// - GET /_posts lists <dir>/posts/; GET /_posts/<name> returns one stored file.
 // - Anything else (forwarded replies, inventory, rates, JSON): stored as
 //   <dir>/posts/<seq>_<path>.<xml|json|txt> and answered 200: for XML an OTA_..RS root named after the
 //   request's OTA element (RQ -> RS, same namespace, its EchoToken echoed) holding <Success/>, inside a
@@ -111,7 +110,6 @@ static class Program
     static (string, string) Handle(Uri url, string body, string token)
     {
         string path = url.AbsolutePath;
-        if (path == "/_posts" || path.StartsWith("/_posts/")) return Posts(path);
         if (path.EndsWith("/translate_a/single"))
             return ("application/json", new JsonArray(new JsonArray(new JsonArray(null, null, null,
                 Transliterator.GetInstance("Any-Latin; Latin-ASCII").Transliterate(HttpUtility.ParseQueryString(url.Query)["q"] ?? "")))).ToJsonString());
@@ -260,16 +258,6 @@ static class Program
         double share = (double)best.Value / letters;
         return "{\"data\":{\"detections\":[{\"language\":\"" + best.Key + "\",\"isReliable\":" + (share >= 0.5 ? "true" : "false")
             + ",\"confidence\":" + Math.Round(share * 10, 2).ToString(CultureInfo.InvariantCulture) + "}]}}";
-    }
-
-    static (string, string) Posts(string path)
-    {
-        string dir = Path.Combine(Data, "posts");
-        if (path == "/_posts" || path == "/_posts/")
-            return ("text/plain", string.Concat(Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).Select(f => f + "\n")));
-        string file = Path.Combine(dir, Path.GetFileName(Uri.UnescapeDataString(path.Substring("/_posts/".Length))));
-        string ext = Path.GetExtension(file);
-        return (ext == ".xml" ? "text/xml" : ext == ".json" ? "application/json" : "text/plain", File.ReadAllText(file));
     }
 
     static void Store(string path, string body, string ext) =>

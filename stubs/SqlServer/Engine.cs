@@ -1,3 +1,5 @@
+// Part of the SQL Server stand-in (see Program.cs): runs T-SQL batches on one SQLite connection, the
+// work SQL Server does for one client connection.
 using System;
 using System.Collections.Generic;
 using System.Data;

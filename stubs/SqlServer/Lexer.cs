@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): splits the T-SQL text a client sends into tokens.
 using System;
 using System.Collections.Generic;
 using System.Text;

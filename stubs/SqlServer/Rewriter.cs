@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): turns the T-SQL the project sends into SQLite's dialect.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): one SQL Server client connection over TDS.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

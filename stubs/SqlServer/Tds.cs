@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): SQL Server's TDS wire format, packets and reply tokens.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in (see Program.cs): SQL Server's date and conversion functions, made in SQLite.
 using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
