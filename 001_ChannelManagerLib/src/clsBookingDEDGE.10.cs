@@ -69,7 +69,9 @@ namespace ChannelManagerLib
 
                 #region "Currency Defn"
 
-                crSql = "SELECT BASE_CURRENCY_ID FROM MST_COMPANY WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID.Trim()) + "'";
+                cmdTran.Parameters.Clear();
+                cmdTran.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                crSql = "SELECT BASE_CURRENCY_ID FROM MST_COMPANY WHERE COMPANY_ID=@CompanyID";
                 cmdTran.CommandText = crSql;
                 BaseCurId = Convert.ToString(cmdTran.ExecuteScalar());
 
@@ -82,7 +84,8 @@ namespace ChannelManagerLib
                 {
                     try
                     {
-                        SQL = "SELECT ISNULL(GDS_CURRENCY_IND,0) AS GDS_CURRENCY_IND FROM YYINTM0101 WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID.Trim()) + "' AND CM_ID='" + fnSqlQuote(crGdsCode) + "'";
+                        cmdTran.Parameters.AddWithValue("@CmID", crGdsCode ?? "");
+                        SQL = "SELECT ISNULL(GDS_CURRENCY_IND,0) AS GDS_CURRENCY_IND FROM YYINTM0101 WHERE COMPANY_ID=@CompanyID AND CM_ID=@CmID";
                         cmdTran.CommandText = SQL;
 
                         Int16 curind = Convert.ToInt16(cmdTran.ExecuteScalar());
@@ -103,6 +106,7 @@ namespace ChannelManagerLib
                         wsCurid = BaseCurId;
                     }
                 }
+                cmdTran.Parameters.Clear();
 
                 #endregion
 
@@ -352,10 +356,15 @@ namespace ChannelManagerLib
                 #region VALIDATE AND UPDATE Reservation
 
                 // This read runs on a connection opened from crConString, separate from cmdTran.
-                string resvValidationSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlQuote(criHResId.Trim()) + "' ";
+                string resvValidationSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId ";
                 crSql = resvValidationSql;
                 objDb.wsOpenConnection(crConString);
-                DataTable dr = objDb.wsGetRows(crSql);
+                SqlCommand sCmd = objDb.wsCon.CreateCommand();
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                sCmd.CommandText = crSql;
+                DataTable dr = new DataTable();
+                dr.Load(sCmd.ExecuteReader());
                 objDb.wsCloseConnection();
 
                 // Only the first matching row is used when several reservations share the id.
@@ -382,9 +391,12 @@ namespace ChannelManagerLib
                         // that was sent is kept without the indicator check done in create.
                         if (crCurrency == null)
                         {
-                            crSql = "SELECT BASE_CURRENCY_ID FROM MST_COMPANY WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID.Trim()) + "'";
+                            cmdTran.Parameters.Clear();
+                            cmdTran.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                            crSql = "SELECT BASE_CURRENCY_ID FROM MST_COMPANY WHERE COMPANY_ID=@CompanyID";
                             cmdTran.CommandText = crSql;
                             crCurrency = Convert.ToString(cmdTran.ExecuteScalar());
+                            cmdTran.Parameters.Clear();
                         }
 
 
@@ -578,9 +590,14 @@ namespace ChannelManagerLib
 
                 // The status filter means rows already cancelled are never loaded, so an id whose
                 // rows are all cancelled is answered as not existing.
-                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlQuote(criHResId.Trim()) + "' AND RESERVE_STATUS IN(1,2,3)";
+                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId AND RESERVE_STATUS IN(1,2,3)";
                 objDb.wsOpenConnection(crConString);
-                DataTable dtResPendCancel = objDb.wsGetRows(crSql);
+                SqlCommand sCmd = objDb.wsCon.CreateCommand();
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                sCmd.CommandText = crSql;
+                DataTable dtResPendCancel = new DataTable();
+                dtResPendCancel.Load(sCmd.ExecuteReader());
                 objDb.wsCloseConnection();
 
                 if (dtResPendCancel.Rows.Count != 0)
@@ -629,7 +646,10 @@ namespace ChannelManagerLib
                             // The next cancellation number is the current maximum plus 1, or 1
                             // when no 'C' row exists. It is written back to FO_TRN_TYPE only after
                             // the reservation itself is updated.
-                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID='" + fnSqlQuote(crCompanyID) + "' AND TRN_TY_ID='C'";
+                            SqlCmd.Parameters.Clear();
+                            SqlCmd.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                            SqlCmd.Parameters.AddWithValue("@ReserveNo", wsReservNo);
+                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
 
                             SqlCmd.CommandText = crSql;
                             String wsMemBo = SqlCmd.ExecuteScalar().ToString();
@@ -645,8 +665,8 @@ namespace ChannelManagerLib
                             // A_DT takes UPDATE_DT only while it is still NULL, so an existing
                             // stamp is kept.
                             SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT " +
-                                        "WHERE COMPANY_ID = '" + fnSqlQuote(crCompanyID) + "' " +
-                                        "AND RESERVE_NO = " + wsReservNo + " AND A_DT IS NULL";
+                                        "WHERE COMPANY_ID = @CompanyID " +
+                                        "AND RESERVE_NO = @ReserveNo AND A_DT IS NULL";
 
                             SqlCmd.CommandText = SQL;
                             SqlCmd.ExecuteNonQuery();
@@ -662,14 +682,14 @@ namespace ChannelManagerLib
                             SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A " +
                                            " INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID " +
                                            "AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT " +
-                                           " AND A.RESERVE_NO = " + wsReservNo +
-                                           " WHERE A.COMPANY_ID = '" + fnSqlQuote(crCompanyID) + "'";
+                                           " AND A.RESERVE_NO = @ReserveNo" +
+                                           " WHERE A.COMPANY_ID = @CompanyID";
                             SqlCmd.CommandText = SQL;
                             cnt = Convert.ToInt16(SqlCmd.ExecuteScalar());
                             if (cnt == 0)
                             {
-                                SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlQuote(crCompanyID) + "' " +
-                                                 "AND RESERVE_NO = " + wsReservNo + "";
+                                SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID " +
+                                                 "AND RESERVE_NO = @ReserveNo";
                                 SqlCmd.CommandText = SQL;
                                 SqlCmd.ExecuteNonQuery();
                             }
@@ -688,8 +708,11 @@ namespace ChannelManagerLib
 
                             // A NULL block number reads as -1, which means there are no block
                             // positions to delete.
-                            SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlQuote(crCompanyID) + "' " +
-                                            " And RESERVE_NO = " + wsReservNo + "";
+                            SqlCmd.Parameters.Clear();
+                            SqlCmd.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                            SqlCmd.Parameters.AddWithValue("@ReserveNo", wsReservNo);
+                            SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID " +
+                                            " And RESERVE_NO = @ReserveNo";
 
                             SqlCmd.CommandText = SQL;
                             string wsBlkNo = SqlCmd.ExecuteScalar().ToString().Trim();
@@ -700,8 +723,8 @@ namespace ChannelManagerLib
 
                                 if (wsDel != -1)
                                 {
-                                    SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = '" + fnSqlQuote(crCompanyID) + "' " +
-                                            " And RES_NO = " + wsReservNo + "";
+                                    SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = @CompanyID " +
+                                            " And RES_NO = @ReserveNo";
 
                                     SqlCmd.CommandText = SQL;
                                     SqlCmd.ExecuteNonQuery();
@@ -711,21 +734,25 @@ namespace ChannelManagerLib
                             // A2_Ind keeps the previous status before Reserve_Status becomes 9.
                             // The IN (1,2,3) guard leaves untouched any row whose status changed
                             // after it was read.
+                            SqlCmd.Parameters.AddWithValue("@CancNo", wsPmCncNo2);
+                            SqlCmd.Parameters.AddWithValue("@CancReason", crWebSourceCode ?? "");
+                            SqlCmd.Parameters.AddWithValue("@CancReqBy", crGdsCode ?? "");
+                            SqlCmd.Parameters.AddWithValue("@CancBy", crGdsCode.Trim());
                             SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
-                                          "Canc_No = " + wsPmCncNo2 + ", Canc_Reason = '" + fnSqlQuote(crWebSourceCode) +
-                                          "', Canc_Req_By = '" + fnSqlQuote(crGdsCode) + "', Canc_Dt =" + wsGMTDT + ", " +
-                                          "Canc_By = '" + fnSqlQuote(crGdsCode.Trim()) + "', Update_Dt = " + wsGMTDT +
-                                          ", Update_By = '" + fnSqlQuote(crGdsCode.Trim()) + "', A_Dt = " + wsGMTDT + ", Reserve_Status = 9" +
+                                          "Canc_No = @CancNo, Canc_Reason = @CancReason" +
+                                          ", Canc_Req_By = @CancReqBy, Canc_Dt =" + wsGMTDT + ", " +
+                                          "Canc_By = @CancBy, Update_Dt = " + wsGMTDT +
+                                          ", Update_By = @CancBy, A_Dt = " + wsGMTDT + ", Reserve_Status = 9" +
                                           ",BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=1 " +
-                                          " Where  Company_ID = '" + fnSqlQuote(crCompanyID) + "' " +
-                                          " And Reserve_No = " + wsReservNo + " AND RESERVE_STATUS IN (1,2,3)";
+                                          " Where  Company_ID = @CompanyID " +
+                                          " And Reserve_No = @ReserveNo AND RESERVE_STATUS IN (1,2,3)";
 
                             SqlCmd.CommandText = SQL;
                             SqlCmd.ExecuteNonQuery();
 
 
-                            SQL = " Update Fo_Trn_Type Set Trn_Sno = " + wsPmCncNo2 +
-                                        " Where Company_ID = '" + fnSqlQuote(crCompanyID) + "' " +
+                            SQL = " Update Fo_Trn_Type Set Trn_Sno = @CancNo" +
+                                        " Where Company_ID = @CompanyID " +
                                         " And Trn_Ty_Id = 'C'";
                             SqlCmd.CommandText = SQL;
                             SqlCmd.ExecuteNonQuery();
@@ -803,13 +830,6 @@ namespace ChannelManagerLib
             }
 
             return wrResult;
-        }
-
-        private static string fnSqlQuote(string value)
-        {
-            // Doubles single quotes so the value can sit inside a SQL string literal. Null stays
-            // null, and concatenating null into the query gives an empty literal.
-            return value == null ? null : value.Replace("'", "''");
         }
 
         /// <summary>

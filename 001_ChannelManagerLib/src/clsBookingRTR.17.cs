@@ -66,11 +66,13 @@ namespace ChannelManagerLib
 
                 try
                 {
-                    crSql =
-                        "SELECT ISNULL(E_ID,'') AS E_ID FROM YYINTM0105 WHERE COMPANY_ID='" + crCompanyID + "' AND CM_ID='" +
-                        crGdsCode + "'";
+                    cmdTran.Parameters.Clear();
+                    cmdTran.Parameters.AddWithValue("@CompanyID", crCompanyID ?? "");
+                    cmdTran.Parameters.AddWithValue("@CmID", crGdsCode ?? "");
+                    crSql = "SELECT ISNULL(E_ID,'') AS E_ID FROM YYINTM0105 WHERE COMPANY_ID=@CompanyID AND CM_ID=@CmID";
                     cmdTran.CommandText = crSql;
                     e4_ind = Convert.ToString(cmdTran.ExecuteScalar());
+                    cmdTran.Parameters.Clear();
                 }
                 catch (Exception ex)
                 {

@@ -37,9 +37,14 @@ namespace ChannelManagerLib
                     return false;
                 }
 
-                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS IN(1,2,3)";
+                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId AND RESERVE_STATUS IN(1,2,3)";
                 objDb.wsOpenConnection(crConString);
-                DataTable drRow = objDb.wsGetRows(crSql);
+                SqlCommand sCmd = objDb.wsCon.CreateCommand();
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                sCmd.CommandText = crSql;
+                DataTable drRow = new DataTable();
+                drRow.Load(sCmd.ExecuteReader());
                 objDb.wsCloseConnection();
 
                 long crResNo = 0;
@@ -69,26 +74,29 @@ namespace ChannelManagerLib
                     string crGMTFormat = "";
                     string cGMTTime2 = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
                     string cGMTTime5 = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cGMTTime2, ref crGMTFormat);
-                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND TRN_TY_ID='C'";
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
                     crSqlComm.CommandText = crSql;
                     String sTempValue1 = crSqlComm.ExecuteScalar().ToString();
                     if (sTempValue1 != "" && sTempValue1 != String.Empty)
                     {
                         criNewTrnNo = Convert.ToInt64(sTempValue1);
                     }
-                    SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + " AND A_DT IS NULL";
+                    SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = @CompanyID AND RESERVE_NO = @ReserveNo AND A_DT IS NULL";
                     crSqlComm.CommandText = SQL;
                     crSqlComm.ExecuteNonQuery();
 
                     SQL = "";
                     
-                     SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A  INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT  AND A.RESERVE_NO = " + crResNo + " WHERE A.COMPANY_ID = '" + fnSqlText(crCompanyID) + "'";
+                     SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A  INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT  AND A.RESERVE_NO = @ReserveNo WHERE A.COMPANY_ID = @CompanyID";
                     crSqlComm.CommandText = SQL;
                     #region Start Added for Checking Booking History
                     cnt = Convert.ToInt16(crSqlComm.ExecuteScalar());
                     if (cnt == 0)
                     {
-                        SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + "";
+                        SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID AND RESERVE_NO = @ReserveNo";
                         crSqlComm.CommandText = SQL;
                         crSqlComm.ExecuteNonQuery();
                     }
@@ -101,12 +109,15 @@ namespace ChannelManagerLib
                     if (ibool == false)
                         throw new Exception("RoomShift Block:- fnRoomPosDelete");
 
-                    SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "'  And RESERVE_NO = " + crResNo + "";
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID  And RESERVE_NO = @ReserveNo";
                     crSqlComm.CommandText = SQL;
                     int iBlockNO = Convert.ToInt32(crSqlComm.ExecuteScalar());
                     if (iBlockNO != -1)
                     {
-                        SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "'  And RES_NO = " + crResNo + "";
+                        SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = @CompanyID  And RES_NO = @ReserveNo";
                         crSqlComm.CommandText = SQL;
                         crSqlComm.ExecuteNonQuery();
                     }
@@ -115,7 +126,7 @@ namespace ChannelManagerLib
                     {
 
                         int iConInd = 0;
-                        crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "'";
+                        crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompanyID";
                         crSqlComm.CommandText = crSql;
                         iConInd = Convert.ToInt16(crSqlComm.ExecuteScalar());
 
@@ -124,7 +135,7 @@ namespace ChannelManagerLib
                             case 4:
                             case 1:
                             case 5:
-                                SQL = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = " + crResNo + "";
+                                SQL = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = @CompanyID AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = @ReserveNo";
                                 crSql = SQL;
                                 crSqlComm.CommandText = crSql;
                                 crSqlComm.ExecuteNonQuery();
@@ -142,7 +153,12 @@ namespace ChannelManagerLib
                     #region "Start Advance Amount Refunding"
                     try
                     {
-                        SQL = "SELECT GUEST1_NM,ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND RESERVE_NO=" + crResNo + "";
+                        crSqlComm.Parameters.Clear();
+                        crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                        crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                        crSqlComm.Parameters.AddWithValue("@HotelCode", crHotelCode ?? "");
+                        crSqlComm.Parameters.AddWithValue("@CmID", crGdsCode ?? "");
+                        SQL = "SELECT GUEST1_NM,ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID=@CompanyID AND RESERVE_NO=@ReserveNo";
                         crSqlComm.CommandText = SQL;
                         DataTable dtadvdetails = new DataTable();
                         SqlDataReader rdradvdetails = crSqlComm.ExecuteReader();
@@ -150,7 +166,7 @@ namespace ChannelManagerLib
                         string crGuestname = dtadvdetails.Rows[0]["GUEST1_NM"].ToString().Trim();
                         decimal crGussetadvanceamount = Convert.ToDecimal(dtadvdetails.Rows[0]["DEPOSIT_AMT"].ToString().Trim());
                         int advamtind = 0;
-                        crSqlComm.CommandText = "SELECT ISNULL(ADV_AMT_IND,0) AS ADV_AMT_IND FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND INT_HOTEL_ID='" + fnSqlText(crHotelCode) + "' AND CM_ID='" + fnSqlText(crGdsCode) + "' AND A_IND=1";
+                        crSqlComm.CommandText = "SELECT ISNULL(ADV_AMT_IND,0) AS ADV_AMT_IND FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_IND=1";
 
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
@@ -161,17 +177,24 @@ namespace ChannelManagerLib
                     }
                     catch (Exception exp) { }
                     #endregion
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    crSqlComm.Parameters.AddWithValue("@CancNo", criNewTrnNo);
+                    crSqlComm.Parameters.AddWithValue("@CancReason", crWebSourceCode ?? "");
+                    crSqlComm.Parameters.AddWithValue("@CancReqBy", crUser ?? "");
+                    crSqlComm.Parameters.AddWithValue("@CancBy", crUser.Trim());
                     SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
-                          "Canc_No = " + criNewTrnNo + ", Canc_Reason = '" + fnSqlText(crWebSourceCode) + "', Canc_Req_By = '" + fnSqlText(crUser) + "'," +
-                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = '" + fnSqlText(crUser.Trim()) + "', Update_Dt = " + cGMTTime5 + "," +
-                          " Update_By = '" + fnSqlText(crUser.Trim()) + "', A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
-                          "  Where  Company_ID = '" + fnSqlText(crCompanyID) + "'" +
-                          "  And Reserve_No = " + crResNo + "" +
+                          "Canc_No = @CancNo, Canc_Reason = @CancReason, Canc_Req_By = @CancReqBy," +
+                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = @CancBy, Update_Dt = " + cGMTTime5 + "," +
+                          " Update_By = @CancBy, A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
+                          "  Where  Company_ID = @CompanyID" +
+                          "  And Reserve_No = @ReserveNo" +
                           " AND RESERVE_STATUS IN (1,2,3)";
 
                     crSqlComm.CommandText = SQL;
                     crSqlComm.ExecuteNonQuery();
-                    SQL = " Update Fo_Trn_Type Set Trn_Sno = " + criNewTrnNo + " Where Company_ID = '" + fnSqlText(crCompanyID) + "'" +
+                    SQL = " Update Fo_Trn_Type Set Trn_Sno = @CancNo Where Company_ID = @CompanyID" +
                           "  And Trn_Ty_Id = 'C'";
 
                     crSqlComm.CommandText = SQL;
@@ -212,9 +235,14 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS =9";
+                    crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId AND RESERVE_STATUS =9";
                     objDb.wsOpenConnection(crConString);
-                    drRow = objDb.wsGetRows(crSql);
+                    sCmd = objDb.wsCon.CreateCommand();
+                    sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                    sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                    sCmd.CommandText = crSql;
+                    drRow = new DataTable();
+                    drRow.Load(sCmd.ExecuteReader());
                     objDb.wsCloseConnection();
                     if (drRow.Rows.Count > 0)
                         crResult = "Reservation Already Cancelled";
@@ -335,12 +363,11 @@ namespace ChannelManagerLib
         {
             try
             {
-                string Chkarr = "";
-                Chkarr = wsInit.csDate.wFormatDate(ArrDt, wsInit.csDate.wDateFormat.yyyy_mm_dd, false);
-                string sSql = "SELECT DATEDIFF(DAY,CONVERT(VARCHAR,CUR_DT,101),'" + Chkarr + "') FROM FO_CONTROL WHERE COMPANY_ID = @CompanyId";
+                string sSql = "SELECT DATEDIFF(DAY,CONVERT(VARCHAR,CUR_DT,101),@ArrDt) FROM FO_CONTROL WHERE COMPANY_ID = @CompanyId";
                 int ret = 0;
                 sCmd.Parameters.Clear();
                 sCmd.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
+                sCmd.Parameters.Add("@ArrDt", SqlDbType.DateTime).Value = ArrDt.Date;
                 sCmd.CommandText = sSql;
                 ret = Convert.ToInt32(sCmd.ExecuteScalar());
                 sCmd.Parameters.Clear();
@@ -770,11 +797,6 @@ namespace ChannelManagerLib
             // A null value is sent as an empty string, so the parameter always has a value.
             // AddWithValue works out the SQL type from the runtime type of the value.
             cmdTran.Parameters.AddWithValue(wsParamName, wsParamValue ?? "");
-        }
-
-        private static string fnSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
     }
 }
