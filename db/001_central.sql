@@ -1,5 +1,6 @@
--- The central database's property list, read by the service (004 RennoLio, Service1): one row per
--- property and channel manager, with the server, database and login of that property's own database.
+-- The central database's property list, read by the service (004 RennoLio, Service1) and written by the
+-- channel-manager setup (001 clsControlpagetTrn): one row per property and channel manager, with the
+-- server, database and login of that property's own database.
 CREATE TABLE YYINTM0100 (
     COMPANY_ID VARCHAR(20),
     WIN_PROP_ID VARCHAR(20),
@@ -11,5 +12,8 @@ CREATE TABLE YYINTM0100 (
     US_ID VARCHAR(50),
     US_PS VARCHAR(100),
     A_IND INT,
-    PUSH_METHOD_IND VARCHAR(10)
+    PUSH_METHOD_IND VARCHAR(10),
+    COMPANY_NM VARCHAR(100),
+    C_BY VARCHAR(20),
+    VACT_HOTEL_ID VARCHAR(40)
 );

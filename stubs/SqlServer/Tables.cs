@@ -1,3 +1,5 @@
+// Part of the SQL Server stand-in (see Program.cs): SQL Server's CREATE TABLE and ALTER TABLE ADD, made
+// as SQLite tables.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +10,7 @@ namespace SqlServerStandIn
     // keeps them in table_info), so results come back typed. IDENTITY becomes INTEGER PRIMARY KEY
     // AUTOINCREMENT, text columns compare case-insensitively (COLLATE NOCASE), and DATETIME columns get
     // triggers that store every value as 'yyyy-MM-ddTHH:mm:ss'. A CREATE TABLE for a table that exists
-    // adds the columns it lacks.
+    // is refused, as SQL Server refuses it.
     static class Tables
     {
         static readonly HashSet<string> ColumnWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -27,6 +29,8 @@ namespace SqlServerStandIn
             string table = st[open - 1].Name;
             int close = Lexer.Close(st, open);
             if (close < 0) throw new TsqlError(102, "Incorrect syntax near '" + table + "'.");
+            if (e.Deferred?.ContainsKey(table) == true || e.TableInfo(table).Rows.Count > 0)
+                throw new TsqlError(2714, "There is already an object named '" + table + "' in the database.");
             Define(e, table, Items(st, open + 1, close));
         }
 
@@ -34,7 +38,9 @@ namespace SqlServerStandIn
         public static void Add(Engine e, string table, List<Tok> defs)
         {
             if (e.TableInfo(table).Rows.Count == 0) throw new TsqlError(4902, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
-            Define(e, table, Items(defs, 0, defs.Count));
+            foreach (var item in Items(defs, 0, defs.Count))
+                e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + ColumnSql(ParseColumn(item), false, true));
+            DateTriggers(e, table);
         }
 
         static List<List<Tok>> Items(List<Tok> t, int from, int to)
@@ -71,38 +77,19 @@ namespace SqlServerStandIn
                 columns.Add(ParseColumn(item));
             }
 
-            // While the schema scripts run, a table's definitions are gathered and it is made once at the end
-            // (MakeDeferred): adding columns one by one with ALTER TABLE reloads the whole schema each time.
-            Deferred later = null;
-            if (e.Deferred != null && !e.Deferred.TryGetValue(table, out later) && e.TableInfo(table).Rows.Count == 0)
-                e.Deferred[table] = later = new Deferred();
-            var existing = later != null ? later.Names
-                : new HashSet<string>(e.TableInfo(table).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["name"]), StringComparer.OrdinalIgnoreCase);
-            var defs = new List<string>();
-            if (existing.Count == 0)
-            {
-                bool identity = columns.Any(c => c.Identity);
-                defs.AddRange(columns.Select(c => ColumnSql(c, identity, false)));
-                defs.AddRange(constraints.Select(c => identity && c.StartsWith("PRIMARY") ? "UNIQUE " + c.Substring(12) : c));
-                if (later == null) e.Sql("CREATE TABLE \"" + table + "\" (" + string.Join(", ", defs) + ")");
-            }
-            else
-            {
-                foreach (var c in columns.Where(c => !existing.Contains(c.Name)))
-                {
-                    defs.Add(ColumnSql(c, false, true));
-                    if (later == null) e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + defs[defs.Count - 1]);
-                }
-            }
-            if (later == null) { DateTriggers(e, table); return; }
-            later.Defs.AddRange(defs);
-            foreach (var c in columns) later.Names.Add(c.Name);
+            bool identity = columns.Any(c => c.Identity);
+            var defs = new Deferred();
+            defs.Defs.AddRange(columns.Select(c => ColumnSql(c, identity, false)));
+            defs.Defs.AddRange(constraints.Select(c => identity && c.StartsWith("PRIMARY") ? "UNIQUE " + c.Substring(12) : c));
+            // While the schema scripts run, the tables are made together at the end (MakeDeferred).
+            if (e.Deferred != null) { e.Deferred[table] = defs; return; }
+            e.Sql("CREATE TABLE \"" + table + "\" (" + string.Join(", ", defs.Defs) + ")");
+            DateTriggers(e, table);
         }
 
         public sealed class Deferred
         {
             public readonly List<string> Defs = new List<string>();
-            public readonly HashSet<string> Names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         }
 
         // Makes the gathered tables, with their date triggers.
