@@ -174,16 +174,16 @@ namespace ChannelManagerLib
                         {
                             int iCntr = crResGuest[m].gsCountry.Length;
                             if (iCntr == 2)
-                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE ISO_CD2='" +
-                                        fnSqlStr(crResGuest[m].gsCountry.Trim()) + "'";
+                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE ISO_CD2=@Country";
                             else if (iCntr == 3)
-                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE ISO_CD3='" +
-                                        fnSqlStr(crResGuest[m].gsCountry.Trim()) + "'";
+                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE ISO_CD3=@Country";
                             else
-                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE COUNTRY_NM='" +
-                                        fnSqlStr(crResGuest[m].gsCountry.Trim()) + "'";
+                                crSql = "SELECT COUNTRY_ID FROM MST_COUNTRY WHERE COUNTRY_NM=@Country";
                             cmdTran.CommandText = crSql;
+                            cmdTran.Parameters.Clear();
+                            cmdTran.Parameters.AddWithValue("@Country", crResGuest[m].gsCountry.Trim());
                             wsGcntr = Convert.ToString(cmdTran.ExecuteScalar());
+                            cmdTran.Parameters.Clear();
                         }
                         else
                             wsGcntr = fnGetCountryID(cmdTran);
@@ -208,28 +208,20 @@ namespace ChannelManagerLib
                         //If FirstName Is Blank, match on LastName with Mobile and/or Email
                         if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
-                                    + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlStr(crResGuest[m].gsLastName.Trim()) +
-                                    "' AND (MOBILE='" + fnSqlStr(crResGuest[m].gsTelRes.Trim()) + "' OR EMAIL='" +
-                                    fnSqlStr(crResGuest[m].gsEmail1.Trim()) + "')";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() == "")
                         {
                             gblnNoGuestId = true;
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
-                                    + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlStr(crResGuest[m].gsLastName.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
-                                    + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlStr(crResGuest[m].gsLastName.Trim()) +
-                                    "' AND EMAIL='" + fnSqlStr(crResGuest[m].gsEmail1.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND EMAIL=@Email";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() == "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
-                                    + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlStr(crResGuest[m].gsLastName.Trim()) +
-                                    "' AND MOBILE='" + fnSqlStr(crResGuest[m].gsTelRes.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND MOBILE=@Mobile";
                         }
                     }
                         //If FirstName And Lastname Are Both Given
@@ -237,32 +229,20 @@ namespace ChannelManagerLib
                     {
                         if (guestMobile != "" && guestEmail != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm ='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='" +
-                                    fnSqlStr(crResGuest[m].gsLastName.Trim()) + "' AND (MOBILE='" +
-                                    fnSqlStr(crResGuest[m].gsTelRes.Trim()) + "' OR EMAIL='" + fnSqlStr(crResGuest[m].gsEmail1.Trim()) +
-                                    "')";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm=@LastNm AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
                         else if (guestMobile == "" && guestEmail == "")
                         {
                             gblnNoGuestId = true;
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm ='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='" +
-                                    fnSqlStr(crResGuest[m].gsLastName.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm=@LastNm";
                         }
                         else if (guestMobile == "" && guestEmail != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm ='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='" +
-                                    fnSqlStr(crResGuest[m].gsLastName.Trim()) + "' AND EMAIL='" + fnSqlStr(crResGuest[m].gsEmail1.Trim()) +
-                                    "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm=@LastNm AND EMAIL=@Email";
                         }
                         else if (guestMobile != "" && guestEmail == "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm ='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='" +
-                                    fnSqlStr(crResGuest[m].gsLastName.Trim()) + "' AND MOBILE='" + fnSqlStr(crResGuest[m].gsTelRes.Trim()) +
-                                    "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm=@LastNm AND MOBILE=@Mobile";
                         }
                     }
                         //If Lastname Is Blank And FirstName Is Not Blank
@@ -270,32 +250,30 @@ namespace ChannelManagerLib
                     {
                         if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm ='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='' AND (MOBILE='"
-                                    + fnSqlStr(crResGuest[m].gsTelRes.Trim()) + "' OR EMAIL='" + fnSqlStr(crResGuest[m].gsEmail1.Trim()) +
-                                    "')";
+                            crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm='' AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() == "")
                         {
                             gblnNoGuestId = true;
-                            crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "'  And P1_Nm=''";
+                            crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm  And P1_Nm=''";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() != "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "' And P1_Nm='' AND EMAIL='" +
-                                    fnSqlStr(crResGuest[m].gsEmail1.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm And P1_Nm='' AND EMAIL=@Email";
                         }
                         else if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() == "")
                         {
-                            crSql = " Select GUEST_ID From FO_GUEST  Where  Company_ID  = '" + _VirtualDomain +
-                                    "' And O1_Nm='" + fnSqlStr(crResGuest[m].gsFirstName.Trim()) + "'  And P1_Nm='' AND MOBILE='" +
-                                    fnSqlStr(crResGuest[m].gsTelRes.Trim()) + "'";
+                            crSql = " Select GUEST_ID From FO_GUEST  Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm  And P1_Nm='' AND MOBILE=@Mobile";
                         }
                     }
 
                     cmdTran.CommandText = crSql;
+                    cmdTran.Parameters.Clear();
+                    cmdTran.Parameters.AddWithValue("@CompanyID", _VirtualDomain);
+                    cmdTran.Parameters.AddWithValue("@FirstNm", crResGuest[m].gsFirstName.Trim());
+                    cmdTran.Parameters.AddWithValue("@LastNm", crResGuest[m].gsLastName.Trim());
+                    cmdTran.Parameters.AddWithValue("@Mobile", guestMobile);
+                    cmdTran.Parameters.AddWithValue("@Email", guestEmail);
                     SqlDataReader dr1 = cmdTran.ExecuteReader();
                     _dtable.Clear();
                     _dtable.Load(dr1);
@@ -352,9 +330,11 @@ namespace ChannelManagerLib
                             return "Can't create Guest Id";
                         }
 
-                        _Sql = " Select Guest_Id from FO_Guest Where Company_Id = '" + _VirtualDomain +
-                                "' And  Guest_Id = '" + _GuestId.Trim() + "' ";
+                        _Sql = " Select Guest_Id from FO_Guest Where Company_Id = @CompanyID And  Guest_Id = @GuestId ";
                         cmdTran.CommandText = _Sql;
+                        cmdTran.Parameters.Clear();
+                        cmdTran.Parameters.AddWithValue("@CompanyID", _VirtualDomain);
+                        cmdTran.Parameters.AddWithValue("@GuestId", _GuestId.Trim());
                         adap = new SqlDataAdapter(cmdTran);
                         DataSet ds = new DataSet();
                         adap.Fill(ds);
@@ -366,26 +346,27 @@ namespace ChannelManagerLib
 
                         if (_Exists == false)
                         {
-                            _Sql = "SELECT MAX(GUEST_ID)+1 AS MAXGSTID FROM FO_GUEST WHERE COMPANY_ID ='" +
-                                    _VirtualDomain + "'";
+                            _Sql = "SELECT MAX(GUEST_ID)+1 AS MAXGSTID FROM FO_GUEST WHERE COMPANY_ID =@CompanyID";
                             cmdTran.CommandText = _Sql;
                             _GuestId = Convert.ToString(cmdTran.ExecuteScalar());
                             wsPGid = Convert.ToInt64(_GuestId);
 
                             _Query =
-                                " Update FO_Trn_Type Set  TRN_Sno = " + _GuestId.Trim() +
-                                " Where  Company_ID = '" + _VirtualDomain +
-                                "' And Upper(Trn_Ty_ID) = 'G' ";
+                                " Update FO_Trn_Type Set  TRN_Sno = @GuestNo" +
+                                " Where  Company_ID = @CompanyID" +
+                                " And Upper(Trn_Ty_ID) = 'G' ";
                             cmdTran.CommandText = _Query;
+                            cmdTran.Parameters.AddWithValue("@GuestNo", wsPGid);
                             cmdTran.ExecuteNonQuery();
                         }
                         else
                         {
                             _Query =
-                                " Update FO_Trn_Type Set  TRN_Sno = " + _GuestId.Trim() +
-                                " Where  Company_ID = '" + _VirtualDomain +
-                                "' And Upper(Trn_Ty_ID) = 'G' ";
+                                " Update FO_Trn_Type Set  TRN_Sno = @GuestNo" +
+                                " Where  Company_ID = @CompanyID" +
+                                " And Upper(Trn_Ty_ID) = 'G' ";
                             cmdTran.CommandText = _Query;
+                            cmdTran.Parameters.AddWithValue("@GuestNo", wsPGid);
                             cmdTran.ExecuteNonQuery();
                         }
 
@@ -634,12 +615,24 @@ namespace ChannelManagerLib
                             else
                                 _Sql += ",TT_ID = NULL";
 
-                            _Sql += " , UPDATE_BY = '" + CRSUserID + "', UPDATE_DT =  " + ssql10 + ",D1_ID=" +
-                                     _wsLoyalty + ",GRTX_IND=" + _wsGreentax + ",O_A1 = '" + fnSqlStr(wsGWa1) + "',O_A2 = '" +
-                                     fnSqlStr(wsGWa2) + "',O_A3 = '" + fnSqlStr(wsGWa3) + "',O_A5 = '" + fnSqlStr(wsGWcity) + "',O_A6 = '" + fnSqlStr(wsGWzip) +
-                                     "',O_A7 = '" + fnSqlStr(wsGWcntr) + "'" + " where Company_ID = '" + _VirtualDomain +
-                                     "' And  Guest_Id = " + wsPGid;
+                            _Sql += " , UPDATE_BY = @UpdateBy, UPDATE_DT =  " + ssql10 + ",D1_ID=" +
+                                     "@Loyalty,GRTX_IND=@GreenTax,O_A1 = @OA1,O_A2 = " +
+                                     "@OA2,O_A3 = @OA3,O_A5 = @OA5,O_A6 = @OA6" +
+                                     ",O_A7 = @OA7" + " where Company_ID = @CompanyID" +
+                                     " And  Guest_Id = @GuestNo";
                             cmdTran.CommandText = _Sql;
+                            cmdTran.Parameters.Clear();
+                            cmdTran.Parameters.AddWithValue("@UpdateBy", CRSUserID ?? "");
+                            cmdTran.Parameters.AddWithValue("@Loyalty", wsLoyalty != "" ? (object)wsLoyalty : DBNull.Value);
+                            cmdTran.Parameters.AddWithValue("@GreenTax", wsGreenTax != "" ? (object)wsGreenTax : DBNull.Value);
+                            cmdTran.Parameters.AddWithValue("@OA1", wsGWa1 ?? "");
+                            cmdTran.Parameters.AddWithValue("@OA2", wsGWa2 ?? "");
+                            cmdTran.Parameters.AddWithValue("@OA3", wsGWa3 ?? "");
+                            cmdTran.Parameters.AddWithValue("@OA5", wsGWcity ?? "");
+                            cmdTran.Parameters.AddWithValue("@OA6", wsGWzip ?? "");
+                            cmdTran.Parameters.AddWithValue("@OA7", wsGWcntr ?? "");
+                            cmdTran.Parameters.AddWithValue("@CompanyID", _VirtualDomain);
+                            cmdTran.Parameters.AddWithValue("@GuestNo", wsPGid);
                             cmdTran.ExecuteNonQuery();
                         }
                     }

@@ -36,9 +36,14 @@ namespace ChannelManagerLib
                     return false;
                 }
 
-                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnEscapeSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS IN(1,2,3)";
+                crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId AND RESERVE_STATUS IN(1,2,3)";
                 objDb.wsOpenConnection(crConString);
-                DataTable drRow = objDb.wsGetRows(crSql);
+                SqlCommand sCmd = objDb.wsCon.CreateCommand();
+                sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                sCmd.CommandText = crSql;
+                DataTable drRow = new DataTable();
+                drRow.Load(sCmd.ExecuteReader());
                 objDb.wsCloseConnection();
 
                 long crResNo = 0;
@@ -68,26 +73,29 @@ namespace ChannelManagerLib
                     string crGMTFormat = "";
                     string cGMTTime2 = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
                     string cGMTTime5 = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cGMTTime2, ref crGMTFormat);
-                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID) + "' AND TRN_TY_ID='C'";
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
                     crSqlComm.CommandText = crSql;
                     String sTempValue1 = crSqlComm.ExecuteScalar().ToString();
                     if (sTempValue1 != "" && sTempValue1 != String.Empty)
                     {
                         criNewTrnNo = Convert.ToInt64(sTempValue1);
                     }
-                    SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + " AND A_DT IS NULL";
+                    SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = @CompanyID AND RESERVE_NO = @ReserveNo AND A_DT IS NULL";
                     crSqlComm.CommandText = SQL;
                     crSqlComm.ExecuteNonQuery();
 
                     SQL = "";
                     
-                     SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A  INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT  AND A.RESERVE_NO = " + crResNo + " WHERE A.COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "'";
+                     SQL = " SELECT COUNT(*) AS COUNT FROM FO_RESERVE A  INNER JOIN FO_RESERVE1 B ON A.COMPANY_ID = B.COMPANY_ID AND A.RESERVE_NO = B.RESERVE_NO AND A.A_DT = B.A_DT  AND A.RESERVE_NO = @ReserveNo WHERE A.COMPANY_ID = @CompanyID";
                     crSqlComm.CommandText = SQL;
                     #region Start Added for Checking Booking History
                     cnt = Convert.ToInt16(crSqlComm.ExecuteScalar());
                     if (cnt == 0)
                     {
-                        SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + "";
+                        SQL = "INSERT INTO FO_RESERVE1 SELECT * FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID AND RESERVE_NO = @ReserveNo";
                         crSqlComm.CommandText = SQL;
                         crSqlComm.ExecuteNonQuery();
                     }
@@ -100,12 +108,15 @@ namespace ChannelManagerLib
                     if (ibool == false)
                         throw new Exception("RoomShift Block:- fnRoomPosDelete");
 
-                    SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "'  And RESERVE_NO = " + crResNo + "";
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    SQL = "SELECT ISNULL(RM_BLK_NO,-1) FROM FO_RESERVE WHERE COMPANY_ID = @CompanyID  And RESERVE_NO = @ReserveNo";
                     crSqlComm.CommandText = SQL;
                     int iBlockNO = Convert.ToInt32(crSqlComm.ExecuteScalar());
                     if (iBlockNO != -1)
                     {
-                        SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "'  And RES_NO = " + crResNo + "";
+                        SQL = "DELETE FROM Fo_Rm_Blk_Pos WHERE COMPANY_ID = @CompanyID  And RES_NO = @ReserveNo";
                         crSqlComm.CommandText = SQL;
                         crSqlComm.ExecuteNonQuery();
                     }
@@ -114,7 +125,7 @@ namespace ChannelManagerLib
                     {
 
                         int iConInd = 0;
-                        crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID) + "'";
+                        crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompanyID";
                         crSqlComm.CommandText = crSql;
                         iConInd = Convert.ToInt16(crSqlComm.ExecuteScalar());
 
@@ -123,7 +134,7 @@ namespace ChannelManagerLib
                             case 4:
                             case 1:
                             case 5:
-                                SQL = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = '" + fnEscapeSqlText(crCompanyID) + "' AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = " + crResNo + "";
+                                SQL = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = @CompanyID AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = @ReserveNo";
                                 crSql = SQL;
                                 crSqlComm.CommandText = crSql;
                                 crSqlComm.ExecuteNonQuery();
@@ -141,7 +152,12 @@ namespace ChannelManagerLib
                     #region "Start Advance Amount Refunding"
                     try
                     {
-                        SQL = "SELECT GUEST1_NM,ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID) + "' AND RESERVE_NO=" + crResNo + "";
+                        crSqlComm.Parameters.Clear();
+                        crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                        crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                        crSqlComm.Parameters.AddWithValue("@HotelCode", crHotelCode ?? "");
+                        crSqlComm.Parameters.AddWithValue("@CmID", crGdsCode ?? "");
+                        SQL = "SELECT GUEST1_NM,ISNULL(DEPOSIT_AMT,0) AS DEPOSIT_AMT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID=@CompanyID AND RESERVE_NO=@ReserveNo";
                         crSqlComm.CommandText = SQL;
                         DataTable dtadvdetails = new DataTable();
                         SqlDataReader rdradvdetails = crSqlComm.ExecuteReader();
@@ -149,7 +165,7 @@ namespace ChannelManagerLib
                         string crGuestname = dtadvdetails.Rows[0]["GUEST1_NM"].ToString().Trim();
                         decimal crGussetadvanceamount = Convert.ToDecimal(dtadvdetails.Rows[0]["DEPOSIT_AMT"].ToString().Trim());
                         int advamtind = 0;
-                        crSqlComm.CommandText = "SELECT ISNULL(ADV_AMT_IND,0) AS ADV_AMT_IND FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID) + "' AND INT_HOTEL_ID='" + fnEscapeSqlText(crHotelCode) + "' AND CM_ID='" + fnEscapeSqlText(crGdsCode) + "' AND A_IND=1";
+                        crSqlComm.CommandText = "SELECT ISNULL(ADV_AMT_IND,0) AS ADV_AMT_IND FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID=@CompanyID AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmID AND A_IND=1";
 
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
@@ -160,17 +176,24 @@ namespace ChannelManagerLib
                     }
                     catch (Exception exp) { }
                     #endregion
+                    crSqlComm.Parameters.Clear();
+                    crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
+                    crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
+                    crSqlComm.Parameters.AddWithValue("@CancNo", criNewTrnNo);
+                    crSqlComm.Parameters.AddWithValue("@CancReason", crWebSourceCode ?? "");
+                    crSqlComm.Parameters.AddWithValue("@CancReqBy", crUser ?? "");
+                    crSqlComm.Parameters.AddWithValue("@CancBy", crUser.Trim());
                     SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
-                          "Canc_No = " + criNewTrnNo + ", Canc_Reason = '" + fnEscapeSqlText(crWebSourceCode) + "', Canc_Req_By = '" + fnEscapeSqlText(crUser) + "'," +
-                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = '" + fnEscapeSqlText(crUser.Trim()) + "', Update_Dt = " + cGMTTime5 + "," +
-                          " Update_By = '" + fnEscapeSqlText(crUser.Trim()) + "', A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
-                          "  Where  Company_ID = '" + fnEscapeSqlText(crCompanyID) + "'" +
-                          "  And Reserve_No = " + crResNo + "" +
+                          "Canc_No = @CancNo, Canc_Reason = @CancReason, Canc_Req_By = @CancReqBy," +
+                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = @CancBy, Update_Dt = " + cGMTTime5 + "," +
+                          " Update_By = @CancBy, A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
+                          "  Where  Company_ID = @CompanyID" +
+                          "  And Reserve_No = @ReserveNo" +
                           " AND RESERVE_STATUS IN (1,2,3)";
 
                     crSqlComm.CommandText = SQL;
                     crSqlComm.ExecuteNonQuery();
-                    SQL = " Update Fo_Trn_Type Set Trn_Sno = " + criNewTrnNo + " Where Company_ID = '" + fnEscapeSqlText(crCompanyID) + "'" +
+                    SQL = " Update Fo_Trn_Type Set Trn_Sno = @CancNo Where Company_ID = @CompanyID" +
                           "  And Trn_Ty_Id = 'C'";
 
                     crSqlComm.CommandText = SQL;
@@ -213,9 +236,14 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID='" + fnEscapeSqlText(crCompanyID.Trim()) + "' AND O_NM='" + fnEscapeSqlText(criHResId.Trim()) + "' AND RESERVE_STATUS =9";
+                    crSql = "SELECT * FROM FO_RESERVE WHERE COMPANY_ID=@CompanyID AND O_NM=@UniqueId AND RESERVE_STATUS =9";
                     objDb.wsOpenConnection(crConString);
-                    drRow = objDb.wsGetRows(crSql);
+                    sCmd = objDb.wsCon.CreateCommand();
+                    sCmd.Parameters.AddWithValue("@CompanyID", crCompanyID.Trim());
+                    sCmd.Parameters.AddWithValue("@UniqueId", criHResId.Trim());
+                    sCmd.CommandText = crSql;
+                    drRow = new DataTable();
+                    drRow.Load(sCmd.ExecuteReader());
                     objDb.wsCloseConnection();
                     if (drRow.Rows.Count > 0)
                         crResult = "Reservation Already Cancelled";
@@ -387,11 +415,14 @@ namespace ChannelManagerLib
             // The night count comes from the database. Example: arriving on the 10th and departing
             // on the 13th gives DAYS = 3, one entry per night. A result of 0 leaves the array
             // empty.
-            crSql = "SELECT DATEDIFF(DAY,'" + csDate.wFormatDate(ADT, csDate.wDateFormat.dtmDD_MMM_YYYY) + "','";
-            crSql = crSql + csDate.wFormatDate(DDT, csDate.wDateFormat.dtmDD_MMM_YYYY) + "')";
+            crSql = "SELECT DATEDIFF(DAY,@ADT,@DDT)";
 
             cmdTra.CommandText = crSql;
+            cmdTra.Parameters.Clear();
+            cmdTra.Parameters.Add("@ADT", SqlDbType.DateTime).Value = ADT.Date;
+            cmdTra.Parameters.Add("@DDT", SqlDbType.DateTime).Value = DDT.Date;
             int DAYS = Convert.ToInt32(cmdTra.ExecuteScalar());
+            cmdTra.Parameters.Clear();
             ROOMAVAIL = new String[DAYS];
 
             for (int i = 0; i < DAYS; i++)
@@ -404,7 +435,7 @@ namespace ChannelManagerLib
                 // its status is 1. If RTY and RMTY are both set, both room type filters apply
                 // together.
                 crSql = "SELECT RM_BLK_NO,ROOM,ISNULL(BLK_TYPE,0) AS BLK_TYPE FROM FO_RM_BLK WHERE COMPANY_ID=@COMPANY_ID";
-                crSql = crSql + "  AND '" + csDate.wFormatDate(ADT, csDate.wDateFormat.dtmDD_MMM_YYYY) + "' ";
+                crSql = crSql + "  AND @ADT ";
                 crSql = crSql + "BETWEEN FR_DT AND TO_DT AND  TRV_AGENT_ID =@TID AND STATUS_IND IN(1)";
 
                 if (RTY != "" && RTY != null)
@@ -422,6 +453,7 @@ namespace ChannelManagerLib
                 cmdTra.Parameters.AddWithValue("@RMTY", RMTY ?? "");
                 cmdTra.Parameters.AddWithValue("@COMPANY_ID", crCompanyID);
                 cmdTra.Parameters.AddWithValue("@TID", TID ?? "");
+                cmdTra.Parameters.Add("@ADT", SqlDbType.DateTime).Value = ADT.Date;
                 SqlDataReader dr = cmdTra.ExecuteReader();
                 dt.Load(dr);
                 cmdTra.Parameters.Clear();
@@ -434,16 +466,20 @@ namespace ChannelManagerLib
                         // the reservation being amended. When RMTY is set, it also excludes rows
                         // with TRN_TYPE 9.
                         crSql = "SELECT ISNULL(SUM(ROOM),0) AS ROOMS FROM FO_RM_BLK_POS  WHERE COMPANY_ID=@COMPANY_ID";
-                        crSql = crSql + "  AND STATUS_DT ='" + csDate.wFormatDate(ADT, csDate.wDateFormat.dtmDD_MMM_YYYY) + "' ";
-                        crSql = crSql + "AND RM_BLK_NO=" + dt.Rows[j]["RM_BLK_NO"].ToString().Trim();
+                        crSql = crSql + "  AND STATUS_DT =@ADT ";
+                        crSql = crSql + "AND RM_BLK_NO=@RmBlkNo ";
                         if (RMTY != "")
                             crSql = crSql + "AND ROOM_TY_ID=@RMTY AND TRN_TYPE !='9'";
                         if (ReserveNo != "")
-                            crSql = crSql + " AND RES_NO !=" + ReserveNo + " ";
+                            crSql = crSql + " AND RES_NO !=@ReserveNo ";
                         cmdTra.CommandText = crSql;
                         cmdTra.Parameters.Clear();
                         cmdTra.Parameters.AddWithValue("@RMTY", RMTY ?? "");
                         cmdTra.Parameters.AddWithValue("@COMPANY_ID", crCompanyID);
+                        cmdTra.Parameters.Add("@ADT", SqlDbType.DateTime).Value = ADT.Date;
+                        cmdTra.Parameters.AddWithValue("@RmBlkNo", dt.Rows[j]["RM_BLK_NO"]);
+                        if (ReserveNo != "")
+                            cmdTra.Parameters.AddWithValue("@ReserveNo", Convert.ToInt64(ReserveNo));
                         RMSS = Convert.ToInt32(cmdTra.ExecuteScalar());
                         cmdTra.Parameters.Clear();
 
@@ -924,10 +960,11 @@ namespace ChannelManagerLib
                 // Example: stored TRN_SNO 41 gives 42, and 42 becomes the new stored value, so the
                 // returned number equals the counter after the call.
                 wsNewSqNo = System.Convert.ToInt64(strTemp) + 1;
-                // The new number is concatenated into the SQL, while the company id stays a
-                // parameter; the parameter added above is still attached to cmdTran.
+                // The new number is added as a parameter beside the company id added above, which
+                // is still attached to cmdTran.
+                cmdTran.Parameters.AddWithValue("@TRN_SNO", wsNewSqNo);
                 wsSqlText = "update FO_TRN_TYPE set "
-                          + "TRN_SNO= " + wsNewSqNo + " WHERE "
+                          + "TRN_SNO= @TRN_SNO WHERE "
                           + "COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
                 cmdTran.CommandText = wsSqlText;
                 cmdTran.ExecuteNonQuery();
@@ -953,7 +990,8 @@ namespace ChannelManagerLib
             {
                 wsNewSqNo = System.Convert.ToInt64(strTemp) + 1;
                 //-----------------------------------------------
-                wsSqlText = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + wsNewSqNo
+                cmdTran.Parameters.AddWithValue("@TRN_SNO", wsNewSqNo);
+                wsSqlText = "UPDATE FO_TRN_TYPE SET TRN_SNO=@TRN_SNO"
                           + " WHERE COMPANY_ID = @COMPANY_ID "
                           + "AND TRN_TY_ID = 'F' ";
                 cmdTran.CommandText = wsSqlText;
@@ -984,7 +1022,8 @@ namespace ChannelManagerLib
                 {
                     wsNewSqNo = System.Convert.ToInt64(strTemp) + 1;
                     //-----------------------------------------------
-                    wsSqlText = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + wsNewSqNo
+                    cmdTran.Parameters.AddWithValue("@TRN_SNO", wsNewSqNo);
+                    wsSqlText = "UPDATE FO_TRN_TYPE SET TRN_SNO=@TRN_SNO"
                               + " WHERE COMPANY_ID = @COMPANY_ID "
                               + "AND TRN_TY_ID = 'F' ";
                     cmdTran.CommandText = wsSqlText;
@@ -1177,7 +1216,7 @@ namespace ChannelManagerLib
                        + " AND Upper(STATUS_IND) = @StatusInd"
                        + " AND Upper(ROOM_RESERVE_NO) = @RoomReserveNo";
                 if (cTrnInd.Trim() != "")
-                    strSql = strSql + " And Trn_Ind = " + Convert.ToInt32(cTrnInd);
+                    strSql = strSql + " And Trn_Ind = @TrnInd";
                 else
                     strSql = strSql + " And Trn_Ind = 1";
 
@@ -1186,6 +1225,8 @@ namespace ChannelManagerLib
                 cmdTran.Parameters.AddWithValue("@CompanyId", cCompanyID.Trim());
                 cmdTran.Parameters.AddWithValue("@StatusInd", cStatus.ToUpper().Trim());
                 cmdTran.Parameters.AddWithValue("@RoomReserveNo", cRoomReserveNo.ToUpper().Trim());
+                if (cTrnInd.Trim() != "")
+                    cmdTran.Parameters.AddWithValue("@TrnInd", Convert.ToInt32(cTrnInd));
                 cmdTran.ExecuteNonQuery();
 
                 string wsBlockNo = string.Empty;
@@ -1197,17 +1238,19 @@ namespace ChannelManagerLib
                 string wsResult = "Cancelled by WINGUEST";
                 if ((wsBlockNo != "") && cMode.Trim() == "C")
                 {
+                    cmdTran.Parameters.AddWithValue("@BlockNo", Convert.ToInt32(wsBlockNo));
                     strSql = "Delete from FO_ROOM_POS where COMPANY_ID = @CompanyId"
-                        + " AND status_Ind='G' AND Reg_Block_NO=" + Convert.ToInt32(wsBlockNo);
+                        + " AND status_Ind='G' AND Reg_Block_NO=@BlockNo";
                     cmdTran.CommandText = strSql;
                     cmdTran.ExecuteNonQuery();
 
-                    strSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION='" + wsResult + "' "
+                    strSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION=@Narration "
                         + " WHERE COMPANY_ID=@CrCompanyId"
                            + " AND Reserve_No=@ReserveNo "
-                           + " AND BLOCK_SNO=" + Convert.ToInt32(wsBlockNo);
+                           + " AND BLOCK_SNO=@BlockNo";
                     cmdTran.CommandText = strSql;
                     cmdTran.Parameters.AddWithValue("@CrCompanyId", crCompanyID.Trim());
+                    cmdTran.Parameters.AddWithValue("@Narration", wsResult);
                     cmdTran.ExecuteNonQuery();
                 }
 

@@ -725,7 +725,7 @@ namespace ChannelManagerLib
                        + " AND Upper(STATUS_IND) = @StatusInd"
                        + " AND Upper(ROOM_RESERVE_NO) = @RoomReserveNo";
                 if (cTrnInd.Trim() != "")
-                    strSql = strSql + " And Trn_Ind = " + Convert.ToInt32(cTrnInd);
+                    strSql = strSql + " And Trn_Ind = @TrnInd";
                 else
                     strSql = strSql + " And Trn_Ind = 1";
 
@@ -734,6 +734,8 @@ namespace ChannelManagerLib
                 cmdTran.Parameters.AddWithValue("@CompanyId", cCompanyID.Trim());
                 cmdTran.Parameters.AddWithValue("@StatusInd", cStatus.ToUpper().Trim());
                 cmdTran.Parameters.AddWithValue("@RoomReserveNo", cRoomReserveNo.ToUpper().Trim());
+                if (cTrnInd.Trim() != "")
+                    cmdTran.Parameters.AddWithValue("@TrnInd", Convert.ToInt32(cTrnInd));
                 cmdTran.ExecuteNonQuery();
 
                 string wsBlockNo = string.Empty;
@@ -745,17 +747,19 @@ namespace ChannelManagerLib
                 string wsResult = "Cancelled by WINGUEST";
                 if ((wsBlockNo != "") && cMode.Trim() == "C")
                 {
+                    cmdTran.Parameters.AddWithValue("@BlockNo", Convert.ToInt32(wsBlockNo));
                     strSql = "Delete from FO_ROOM_POS where COMPANY_ID = @CompanyId"
-                        + " AND status_Ind='G' AND Reg_Block_NO=" + Convert.ToInt32(wsBlockNo);
+                        + " AND status_Ind='G' AND Reg_Block_NO=@BlockNo";
                     cmdTran.CommandText = strSql;
                     cmdTran.ExecuteNonQuery();
 
-                    strSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION='" + wsResult + "' "
+                    strSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION=@Narration "
                         + " WHERE COMPANY_ID=@CrCompanyId"
                            + " AND Reserve_No=@ReserveNo "
-                           + " AND BLOCK_SNO=" + Convert.ToInt32(wsBlockNo);
+                           + " AND BLOCK_SNO=@BlockNo";
                     cmdTran.CommandText = strSql;
                     cmdTran.Parameters.AddWithValue("@CrCompanyId", crCompanyID.Trim());
+                    cmdTran.Parameters.AddWithValue("@Narration", wsResult);
                     cmdTran.ExecuteNonQuery();
                 }
 
