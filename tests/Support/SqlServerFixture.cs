@@ -133,6 +133,7 @@ namespace Tests
 
         public void Dispose()
         {
+            SqlConnection.ClearAllPools();
             try { process.StandardInput.Close(); } catch (IOException) { }
             try { if (!process.WaitForExit(5000)) process.Kill(); } catch (InvalidOperationException) { }
             try { Directory.Delete(dataDir, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
