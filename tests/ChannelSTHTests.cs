@@ -385,45 +385,11 @@ namespace Tests
             }
         }
 
-        // stubs/ChannelManager on a free port with its data folder (built with the solution).
-        private sealed class StandIn : IDisposable
-        {
-            readonly System.Diagnostics.Process process;
-            public readonly string Data = Path.Combine(Path.GetTempPath(), "sthcm-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-            public string Url { get; }
-
-            public StandIn()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                for (var d = new DirectoryInfo(root); d != null; d = d.Parent)
-                    if (File.Exists(Path.Combine(d.FullName, "HotelBackOffice.slnx"))) { root = d.FullName; break; }
-                string dll = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "ChannelManager"), Path.Combine(root, "stubs", "ChannelManager", "bin") }
-                    .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "ChannelManager.dll", SearchOption.AllDirectories))
-                    .Where(p => File.Exists(Path.ChangeExtension(p, ".runtimeconfig.json"))).OrderByDescending(File.GetLastWriteTimeUtc).First();
-                string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH");
-                process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(string.IsNullOrEmpty(dotnet) || !File.Exists(dotnet) ? "dotnet" : dotnet,
-                    "\"" + dll + "\" --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-                var first = process.StandardOutput.ReadLineAsync();
-                if (!first.Wait(TimeSpan.FromSeconds(60)) || first.Result == null) { Dispose(); throw new InvalidOperationException("ChannelManager did not start."); }
-                Url = "http://127.0.0.1:" + port + "/";
-            }
-
-            public void Dispose()
-            {
-                try { if (!process.HasExited) { process.Kill(); process.WaitForExit(5000); } } catch (InvalidOperationException) { }
-                try { Directory.Delete(Data, true); } catch (IOException) { }
-            }
-        }
-
         [Fact]
         public void NewBooking_FetchesAndStoresTheVirtualCard()
         {
             // The card service and the name translation of stubs/ChannelManager: the booking's card is queued there.
-            using (var cm = new StandIn())
+            using (var cm = new ChannelManagerStandIn())
             using (var ep = new Endpoint())
             {
                 Directory.CreateDirectory(Path.Combine(cm.Data, "queue", "STHCC", "STH01"));

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml;
 using ChannelManagerLib.Ixtenix;
 using ChannelManagerLib.RoomPriceGenie;
@@ -20,50 +16,9 @@ namespace Tests
     public class IxtenixRpgTests : IDisposable
     {
         private readonly SqlServerFixture f;
-        private readonly Receiver rx = new Receiver();
+        private readonly ChannelManagerStandIn rx = new ChannelManagerStandIn();
         public IxtenixRpgTests(SqlServerFixture f) { this.f = f; }
         public void Dispose() => rx.Dispose();
-
-        /// <summary>stubs/ChannelManager on a free port: keeps every post in its data folder.</summary>
-        private sealed class Receiver : IDisposable
-        {
-            readonly Process process;
-            readonly string data = Path.Combine(Path.GetTempPath(), "ixtcm-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-            public string Url { get; }
-
-            public Receiver()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                for (var d = new DirectoryInfo(root); d != null; d = d.Parent)
-                    if (File.Exists(Path.Combine(d.FullName, "HotelBackOffice.slnx"))) { root = d.FullName; break; }
-                string dll = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "ChannelManager"), Path.Combine(root, "stubs", "ChannelManager", "bin") }
-                    .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "ChannelManager.dll", SearchOption.AllDirectories))
-                    .Where(p => File.Exists(Path.ChangeExtension(p, ".runtimeconfig.json"))).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault()
-                    ?? throw new InvalidOperationException("stubs/ChannelManager is not built: run `dotnet build HotelBackOffice.slnx` first.");
-                string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH");
-                process = Process.Start(new ProcessStartInfo(string.IsNullOrEmpty(dotnet) || !File.Exists(dotnet) ? "dotnet" : dotnet,
-                    "\"" + dll + "\" --port " + port + " --data \"" + data + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-                var first = process.StandardOutput.ReadLineAsync();
-                if (!first.Wait(TimeSpan.FromSeconds(60)) || first.Result == null) { Dispose(); throw new InvalidOperationException("ChannelManager did not start."); }
-                Url = "http://127.0.0.1:" + port + "/";
-            }
-
-            public List<string> Posts()
-            {
-                string dir = Path.Combine(data, "posts");
-                return Directory.Exists(dir) ? Directory.GetFiles(dir).OrderBy(p => p).Select(File.ReadAllText).ToList() : new List<string>();
-            }
-
-            public void Dispose()
-            {
-                try { if (!process.HasExited) { process.Kill(); process.WaitForExit(5000); } } catch (InvalidOperationException) { }
-                try { Directory.Delete(data, true); } catch (IOException) { }
-            }
-        }
 
         private static string D(DateTime d) => d.ToString("MM/dd/yyyy");
 
