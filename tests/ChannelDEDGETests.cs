@@ -16,6 +16,31 @@ namespace Tests
     // the OTA request with its RS holding <Success/>, inside a SOAP envelope when the request was one.
     internal sealed class ChannelEndpoint : IDisposable
     {
+        // A hotel company linked to channel cm under hotel code hotel, the same at the channel (user / pwd);
+        // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at url.
+        public static string Property(SqlServerFixture f, string name, string company, string cm, string hotel, string user, string pwd, string url)
+        {
+            string db = f.NewDatabase(name);
+            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('" + company + "', 'Hotel One', 1, 'INR')");
+            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('" + company + "', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('" + company + "', 'DLX', 10, 20)");
+            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('" + company + "', '" + cm + "', '" + hotel + "', 'CMUSER', 3, 'INR', 1)");
+            foreach (string meth in new[] { "RS", "RI", "RT" })
+                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('" + company + "', '" + hotel + "', '" + cm + "', '" + meth + "', '" + url + "', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('" + company + "', '" + hotel + "', '" + hotel + "', '" + cm + "', 1, 1, '" + user + "', '" + pwd + "', 'CTX', 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('" + company + "', '" + hotel + "', '" + cm + "', 'DLX', 'DBL', 1)");
+            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('" + company + "', '" + hotel + "', '" + cm + "', 'RACK', 'BAR', 1)");
+            return db;
+        }
+
+        // rooms of a room type held on a night.
+        public static void Held(SqlServerFixture f, string db, string company, DateTime night, int rooms, string type = "DLX")
+        {
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('" + company + "', '"
+                + night.ToString("MM/dd/yyyy") + "', '" + type + "', 'A', 'I', " + rooms + ")");
+        }
+
         readonly HttpListener listener = new HttpListener();
         public readonly List<string> Posts = new List<string>();
         public string Url { get; }
@@ -86,29 +111,10 @@ namespace Tests
         public ChannelDEDGETests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
 
         // Hotel C1 linked to channel DEDGE under hotel code DH1, the same at the channel (user du / dp): the push
-        // classes name the hotel by either; room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR";
-        // every URL at the channel endpoint.
-        private string Property(string url)
-        {
-            string db = f.NewDatabase("dedge");
-            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('C1', 'Hotel One', 1, 'INR')");
-            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
-            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('C1', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'DLX', 10, 20)");
-            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', 'DEDGE', 'DH1', 'CMUSER', 3, 'INR', 1)");
-            foreach (string meth in new[] { "RS", "RI", "RT" })
-                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'DH1', 'DEDGE', '" + meth + "', '" + url + "', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('C1', 'DH1', 'DH1', 'DEDGE', 1, 1, 'du', 'dp', 'CTX', 0, 0)");
-            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'DLX', 'DBL', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'RACK', 'BAR', 1)");
-            return db;
-        }
+        // classes name the hotel by either.
+        private string Property(string url) => ChannelEndpoint.Property(f, "dedge", "C1", "DEDGE", "DH1", "du", "dp", url);
 
-        private void Held(string db, DateTime night, int rooms, string type = "DLX")
-        {
-            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
-                + night.ToString("MM/dd/yyyy") + "', '" + type + "', 'A', 'I', " + rooms + ")");
-        }
+        private void Held(string db, DateTime night, int rooms, string type = "DLX") => ChannelEndpoint.Held(f, db, "C1", night, rooms, type);
 
         private static Dictionary<string, string> Limits(params string[] posts)
         {

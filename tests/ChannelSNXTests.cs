@@ -18,29 +18,10 @@ namespace Tests
         public ChannelSNXTests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
 
         // Hotel HX (not "WS", the company clsBookingSNX falls back on) linked to channel SNX under
-        // hotel code SH1, the same at the channel (user su / sp);
-        // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at the channel endpoint.
-        private string Property(string url)
-        {
-            string db = f.NewDatabase("snx");
-            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('HX', 'Hotel One', 1, 'INR')");
-            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
-            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('HX', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('HX', 'DLX', 10, 20)");
-            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('HX', 'SNX', 'SH1', 'CMUSER', 3, 'INR', 1)");
-            foreach (string meth in new[] { "RS", "RI", "RT" })
-                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('HX', 'SH1', 'SNX', '" + meth + "', '" + url + "', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('HX', 'SH1', 'SH1', 'SNX', 1, 1, 'su', 'sp', 'CTX', 0, 0)");
-            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('HX', 'SH1', 'SNX', 'DLX', 'DBL', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('HX', 'SH1', 'SNX', 'RACK', 'BAR', 1)");
-            return db;
-        }
+        // hotel code SH1, the same at the channel (user su / sp).
+        private string Property(string url) => ChannelEndpoint.Property(f, "snx", "HX", "SNX", "SH1", "su", "sp", url);
 
-        private void Held(string db, DateTime night, int rooms)
-        {
-            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('HX', '"
-                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
-        }
+        private void Held(string db, DateTime night, int rooms) => ChannelEndpoint.Held(f, db, "HX", night, rooms);
 
         private static Dictionary<string, string> Counts(string post)
         {

@@ -17,29 +17,10 @@ namespace Tests
         private readonly SqlServerFixture f;
         public ChannelTCTests(SqlServerFixture f) { this.f = f; ChannelEndpoint.Wins(f); }
 
-        // Hotel C1 linked to channel TC under hotel code TH1, the same at the channel (user tu / tp);
-        // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at the channel endpoint.
-        private string Property(string url)
-        {
-            string db = f.NewDatabase("tc");
-            f.Exec(db, "INSERT INTO MST_COMPANY (COMPANY_ID, COMPANY_NM, LOC_SEQ_NO, BASE_CURRENCY_ID) VALUES ('C1', 'Hotel One', 1, 'INR')");
-            f.Exec(db, "INSERT INTO MST_UTC (LOC_SEQ_NO, UTC_TM) VALUES (1, '+00:00')");
-            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, CUR_DT, N6_IND, CONNECT_IND, J_IND) VALUES ('C1', '" + DateTime.Today.ToString("MM/dd/yyyy") + "', 0, 0, 0)");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'DLX', 10, 20)");
-            f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, L_UID, RES_MAX, C_ID, A_IND) VALUES ('C1', 'TC', 'TH1', 'CMUSER', 3, 'INR', 1)");
-            foreach (string meth in new[] { "RS", "RI", "RT" })
-                f.Exec(db, "INSERT INTO YYINTM0102 (COMPANY_ID, INT_HOTEL_ID, CM_ID, I_METH, I_URL, A_IND) VALUES ('C1', 'TH1', 'TC', '" + meth + "', '" + url + "', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, A_ID, CM_ID, A_IND, INV_IND, G_USR, G_PWD, ID_CONTEXT, O1_IND, T1_IND) VALUES ('C1', 'TH1', 'TH1', 'TC', 1, 1, 'tu', 'tp', 'CTX', 0, 0)");
-            f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'TH1', 'TC', 'DLX', 'DBL', 1)");
-            f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'TH1', 'TC', 'RACK', 'BAR', 1)");
-            return db;
-        }
+        // Hotel C1 linked to channel TC under hotel code TH1, the same at the channel (user tu / tp).
+        private string Property(string url) => ChannelEndpoint.Property(f, "tc", "C1", "TC", "TH1", "tu", "tp", url);
 
-        private void Held(string db, DateTime night, int rooms)
-        {
-            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS) VALUES ('C1', '"
-                + night.ToString("MM/dd/yyyy") + "', 'DLX', 'A', 'I', " + rooms + ")");
-        }
+        private void Held(string db, DateTime night, int rooms) => ChannelEndpoint.Held(f, db, "C1", night, rooms);
 
         private static Dictionary<string, string> Counts(string post)
         {
