@@ -12,11 +12,15 @@ namespace Tests
         {
             using (var smtp = new SmtpServer())
             {
-                Assert.Equal("", new ClsMail().wMail("127.0.0.1", smtp.Port, "desk@hotel.test", "guest@mail.test", "acct@hotel.test", "audit@hotel.test", " Booking 42 ", "Your room is ready."));
+                var m = new ClsMail();
+                Assert.Equal("", m.wMail("127.0.0.1", smtp.Port, "desk@hotel.test", "guest@mail.test", "acct@hotel.test", "audit@hotel.test", " Booking 42 ", "Your room is ready."));
                 string got = smtp.WaitFor("Your room is ready.");
                 Assert.Contains("Subject: Booking 42", got);
                 Assert.Contains("To: <guest@mail.test>", got);
                 Assert.Contains("Cc: <acct@hotel.test>", got);
+                // A second mail on the same instance is sent too.
+                Assert.Equal("", m.wMail("127.0.0.1", smtp.Port, "desk@hotel.test", "guest@mail.test", "Booking 44", "Your bill is ready."));
+                Assert.Contains("Subject: Booking 44", smtp.WaitFor("Your bill is ready."));
             }
         }
 

@@ -20,10 +20,10 @@ namespace WinMail
             {
                 // The value 2 tells CDO to send over the network to the SMTP server named below,
                 // not through a local pickup directory.
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
                 // The port is stored as an int here. The CDO variants below store it as text.
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
                 mail.Subject = wSub.Trim();
@@ -49,17 +49,17 @@ namespace WinMail
         {
             try
             {
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 // Authentication fields are added only when wAuth is true. With false the server
                 // is contacted without login.
                 if (wAuth)
                 {
                     // The value 1 selects basic (username/password) SMTP authentication in CDO.
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", 1);
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", wUserId.Trim());
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", wPwd.Trim());
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"] = 1;
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = wUserId.Trim();
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = wPwd.Trim();
                 }
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
@@ -81,9 +81,9 @@ namespace WinMail
         {
             try
             {
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
                 // Cc must not be null, because Trim() is called on it. An empty string adds no
@@ -107,14 +107,14 @@ namespace WinMail
         {
             try
             {
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 if (wAuth)
                 {
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", 1);
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", wUserId.Trim());
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", wPwd.Trim());
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"] = 1;
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = wUserId.Trim();
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = wPwd.Trim();
                 }
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
@@ -137,9 +137,9 @@ namespace WinMail
         {
             try
             {
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
                 mail.Cc = wCc.Trim();
@@ -162,14 +162,14 @@ namespace WinMail
         {
             try
             {
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", 2);
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", wHost.Trim());
-                mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", wPort);
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"] = 2;
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"] = wHost.Trim();
+                mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = wPort;
                 if (wAuth)
                 {
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", 1);
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", wUserId.Trim());
-                    mail.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", wPwd.Trim());
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"] = 1;
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = wUserId.Trim();
+                    mail.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = wPwd.Trim();
                 }
                 mail.From = wFrom.Trim();
                 mail.To = wTo.Trim();
