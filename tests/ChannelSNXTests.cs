@@ -9,6 +9,114 @@ using Xunit;
 
 namespace Tests
 {
+    // What the SNX and TC tests share: both channels push inventory and rates as OTA messages (SNX's in the
+    // OTA namespace inside a SOAP envelope, TC's plain) and take OTA bookings. o is the XPath prefix of an
+    // OTA element: "o:" for SNX, "" for TC.
+    internal static class OtaChannel
+    {
+        // I-: nights of DLX with 3 and 10 rooms held; the full push (full) sends every mapped night's free
+        // rooms in one post, whose header checks; after a booking saved since, the partial push (partial)
+        // sends only the night whose free count moved.
+        public static void Inventory(SqlServerFixture f, ChannelEndpoint ch, string db, string company, Func<string> full, Func<string> partial, string o, Action<XmlDocument> header)
+        {
+            DateTime today = DateTime.Today;
+            ChannelEndpoint.Held(f, db, company, today, 3);
+            ChannelEndpoint.Held(f, db, company, today.AddDays(1), 10);
+
+            string r = full();
+            Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
+            header(ChannelEndpoint.Doc(ch.Posts[0]));
+            var counts = Counts(ch.Posts[0], o);
+            Assert.Equal(3, counts.Count);                                   // RES_MAX nights
+            Assert.Equal("7", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+            Assert.Equal("0", counts["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
+            Assert.Equal("10", counts["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
+
+            // A booking saved since: only the night whose free count moved goes out.
+            ChannelEndpoint.Held(f, db, company, today, 2);
+            f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('" + company + "', 1, 1, 'DLX', '"
+                + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+            r = partial();
+            Assert.True(ch.Posts.Count == 2, r);
+            counts = Counts(ch.Posts[1], o);
+            Assert.Single(counts);
+            Assert.Equal("5", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+        }
+
+        // A post's free rooms by "room type night".
+        static Dictionary<string, string> Counts(string post, string o)
+        {
+            var d = ChannelEndpoint.Doc(post);
+            var res = new Dictionary<string, string>();
+            foreach (XmlElement c in d.SelectNodes("//" + o + "Inventory/" + o + "StatusApplicationControl", ChannelEndpoint.Ota(d)))
+                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = ((XmlElement)c.NextSibling.FirstChild).GetAttribute("Count");
+            return res;
+        }
+
+        // R-: DLX at RACK from today to tomorrow, 100 single and 150 double (extraChild a child); the full
+        // push (push("F")) sends it in one post, whose header checks, with the rate message at msg naming DBL
+        // at BAR for those dates and amounts; a later delta push (push("")) sends only tariffs changed since.
+        public static void Rates(SqlServerFixture f, ChannelEndpoint ch, string db, string company, int extraChild, Func<string, string> push, string o, Action<XmlDocument> header, string msg, params string[] amounts)
+        {
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('" + company + "', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                + "VALUES ('" + company + "', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, " + extraChild + ")");
+
+            string r = push("F");
+
+            Assert.True(ch.Posts.Count == 1, r);
+            var d = ChannelEndpoint.Doc(ch.Posts[0]);
+            var ns = ChannelEndpoint.Ota(d);
+            header(d);
+            var m = d.SelectSingleNode(msg, ns);
+            var ctl = (XmlElement)m.SelectSingleNode(o + "StatusApplicationControl", ns);
+            Assert.Equal("DBL BAR", ctl.GetAttribute("InvTypeCode") + " " + ctl.GetAttribute("RatePlanCode"));
+            var rate = (XmlElement)m.SelectSingleNode(o + "Rates/" + o + "Rate", ns);
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
+            var sent = new List<string>();
+            foreach (XmlElement a in rate.SelectNodes(o + "BaseByGuestAmts/" + o + "BaseByGuestAmt", ns)) sent.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountBeforeTax"));
+            Assert.Equal(amounts, sent);
+
+            // A later delta push sends only tariffs changed since the last one.
+            r = push("");
+            Assert.True(ch.Posts.Count == 1, r);
+        }
+
+        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
+        // settings, the serial counters and the guest title.
+        public static string BookingDb(SqlServerFixture f, string db, string company)
+        {
+            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('" + company + "', 'RACK')");
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
+                + "VALUES ('" + company + "', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
+            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
+            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
+            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('" + company + "', 1)");
+            foreach (string ty in new[] { "C", "F", "G", "R" })
+                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('" + company + "', '" + ty + "', 100)");
+            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('" + company + "', 'MR', 'T', 'Mr.')");
+            return db;
+        }
+
+        // A reservation's room stay from arrival: DBL at BAR at the nightly rate, two adults, the stay and its
+        // total, at the hotel.
+        public static void Stay(StringBuilder x, DateTime arrival, int nights, int rate, string hotel)
+        {
+            x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
+                + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
+            for (int n = 0; n < nights; n++)
+                x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
+                    + "<Base AmountBeforeTax=\"" + rate + ".00\" AmountAfterTax=\"" + rate + ".00\" CurrencyCode=\"INR\"/></Rate>");
+            x.Append("</Rates></RoomRate></RoomRates>");
+            x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
+            x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
+            x.Append("<Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
+            x.Append("<BasicPropertyInfo HotelCode=\"" + hotel + "\"/>");
+        }
+    }
+
     // The SNX channel: I-SNX (clsSyncInventorySNX, which the service calls), R-SNX (clsSyncRateSNX)
     // and B-SNX (clsInterSNX.crProcessBooking).
     [Collection("sql")]
@@ -21,17 +129,6 @@ namespace Tests
         // hotel code SH1, the same at the channel (user su / sp).
         private string Property(string url) => ChannelEndpoint.Property(f, "snx", "HX", "SNX", "SH1", "su", "sp", url);
 
-        private void Held(string db, DateTime night, int rooms) => ChannelEndpoint.Held(f, db, "HX", night, rooms);
-
-        private static Dictionary<string, string> Counts(string post)
-        {
-            var d = ChannelEndpoint.Doc(post);
-            var res = new Dictionary<string, string>();
-            foreach (XmlElement c in d.SelectNodes("//o:Inventory/o:StatusApplicationControl", ChannelEndpoint.Ota(d)))
-                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = ((XmlElement)c.NextSibling.FirstChild).GetAttribute("Count");
-            return res;
-        }
-
         // I-SNX: the full push sends every mapped night's free rooms; the partial one only what changed.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
@@ -39,32 +136,13 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                DateTime today = DateTime.Today;
-                Held(db, today, 3);
-                Held(db, today.AddDays(1), 10);
-
                 var inv = new clsSyncInventorySNX { crConString = f.ConnectionString(db) };
-                string r = inv.crInvSNX("HX", "SNX", "SH1", "F");
-                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
-                var d = ChannelEndpoint.Doc(ch.Posts[0]);
-                Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
-                Assert.Equal("sp", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
-                Assert.Equal("SH1", ((XmlElement)d.SelectSingleNode("//o:OTA_HotelInvCountNotifRQ/o:Inventories", ChannelEndpoint.Ota(d))).GetAttribute("HotelCode"));
-                var counts = Counts(ch.Posts[0]);
-                Assert.Equal(3, counts.Count);                                   // RES_MAX nights
-                Assert.Equal("7", counts["DBL " + today.ToString("yyyy-MM-dd")]);
-                Assert.Equal("0", counts["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
-                Assert.Equal("10", counts["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
-
-                // A booking saved since: only the night whose free count moved goes out.
-                Held(db, today, 2);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('HX', 1, 1, 'DLX', '"
-                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
-                r = inv.crInvSNXPartial("HX", "SNX", "SH1");
-                Assert.True(ch.Posts.Count == 2, r);
-                counts = Counts(ch.Posts[1]);
-                Assert.Single(counts);
-                Assert.Equal("5", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+                OtaChannel.Inventory(f, ch, db, "HX", () => inv.crInvSNX("HX", "SNX", "SH1", "F"), () => inv.crInvSNXPartial("HX", "SNX", "SH1"), "o:", d =>
+                {
+                    Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
+                    Assert.Equal("sp", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
+                    Assert.Equal("SH1", ((XmlElement)d.SelectSingleNode("//o:OTA_HotelInvCountNotifRQ/o:Inventories", ChannelEndpoint.Ota(d))).GetAttribute("HotelCode"));
+                });
             }
         }
 
@@ -75,29 +153,9 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('HX', 'RACK')");
-                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                    + "VALUES ('HX', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 25)");
-
-                string r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", "F");
-
-                Assert.True(ch.Posts.Count == 1, r);
-                var d = ChannelEndpoint.Doc(ch.Posts[0]);
-                var ns = ChannelEndpoint.Ota(d);
-                Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
-                var msg = d.SelectSingleNode("//o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages[@HotelCode='SH1']/o:RateAmountMessage", ns);
-                var ctl = (XmlElement)msg.SelectSingleNode("o:StatusApplicationControl", ns);
-                Assert.Equal("DBL BAR", ctl.GetAttribute("InvTypeCode") + " " + ctl.GetAttribute("RatePlanCode"));
-                var rate = (XmlElement)msg.SelectSingleNode("o:Rates/o:Rate", ns);
-                Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
-                var amounts = new List<string>();
-                foreach (XmlElement a in rate.SelectNodes("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)) amounts.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountBeforeTax"));
-                Assert.Equal(new[] { "1:100.00", "2:150.00", "3:0.00", "4:0.00" }, amounts);
-
-                // A later delta push sends only tariffs changed since the last one.
-                r = new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", "");
-                Assert.True(ch.Posts.Count == 1, r);
+                OtaChannel.Rates(f, ch, db, "HX", 25, m => new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", m), "o:",
+                    d => Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText),
+                    "//o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages[@HotelCode='SH1']/o:RateAmountMessage", "1:100.00", "2:150.00", "3:0.00", "4:0.00");
             }
         }
 
@@ -113,23 +171,8 @@ namespace Tests
             + "<Verification><PersonName><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>"
             + "<TPA_Extensions><BasicPropertyInfo HotelCode=\"SH1\"/></TPA_Extensions></Verification></OTA_CancelRQ>";
 
-        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
-        // settings, the serial counters and the guest title.
-        private string BookingDb(string url)
-        {
-            string db = Property(url);
-            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('HX', 'RACK')");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                + "VALUES ('HX', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
-            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
-            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
-            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('HX', 1)");
-            foreach (string ty in new[] { "C", "F", "G", "R" })
-                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('HX', '" + ty + "', 100)");
-            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('HX', 'MR', 'T', 'Mr.')");
-            return db;
-        }
+        // Rows a booking needs beyond the property (OtaChannel.BookingDb).
+        private string BookingDb(string url) => OtaChannel.BookingDb(f, Property(url), "HX");
 
         // SNX reservations, new or (modify) their modifications, one for each of the comma-separated ids: a room of
         // DBL at BAR for two adults at each of the nightly rates (one room at 1500 unless told), each further room
@@ -151,16 +194,7 @@ namespace Tests
                     DateTime a = arrival.AddDays(k);
                     x.Append("<RoomStay><RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
                     x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"><RatePlanInclusions TaxInclusive=\"false\"/></RatePlan></RatePlans>");
-                    x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + a.ToString("yyyy-MM-dd")
-                        + "\" ExpireDate=\"" + a.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
-                    for (int n = 0; n < nights; n++)
-                        x.Append("<Rate EffectiveDate=\"" + a.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + a.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
-                            + "<Base AmountBeforeTax=\"" + rate + ".00\" AmountAfterTax=\"" + rate + ".00\" CurrencyCode=\"INR\"/></Rate>");
-                    x.Append("</Rates></RoomRate></RoomRates>");
-                    x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
-                    x.Append("<TimeSpan Start=\"" + a.ToString("yyyy-MM-dd") + "\" End=\"" + a.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
-                    x.Append("<Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
-                    x.Append("<BasicPropertyInfo HotelCode=\"SH1\"/>");
+                    OtaChannel.Stay(x, a, nights, rate, "SH1");
                     x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments></RoomStay>");
                 }
                 x.Append("</RoomStays><ResGuests>");

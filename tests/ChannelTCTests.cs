@@ -20,17 +20,6 @@ namespace Tests
         // Hotel C1 linked to channel TC under hotel code TH1, the same at the channel (user tu / tp).
         private string Property(string url) => ChannelEndpoint.Property(f, "tc", "C1", "TC", "TH1", "tu", "tp", url);
 
-        private void Held(string db, DateTime night, int rooms) => ChannelEndpoint.Held(f, db, "C1", night, rooms);
-
-        private static Dictionary<string, string> Counts(string post)
-        {
-            var d = ChannelEndpoint.Doc(post);
-            var res = new Dictionary<string, string>();
-            foreach (XmlElement c in d.SelectNodes("//Inventory/StatusApplicationControl"))
-                res[c.GetAttribute("InvTypeCode") + " " + c.GetAttribute("Start")] = ((XmlElement)c.NextSibling.FirstChild).GetAttribute("Count");
-            return res;
-        }
-
         // I-TC: the full push sends every mapped night's free rooms; the partial one only what changed.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
@@ -38,31 +27,12 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                DateTime today = DateTime.Today;
-                Held(db, today, 3);
-                Held(db, today.AddDays(1), 10);
-
                 var inv = new clsSyncInventoryTC { crConString = f.ConnectionString(db) };
-                string r = inv.crInvTCFull("C1", "TC", "TH1", "F");
-                Assert.True(ch.Posts.Count == 1, r + " / " + ch.Posts.Count);
-                var d = ChannelEndpoint.Doc(ch.Posts[0]);
-                Assert.Equal("OTA_HotelInvCountNotifRQ", d.DocumentElement.Name);
-                Assert.Equal("TH1", ((XmlElement)d.SelectSingleNode("/*/Inventories")).GetAttribute("HotelCode"));
-                var counts = Counts(ch.Posts[0]);
-                Assert.Equal(3, counts.Count);                                   // RES_MAX nights
-                Assert.Equal("7", counts["DBL " + today.ToString("yyyy-MM-dd")]);
-                Assert.Equal("0", counts["DBL " + today.AddDays(1).ToString("yyyy-MM-dd")]);
-                Assert.Equal("10", counts["DBL " + today.AddDays(2).ToString("yyyy-MM-dd")]);
-
-                // A booking saved since: only the night whose free count moved goes out.
-                Held(db, today, 2);
-                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
-                    + today.ToString("MM/dd/yyyy") + "', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
-                r = inv.crInvTCPartial("C1", "TC", "TH1");
-                Assert.True(ch.Posts.Count == 2, r);
-                counts = Counts(ch.Posts[1]);
-                Assert.Single(counts);
-                Assert.Equal("5", counts["DBL " + today.ToString("yyyy-MM-dd")]);
+                OtaChannel.Inventory(f, ch, db, "C1", () => inv.crInvTCFull("C1", "TC", "TH1", "F"), () => inv.crInvTCPartial("C1", "TC", "TH1"), "", d =>
+                {
+                    Assert.Equal("OTA_HotelInvCountNotifRQ", d.DocumentElement.Name);
+                    Assert.Equal("TH1", ((XmlElement)d.SelectSingleNode("/*/Inventories")).GetAttribute("HotelCode"));
+                });
             }
         }
 
@@ -73,27 +43,9 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-                f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
-                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0)");
-
-                string r = new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", "F");
-
-                Assert.True(ch.Posts.Count == 1, r);
-                var d = ChannelEndpoint.Doc(ch.Posts[0]);
-                Assert.Equal("TH1", d.DocumentElement.GetAttribute("HotelCode"));
-                var ctl = (XmlElement)d.SelectSingleNode("/OTA_HotelRateAmountNotifRQ/RateAmountMessages/RateAmountMessage/StatusApplicationControl");
-                Assert.Equal("DBL BAR", ctl.GetAttribute("InvTypeCode") + " " + ctl.GetAttribute("RatePlanCode"));
-                var rate = (XmlElement)ctl.SelectSingleNode("../Rates/Rate");
-                Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
-                var amounts = new List<string>();
-                foreach (XmlElement a in rate.SelectNodes("BaseByGuestAmts/BaseByGuestAmt")) amounts.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountBeforeTax"));
-                Assert.Equal(new[] { "1:100.00", "2:150.00" }, amounts);
-
-                // A later delta push sends only tariffs changed since the last one.
-                r = new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", "");
-                Assert.True(ch.Posts.Count == 1, r);
+                OtaChannel.Rates(f, ch, db, "C1", 0, m => new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", m), "",
+                    d => Assert.Equal("TH1", d.DocumentElement.GetAttribute("HotelCode")),
+                    "/OTA_HotelRateAmountNotifRQ/RateAmountMessages/RateAmountMessage", "1:100.00", "2:150.00");
             }
         }
 
@@ -141,23 +93,8 @@ namespace Tests
             }
         }
 
-        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
-        // settings, the serial counters and the guest title.
-        private string BookingDb(string url)
-        {
-            string db = Property(url);
-            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
-            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
-            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
-            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('C1', 1)");
-            foreach (string ty in new[] { "C", "F", "G", "R" })
-                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', '" + ty + "', 100)");
-            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('C1', 'MR', 'T', 'Mr.')");
-            return db;
-        }
+        // Rows a booking needs beyond the property (OtaChannel.BookingDb).
+        private string BookingDb(string url) => OtaChannel.BookingDb(f, Property(url), "C1");
 
         // TC reservations, new or (modify) their modifications, one for each of the comma-separated ids: one room of
         // DBL at BAR for two adults at the id's nightly rate (1500 unless told).
@@ -177,16 +114,7 @@ namespace Tests
                 x.Append("<RoomStays><RoomStay MarketCode=\"\" SourceOfBusiness=\"\">");
                 x.Append("<RoomTypes><RoomType RoomTypeCode=\"DBL\" NumberOfUnits=\"1\"/></RoomTypes>");
                 x.Append("<RatePlans><RatePlan RatePlanCode=\"BAR\"/></RatePlans>");
-                x.Append("<RoomRates><RoomRate RoomTypeCode=\"DBL\" RatePlanCode=\"BAR\" NumberOfUnits=\"1\" EffectiveDate=\"" + arrival.ToString("yyyy-MM-dd")
-                    + "\" ExpireDate=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"><Rates>");
-                for (int n = 0; n < nights; n++)
-                    x.Append("<Rate EffectiveDate=\"" + arrival.AddDays(n).ToString("yyyy-MM-dd") + "\" ExpireDate=\"" + arrival.AddDays(n + 1).ToString("yyyy-MM-dd") + "\" RateTimeUnit=\"Day\" UnitMultiplier=\"1\">"
-                        + "<Base AmountBeforeTax=\"" + rate + ".00\" AmountAfterTax=\"" + rate + ".00\" CurrencyCode=\"INR\"/></Rate>");
-                x.Append("</Rates></RoomRate></RoomRates>");
-                x.Append("<GuestCounts><GuestCount AgeQualifyingCode=\"10\" Count=\"2\"/></GuestCounts>");
-                x.Append("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(nights).ToString("yyyy-MM-dd") + "\"/>");
-                x.Append("<Total AmountBeforeTax=\"" + (rate * nights) + ".00\" AmountAfterTax=\"" + (rate * nights) + ".00\" CurrencyCode=\"INR\"/>");
-                x.Append("<BasicPropertyInfo HotelCode=\"TH1\"/>");
+                OtaChannel.Stay(x, arrival, nights, rate, "TH1");
                 x.Append("<ResGuestRPHs><ResGuestRPH RPH=\"1\"/></ResGuestRPHs>");
                 x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
                 x.Append("</RoomStay></RoomStays>");
