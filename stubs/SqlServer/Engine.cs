@@ -146,13 +146,6 @@ namespace SqlServerStandIn
                         Tables.Create(this, st);
                         results.Add(new Result { Verb = first });
                         return true;
-                    case "ALTER" when second == "TABLE" && st.Count > 4 && st[3].U == "ADD" && !(st[4].U is "CONSTRAINT" or "PRIMARY" or "UNIQUE" or "FOREIGN" or "CHECK" or "DEFAULT"):
-                        Tables.Add(this, st[2].Name, st.GetRange(4, st.Count - 4));
-                        results.Add(new Result { Verb = first });
-                        return true;
-                    case "ALTER" when second == "TABLE" && st.Count > 3 && (st[3].U == "ALTER" || st[3].U == "ADD"):
-                        results.Add(new Result { Verb = first }); // column type changes and constraints: nothing to do in SQLite
-                        return true;
                 }
                 sqlite = Rewriter.Rewrite(st, Schema, out var types, out var names);
                 results.Add(Run(sqlite, prms, first, types, names));

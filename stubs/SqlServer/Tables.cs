@@ -1,12 +1,11 @@
-// Part of the SQL Server stand-in (see Program.cs): SQL Server's CREATE TABLE and ALTER TABLE ADD, made
-// as SQLite tables.
+// Part of the SQL Server stand-in (see Program.cs): SQL Server's CREATE TABLE, made as SQLite tables.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace SqlServerStandIn
 {
-    // T-SQL CREATE TABLE / ALTER TABLE ADD in SQLite. The declared types are kept as written (SQLite
+    // T-SQL CREATE TABLE in SQLite. The declared types are kept as written (SQLite
     // keeps them in table_info), so results come back typed. IDENTITY becomes INTEGER PRIMARY KEY
     // AUTOINCREMENT, text columns compare case-insensitively (COLLATE NOCASE), and DATETIME columns get
     // triggers that store every value as 'yyyy-MM-ddTHH:mm:ss'. A CREATE TABLE for a table that exists
@@ -32,15 +31,6 @@ namespace SqlServerStandIn
             if (e.Deferred?.ContainsKey(table) == true || e.TableInfo(table).Rows.Count > 0)
                 throw new TsqlError(2714, "There is already an object named '" + table + "' in the database.");
             Define(e, table, Items(st, open + 1, close));
-        }
-
-        // ALTER TABLE t ADD col type [, col type ...]
-        public static void Add(Engine e, string table, List<Tok> defs)
-        {
-            if (e.TableInfo(table).Rows.Count == 0) throw new TsqlError(4902, "Cannot find the object \"" + table + "\" because it does not exist or you do not have permissions.");
-            foreach (var item in Items(defs, 0, defs.Count))
-                e.Sql("ALTER TABLE \"" + table + "\" ADD COLUMN " + ColumnSql(ParseColumn(item), false, true));
-            DateTriggers(e, table);
         }
 
         static List<List<Tok>> Items(List<Tok> t, int from, int to)
@@ -79,7 +69,7 @@ namespace SqlServerStandIn
 
             bool identity = columns.Any(c => c.Identity);
             var defs = new Deferred();
-            defs.Defs.AddRange(columns.Select(c => ColumnSql(c, identity, false)));
+            defs.Defs.AddRange(columns.Select(c => ColumnSql(c, identity)));
             defs.Defs.AddRange(constraints.Select(c => identity && c.StartsWith("PRIMARY") ? "UNIQUE " + c.Substring(12) : c));
             // While the schema scripts run, the tables are made together at the end (MakeDeferred).
             if (e.Deferred != null) { e.Deferred[table] = defs; return; }
@@ -143,19 +133,12 @@ namespace SqlServerStandIn
             return c;
         }
 
-        static string ColumnSql(Column c, bool tableHasIdentity, bool adding)
+        static string ColumnSql(Column c, bool tableHasIdentity)
         {
             string name = "\"" + c.Name + "\"";
-            if (c.Identity && !adding) return name + " INTEGER PRIMARY KEY AUTOINCREMENT";
-            string sql = name + " " + (c.Identity ? "INTEGER" : StoredType(c.Type));
+            if (c.Identity) return name + " INTEGER PRIMARY KEY AUTOINCREMENT";
+            string sql = name + " " + StoredType(c.Type);
             if (SchemaInfo.IsText(c.Type)) sql += " COLLATE NOCASE";
-            if (adding)
-            {
-                // SQLite adds columns only with a constant default and without key or NOT NULL.
-                if (c.Default != null && System.Text.RegularExpressions.Regex.IsMatch(c.Default, @"^(-?[\d.]+|'([^']|'')*'|NULL)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-                    sql += " DEFAULT " + c.Default;
-                return sql;
-            }
             if (c.PrimaryKey && !tableHasIdentity) sql += " PRIMARY KEY";
             else if (c.PrimaryKey || c.Unique) sql += " UNIQUE";
             if (c.NotNull) sql += " NOT NULL";
