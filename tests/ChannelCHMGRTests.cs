@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
@@ -28,43 +25,13 @@ namespace Tests
                     + "<PARTIAL_INV_INTERVAL></PARTIAL_INV_INTERVAL><STOP_INVENTORY></STOP_INVENTORY></Table></NewDataSet>");
         }
 
-        // The channel's HTTP end: keeps each posted body and answers the OTA request with its RS and <Success/>.
-        private sealed class Channel : IDisposable
+        // The channel's answer to a posted body: the OTA request's RS with <Success/>.
+        private static string Success(string body)
         {
-            readonly HttpListener listener = new HttpListener();
-            public readonly List<string> Posts = new List<string>();
-            public string Url { get; }
-            public Channel()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                Url = "http://127.0.0.1:" + port + "/cm/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    try
-                    {
-                        while (true)
-                        {
-                            var ctx = listener.GetContext();
-                            string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                            lock (Posts) Posts.Add(body);
-                            var doc = new XmlDocument();
-                            doc.LoadXml(body);
-                            string rs = doc.DocumentElement.LocalName.Replace("RQ", "RS");
-                            byte[] answer = Encoding.UTF8.GetBytes("<" + rs + " xmlns=\"" + doc.DocumentElement.NamespaceURI + "\"><Success/></" + rs + ">");
-                            ctx.Response.ContentType = "application/xml";
-                            ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-                            ctx.Response.Close();
-                        }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true }.Start();
-            }
-            public void Dispose() { listener.Close(); }
+            var doc = new XmlDocument();
+            doc.LoadXml(body);
+            string rs = doc.DocumentElement.LocalName.Replace("RQ", "RS");
+            return "<" + rs + " xmlns=\"" + doc.DocumentElement.NamespaceURI + "\"><Success/></" + rs + ">";
         }
 
         private static XmlDocument Doc(string xml) { var d = new XmlDocument(); d.LoadXml(xml); return d; }
@@ -107,7 +74,7 @@ namespace Tests
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
         {
-            using (var ch = new Channel())
+            using (var ch = new HttpEndpoint(Success))
             {
                 string db = Property("RI", ch.Url);
                 string cs = f.ConnectionString(db);
@@ -161,7 +128,7 @@ namespace Tests
         [Fact]
         public void Inventory_NotSentWithoutActiveRiUrl()
         {
-            using (var ch = new Channel())
+            using (var ch = new HttpEndpoint(Success))
             {
                 string db = Property("RT", ch.Url);
                 var inv = new GetInventoryCHMGR { crConString = f.ConnectionString(db) };
@@ -174,7 +141,7 @@ namespace Tests
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
         {
-            using (var ch = new Channel())
+            using (var ch = new HttpEndpoint(Success))
             {
                 string db = Property("RT", ch.Url);
                 f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");

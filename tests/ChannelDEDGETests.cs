@@ -2,19 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
 {
     // The channel's HTTP end for the DEDGE, SNX and TC tests: keeps every body posted to it and answers
     // the OTA request with its RS holding <Success/>, inside a SOAP envelope when the request was one.
-    internal sealed class ChannelEndpoint : IDisposable
+    internal sealed class ChannelEndpoint : HttpEndpoint
     {
         // A hotel company linked to channel cm under hotel code hotel, the same at the channel (user / pwd);
         // room type DLX (10 rooms) sold as "DBL", rate RACK sold as "BAR"; every URL at url.
@@ -41,43 +39,19 @@ namespace Tests
                 + night.ToString("MM/dd/yyyy") + "', '" + type + "', 'A', 'I', " + rooms + ")");
         }
 
-        readonly HttpListener listener = new HttpListener();
-        public readonly List<string> Posts = new List<string>();
-        public string Url { get; }
+        public ChannelEndpoint() : base(Success) { }
 
-        public ChannelEndpoint()
+        static string Success(string body)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            Url = "http://127.0.0.1:" + port + "/cm/";
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        void Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext c;
-                try { c = listener.GetContext(); } catch (Exception) { return; }
-                string body = new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                lock (Posts) Posts.Add(body);
-                var doc = new XmlDocument();
-                doc.LoadXml(body);
-                XmlElement rq = doc.DocumentElement;
-                bool soap = rq.LocalName == "Envelope";
-                if (soap) rq = (XmlElement)doc.GetElementsByTagName("Body", rq.NamespaceURI)[0].FirstChild;
-                string rs = rq.LocalName.Replace("RQ", "RS");
-                string answer = "<" + rs + " xmlns=\"" + rq.NamespaceURI + "\" EchoToken=\"" + rq.GetAttribute("EchoToken") + "\"><Success/></" + rs + ">";
-                if (soap) answer = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + answer + "</soap:Body></soap:Envelope>";
-                byte[] reply = Encoding.UTF8.GetBytes(answer);
-                c.Response.ContentType = "text/xml";
-                c.Response.OutputStream.Write(reply, 0, reply.Length);
-                c.Response.Close();
-            }
+            var doc = new XmlDocument();
+            doc.LoadXml(body);
+            XmlElement rq = doc.DocumentElement;
+            bool soap = rq.LocalName == "Envelope";
+            if (soap) rq = (XmlElement)doc.GetElementsByTagName("Body", rq.NamespaceURI)[0].FirstChild;
+            string rs = rq.LocalName.Replace("RQ", "RS");
+            string answer = "<" + rs + " xmlns=\"" + rq.NamespaceURI + "\" EchoToken=\"" + rq.GetAttribute("EchoToken") + "\"><Success/></" + rs + ">";
+            if (soap) answer = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" + answer + "</soap:Body></soap:Envelope>";
+            return answer;
         }
 
         public static XmlDocument Doc(string xml) { var d = new XmlDocument(); d.LoadXml(xml); return d; }
@@ -98,8 +72,6 @@ namespace Tests
                 File.WriteAllText(wins, "<wins><conn><SNM>" + f.Server + "</SNM><DNM>master</DNM><USR>sa</USR><PWD>sa</PWD><POSTURL></POSTURL>" +
                     "<PARTIAL_INV_INTERVAL>5</PARTIAL_INV_INTERVAL><STOP_INVENTORY>0</STOP_INVENTORY></conn></wins>");
         }
-
-        public void Dispose() { listener.Close(); }
     }
 
     // The DEDGE channel: F-DEDGE (clsInterDEDGE.xmlFetch_DEDGEDR), I-DEDGE (GetInventoryDEDGE),

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
@@ -26,49 +24,13 @@ namespace Tests
                     "<PARTIAL_INV_INTERVAL>5</PARTIAL_INV_INTERVAL><STOP_INVENTORY>0</STOP_INVENTORY></conn></wins>");
         }
 
-        // The channel's HTTP endpoint: keeps every body posted to it and answers <...RS><Success/></...RS>,
-        // or what the given reply function makes of the body.
-        private sealed class Endpoint : IDisposable
+        // The channel's answer to a posted body: <...RS><Success/></...RS>.
+        private static string Success(string body)
         {
-            readonly HttpListener listener = new HttpListener();
-            readonly Func<string, string> reply;
-            public readonly List<string> Posts = new List<string>();
-            public string Url { get; }
-
-            public Endpoint(Func<string, string> reply = null)
-            {
-                this.reply = reply ?? (body =>
-                {
-                    var doc = new XmlDocument();
-                    doc.LoadXml(body);
-                    string rs = doc.DocumentElement.Name.Replace("RQ", "RS");
-                    return "<" + rs + "><Success/></" + rs + ">";
-                });
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                Url = "http://127.0.0.1:" + port + "/sth/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            void Serve()
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext c;
-                    try { c = listener.GetContext(); } catch (Exception) { return; }
-                    string body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                    lock (Posts) Posts.Add(body);
-                    byte[] answer = System.Text.Encoding.UTF8.GetBytes(reply(body));
-                    c.Response.OutputStream.Write(answer, 0, answer.Length);
-                    c.Response.Close();
-                }
-            }
-
-            public void Dispose() { listener.Close(); }
+            var doc = new XmlDocument();
+            doc.LoadXml(body);
+            string rs = doc.DocumentElement.Name.Replace("RQ", "RS");
+            return "<" + rs + "><Success/></" + rs + ">";
         }
 
         // Hotel H1, STH hotel code STH01; room type DLX (10 rooms) sold on the channel as "DLX-OTA".
@@ -99,7 +61,7 @@ namespace Tests
         [Fact]
         public void FullInventory_PostsAvailabilityTheDatabaseHolds()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 DateTime today = DateTime.UtcNow.Date; // company time: the rows put the hotel at +00:00
@@ -126,7 +88,7 @@ namespace Tests
         [Fact]
         public void PartialInventory_PostsOnlyDaysWhoseAvailabilityChanged()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 DateTime today = DateTime.UtcNow.Date; // company time: the rows put the hotel at +00:00
@@ -152,7 +114,7 @@ namespace Tests
         [Fact]
         public void Rates_PostsTheTariffOfEachMappedRoomAndRate()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 DateTime today = DateTime.UtcNow.Date; // company time: the rows put the hotel at +00:00
@@ -241,7 +203,7 @@ namespace Tests
         [Fact]
         public void NewBooking_IsSavedAndAnswered()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
@@ -273,7 +235,7 @@ namespace Tests
         [Fact]
         public void SeveralRooms_EachRoomIsAReservationOfTheBooking()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
@@ -291,7 +253,7 @@ namespace Tests
         [Fact]
         public void Modification_MovesTheStay()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
@@ -314,7 +276,7 @@ namespace Tests
         [Fact]
         public void Cancellation_CancelsAndReleasesTheRoom()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
@@ -340,7 +302,7 @@ namespace Tests
         [Fact]
         public void UnknownRoomHotelOrUnreadableMessage_GivesTheErrorReply()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
@@ -367,7 +329,7 @@ namespace Tests
         [Fact]
         public void LineByLineModification_CancelsOneRoomAndKeepsTheOther()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 f.Exec(db, "UPDATE YYINTM0105 SET V1_IND = 1");
@@ -390,7 +352,7 @@ namespace Tests
         {
             // The card service and the name translation of stubs/ChannelManager: the booking's card is queued there.
             using (var cm = new ChannelManagerStandIn())
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 Directory.CreateDirectory(Path.Combine(cm.Data, "queue", "STHCC", "STH01"));
                 File.WriteAllText(Path.Combine(cm.Data, "queue", "STHCC", "STH01", "BK7001.json"), "{\"data\":\"4111111111111111\",\"expiry_date\":\"12/29\",\"card_holder_name\":\"ANIL RAO\",\"cvv\":\"123\"}");
@@ -426,7 +388,7 @@ namespace Tests
         public void NewBooking_SendsTheConfirmationMail()
         {
             using (var smtp = new Tests.Support.SmtpServer())
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
                 f.Exec(db, "UPDATE YYINTM0105 SET NET_TAR_COMP_IND = 1");

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
@@ -28,48 +27,14 @@ namespace Tests
                     "<PARTIAL_INV_INTERVAL>5</PARTIAL_INV_INTERVAL><STOP_INVENTORY>0</STOP_INVENTORY></conn></wins>");
         }
 
-        // STM's SOAP endpoint: keeps every body posted to it and answers the OTA ..RS with <Success/> in a
-        // SOAP envelope, or the status code Fail holds when set.
-        private sealed class Endpoint : IDisposable
+        // STM's SOAP answer to a posted body: the OTA ..RS with <Success/> in a SOAP envelope.
+        private static string Success(string body)
         {
-            readonly HttpListener listener = new HttpListener();
-            public readonly List<string> Posts = new List<string>();
-            public int Fail;
-            public string Url { get; }
-
-            public Endpoint()
-            {
-                var l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                Url = "http://127.0.0.1:" + port + "/stm/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            void Serve()
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext c;
-                    try { c = listener.GetContext(); } catch (Exception) { return; }
-                    string body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                    lock (Posts) Posts.Add(body);
-                    var doc = new XmlDocument();
-                    doc.LoadXml(body);
-                    string rs = doc.GetElementsByTagName("Body", "http://schemas.xmlsoap.org/soap/envelope/")[0].FirstChild.LocalName.Replace("RQ", "RS");
-                    byte[] reply = System.Text.Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
-                        + rs + " xmlns=\"" + Ota + "\"><Success/></" + rs + "></soap:Body></soap:Envelope>");
-                    if (Fail != 0) c.Response.StatusCode = Fail;
-                    c.Response.ContentType = "text/xml";
-                    c.Response.OutputStream.Write(reply, 0, reply.Length);
-                    c.Response.Close();
-                }
-            }
-
-            public void Dispose() { listener.Close(); }
+            var doc = new XmlDocument();
+            doc.LoadXml(body);
+            string rs = doc.GetElementsByTagName("Body", "http://schemas.xmlsoap.org/soap/envelope/")[0].FirstChild.LocalName.Replace("RQ", "RS");
+            return "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><"
+                + rs + " xmlns=\"" + Ota + "\"><Success/></" + rs + "></soap:Body></soap:Envelope>";
         }
 
         // Property C1, STM hotel code H100: room type DBL (10 rooms) sold as CDBL, rate BAR sold as CBAR,
@@ -234,7 +199,7 @@ namespace Tests
         [Fact]
         public void Inventory_FullThenChangedDays()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '" + Day(1) + "', 'DBL', 'A', 'I', 3, '101', 1)");
@@ -271,7 +236,7 @@ namespace Tests
         [Fact]
         public void Inventory_DaysOfARefusedPostAreSentAgain()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 var inv = new GetInventorySTM { crConString = f.ConnectionString(db) };
@@ -320,7 +285,7 @@ namespace Tests
         [Fact]
         public void Rates_FullThenChangedTariff()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 Tariff(db);
@@ -346,7 +311,7 @@ namespace Tests
         [Fact]
         public void Rates_ARefusedPostStampsItsTariffsAgain()
         {
-            using (var ep = new Endpoint())
+            using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewDb(ep.Url);
                 Tariff(db);
