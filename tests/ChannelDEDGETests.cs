@@ -212,23 +212,8 @@ namespace Tests
             }
         }
 
-        // Rows a booking needs beyond the property: the rate's tariff, the company and front-office
-        // settings, the serial counters and the guest title.
-        private string BookingDb(string url)
-        {
-            string db = Property(url);
-            f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
-            f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
-            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD) "
-                + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 0, 0, 0, 0)");
-            f.Exec(db, "UPDATE MST_COMPANY SET VAL_DECIM_LIMIT = 2, D_IND = 1, MULTI_LN_IND = 0, DEF_DT_FORMAT = 1, CURRENCY_FORMAT = '0.00', CURRENCY_DELIMIT = ','");
-            f.Exec(db, "INSERT INTO MST_INST_CONT (C1_IND, J1_IND) VALUES (0, 0)");
-            f.Exec(db, "INSERT INTO FO_CONT (COMPANY_ID, W3_IND) VALUES ('C1', 1)");
-            foreach (string ty in new[] { "C", "F", "G", "R" })
-                f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('C1', '" + ty + "', 100)");
-            f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('C1', 'MR', 'T', 'Mr.')");
-            return db;
-        }
+        // Rows a booking needs beyond the property (OtaChannel.BookingDb).
+        private string BookingDb(string url) => OtaChannel.BookingDb(f, Property(url), "C1");
 
         // One DEDGE reservation (ResStatus Book, Modify or Cancel) of one room of DBL at BAR for two adults.
         private static string Message(string status, string id, DateTime arrival, int nights)

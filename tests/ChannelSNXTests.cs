@@ -9,9 +9,9 @@ using Xunit;
 
 namespace Tests
 {
-    // What the SNX and TC tests share: both channels push inventory and rates as OTA messages (SNX's in the
-    // OTA namespace inside a SOAP envelope, TC's plain) and take OTA bookings. o is the XPath prefix of an
-    // OTA element: "o:" for SNX, "" for TC.
+    // What the SNX and TC tests share (DEDGE's too: its booking rows): both channels push inventory and rates
+    // as OTA messages (SNX's in the OTA namespace inside a SOAP envelope, TC's plain) and take OTA bookings.
+    // o is the XPath prefix of an OTA element: "o:" for SNX, "" for TC.
     internal static class OtaChannel
     {
         // I-: nights of DLX with 3 and 10 rooms held; the full push (full) sends every mapped night's free

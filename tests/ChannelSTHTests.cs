@@ -17,11 +17,7 @@ namespace Tests
         public ChannelSTHTests(SqlServerFixture f)
         {
             this.f = f;
-            // Every ChannelManagerLib class opens its clsDbUtil, which reads wins.xml beside the program.
-            string wins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wins.xml");
-            if (!File.Exists(wins))
-                File.WriteAllText(wins, "<wins><conn><SNM>" + f.Server + "</SNM><DNM>master</DNM><USR>sa</USR><PWD>sa</PWD><POSTURL></POSTURL>" +
-                    "<PARTIAL_INV_INTERVAL>5</PARTIAL_INV_INTERVAL><STOP_INVENTORY>0</STOP_INVENTORY></conn></wins>");
+            ChannelEndpoint.Wins(f);
         }
 
         // The channel's answer to a posted body: <...RS><Success/></...RS>.
