@@ -129,6 +129,7 @@ namespace ChannelManagerLib
                 {
                     if (!crCreateBooking(crDataSet, crResMode))
                     {
+                        if (objDb.wsCon.State == ConnectionState.Open) objDb.wsCloseConnection(false, true);
                         if (crError != "") crData = crError;
                         return false;
                     }
@@ -165,7 +166,7 @@ namespace ChannelManagerLib
                     }
                 }
 
-                return true;
+                return false;
             }
             catch (Exception ex)
             {
@@ -1655,6 +1656,7 @@ namespace ChannelManagerLib
                             int crServIndex1 = 0;
                             int crCommentIndex1 = 0;
                             int crSpReqCommIndex = 0;
+                            wsInstTxt = "";
                             try
                             {
                                 dt = cDs.Tables["SpecialRequests"];
@@ -1709,7 +1711,6 @@ namespace ChannelManagerLib
                                 dtComments = cDs.Tables["Comments"];
 
                                 strCommTxt = "";
-                                wsInstTxt = "";
 
                                 if (dtComments != null)
                                 {
@@ -1745,7 +1746,7 @@ namespace ChannelManagerLib
 
                                     for (int j = 0; j < dr1.Length; j++)
                                     {
-                                        if (j > 0) wsInstTxt = wsInstTxt + ";";
+                                        if (j > 0 || wsInstTxt != "") wsInstTxt = wsInstTxt + ";";
                                         wsInstTxt = wsInstTxt + dr1[j]["Text"].ToString().Replace("&#39;", "");
                                     }
                                     wsInstTxt = objComm.RemoveSQLInjectionChar(wsInstTxt, ref wsErr);
@@ -2156,6 +2157,7 @@ namespace ChannelManagerLib
                                 {
                                     clsAddon objAdd;
                                     dt = cDs.Tables["addon"];
+                                    wsAddonItems = new List<clsAddon>();
                                     for (int addonIdx = 0; addonIdx < dt.Rows.Count; addonIdx++)
                                     {
                                         objAdd = new clsAddon();
@@ -2673,7 +2675,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        File.AppendAllText(txtPath, "Date :" + File.GetLastWriteTime(txtPath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(txtPath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
                 }
             }
