@@ -19,7 +19,8 @@ namespace ChannelManagerLib.DAL {
                     con.Open();
                     cmd.Connection = con;
                     cmd.CommandText = Query;
-                    result =(byte[])cmd.ExecuteScalar();
+                    var scalar = cmd.ExecuteScalar();
+                    result = scalar == DBNull.Value ? null : (byte[])scalar;
                     cmd.Dispose();
                     con.Close();
                 }
