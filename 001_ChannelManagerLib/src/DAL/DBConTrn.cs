@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
+using System.Globalization;
 
 namespace ChannelManagerLib.DAL
 {
@@ -412,9 +413,10 @@ namespace ChannelManagerLib.DAL
         {
             try
             {
-                // Parameters are not cleared here, so parameters from an earlier call on cmd stay
-                // attached. A reused key would add a duplicate name. Keys go in as they are, with
+                // Parameters are cleared first, so nothing from an earlier call on cmd stays
+                // attached. Keys go in as they are, with
                 // only Trim and no '#' handling.
+                cmd.Parameters.Clear();
                 cmd.CommandText = query;
                 //Where params
                 if (htWhere != null && htWhere.Count != 0)
@@ -535,8 +537,9 @@ namespace ChannelManagerLib.DAL
             try
             {
                 string strVal = "";
-                // Parameters are not cleared, so parameters from earlier calls on cmd remain. A
+                // Parameters are cleared, so parameters from earlier calls on cmd do not remain. A
                 // null result and a DBNull result both come back as "".
+                cmd.Parameters.Clear();
                 cmd.CommandText = query;
                 //Where params
                 if (htWhere != null && htWhere.Count != 0)
@@ -1186,11 +1189,11 @@ namespace ChannelManagerLib.DAL
                 {
                     //set the string value and then find its length
                     string sValue = value.ToString().Trim();
-                    // The size is the trimmed length, e.g. "  abc " gives Size 3. The sent value
-                    // is not trimmed, and a parameter's Size limits how much of a string value is
+                    // The size is the full untrimmed length, e.g. "  abc " gives Size 6, since
+                    // a parameter's Size limits how much of a string value is
                     // sent. Empty or blank strings get Size 100.
                     if (!string.IsNullOrWhiteSpace(sValue))
-                        sqlParam.Size = sValue.Length;
+                        sqlParam.Size = value.ToString().Length;
                     else
                         sqlParam.Size = 100;
                 }
@@ -1230,9 +1233,9 @@ namespace ChannelManagerLib.DAL
                 // Precision and scale come from the value's text, not from the column, so they
                 // change from call to call. For example, 123.45 gives precision 5 and scale 2, and
                 // 7 gives precision 1 and scale 0. A minus sign counts as a digit here, so -12.5
-                // gives precision 4 and scale 1. The text is produced with the current culture, so
-                // a decimal separator other than '.' leaves no split and the scale stays 0.
-                string sValue = value.ToString().Trim();
+                // gives precision 4 and scale 1. The text is produced with the invariant culture,
+                // so the decimal separator is always '.'.
+                string sValue = Convert.ToString(value, CultureInfo.InvariantCulture).Trim();
                 //splitting the value by '.' might provide the numbers  
                 string[] arrValues = sValue.Split('.');
                 //now setting the precision should be 1s + 2s
