@@ -307,6 +307,7 @@ namespace ChannelManagerLib.DAL
                         }
                         else
                         {
+                            strPriKeyFld = ColName;
                             strData = "NULL";
                         }
                     }
@@ -321,6 +322,7 @@ namespace ChannelManagerLib.DAL
                         }
                         else
                         {
+                            strPriKeyFld = ColName;
                             strData = "NULL";
                         }
                     }
