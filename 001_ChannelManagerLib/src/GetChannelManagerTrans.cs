@@ -9,7 +9,7 @@ namespace ChannelManagerLib
     /// <summary>
     /// Writes channel manager setup rows for one company. Each save method opens the connection
     /// from its crConString argument, runs its statements, and closes the connection at the end of
-    /// its own path. Each method returns the empty string.
+    /// its own path. Each method returns the empty string on success and the error message on failure.
     /// </summary>
     public class GetChannelManagerTrans
     {
@@ -21,6 +21,7 @@ namespace ChannelManagerLib
         private clsPropertyLinkData objData = new clsPropertyLinkData();
         private clsRoomTypeLinkData objRoomData = new clsRoomTypeLinkData();
         private string conString;
+        private static readonly object logFileLock = new object();
         //Set and Get Database Connection Detail
         public string crConString
         {
@@ -129,7 +130,10 @@ namespace ChannelManagerLib
                 }
             }
             catch (Exception e)
-            { }
+            {
+                result = e.Message;
+                objDb.wsCloseConnection();
+            }
             return result;
         }
 
@@ -225,7 +229,8 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
-
+                result = e.Message;
+                objDb.wsCloseConnection();
             }
             return result;
         }
@@ -301,7 +306,8 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
-
+                result = e.Message;
+                objDb.wsCloseConnection();
             }
 
             return result;
@@ -374,7 +380,8 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
-
+                result = e.Message;
+                objDb.wsCloseConnection();
             }
 
             return result;
@@ -444,7 +451,8 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
-
+                result = e.Message;
+                objDb.wsCloseConnection();
             }
 
             return result;
@@ -477,7 +485,7 @@ namespace ChannelManagerLib
             {
                 // Both paths are built again on each call from the same base folder. The log
                 // folder and file are created on the first write.
-                lock (directoryPath)
+                lock (logFileLock)
                 {
 
                     if (!Directory.Exists(directoryPath))
