@@ -357,7 +357,7 @@ namespace ChannelManagerLib
                             {
                                 RQSent = crTimeSpan;
                                 strLogTime103 = datInvTimeStamp.Year.ToString() + datInvTimeStamp.Month.ToString() + datInvTimeStamp.Day.ToString() + datInvTimeStamp.Hour.ToString() + datInvTimeStamp.Second.ToString() + DateTime.Now.Millisecond;
-                                query = fnCreateRmInvSoapMsg(Guser, Gpsw, crHotelCode);
+                                query = fnCreateRmInvSoapMsg(Guser, Gpsw, GMId);
                                 for (int l = 0; l < PushArray.Rows.Count; l++)
                                 {
                                     query.Append("<AvailStatusMessage BookingLimit=\"" + PushArray.Rows[l]["RmCount"].ToString().Trim() + "\">");
@@ -980,7 +980,7 @@ namespace ChannelManagerLib
                                 {
                                     RQSent = crTimeSpan;
                                     LogTime103 = datInvTimeStamp.Year.ToString() + datInvTimeStamp.Month.ToString() + datInvTimeStamp.Day.ToString() + datInvTimeStamp.Hour.ToString() + datInvTimeStamp.Second.ToString() + DateTime.Now.Millisecond;
-                                    query = fnCreateRmInvSoapMsg(Guser, Gpsw, crHotelCode);
+                                    query = fnCreateRmInvSoapMsg(Guser, Gpsw, GMId);
                                     for (int l = 0; l < PushArray.Rows.Count; l++)
                                     {
                                         query.Append("<AvailStatusMessage BookingLimit=\"" + PushArray.Rows[l]["RmCount"].ToString().Trim() + "\">");
@@ -1226,8 +1226,8 @@ namespace ChannelManagerLib
             query.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");
             query.Append(" <soap:Header>");
             query.Append(" <wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-            query.Append(" <wsse:UsernameToken><wsse:Username>" + GUsrNm + "</wsse:Username>");
-            query.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + GPSW + "</wsse:Password>");
+            query.Append(" <wsse:UsernameToken><wsse:Username>" + System.Security.SecurityElement.Escape(GUsrNm) + "</wsse:Username>");
+            query.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(GPSW) + "</wsse:Password>");
             query.Append(" </wsse:UsernameToken></wsse:Security>");
             query.Append(" </soap:Header><soap:Body>");
             query.Append(" <OTA_HotelAvailNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"" + TokenNo
@@ -1419,7 +1419,7 @@ namespace ChannelManagerLib
                         DataTable dtSuccess = ds_update_InvNtfyResp.Tables["OTA_HotelAvailNotifRS"];
                         try
                         {
-                            if (dtSuccess.Rows[0]["Success"] != null)
+                            if (dtSuccess != null && dtSuccess.Rows.Count > 0 && dtSuccess.Columns.Contains("Success"))
                             {
                                 lastPollTimeRemarks = "SUCCESS:";
                                 ValidResp = 1;
@@ -1687,7 +1687,7 @@ namespace ChannelManagerLib
                         DataTable dtSuccess = ds_update_InvNtfyResp.Tables["OTA_HotelAvailNotifRS"];
                         try
                         {
-                            if (dtSuccess.Rows[0]["Success"] != null)
+                            if (dtSuccess != null && dtSuccess.Rows.Count > 0 && dtSuccess.Columns.Contains("Success"))
                             {
                                 lastPollTimeRemarks = "SUCCESS:";
                                 ValidResp = 1;
