@@ -31,6 +31,7 @@ namespace ChannelManagerLib
 
         bool IsDBool = false;
         string crTimeSpan = string.Empty;
+        private static readonly object logFileLock = new object();
         public GetInventorySTH()
         { }
 
@@ -738,7 +739,7 @@ namespace ChannelManagerLib
                                                 {
                                                     try
                                                     {
-                                                        if (IDErr.Tables[0].Rows[0]["Success"] == null)
+                                                        if (!IDErr.Tables[0].Columns.Contains("Success") || IDErr.Tables[0].Rows[0]["Success"] == DBNull.Value)
                                                         {
                                                             if (IStatus.Rows.Count != 0 && IStatus != null)
                                                             {
@@ -822,6 +823,7 @@ namespace ChannelManagerLib
                         catch (Exception)
                         {
                             SqlConOw.Close();
+                            throw;
                         }
                         SqlConOw.Close();
                     }
@@ -1191,7 +1193,7 @@ namespace ChannelManagerLib
                                         }
                                         if (IDErr.Tables.Count > 0)
                                         {
-                                            if (IDErr.Tables[0].Rows[0]["Success"] != null)
+                                            if (IDErr.Tables[0].Columns.Contains("Success") && IDErr.Tables[0].Rows[0]["Success"] != DBNull.Value)
                                             {
                                                 if (IStatus.Rows.Count != 0 && IStatus != null)
                                                 {
@@ -1343,7 +1345,7 @@ namespace ChannelManagerLib
             string LogpathFile = System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile/InvSyncLog.txt";
             try
             {
-                lock (LogpathDirectory)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(LogpathDirectory))
                         Directory.CreateDirectory(LogpathDirectory);
