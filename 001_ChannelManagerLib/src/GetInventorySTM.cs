@@ -30,6 +30,7 @@ namespace ChannelManagerLib
         private bool IsDBool = false;
         private string crTimeSpan = string.Empty;
         private bool isEnableDbLog = true;
+        private static readonly object logFileLock = new object();
         #endregion variable
 
         public string crConString { get; set; }
@@ -374,7 +375,7 @@ namespace ChannelManagerLib
                             {
                                 invTimeSpan = crTimeSpan;
                                 logTimeSpanMsgId = QueryDt.Year.ToString() + QueryDt.Month.ToString() + QueryDt.Day.ToString() + QueryDt.Hour.ToString() + QueryDt.Second.ToString() + DateTime.Now.Millisecond.ToString();
-                                procSOAPMsg = fnCreateRmInvSoapMsg(crStrRoomId, crPassword, crHotelCode);
+                                procSOAPMsg = fnCreateRmInvSoapMsg(crStrRoomId, crPassword, HotelCode);
 
                                 for (int iCnt = 0; iCnt < dtInv.Rows.Count; iCnt++)
                                 {
@@ -990,7 +991,7 @@ namespace ChannelManagerLib
                                 {
                                     invTimeSpan = crTimeSpan;
                                     logTimeSpanMsgId = QueryDt.Year.ToString() + QueryDt.Month.ToString() + QueryDt.Day.ToString() + QueryDt.Hour.ToString() + QueryDt.Second.ToString() + DateTime.Now.Millisecond.ToString();
-                                    procSOAPMsg = fnCreateRmInvSoapMsg(crStrRoomId, crPassword, crHotelCode);
+                                    procSOAPMsg = fnCreateRmInvSoapMsg(crStrRoomId, crPassword, HotelCode);
 
                                     for (int iCnt = 0; iCnt < dtInv1.Rows.Count; iCnt++)
                                     {
@@ -1183,7 +1184,7 @@ namespace ChannelManagerLib
             try
             {
 
-                lock (LogDirPass)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(LogDirPass))
                         Directory.CreateDirectory(LogDirPass);
@@ -1223,8 +1224,8 @@ namespace ChannelManagerLib
             sbRmInvProcSOAPMsg.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");
             sbRmInvProcSOAPMsg.Append(" <soap:Header>");
             sbRmInvProcSOAPMsg.Append(" <wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-            sbRmInvProcSOAPMsg.Append(" <wsse:UsernameToken><wsse:Username>" + GUsrNm + "</wsse:Username>");
-            sbRmInvProcSOAPMsg.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + GPSW + "</wsse:Password>");
+            sbRmInvProcSOAPMsg.Append(" <wsse:UsernameToken><wsse:Username>" + System.Security.SecurityElement.Escape(GUsrNm) + "</wsse:Username>");
+            sbRmInvProcSOAPMsg.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(GPSW) + "</wsse:Password>");
             sbRmInvProcSOAPMsg.Append(" </wsse:UsernameToken></wsse:Security>");
             sbRmInvProcSOAPMsg.Append(" </soap:Header><soap:Body>");
             sbRmInvProcSOAPMsg.Append(" <OTA_HotelAvailNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"" + timeSpanMsgId + "\" TimeStamp=\"" + timestamp + "\" Version=\"1.0\">");
@@ -1378,7 +1379,7 @@ namespace ChannelManagerLib
                         #region sucess/failure
                         try
                         {
-                            if (dtInvRespStMan.Rows[0]["Success"] != null)
+                            if (dtInvRespStMan != null && dtInvRespStMan.Rows.Count > 0 && dtInvRespStMan.Columns.Contains("Success"))
                             {
                                 message = "SUCCESS:";
                                 iSuccessTrans = 1;
@@ -1627,7 +1628,7 @@ namespace ChannelManagerLib
                         DataTable dtInvRespStMan = InvRespObj.Tables["OTA_HotelAvailNotifRS"];
                         try
                         {
-                            if (dtInvRespStMan.Rows[0]["Success"] != null)
+                            if (dtInvRespStMan != null && dtInvRespStMan.Rows.Count > 0 && dtInvRespStMan.Columns.Contains("Success"))
                             {
                                 message = "SUCCESS:";
                                 iSuccessTrans = 1;
