@@ -629,6 +629,7 @@ namespace ChannelManagerLib
                                 catch (Exception ex)
                                 {
                                     IsDBool = objDb.wsCloseConnection();
+                                    throw;
                                 }
                             }
                             finally
@@ -961,14 +962,14 @@ namespace ChannelManagerLib
                                                             BaseByGuestAmt1.SetAttribute("NumberOfGuests", "2");
                                                             BaseByGuestAmts.AppendChild(BaseByGuestAmt1);
 
-                                                            if (dtLoop.Rows[l]["TAR_TRIPLE"].ToString().Trim() != DBNull.Value.ToString())
+                                                            if (dtLoop.Rows[l]["TAR_TRIPLE"].ToString().Trim() != DBNull.Value.ToString() && Convert.ToDecimal(dtLoop.Rows[l]["TAR_TRIPLE"].ToString().Trim()) > 0)
                                                             {
                                                                 XmlElement BaseByGuestAmt2 = xmlRt.CreateElement("BaseByGuestAmt");
                                                                 if (dtLoop.Rows[l]["TAR_TRIPLE"].ToString().Trim() != "") BaseByGuestAmt2.SetAttribute("AmountBeforeTax", dtLoop.Rows[l]["TAR_TRIPLE"].ToString().Trim()); else BaseByGuestAmt2.SetAttribute("AmountBeforeTax", "0");
                                                                 BaseByGuestAmt2.SetAttribute("NumberOfGuests", "3");
                                                                 BaseByGuestAmts.AppendChild(BaseByGuestAmt2);
                                                             }
-                                                            if (dtLoop.Rows[l]["TAR_QUADR"].ToString().Trim() != DBNull.Value.ToString())
+                                                            if (dtLoop.Rows[l]["TAR_QUADR"].ToString().Trim() != DBNull.Value.ToString() && Convert.ToDecimal(dtLoop.Rows[l]["TAR_QUADR"].ToString().Trim()) > 0)
                                                             {
                                                                 XmlElement BaseByGuestAmt3 = xmlRt.CreateElement("BaseByGuestAmt");
                                                                 if (dtLoop.Rows[l]["TAR_QUADR"].ToString().Trim() != "") BaseByGuestAmt3.SetAttribute("AmountBeforeTax", dtLoop.Rows[l]["TAR_QUADR"].ToString().Trim()); else BaseByGuestAmt3.SetAttribute("AmountBeforeTax", "0");
@@ -1044,14 +1045,14 @@ namespace ChannelManagerLib
                                                                     BaseByGuestAmt1.SetAttribute("NumberOfGuests", "2");
                                                                     BaseByGuestAmts.AppendChild(BaseByGuestAmt1);
 
-                                                                    if (dtLoop.Rows[l]["W_ADL3"].ToString().Trim() != DBNull.Value.ToString())
+                                                                    if (dtLoop.Rows[l]["W_ADL3"].ToString().Trim() != DBNull.Value.ToString() && Convert.ToDecimal(dtLoop.Rows[l]["W_ADL3"].ToString().Trim()) > 0)
                                                                     {
                                                                         XmlElement BaseByGuestAmt2 = xmlRt.CreateElement("BaseByGuestAmt");
                                                                         if (dtLoop.Rows[l]["W_ADL3"].ToString().Trim() != "") BaseByGuestAmt2.SetAttribute("AmountBeforeTax", dtLoop.Rows[l]["W_ADL3"].ToString().Trim()); else BaseByGuestAmt2.SetAttribute("AmountBeforeTax", "0");
                                                                         BaseByGuestAmt2.SetAttribute("NumberOfGuests", "3");
                                                                         BaseByGuestAmts.AppendChild(BaseByGuestAmt2);
                                                                     }
-                                                                    if (dtLoop.Rows[l]["W_ADL4"].ToString().Trim() != DBNull.Value.ToString())
+                                                                    if (dtLoop.Rows[l]["W_ADL4"].ToString().Trim() != DBNull.Value.ToString() && Convert.ToDecimal(dtLoop.Rows[l]["W_ADL4"].ToString().Trim()) > 0)
                                                                     {
                                                                         XmlElement BaseByGuestAmt3 = xmlRt.CreateElement("BaseByGuestAmt");
                                                                         if (dtLoop.Rows[l]["W_ADL4"].ToString().Trim() != "") BaseByGuestAmt3.SetAttribute("AmountBeforeTax", dtLoop.Rows[l]["W_ADL4"].ToString().Trim()); else BaseByGuestAmt3.SetAttribute("AmountBeforeTax", "0");
@@ -1344,7 +1345,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(filePath, "Date :" + File.GetLastWriteTime(filePath) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
 
             }
