@@ -21,6 +21,7 @@ namespace ChannelManagerLib
         clsCrsConfig objConfig = new clsCrsConfig();
         string crSql = "";
         string crTimeSpan = string.Empty;
+        private static readonly object logFileLock = new object();
         public GetRateMsgDEDGE()
         { }
 
@@ -148,7 +149,7 @@ namespace ChannelManagerLib
                     if (hotelCode.Trim() != "")
                     {
                         DateTime sdStr = x;
-                        string[] splWizSDate = sdStr.ToString().Split('/');
+                        string[] splWizSDate = sdStr.ToString(mmddyy ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                         if (splWizSDate[2].Length > 2)
                             splWizSDate[2] = splWizSDate[2].Substring(2, 2);
 
@@ -167,7 +168,7 @@ namespace ChannelManagerLib
                             sDateMin = splWizSDate[2] + splWizSDate[0] + splWizSDate[1];
                         }
                         DateTime edStr = y;
-                        string[] splWizEDate = edStr.ToString().Split('/');
+                        string[] splWizEDate = edStr.ToString(mmddyy ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                         if (splWizEDate[2].Length > 2)
                             splWizEDate[2] = splWizEDate[2].Substring(2, 2);
 
@@ -607,7 +608,7 @@ namespace ChannelManagerLib
                                                                         XmlElement Rate = xmldoc.CreateElement("Rate");
                                                                         Rate.SetAttribute("Start", minDt);
                                                                         Rate.SetAttribute("End", enddate);
-                                                                        Rate.SetAttribute("CurrencyCode", Currency);
+                                                                        Rate.SetAttribute("CurrencyCode", isoCD.Trim());
                                                                         if (dt2.Rows[m]["W_1"].ToString().Trim() == "1")
                                                                         {
                                                                             if (k == 0)
@@ -1041,8 +1042,8 @@ namespace ChannelManagerLib
                                         sb.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");
                                         sb.Append(" <soap:Header>");
                                         sb.Append(" <wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-                                        sb.Append(" <wsse:UsernameToken><wsse:Username>" + user.ToString().Trim() + "</wsse:Username>");
-                                        sb.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + pass.ToString().Trim() + "</wsse:Password>");
+                                        sb.Append(" <wsse:UsernameToken><wsse:Username>" + System.Security.SecurityElement.Escape(user.ToString().Trim()) + "</wsse:Username>");
+                                        sb.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(pass.ToString().Trim()) + "</wsse:Password>");
                                         sb.Append(" </wsse:UsernameToken></wsse:Security>");
                                         sb.Append(" </soap:Header><soap:Body>");
                                         sb.Append(" <OTA_HotelRateAmountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"" + timeStmp + "\" TimeStamp=\"" + crTimeSpan + "\" Version=\"1.0\">");
@@ -1260,6 +1261,17 @@ namespace ChannelManagerLib
                         }
                         catch (Exception ex1) { }
                     }
+
+                    if (restStats != 1)
+                    {
+                        UpdateForRateReSync(crCompId, SyncRateData);
+                        try
+                        {
+                            ClsDataBaseLog objError = new ClsDataBaseLog();
+                            objError.fnCreateLogtoDB(logHead + status2, crCompId, "DEDGE", crConString, "DEDGE");
+                        }
+                        catch (Exception z) { }
+                    }
                 }
                 else
                 {
@@ -1318,7 +1330,7 @@ namespace ChannelManagerLib
             string filepath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"/LogFile/DedgeRateLog.txt";
             try
             {
-                lock (subdir)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(subdir))
                         Directory.CreateDirectory(subdir);
@@ -1329,7 +1341,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        File.AppendAllText(filepath, "Date :" + File.GetLastWriteTime(filepath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(filepath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
                 }
             }
