@@ -254,6 +254,7 @@ namespace ChannelManagerLib
                         if (dtFoundTA.Rows.Count == 0)
                         {
                             strMessage = "Records Not Available";
+                            objDb.wsCloseConnection();
                             return strMessage;
                         }
                         // Every mapped room type paired with every mapped rate plan, all tagged
@@ -359,7 +360,7 @@ namespace ChannelManagerLib
                                                         RateXml.AppendChild(RateXml1);
 
                                                         RateXml = xdoc.CreateElement("Rates");
-                                                        RateXml1.AppendChild(RateXml);
+                                                        RateXml1.ParentNode.AppendChild(RateXml);
                                                     }
 
                                                         XmlElement RateXml2 = xdoc.CreateElement("Rate");
@@ -486,7 +487,8 @@ namespace ChannelManagerLib
                                 }
                                 // Because the root element is always added, this branch is entered
                                 // whenever the tariff loops finish. That marks the run as posted,
-                                // and RT_UDT is stamped even if the channel reports errors.
+                                // and the mark is cleared when the channel answers with errors or
+                                // with an HTTP code other than 200.
                                 if (xdoc != null && xdoc.InnerXml.ToString() != "")
                                 {
                                     isSucessPost = true;
@@ -510,6 +512,7 @@ namespace ChannelManagerLib
                                         // happens.
                                         if(iLogTgtInd==1)
                                         {                                            
+                                            Directory.CreateDirectory(strLogPath);
                                             xdoc.Save(@"" + System.AppDomain.CurrentDomain.BaseDirectory + "\\XmlFiles\\RateXml\\" + crHotelCode + "_Rate_"+syncDate+"\\RT_POST_" + crGDSCode + "_" + crCompId.Trim() + " _" + crHotelCode + "_" + crOutput1 + ".xml");
                                         }
                                         else
@@ -638,6 +641,7 @@ namespace ChannelManagerLib
                                         }
                                         else
                                             resStatus = 9;
+                                        if (resStatus == 2 || resStatus == 9) isSucessPost = false;
 
                                     }
                                     #endregion Get Request XML count
@@ -732,7 +736,7 @@ namespace ChannelManagerLib
                 if (!File.Exists(crpath))
                 {
                     // A new file starts with its own timestamp and path before the message. Later
-                    // calls prefix each message with "Date :" and the file's last write time.
+                    // calls prefix each message with "Date :" and the current time.
                     using (StreamWriter sw = File.CreateText(crpath))
                     {
                         sw.WriteLine(File.GetLastWriteTime(crpath) + System.Environment.NewLine + crpath + System.Environment.NewLine + Logerrors);
@@ -740,7 +744,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(crpath, "Date :" + File.GetLastWriteTime(crpath) + System.Environment.NewLine + Logerrors);
+                    File.AppendAllText(crpath, "Date :" + DateTime.Now + System.Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception ex)
