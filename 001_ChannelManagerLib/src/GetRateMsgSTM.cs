@@ -19,6 +19,7 @@ namespace ChannelManagerLib
         clsCrsConfig objConfig = new clsCrsConfig();
         string crSql = "";
         string crTimeSpan = string.Empty;
+        private static readonly object logFileLock = new object();
         public GetRateMsgSTM()
         { }
 
@@ -191,6 +192,7 @@ namespace ChannelManagerLib
                         XmlElement avlmsgs = xmlfinalrt.CreateElement("RateAmountMessages");
                         rtmsgroot.AppendChild(avlmsgs);
                         bool _SensRTMSg = false;
+                        bool _AnySensRTMSg = false;
 
                         #region sngl_amt
                         string sngl_amt = "";
@@ -488,7 +490,7 @@ namespace ChannelManagerLib
                                                                     {
                                                                         _RateTyp = "AmountAfterTax";
                                                                     }
-                                                                    else if (TRF_IND == "1" && strCM_TF1 == "")
+                                                                    else
                                                                     {
                                                                         _RateTyp = "AmountBeforeTax";
                                                                     }
@@ -693,6 +695,7 @@ namespace ChannelManagerLib
                                                                             objDb.wsCloseConnection();
                                                                         }
                                                                     }
+                                                                    if (_SensRTMSg) _AnySensRTMSg = true;
                                                                     _SensRTMSg = false;
                                                                     _TariffRate_SNGL = 0;
                                                                     _crMsgTar_fst_adl = 0;
@@ -712,11 +715,11 @@ namespace ChannelManagerLib
                                 }
 
 
-                                if (WH_MATCH == true && _SensRTMSg == false)
+                                if (WH_MATCH == true && _AnySensRTMSg == false)
                                 {
 
                                 }
-                                else if (WH_MATCH == true && _SensRTMSg == true)
+                                else if (WH_MATCH == true && _AnySensRTMSg == true)
                                 {
                                     crSql = "UPDATE YYINTM0101 SET ROLLOVER_DT= " + crDtFormat + " WHERE COMPANY_ID='" + crCompId.Trim() + "' AND CM_ID='" + crGDSCode + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND A_IND=1";
                                     objDb.wsOpenConnection(crConString);
@@ -991,8 +994,8 @@ namespace ChannelManagerLib
                                         _sbRateMsgToOutXML.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">");
                                         _sbRateMsgToOutXML.Append(" <soap:Header>");
                                         _sbRateMsgToOutXML.Append(" <wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
-                                        _sbRateMsgToOutXML.Append(" <wsse:UsernameToken><wsse:Username>" + Pwd.ToString().Trim() + "</wsse:Username>");
-                                        _sbRateMsgToOutXML.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + CRLUser.ToString().Trim() + "</wsse:Password>");
+                                        _sbRateMsgToOutXML.Append(" <wsse:UsernameToken><wsse:Username>" + System.Security.SecurityElement.Escape(Pwd.ToString().Trim()) + "</wsse:Username>");
+                                        _sbRateMsgToOutXML.Append(" <wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(CRLUser.ToString().Trim()) + "</wsse:Password>");
                                         _sbRateMsgToOutXML.Append(" </wsse:UsernameToken></wsse:Security>");
                                         _sbRateMsgToOutXML.Append(" </soap:Header><soap:Body>");
                                         _sbRateMsgToOutXML.Append(" <OTA_HotelRateAmountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" EchoToken=\"" + _crMsgDate + "\" TimeStamp=\"" + crTimeSpan + "\" Version=\"1.0\">");
@@ -1016,7 +1019,7 @@ namespace ChannelManagerLib
                                         XmlDocument _xmlRateMsgOutDoc = new XmlDocument();
                                         _xmlRateMsgOutDoc.LoadXml(_sbRateMsgToOutXML.ToString().Trim());
 
-                                        fnRtPost_Batch(_xmlRateMsgOutDoc, _crMsgDate, v_RTLIST_STR, crCompId, LComp, crGDSCode);
+                                        fnRtPost_Batch(_xmlRateMsgOutDoc, _crMsgDate, v_RTLIST_STR, crCompId, crHotelCode, crGDSCode);
                                         _sbRateMsgToOutXML.Clear();
                                     }
 
@@ -1098,6 +1101,7 @@ namespace ChannelManagerLib
 
                 if (cr_i_log_ind == 1)
                 {
+                    Directory.CreateDirectory(System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "\\XmlFiles\\RateXml\\" + crHotelCode + "_Rate_" + crDate1);
                     xmlRtLog.Save(System.AppDomain.CurrentDomain.BaseDirectory.ToString() + "\\XmlFiles\\RateXml\\" + crHotelCode + "_Rate_" + crDate1 + "\\RT_POST_" + GDSCode + "_" + crCompId.Trim() + " _" + crHotelCode + "_" + curdt + ".xml");
                 }
                 else
@@ -1210,6 +1214,18 @@ namespace ChannelManagerLib
                         catch (Exception ex1) { }
 
                     }
+                    if (lcStatus != 1)
+                    {
+                        try
+                        {
+                            CommonFunction.ClsDataBaseLog objErr_Report = new CommonFunction.ClsDataBaseLog();
+                            objErr_Report.fnCreateLogtoDB(strLogMsg + StrErrorMsg, crCompId, "STM", crConString, "STM", "", null, null, null, null, null);
+                        }
+                        catch (Exception eex)
+                        {
+                        }
+                        UpdateForRateReSync(crCompId, SyncRateData);
+                    }
 
                 }
                 else
@@ -1274,7 +1290,7 @@ namespace ChannelManagerLib
 
                 try
                 {
-                    System.Threading.Monitor.Enter(dirPath, ref lockTaken);
+                    System.Threading.Monitor.Enter(logFileLock, ref lockTaken);
                     if (!Directory.Exists(dirPath)) { Directory.CreateDirectory(dirPath); }
                     if (!File.Exists(filePath))
                     {
@@ -1285,14 +1301,14 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        File.AppendAllText(filePath, "Date :" + File.GetLastWriteTime(filePath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
                 }
                 finally
                 {
                     if (lockTaken)
                     {
-                        System.Threading.Monitor.Exit(dirPath);
+                        System.Threading.Monitor.Exit(logFileLock);
                     }
                 }
 
