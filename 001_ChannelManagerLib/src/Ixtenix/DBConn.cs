@@ -118,13 +118,13 @@ namespace ChannelManagerLib.Ixtenix
 
                     using (StreamWriter sw = File.CreateText(wsPath_1))
                     {
-                        // Stamps the entry with the file's last write time.
-                        sw.WriteLine(File.GetLastWriteTime(wsPath_1) + Environment.NewLine + wsPath_1 + Environment.NewLine + Logerrors);
+                        // Stamps the entry with the current time.
+                        sw.WriteLine(DateTime.Now + Environment.NewLine + wsPath_1 + Environment.NewLine + Logerrors);
                     }
                 }
                 else
                 {
-                    File.AppendAllText(wsPath_1, "Date :" + File.GetLastWriteTime(wsPath_1) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(wsPath_1, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception ex)
