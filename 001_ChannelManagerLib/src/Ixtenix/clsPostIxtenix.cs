@@ -58,6 +58,7 @@ namespace ChannelManagerLib.Ixtenix
                 }
                 else
                 {
+                    Local_DB.wsCloseConnection();
                     return gstrrest = "Ixtenix Interface settings not available";
                 }
 
@@ -74,7 +75,7 @@ namespace ChannelManagerLib.Ixtenix
                     clsRes res = null;
                     for (int i1 = 0; i1 < rt.Rows.Count; i1++)
                     {
-                        res = new clsRes();
+                        res = null;
                         STATUS_IND = "";
                         CAM_RES_NO = rt.Rows[i1]["RNO"].ToString().Trim();
                         STATUS_IND = rt.Rows[i1]["R_S"].ToString().Trim();
@@ -144,7 +145,7 @@ namespace ChannelManagerLib.Ixtenix
                             }
                         }
 
-                        if (res != null)
+                        if (res != null && !string.IsNullOrEmpty(res.booking_id))
                         {
                             response.Add(res);
                         }
@@ -235,13 +236,18 @@ namespace ChannelManagerLib.Ixtenix
                         gstrrest = "Error:- Post Url should not be empty";
                     }
                 }
-                else return gstrrest = "Reservation not available";
+                else
+                {
+                    Local_DB.wsCloseConnection();
+                    return gstrrest = "Reservation not available";
+                }
                 Local_DB.wsCloseConnection();
             }
             catch (Exception ex)
             {
                 fnCreateTextLog("Error:- " + ex.ToString(), LocCompId, InterfaceType, LocConStr);
                 gstrrest = ex.ToString();
+                if (Local_DB != null) Local_DB.wsCloseConnection();
             }
 
             return gstrrest;
@@ -297,10 +303,12 @@ namespace ChannelManagerLib.Ixtenix
                     }
                 }
 
+                LocalConn.wsCloseConnection();
             }
             catch (Exception ex)
             {
                 fnCreateTextLog("Error:- " + ex.ToString(), LocCompId, "IXTENIX", LocConStr);
+                if (LocalConn != null) LocalConn.wsCloseConnection();
             }
         }
 
@@ -400,6 +408,7 @@ namespace ChannelManagerLib.Ixtenix
                 else
                     INST_CD = strCompID;
 
+                strQry = "";
                 // Modes N (new), A (amend) and C (cancel) read the reservation table. Modes I, W
                 // and O read the check-in table.
                 if (Mode == "N" || Mode == "A" || Mode == "C")
@@ -437,7 +446,8 @@ namespace ChannelManagerLib.Ixtenix
                     {
                         int StatInd = Convert.ToInt16(strStatus);
 
-                        // Status 1 selects every check-in row of the reservation, one per room.
+                        // Status 1 selects every check-in row of the reservation, one per room,
+                        // or the registration for check-out marks.
                         // Status 5 selects by the single registration.
                         if (StatInd == 1)
                         {
@@ -458,7 +468,7 @@ namespace ChannelManagerLib.Ixtenix
                           + " AND A.GUEST_ID=B.GUEST_ID "
                           + " LEFT OUTER JOIN FO_RESERVE C ON A.COMPANY_ID=C.COMPANY_ID "
                           + " AND A.RESERVE_NO=C.RESERVE_NO "
-                          + " WHERE A.COMPANY_ID='" + fnSqlText(strCompID) + "' AND A.R_NO =" + strRNO;
+                          + " WHERE A.COMPANY_ID='" + fnSqlText(strCompID) + "' AND " + (Mode == "O" ? "A.REG_NO =" : "A.R_NO =") + strRNO;
                         }
                         else if (StatInd == 5)
                         {
@@ -488,7 +498,8 @@ namespace ChannelManagerLib.Ixtenix
                 }
 
                 recordSet = new DataTable();
-                recordSet = objDb.wsGetRows(strQry);
+                if (strQry != "")
+                    recordSet = objDb.wsGetRows(strQry);
                 List<clsRoomStay> roomStayList = new List<clsRoomStay>();
                 clsRoomStay roomStay = null;
                 clsPrimaryGuest primaryGuest = null;
@@ -673,9 +684,10 @@ namespace ChannelManagerLib.Ixtenix
                                 }
                                 else
                                 {
-                                    // Nights covered by a tax-inclusive tariff are sent with a
-                                    // sell rate of "0" instead of the daily rate.
-                                    priceNew.sell_rate = "0";
+                                    // Nights covered by a tax-inclusive tariff are sent with the
+                                    // daily rate as well.
+                                    string strrt = Convert.ToDecimal(recordSet.Rows[i]["dailyRoomRate"]).ToString("0.00");
+                                    priceNew.sell_rate = strrt;
                                 }
                                 prices.Add(priceNew);
                                 stDate = stDate.AddDays(1);
@@ -787,7 +799,7 @@ namespace ChannelManagerLib.Ixtenix
                     else
                     {
                         {
-                            System.IO.File.AppendAllText(strFilePath, "Date :" + System.IO.File.GetLastWriteTime(strFilePath) + System.Environment.NewLine + strText);
+                            System.IO.File.AppendAllText(strFilePath, "Date :" + System.DateTime.Now + System.Environment.NewLine + strText);
                         }
                     }
                 }
