@@ -115,6 +115,8 @@ namespace ChannelManagerLib.RoomPriceGenie
                 objResStatus = new clsResStatus();
                 objResStatus.STATUS = "Checkout";
                 lstResStatus.Add(objResStatus);
+                objResStatus = new clsResStatus();
+                objResStatus.STATUS = "Modify";
                 lstResStatus.Add(objResStatus);
                 objResStatus = new clsResStatus();
                 objResStatus.STATUS = "Cancel";
@@ -357,7 +359,7 @@ namespace ChannelManagerLib.RoomPriceGenie
                                         sbXml.Append(" <soap-env:Header xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\">");
                                         sbXml.Append(" <wsse:Security xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"  xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\" soap:mustunderstand=\"1\">");
                                         sbXml.Append(" <wsse:UsernameToken>");
-                                        sbXml.Append(" <wsse:Username>" + strUserName + "</wsse:Username><wsse:Password type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#passwordtext\">" + strPassword + "</wsse:Password>");
+                                        sbXml.Append(" <wsse:Username>" + System.Security.SecurityElement.Escape(strUserName) + "</wsse:Username><wsse:Password type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#passwordtext\">" + System.Security.SecurityElement.Escape(strPassword) + "</wsse:Password>");
                                         sbXml.Append(" </wsse:UsernameToken></wsse:Security></soap-env:Header>");
                                         sbXml.Append(" <soap-env:Body xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\">");
                                         sbXml.Append(" <OTA_HotelResNotifRQ  Version=\"1\" EchoToken=\"" + strEchoToken + "\" TimeStamp=\"" + strTimeStamp + "\" xmlns=\"http://www.opentravel.org/OTA/2003/05\">");
@@ -879,7 +881,10 @@ namespace ChannelManagerLib.RoomPriceGenie
 
                                             for (int rIcnt = 0; rIcnt < dtResNoList.Rows.Count; rIcnt++)
                                             {
+                                                strRegNo = "";
                                                 if (strResStatus == "In-house" || strResStatus == "Checked-Out")
+                                                    strRegNo = objDb.wsGetVal("SELECT ISNULL(REG_NO,'') AS REG_NO  FROM FO_CHECKIN WHERE COMPANY_ID='" + LocCompId + "' AND R_NO=" + objFoMain.FoRno);
+                                                if (!string.IsNullOrEmpty(strRegNo))
                                                 {
                                                     strQry = "SELECT A.GUEST_TITLE_ID,A.C2_N1,A.C2_N2,A.GUEST_ID as G_ID,B.ADD1,B.ADD2,B.ADD3,B.PLACE,B.PIN_CD,B.COUNTRY_ID,B.RES_TEL,B.EMAIL,CONVERT(VARCHAR,B.DOB,111) DOB,B.MOBILE, ISNULL(B.AAA_IND,0) AS MARKEMAIL, ISNULL(B.BB_IND,0) AS MARKRESRCH,ISNULL(B.CC_IND,0) AS THIRDPARTY FROM FO_CHECKIN_DET A LEFT OUTER JOIN FO_GUEST B ON A.GUEST_ID=B.GUEST_ID WHERE A.COMPANY_ID='" + LocCompId + "' AND A.REG_NO=" + strRegNo + " AND B.COMPANY_ID='" + strGDSCode + "' ORDER BY A.GUEST_SNO ASC";
                                                 }
@@ -1188,10 +1193,13 @@ namespace ChannelManagerLib.RoomPriceGenie
                                         }
 
                                         strCancelType = "";
-                                        if (strActType == "3")
-                                            this.fnDeleteLog_CheckedOut(objFoMain.FoRno, objFoMain.FoReserveNo, LocCompId, objDb);
-                                        else
-                                            this.fnDeleteLog(objFoMain.FoRno, LocCompId, objDb);
+                                        if (strGDSLogRes != "" && strGDSLogRes != null)
+                                        {
+                                            if (strActType == "3")
+                                                this.fnDeleteLog_CheckedOut(objFoMain.FoRno, objFoMain.FoReserveNo, LocCompId, objDb);
+                                            else
+                                                this.fnDeleteLog(objFoMain.FoRno, LocCompId, objDb);
+                                        }
                                     }
                                 }
                             }
@@ -1468,7 +1476,7 @@ namespace ChannelManagerLib.RoomPriceGenie
                     }
                     else
                     {
-                        System.IO.File.AppendAllText(lstrFilePath, "Date :" + File.GetLastWriteTime(lstrFilePath) + Environment.NewLine + strText);
+                        System.IO.File.AppendAllText(lstrFilePath, "Date :" + DateTime.Now + Environment.NewLine + strText);
                     }
                 }
             }
