@@ -411,7 +411,7 @@ namespace ChannelManagerLib
                         if (wsOvrBlkBk == 1)
                             wsField = wsField + ",A_IND";
 
-                        wsValues = ")values(" + fnAddSqlParam(cmdTran, crCompanyID) + ",'" + cRegBlockNo + "','" + wsDate1 + "',"
+                        wsValues = ")values(" + fnAddSqlParam(cmdTran, crCompanyID) + ",'" + cRegBlockNo + "'," + fnAddSqlParam(cmdTran, csDate.wFormatDate(wsDate1, csDate.wDateFormat.MMDDYYYY, false)) + ","
                             + fnAddSqlParam(cmdTran, cRoomType) + "," + fnAddSqlParam(cmdTran, cTrnInd) + "," + fnAddSqlParam(cmdTran, cRoomReserveNo) + ",-" + cRooms;
 
                         if (cTrnInd.Trim() == "3")
@@ -451,9 +451,9 @@ namespace ChannelManagerLib
         /// Returns the stored Trn_Sno plus one for the transaction type, or 0 when the type has no
         /// row or the stored value is -1. The counter itself is not updated here.
         /// </summary>
-        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran,string strCommonCmpId)
+        private long FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran,string strCommonCmpId)
         {
-            float intFOTrnSno = 0;
+            long intFOTrnSno = 0;
             cmdTran.Parameters.Clear();
             // Both sides are compared in upper case, so the type id matches regardless of case.
             // NOLOCK reads without waiting on other writers.
@@ -469,14 +469,13 @@ namespace ChannelManagerLib
             //Get The FO Trn Serail Number
             if (ds1.Tables[0].Rows.Count != 0)
             {
-                intFOTrnSno = Convert.ToSingle(ds1.Tables[0].Rows[0]["Trn_Sno"]);
+                intFOTrnSno = Convert.ToInt64(ds1.Tables[0].Rows[0]["Trn_Sno"]);
                 intFOTrnSno = intFOTrnSno + 1;
             }
             if (intFOTrnSno == 0)
             {
                 return 0;
             }
-            // Passing through Int64 drops any fraction from the float before returning.
             return Convert.ToInt64(intFOTrnSno.ToString());
         }
     }
