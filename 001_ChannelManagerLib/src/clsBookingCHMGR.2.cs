@@ -29,9 +29,9 @@ namespace ChannelManagerLib
 
             clsCommonData objCMD = new clsCommonData();
             DateTime wsSysDate = Convert.ToDateTime(objCMD.fnGetGlobalTime(cmdTran, crCompanyID));
-            // Hour, minute and second are not zero-padded, so 9:05:03 gives "T9:5:3" after the
+            // Hour, minute and second are zero-padded, so 9:05:03 gives "T09:05:03" after the
             // date.
-            crTimeSpan = wsSysDate.ToString("yyyy-MM-dd") + "T" + wsSysDate.Hour.ToString() + ":" + wsSysDate.Minute.ToString() + ":" + wsSysDate.Second.ToString();
+            crTimeSpan = wsSysDate.ToString("yyyy-MM-dd") + "T" + wsSysDate.Hour.ToString("00") + ":" + wsSysDate.Minute.ToString("00") + ":" + wsSysDate.Second.ToString("00");
 
             try
             {
@@ -243,6 +243,11 @@ namespace ChannelManagerLib
                                 if (resNo == 0)
                                 {
                                     objDb.wsCloseConnection(false, true);
+                                    if (crResult == null || !crResult.Contains("<Errors>"))
+                                    {
+                                        xmlDoc = objErr.crError(notifRq, "Reservation Error", crTknNo, crTimeSpan);
+                                        crResult = xmlDoc.InnerXml.ToString();
+                                    }
                                     PMSRNO = 0;
                                     return false;
                                 }
