@@ -33,8 +33,8 @@ namespace ChannelManagerLib
             String dtNow = objCmnDt.fnGetGlobalTime(cmdTran, crCompanyID);
             DateTime ascDt = Convert.ToDateTime(dtNow);
 
-            // The time parts are not zero-padded. For example, 9:05:07 becomes "T9:5:7".
-            crTimeSpan = ascDt.ToString("yyyy-MM-dd") + "T" + ascDt.Hour.ToString() + ":" + ascDt.Minute.ToString() + ":" + ascDt.Second.ToString();
+            // The time parts are zero-padded. For example, 9:05:07 becomes "T09:05:07".
+            crTimeSpan = ascDt.ToString("yyyy-MM-dd") + "T" + ascDt.Hour.ToString("00") + ":" + ascDt.Minute.ToString("00") + ":" + ascDt.Second.ToString("00");
 
             clsGDSInterCHMGR objGDSCH;
             objGDSCH = new clsGDSInterCHMGR();
@@ -68,7 +68,7 @@ namespace ChannelManagerLib
                     // uses the local clock, not the company's global time.
                     if (criHResId.Trim() == "")
                     {
-                        string timeSpanNow = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+                        string timeSpanNow = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00");
                         crResult = "Unique Id should not be empty";
                         string paxnm = "";
                         paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
@@ -289,13 +289,13 @@ namespace ChannelManagerLib
                                         }
                                         catch (Exception err)
                                         {
-
-
+                                            throw;
                                         }
                                     }
                                 }
                                 catch (Exception ex)
                                 {
+                                    throw;
                                 }
 
 
