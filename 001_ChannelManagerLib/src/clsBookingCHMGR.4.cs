@@ -27,10 +27,10 @@ namespace ChannelManagerLib
             clsCommonData objData = new clsCommonData();
             string sDate = objData.fnGetGlobalTime(cmdTran, crCompanyID);
             DateTime dt = Convert.ToDateTime(sDate);
-            // The timestamp uses unpadded hour, minute and second, so 09:05:03 is written as
-            // "9:5:3". It comes from the global time lookup rather than the local clock, and every
+            // The timestamp uses zero-padded hour, minute and second, so 09:05:03 is written as
+            // "09:05:03". It comes from the global time lookup rather than the local clock, and every
             // later error and success response reuses it.
-            crTimeSpan = dt.ToString("yyyy-MM-dd") + "T" + dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString();
+            crTimeSpan = dt.ToString("yyyy-MM-dd") + "T" + dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00") + ":" + dt.Second.ToString("00");
             clsGDSInterCHMGR Booking = new clsGDSInterCHMGR();
             Booking.crConString = crConString;
             Int64 crPmrNo = 0;
@@ -72,7 +72,7 @@ namespace ChannelManagerLib
                     {
                         // This path stamps its error with the local clock, not crTimeSpan, because
                         // it returns before the global time is relevant to any other step.
-                        string crCurTime = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+                        string crCurTime = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00");
                         crResult = "Unique Id should not be empty";
                         string P_GUEST_NAME = "";
                         P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
@@ -348,7 +348,10 @@ namespace ChannelManagerLib
                                             BlkFlg = 1;
                                     }
                                     catch (Exception ex)
-                                    { }
+                                    {
+                                        objDb.wsCloseConnection(false, true);
+                                        throw;
+                                    }
                                         #endregion
                                 }
 
@@ -386,7 +389,7 @@ namespace ChannelManagerLib
                                                     crResult = xDoc.InnerXml.ToString();
                                                     P_GUEST_NAME = "";
                                                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
-                                                    crPmrNo = 0;
+                                                    return crPmrNo = 0;
                                                 }
                                             }
                                         }
