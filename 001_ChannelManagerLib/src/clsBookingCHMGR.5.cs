@@ -59,7 +59,7 @@ namespace ChannelManagerLib
                 else if (col_date_format.Substring(0, 1).ToString().ToUpper() == "D") { IsDBool = true; }
                 if (criHResId.Trim() == "")
                 {
-                    col_time_format = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":" + System.DateTime.Now.Second;
+                    col_time_format = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour.ToString("00") + ":" + System.DateTime.Now.Minute.ToString("00") + ":" + System.DateTime.Now.Second.ToString("00");
                     crResult = "Unique Id should not be empty";
                     strpath = "";
                     strpath = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
@@ -106,11 +106,11 @@ namespace ChannelManagerLib
 
                             fromdatetime = Convert.ToDateTime(objCF.fnGetGlobalTime(objcmd, crCompanyID));
 
-                            crTimeSpan = fromdatetime.ToString("yyyy-MM-dd") + "T" + fromdatetime.Hour + ":" + fromdatetime.Minute + ":" + fromdatetime.Second;
+                            crTimeSpan = fromdatetime.ToString("yyyy-MM-dd") + "T" + fromdatetime.Hour.ToString("00") + ":" + fromdatetime.Minute.ToString("00") + ":" + fromdatetime.Second.ToString("00");
 
                             #endregion GET THE GMT TIME BEFOR SAVING,MODIFY,CANCEL ETC...
 
-                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE (NOLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
+                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
                             objcmd.CommandText = crSql;
                             string retval = objcmd.ExecuteScalar().ToString();
 
@@ -330,6 +330,17 @@ namespace ChannelManagerLib
             catch (Exception ex1)
             {
 
+                try
+                {
+                    if (objcmd.Transaction != null && objcmd.Transaction.Connection != null)
+                        objcmd.Transaction.Rollback();
+                    if (objcmd.Connection != null && objcmd.Connection.State != ConnectionState.Closed)
+                        objcmd.Connection.Close();
+                }
+                catch (Exception)
+                {
+                }
+
                 string exceptionMessage;
 
                 if (ex1.ToString().Contains("Block Rooms not available"))
@@ -355,7 +366,8 @@ namespace ChannelManagerLib
 
                 crResult = exceptionMessage;
                 strpath = "";
-                strpath = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
+                if (crResGuest != null && crResGuest.Length > 0)
+                    strpath = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                 xmldoc = objerr.crError(col_OtaResType_modifytype, crResult, crTknNo, crTimeSpan);
                 crResult = xmldoc.InnerXml.ToString();
 
