@@ -47,6 +47,7 @@ namespace ChannelManagerLib
 
             long lnReservationID = 0;
             int roomshiftno = 0;
+            SqlCommand SqlCmd = null;
             try
             {
                 string strDateFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
@@ -59,7 +60,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    string crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+                    string crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00");
                     crResult = "Unique Id should not be empty";
                     string crPaxName = "";
                     crPaxName = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
@@ -76,7 +77,7 @@ namespace ChannelManagerLib
                 long remarksNo = 0;
                
 
-                SqlCommand SqlCmd = new SqlCommand();
+                SqlCmd = new SqlCommand();
                
                 if (dtResID.Rows.Count != 0)
                 {
@@ -102,9 +103,9 @@ namespace ChannelManagerLib
                             updateDateTimeGmt = clsCommGMT.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.DATE, updateGMTDateTime, ref updateDateTime);
                             DateTime dDatetime = Convert.ToDateTime(objCommonData.fnGetGlobalTime(SqlCmd, crCompanyID));
 
-                            crTimeSpan = dDatetime.ToString("yyyy-MM-dd") + "T" + dDatetime.Hour.ToString() + ":" + dDatetime.Minute.ToString() + ":" + dDatetime.Second.ToString();
+                            crTimeSpan = dDatetime.ToString("yyyy-MM-dd") + "T" + dDatetime.Hour.ToString("00") + ":" + dDatetime.Minute.ToString("00") + ":" + dDatetime.Second.ToString("00");
 
-                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE (NOLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
+                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
 
                             SqlCmd.CommandText = crSql;
                             string trn_sno = SqlCmd.ExecuteScalar().ToString();
@@ -319,6 +320,18 @@ namespace ChannelManagerLib
             }
             catch (Exception err)
             {
+                if (SqlCmd != null && SqlCmd.Connection != null && SqlCmd.Connection.State != ConnectionState.Closed)
+                {
+                    try
+                    {
+                        if (SqlCmd.Transaction != null)
+                            SqlCmd.Transaction.Rollback();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    SqlCmd.Connection.Close();
+                }
                 if (err.ToString().Contains("Block Rooms not available"))
                     crResult = "Block Rooms not available in Travel Agent Block";
                 else if (err.ToString().Contains("ROOMS NOT AVAILABLE"))
@@ -342,7 +355,8 @@ namespace ChannelManagerLib
 
 
                 string crPaxName = "";
-                crPaxName = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
+                if (crResGuest != null && crResGuest.Length > 0)
+                    crPaxName = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                 doc = exceptionHndl.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 
                 crResult = doc.InnerXml.ToString();
@@ -388,7 +402,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    string crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString() + ":" + DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+                    string crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00");
                     crResult = "Unique Id should not be empty";
                     string crPaxName = "";
                     crPaxName = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();                    
@@ -424,8 +438,8 @@ namespace ChannelManagerLib
                             string updateGMTDateTime = clsCommGMT.fnGetGMTTime(crCompanyID, crConString, strDateTimeRef);
                             updateDateTimeGmt = clsCommGMT.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.DATE, updateGMTDateTime, ref updateDateTime);
                             DateTime dDatetime = Convert.ToDateTime(objCommonData.fnGetGlobalTime(sCmd, crCompanyID));
-                            crTimeSpan = dDatetime.ToString("yyyy-MM-dd") + "T" + dDatetime.Hour.ToString() + ":" + dDatetime.Minute.ToString() + ":" + dDatetime.Second.ToString();
-                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE (NOLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
+                            crTimeSpan = dDatetime.ToString("yyyy-MM-dd") + "T" + dDatetime.Hour.ToString("00") + ":" + dDatetime.Minute.ToString("00") + ":" + dDatetime.Second.ToString("00");
+                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID='" + crCompanyID + "' AND TRN_TY_ID='C'";
 
                             sCmd.CommandText = crSql;
                             string trn_sno = sCmd.ExecuteScalar().ToString();
