@@ -876,8 +876,9 @@ namespace ChannelManagerLib
             clsException clsEx = new clsException();
             objCom = new clsCommonData();
             string strName = "";
-            strName = crResGuest[0].gsFirstName.Trim() + " " +
-                crResGuest[0].gsLastName.Trim();
+            if (crResGuest != null && crResGuest.Count() > 0)
+                strName = (crResGuest[0].gsFirstName ?? "").Trim() + " " +
+                    (crResGuest[0].gsLastName ?? "").Trim();
 
             // crResult is replaced by the error response built from the original request, and the
             // mapped message is carried in it.
