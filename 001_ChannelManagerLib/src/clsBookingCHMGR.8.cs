@@ -1261,7 +1261,7 @@ namespace ChannelManagerLib
                                     + " And Trn_Ind         = 6 ";
 
                             cmdTran.CommandText = strSQL;
-                            cmdTran.ExecuteNonQuery();
+                            if (j == 0) cmdTran.ExecuteNonQuery();
 
                             if (wsBlkType == "1")
                             {
@@ -1531,7 +1531,7 @@ namespace ChannelManagerLib
             {
                 querystring = "";
                 wsDISTYPE = "";
-                lstRTCheckId = crArrival.ToString().Replace("-", "/").Split('/');
+                lstRTCheckId = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (lstRTCheckId[2].Length > 2)
                     lstRTCheckId[2] = lstRTCheckId[2].Substring(2, 2);
                 if (lstRTCheckId[0].Length == 1)
