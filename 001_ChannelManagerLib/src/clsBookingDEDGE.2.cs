@@ -853,12 +853,12 @@ namespace ChannelManagerLib
                 // or reject the request.
                 Strbfetch.Append("<wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
                 Strbfetch.Append("<wsse:UsernameToken>");
-                // fUsr and fPwd are concatenated as-is, with no XML escaping, so a character such
-                // as '&' or '<' in a credential makes the envelope malformed.
-                Strbfetch.Append("<wsse:Username>" + fUsr + "</wsse:Username>");
+                // fUsr and fPwd are XML-escaped before being concatenated, so characters such
+                // as '&' or '<' in a credential keep the envelope well formed.
+                Strbfetch.Append("<wsse:Username>" + System.Security.SecurityElement.Escape(fUsr) + "</wsse:Username>");
                 // The password is sent in plain text in the WS-Security UsernameToken, as the
                 // PasswordText type declares.
-                Strbfetch.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + fPwd + "</wsse:Password>");
+                Strbfetch.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(fPwd) + "</wsse:Password>");
                 Strbfetch.Append("</wsse:UsernameToken>");
                 Strbfetch.Append("</wsse:Security>");
                 Strbfetch.Append("</soap:Header>");
