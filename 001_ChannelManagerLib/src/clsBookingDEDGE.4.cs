@@ -89,6 +89,13 @@ namespace ChannelManagerLib
                     gblnNoGuestId = false;
                     guestMobile = "";
                     guestEmail = "";
+                    if (m > 0)
+                    {
+                        wsCctype = "";
+                        wsCcnum = "";
+                        wsCcexp = "";
+                        cardHolderName = "";
+                    }
 
                     if (crResGuest[m].gsTelRes != null)
                         guestMobile = crResGuest[m].gsTelRes.Trim();
@@ -130,7 +137,7 @@ namespace ChannelManagerLib
                         sEncrypted = "";
                         if (s.Length > 0)
                         {
-                            if (s.Length > 4 && s.Length <= 16)
+                            if (s.Length > 4)
                             {
                                 iLen = s.Length - 4;
                                 s = s.Substring(iLen, 4);
@@ -208,26 +215,26 @@ namespace ChannelManagerLib
                     if (crResGuest[m].gsFirstName.Trim() == "")
                     {
                         //If FirstName Is Blank, match on LastName with Mobile and/or Email
-                        if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() != "")
+                        if (guestMobile != "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
                                     + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlText(crResGuest[m].gsLastName.Trim()) +
                                     "' AND (MOBILE='" + fnSqlText(crResGuest[m].gsTelRes.Trim()) + "' OR EMAIL='" +
                                     fnSqlText(crResGuest[m].gsEmail1.Trim()) + "')";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile == "" && guestEmail == "")
                         {
                             gblnNoGuestId = true;
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
                                     + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlText(crResGuest[m].gsLastName.Trim()) + "'";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() != "")
+                        else if (guestMobile == "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
                                     + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlText(crResGuest[m].gsLastName.Trim()) +
                                     "' AND EMAIL='" + fnSqlText(crResGuest[m].gsEmail1.Trim()) + "'";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile != "" && guestEmail == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + _VirtualDomain
                                     + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnSqlText(crResGuest[m].gsLastName.Trim()) +
@@ -659,6 +666,7 @@ namespace ChannelManagerLib
                 catch (Exception Exc)
                 {
                 }
+                return Ex.Message;
             }
             return "";
         }
