@@ -450,7 +450,8 @@ namespace ChannelManagerLib
 
                 sbQry.Append(" WHERE ");
                 sbQry.Append(" Company_Id='" + crCompanyID + "' AND");
-                sbQry.Append(" R_No= " + wsPmEno + " AND");
+                if (W3_IND == 1)
+                    sbQry.Append(" R_No= " + wsPmEno + " AND");
                 sbQry.Append(" Reserve_No= " + wsPmrno);
                 cmdTran.CommandText = sbQry.ToString();
                 cmdTran.ExecuteNonQuery();
@@ -1198,13 +1199,16 @@ namespace ChannelManagerLib
                                 vBlk_Type = "2";
                                 sRmpin = wsRmty;
                             }
-                            vfquery = " DELETE FROM FO_ROOM_POS  WHERE" +
-                                     " Company_Id      =  '" + crCompanyID + "'" +
-                                     " AND ROOM_RESERVE_NO  = " + wsPmrno +
-                                     " And REG_BLOCK_NO =  " + VBLKNO +
-                                     "  And Trn_Ind         = 6 ";
-                            cmdTran.CommandText = vfquery;
-                            cmdTran.ExecuteNonQuery();
+                            if (intTr == 0)
+                            {
+                                vfquery = " DELETE FROM FO_ROOM_POS  WHERE" +
+                                         " Company_Id      =  '" + crCompanyID + "'" +
+                                         " AND ROOM_RESERVE_NO  = " + wsPmrno +
+                                         " And REG_BLOCK_NO =  " + VBLKNO +
+                                         "  And Trn_Ind         = 6 ";
+                                cmdTran.CommandText = vfquery;
+                                cmdTran.ExecuteNonQuery();
+                            }
 
                             if (vBlk_Type == "1")
                             {
@@ -1468,7 +1472,7 @@ namespace ChannelManagerLib
             {
                 string TranCurrentDate = "";
                 string[] _tempArriveDate;
-                _tempArriveDate = crArrival.ToString().Replace("-", "/").Split('/');
+                _tempArriveDate = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
 
                 if (_tempArriveDate[2].Length > 2)
                     _tempArriveDate[2] = _tempArriveDate[2].Substring(2, 2);
@@ -1622,7 +1626,7 @@ namespace ChannelManagerLib
                                     crSql += ln + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  " +
                                             "'" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1" +
                                             ",NULL,'" + Cvalue + "',1" +
-                                            ",'" + IndInit + "','" + DName + "'," + RT_A + ", " + RT_C1 + ", " + RT_C2 + "," + RT_C3 + "," + RT_RM + ",'" + vChType + "', " + chk + "," + cInd + ",'" + Avalue + "',";
+                                            ",'" + IndInit + "','" + DName.Replace("'", "''") + "'," + RT_A + ", " + RT_C1 + ", " + RT_C2 + "," + RT_C3 + "," + RT_RM + ",'" + vChType + "', " + chk + "," + cInd + ",'" + Avalue + "',";
                                     if (Tvalue != "")
                                         crSql = crSql + "'" + Tvalue + "' ,";
                                     else
