@@ -715,7 +715,7 @@ namespace ChannelManagerLib
                 DtQry = "";
                 IntRecVal = 0;
                 Hashtable HtTab;
-                wDiff = cToDt.Subtract(cFromDt);
+                wDiff = cToDt.Subtract(StrDt);
                 TotRooms = Convert.ToInt32(wDiff.TotalDays.ToString().Replace('-', ' '));
                 i = 0;
                 do
