@@ -181,8 +181,8 @@ namespace ChannelManagerLib
                             {
                                 // While the flexible pass has more dates than the table has rows,
                                 // dates already present are updated in place and new dates become
-                                // new rows. Once the counts match, rows are matched by position K,
-                                // not by date.
+                                // new rows. Once the counts match, rows are matched by date, and a
+                                // placeholder row with a blank date takes the date.
                                 if (dtbProcRates.Rows.Count < dtbBlkPs.Rows.Count)
                                 {
                                     if (K == 0)
@@ -254,8 +254,15 @@ namespace ChannelManagerLib
                                 }
                                 else
                                 {
-                                    if (Convert.ToInt32(dtbBlkPs.Rows[K]["Rooms"].ToString().Trim()) > 0)
-                                        dtbProcRates.Rows[K]["FLX_RMS"] = dtbBlkPs.Rows[K]["Rooms"].ToString();
+                                    for (int L = 0; L < dtbProcRates.Rows.Count; L++)
+                                    {
+                                        if (dtbProcRates.Rows[L]["STS_DT"].ToString().Trim() == dtbBlkPs.Rows[K]["Status_Dt"].ToString().Trim() || dtbProcRates.Rows[L]["STS_DT"].ToString().Trim() == "")
+                                        {
+                                            dtbProcRates.Rows[L]["STS_DT"] = dtbBlkPs.Rows[K]["Status_Dt"].ToString();
+                                            if (Convert.ToInt32(dtbBlkPs.Rows[K]["Rooms"].ToString().Trim()) > 0)
+                                                dtbProcRates.Rows[L]["FLX_RMS"] = dtbBlkPs.Rows[K]["Rooms"].ToString();
+                                        }
+                                    }
                                 }
                             }
                         }
@@ -356,7 +363,7 @@ namespace ChannelManagerLib
             {
                 // Without the overbooking flag, the existing counts are split against wsRms
                 // without clamping negatives. Example: wsRms = 2, fix 1, flex 4 gives temR = 1 <
-                // 4, so FLX = 4 and FIX = 0.
+                // 4, so FLX = 1 and FIX = 1.
                 if (dtbProcRates.Rows.Count != 0)
                 {
                     foreach (DataRow rf in dtbProcRates.Rows)
@@ -380,8 +387,8 @@ namespace ChannelManagerLib
                                     int temR = wsRms - fixR;
                                     if (temR < flxR)
                                     {
-                                        rf["FLX_RMS"] = flxR;
-                                        rf["FIX_RMS"] = 0;
+                                        rf["FLX_RMS"] = temR;
+                                        rf["FIX_RMS"] = fixR;
                                     }
                                     else
                                     {
@@ -587,10 +594,10 @@ namespace ChannelManagerLib
         /// row. The counter is not updated here, so a caller that uses the number must also write
         /// it back.
         /// </summary>
-        internal static float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        internal static long FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
         {
-            float FOTrnSno1 = 0;
-            string sqlComm = " Select *  from FO_Trn_Type where Company_ID = @Company_Id and  Upper(Trn_Ty_Id) = @Trn_Ty_Id";
+            long FOTrnSno1 = 0;
+            string sqlComm = " Select *  from FO_Trn_Type with (UPDLOCK, HOLDLOCK) where Company_ID = @Company_Id and  Upper(Trn_Ty_Id) = @Trn_Ty_Id";
 
             cmdTran.CommandText = sqlComm;
             cmdTran.Parameters.Clear();
@@ -602,7 +609,7 @@ namespace ChannelManagerLib
 
             if (ds.Tables[0].Rows.Count != 0)
             {
-                FOTrnSno1 = Convert.ToSingle(ds.Tables[0].Rows[0]["Trn_Sno"]);
+                FOTrnSno1 = Convert.ToInt64(ds.Tables[0].Rows[0]["Trn_Sno"]);
                 FOTrnSno1++;
             }
 
@@ -737,7 +744,7 @@ namespace ChannelManagerLib
                 else
                     cPassDt = cSysDate;
 
-                TimeSpan tBtw = cToDt - cFromDt;
+                TimeSpan tBtw = cToDt - cPassDt;
 
                 int i = Convert.ToInt32(tBtw.TotalDays.ToString().Replace('-', ' '));
 
@@ -815,10 +822,11 @@ namespace ChannelManagerLib
                     }
                     else if (cTrnInd.Trim() == "4")
                     {
-                        sqlComm = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @Company_Id And Status_Dt = " + csDate.wFormatDate(cPassDt, csDate.wDateFormat.MMDDYYYY) + " And Room_Ty_Id = @Room_Ty_Id And Status_Ind = @Status_Ind And Room_Reserve_No = @Room_Reserve_No And Trn_Ind = @Trn_Ind";
+                        sqlComm = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @Company_Id And Status_Dt = @Status_Dt And Room_Ty_Id = @Room_Ty_Id And Status_Ind = @Status_Ind And Room_Reserve_No = @Room_Reserve_No And Trn_Ind = @Trn_Ind";
                         cmdTran.CommandText = sqlComm;
                         cmdTran.Parameters.Clear();
                         fnAddParam(cmdTran, "@Company_Id", crCompanyID);
+                        fnAddParam(cmdTran, "@Status_Dt", csDate.wFormatDate(cPassDt, csDate.wDateFormat.MMDDYYYY));
                         fnAddParam(cmdTran, "@Room_Ty_Id", cRoomType.Trim());
                         fnAddParam(cmdTran, "@Status_Ind", cStatus.Trim());
                         fnAddParam(cmdTran, "@Room_Reserve_No", cRoomReserveNo.Trim());
