@@ -33,7 +33,7 @@ namespace ChannelManagerLib
                     sCmd.CommandText = crSql;
                     sCmd.Parameters.Clear();
                     sCmd.Parameters.AddWithValue("@Country", crResBooker.bkCountry.Trim());
-                    sBKCtny = sCmd.ExecuteScalar().ToString();
+                    sBKCtny = Convert.ToString(sCmd.ExecuteScalar() ?? wsGcntr);
                 }
                 else
                     sBKCtny = wsGcntr;
@@ -186,6 +186,7 @@ namespace ChannelManagerLib
                         port = 26;
 
                     EmailFrm = dtRS.Rows[0]["ML_AT"].ToString().Trim();
+                    ebUser = EmailFrm;
                     supervisor = dtRS.Rows[0]["ML_PS"].ToString().Trim();
 
                     if (dtRS.Rows[0]["NW1_IND"].ToString().Trim() != "")
@@ -377,10 +378,10 @@ namespace ChannelManagerLib
 
             sqlStr = "SELECT CONVERT(VARCHAR,RESERVE_DT,103)AS RESERVE_DT,RESERVE_TM,C.ROOM_TY_NM,CONVERT(VARCHAR,ARRIVAL_DT,103)AS ARRIVAL_DT,"
                 + " ARRIVAL_TM,CONVERT(VARCHAR,DEPARTURE_DT,103)AS DEPARTURE_DT,DEPARTURE_TM,RESERVE_ROOMS,ADULT,CHILD,GUEST_PARTY_NM,B.GUEST_INFORM_NM,GUEST1_NM,SP_INSTRUCT,D.RATE_TY_NM,TARIFF,CURRENCY_ID,COUNTRY_ID,R_NO,O_NM "
-                + " FROM FO_RESERVE A LEFT OUTER JOIN FO_GUEST_INFORM B ON A.COMPANY_ID=B.COMPANY_ID AND A.GUEST1_TITLE_ID=B.GUEST_INFORM_ID"
+                + " FROM FO_RESERVE A LEFT OUTER JOIN FO_GUEST_INFORM B ON A.COMPANY_ID=B.COMPANY_ID AND A.GUEST1_TITLE_ID=B.GUEST_INFORM_ID AND B.GUEST_INFORM_TY_ID='T'"
                 + " INNER JOIN FO_ROOM_TYPE C ON A.COMPANY_ID=C.COMPANY_ID AND A.ROOM_TY_ID=C.ROOM_TY_ID"
                 + " INNER JOIN FO_ROOM_RATE_TYPE D ON A.COMPANY_ID=D.COMPANY_ID AND A.RATE_TY_ID=D.RATE_TY_ID"
-                + " WHERE A.COMPANY_ID=@CompanyId AND  A.R_NO=@RNo AND B.GUEST_INFORM_TY_ID='T'";
+                + " WHERE A.COMPANY_ID=@CompanyId AND  A.R_NO=@RNo";
 
             DataTable dtTrn = new DataTable();
             cmdTrn.CommandText = sqlStr;
