@@ -227,7 +227,7 @@ namespace ChannelManagerLib
                     sql.Append("Guest_Party_Id=NULL,");
 
                 if (wsCnm.Trim() != "")
-                    sql.Append("GUEST_PARTY_NM=LEFT('" + wsCnm + "',40),");
+                    sql.Append("GUEST_PARTY_NM=LEFT('" + wsCnm.Replace("'", "''") + "',40),");
                 else
                     sql.Append("GUEST_PARTY_NM=NULL,");
 
@@ -241,16 +241,16 @@ namespace ChannelManagerLib
                     else if (wsGfnm.Trim() != "")
                         lcGname = wsGfnm.Trim();
 
-                    sql.Append("Guest1_NM=LEFT('" + lcGname + "',40),");
+                    sql.Append("Guest1_NM=LEFT('" + lcGname.Replace("'", "''") + "',40),");
                 }
                 else if (DefaultNameInd == 2)
                 {
-                    sql.Append("Guest1_NM=LEFT('" + wsGfnm.Trim() + " " + wsGlnm.Trim() + "',40),");
+                    sql.Append("Guest1_NM=LEFT('" + wsGfnm.Trim().Replace("'", "''") + " " + wsGlnm.Trim().Replace("'", "''") + "',40),");
                 }
                 if (DefaultNameInd == 1 || DefaultNameInd == 2)
                 {
-                    sql.Append("C2_N1=LEFT('" + wsGfnm + "',30),");
-                    sql.Append("C2_N2=LEFT('" + wsGlnm + "',25),");
+                    sql.Append("C2_N1=LEFT('" + wsGfnm.Replace("'", "''") + "',30),");
+                    sql.Append("C2_N2=LEFT('" + wsGlnm.Replace("'", "''") + "',25),");
                 }
 
                 if (DefaultNameInd == 1)
@@ -270,71 +270,71 @@ namespace ChannelManagerLib
                 }
 
                 if (wsGa1.Trim() != "")
-                    sql.Append("Add1=LEFT('" + wsGa1 + "',40),");
+                    sql.Append("Add1=LEFT('" + wsGa1.Replace("'", "''") + "',40),");
 
                 if (wsGa2.Trim() != "")
-                    sql.Append("Add2=LEFT('" + wsGa2 + "',40),");
+                    sql.Append("Add2=LEFT('" + wsGa2.Replace("'", "''") + "',40),");
 
                 if (wsGa3.Trim() != "")
-                    sql.Append("Add3=LEFT('" + wsGa3 + "',40),");
+                    sql.Append("Add3=LEFT('" + wsGa3.Replace("'", "''") + "',40),");
 
                 if (wsGcity.Trim() != "")
-                    sql.Append("Place=LEFT('" + wsGcity + "',25),");
+                    sql.Append("Place=LEFT('" + wsGcity.Replace("'", "''") + "',25),");
 
                 if (wsGzip.Trim() != "")
-                    sql.Append("Pin_Cd=LEFT('" + wsGzip + "',10),");
+                    sql.Append("Pin_Cd=LEFT('" + wsGzip.Replace("'", "''") + "',10),");
 
                 sql.Append("Country_Id=LEFT('" + wsGcntr + "',4),");
 
                 if (wsGrtel.Trim() != "")
-                    sql.Append("Tel=LEFT('" + wsGrtel + "',40),");
+                    sql.Append("Tel=LEFT('" + wsGrtel.Replace("'", "''") + "',40),");
 
                 if (wsGeml.Trim() != "")
-                    sql.Append("EMail=LEFT('" + wsGeml + "',200),");
+                    sql.Append("EMail=LEFT('" + wsGeml.Replace("'", "''") + "',200),");
 
                 if (wsGmob.Trim() != "")
-                    sql.Append("Mobile=LEFT('" + wsGmob + "',40),");
+                    sql.Append("Mobile=LEFT('" + wsGmob.Replace("'", "''") + "',40),");
 
                 if (lcGname1.Trim() != "")
-                    sql.Append("Cont_NM=LEFT('" + lcGname1 + "',40),");
+                    sql.Append("Cont_NM=LEFT('" + lcGname1.Replace("'", "''") + "',40),");
 
                 if (wsBa1.Trim() != "")
-                    sql.Append("Cont_Add1=LEFT('" + wsBa1 + "',40),");
+                    sql.Append("Cont_Add1=LEFT('" + wsBa1.Replace("'", "''") + "',40),");
 
                 if (wsBa2.Trim() != "")
-                    sql.Append("Cont_Add2=LEFT('" + wsBa2 + "',40),");
+                    sql.Append("Cont_Add2=LEFT('" + wsBa2.Replace("'", "''") + "',40),");
 
                 if (wsBa3.Trim() != "")
-                    sql.Append("Cont_Add3=LEFT('" + wsBa3 + "',40),");
+                    sql.Append("Cont_Add3=LEFT('" + wsBa3.Replace("'", "''") + "',40),");
 
                 if (wsBcity.Trim() != "")
-                    sql.Append("Cont_Place=LEFT('" + wsBcity + "',25),");
+                    sql.Append("Cont_Place=LEFT('" + wsBcity.Replace("'", "''") + "',25),");
 
                 if (wsBzip.Trim() != "")
-                    sql.Append("Cont_Pin_Cd=LEFT('" + wsBzip + "',10),");
+                    sql.Append("Cont_Pin_Cd=LEFT('" + wsBzip.Replace("'", "''") + "',10),");
 
                 if (wsBrtel.Trim() != "")
-                    sql.Append("Cont_Tel=LEFT('" + wsBrtel + "',40),");
+                    sql.Append("Cont_Tel=LEFT('" + wsBrtel.Replace("'", "''") + "',40),");
 
                 if (wsBeml.Trim() != "")
-                    sql.Append("Cont_EMail=LEFT('" + wsBeml + "',40),");
+                    sql.Append("Cont_EMail=LEFT('" + wsBeml.Replace("'", "''") + "',40),");
 
                 if (wsRemr1.Trim() != "")
-                    sql.Append("Sp_Instruct=LEFT('" + wsRemr1.Replace("\n", "\r\n") + "',800),");
+                    sql.Append("Sp_Instruct=LEFT('" + wsRemr1.Replace("'", "''").Replace("\n", "\r\n") + "',800),");
 
                 if (wsRemr2.Trim() != "")
-                    sql.Append("Sp_Message=LEFT('" + wsRemr2.Replace("\n", "\r\n") + "',800),");
+                    sql.Append("Sp_Message=LEFT('" + wsRemr2.Replace("'", "''").Replace("\n", "\r\n") + "',800),");
 
                 if (wsCheckin.Trim() != "")
-                    sql.Append("H2_NM=LEFT('" + wsCheckin.Replace("\n", "\r\n") + "',300),");
+                    sql.Append("H2_NM=LEFT('" + wsCheckin.Replace("'", "''").Replace("\n", "\r\n") + "',300),");
 
                 if (wsRemr3.Trim() != "")
-                    sql.Append("Rem2=LEFT('" + wsRemr3.Replace("\n", "\r\n") + "',240),");
+                    sql.Append("Rem2=LEFT('" + wsRemr3.Replace("'", "''").Replace("\n", "\r\n") + "',240),");
                 else if (wsFoIns.Trim() != "")
-                    sql.Append("Rem2=LEFT('" + wsFoIns.Replace("\n", "\r\n") + "',240),");
+                    sql.Append("Rem2=LEFT('" + wsFoIns.Replace("'", "''").Replace("\n", "\r\n") + "',240),");
 
                 if (wsVstSts.Trim() != "")
-                    sql.Append("Ps_Nar='" + wsVstSts.Replace("\n", "\r\n") + "',");
+                    sql.Append("Ps_Nar='" + wsVstSts.Replace("'", "''").Replace("\n", "\r\n") + "',");
                 else if (wsPsNar != "")
                     sql.Append("PS_NAR='" + wsPsNar + "',");
                 else
@@ -431,17 +431,17 @@ namespace ChannelManagerLib
                 sql.Append("Reserve_Ty='" + wsStat + "',");
 
                 if (wsCa1.Trim() != "")
-                    sql.Append("CAdd1=LEFT('" + wsCa1 + "',40),");
+                    sql.Append("CAdd1=LEFT('" + wsCa1.Replace("'", "''") + "',40),");
                 if (wsCa2.Trim() != "")
-                    sql.Append("CAdd2=LEFT('" + wsCa2 + "',40),");
+                    sql.Append("CAdd2=LEFT('" + wsCa2.Replace("'", "''") + "',40),");
                 if (wsCa3.Trim() != "")
-                    sql.Append("CAdd3=LEFT('" + wsCa3 + "',40),");
+                    sql.Append("CAdd3=LEFT('" + wsCa3.Replace("'", "''") + "',40),");
                 if (wsCcity.Trim() != "")
-                    sql.Append("CPlace=LEFT('" + wsCcity + "',25),");
+                    sql.Append("CPlace=LEFT('" + wsCcity.Replace("'", "''") + "',25),");
                 if (wsCzip.Trim() != "")
-                    sql.Append("CPin_Cd=LEFT('" + wsCzip + "',10),");
+                    sql.Append("CPin_Cd=LEFT('" + wsCzip.Replace("'", "''") + "',10),");
                 if (wsCtel1.Trim() != "")
-                    sql.Append("CTel=LEFT('" + wsCtel1 + "',40),");
+                    sql.Append("CTel=LEFT('" + wsCtel1.Replace("'", "''") + "',40),");
                 if (wsPaymd.Trim() != "")
                     sql.Append("Payment_Mode_Id='" + wsPaymd + "',");
                 if (wsCcid.Trim() != "")
@@ -658,7 +658,7 @@ namespace ChannelManagerLib
                 else
                     lcStr = lcStr + "NULL,";
                 if (wsCnm.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCnm + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsCnm.Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
@@ -674,16 +674,16 @@ namespace ChannelManagerLib
                 else if (DefaultNameInd == 2)
                     lcGname = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
-                lcStr = lcStr + "'" + wsGtit.Trim() + "',LEFT('" + lcGname.Trim() + "',40),";
+                lcStr = lcStr + "'" + wsGtit.Trim() + "',LEFT('" + lcGname.Trim().Replace("'", "''") + "',40),";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 2)
                 {
                     lcField = lcField + "C2_N1,C2_N2,";
                     if (wsGfnm != "")
-                        lcStr = lcStr + "LEFT('" + wsGfnm + "',30),";
+                        lcStr = lcStr + "LEFT('" + wsGfnm.Replace("'", "''") + "',30),";
                     else
                         lcStr = lcStr + "NULL,";
-                    lcStr = lcStr + "LEFT('" + wsGlnm + "',25),";
+                    lcStr = lcStr + "LEFT('" + wsGlnm.Replace("'", "''") + "',25),";
                 }
 
                 if (DefaultNameInd == 1)
@@ -716,27 +716,27 @@ namespace ChannelManagerLib
                 lcField = lcField + "Lang_Id,Cntry_Res_Id,";
 
                 if (wsGa1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGa1.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsGa1.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGa2.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGa2.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsGa2.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGa3.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGa3.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsGa3.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGcity.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGcity.Trim() + "',25),";
+                    lcStr = lcStr + "LEFT('" + wsGcity.Trim().Replace("'", "''") + "',25),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGzip.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGzip.Trim() + "',10),";
+                    lcStr = lcStr + "LEFT('" + wsGzip.Trim().Replace("'", "''") + "',10),";
                 else
                     lcStr = lcStr + "NULL,";
 
@@ -746,67 +746,67 @@ namespace ChannelManagerLib
                     lcStr = lcStr + "NULL,";
 
                 if (wsGrtel.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGrtel.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsGrtel.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGeml.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGeml.Trim() + "',200),";
+                    lcStr = lcStr + "LEFT('" + wsGeml.Trim().Replace("'", "''") + "',200),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsGmob.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsGmob.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsGmob.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (lcGname1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + lcGname1.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + lcGname1.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBa1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBa1.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsBa1.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBa2.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBa2.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsBa2.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBa3.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBa3.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsBa3.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBcity.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBcity.Trim() + "',25),";
+                    lcStr = lcStr + "LEFT('" + wsBcity.Trim().Replace("'", "''") + "',25),";
                 else
                     lcStr = lcStr + "NULL,";
 
 
                 if (wsBzip.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBzip.Trim() + "',10),";
+                    lcStr = lcStr + "LEFT('" + wsBzip.Trim().Replace("'", "''") + "',10),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBrtel.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBrtel.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsBrtel.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsBeml.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsBeml.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsBeml.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsRemr1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsRemr1.Replace("\n", "\r\n") + "',800),";
+                    lcStr = lcStr + "LEFT('" + wsRemr1.Replace("'", "''").Replace("\n", "\r\n") + "',800),";
                 else
                     lcStr = lcStr + "NULL,";
                 if (wsRemr2.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsRemr2.Replace("\n", "\r\n") + "',800),";
+                    lcStr = lcStr + "LEFT('" + wsRemr2.Replace("'", "''").Replace("\n", "\r\n") + "',800),";
                 else
                     lcStr = lcStr + "NULL,";
 
@@ -903,32 +903,32 @@ namespace ChannelManagerLib
                 lcStr = lcStr + "'" + wsStat + "',";
 
                 if (wsCa1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCa1.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsCa1.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsCa2.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCa2.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsCa2.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsCa3.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCa3.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsCa3.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsCcity.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCcity + "',25),";
+                    lcStr = lcStr + "LEFT('" + wsCcity.Replace("'", "''") + "',25),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsCzip.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCzip.Trim() + "',10),";
+                    lcStr = lcStr + "LEFT('" + wsCzip.Trim().Replace("'", "''") + "',10),";
                 else
                     lcStr = lcStr + "NULL,";
 
                 if (wsCtel1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + wsCtel1.Trim() + "',40),";
+                    lcStr = lcStr + "LEFT('" + wsCtel1.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
@@ -1129,21 +1129,21 @@ namespace ChannelManagerLib
 
                 lcField = lcField + ",H2_NM";
                 if (wsCheckin != "")
-                    lcStr = lcStr + ",LEFT('" + wsCheckin.Replace("\n", "\r\n") + "',300)";
+                    lcStr = lcStr + ",LEFT('" + wsCheckin.Replace("'", "''").Replace("\n", "\r\n") + "',300)";
                 else
                     lcStr = lcStr + ",NULL";
 
                 lcField = lcField + ",REM2,PS_NAR";
                 if (wsRemr3.Trim() != "")
-                    lcStr = lcStr + ",LEFT('" + wsRemr3.Replace("\n", "\r\n") + "',240)";
+                    lcStr = lcStr + ",LEFT('" + wsRemr3.Replace("'", "''").Replace("\n", "\r\n") + "',240)";
                 else if (wsFoIns.Trim() != "")
-                    lcStr = lcStr + ",LEFT('" + wsFoIns.Replace("\n", "\r\n") + "',240)";
+                    lcStr = lcStr + ",LEFT('" + wsFoIns.Replace("'", "''").Replace("\n", "\r\n") + "',240)";
                 else
                     lcStr = lcStr + ",NULL";
 
                 if (wsVstSts.Trim() != "")
                 {
-                    lcStr = lcStr + ",'" + wsVstSts.Replace("\n", "\r\n") + "'";
+                    lcStr = lcStr + ",'" + wsVstSts.Replace("'", "''").Replace("\n", "\r\n") + "'";
                 }
                 else if (wsPsNar != "")
                 {
@@ -1465,7 +1465,8 @@ namespace ChannelManagerLib
                                     "  And Trn_Ind         = 6 ";
 
                             cmdTran.CommandText = amt;
-                            cmdTran.ExecuteNonQuery();
+                            if (i == 0)
+                                cmdTran.ExecuteNonQuery();
 
                             if (strBlkType == "1")
                             {
@@ -1732,7 +1733,7 @@ namespace ChannelManagerLib
                 wsDt = "";
 
                 string[] ArrDate;
-                ArrDate = crArrival.ToString().Replace("-", "/").Split('/');
+                ArrDate = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
 
                 if (ArrDate[2].Length > 2)
                     ArrDate[2] = ArrDate[2].Substring(2, 2);
@@ -1915,7 +1916,7 @@ namespace ChannelManagerLib
                                     if (wsCity != "" ) crSql = crSql + "'" + wsCity + "' ,"; else crSql = crSql + "NULL,";
 
                                     crSql = crSql + "" + i2 + ", '" + clsCommonData.GetDbDate(csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(csDate.wFormatDate(crDeparture), true) + "',  " +
-                                    "1,NULL,'" + wsCU + "',1,'" + ws_InIt + "','" + wsItNm + "'," + R_A + ", " + R_C1 + ", " + R_C2 + "," + R_C3 + "," + R_RM + ",'" + wsRmTy + "', " +
+                                    "1,NULL,'" + wsCU + "',1,'" + ws_InIt + "','" + wsItNm.Replace("'", "''") + "'," + R_A + ", " + R_C1 + ", " + R_C2 + "," + R_C3 + "," + R_RM + ",'" + wsRmTy + "', " +
                                     "" + B_IND + "," + C_IND + ",'" + wsPn_ty + "',"; 
                                     
                                     if (wsStr2 != "") crSql = crSql + "'" + wsStr2 + "' ,"; else crSql = crSql + "NULL,";
