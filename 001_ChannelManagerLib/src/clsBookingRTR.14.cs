@@ -374,9 +374,9 @@ namespace ChannelManagerLib
         /// Upper, and returns that value plus one. It returns 0 when the type has no row. The table
         /// itself is not updated here.
         /// </summary>
-        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        private long FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
         {
-            float wbTrn_Sno = 0;
+            long wbTrn_Sno = 0;
             string wbSql = " Select *  from FO_Trn_Type where Company_ID = @Company_ID and  Upper(Trn_Ty_Id) = @Trn_Ty_Id";
 
             cmdTran.CommandText = wbSql;
@@ -392,7 +392,7 @@ namespace ChannelManagerLib
             // When several rows match, only the first row is read.
             if (wbDs.Tables[0].Rows.Count != 0)
             {
-                wbTrn_Sno = Convert.ToSingle(wbDs.Tables[0].Rows[0]["Trn_Sno"]);
+                wbTrn_Sno = Convert.ToInt64(wbDs.Tables[0].Rows[0]["Trn_Sno"]);
                 wbTrn_Sno = wbTrn_Sno + 1;
             }
 
