@@ -353,8 +353,8 @@ namespace ChannelManagerLib
                                     wsAddRom = wsRms - wsRoom;
                                     if (wsAddRom < wsFlRoom)
                                     {
-                                        srt["FLX_RMS"] = wsFlRoom;
-                                        srt["FIX_RMS"] = 0;
+                                        srt["FLX_RMS"] = wsAddRom;
+                                        srt["FIX_RMS"] = wsRoom;
                                     }
                                     else
                                     {
@@ -438,7 +438,7 @@ namespace ChannelManagerLib
                 Hashtable htPos = null;
                 TimeSpan ts = cToDt - cFromDt;
                 int cnt1 = Convert.ToInt32(ts.TotalDays.ToString().Replace('-', ' '));
-                int aa = 0;
+                int aa = (int)(wsDt - cFromDt).TotalDays;
                 do
                 {
                     string strStart = "";
@@ -570,7 +570,7 @@ namespace ChannelManagerLib
             string strSql;
             Int64 MaxEventNo = 1;
             //'FO_RESERVE FIRST
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                    + " WHERE  COMPANY_ID = @CompanyId "
                    + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = strSql;
@@ -594,7 +594,7 @@ namespace ChannelManagerLib
             string strSql;
             Int64 MaxEventNo = 1;
 
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                    + " WHERE  COMPANY_ID = @CompanyId "
                    + "AND TRN_TY_ID = 'F' ";
 
@@ -623,7 +623,7 @@ namespace ChannelManagerLib
         {
             string strSql = string.Empty;
 
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                    + " WHERE COMPANY_ID = @CompanyId"
                    + " AND TRN_TY_ID = 'R' ";
 
@@ -759,7 +759,7 @@ namespace ChannelManagerLib
                 string cWsSql = "";
                 int wsCments = 0;
                 Hashtable htRoomPos = null;
-                int aa = 0;
+                int aa = (int)(wsDt - cFromDt).TotalDays;
                 do
                 {
                     string strStart = "";
