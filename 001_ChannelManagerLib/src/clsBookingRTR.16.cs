@@ -182,7 +182,7 @@ namespace ChannelManagerLib
 
                         wsDt = wsDt.AddDays(1);
                         wsMulDay = wsMulDay + 1;
-                    } while (wsMulDay < wsDiff.TotalDays);
+                    } while (wsDt < cToDt);
                 }
 
                 return true;
