@@ -116,7 +116,8 @@ namespace ChannelManagerLib
                         // three nights at the same rate give one computation and three updates.
                         // Only neighbouring rows are compared, so the order returned by the query
                         // decides how often the tariff is recomputed.
-                        tr = dtrst.Rows[i]["R_TY"].ToString().Trim() + dtrst.Rows[i]["RM_TY"].ToString().Trim() + dtrst.Rows[i]["T_PX"].ToString().Trim() + dtrst.Rows[i]["C_ID"].ToString().Trim() + dtrst.Rows[i]["A_DT"].ToString().Trim() + dtrst.Rows[i]["D_DT"].ToString().Trim() + dtrst.Rows[i]["T_TR"].ToString().Trim() + dtrst.Rows[i]["T_TR2"].ToString().Trim() + dtrst.Rows[i]["T_TR3"].ToString().Trim() + dtrst.Rows[i]["T_TR4"].ToString().Trim() + dtrst.Rows[i]["T_C1"].ToString().Trim() + dtrst.Rows[i]["T_C2"].ToString().Trim() + dtrst.Rows[i]["T_C3"].ToString().Trim() + dtrst.Rows[i]["T_EA"].ToString().Trim() + dtrst.Rows[i]["RT_T"].ToString().Trim() + dtrst.Rows[i]["D_P"].ToString().Trim() + dtrst.Rows[i]["D_A"].ToString().Trim();
+                        tr = dtrst.Rows[i]["R_TY"].ToString().Trim() + dtrst.Rows[i]["RM_TY"].ToString().Trim() + dtrst.Rows[i]["T_PX"].ToString().Trim() + dtrst.Rows[i]["C_ID"].ToString().Trim() + dtrst.Rows[i]["A_DT"].ToString().Trim() + dtrst.Rows[i]["D_DT"].ToString().Trim() + dtrst.Rows[i]["T_TR"].ToString().Trim() + dtrst.Rows[i]["T_TR2"].ToString().Trim() + dtrst.Rows[i]["T_TR3"].ToString().Trim() + dtrst.Rows[i]["T_TR4"].ToString().Trim() + dtrst.Rows[i]["T_C1"].ToString().Trim() + dtrst.Rows[i]["T_C2"].ToString().Trim() + dtrst.Rows[i]["T_C3"].ToString().Trim() + dtrst.Rows[i]["T_EA"].ToString().Trim() + dtrst.Rows[i]["RT_T"].ToString().Trim() + dtrst.Rows[i]["D_P"].ToString().Trim() + dtrst.Rows[i]["D_A"].ToString().Trim()
+                            + "|" + dtrst.Rows[i]["A_P"].ToString().Trim() + "|" + dtrst.Rows[i]["CHD1"].ToString().Trim() + "|" + dtrst.Rows[i]["CHD2"].ToString().Trim() + "|" + dtrst.Rows[i]["CHD3"].ToString().Trim() + "|" + dtrst.Rows[i]["C1_P"].ToString().Trim() + "|" + dtrst.Rows[i]["C2_P"].ToString().Trim() + "|" + dtrst.Rows[i]["C3_P"].ToString().Trim() + "|" + dtrst.Rows[i]["P_I"].ToString().Trim();
                         if (tr != oldTr)
                         {
                             objStr.Clear();
@@ -262,8 +263,8 @@ namespace ChannelManagerLib
            
 
             DateTime ldate = Convert.ToDateTime(objCom.fnGetGlobalTime(cmdTran,crCompanyID));
-            // Time parts are not zero-padded, so 09:05:03 becomes "9:5:3" in the TimeStamp.
-            crTimeSpan = ldate.ToString("yyyy-MM-dd") + "T" + ldate.Hour.ToString() + ":" + ldate.Minute.ToString() + ":" + ldate.Second.ToString();
+            // Time parts are zero-padded, so 09:05:03 stays "09:05:03" in the TimeStamp.
+            crTimeSpan = ldate.ToString("yyyy-MM-dd") + "T" + ldate.Hour.ToString("00") + ":" + ldate.Minute.ToString("00") + ":" + ldate.Second.ToString("00");
 
             try
             {
