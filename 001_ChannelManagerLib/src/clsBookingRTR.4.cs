@@ -24,9 +24,9 @@ namespace ChannelManagerLib
 
             clsCommonData objCmnDt = new clsCommonData();
             DateTime gblDt = Convert.ToDateTime(objCmnDt.fnGetGlobalTime(cmdTran, crCompanyID));
-            // Hour, minute and second are not zero-padded, so 09:05:03 on 2024-01-02 gives
-            // "2024-01-02T9:5:3".
-            crTimeSpan = gblDt.ToString("yyyy-MM-dd") + "T" + gblDt.Hour + ":" + gblDt.Minute + ":" + gblDt.Second;
+            // Hour, minute and second are zero-padded, so 09:05:03 on 2024-01-02 gives
+            // "2024-01-02T09:05:03".
+            crTimeSpan = gblDt.ToString("yyyy-MM-dd") + "T" + gblDt.Hour.ToString("00") + ":" + gblDt.Minute.ToString("00") + ":" + gblDt.Second.ToString("00");
             try
             {
                 // IsDBool follows the first letter of the thread culture's short date pattern.
@@ -158,6 +158,8 @@ namespace ChannelManagerLib
                                 if (resNo == 0)
                                 {
                                     objDb.wsCloseConnection(false, true);
+                                    resXml = objErr.crError(notifRq, "Reservation Error", crTknNo, crTimeSpan);
+                                    crResult = resXml.InnerXml.ToString();
                                     PMSRNO = 0;
                                     return false;
                                 }
@@ -332,7 +334,7 @@ namespace ChannelManagerLib
             // the block.
             string gblDt1 = objCmnDt.fnGetGlobalTime(cmdTran, crCompanyID);
             DateTime gblDt = Convert.ToDateTime(gblDt1);
-            crTimeSpan = gblDt.ToString("yyyy-MM-dd") + "T" + gblDt.Hour + ":" + gblDt.Minute + ":" + gblDt.Second;
+            crTimeSpan = gblDt.ToString("yyyy-MM-dd") + "T" + gblDt.Hour.ToString("00") + ":" + gblDt.Minute.ToString("00") + ":" + gblDt.Second.ToString("00");
 
             clsGDSInterRTR objRTR = new clsGDSInterRTR();
             objRTR.crConString = crConString;
@@ -357,7 +359,7 @@ namespace ChannelManagerLib
                     {
                         resNo = 0;
                         crResult = "Unique Id should not be empty";
-                        XmlDocument resXmle = objErr.crError(notifRq, crResult, crTknNo, DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second);
+                        XmlDocument resXmle = objErr.crError(notifRq, crResult, crTknNo, DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00"));
                         crResult = resXmle.InnerXml.ToString();
                         return resNo;
                     }
@@ -493,6 +495,11 @@ namespace ChannelManagerLib
                             }
                             catch (Exception ex)
                             {
+                                objDb.wsCloseConnection(false, true);
+                                resXml = objErr.crError(notifRq, "Reservation Error", crTknNo, crTimeSpan);
+                                crResult = resXml.InnerXml.ToString();
+                                resNo = 0;
+                                return resNo;
                             }
 
                             try
