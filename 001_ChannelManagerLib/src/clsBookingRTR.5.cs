@@ -24,8 +24,8 @@ namespace ChannelManagerLib
             clsCommonData objCmnData = new clsCommonData();
             String sysDate = objCmnData.fnGetGlobalTime(cmdTran, crCompanyID);
             DateTime dtSysDate = Convert.ToDateTime(sysDate);
-            // Hour, minute and second are not zero-padded, so 9:05:03 becomes "T9:5:3".
-            crTimeSpan = dtSysDate.ToString("yyyy-MM-dd") + "T" + dtSysDate.Hour + ":" + dtSysDate.Minute + ":" + dtSysDate.Second;
+            // Hour, minute and second are zero-padded, so 9:05:03 becomes "T09:05:03".
+            crTimeSpan = dtSysDate.ToString("yyyy-MM-dd") + "T" + dtSysDate.Hour.ToString("00") + ":" + dtSysDate.Minute.ToString("00") + ":" + dtSysDate.Second.ToString("00");
             clsGDSInterRTR gdsInt = new clsGDSInterRTR();
             gdsInt.crConString = this.crConString;
             long RetAmend = 0;
@@ -51,7 +51,7 @@ namespace ChannelManagerLib
                     if (criHResId.Trim() == "")
                     {
                         // Uses the local machine clock rather than the company time read above.
-                        string crNowSpan = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":" + System.DateTime.Now.Second;
+                        string crNowSpan = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour.ToString("00") + ":" + System.DateTime.Now.Minute.ToString("00") + ":" + System.DateTime.Now.Second.ToString("00");
                         crResult = "Unique Id should not be empty";
                         xmlDoc = exc.crError(crRES, crResult, crTknNo, crNowSpan);
                         crResult = xmlDoc.InnerXml.ToString();
@@ -275,6 +275,7 @@ namespace ChannelManagerLib
                                         xmlDoc = exc.crError(crRES, "Rooms Not Available ", crTknNo, crTimeSpan);
                                         crResult = xmlDoc.InnerXml.ToString();
                                         RetAmend = 0;
+                                        return RetAmend;
                                     }
                                 }
 
