@@ -32,9 +32,9 @@ namespace ChannelManagerLib
             clsGDSInterSNX objGdsInter = new clsGDSInterSNX();
             objGdsInter.crConString = crConString;
             string pRemarks = "";
-            // Hours, minutes and seconds are not zero-padded, so 9:05:03 comes out as "T9:5:3".
+            // Hours, minutes and seconds are zero-padded, so 9:05:03 comes out as "T09:05:03".
             // This value is used as the timestamp of every reply.
-            crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+            crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
             // The request's stay dates are saved here because crArrival and crDeparture are later
             // overwritten with the stored booking's dates, and these saved values are needed to
             // compare the two and to put the request values back.
@@ -115,7 +115,8 @@ namespace ChannelManagerLib
                         {
                             long RtNo = Convert.ToInt64(table.Rows[0]["RESERVE_NO"].ToString());
                             wsPmrno = RtNo;
-                            wsPmEno = Convert.ToInt64(table.Rows[0]["R_NO"].ToString());
+                            if (table.Rows[0]["R_NO"] != DBNull.Value)
+                                wsPmEno = Convert.ToInt64(table.Rows[0]["R_NO"].ToString());
                             crClosure = table.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim();
                             crArrival = Convert.ToDateTime(table.Rows[0]["ARRIVAL_DT"]);
                             crDeparture = Convert.ToDateTime(table.Rows[0]["DEPARTURE_DT"]);
@@ -127,7 +128,8 @@ namespace ChannelManagerLib
                             OldRmTypeID = table.Rows[0]["ROOM_TY_ID"].ToString().Trim();
                             // R_NO is read again here, and this value, converted through Int32,
                             // replaces the one set a few lines above.
-                            wsPmEno = Convert.ToInt32(table.Rows[0]["R_NO"].ToString());
+                            if (table.Rows[0]["R_NO"] != DBNull.Value)
+                                wsPmEno = Convert.ToInt32(table.Rows[0]["R_NO"].ToString());
                             dtOldArrDt = Convert.ToDateTime(table.Rows[0]["ARRIVAL_DT"]);
                             dtOldDeptDt = Convert.ToDateTime(table.Rows[0]["DEPARTURE_DT"]);
                             try
@@ -147,7 +149,7 @@ namespace ChannelManagerLib
                             // departure times and room type all match, the existing block is kept
                             // and no new block is sought.
                             if ((sOldDt == crArrival) && (sOldDDt == crDeparture) && (OldArrTime == ccArrTm) && (OldDeptTime == ccDeptTm) && (OldRmTypeID == crRoomType.Trim()))
-                            { }
+                            { blkNo = (TrvAgentInd == 1) ? modDur : 1; }
                             else
                             {
                                 string partyTyp = "";
@@ -277,6 +279,7 @@ namespace ChannelManagerLib
                         }
                         catch (Exception excp)
                         {
+                            throw;
                         }
 
                         // This try block also catches errors from availability, rebooking and
@@ -324,9 +327,8 @@ namespace ChannelManagerLib
                             // down.
                             if (allowAmend != 0)
                             {
-                                // blkNo is 1 when no agent is involved. It stays 0 when the stay
-                                // and room type did not change, so such a request gets "Room Block
-                                // Not Available" instead of being rebooked.
+                                // blkNo is 1 when no agent is involved. When the stay and room
+                                // type did not change, an agent booking keeps its stored block.
                                 if ((blkNo != 0))
                                 {
                                     try
