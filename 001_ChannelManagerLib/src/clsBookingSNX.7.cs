@@ -63,7 +63,7 @@ namespace ChannelManagerLib
                 {
                     dFromDt = dCurDate;
                 }
-                tDiff = (cToDt) - (cFromDt);
+                tDiff = (cToDt) - (dFromDt);
 
                 nDay = Convert.ToInt32(tDiff.TotalDays.ToString().Replace('-', ' '));
 
