@@ -69,6 +69,9 @@ namespace ChannelManagerLib
                     if (crResGuest[i].gsEmail1 != null)
                         Email = crResGuest[i].gsEmail1.Trim();
 
+                    wsCctype = wsCcnum = wsCcexp = wsCcname = "";
+                    wsGa1 = wsGa2 = wsGa3 = wsGcity = wsGzip = "";
+
                     try
                     {
                         if (crResGuest[i].gsCardType != null)
@@ -103,7 +106,7 @@ namespace ChannelManagerLib
                         crCCNoEnc = "";
                         if (vCCNoEnc.Length > 0)
                         {
-                            if (vCCNoEnc.Length > 4 && vCCNoEnc.Length <= 16)
+                            if (vCCNoEnc.Length > 4)
                             {
                                 vCCno_CNT = vCCNoEnc.Length - 4;
 
@@ -192,7 +195,7 @@ namespace ChannelManagerLib
 
                     if (crResGuest[i].gsFirstName.Trim() == "")
                     {
-                        if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() != "")
+                        if (Tele != "" && Email != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST " +
                                     " Where  Company_ID  = '" + fnEscapeSqlText(strCompanyID) +
@@ -200,21 +203,21 @@ namespace ChannelManagerLib
                                     " AND (MOBILE='" + fnEscapeSqlText(crResGuest[i].gsTelRes.Trim()) + "'" +
                                     " OR EMAIL='" + fnEscapeSqlText(crResGuest[i].gsEmail1.Trim()) + "')";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (Tele == "" && Email == "")
                         {
                             RecordMatched = true;
                             crSql = " Select GUEST_ID From FO_GUEST " +
                                     " Where Company_ID  = '" + fnEscapeSqlText(strCompanyID) +
                                     "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnEscapeSqlText(crResGuest[i].gsLastName.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() != "")
+                        else if (Tele == "" && Email != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST " +
                                                         " Where Company_ID  = '" + fnEscapeSqlText(strCompanyID) +
                                                         "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnEscapeSqlText(crResGuest[i].gsLastName.Trim()) + "'" +
                                                         " AND EMAIL='" + fnEscapeSqlText(crResGuest[i].gsEmail1.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (Tele != "" && Email == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST " +
                                                                     " Where Company_ID  = '" + fnEscapeSqlText(strCompanyID) +
@@ -258,7 +261,7 @@ namespace ChannelManagerLib
                     }
                     else if (crResGuest[i].gsLastName.Trim() == "" && crResGuest[i].gsFirstName.Trim() != "")
                     {
-                        if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() != "")
+                        if (Tele != "" && Email != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST" +
                                     " Where Company_ID  = '" + fnEscapeSqlText(strCompanyID) +
@@ -266,20 +269,20 @@ namespace ChannelManagerLib
                                     " And P1_Nm='' AND (MOBILE='" + fnEscapeSqlText(crResGuest[i].gsTelRes.Trim()) + "'" +
                                     " OR EMAIL='" + fnEscapeSqlText(crResGuest[i].gsEmail1.Trim()) + "')";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (Tele == "" && Email == "")
                         {
                             RecordMatched = true;
                             crSql = " Select GUEST_ID From FO_GUEST" +
                                     " Where  Company_ID  = '" + fnEscapeSqlText(strCompanyID) + "' And O1_Nm='" + fnEscapeSqlText(crResGuest[i].gsFirstName.Trim()) + "'" +
                                     "  And P1_Nm=''";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() != "")
+                        else if (Tele == "" && Email != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST" +
                                                         " Where  Company_ID  = '" + fnEscapeSqlText(strCompanyID) + "' And O1_Nm='" + fnEscapeSqlText(crResGuest[i].gsFirstName.Trim()) + "'" +
                                                         " And P1_Nm='' AND EMAIL='" + fnEscapeSqlText(crResGuest[i].gsEmail1.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (Tele != "" && Email == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST" +
                                                                     " Where  Company_ID  = '" + fnEscapeSqlText(strCompanyID) + "' And O1_Nm='" + fnEscapeSqlText(crResGuest[i].gsFirstName.Trim()) + "'" +
@@ -563,7 +566,7 @@ namespace ChannelManagerLib
                         if (wsProf != "")
                             crSql += ",O_A4='" + fnEscapeSqlText(wsProf) + "'";
 
-                        if (wsDob != "")
+                        if (wsDob != NullString)
                             crSql += ",DOB=" + wsDob + "";
                         if (wsDocTy != "")
                             crSql += ",DOC_TY_ID='" + fnEscapeSqlText(wsDocTy) + "'";
