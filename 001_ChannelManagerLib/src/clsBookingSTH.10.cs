@@ -180,8 +180,8 @@ namespace ChannelManagerLib
                 cmdTran.Parameters.Clear();
                 string strSql = "Select * From Fo_Reserve Where Company_Id = " + SqlParam(crCompanyID);
 
-                // R_No is only part of the key when W3_IND is on, yet the UPDATE below always
-                // filters on R_No.
+                // R_No is only part of the key when W3_IND is on, and the UPDATE below filters
+                // on R_No under the same condition.
                 if (W3_IND == 1)
                     strSql += " And R_No = " + wsPmEno;
 
@@ -651,8 +651,9 @@ namespace ChannelManagerLib
 
                 strQry.Append(" WHERE ");
                 strQry.Append(" Company_Id=" + SqlParam(crCompanyID) + " AND");
-                // The update key always includes R_No, whatever W3_IND is.
-                strQry.Append(" R_No= " + wsPmEno + " AND");
+                // The update key includes R_No only when W3_IND is on.
+                if (W3_IND == 1)
+                    strQry.Append(" R_No= " + wsPmEno + " AND");
                 strQry.Append(" Reserve_No= " + wsPmrno);
 
                 cmdTran.CommandText = strQry.ToString();
@@ -1536,10 +1537,13 @@ namespace ChannelManagerLib
                                 Rm_Ty_ID = wsRmty;
                             }
 
-                            cmdTran.Parameters.Clear();
-                            strRes = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  " + SqlParam(crCompanyID) + "  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO + "  And Trn_Ind         = 6 ";
-                            cmdTran.CommandText = strRes;
-                            cmdTran.ExecuteNonQuery();
+                            if (i == 0)
+                            {
+                                cmdTran.Parameters.Clear();
+                                strRes = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  " + SqlParam(crCompanyID) + "  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO + "  And Trn_Ind         = 6 ";
+                                cmdTran.CommandText = strRes;
+                                cmdTran.ExecuteNonQuery();
+                            }
 
                             if (Blk_Typ == "2")
                             {
@@ -1767,7 +1771,7 @@ namespace ChannelManagerLib
                 // Builds the tariff period key from the arrival date. With IsTrfYrAppl the key is
                 // YYMMDD or YYDDMM; without it, only month and day. For example, 05/01/2024 with
                 // IsDBool gives 240105. Which parts are day and month depends on IsDBool.
-                string strArrival = crArrival.ToString().Replace("-", "/");
+                string strArrival = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 string[] Ary = strArrival.Split('/');
                 if (Ary[2].Length > 2)
                     Ary[2] = Ary[2].Substring(2, 2);
