@@ -315,12 +315,18 @@ namespace ChannelManagerLib
 
                     // Card details are kept only when YYINTM0105.E_ID is 1; the number is masked
                     // to its last 4 digits.
+                    if (i > 0)
+                    {
+                        wsCctype = "";
+                        wsCcnum = "";
+                        wsCcexp = "";
+                    }
                     if (crResGuest[i].gsCardType != null)
                         wsCctype = crResGuest[i].gsCardType.Length > 6 ? crResGuest[i].gsCardType.Substring(0, 6) : crResGuest[i].gsCardType;
                     if (crResGuest[i].gsCardNo != null)
                     {
                         wsCcnum = crResGuest[i].gsCardNo.Length > 20 ? crResGuest[i].gsCardNo.Substring(0, 20) : crResGuest[i].gsCardNo;
-                        if (wsCcnum.Length > 4 && wsCcnum.Length <= 16)
+                        if (wsCcnum.Length > 4)
                             wsCcnum = new string('*', wsCcnum.Length - 4) + wsCcnum.Substring(wsCcnum.Length - 4);
                     }
                     if (!string.IsNullOrEmpty(crResGuest[i].gsCardExp))
@@ -443,17 +449,17 @@ namespace ChannelManagerLib
             return name;
         }
 
-        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        private long FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
         {
-            float wFOTrnSno = 0;
-            String strSql = " Select *  from FO_Trn_Type where Company_ID = '" + strCommonCmpId + "' and  Upper(Trn_Ty_Id) = '" + Trn_Type_Id.ToUpper().Trim() + "'";
+            long wFOTrnSno = 0;
+            String strSql = " Select *  from FO_Trn_Type with (UPDLOCK, HOLDLOCK) where Company_ID = '" + strCommonCmpId + "' and  Upper(Trn_Ty_Id) = '" + Trn_Type_Id.ToUpper().Trim() + "'";
             cmdTran.CommandText = strSql;
             SqlDataAdapter adapBook = new SqlDataAdapter(cmdTran);
             DataSet objDSO11 = new DataSet();
             adapBook.Fill(objDSO11);
             if (objDSO11.Tables[0].Rows.Count != 0)
             {
-                wFOTrnSno = Convert.ToSingle(objDSO11.Tables[0].Rows[0]["Trn_Sno"]);
+                wFOTrnSno = Convert.ToInt64(objDSO11.Tables[0].Rows[0]["Trn_Sno"]);
                 wFOTrnSno = wFOTrnSno + 1;
                 
                 strSql = " Update FO_Trn_Type Set  TRN_Sno = " + wFOTrnSno + " Where  Company_ID = '"+ strCommonCmpId +"' And Upper(Trn_Ty_ID) = '" + Trn_Type_Id.ToUpper().Trim() + "' ";
@@ -667,7 +673,7 @@ namespace ChannelManagerLib
 
                 string wsStTm, wsEdTm;
 
-                ssDays = cToDt - cFromDt;
+                ssDays = cToDt - wlDate;
                 int loopDay = Convert.ToInt32(ssDays.TotalDays.ToString().Replace('-', ' '));
                 int iLoop;
                 iLoop = 0;
@@ -819,7 +825,7 @@ namespace ChannelManagerLib
 
                 string wsStTm, wsEdTm;
 
-                ssDays = cToDt - cFromDt;
+                ssDays = cToDt - wlDate;
                 int loopDay = Convert.ToInt32(ssDays.TotalDays.ToString().Replace('-', ' '));
                 int iLoop;
                 iLoop = 0;
