@@ -55,7 +55,7 @@ namespace ChannelManagerLib
                     cFdate = cFdate;
                 }
 
-                TimeSpan wTmSpn = cToDt - cFromDt;
+                TimeSpan wTmSpn = cToDt - cFdate;
 
                 Int32 wsDaysDiff = Convert.ToInt32(wTmSpn.TotalDays.ToString().Replace('-', ' '));
 
@@ -117,8 +117,8 @@ namespace ChannelManagerLib
                     else
                         if (cTrnInd.Trim() == "4")
                     {
-                        strCurDate = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @COMPANY_ID And Status_Dt = " +
-                                wsInit.csDate.wFormatDate(cFdate, wsInit.csDate.wDateFormat.SQLFormat) + " And Room_Ty_Id = @ROOM_TY_ID" +
+                        strCurDate = "Select Max(Sr_No) From FO_ROOM_POS Where Company_Id = @COMPANY_ID And Status_Dt = '" +
+                                wsInit.csDate.wFormatDate(cFdate, wsInit.csDate.wDateFormat.SQLFormat) + "' And Room_Ty_Id = @ROOM_TY_ID" +
                                 " And Status_Ind = @STATUS_IND And Room_Reserve_No = @ROOM_RESERVE_NO" +
                                 " And Trn_Ind = " + Convert.ToInt16(cTrnInd);
                         cmdTran.CommandText = strCurDate;
@@ -244,7 +244,7 @@ namespace ChannelManagerLib
                     dt = cDt;
                 }
 
-                TimeSpan wTmSpn = cToDt - cFromDt;
+                TimeSpan wTmSpn = cToDt - dt;
 
                 Int32 wsDaysDiff = Convert.ToInt32(wTmSpn.TotalDays.ToString().Replace('-', ' '));
                 int j = 0;
@@ -627,8 +627,8 @@ namespace ChannelManagerLib
                                     tmpOtherFixRoom = wsRms - tmpFixRoom;
                                     if (tmpOtherFixRoom < tmpFlxRoom)
                                     {
-                                        dr["FLX_RMS"] = tmpFlxRoom;
-                                        dr["FIX_RMS"] = 0;
+                                        dr["FLX_RMS"] = tmpOtherFixRoom;
+                                        dr["FIX_RMS"] = tmpFixRoom;
                                     }
                                     else
                                     {
@@ -720,7 +720,7 @@ namespace ChannelManagerLib
                             wsSql = wsSql + ",RES_RM_TY";
                         if (wsOvrBlkBk == 1)
                             wsSql = wsSql + ",A_IND";
-                        wsSql = wsSql + ")values(@COMPANY_ID,'" + cRegBlockNo + "','" + dFrDt + "',@ROOM_TY_ID,@TRN_TYPE,@RES_NO,-" + cRooms;
+                        wsSql = wsSql + ")values(@COMPANY_ID,'" + cRegBlockNo + "',@STATUS_DT,@ROOM_TY_ID,@TRN_TYPE,@RES_NO,-" + cRooms;
                         if (cTrnInd.Trim() == "3")
                             wsSql = wsSql + ",@RES_RM_TY";
                         if (wsOvrBlkBk == 1)
@@ -734,6 +734,7 @@ namespace ChannelManagerLib
                         fnAddSqlParam(cmdTran, "@TRN_TYPE", cTrnInd);
                         fnAddSqlParam(cmdTran, "@RES_NO", cRoomReserveNo);
                         fnAddSqlParam(cmdTran, "@RES_RM_TY", wsRmty);
+                        fnAddSqlParam(cmdTran, "@STATUS_DT", dFrDt);
                         cmdTran.ExecuteNonQuery();
                         cmdTran.Parameters.Clear();
                     }
