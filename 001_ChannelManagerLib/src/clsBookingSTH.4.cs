@@ -34,9 +34,8 @@ namespace ChannelManagerLib
             // time zone 
             string currTime = objclsCommonData.fnGetGlobalTime(cmdTran, crCompanyID);
             DateTime dtGstHWS = Convert.ToDateTime(currTime);
-            // Hour, minute and second are appended without zero padding. So 09:05:03 is written as
-            // "T9:5:3", not "T09:05:03".
-            crTimeSpan = dtGstHWS.ToString("yyyy-MM-dd") + "T" + dtGstHWS.Hour + ":" + dtGstHWS.Minute + ":" + dtGstHWS.Second;
+            // Hour, minute and second are zero-padded, so 09:05:03 is written as "T09:05:03".
+            crTimeSpan = dtGstHWS.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
 
             clsGDSInterCHMGR objBooking = new clsGDSInterCHMGR();
             objBooking.crConString = crConString;
@@ -65,7 +64,7 @@ namespace ChannelManagerLib
                     // the local clock, not the property's global time, for the error timestamp.
                     if (criHResId.Trim() == "")
                     {
-                        string currentTime = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                        string currentTime = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
 
                         crResult = "Unique Id should not be empty";
                         XmlDoc = objException.crError(m, crResult, crTknNo, currentTime);
@@ -264,6 +263,7 @@ namespace ChannelManagerLib
                                 }
                                 catch (Exception ex)
                                 {
+                                    throw;
                                 }
                                 #endregion
 
@@ -275,6 +275,8 @@ namespace ChannelManagerLib
                         }
                         catch (Exception ex)
                         {
+                            objDb.wsCloseConnection(false, true);
+                            throw;
                         }
                         #endregion
 
