@@ -414,6 +414,7 @@ namespace ChannelManagerLib
                     wsPlnAmt_f = 0;
 
                     int j = 0;
+                    bool blnGuestMismatch = false;
                     // This loop creates the guest profile, then reads it back to check that the
                     // stored names match the booking. If both the first and the last name differ,
                     // the id is reset and creation is retried, up to 3 retries before it throws. A
@@ -468,7 +469,10 @@ namespace ChannelManagerLib
                                         continue;
                                     }
                                     else
-                                        throw new Exception("Guest Profile creation  error");
+                                    {
+                                        blnGuestMismatch = true;
+                                        break;
+                                    }
                                 }
                                 else
                                     break;
@@ -491,6 +495,9 @@ namespace ChannelManagerLib
                         }
                     }
 
+
+                    if (blnGuestMismatch)
+                        throw new Exception("Guest Profile creation  error");
 
                     // wsStrCGid keeps adding guest ids across calls, comma-separated, for example
                     // "15" and then "15,16".
@@ -1071,6 +1078,7 @@ namespace ChannelManagerLib
 
 
                     int j = 0;
+                    bool blnGuestMismatch = false;
                     while (true)
                     {
                         strWhere = "";
@@ -1115,7 +1123,10 @@ namespace ChannelManagerLib
                                         continue;
                                     }
                                     else
-                                        throw new Exception("Guest Profile creation  error");
+                                    {
+                                        blnGuestMismatch = true;
+                                        break;
+                                    }
                                 }
                                 else
                                     break;
@@ -1137,6 +1148,8 @@ namespace ChannelManagerLib
                             break;
                         }
                     }
+                    if (blnGuestMismatch)
+                        throw new Exception("Guest Profile creation  error");
                     if (wsStrCGid == "")
                         wsStrCGid = wsStrCGid + wsCGid;
                     else
