@@ -16,7 +16,7 @@ namespace ChannelManagerLib
 
             long flubId = 1;
 
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE  WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
 
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", (object)crCompanyID ?? DBNull.Value);
             cmdTran.CommandText = strSql;
@@ -46,7 +46,7 @@ namespace ChannelManagerLib
 
             long flubId = 1;
 
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE  WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
 
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", (object)crCompanyID ?? DBNull.Value);
             cmdTran.CommandText = strSql;
@@ -76,7 +76,7 @@ namespace ChannelManagerLib
 
             String strSql = string.Empty;
 
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
 
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", (object)crCompanyID ?? DBNull.Value);
             cmdTran.CommandText = strSql;
