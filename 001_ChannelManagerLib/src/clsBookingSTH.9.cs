@@ -94,7 +94,7 @@ namespace ChannelManagerLib
                             DateTime csDate = new DateTime();
                             csDate = wsInit.csDate.wFormatDate(wsAdt);
                             wsTramt_f = Math.Round(Convert.ToDouble(crTariffForn), 2);
-                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID='" + crCurrency.ToString() + "' AND E_DT<='" + csDate.ToString("yyyy-MM-dd") + "'";
+                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID='" + crCurrency.ToString() + "' AND E_DT<='" + csDate.ToString("yyyy-MM-dd") + "' ORDER BY E_DT DESC";
                             cmdTran.CommandText = crSql;
                             exrt = Convert.ToDouble(cmdTran.ExecuteScalar());
                             if (exrt > 0)
@@ -133,7 +133,7 @@ namespace ChannelManagerLib
                         wsPcam2 = Convert.ToDouble(dt.Rows[0]["DPlanCAmt2"].ToString().Trim());
                     if (dt.Rows[0]["DPlanCAmt3"].ToString().Trim() != "")
                         wsPcam3 = Convert.ToDouble(dt.Rows[0]["DPlanCAmt3"].ToString().Trim());
-                    if (calConrate)
+                    if (calConrate && exrt > 0)
                     {
                         wsPlnAmt_f = Convert.ToDouble(wsPlnAmt);
                         wsPlnAmt = wsPlnAmt * exrt;
@@ -172,9 +172,10 @@ namespace ChannelManagerLib
 
             if (TravelAgent == 1)
             {
-                crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID='" + crCompanyID.Trim() + "' AND T_REF_ID = '" + crBusSource + "'";
+                crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID='" + crCompanyID.Trim() + "' AND T_REF_ID = " + fnAddTextParam(cmdTran, "@BusSource", Convert.ToString(crBusSource));
                 cmdTran.CommandText = crSql;
                 strBillInst = Convert.ToString(cmdTran.ExecuteScalar());
+                cmdTran.Parameters.RemoveAt("@BusSource");
             }
 
             if (intFoDepTime == 1)
@@ -619,7 +620,7 @@ namespace ChannelManagerLib
 
                 sb.Append(" WHERE ");
                 sb.Append(" Company_Id='" + crCompanyID + "' AND");
-                sb.Append(" R_No= " + wsPmEno + " AND");
+                if (W3_IND == 1) sb.Append(" R_No= " + wsPmEno + " AND");
                 sb.Append(" Reserve_No= " + wsPmrno + "");
                 cmdTran.CommandText = sb.ToString();
                 cmdTran.ExecuteNonQuery();
@@ -1413,7 +1414,7 @@ namespace ChannelManagerLib
                             //Delete Previous value
                             cmdTran.CommandText = " DELETE FROM FO_ROOM_POS" +
                                                           " WHERE Company_Id ='" + crCompanyID + "' AND ROOM_RESERVE_NO = " + wsPmrno + " And REG_BLOCK_NO=" + VBLKNO + " And Trn_Ind= 6 ";
-                            cmdTran.ExecuteNonQuery();
+                            if (rmTyCnt == 0) cmdTran.ExecuteNonQuery();
                             if (rmBlkTy == "1")
                             {
                                 cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS" +
@@ -1647,7 +1648,7 @@ namespace ChannelManagerLib
             {
                 strPckgApply = "";
 
-                String[] arrAT = (crArrival.ToString().Replace("-", "/")).Split('/');
+                String[] arrAT = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (arrAT[2].Length > 2) arrAT[2] = arrAT[2].Substring(2, 2);
                 if (arrAT[0].Length == 1) arrAT[0] = "0" + arrAT[0]; if (arrAT[1].Length == 1) arrAT[1] = "0" + arrAT[1];
                 if (IsTrfYrAppl)
@@ -1772,7 +1773,7 @@ namespace ChannelManagerLib
                                         strSQL = strSQL + "NULL,";
                                     strSQL = strSQL + "" + intResCnt + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
                                     " '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + strC_UR + "'" +
-                                    ",1,'" + strIT_ID + "','" + strIT_NM + "'," + dblRT_A + ", " + dblRT_C1 + ", " + dblRT_C2 + "," + dblRT_C3 + "" +
+                                    ",1,'" + strIT_ID + "','" + strIT_NM.Replace("'", "''") + "'," + dblRT_A + ", " + dblRT_C1 + ", " + dblRT_C2 + "," + dblRT_C3 + "" +
                                     "," + dblRT_RM + ",'" + strCH_TY + "', " + intB_IND + "," + intC_IND + ",'" + strType + "',";
 
                                     if (strID2 != "")
