@@ -68,6 +68,7 @@ namespace ChannelManagerLib
                 }
                 // This is returned whenever no exception reaches the catch below, whether or not a
                 // card was stored. "" comes back only from that catch.
+                objDb.wsCloseConnection();
                 return "CardInfo:";
             }
             catch (Exception ex)
@@ -210,10 +211,8 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    // Each entry is stamped with the file's previous write time, read before the
-                    // append, not the current time. Entries end without a newline, so the next
-                    // "Date :" continues the last line.
-                    File.AppendAllText(strFile, "Date :" + File.GetLastWriteTime(strFile) + Environment.NewLine + Logerrors);
+                    // Entries end without a newline, so the next "Date :" continues the last line.
+                    File.AppendAllText(strFile, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception e)
