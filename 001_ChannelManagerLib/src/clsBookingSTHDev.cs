@@ -278,6 +278,8 @@ namespace ChannelManagerLib
                                 }
                                 catch (Exception exp)
                                 {
+                                    objDb.wsCloseConnection(false, true);
+                                    throw;
                                 }
 
                             }
@@ -581,10 +583,10 @@ namespace ChannelManagerLib
             string vPlanCode = string.Empty;
             try
             {
-                // The culture's date text is split on '/' or '-'. The third part still carries the
-                // year plus time, and Substring(2, 2) keeps the two-digit year. For example,
-                // "07/03/2031 00:00:00" gives the parts "07", "03" and "31".
-                string[] crDate = crArrv.ToString().Replace("-", "/").Split('/');
+                // The date is written day or month first as IsDBool says and split on '/';
+                // Substring(2, 2) keeps the two-digit year. For example, "07/03/2031" gives the
+                // parts "07", "03" and "31".
+                string[] crDate = crArrv.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (crDate[2].Length > 2)
                     crDate[2] = crDate[2].Substring(2, 2);
                 if (crDate[0].Length == 1)
@@ -845,9 +847,9 @@ namespace ChannelManagerLib
                         if (avl > 0)
                         {
                             // A block qualifies for the night when it has availability and its
-                            // taken-room figure reaches the requested rooms. Qualifying block
+                            // available figure reaches the requested rooms. Qualifying block
                             // numbers are joined with commas.
-                            if (rmsk >= Rms)
+                            if (avl >= Rms)
                             {
                                 if (Blk == "")
                                     Blk = dt.Rows[j]["RM_BLK_NO"].ToString().Trim();
