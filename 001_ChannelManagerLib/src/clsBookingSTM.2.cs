@@ -743,13 +743,12 @@ namespace ChannelManagerLib
                 // header, or reject the message with a fault rather than ignore it.
                 obuilder.Append("<wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
                 obuilder.Append("<wsse:UsernameToken>");
-                // The username and password are concatenated into element text as given, with no
-                // XML escaping. A value containing '<' or '&' would therefore produce a malformed
-                // envelope.
-                obuilder.Append("<wsse:Username>" + fUsr + "</wsse:Username>");
+                // The username and password are XML-escaped before being placed in element text,
+                // so characters such as '<' or '&' are kept as part of the value.
+                obuilder.Append("<wsse:Username>" + System.Security.SecurityElement.Escape(fUsr) + "</wsse:Username>");
                 // The PasswordText token type tells the service that the password element holds
                 // the password itself, not a digest.
-                obuilder.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + fPwd + "</wsse:Password>");
+                obuilder.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(fPwd) + "</wsse:Password>");
                 obuilder.Append("</wsse:UsernameToken>");
                 obuilder.Append("</wsse:Security>");
                 obuilder.Append("</soap:Header>");
