@@ -310,9 +310,9 @@ namespace ChannelManagerLib
             string XmlSoapAction = "OTA_HotelResModifyNotifRS";
             clsExceptionSTM objErr = new clsExceptionSTM();
             XmlDocument Root = new XmlDocument();
-            // Hour, minute and second are not zero-padded here, so 9 h 5 m 3 s gives "T9:5:3".
-            // Create and cancel use a padded format with milliseconds and offset instead.
-            crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+            // Hour, minute and second are zero-padded here, so 9 h 5 m 3 s gives "T09:05:03".
+            // Create and cancel also add milliseconds and offset.
+            crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
             clsGDSInterSTM Objcrs = new clsGDSInterSTM();
             Objcrs.crConString = crConString;
             #endregion
@@ -761,6 +761,7 @@ namespace ChannelManagerLib
             }
             catch (System.Exception Ex)
             {
+                objDb.wsCloseConnection(false, true);
                 if (Ex.ToString().Contains("Rooms not available in Allocation Block"))
                     crResult = "Rooms not available in Allocation Block";
                 else if (Ex.ToString().Contains("ROOMS NOT AVAILABLE"))
