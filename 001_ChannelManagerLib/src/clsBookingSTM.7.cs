@@ -421,13 +421,13 @@ namespace ChannelManagerLib
                 else
                     stsDt = wsCurDt;
 
-                timeDiff = cToDt - cFromDt;
+                timeDiff = cToDt - stsDt;
                 int days = Convert.ToInt32(timeDiff.TotalDays.ToString().Replace('-', ' '));
 
 
-                // The loop runs once per started day of the stay, counted from cFromDt. Example:
+                // The loop runs once per started day from stsDt up to cToDt. Example:
                 // 10th to 13th gives 3 passes. The dates checked step forward from stsDt, so a
-                // stay already in progress is checked past cToDt.
+                // stay already in progress is checked only up to cToDt.
                 for (int ai = 0; ai < timeDiff.TotalDays; ai++)
                 {
                     switch (strAA_ChkAcc)
@@ -546,7 +546,7 @@ namespace ChannelManagerLib
                 string strQSts = ""; int rwSts = 0;
                 Hashtable htbl = null;
 
-                timeDiff = cToDt - cFromDt;
+                timeDiff = cToDt - stsDt;
 
                 // days is computed but not read; the loop bound uses timeDiff.TotalDays directly.
                 int days = Convert.ToInt32(timeDiff.TotalDays.ToString().Replace('-', ' '));
@@ -755,8 +755,8 @@ namespace ChannelManagerLib
                             if (wsOvrBlkBk == 1)
                                 strQry = strQry + ",A_IND";
                             // ROOM is written negated, so the allocation is consumed. RM_BLK_NO
-                            // and STATUS_DT are written as quoted literals, not parameters.
-                            strQry = strQry + ")values(" + fnAddParam(cmdTran, crCompanyID) + ",'" + cRegBlockNo + "','" + stsDt + "'," + fnAddParam(cmdTran, cRoomType) + "," + fnAddParam(cmdTran, cTrnInd) + "," + fnAddParam(cmdTran, cRoomReserveNo) + ",-" + cRooms;
+                            // is written as a quoted literal, and STATUS_DT is bound as a parameter.
+                            strQry = strQry + ")values(" + fnAddParam(cmdTran, crCompanyID) + ",'" + cRegBlockNo + "'," + fnAddParam(cmdTran, stsDt) + "," + fnAddParam(cmdTran, cRoomType) + "," + fnAddParam(cmdTran, cTrnInd) + "," + fnAddParam(cmdTran, cRoomReserveNo) + ",-" + cRooms;
                             if (cTrnInd.Trim() == "3")
                                 strQry = strQry + "," + fnAddParam(cmdTran, wsRmty);
                             if (wsOvrBlkBk == 1)
@@ -849,7 +849,7 @@ namespace ChannelManagerLib
                                 strQry = strQry + ",RES_RM_TY";
                             if (wsOvrBlkBk == 1)
                                 strQry = strQry + ",A_IND";
-                            // The status date is bound as a parameter here, unlike the other
+                            // The status date is bound as a parameter here, as in the other
                             // overload.
                             strQry = strQry + ")values(" + fnAddParam(cmdTran, cCompanyID) + ",'" + cRegBlockNo + "'," + fnAddParam(cmdTran, wsInit.csDate.wFormatDate(stsDt, wsInit.csDate.wDateFormat.DF_YMD, false)) + "," + fnAddParam(cmdTran, cRoomType) + "," + fnAddParam(cmdTran, cTrnInd) + "," + fnAddParam(cmdTran, cRoomReserveNo) + ",-" + cRooms;
                             if (wsFlxiRmTy.Trim() != "")
