@@ -168,8 +168,7 @@ namespace ChannelManagerLib
                                 {
                                     // The merge by date runs only while the fixed pass produced
                                     // fewer rows than there are flexible dates. Otherwise the
-                                    // flexible count is copied by position j, which assumes both
-                                    // result sets cover the same dates in the same order.
+                                    // flexible count is copied onto the row with the same date.
                                     if (dtblRooms.Rows.Count < dtblRmRows.Rows.Count)
                                     {
                                         if (j == 0)
@@ -247,7 +246,8 @@ namespace ChannelManagerLib
                                     else
                                     {
                                         if (Convert.ToInt32(dtblRmRows.Rows[j]["Rooms"].ToString().Trim()) > 0)
-                                            dtblRooms.Rows[j]["FLX_RMS"] = dtblRmRows.Rows[j]["Rooms"].ToString();
+                                            foreach (DataRow drDate in dtblRooms.Select("STS_DT='" + dtblRmRows.Rows[j]["Status_Dt"].ToString().Trim() + "'"))
+                                                drDate["FLX_RMS"] = dtblRmRows.Rows[j]["Rooms"].ToString();
                                     }
                                 }
                             }
@@ -377,9 +377,9 @@ namespace ChannelManagerLib
                         if (row["FLX_RMS"].ToString().Trim() != "")
                             flxrms = Convert.ToInt32(row["FLX_RMS"]);
 
-                        // In this branch, flexible counts that cover the whole request take
-                        // priority. Example with wsRms=5, FIX=2, FLX=6: remRms=3, which is less
-                        // than 6, so FLX stays 6 and FIX becomes 0.
+                        // In this branch, flexible rooms cover only the shortfall. Example with
+                        // wsRms=5, FIX=2, FLX=6: remRms=3, which is less than 6, so FLX becomes 3
+                        // and FIX stays 2.
                         if (flxrms >= wsRms)
                         {
                             if (crrFixRms >= wsRms)
@@ -394,8 +394,8 @@ namespace ChannelManagerLib
                                     int remRms = wsRms - crrFixRms;
                                     if (remRms < flxrms)
                                     {
-                                        row["FLX_RMS"] = flxrms;
-                                        row["FIX_RMS"] = 0;
+                                        row["FLX_RMS"] = remRms;
+                                        row["FIX_RMS"] = crrFixRms;
                                     }
                                     else
                                     {
@@ -623,9 +623,9 @@ namespace ChannelManagerLib
         /// Returns the next transaction serial for the type, which is the stored Trn_Sno plus 1. It
         /// returns 0 when the type is not found for the company.
         /// </summary>
-        private float FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
+        private long FOTrnSno(string Trn_Type_Id, SqlCommand cmdTran, string strCommonCmpId)
         {
-            float wsTcNo = 0;
+            long wsTcNo = 0;
             string strSql = " Select *  from FO_Trn_Type where Company_ID = @CompanyId and  Upper(Trn_Ty_Id) = @TrnTyId";
                               cmdTran.CommandText = strSql;
             cmdTran.Parameters.Clear();
@@ -637,14 +637,12 @@ namespace ChannelManagerLib
 
             if (dsTt.Tables[0].Rows.Count != 0)
             {
-                wsTcNo = Convert.ToSingle(dsTt.Tables[0].Rows[0]["Trn_Sno"]);
+                wsTcNo = Convert.ToInt64(dsTt.Tables[0].Rows[0]["Trn_Sno"]);
                 wsTcNo += 1;
 
             }
             if (wsTcNo == 0)
                 return 0;
-            // The float is turned into a string and then into Int64. A float whose string form is
-            // not integral, such as an exponent form for large values, would make the parse fail.
             return Convert.ToInt64(wsTcNo.ToString());
 
         }
@@ -785,7 +783,7 @@ namespace ChannelManagerLib
                     wsFdate = cCurrentDate;
                 }
 
-                TimeSpan wsDays = cToDt - cFromDt;
+                TimeSpan wsDays = cToDt - wsFdate;
                 // Stripping the '-' turns a negative span into a positive day count. This value is
                 // not used by the loop below, which runs on wsDays.TotalDays.
                 int wsNoOfDays = Convert.ToInt32(wsDays .TotalDays.ToString().Replace('-', ' '));
@@ -905,8 +903,8 @@ namespace ChannelManagerLib
                     lstRowParams.Add(new SqlParameter("@WInd" + sRowNo, cWLInd1 == "NULL" ? (object)DBNull.Value : (object)cWLInd1));
 
                     // Sends the batch after the row at index 100, or on the iteration where iCtr
-                    // equals the span in days. Because wsFdate starts no earlier than cFromDt, the
-                    // final flush assumes the loop began at cFromDt.
+                    // equals the span in days. The span is counted from the first written day
+                    // wsFdate, so the final flush lands on cToDt.
                     if (iRowCount == 100 || wsDays.TotalDays == iCtr)
                     {
                         string insQry = "";
