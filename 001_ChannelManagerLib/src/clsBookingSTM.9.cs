@@ -143,6 +143,14 @@ namespace ChannelManagerLib
                                 + dt.Rows[h]["RT_T"].ToString().Trim()
                                 + dt.Rows[h]["D_P"].ToString().Trim()
                                 + dt.Rows[h]["D_A"].ToString().Trim()
+                                + dt.Rows[h]["A_P"].ToString().Trim()
+                                + dt.Rows[h]["CHD1"].ToString().Trim()
+                                + dt.Rows[h]["CHD2"].ToString().Trim()
+                                + dt.Rows[h]["CHD3"].ToString().Trim()
+                                + dt.Rows[h]["C1_P"].ToString().Trim()
+                                + dt.Rows[h]["C2_P"].ToString().Trim()
+                                + dt.Rows[h]["C3_P"].ToString().Trim()
+                                + dt.Rows[h]["P_I"].ToString().Trim()
                                 ;
 
                         // T_DT was read with style 101 (mm/dd/yyyy), which identifies the night
