@@ -535,10 +535,10 @@ namespace ChannelManagerLib
             notifRq = "OTA_HotelResNotifRS";
             clsException objEr = new clsException();
             XmlDocument xd = new XmlDocument();
-            // Provisional timestamp built from the local clock without zero padding, for example
-            // "T9:5:3". It is replaced at line 523 once the connection is open. An exception
-            // thrown before that point uses this form in the error reply.
-            crTimeSpan = crTimeSpan + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+            // Provisional timestamp built from the local clock, for example "T09:05:03". It is
+            // replaced at line 523 once the connection is open. An exception thrown before that
+            // point uses this form in the error reply.
+            crTimeSpan = crTimeSpan + "T" + System.DateTime.Now.Hour.ToString("00") + ":" + System.DateTime.Now.Minute.ToString("00") + ":" + System.DateTime.Now.Second.ToString("00");
 
             try
             {
@@ -576,6 +576,7 @@ namespace ChannelManagerLib
                 if (!isDupResr)
                 {
                     crResult = "Cannot create Duplicate Booking";
+                    objDb.wsCloseConnection(false, true);
                     objEr.HotelCodeEr = crHotelCode;
                     // Error replies carry the same echo token and timestamp as a success reply, so
                     // the channel can match them to its request.
@@ -740,6 +741,7 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
+                objDb.wsCloseConnection(false, true);
                 objEr.HotelCodeEr = crHotelCode;
                 xd = objEr.crError(notifRq, e.Message.ToString(), crTknNo, crTimeSpan);
                 crResult = xd.InnerXml.ToString();
