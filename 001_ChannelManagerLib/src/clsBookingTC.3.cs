@@ -146,7 +146,8 @@ namespace ChannelManagerLib
                                 OldGuestPartyName = dtResrFlg.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
                                 OldNoOfRooms = Convert.ToInt32(dtResrFlg.Rows[0]["RESERVE_ROOMS"].ToString());
                                 OldRmTypeID = dtResrFlg.Rows[0]["ROOM_TY_ID"].ToString().Trim();
-                                wsPmEno = Convert.ToInt32(dtResrFlg.Rows[0]["R_NO"].ToString());
+                                if (dtResrFlg.Rows[0]["R_NO"] != DBNull.Value)
+                                    wsPmEno = Convert.ToInt32(dtResrFlg.Rows[0]["R_NO"].ToString());
                                 dtOldArrDt = Convert.ToDateTime(dtResrFlg.Rows[0]["ARRIVAL_DT"]);
                                 dtOldDeptDt = Convert.ToDateTime(dtResrFlg.Rows[0]["DEPARTURE_DT"]);
                                 try
@@ -212,9 +213,9 @@ namespace ChannelManagerLib
                                         wsCommand.Parameters.Clear();
 
                                         // The reservation is detached from its block before a new
-                                        // block is looked up. If the lookup then fails, the
-                                        // booking stays without a block, because the connection is
-                                        // closed with what appears to be a rollback flag.
+                                        // block is looked up. If the lookup then fails or throws,
+                                        // the connection is closed with a rollback, which undoes
+                                        // the detach.
                                         crSql = "UPDATE FO_RESERVE SET BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL";
                                         crSql += " WHERE COMPANY_ID = @COMPANY_ID";
                                         crSql += " AND RESERVE_NO=" + wsResNo;
@@ -309,6 +310,7 @@ namespace ChannelManagerLib
                                     }
                                     catch (Exception ex)
                                     {
+                                        throw;
                                     }
 
                                 }
@@ -317,6 +319,7 @@ namespace ChannelManagerLib
                             }
                             catch (Exception ex)
                             {
+                                throw;
                             }
 
                             // The currency is reset here so it is always reloaded from the company
@@ -347,9 +350,8 @@ namespace ChannelManagerLib
                                     {
                                         if (TrvAgentInd != 1 || (TrvAgentInd == 1 && BlockType == 3) || (TrvAgentInd == 1 && BlockType == 4))
                                         {
-                                            // When this check fails, the error reply is built but
-                                            // execution goes on. CREATECRRES below still runs and
-                                            // replaces the reply with success XML.
+                                            // When this check fails, the changes are rolled back and
+                                            // the error reply is returned; CREATECRRES does not run.
                                             if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", wsPositionInd, wsCommand) == false)
                                             {
                                                 objDb.wsCloseConnection(false, true);
@@ -358,6 +360,7 @@ namespace ChannelManagerLib
                                                 crResult = XdRes.InnerXml.ToString();
 
                                                 wsInvoiceDetNo = 0;
+                                                return true;
                                             }
                                         }
                                     }
@@ -791,9 +794,9 @@ namespace ChannelManagerLib
                         else
                             RMSRES = RMSS;
 
-                        // A block is accepted for the night when RMSRES is positive and RMSS is at
-                        // least the requested room count.
-                        if (RMSRES > 0 && RMSS >= Rms)
+                        // A block is accepted for the night when RMSRES is positive and at least
+                        // the requested room count.
+                        if (RMSRES > 0 && RMSRES >= Rms)
                         {
                             if (RMSAVL == "")
                                 RMSAVL = dt.Rows[j]["RM_BLK_NO"].ToString().Trim();
