@@ -133,15 +133,18 @@ namespace ChannelManagerLib
                         }
                     }
                     // With no channel currency, the company base currency is used. Otherwise
-                    // BaseCurId is not set in this branch, so the Mst_Currency lookup below uses
-                    // whatever value BaseCurId already holds.
+                    // the channel currency also becomes BaseCurId, so the Mst_Currency lookup
+                    // below reads the decimal name for the booking currency.
                     if (crCurrency == null || crCurrency == "")
                     {
                         BaseCurId = ds.Tables[0].Rows[0]["Base_Currency_ID"].ToString();
                         wsCurid = BaseCurId;
                     }
                     else
-                    wsCurid = crCurrency;
+                    {
+                        wsCurid = crCurrency;
+                        BaseCurId = wsCurid;
+                    }
 
                     DefaultDtFormat = Convert.ToInt32(ds.Tables[0].Rows[0]["Def_Dt_Format"]);
 
@@ -562,7 +565,7 @@ namespace ChannelManagerLib
                     else
                     {
                         wsCurid = crCurrency;
-                        // Unlike the new-booking path, a channel currency here also becomes
+                        // As in the new-booking path, a channel currency also becomes
                         // BaseCurId. The decimal name is then read for the booking currency.
                         BaseCurId = wsCurid;
                     }
