@@ -152,7 +152,7 @@ namespace ChannelManagerLib
                     strFormula = strFormula + "Arrival_Tm='" + wsAtm.Trim() + "',";
 
                     if (wsAfl.Trim() != "")
-                        strFormula = strFormula + "Arrival_Flight=LEFT('" + wsAfl + "',30),";
+                        strFormula = strFormula + "Arrival_Flight=LEFT('" + fnSqlStr(wsAfl) + "',30),";
                     else
                         strFormula = strFormula + "Arrival_Flight=NULL,";
 
@@ -160,7 +160,7 @@ namespace ChannelManagerLib
                     strFormula = strFormula + "Departure_Tm='" + wsDtm.Trim() + "',";
 
                     if (wsDfl.Trim() != "")
-                        strFormula = strFormula + "Departure_Flight=LEFT('" + wsDfl + "',30),";
+                        strFormula = strFormula + "Departure_Flight=LEFT('" + fnSqlStr(wsDfl) + "',30),";
                     else
                         strFormula = strFormula + "Departure_Flight=NULL,";
 
@@ -185,7 +185,7 @@ namespace ChannelManagerLib
                         strFormula = strFormula + "Guest_Party_Id=NULL,";
 
                     if (wsCnm.Trim() != "")
-                        strFormula = strFormula + "GUEST_PARTY_NM=LEFT('" + wsCnm + "',40),";
+                        strFormula = strFormula + "GUEST_PARTY_NM=LEFT('" + fnSqlStr(wsCnm) + "',40),";
                     else
                         strFormula = strFormula + "GUEST_PARTY_NM=NULL,";
 
@@ -201,17 +201,17 @@ namespace ChannelManagerLib
                             strAdd = wsGlnm.Trim() + ", ";
                         else if (wsGfnm.Trim() != "")
                             strAdd = wsGfnm.Trim();
-                        strFormula = strFormula + "Guest1_NM=LEFT('" + strAdd + "',40),";
+                        strFormula = strFormula + "Guest1_NM=LEFT('" + fnSqlStr(strAdd) + "',40),";
                     }
                     else if (DefaultNameInd == 2)
                     {
-                        strFormula = strFormula + "Guest1_NM=LEFT('" + wsGfnm.Trim() + " " + wsGlnm.Trim() + "',40),";
+                        strFormula = strFormula + "Guest1_NM=LEFT('" + fnSqlStr(wsGfnm.Trim() + " " + wsGlnm.Trim()) + "',40),";
                     }
 
                     if (DefaultNameInd == 1 || DefaultNameInd == 2)
                     {
-                        strFormula = strFormula + "C2_N1=LEFT('" + wsGfnm + "',30),";
-                        strFormula = strFormula + "C2_N2=LEFT('" + wsGlnm + "',25),";
+                        strFormula = strFormula + "C2_N1=LEFT('" + fnSqlStr(wsGfnm) + "',30),";
+                        strFormula = strFormula + "C2_N2=LEFT('" + fnSqlStr(wsGlnm) + "',25),";
                     }
                     if (DefaultNameInd == 1)
                     {
@@ -229,35 +229,35 @@ namespace ChannelManagerLib
                         strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                     }
 
-                    strFormula = strFormula + "Add1=LEFT('" + wsGa1 + "',40),";
-                    strFormula = strFormula + "Add2=LEFT('" + wsGa2 + "',40),";
-                    strFormula = strFormula + "Add3=LEFT('" + wsGa3 + "',40),";
-                    strFormula = strFormula + "Place=LEFT('" + wsGcity + "',25),";
-                    strFormula = strFormula + "Pin_Cd=LEFT('" + wsGzip + "',10),";
-                    strFormula = strFormula + "Country_Id=LEFT('" + wsGcntr + "',4),";
-                    strFormula = strFormula + "Tel=LEFT('" + wsGrtel + "',40),";
-                    strFormula = strFormula + "EMail=LEFT('" + wsGeml + "',200),";
-                    strFormula = strFormula + "Mobile=LEFT('" + wsGmob + "',40),";
-                    strFormula = strFormula + "Cont_NM=LEFT('" + strContNm + "',40),";
-                    strFormula = strFormula + "Cont_Add1=LEFT('" + wsBa1 + "',40),";
-                    strFormula = strFormula + "Cont_Add2=LEFT('" + wsBa2 + "',40),";
-                    strFormula = strFormula + "Cont_Add3=LEFT('" + wsBa3 + "',40),";
-                    strFormula = strFormula + "Cont_Place=LEFT('" + wsBcity + "',25),";
-                    strFormula = strFormula + "Cont_Pin_Cd=LEFT('" + wsBzip + "',10),";
-                    strFormula = strFormula + "Cont_Tel=LEFT('" + wsBrtel + "',40),";
-                    strFormula = strFormula + "Cont_EMail=LEFT('" + wsBeml + "',40),";
-                    strFormula = strFormula + "Sp_Instruct=LEFT('" + wsRemr1.Replace("\n", "\r\n") + "',800),";
-                    strFormula = strFormula + "Sp_Message=LEFT('" + wsRemr2.Replace("\n", "\r\n") + "',800),";
-                    strFormula = strFormula + "H2_NM=LEFT('" + wsCheckin.Replace("\n", "\r\n") + "',300),";
+                    strFormula = strFormula + "Add1=LEFT('" + fnSqlStr(wsGa1) + "',40),";
+                    strFormula = strFormula + "Add2=LEFT('" + fnSqlStr(wsGa2) + "',40),";
+                    strFormula = strFormula + "Add3=LEFT('" + fnSqlStr(wsGa3) + "',40),";
+                    strFormula = strFormula + "Place=LEFT('" + fnSqlStr(wsGcity) + "',25),";
+                    strFormula = strFormula + "Pin_Cd=LEFT('" + fnSqlStr(wsGzip) + "',10),";
+                    strFormula = strFormula + "Country_Id=LEFT('" + fnSqlStr(wsGcntr) + "',4),";
+                    strFormula = strFormula + "Tel=LEFT('" + fnSqlStr(wsGrtel) + "',40),";
+                    strFormula = strFormula + "EMail=LEFT('" + fnSqlStr(wsGeml) + "',200),";
+                    strFormula = strFormula + "Mobile=LEFT('" + fnSqlStr(wsGmob) + "',40),";
+                    strFormula = strFormula + "Cont_NM=LEFT('" + fnSqlStr(strContNm) + "',40),";
+                    strFormula = strFormula + "Cont_Add1=LEFT('" + fnSqlStr(wsBa1) + "',40),";
+                    strFormula = strFormula + "Cont_Add2=LEFT('" + fnSqlStr(wsBa2) + "',40),";
+                    strFormula = strFormula + "Cont_Add3=LEFT('" + fnSqlStr(wsBa3) + "',40),";
+                    strFormula = strFormula + "Cont_Place=LEFT('" + fnSqlStr(wsBcity) + "',25),";
+                    strFormula = strFormula + "Cont_Pin_Cd=LEFT('" + fnSqlStr(wsBzip) + "',10),";
+                    strFormula = strFormula + "Cont_Tel=LEFT('" + fnSqlStr(wsBrtel) + "',40),";
+                    strFormula = strFormula + "Cont_EMail=LEFT('" + fnSqlStr(wsBeml) + "',40),";
+                    strFormula = strFormula + "Sp_Instruct=LEFT('" + fnSqlStr(wsRemr1.Replace("\n", "\r\n")) + "',800),";
+                    strFormula = strFormula + "Sp_Message=LEFT('" + fnSqlStr(wsRemr2.Replace("\n", "\r\n")) + "',800),";
+                    strFormula = strFormula + "H2_NM=LEFT('" + fnSqlStr(wsCheckin.Replace("\n", "\r\n")) + "',300),";
                     if (wsRemr3.Trim() != "")
-                        strFormula = strFormula + "Rem2=LEFT('" + wsRemr3.Replace("\n", "\r\n") + "',240),";
+                        strFormula = strFormula + "Rem2=LEFT('" + fnSqlStr(wsRemr3.Replace("\n", "\r\n")) + "',240),";
                     else if (wsFoIns.Trim() != "")
-                        strFormula = strFormula + "Rem2=LEFT('" + wsFoIns.Replace("\n", "\r\n") + "',240),";
+                        strFormula = strFormula + "Rem2=LEFT('" + fnSqlStr(wsFoIns.Replace("\n", "\r\n")) + "',240),";
 
                     if (wsVstSts.Trim() != "")
-                        strFormula = strFormula + "Ps_Nar='" + wsVstSts.Replace("\n", "\r\n") + "',";
+                        strFormula = strFormula + "Ps_Nar='" + fnSqlStr(wsVstSts.Replace("\n", "\r\n")) + "',";
                     else if (wsPsNar != "")
-                        strFormula = strFormula + "PS_NAR='" + wsPsNar + "',";
+                        strFormula = strFormula + "PS_NAR='" + fnSqlStr(wsPsNar) + "',";
                     else
                         strFormula = strFormula + "PS_NAR=NULL,";
 
@@ -333,15 +333,15 @@ namespace ChannelManagerLib
                     strFormula = strFormula + "Conv_Rate='" + wsConvr + "',";
                     strFormula = strFormula + "Reserve_Status='" + wsStat + "',";
                     strFormula = strFormula + "Reserve_Ty='" + wsStat + "',";
-                    strFormula = strFormula + "CAdd1=LEFT('" + wsCa1 + "',40),";
-                    strFormula = strFormula + "CAdd2=LEFT('" + wsCa2 + "',40),";
-                    strFormula = strFormula + "CAdd3=LEFT('" + wsCa3 + "',40),";
-                    strFormula = strFormula + "CPlace=LEFT('" + wsCcity + "',25),";
-                    strFormula = strFormula + "CPin_Cd=LEFT('" + wsCzip + "',10),";
-                    strFormula = strFormula + "CTel=LEFT('" + wsCtel1 + "',40),";
+                    strFormula = strFormula + "CAdd1=LEFT('" + fnSqlStr(wsCa1) + "',40),";
+                    strFormula = strFormula + "CAdd2=LEFT('" + fnSqlStr(wsCa2) + "',40),";
+                    strFormula = strFormula + "CAdd3=LEFT('" + fnSqlStr(wsCa3) + "',40),";
+                    strFormula = strFormula + "CPlace=LEFT('" + fnSqlStr(wsCcity) + "',25),";
+                    strFormula = strFormula + "CPin_Cd=LEFT('" + fnSqlStr(wsCzip) + "',10),";
+                    strFormula = strFormula + "CTel=LEFT('" + fnSqlStr(wsCtel1) + "',40),";
                     strFormula = strFormula + "Payment_Mode_Id='" + wsPaymd + "',";
                     strFormula = strFormula + "CCard_Party_Id='" + wsCcid + "',";
-                    strFormula = strFormula + "CCard_No=LEFT('" + wsCcno + "',20),";
+                    strFormula = strFormula + "CCard_No=LEFT('" + fnSqlStr(wsCcno) + "',20),";
                     if (wsCcedt != "")
                         strFormula = strFormula + "CCard_Exp_Dt='" + wsInit.csDate.wFormatDate(wsCcedt, (wsInit.csDate.wDateFormat)2) + "',";
                     else
@@ -376,9 +376,9 @@ namespace ChannelManagerLib
                     strFormula = strFormula + "A_DT=" + sTim +",";
                     strFormula = strFormula + "Guest_status_Id='" + wsGuestSta + "',";
                     strFormula = strFormula + "M_Ind='" + wschannel + "',";
-                    strFormula = strFormula + "Rem1=LEFT('" + wsvoucherNo + "',80),";
-                    strFormula = strFormula + "O_Nm=LEFT('" + wsRefNo + "',40),";
-                    strFormula = strFormula + "B1_ID=LEFT('" + wsProm + "',100),";
+                    strFormula = strFormula + "Rem1=LEFT('" + fnSqlStr(wsvoucherNo) + "',80),";
+                    strFormula = strFormula + "O_Nm=LEFT('" + fnSqlStr(wsRefNo) + "',40),";
+                    strFormula = strFormula + "B1_ID=LEFT('" + fnSqlStr(wsProm) + "',100),";
 
                     if (wsRtFix != 0)
                         strFormula = strFormula + "F2_ID=NULL,";
@@ -408,7 +408,7 @@ namespace ChannelManagerLib
                         strFormula = strFormula + " DR_D=NULL,";
 
                     if (wsCmpl_Rem.Trim() != "")
-                        strFormula = strFormula + " A2_RM= LEFT('" + wsCmpl_Rem + "',20),";
+                        strFormula = strFormula + " A2_RM= LEFT('" + fnSqlStr(wsCmpl_Rem) + "',20),";
                     else
                         strFormula = strFormula + " A2_RM=NULL,";
 
@@ -453,7 +453,8 @@ namespace ChannelManagerLib
 
                     strFormula = strFormula + " WHERE ";
                     strFormula = strFormula + " Company_Id='" + crCompanyID + "'" + " AND";
-                    strFormula = strFormula + " R_No= " + wsPmEno + " AND";
+                    if (W3_IND == 1)
+                        strFormula = strFormula + " R_No= " + wsPmEno + " AND";
                     strFormula = strFormula + " Reserve_No= " + wsPmrno;
                     cmdTran.CommandText = strFormula;
                     cmdTran.ExecuteNonQuery();
@@ -483,14 +484,14 @@ namespace ChannelManagerLib
                             wsAtm.Trim() + "',";
 
                 if (wsAfl != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsAfl + "',30),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsAfl) + "',30),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 strSqlAdd = strSqlAdd + "'" + wsInit.csDate.wFormatDate(wsDdt, (wsInit.csDate.wDateFormat)2) + "','" + wsDtm.Trim() + "',";
 
                 if (wsDfl != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsDfl.Trim() + "',30),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsDfl.Trim()) + "',30),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
@@ -521,7 +522,7 @@ namespace ChannelManagerLib
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsCnm.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCnm + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCnm) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
@@ -537,16 +538,16 @@ namespace ChannelManagerLib
                 else if (DefaultNameInd == 2)
                     strAdd = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
-                strSqlAdd = strSqlAdd + "'" + wsGtit.Trim() + "',LEFT('" + strAdd.Trim() + "',40),";
+                strSqlAdd = strSqlAdd + "'" + wsGtit.Trim() + "',LEFT('" + fnSqlStr(strAdd.Trim()) + "',40),";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 2)
                 {
                     strSqlComp = strSqlComp + "C2_N1,C2_N2,";
                     if (wsGfnm != "")
-                        strSqlAdd = strSqlAdd + "LEFT('" + wsGfnm + "',30),";
+                        strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGfnm) + "',30),";
                     else
                         strSqlAdd = strSqlAdd + "NULL,";
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGlnm + "',25),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGlnm) + "',25),";
                 }
 
                 if (DefaultNameInd == 1)
@@ -577,93 +578,93 @@ namespace ChannelManagerLib
                 strSqlComp = strSqlComp + "Lang_Id,Cntry_Res_Id,";
 
                 if (wsGa1.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGa1.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGa1.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGa2.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGa2.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGa2.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGa3.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGa3.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGa3.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGcity.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGcity.Trim() + "',25),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGcity.Trim()) + "',25),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGzip.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGzip.Trim() + "',10),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGzip.Trim()) + "',10),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGcntr != "")
-                    strSqlAdd = strSqlAdd + "Left('" + wsGcntr + "',4),";
+                    strSqlAdd = strSqlAdd + "Left('" + fnSqlStr(wsGcntr) + "',4),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGrtel.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGrtel.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGrtel.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsGeml.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGeml.Trim() + "',200),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGeml.Trim()) + "',200),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsGmob.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsGmob.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGmob.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (strContNm.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + strContNm.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(strContNm.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBa1.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBa1.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBa1.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBa2.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBa2.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBa2.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBa3.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBa3.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBa3.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBcity.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBcity.Trim() + "',25),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBcity.Trim()) + "',25),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBzip.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBzip.Trim() + "',10),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBzip.Trim()) + "',10),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsBrtel.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBrtel.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBrtel.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsBeml.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsBeml.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsBeml.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsRemr1.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsRemr1.Replace("\n", "\r\n") + "',800),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsRemr1.Replace("\n", "\r\n")) + "',800),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsRemr2.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsRemr2.Replace("\n", "\r\n") + "',800),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsRemr2.Replace("\n", "\r\n")) + "',800),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsBsrc.Trim() != "")
@@ -737,32 +738,32 @@ namespace ChannelManagerLib
                 strSqlAdd = strSqlAdd + wsStat + ",'" + wsStat + "',";
                 strSqlAdd = strSqlAdd + "" + _strBillElement + ",";
                 if (wsCa1.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCa1.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCa1.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCa2.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCa2.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCa2.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCa3.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCa3.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCa3.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCcity.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCcity + "',25),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCcity) + "',25),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCzip.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCzip.Trim() + "',10),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCzip.Trim()) + "',10),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCtel1.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCtel1.Trim() + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCtel1.Trim()) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
@@ -777,7 +778,7 @@ namespace ChannelManagerLib
                     strSqlAdd = strSqlAdd + "NULL,";
 
                 if (wsCcno.Trim() != "")
-                    strSqlAdd = strSqlAdd + "'" + wsCcno.Trim() + "',";
+                    strSqlAdd = strSqlAdd + "'" + fnSqlStr(wsCcno.Trim()) + "',";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
@@ -842,18 +843,18 @@ namespace ChannelManagerLib
                 if (wsvoucherNo != null)
                 {
                     if (wsvoucherNo.Trim() != "")
-                        strSqlAdd = strSqlAdd + "LEFT('" + wsvoucherNo + "',80),";
+                        strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsvoucherNo) + "',80),";
                     else
                         strSqlAdd = strSqlAdd + "NULL,";
                 }
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsRefNo.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsRefNo + "',40),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsRefNo) + "',40),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsProm.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsProm + "',100),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsProm) + "',100),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsRtFix != 0)
@@ -910,7 +911,7 @@ namespace ChannelManagerLib
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsCmpl_Rem.Trim() != "")
-                    strSqlAdd = strSqlAdd + "LEFT('" + wsCmpl_Rem + "',20),";
+                    strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsCmpl_Rem) + "',20),";
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
                 if (wsSharer != "")
@@ -941,25 +942,25 @@ namespace ChannelManagerLib
 
                 strSqlComp = strSqlComp + ",H2_NM";
                 if (wsCheckin != "")
-                    strSqlAdd = strSqlAdd + "," + "LEFT('" + wsCheckin.Replace("\n", "\r\n") + "',300)";
+                    strSqlAdd = strSqlAdd + "," + "LEFT('" + fnSqlStr(wsCheckin.Replace("\n", "\r\n")) + "',300)";
                 else
                     strSqlAdd = strSqlAdd + ",NULL";
 
                 strSqlComp = strSqlComp + ",REM2,PS_NAR";
                 if (wsRemr3.Trim() != "")
-                    strSqlAdd = strSqlAdd + ",LEFT('" + wsRemr3.Replace("\n", "\r\n") + "',240)";
+                    strSqlAdd = strSqlAdd + ",LEFT('" + fnSqlStr(wsRemr3.Replace("\n", "\r\n")) + "',240)";
                 else if (wsFoIns.Trim() != "")
-                    strSqlAdd = strSqlAdd + ",LEFT('" + wsFoIns.Replace("\n", "\r\n") + "',240)";
+                    strSqlAdd = strSqlAdd + ",LEFT('" + fnSqlStr(wsFoIns.Replace("\n", "\r\n")) + "',240)";
                 else
                     strSqlAdd = strSqlAdd + ",NULL";
 
                 if (wsVstSts.Trim() != "")
                 {
-                    strSqlAdd = strSqlAdd + ",'" + wsVstSts.Replace("\n", "\r\n") + "'";
+                    strSqlAdd = strSqlAdd + ",'" + fnSqlStr(wsVstSts.Replace("\n", "\r\n")) + "'";
                 }
                 else if (wsPsNar != "")
                 {
-                    strSqlAdd = strSqlAdd + ",'" + wsPsNar + "'";
+                    strSqlAdd = strSqlAdd + ",'" + fnSqlStr(wsPsNar) + "'";
                 }
                 else
                 {
@@ -1251,8 +1252,11 @@ namespace ChannelManagerLib
                             }
                             strQuery = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  '" + crCompanyID + "'"
                                                       + "  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO + "  And Trn_Ind         = 6 ";
-                            cmdTran.CommandText = strQuery;
-                            cmdTran.ExecuteNonQuery();
+                            if (iBlk == 0)
+                            {
+                                cmdTran.CommandText = strQuery;
+                                cmdTran.ExecuteNonQuery();
+                            }
                             // Block Rooms Pos
                             if (strBlockType == "1")
                             {
@@ -1507,7 +1511,7 @@ namespace ChannelManagerLib
             {
                 strTime = "";
 
-                string[] arrydate = crArrival.ToString().Replace("-", "/").Split('/');
+                string[] arrydate = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (arrydate[2].Length > 2)
                     arrydate[2] = arrydate[2].Substring(2, 2);
                 if (arrydate[0].Length == 1)
@@ -1649,7 +1653,7 @@ namespace ChannelManagerLib
                                     crSql = crSql + nno + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,";
 
                                     crSql = crSql + "'" + ls_C_Ur + "',1,'" + _ls_IT_Id + "',";
-                                    crSql = crSql + "'" + _ls_IT_Nm + "'," + ld_Rt_A + ", " + ld_Rt_C1 + ", " + ld_Rt_C2 + "," + ld_Rt_C3 + "," + ld_Rt_R + ",";
+                                    crSql = crSql + "'" + fnSqlStr(_ls_IT_Nm) + "'," + ld_Rt_A + ", " + ld_Rt_C1 + ", " + ld_Rt_C2 + "," + ld_Rt_C3 + "," + ld_Rt_R + ",";
                                     crSql = crSql + "'" + _LS_ChType + "', " + _li_B_Ind + "," + _li_C_Ind + ",'" + _ls_H_Ind + "',";
 
                                     if (_ls_R_P != "")
@@ -1699,6 +1703,11 @@ namespace ChannelManagerLib
             cmdTran.ExecuteNonQuery();
             return true;
             #endregion
+        }
+
+        private static string fnSqlStr(string strVal)
+        {
+            return strVal == null ? null : strVal.Replace("'", "''");
         }
     }
 }
