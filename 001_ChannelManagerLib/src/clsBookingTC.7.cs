@@ -52,10 +52,10 @@ namespace ChannelManagerLib
                     wsCurDt = cFromDt;
                 else
                     wsCurDt = wsCurDt;
-                // The loop count comes from cFromDt, not from the clamped start, so a clamped stay
-                // still writes wDiff.TotalDays + 1 rows. For example, from the 1st to the 4th with
-                // a control date on the 3rd gives four rows, dated the 3rd to the 6th.
-                wDiff = cToDt - cFromDt;
+                // The loop count comes from the clamped start, so a clamped stay writes rows only
+                // up to cToDt. For example, from the 1st to the 4th with a control date on the 3rd
+                // gives two rows, dated the 3rd and the 4th.
+                wDiff = cToDt - wsCurDt;
 
                 wRow = Convert.ToInt32(wDiff.TotalDays.ToString().Replace('-', ' '));
                 wrow = 0;
@@ -291,11 +291,12 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    // With no tariff row, result is set here but is always overwritten by result =
-                    // Cnt below.
+                    // With no tariff row, result is set here and kept, since result = Cnt below
+                    // applies only when a tariff row exists.
                     if (C_Adult != -1 && R11_Ind == 1)
                     {
                         pax = C_Adult;
+                        Pax = C_Adult;
                     }
                     result = Pax;
 
@@ -310,13 +311,14 @@ namespace ChannelManagerLib
                             result = 5;
                     }
                 }
-                // When R11_Ind is 1 and C_Adult is given (not -1), pax takes the adult count. The
-                // capping below uses Pax, not pax.
+                // When R11_Ind is 1 and C_Adult is given (not -1), pax takes the adult count. Pax
+                // takes it too, so the capping below uses the adult count.
                 if (C_Adult != -1 && R11_Ind == 1)
                 {
                     pax = C_Adult;
+                    Pax = C_Adult;
                 }
-                // Without any tariff, the count is Pax capped at 4. Otherwise it is Pax when that
+                // When the tariff row has no prices, the count is Pax capped at 4. Otherwise it is Pax when that
                 // fits within the tariff's highest level, or else that level. For example, Pax 3
                 // with Tar_Double as the highest gives 2.
                 if (Cnt == 0)
@@ -331,7 +333,8 @@ namespace ChannelManagerLib
                         Cnt = Pax;
                 }
 
-                result = Cnt;
+                if (DT.Rows.Count > 0)
+                    result = Cnt;
             }
             catch (Exception ex)
             {
@@ -446,7 +449,7 @@ namespace ChannelManagerLib
                             cmdTran.Parameters.Clear();
                             cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID ?? "");
                             cmdTran.Parameters.AddWithValue("@RmBlkNo", cRegBlockNo.ToString());
-                            cmdTran.Parameters.AddWithValue("@StatusDt", wsCurDt.ToString());
+                            cmdTran.Parameters.AddWithValue("@StatusDt", csDate.wFormatDate(wsCurDt, csDate.wDateFormat.DateA));
                             cmdTran.Parameters.AddWithValue("@RoomTyId", cRoomType);
                             cmdTran.Parameters.AddWithValue("@TrnType", cTrnInd);
                             cmdTran.Parameters.AddWithValue("@ResNo", cRoomReserveNo);
@@ -516,7 +519,7 @@ namespace ChannelManagerLib
                     wsCurDt = cFromDt;
                 else
                     wsCurDt = wsCurDt;
-                wDiff = cToDt - cFromDt;
+                wDiff = cToDt - wsCurDt;
                 int wRow;
                 wRow = Convert.ToInt32(wDiff.TotalDays.ToString().Replace('-', ' '));
                 wrow = 0;
