@@ -58,9 +58,10 @@ namespace ChannelManagerLib
                 for (i = 0; i < this.crResGuest.Length; i++)
                 {
 
-                    // These values are reset for each guest so that a phone, e-mail or exact-name
-                    // flag from the previous guest cannot carry into this guest's lookup.
-                    bCondn = false; wsGstRtel = ""; wsGstEmlID = "";
+                    // These values are reset for each guest so that a phone, e-mail, exact-name
+                    // flag, mobile or address from the previous guest cannot carry into this guest.
+                    bCondn = false; wsGstRtel = ""; wsGstEmlID = ""; wsGmob = "";
+                    wsGa1 = wsGa2 = wsGa3 = wsGcity = wsGzip = "";
                     
 
                     if (this.crResGuest[i].gsTelRes != null)
@@ -68,10 +69,10 @@ namespace ChannelManagerLib
                     if (this.crResGuest[i].gsEmail1 != null)
                         wsGstEmlID = (this.crResGuest[i].gsEmail1).Trim();
 
-                    // gsTitle is trimmed without a null check, so for "WIN" bookings a null title
-                    // throws and processing stops for this guest and every later guest.
+                    // For "WIN" bookings the title is taken from the guest; a null title is
+                    // treated as blank.
                     if (crGdsCode == "WIN")
-                        this.wsGtit = (this.crResGuest[i].gsTitle).Trim();
+                        this.wsGtit = (this.crResGuest[i].gsTitle ?? "").Trim();
                     else
                         this.wsGtit = "";
 
@@ -130,16 +131,13 @@ namespace ChannelManagerLib
                     // against records whose O1_NM is null or empty.
                     if (this.crResGuest[i].gsFirstName.Trim() == "")
                     {
-                        // This branch and the one for a missing last name trim gsTelRes and
-                        // gsEmail1 without a null check, whereas the first-and-last-name branch
-                        // uses the null-safe copies.
-                        if (this.crResGuest[i].gsTelRes.Trim() != "" && this.crResGuest[i].gsEmail1.Trim() != "")
+                        if (wsGstRtel != "" && wsGstEmlID != "")
                         {
 
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID= @ComId AND ISNULL(O1_NM,'') =''" +
                                     " AND P1_NM=@LastName AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() == "" && this.crResGuest[i].gsEmail1.Trim() == "")
+                        else if (wsGstRtel == "" && wsGstEmlID == "")
                         {
                             // bCondn marks a match made on name alone. Such a match is never
                             // reused; a new guest is inserted instead, so two guests who share
@@ -148,12 +146,12 @@ namespace ChannelManagerLib
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID =@ComId AND ISNULL(O1_NM,'') =''" +
                                     " AND P1_NM=@LastName";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() == "" && this.crResGuest[i].gsEmail1.Trim() != "")
+                        else if (wsGstRtel == "" && wsGstEmlID != "")
                         {
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID = @ComId AND ISNULL(O1_NM,'') =''" +
                                     " AND P1_NM=@LastName AND EMAIL=@Email";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() != "" && this.crResGuest[i].gsEmail1.Trim() == "")
+                        else if (wsGstRtel != "" && wsGstEmlID == "")
                         {
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID = @ComId AND ISNULL(O1_NM,'') =''" +
                                     " AND P1_NM=@LastName AND MOBILE=@Mobile";
@@ -185,23 +183,23 @@ namespace ChannelManagerLib
                     }
                     else if (this.crResGuest[i].gsLastName.Trim() == "" && this.crResGuest[i].gsFirstName.Trim() != "")
                     {
-                        if (this.crResGuest[i].gsTelRes.Trim() != "" && this.crResGuest[i].gsEmail1.Trim() != "")
+                        if (wsGstRtel != "" && wsGstEmlID != "")
                         {
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE COMPANY_ID  = @ComId AND O1_NM =@FirstName" +
                                     " AND P1_NM='' AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() == "" && this.crResGuest[i].gsEmail1.Trim() == "")
+                        else if (wsGstRtel == "" && wsGstEmlID == "")
                         {
                             bCondn = true;
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE  COMPANY_ID  = @ComId AND O1_NM=@FirstName" +
                                     "  AND P1_NM=''";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() == "" && this.crResGuest[i].gsEmail1.Trim() != "")
+                        else if (wsGstRtel == "" && wsGstEmlID != "")
                         {
                             crSql = " SELECT GUEST_ID FROM FO_GUEST WHERE  COMPANY_ID  = @ComId AND O1_NM=@FirstName" +
                                     " AND P1_NM='' AND EMAIL=@Email";
                         }
-                        else if (this.crResGuest[i].gsTelRes.Trim() != "" && this.crResGuest[i].gsEmail1.Trim() == "")
+                        else if (wsGstRtel != "" && wsGstEmlID == "")
                         {
                             crSql = " SELECT GUEST_ID FROM FO_GUEST  WHERE  COMPANY_ID  = @ComId AND O1_NM=@FirstName" +
                                     "  AND P1_NM='' AND MOBILE=@Mobile";
@@ -340,8 +338,7 @@ namespace ChannelManagerLib
                         wsGlnm = (this.crResGuest[i].gsLastName).Trim();
 
                         // Fields are overwritten only when the booking provides them. A null value
-                        // keeps whatever the class field already holds, which may be from an
-                        // earlier guest.
+                        // keeps whatever the class field already holds.
                         if ((this.crResGuest[i].gsAdd1Home) != null) wsGa1 = (this.crResGuest[i].gsAdd1Home).Trim();
                         if ((this.crResGuest[i].gsAdd2Home) != null) wsGa2 = (this.crResGuest[i].gsAdd2Home).Trim();
                         if ((this.crResGuest[i].gsAdd3Home) != null) wsGa3 = (this.crResGuest[i].gsAdd3Home).Trim();
@@ -459,11 +456,11 @@ namespace ChannelManagerLib
                         if (wsGmob == "" && wsGrtel != null) wsGmob = wsGrtel;
 
                         // Optional fields are set only when they are non-empty, so blank booking
-                        // data does not wipe stored values. wsDob is never empty: it is either a
-                        // quoted date or "NULL", so DOB is always overwritten.
+                        // data does not wipe stored values. wsDob is either a quoted date or
+                        // "NULL", and DOB is set only for a quoted date.
                         sqlStr = " update  Fo_Guest set M1_IND=1  ,Guest_Nm=LEFT(@GuestNm,40), O1_NM=LEFT(@FirstName,30),P1_NM=LEFT(@LastName,40)";
                         if (wsProf != "") sqlStr = sqlStr + ",O_A4=@Prof";
-                        if (wsDob != "") sqlStr = sqlStr + ",DOB=" + wsDob;
+                        if (wsDob != "NULL") sqlStr = sqlStr + ",DOB=" + wsDob;
                         if (wsDocTy != "") sqlStr = sqlStr + ",DOC_TY_ID=@DocTy";
                         if (wsDocNo != "") sqlStr = sqlStr + ",PASS_NO=@DocNo";
                         if (wsGtit != "") sqlStr = sqlStr + ",Guest_Title_Id=@Title";
