@@ -212,7 +212,7 @@ namespace ChannelManagerLib
                                             strMultiTemplate = strMultiTemplate.Replace("((M_Guest1_Nm))", sDr["GUEST1_NM"].ToString().Trim());
                                             strMultiTemplate = strMultiTemplate.Replace("((M_FirstName))", sDr["C2_N1"].ToString().Trim());
                                             strMultiTemplate = strMultiTemplate.Replace("((M_LastName))", sDr["C2_N2"].ToString().Trim());
-                                            strMultiTemplate = strMultiTemplate.Replace("((M_NoofDays))", sDr["GUEST1_NM"].ToString().Trim());
+                                            strMultiTemplate = strMultiTemplate.Replace("((M_NoofDays))", sDr["ROOM_NIGHT"].ToString().Trim());
                                             strMultiTemplate = strMultiTemplate.Replace("((M_NoofRooms))", sDr["ROOM_NIGHT"].ToString().Trim());
                                             strMultiTemplate = strMultiTemplate.Replace("((M_RoomType))", sDr["ROOM_TY_NM"].ToString().Trim());
                                             strMultiTemplate = strMultiTemplate.Replace("((M_Adult))", sDr["ADULT"].ToString().Trim());
