@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
+using System.Globalization;
 using System.Text;
 
 namespace ChannelManagerLib
@@ -322,12 +323,6 @@ namespace ChannelManagerLib
                     updCmd.Parameters.AddWithValue("@REV_UPD", GMTCurDtTm.Trim());
                     updCmd.Parameters.AddWithValue("@T_DT", "");
 
-                    // Clears the previously posted rows before recomputing. Because this runs
-                    // inside the new transaction, a later failure restores them on rollback.
-                    strsql1 = "DELETE FROM FC_ROOM_TRN_RS WHERE COMPANY_ID=@TRIM_COMPANY_ID AND REG_NO=@R_NO";
-                    updCmd.CommandText = strsql1;
-                    updCmd.ExecuteNonQuery();
-
                     // Outside day-by-day mode, more than one distinct tariff combination (dates
                     // excluded) means rates differ across the stay. Each day then has to be
                     // updated by its own date.
@@ -346,6 +341,12 @@ namespace ChannelManagerLib
 
                     try
                     {
+                        // Clears the previously posted rows before recomputing. Because this runs
+                        // inside the new transaction, a later failure restores them on rollback.
+                        strsql1 = "DELETE FROM FC_ROOM_TRN_RS WHERE COMPANY_ID=@TRIM_COMPANY_ID AND REG_NO=@R_NO";
+                        updCmd.CommandText = strsql1;
+                        updCmd.ExecuteNonQuery();
+
                         for (int rowcnt = 0; rowcnt < dt.Rows.Count; rowcnt++)
                         {
                             // With compTariff "1" the key leaves out T_DT, so consecutive days
@@ -458,9 +459,9 @@ namespace ChannelManagerLib
                                     if (rowcnt == 0)
                                     {
                                         TmpStr.Clear();
-                                        TmpStr.Append(" UPDATE FO_RESERVE SET REVENUE = " + fc.RevenueAmt + " , PKG_REV = " + fc.PackageAmt + ", ");
-                                        TmpStr.Append(" EXT_REV = " + fc.ExtraRevAmt + ", RV_AMT1 = " + fc.Revenue1Amt + ", RV_AMT2 = " + fc.Revenue2Amt + ",   ");
-                                        TmpStr.Append(" RV_AMT3 = " + fc.Revenue3Amt + " ,  RV_PLAN_AMT = " + fc.PlanAmt + ",  ");
+                                        TmpStr.Append(" UPDATE FO_RESERVE SET REVENUE = " + fc.RevenueAmt.ToString(CultureInfo.InvariantCulture) + " , PKG_REV = " + fc.PackageAmt.ToString(CultureInfo.InvariantCulture) + ", ");
+                                        TmpStr.Append(" EXT_REV = " + fc.ExtraRevAmt.ToString(CultureInfo.InvariantCulture) + ", RV_AMT1 = " + fc.Revenue1Amt.ToString(CultureInfo.InvariantCulture) + ", RV_AMT2 = " + fc.Revenue2Amt.ToString(CultureInfo.InvariantCulture) + ",   ");
+                                        TmpStr.Append(" RV_AMT3 = " + fc.Revenue3Amt.ToString(CultureInfo.InvariantCulture) + " ,  RV_PLAN_AMT = " + fc.PlanAmt.ToString(CultureInfo.InvariantCulture) + ",  ");
                                         TmpStr.Append(" REV_UPD = @REV_UPD ");
                                         TmpStr.Append(" WHERE COMPANY_ID = @COMPANY_ID AND RESERVE_NO = @R_NO ");
                                         updCmd.CommandText = TmpStr.ToString();
@@ -470,7 +471,7 @@ namespace ChannelManagerLib
                                     // written to N_TT after the loop.
                                     room_rev = room_rev + fc.NetAmt;
                                     TmpStr.Clear();
-                                    TmpStr.Append("  UPDATE AAFO0M0018 SET  REVENUE = " + fc.RevenueAmt + " , PKG_REV = " + fc.PackageAmt + " ,  EXT_REV = " + fc.ExtraRevAmt + " ,  ");
+                                    TmpStr.Append("  UPDATE AAFO0M0018 SET  REVENUE = " + fc.RevenueAmt.ToString(CultureInfo.InvariantCulture) + " , PKG_REV = " + fc.PackageAmt.ToString(CultureInfo.InvariantCulture) + " ,  EXT_REV = " + fc.ExtraRevAmt.ToString(CultureInfo.InvariantCulture) + " ,  ");
                                     TmpStr.Append(" REV_UPD = @REV_UPD  WHERE COMPANY_ID =@COMPANY_ID AND ");
                                     TmpStr.Append(" R_NO =@R_NO");
                                     // Without the date filter, one update writes the same amounts
@@ -505,7 +506,7 @@ namespace ChannelManagerLib
                                 room_rev = room_rev + fc.NetAmt;
 
                                 TmpStr.Clear();
-                                TmpStr.Append("  UPDATE AAFO0M0018 SET  REVENUE = " + fc.RevenueAmt + " , PKG_REV = " + fc.PackageAmt + " ,  EXT_REV = " + fc.ExtraRevAmt + " ,  ");
+                                TmpStr.Append("  UPDATE AAFO0M0018 SET  REVENUE = " + fc.RevenueAmt.ToString(CultureInfo.InvariantCulture) + " , PKG_REV = " + fc.PackageAmt.ToString(CultureInfo.InvariantCulture) + " ,  EXT_REV = " + fc.ExtraRevAmt.ToString(CultureInfo.InvariantCulture) + " ,  ");
                                 TmpStr.Append(" REV_UPD = @REV_UPD  WHERE COMPANY_ID =@COMPANY_ID AND ");
                                 updCmd.Parameters["@T_DT"].Value = dt.Rows[rowcnt]["T_DT"].ToString().Trim();
                                 TmpStr.Append(" R_NO =@R_NO AND  T_Dt=@T_DT ");
@@ -520,7 +521,7 @@ namespace ChannelManagerLib
                         TmpStr.Clear();
                         // Written last, so N_TT holds the sum over all days processed. Commit
                         // makes the delete and every update visible together.
-                        TmpStr.Append(" UPDATE FO_RESERVE SET N_TT  =  " + room_rev + ",");
+                        TmpStr.Append(" UPDATE FO_RESERVE SET N_TT  =  " + room_rev.ToString(CultureInfo.InvariantCulture) + ",");
                         TmpStr.Append(" REV_UPD = @REV_UPD ");
                         TmpStr.Append(" WHERE COMPANY_ID = @COMPANY_ID AND RESERVE_NO = @R_NO ");
                         updCmd.CommandText = TmpStr.ToString();
@@ -533,6 +534,10 @@ namespace ChannelManagerLib
                         // postings in place. The caller sees only "Failed", not the exception.
                         tran.Rollback();
                         tmp_res_full_ind = "Failed";
+                    }
+                    finally
+                    {
+                        conn.Dispose();
                     }
                 }
             }
