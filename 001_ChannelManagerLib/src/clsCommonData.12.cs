@@ -300,8 +300,8 @@ namespace ChannelManagerLib
                             dt11.Columns.Add("Date");
                             dt11.Columns.Add("AVG_TARIFF_AMT");
                             dt11.Columns.Add("PACKNM");
-                            // Declared outside the row loop. A row with no packages therefore
-                            // keeps the names collected for the row before it. Names are joined
+                            // Declared outside the row loop and cleared at the start of each
+                            // row, so a row with no packages shows none. Names are joined
                             // with " ," in query order.
                             string vPacknMs = "";
                             for (int n = 0; n < dt11.Rows.Count; n++)
@@ -313,6 +313,7 @@ namespace ChannelManagerLib
                              
                                 dt11.Rows[n]["Date"] = vTimeServer.ToString();
                                 string vGuestId1 = dt11.Rows[n]["GUEST_ID"].ToString().Trim();
+                                vPacknMs = "";
                                 strSBqry.Clear(); strSBqry.Capacity = 0;
                                 strSBqry.Append(" Select Distinct  B.P_NM from AAFO0M0121 A (NOLOCK)");
                                 strSBqry.Append(" Inner Join AAFO0M0120 B (NOLOCK) on A.COMPANY_ID=B.COMPANY_ID and A.P_ID=B.P_ID ");
@@ -343,7 +344,7 @@ namespace ChannelManagerLib
                                 if ((dt31 != null) && (dt31.Rows.Count > 0))
                                 {
                                     double vGross1 = (dt31.Rows[0]["TrnAmt"].ToString().Trim() != null && dt31.Rows[0]["TrnAmt"].ToString().Trim() != "") ? Convert.ToDouble(dt31.Rows[0]["TrnAmt"].ToString().Trim()) : 0;
-                                    vDueAmt = vGross1 - Convert.ToDouble(dt11.Rows[0]["DEPOSIT_AMT"].ToString().Trim());
+                                    vDueAmt = vGross1 - Convert.ToDouble(dt11.Rows[n]["DEPOSIT_AMT"].ToString().Trim());
                                     dt11.Rows[n]["DUE_AMT"] = vDueAmt.ToString("0.00");
                                     dt11.Rows[n]["SUMTARIFF_AMT"] = (((dt31.Rows[0]["TrnAmt"].ToString().Trim() != null) && dt31.Rows[0]["TrnAmt"].ToString().Trim() != "") ? Convert.ToDouble(dt31.Rows[0]["TrnAmt"].ToString().Trim()) : 0);
                                     dt11.Rows[n]["TOTALTARIFF_AMT"] = (((dt31.Rows[0]["TotalTariff"].ToString().Trim() != null) && dt31.Rows[0]["TotalTariff"].ToString().Trim() != "") ? Convert.ToDouble(dt31.Rows[0]["TotalTariff"].ToString().Trim()) : 0);
