@@ -387,28 +387,28 @@ namespace ChannelManagerLib
             try
             {	
                 sbMailMsg.Append("<table style='width:750px;font-size:13px;'><tr><td colspan='5' style='padding-bottom:20px'><table style='width:100%;font-size:13px;text-align:left;'><tr><td style='font-weight:bold'>Message: </td><td>");
-                sbMailMsg.Append(Message);
+                sbMailMsg.Append(WebUtility.HtmlEncode(Message));
                 sbMailMsg.Append("</td></tr><tr><td style='font-weight:bold'>Failure reason: </td><td>");
-                sbMailMsg.Append(failedRsn);
+                sbMailMsg.Append(WebUtility.HtmlEncode(failedRsn));
                 sbMailMsg.Append(".</td></tr>");
                 if (AdditionalInfo == "") sbMailMsg.Append("<tr><td style='font-weight:bold'>Additional Info: </td><td>The sytem will try to create the booking in PMS when the issue is resolved</td></tr>");
                 sbMailMsg.Append("</table></td></tr><tr><td colspan='5' style='font-weight:bold;padding-bottom:20px;text-align:center;'><u>Reservation Details</u></td></tr><tr><td style='font-weight:bold;width:15%'>Guest Name:</td><td style='width:35%'>");
-                sbMailMsg.Append(GuestName);
+                sbMailMsg.Append(WebUtility.HtmlEncode(GuestName));
                 sbMailMsg.Append("</td><td style='width:50px;'></td><td></td><td></td></tr>");
                 sbMailMsg.Append("<tr><td style='font-weight:bold;width:15%'>Ref No.:</td><td style='width:35%'>");
-                sbMailMsg.Append(RefNo);
+                sbMailMsg.Append(WebUtility.HtmlEncode(RefNo));
                 sbMailMsg.Append("</td><td style='width:50px;'></td><td style='font-weight:bold;padding-left:10px;width:20%'>OTA/Channel Name.:</td><td style='width:30%'>");
-                sbMailMsg.Append(OTACompanyName);
+                sbMailMsg.Append(WebUtility.HtmlEncode(OTACompanyName));
                 sbMailMsg.Append(" </td></tr><tr><td style='font-weight:bold;width:15%'>Room Type:</td><td style='width:35%'>");
-                sbMailMsg.Append(RoomType);
+                sbMailMsg.Append(WebUtility.HtmlEncode(RoomType));
                 sbMailMsg.Append("</td><td style='width:50px;'></td><td style='font-weight:bold;padding-left:10px;width:20%'>Rate Type: </td><td style='width:30%'>");
-                sbMailMsg.Append(RateType);
+                sbMailMsg.Append(WebUtility.HtmlEncode(RateType));
                 sbMailMsg.Append("</td></tr><tr><td style='font-weight:bold;width:15%'>Check-in: </td><td style='width:35%'>");
-                sbMailMsg.Append(CheckinDate);
+                sbMailMsg.Append(WebUtility.HtmlEncode(CheckinDate));
                 sbMailMsg.Append("</td><td style='width:50px;'></td><td style='font-weight:bold;padding-left:10px;width:20%'>Check-Out:</td><td style='width:30%'>");
-                sbMailMsg.Append(CheckOutDate);
+                sbMailMsg.Append(WebUtility.HtmlEncode(CheckOutDate));
                 sbMailMsg.Append("</td></tr><tr><td style='font-weight:bold;width:15%'>Hotel Name:</td><td style='width:35%'>");
-                sbMailMsg.Append(HotelNm);
+                sbMailMsg.Append(WebUtility.HtmlEncode(HotelNm));
                 sbMailMsg.Append("</td><td style='width:50px;'></td><td style='font-weight:bold;padding-left:10px;width:20%'>Booking Received On:</td><td style='width:30%'>");
                 sbMailMsg.Append(System.DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"));
                 sbMailMsg.Append("</td></tr><tr><td colspan='5' style='padding-top:40px'>Note: This is a system generated email </td></tr> </table>");  
