@@ -357,7 +357,7 @@ namespace ChannelManagerLib
 					cmdQry.ExecuteNonQuery();
 				}
 
-				TimeSpan tsDays = cToDt - cFromDt;
+				TimeSpan tsDays = cToDt - cDt;
 				int iTotDays = Convert.ToInt32(tsDays.TotalDays.ToString().Replace('-', ' '));
 				int inttotdays = 0;
 				do
@@ -491,7 +491,7 @@ namespace ChannelManagerLib
 
 				Hashtable htbl = null;
 
-				TimeSpan tsDays = cToDt - cFromDt;
+				TimeSpan tsDays = cToDt - cDt;
 				int iTotDays = Convert.ToInt32(tsDays.TotalDays.ToString().Replace('-', ' '));
 				int inttotdays = 0;
 				do
@@ -658,7 +658,7 @@ namespace ChannelManagerLib
 				{
 					cDt = cCurrDate;
 				}
-				TimeSpan tsDays = cToDt - cFromDt;
+				TimeSpan tsDays = cToDt - cDt;
 				int iTotDays = Convert.ToInt32(tsDays.TotalDays.ToString().Replace('-', ' '));
 				String sqlstrSQLInsert = "";
 				int cRecCount = 0;
@@ -727,7 +727,7 @@ namespace ChannelManagerLib
 					}
 					else if (cTrnInd.Trim() == "4")
 					{
-						strSQLQuery = "Select Max(Sr_No) From FO_ROOM_POS (NOLOCK) Where Company_Id = @CompanyId And Status_Dt = " + csDate.wFormatDate(cDt, csDate.wDateFormat.dsDate_YMD) + " And Room_Ty_Id = @RoomType And Status_Ind = @Status And Room_Reserve_No = @ReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd);
+						strSQLQuery = "Select Max(Sr_No) From FO_ROOM_POS (NOLOCK) Where Company_Id = @CompanyId And Status_Dt = '" + csDate.wFormatDate(cDt, csDate.wDateFormat.dsDate_YMD) + "' And Room_Ty_Id = @RoomType And Status_Ind = @Status And Room_Reserve_No = @ReserveNo And Trn_Ind = " + Convert.ToInt16(cTrnInd);
 						using (SqlCommand cmdQry = fnTranCommand(cmdTran, strSQLQuery))
 						{
 							cmdQry.Parameters.AddWithValue("@CompanyId", cCompanyID);
