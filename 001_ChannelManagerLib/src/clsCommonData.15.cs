@@ -198,7 +198,7 @@ namespace ChannelManagerLib
                     if (MODE == "NEW")
                     {
                         #region "TRNSACTION NO GENERATION"
-                        qry = "SELECT ISNULL(TRN_SNO,0) as TRN_NO, ISNULL(TRN_BILL_NO,0) as DISPLAY_BILL_NO FROM FC_TRN_SNO (NOLOCK) where COMPANY_ID=@GC_COMPANY_ID and Upper(TRN_TY_ID) = '" + "G" + "'";
+                        qry = "SELECT ISNULL(TRN_SNO,0) as TRN_NO, ISNULL(TRN_BILL_NO,0) as DISPLAY_BILL_NO FROM FC_TRN_SNO WITH (UPDLOCK, HOLDLOCK) where COMPANY_ID=@GC_COMPANY_ID and Upper(TRN_TY_ID) = '" + "G" + "'";
                         sCmd.CommandText = qry;
                         SqlDataReader dtrsno = sCmd.ExecuteReader();
                         DataTable dtsno = new DataTable();
@@ -479,6 +479,7 @@ namespace ChannelManagerLib
                         }
                         catch (Exception ex)
                         {
+                            throw;
                         }
                         #endregion
                     }
@@ -488,6 +489,7 @@ namespace ChannelManagerLib
             }
             catch (Exception ex)
             {
+                vData = ex.Message;
             }
             finally
             {
