@@ -285,7 +285,7 @@ namespace ChannelManagerLib
                         bEntireComp_RT = dtRoute.Rows[j]["Entire_Stay"].ToString().Trim();
 
 
-                        strAuditSql = "INSERT INTO AAFO0M0055(COMPANY_ID,REG_NO,S_NO,S_DT,E_DT,E_ST,R_ID,G_ID,SP_ID,AS_S,AS_R,AS_E1,AS_E2,AS_T,P_R,D_SN,C_DT,C_BY,U_DT,U_BY,AS_S2,SP_TX) VALUES('";
+                        strAuditSql = "INSERT INTO AAFO0M0055(COMPANY_ID,REG_NO,S_NO,S_DT,E_DT,E_ST,R_ID,G_ID,SP_ID,AS_S,AS_R,AS_E1,AS_E2,AS_T,P_R,D_SN,C_DT,C_BY,U_DT,U_BY,AS_S2,SP_TX) VALUES(";
                         strAuditSql = strAuditSql + "@RtCompId,@RtResNo,@RtSNo,@RtSDt,@RtEDt,@RtESt,";//S_NO
                         fnAddSqlParam(objTrn, lstRowParams, "@RtSNo", j + 1);
 
@@ -384,8 +384,8 @@ namespace ChannelManagerLib
                   if (dtRoute.Rows.Count == 0) 
                     {
                         strAuditSql = "UPDATE AAFO0M0055 set S_DT=@RtIndSDt ,E_DT=@RtIndEDt where company_id=@RtCompId and REG_NO=@RtRegNo and e_St=1";
-                        fnAddSqlParam(objTrn, lstRowParams, "@RtIndSDt", Ind_S_Dt + " 00:00:00:000");
-                        fnAddSqlParam(objTrn, lstRowParams, "@RtIndEDt", Ind_E_Dt + " 00:00:00:000");
+                        fnAddSqlParam(objTrn, lstRowParams, "@RtIndSDt", GetDbDate(Ind_S_Dt, true) + " 00:00:00:000");
+                        fnAddSqlParam(objTrn, lstRowParams, "@RtIndEDt", GetDbDate(Ind_E_Dt, true) + " 00:00:00:000");
                         // REG_NO is bound as a number here, so ResNo must parse as Int64 or the
                         // whole call returns "".
                         fnAddSqlParam(objTrn, lstRowParams, "@RtRegNo", Convert.ToInt64(ResNo));
