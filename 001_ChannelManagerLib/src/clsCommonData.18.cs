@@ -72,7 +72,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    strLastInvDt = "";
+                    strLastInvDt = strPMSCurDt;
                 }
                 DateTime dtLstInvDat = Convert.ToDateTime(strLastInvDt);
                 DateTime dtPmsDat = Convert.ToDateTime(strPMSCurDt);
@@ -213,7 +213,7 @@ namespace ChannelManagerLib
                     strSQL = "SELECT CONVERT(VARCHAR,FROM_DT,111) AS ARRIVAL_DT,CONVERT(VARCHAR,TO_DT,111) AS" +
                         " DEPARTURE_DT,ROOM_TY_ID FROM FO_ROOM_BLOCK (NOLOCK)" +
                         " WHERE COMPANY_ID='" + fnSqlEsc(crCompId) + "' AND BLOCK_TY_ID IN('R','M') AND (UPDATE_DT >='" + strLastInvDt + "'" +
-                        " OR (R_DT >= '" + strModDate + "' AND R_TM>=" + strTime + "))" +
+                        " OR R_DT > '" + strModDate + "' OR (R_DT = '" + strModDate + "' AND R_TM>=" + strTime + "))" +
                         " AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK) WHERE " +
                         "COMPANY_ID ='" + fnSqlEsc(crCompId) + "' AND INT_HOTEL_ID='" + fnSqlEsc(crHotelCode) + "' AND CM_ID ='" + fnSqlEsc(crGDSCode) + "' AND A_IND=1)" +
                         " AND TO_DT>='" + strPMSCurDt + "'";
@@ -406,6 +406,8 @@ namespace ChannelManagerLib
                             dR["ROOM_TY_ID"] = Convert.ToString(row["ROOM_TY_ID"]);
                             dR["ROOMS"] = Convert.ToString(row["ROOMS"]);
                             dR["STATUS_DT"] = Convert.ToString(row["STATUS_DT"]);
+                            dtRmPosFilter.Rows.Add(dR);
+                            dR = null;
                         });
                     }
                 }
