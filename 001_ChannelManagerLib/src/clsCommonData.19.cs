@@ -151,12 +151,6 @@ namespace ChannelManagerLib
                     if (dtBkgOcc.Rows.Count > 0)
                     {
                         DataRow drTmp = null;
-                        strSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID) + "' AND ROOM_TY_ID='" + EscapeSql(strRmType) + "' AND A_IND IS NULL";
-                        // This reads total rooms once for strRmType, even though rows may carry
-                        // other room types under the connect-room filter. Every row is then
-                        // measured against the requested type's total.
-                        int id = Convert.ToInt16(await objUtil.wsGetStringValAsync(strSql, connection));
-                        totalroom = id;
                         intRoomCount = 0;
                         for (int r = 0; r < dtBkgOcc.Rows.Count; r++)
                         {
@@ -164,12 +158,17 @@ namespace ChannelManagerLib
                             drTmp = dtOccBkgCount.NewRow();
                             drTmp["STATUS_DT"] = dtBkgOcc.Rows[r]["STATUS_DT"].ToString().Trim();
                             drTmp["ROOM_TY_ID"] = dtBkgOcc.Rows[r]["ROOM_TY_ID"].ToString().Trim();
+                            // Total rooms are read for each row's own room type, since rows may
+                            // carry other room types under the connect-room filter.
+                            strSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID) + "' AND ROOM_TY_ID='" + EscapeSql(dtBkgOcc.Rows[r]["ROOM_TY_ID"].ToString().Trim()) + "' AND A_IND IS NULL";
+                            int id = Convert.ToInt16(await objUtil.wsGetStringValAsync(strSql, connection));
+                            totalroom = id;
                             // ROOMS comes from SUM and must parse as an integer.
                             intRoomCount = Convert.ToInt32(dtBkgOcc.Rows[r]["ROOMS"].ToString().Trim());
                             if (IsAddOvrBook == 1 && TrvAgentInd == 0)
                             {
                                 // The overbook percentage is looked up for each row's own room
-                                // type, while totalroom comes from the requested type.
+                                // type, as is totalroom.
                                 strSql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSql(dtBkgOcc.Rows[r]["ROOM_TY_ID"].ToString().Trim()) + "'";
                                 string strOverBookPer = await objUtil.wsGetStringValAsync(strSql, connection);
                                 decimal decOverBookPer = Convert.ToDecimal(strOverBookPer);
@@ -224,11 +223,10 @@ namespace ChannelManagerLib
                             for (int ri = 0; ri < dtRmInv.Rows.Count; ri++)
                             {
                                 DataRow drTmp = null;
-                                // This overwrites the strRmType parameter. Later days of the loop
-                                // then query positions and totals for the last connected room
-                                // type, not the requested one.
-                                strRmType = dtRmInv.Rows[ri]["ROOM_TY_ID"].ToString().Trim();
-                                strSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID) + "' AND ROOM_TY_ID='" + EscapeSql(strRmType) + "' AND A_IND IS NULL";
+                                // The connected room type is held in a local, so later days of the
+                                // loop still use the requested strRmType.
+                                string strConnRmType = dtRmInv.Rows[ri]["ROOM_TY_ID"].ToString().Trim();
+                                strSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID) + "' AND ROOM_TY_ID='" + EscapeSql(strConnRmType) + "' AND A_IND IS NULL";
                                 int id = Convert.ToInt16(await objUtil.wsGetStringValAsync(strSql, connection));
                                 totalroom = id;
                                 intRoomCount = 0;
@@ -238,11 +236,11 @@ namespace ChannelManagerLib
                                 // dtStart is still the day being processed here, because it only
                                 // advances at the end of the loop body.
                                 drTmp["STATUS_DT"] = dtStart.ToString("yyyy/MM/dd");
-                                drTmp["ROOM_TY_ID"] = strRmType;
+                                drTmp["ROOM_TY_ID"] = strConnRmType;
 
                                 if (IsAddOvrBook == 1 && TrvAgentInd == 0)
                                 {
-                                    strSql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSql(strRmType) + "'";
+                                    strSql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSql(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSql(strConnRmType) + "'";
                                     string strOverBookPer = await objUtil.wsGetStringValAsync(strSql, connection);
                                     decimal decOverBookPer = Convert.ToDecimal(strOverBookPer);
                                     decimal decPer = decOverBookPer;
@@ -337,7 +335,7 @@ namespace ChannelManagerLib
                     strSql = strSql + " AND ROOM_TY_ID='" + EscapeSql(strRmType) + "' ";
                 // GROUP BY makes the query return no rows when nothing matches, rather than a
                 // zero. The empty-string check below covers that case.
-                strSql += "GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
+                strSql += "GROUP BY STATUS_DT ORDER BY STATUS_DT ";
                 string strResult = await objUtil.wsGetStringValAsync(strSql, connection);
                 string strRooms = strResult;
                 strVal = strRooms;
