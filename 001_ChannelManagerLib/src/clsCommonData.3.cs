@@ -84,7 +84,7 @@ namespace ChannelManagerLib
                     intTrvAgendInd = 0;
                 }
 
-                strUpdtDt = "";
+                strUpdtDt = strPMSCurDt;
                 // When the hotel/channel row has no LAST_INV_DT_PARTIAL, the fallback is "now
                 // minus one day", formatted as "yyyy/MM/dd HH:mm:ss". The space in that text is
                 // what the block step below uses to split date from time.
@@ -248,7 +248,7 @@ namespace ChannelManagerLib
                 {
                     crQry = "SELECT CONVERT(VARCHAR,FROM_DT,111) AS ARRIVAL_DT,CONVERT(VARCHAR,TO_DT,111) " +
                        "AS DEPARTURE_DT,ROOM_TY_ID,ISNULL(BLOCK_SNO,0) AS BLOCK_SNO FROM FO_ROOM_BLOCK (NOLOCK) WHERE COMPANY_ID=@CompId" +
-                       " AND BLOCK_TY_ID IN('R','M') AND (UPDATE_DT >=@UpdtDt OR (R_DT >= @LstChgDt AND R_TM>=@RTm))" + " AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK)" +
+                       " AND BLOCK_TY_ID IN('R','M') AND (UPDATE_DT >=@UpdtDt OR R_DT > @LstChgDt OR (R_DT = @LstChgDt AND R_TM>=@RTm))" + " AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK)" +
                        " WHERE COMPANY_ID =@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID ="
                        + "@GDSCode AND A_IND=1)" + " AND TO_DT>=@PMSCurDt";
                 }
