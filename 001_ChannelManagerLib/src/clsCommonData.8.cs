@@ -68,7 +68,7 @@ namespace ChannelManagerLib
                         }
                         if (M1_IND == 1)
                         {
-                            if (dr["STATUS_IND"].ToString().Trim() == "B" && dr["STATUS_IND"].ToString().Trim() == "O" && dtdt == CurrDt)
+                            if (dr["STATUS_IND"].ToString().Trim() == "B" && dr["IN_OUT_IND"].ToString().Trim() == "O" && dtdt == CurrDt)
                             {
                                 dEndTime = 23.59;
                             }
