@@ -85,7 +85,7 @@ namespace ChannelManagerLib
                     isDayFirst = false;
                 else if (datePattern.Substring(0, 1).ToString().ToUpper() == "D")
                     isDayFirst = true;
-                string arrivalText = crArrv.ToString().Replace("-", "/");
+                string arrivalText = crArrv.ToString(isDayFirst ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 string[] arrivalParts = arrivalText.Split('/');
                 if (arrivalParts[2].Length > 2)
                     arrivalParts[2] = arrivalParts[2].Substring(2, 2);
@@ -93,7 +93,7 @@ namespace ChannelManagerLib
                     arrivalParts[0] = "0" + arrivalParts[0];
                 if (arrivalParts[1].Length == 1)
                     arrivalParts[1] = "0" + arrivalParts[1];
-                string departureText = crDept.ToString().Replace("-", "/");
+                string departureText = crDept.ToString(isDayFirst ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 string[] departureParts = departureText.Split('/');
                 if (departureParts[2].Length > 2)
                     departureParts[2] = departureParts[2].Substring(2, 2);
@@ -216,7 +216,7 @@ namespace ChannelManagerLib
                 if (packageInd == 1)
                 {
                     string dateKey = "";
-                    string[] dateParts = crArrival.ToString().Replace("-", "/").Split('/');
+                    string[] dateParts = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                     if (dateParts[2].Length > 2)
                         dateParts[2] = dateParts[2].Substring(2, 2);
                     if (dateParts[0].Length == 1)
@@ -271,7 +271,7 @@ namespace ChannelManagerLib
             string dateKey = string.Empty; string planId = "";
             try
             {
-                string[] dateParts = crArrv.ToString().Replace("-", "/").Split('/');
+                string[] dateParts = crArrv.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (dateParts[2].Length > 2)
                     dateParts[2] = dateParts[2].Substring(2, 2);
                 if (dateParts[0].Length == 1)
