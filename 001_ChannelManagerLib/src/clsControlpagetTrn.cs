@@ -162,7 +162,7 @@ namespace ChannelManagerLib
                     string _strOpBal = objDb.wsGetVal(crSql);
                     if (System.Convert.ToInt32(_strOpBal) > 0)
                     {
-                        objDb.wsOpenConnection(crConString);
+                        objDb.wsCloseConnection();
                         crRetMasg = "Property Name already exists!...";
                         return crRetMasg;
                     }
@@ -175,7 +175,7 @@ namespace ChannelManagerLib
                     string _strOpBal = objDb.wsGetVal(crSql);
                     if (System.Convert.ToInt32(_strOpBal) > 0)
                     {
-                        objDb.wsOpenConnection(crConString);
+                        objDb.wsCloseConnection();
                         crRetMasg = "CM Hotel ID Name already exists!...";
                         return crRetMasg;
                     }
