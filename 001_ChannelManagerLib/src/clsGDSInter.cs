@@ -183,7 +183,7 @@ namespace ChannelManagerLib
                     dbGet.wsCloseConnection();
 
 
-                    if ((dt.Rows[0]["DA_IND"].ToString() == "1" || dt.Rows[0]["FLAG_IND"].ToString() == "1") && dt.Rows[0]["WIN_IND"].ToString() == "1" && dt.Rows.Count > 0)
+                    if (dt.Rows.Count > 0 && (dt.Rows[0]["DA_IND"].ToString() == "1" || dt.Rows[0]["FLAG_IND"].ToString() == "1") && dt.Rows[0]["WIN_IND"].ToString() == "1")
                     {
                         crSql = " UPDATE CM_GDS_DATA SET  LOG_DT='" + EscapeSql(crLogDt) + "', WA_IND=" + crResUpd;
                         if(crResUpd==4)
@@ -191,7 +191,7 @@ namespace ChannelManagerLib
                         else
                             crSql += ", DA_IND =1 ";
         
-                            crSql += " WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND  LOG_DT= (SELECT TOP 1 LOG_DT FROM CM_GDS_DATA WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND DES_1='" + EscapeSql(crGDSCode) + "' AND S_NO=" + crSNo + " AND WA_IND=9 ORDER BY S_NO desc)";
+                            crSql += " WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND DES_1='" + EscapeSql(crGDSCode.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND  LOG_DT= (SELECT TOP 1 LOG_DT FROM CM_GDS_DATA WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND DES_1='" + EscapeSql(crGDSCode) + "' AND S_NO=" + crSNo + " AND WA_IND=9 ORDER BY S_NO desc)";
                         objDb.wsOpenConnection(crConString);
                         objDb.wsInsert(crSql);
                         objDb.wsCloseConnection();
@@ -234,7 +234,7 @@ namespace ChannelManagerLib
                             adapter.SelectCommand = Tcmd;
                             DataTable ITable = new DataTable();
                             adapter.Fill(ITable);
-                            if ((ITable.Rows[0]["DA_IND"].ToString() == "1" || ITable.Rows[0]["FLAG_IND"].ToString() == "1") && ITable.Rows[0]["WIN_IND"].ToString() == "1" && ITable.Rows.Count > 0)
+                            if (ITable.Rows.Count > 0 && (ITable.Rows[0]["DA_IND"].ToString() == "1" || ITable.Rows[0]["FLAG_IND"].ToString() == "1") && ITable.Rows[0]["WIN_IND"].ToString() == "1")
                             {
                                 crSql = " UPDATE CM_GDS_DATA SET  LOG_DT='" + EscapeSql(crLogDt) + "', WA_IND=" + crResUpd;
                                 if (crResUpd == 4)
@@ -287,14 +287,14 @@ namespace ChannelManagerLib
 
 
 
-                    if ((dt.Rows[0]["DA_IND"].ToString() == "1" || dt.Rows[0]["FLAG_IND"].ToString() == "1") && dt.Rows[0]["WIN_IND"].ToString() == "1" && dt.Rows.Count > 0)
+                    if (dt.Rows.Count > 0 && (dt.Rows[0]["DA_IND"].ToString() == "1" || dt.Rows[0]["FLAG_IND"].ToString() == "1") && dt.Rows[0]["WIN_IND"].ToString() == "1")
                     {
                         crSql = " UPDATE CM_GDS_DATA SET  LOG_DT='" + EscapeSql(crLogDt) + "', WA_IND=" + crResUpd;
                         if (crResUpd == 4)
                             crSql += ", FLAG_IND =1 ";
                         else
                             crSql += ", DA_IND =1 ";
-                        crSql += " WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND  LOG_DT= (SELECT TOP 1 LOG_DT FROM CM_GDS_DATA WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND DES_1='" + EscapeSql(crGDSCode) + "' AND S_NO=" + crSNo + " AND WA_IND=9 ORDER BY S_NO desc)";
+                        crSql += " WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND DES_1='" + EscapeSql(crGDSCode.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND  LOG_DT= (SELECT TOP 1 LOG_DT FROM CM_GDS_DATA WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND LOC_ID='" + EscapeSql(crHotelCode) + "' AND DES_1='" + EscapeSql(crGDSCode) + "' AND S_NO=" + crSNo + " AND WA_IND=9 ORDER BY S_NO desc)";
                         sCmd.CommandText = crSql;
                         sCmd.ExecuteNonQuery();
                     }
@@ -319,6 +319,7 @@ namespace ChannelManagerLib
                      "' AND S_NO=" + crSNo + "";
                 }
                 sCmd.CommandText = crSql;
+                sCmd.Parameters.Clear();
                 if (crAInd != 0)
                     sCmd.Parameters.Add("@A_IND", SqlDbType.Int, 4).Value = crAInd;
                 sCmd.Parameters.Add("@DATA2", SqlDbType.VarBinary, resDataBytes.Length).Value = resDataBytes;
@@ -330,7 +331,7 @@ namespace ChannelManagerLib
                     adapter.SelectCommand = sCmd;
                     DataTable ITable = new DataTable();
                     adapter.Fill(ITable);
-                    if ((ITable.Rows[0]["DA_IND"].ToString() == "1" || ITable.Rows[0]["FLAG_IND"].ToString() == "1") && ITable.Rows[0]["WIN_IND"].ToString() == "1" && ITable.Rows.Count > 0)
+                    if (ITable.Rows.Count > 0 && (ITable.Rows[0]["DA_IND"].ToString() == "1" || ITable.Rows[0]["FLAG_IND"].ToString() == "1") && ITable.Rows[0]["WIN_IND"].ToString() == "1")
                     {
                         crSql = " UPDATE CM_GDS_DATA SET  LOG_DT='" + EscapeSql(crLogDt) + "', WA_IND=" + crResUpd;
                         if (crResUpd == 4)
@@ -413,6 +414,7 @@ namespace ChannelManagerLib
             }
         }
         clsDbUtil objDb = new clsDbUtil();
+        private static readonly object logFileLock = new object();
 
         private static string EscapeSql(string value)
         {
@@ -431,7 +433,7 @@ namespace ChannelManagerLib
             StreamWriter objSW;
             try
             {
-                lock (logdirectory)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(logdirectory))
                         Directory.CreateDirectory(logdirectory);
@@ -446,7 +448,7 @@ namespace ChannelManagerLib
                     else
                     {
 
-                        File.AppendAllText(filepath, "Date :" + File.GetLastWriteTime(filepath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(filepath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
 
                     }
                 }
