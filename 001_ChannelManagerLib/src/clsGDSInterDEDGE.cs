@@ -13,6 +13,7 @@ namespace ChannelManagerLib
        clsDbUtil objDb = new clsDbUtil();
        public String crSql = String.Empty;
        private string asv;
+       private static readonly object logFileLock = new object();
 
        public string crConString
        {
@@ -171,10 +172,9 @@ namespace ChannelManagerLib
            crSql = "SELECT ISNULL(MAX(S_NO),0) +1 FROM YYINTT0101 WHERE COMPANY_ID=@COMPANY_ID AND INT_HOTEL_ID=@INT_HOTEL_ID AND CM_ID=@CM_ID AND LOG_DT=@LOG_DT";
            int SNo = Convert.ToInt32(ExecuteScalarSql(crSql, P("@COMPANY_ID", crCompId.Trim()), P("@INT_HOTEL_ID", crHotelCode), P("@CM_ID", crGDSCode.Trim()), P("@LOG_DT", crLogDt.Trim())));
            crSql = "INSERT INTO YYINTT0101(COMPANY_ID,CM_ID,INT_HOTEL_ID,LOG_DT,S_NO,RQ_TY,RQ_DT,DES_1,B_ID,C_DT,ROOM_TY_ID,RATE_TY_ID,WEBREF_1,G_NM1,G_NM2,A_DT,D_DT) VALUES (@COMPANY_ID,@CM_ID,@INT_HOTEL_ID,@LOG_DT,@S_NO,@RQ_TY,@RQ_DT,Left(@DES_1,200),@B_ID,GETDATE(),@ROOM_TY_ID,@RATE_TY_ID,@WEBREF_1,@G_NM1,@G_NM2,@A_DT,@D_DT)";
-           // B_ID takes the first 10 characters of the token, and a shorter token throws
-           // ArgumentOutOfRangeException. Single quotes in the description become spaces, and SQL
-           // Left caps it at 200 characters.
-           ExecuteSql(crSql, P("@COMPANY_ID", crCompId.Trim()), P("@CM_ID", crGDSCode.Trim()), P("@INT_HOTEL_ID", crHotelCode), P("@LOG_DT", crLogDt.Trim()), P("@S_NO", SNo), P("@RQ_TY", crRqType.Trim()), P("@RQ_DT", strTrnsDt), P("@DES_1", crRqDesc.Trim().Replace("'", " ")), P("@B_ID", crTknNo.Substring(0, 10)), P("@ROOM_TY_ID", strRmType), P("@RATE_TY_ID", strRateType), P("@WEBREF_1", strWebRef), P("@G_NM1", GstNm1), P("@G_NM2", GstNm2), P("@A_DT", ArrDt), P("@D_DT", DeptDt));
+           // B_ID takes the first 10 characters of the token, or the whole of a shorter one.
+           // Single quotes in the description become spaces, and SQL Left caps it at 200 characters.
+           ExecuteSql(crSql, P("@COMPANY_ID", crCompId.Trim()), P("@CM_ID", crGDSCode.Trim()), P("@INT_HOTEL_ID", crHotelCode), P("@LOG_DT", crLogDt.Trim()), P("@S_NO", SNo), P("@RQ_TY", crRqType.Trim()), P("@RQ_DT", strTrnsDt), P("@DES_1", crRqDesc.Trim().Replace("'", " ")), P("@B_ID", crTknNo.Substring(0, Math.Min(10, crTknNo.Length))), P("@ROOM_TY_ID", strRmType), P("@RATE_TY_ID", strRateType), P("@WEBREF_1", strWebRef), P("@G_NM1", GstNm1), P("@G_NM2", GstNm2), P("@A_DT", ArrDt), P("@D_DT", DeptDt));
            return SNo;
        }
 
@@ -399,7 +399,7 @@ namespace ChannelManagerLib
            String FilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile/iHMasterSyncLogFile.txt";
            try
            {
-               lock (dirName)
+               lock (logFileLock)
                {
                    if (!Directory.Exists(dirName))
                    {
@@ -415,7 +415,7 @@ namespace ChannelManagerLib
                        }
                    }
                    else
-                       File.AppendAllText(FilePath, "Date :" + File.GetLastWriteTime(FilePath) + Environment.NewLine + Logerrors);
+                       File.AppendAllText(FilePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                }
            }
            catch (Exception ex)
