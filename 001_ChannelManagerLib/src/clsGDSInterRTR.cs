@@ -213,6 +213,7 @@ namespace ChannelManagerLib
           + "' AND LOG_DT='" + crLogDt + "' AND WEBREF_1='" + webRef + "' AND S_NO=" + crSNo + "";
 
           sCmd.CommandText = crSql;
+          sCmd.Parameters.Clear();
           if (crAInd != 0)
             sCmd.Parameters.Add("@A_IND", SqlDbType.Int).Value = crAInd;
           sCmd.Parameters.Add("@DATA2", SqlDbType.VarBinary).Value = crData;
@@ -252,7 +253,7 @@ namespace ChannelManagerLib
           }
         }
         else
-          File.AppendAllText(pathfile, "Date :" + File.GetLastWriteTime(pathfile) + Environment.NewLine + Logerrors);
+          File.AppendAllText(pathfile, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
       }
       catch (Exception ex)
       {
