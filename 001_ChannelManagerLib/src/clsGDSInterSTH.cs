@@ -256,6 +256,7 @@ namespace ChannelManagerLib
                         " WHERE COMPANY_ID='" + crCompId.Trim() + "' AND CM_ID='" + crGDSCode.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND LOG_DT='" + crLogDt + "' AND WEBREF_1='" + webRef + "' AND S_NO=" + crSNo;
 
                     sCmd.CommandText = crSql;
+                    sCmd.Parameters.Clear();
                     if (crAInd != 0)
                         sCmd.Parameters.Add("@A_IND", crAInd);
                     sCmd.Parameters.Add("@DATA2", bytes);
