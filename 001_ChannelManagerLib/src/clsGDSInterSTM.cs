@@ -110,7 +110,7 @@ namespace ChannelManagerLib
             if (GstNm2 != null) { if (GstNm2.Length > 30) GstNm2 = GstNm2.Substring(0, 30); }
             crSql = "SELECT ISNULL(MAX(S_NO),0) +1 FROM YYINTT0101 WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND INT_HOTEL_ID='" + EscapeSql(crHotelCode) + "' AND CM_ID='" + EscapeSql(crGDSCode.Trim()) + "' AND LOG_DT='" + EscapeSql(crLogDt.Trim()) + "'";
             int crSNo = objDb.wsGetInt(crSql);
-            crSql = "INSERT INTO YYINTT0101(COMPANY_ID,CM_ID,INT_HOTEL_ID,LOG_DT,S_NO,RQ_TY,RQ_DT,DES_1,B_ID,C_DT,ROOM_TY_ID,RATE_TY_ID,WEBREF_1,G_NM1,G_NM2,A_DT,D_DT) VALUES ('" + EscapeSql(crCompId.Trim()) + "','" + EscapeSql(crGDSCode.Trim()) + "','" + EscapeSql(crHotelCode) + "','" + EscapeSql(crLogDt.Trim()) + "'," + crSNo + ",'" + EscapeSql(crRqType.Trim()) + "','" + crRqDt + "',Left('" + crRqDesc.Trim().Replace("'", " ") + "',200),'" + EscapeSql(crTknNo.Substring(0, 10)) + "',GETDATE(),'" + EscapeSql(strRmType) + "','" + EscapeSql(strRateType) + "','" + EscapeSql(strWebRef) + "','" + EscapeSql(GstNm1) + "','" + EscapeSql(GstNm2) + "','" + EscapeSql(ArrDt) + "','" + EscapeSql(DeptDt) + "')";
+            crSql = "INSERT INTO YYINTT0101(COMPANY_ID,CM_ID,INT_HOTEL_ID,LOG_DT,S_NO,RQ_TY,RQ_DT,DES_1,B_ID,C_DT,ROOM_TY_ID,RATE_TY_ID,WEBREF_1,G_NM1,G_NM2,A_DT,D_DT) VALUES ('" + EscapeSql(crCompId.Trim()) + "','" + EscapeSql(crGDSCode.Trim()) + "','" + EscapeSql(crHotelCode) + "','" + EscapeSql(crLogDt.Trim()) + "'," + crSNo + ",'" + EscapeSql(crRqType.Trim()) + "','" + crRqDt + "',Left('" + crRqDesc.Trim().Replace("'", " ") + "',200),'" + EscapeSql(crTknNo.Substring(0, Math.Min(10, crTknNo.Length))) + "',GETDATE(),'" + EscapeSql(strRmType) + "','" + EscapeSql(strRateType) + "','" + EscapeSql(strWebRef) + "','" + EscapeSql(GstNm1) + "','" + EscapeSql(GstNm2) + "','" + EscapeSql(ArrDt) + "','" + EscapeSql(DeptDt) + "')";
             objDb.wsInsert(crSql);
             objDb.wsCloseConnection();
             return crSNo;
@@ -127,7 +127,7 @@ namespace ChannelManagerLib
             int crSNo = 0;
             sCmd.CommandText = crSql;
             crSNo = Convert.ToInt32(sCmd.ExecuteScalar());
-            crSql = "INSERT INTO YYINTT0101(COMPANY_ID,CM_ID,INT_HOTEL_ID,LOG_DT,S_NO,RQ_TY,RQ_DT,DES_1,B_ID,C_DT,ROOM_TY_ID,RATE_TY_ID,WEBREF_1,G_NM1,G_NM2,A_DT,D_DT) VALUES ('" + EscapeSql(crCompId.Trim()) + "','" + EscapeSql(crGDSCode.Trim()) + "','" + EscapeSql(crHotelCode) + "','" + EscapeSql(crLogDt.Trim()) + "'," + crSNo + ",'" + EscapeSql(crRqType.Trim()) + "','" + crRqDt + "',Left('" + crRqDesc.Trim().Replace("'", " ") + "',200),'" + EscapeSql(crTknNo.Substring(0, 10)) + "',GETDATE(),'" + EscapeSql(strRmType) + "','" + EscapeSql(strRateType) + "','" + EscapeSql(strWebRef) + "','" + EscapeSql(GstNm1) + "','" + EscapeSql(GstNm2) + "','" + EscapeSql(ArrDt) + "','" + EscapeSql(DeptDt) + "')";
+            crSql = "INSERT INTO YYINTT0101(COMPANY_ID,CM_ID,INT_HOTEL_ID,LOG_DT,S_NO,RQ_TY,RQ_DT,DES_1,B_ID,C_DT,ROOM_TY_ID,RATE_TY_ID,WEBREF_1,G_NM1,G_NM2,A_DT,D_DT) VALUES ('" + EscapeSql(crCompId.Trim()) + "','" + EscapeSql(crGDSCode.Trim()) + "','" + EscapeSql(crHotelCode) + "','" + EscapeSql(crLogDt.Trim()) + "'," + crSNo + ",'" + EscapeSql(crRqType.Trim()) + "','" + crRqDt + "',Left('" + crRqDesc.Trim().Replace("'", " ") + "',200),'" + EscapeSql(crTknNo.Substring(0, Math.Min(10, crTknNo.Length))) + "',GETDATE(),'" + EscapeSql(strRmType) + "','" + EscapeSql(strRateType) + "','" + EscapeSql(strWebRef) + "','" + EscapeSql(GstNm1) + "','" + EscapeSql(GstNm2) + "','" + EscapeSql(ArrDt) + "','" + EscapeSql(DeptDt) + "')";
             sCmd.CommandText = crSql;
             sCmd.ExecuteNonQuery();
             return crSNo;
@@ -221,12 +221,14 @@ namespace ChannelManagerLib
                         crSql += " A_IND=@A_IND,";
                     crSql += " DATA2=@DATA2,C_IND=@C_IND WHERE COMPANY_ID='" + EscapeSql(crCompId.Trim()) + "' AND CM_ID='" + EscapeSql(crGDSCode.Trim()) + "' AND INT_HOTEL_ID='" + EscapeSql(crHotelCode) + "' AND LOG_DT='" + EscapeSql(crLogDt) + "' AND WEBREF_1='" + EscapeSql(webRef) + "' AND S_NO=" + crSNo;
                     sCmd.CommandText = crSql;
+                    sCmd.Parameters.Clear();
                     if (crAInd != 0)
                         sCmd.Parameters.AddWithValue("@A_IND", crAInd);
                     sCmd.Parameters.AddWithValue("@DATA2", resDataBytes);
                     sCmd.Parameters.AddWithValue("@C_IND", crResUpd);
                     sCmd.Parameters.AddWithValue("@LOC_OFFLINE", IsLocOffLine);
                     sCmd.ExecuteNonQuery();
+                    sCmd.Parameters.Clear();
                 }
             }
         }
@@ -290,6 +292,7 @@ namespace ChannelManagerLib
             }
         }
         clsDbUtil objDb = new clsDbUtil();
+        private static readonly object logFileLock = new object();
 
         private static string EscapeSql(string value)
         {
@@ -308,7 +311,7 @@ namespace ChannelManagerLib
             StreamWriter objSW;
             try
             {
-                lock (logdirectory)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(logdirectory))
                         Directory.CreateDirectory(logdirectory);
@@ -323,7 +326,7 @@ namespace ChannelManagerLib
                     else
                     {
 
-                        File.AppendAllText(filepath, "Date :" + File.GetLastWriteTime(filepath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(filepath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
 
                     }
                 }
