@@ -67,6 +67,7 @@ namespace ChannelManagerLib
 
             crSql = "SELECT I_URL FROM YYINTM0102 WHERE COMPANY_ID='" + SqlText(crCompId.Trim()) + "' AND INT_HOTEL_ID='" + SqlText(HotelCode) + "' AND CM_ID='" + SqlText(crGDSCode.Trim()) + "' AND A_IND=1 AND I_METH='" + SqlText(crResMethod.Trim()) + "'";
             string strgurl = objDb.wsGetVal(crSql);
+            objDb.wsCloseConnection();
 
 
 
@@ -224,7 +225,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(myFilePath, "Date :" + File.GetLastWriteTime(myFilePath) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(myFilePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
 
             }
