@@ -84,7 +84,9 @@ namespace Tests
         [Fact]
         public void PartialInventory_PostsOnlyDaysWhoseAvailabilityChanged()
         {
-            using (var ep = new HttpEndpoint(Success))
+            // The channel answers the partial push (HTTP 200) with an error.
+            bool refuse = false;
+            using (var ep = new HttpEndpoint(b => refuse ? "<OTA_InvCountNotifRS><Errors><Error Code=\"392\" ShortText=\"Invalid\"/></Errors></OTA_InvCountNotifRS>" : Success(b)))
             {
                 string db = NewDb(ep.Url);
                 DateTime today = DateTime.UtcNow.Date; // company time: the rows put the hotel at +00:00
@@ -95,6 +97,7 @@ namespace Tests
                     + today.AddDays(2).ToString("MM/dd/yyyy") + "', '" + today.AddDays(3).ToString("MM/dd/yyyy") + "', '" + DateTime.UtcNow.AddMinutes(5).ToString("MM/dd/yyyy HH:mm:ss") + "')");
                 f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, ROOMS, STATUS_IND, IN_OUT_IND, ROOM_RESERVE_NO, TRN_IND) VALUES ('H1', '" + today.AddDays(2).ToString("MM/dd/yyyy") + "', 'DLX', 4, 'B', ' ', '501', 1)");
 
+                refuse = true;
                 inv.crInvSTHPartial("H1", "STH", "STH01");
 
                 Assert.Equal(2, ep.Posts.Count);
@@ -104,6 +107,8 @@ namespace Tests
                 Assert.Equal("6", ((XmlElement)days[0].LastChild.FirstChild).GetAttribute("Count"));
                 Assert.Equal(today.AddDays(3).ToString("yyyy-MM-dd"), ((XmlElement)days[1].FirstChild).GetAttribute("Start"));
                 Assert.Equal("10", ((XmlElement)days[1].LastChild.FirstChild).GetAttribute("Count"));
+                // The two refused days are marked to go again.
+                Assert.Equal(2, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE A_IND = 1")));
             }
         }
 
@@ -120,24 +125,29 @@ namespace Tests
                 f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE) VALUES ('H1', 'DLX', 'BAR', 'INR', '"
                     + today.AddDays(-10).ToString("yyMMdd") + "', '" + today.AddDays(30).ToString("yyMMdd") + "', 1500, 1800)");
 
+                // A post the channel refuses (HTTP 500) leaves the sync stamp unset, so the tariffs go again.
+                ep.Fail = 500;
+                new GetRateMsgSTH { crConString = f.ConnectionString(db) }.crRateMsgSTH("H1", "STH", "STH01", "F");
+                Assert.Equal(DBNull.Value, f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'STH'"));
+                ep.Fail = 0;
                 var rates = new GetRateMsgSTH { crConString = f.ConnectionString(db) };
                 Assert.Equal("", rates.crRateMsgSTH("H1", "STH", "STH01", "F"));
 
-                Assert.Single(ep.Posts);
+                Assert.Equal(2, ep.Posts.Count);
                 var doc = new XmlDocument();
-                doc.LoadXml(ep.Posts[0]);
+                doc.LoadXml(ep.Posts[1]);
                 var ns = new XmlNamespaceManager(doc.NameTable);
                 ns.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05");
                 var sac = (XmlElement)doc.SelectSingleNode("//o:RateAmountMessage/o:StatusApplicationControl", ns);
                 Assert.Equal("DLX-OTA", sac.GetAttribute("InvTypeCode"));
                 Assert.Equal("BAR-OTA", sac.GetAttribute("RatePlanCode"));
-                var rate = (XmlElement)sac.SelectSingleNode("o:Rates/o:Rate", ns);
+                var rate = (XmlElement)sac.ParentNode.SelectSingleNode("o:Rates/o:Rate", ns);
                 Assert.Equal(today.ToString("yyyy-MM-dd"), rate.GetAttribute("Start"));
                 Assert.Equal(today.AddDays(30).ToString("yyyy-MM-dd"), rate.GetAttribute("End"));
                 var amounts = new List<string>();
                 foreach (XmlElement a in rate.SelectNodes("o:BaseByGuestAmt", ns)) amounts.Add(a.GetAttribute("NumberOfGuests") + ":" + a.GetAttribute("AmountAfterTax"));
                 Assert.Equal(new[] { "1:1500.00", "2:1800.00" }, amounts);
-                Assert.NotNull(f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'STH'"));
+                Assert.NotEqual(DBNull.Value, f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'STH'"));
             }
         }
 
@@ -202,9 +212,14 @@ namespace Tests
             using (var ep = new HttpEndpoint(Success))
             {
                 string db = NewBookingDb(ep.Url);
+                f.Exec(db, "UPDATE YYINTM0105 SET E_ID = '1'"); // the guest's card is kept, masked
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("Commit", "BK1001", arrival, 2, ("BK1001-1", "DLX-OTA", 2))), inter.crData);
+                // The room stay carries a special request; the guest pays with a 19-digit card.
+                const string card = "CardHolderName=\"ANIL RAO\" CardType=\"VI\" CardCode=\"VI\" CardNumber=\"6011000990139424123\"";
+                Assert.True(inter.crProcessBooking(Message("Commit", "BK1001", arrival, 2, ("BK1001-1", "DLX-OTA", 2))
+                    .Replace("<BasicPropertyInfo", "<SpecialRequests><SpecialRequest RequestCode=\"1\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests><BasicPropertyInfo")
+                    .Replace("</Address></Customer>", "</Address><PaymentForm " + card + "><PaymentCard " + card + " ExpireDate=\"1229\"/></PaymentForm></Customer>")), inter.crData);
 
                 var doc = new XmlDocument();
                 doc.LoadXml(inter.crData);
@@ -220,8 +235,10 @@ namespace Tests
                 Assert.Equal(arrival.AddDays(2), Convert.ToDateTime(r["DEPARTURE_DT"]).Date);
                 Assert.Equal(2, Convert.ToInt32(r["ADULT"]));
                 Assert.Equal(1500m, Convert.ToDecimal(r["TARIFF"]));
+                Assert.Contains("Late arrival", r["SP_INSTRUCT"].ToString());
                 Assert.Contains("ResID_Value=\"" + r["R_NO"] + "\"", inter.crData);
                 Assert.Equal("Anil", Convert.ToString(f.Scalar(db, "SELECT O1_NM FROM FO_GUEST WHERE GUEST_ID = '" + r["GUEST_ID"].ToString().Trim() + "'")).Trim());
+                Assert.Equal("***************4123", Convert.ToString(f.Scalar(db, "SELECT C_NO FROM FO_GUEST WHERE GUEST_ID = '" + r["GUEST_ID"].ToString().Trim() + "'")).Trim());
                 // One room held from the arrival ('I') to the departure day ('O').
                 var pos = f.Query(db, "SELECT IN_OUT_IND FROM FO_ROOM_POS WHERE ROOM_TY_ID = 'DLX' AND ROOMS = 1 AND ROOM_RESERVE_NO = '" + r["RESERVE_NO"] + "' ORDER BY STATUS_DT").Rows;
                 Assert.Equal(new[] { "I", "", "O" }, new[] { pos[0][0].ToString().Trim(), pos[1][0].ToString().Trim(), pos[2][0].ToString().Trim() });
@@ -318,7 +335,20 @@ namespace Tests
                 Assert.False(inter.crProcessBooking(Message("Commit", "BK5003", arrival, 1, ("BK5003-1", "DLX-OTA", 2)).Replace("Count=\"2\"", "Count=\"two\"")));
                 Assert.Equal("OTA_HotelResNotifRS", Root(inter.crData));
                 Assert.Contains("<Errors>", inter.crData);
-                Assert.Equal(0, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+
+                // A message without its Package element is refused, and so is one whose second room has none;
+                // the next booking still goes through.
+                string package = "<Package PackageCode=\"BAR-OTA\" PackageName=\"Best available\"/>";
+                inter = Inter(db);
+                Assert.False(inter.crProcessBooking(Message("Commit", "BK5004", arrival, 1, ("BK5004-1", "DLX-OTA", 2)).Replace(package, "")));
+                Assert.Contains("Element Missing - Package", inter.crData);
+                string twoRooms = Message("Commit", "BK5005", arrival, 1, ("BK5005-1", "DLX-OTA", 2), ("BK5005-2", "DLX-OTA", 1));
+                inter = Inter(db);
+                Assert.False(inter.crProcessBooking(twoRooms.Remove(twoRooms.LastIndexOf(package), package.Length)));
+                Assert.Contains("Element Missing - Package", inter.crData);
+                inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("Commit", "BK5006", arrival, 1, ("BK5006-1", "DLX-OTA", 2))), inter.crData);
+                Assert.Equal("BK5006", Convert.ToString(f.Scalar(db, "SELECT O_NM FROM FO_RESERVE")).Trim());
             }
         }
 
@@ -377,6 +407,25 @@ namespace Tests
                 Assert.Equal("ANIL RAO", card[0]["C_AT_A"].ToString().Trim());
                 Assert.Equal("4111111111111111", new CommonFunction.Encrypt_Decrypt().Decrypt("K1", card[0]["C_ID"].ToString().Trim()));
                 Assert.NotEqual("SUPPLIER1", Convert.ToString(f.Scalar(db, "SELECT TKN FROM INTERFACE_SETTINGS")).Trim());
+            }
+        }
+
+        [Fact]
+        public void NewBooking_TakesTheTariffPackageLines()
+        {
+            using (var ep = new HttpEndpoint(Success))
+            {
+                // Packages apply; the DLX/BAR tariff carries package PK1, whose item name has an apostrophe.
+                string db = NewBookingDb(ep.Url);
+                f.Exec(db, "UPDATE FO_CONT SET M10_IND = 1");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, PK_ID) VALUES ('H1', 'DLX', 'BAR', 'INR', '"
+                    + DateTime.Now.AddDays(-10).ToString("yyMMdd") + "', '" + DateTime.Now.AddDays(60).ToString("yyMMdd") + "', 1500, 1500, 'PK1')");
+                f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, SR_NO, C_UR, IT_NM, RT_A, RT_RM, CH_TY, CH_D, C_BY, U_BY) VALUES ('H1', 'PK1', 1, 'INR', 'Chef''s dinner', 500, 500, '1', 1, 'U1', 'U1')");
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("Commit", "BK9001", DateTime.Now.Date.AddDays(5), 1, ("BK9001-1", "DLX-OTA", 2))), inter.crData);
+
+                string rno = f.Scalar(db, "SELECT RESERVE_NO FROM FO_RESERVE WHERE O_NM = 'BK9001'").ToString();
+                Assert.Equal("Chef's dinner", Convert.ToString(f.Scalar(db, "SELECT IT_NM FROM AAFO0M0121 WHERE P_ID = 'PK1' AND R_NO = " + rno)).Trim());
             }
         }
 
