@@ -32,8 +32,11 @@ namespace Tests
                 + rs + " xmlns=\"" + Ota + "\"><Success/></" + rs + "></soap:Body></soap:Envelope>";
         }
 
-        // Property C1, STM hotel code H100: room type DBL (10 rooms) sold as CDBL, rate BAR sold as CBAR,
-        // reservations, inventory and rates posted to url.
+        // STM's answer, HTTP 200, to a post it refuses: the OTA ..RS with <Errors> instead of <Success/>.
+        private static string Errors(string body) => Success(body).Replace("<Success/>", "<Errors><Error Type=\"3\" Code=\"392\">Invalid hotel code</Error></Errors>");
+
+        // Property C1, hotel H100 known to STM as SM100 (its account's password holds an '&'): room type DBL
+        // (10 rooms) sold as CDBL, rate BAR sold as CBAR, reservations, inventory and rates posted to url.
         private string NewDb(string url)
         {
             string db = f.NewDatabase("stm");
@@ -48,7 +51,7 @@ namespace Tests
             f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('C1', 'DBL', 10)");
             f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'BAR')");
             f.Exec(db, "INSERT INTO YYINTM0101 (COMPANY_ID, CM_ID, INT_HOTEL_ID, A_IND, L_UID, RES_MAX, C_ID) VALUES ('C1', 'STM', 'H100', 1, 'STMUSR', 3, 'INR')");
-            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, CM_ID, INT_HOTEL_ID, A_ID, G_USR, G_PWD, A_IND, INV_IND, B_IND, M1_IND, N1_IND, O1_IND, T1_IND) VALUES ('C1', 'STM', 'H100', 'H100', 'stmuser', 'stmpwd', 1, 1, 0, 1, 0, 0, 0)");
+            f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, CM_ID, INT_HOTEL_ID, A_ID, G_USR, G_PWD, A_IND, INV_IND, B_IND, M1_IND, N1_IND, O1_IND, T1_IND) VALUES ('C1', 'STM', 'H100', 'SM100', 'stmuser', 'stm&pwd', 1, 1, 0, 1, 0, 0, 0)");
             f.Exec(db, "INSERT INTO YYINTM0106 (COMPANY_ID, CM_ID, INT_HOTEL_ID, RATE_ID, A_ID, A_IND) VALUES ('C1', 'STM', 'H100', 'BAR', 'CBAR', 1)");
             f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, CM_ID, INT_HOTEL_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'STM', 'H100', 'DBL', 'CDBL', 1)");
             foreach (string meth in new[] { "RS", "RI", "RT" })
@@ -148,7 +151,8 @@ namespace Tests
         }
 
         // Refused before anything is written: an arrival before the account date, a room code the hotel does
-        // not map, a stay with no room left for a night; a message missing an element is answered with its name.
+        // not map, a stay with no room left for a night; a message missing an element is refused and answered
+        // with its name.
         [Fact]
         public void Booking_RejectsWhatThePropertyCannotTake()
         {
@@ -169,7 +173,7 @@ namespace Tests
             Assert.Equal("", Reservations(db));
 
             var partial = Inter(db);
-            Assert.True(partial.crProcessBooking(Message("Book", "STM1001", "m4", "2030-06-10", "2030-06-12", 2).Replace("<BasicPropertyInfo HotelCode=\"H100\"/>", "")));
+            Assert.False(partial.crProcessBooking(Message("Book", "STM1001", "m4", "2030-06-10", "2030-06-12", 2).Replace("<BasicPropertyInfo HotelCode=\"H100\"/>", "")));
             Assert.Equal("Element Missing - BasicPropertyInfo", partial.crData);
             Assert.Equal("", Reservations(db));
         }
@@ -181,7 +185,7 @@ namespace Tests
             var ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("o", Ota);
             var days = new List<string>();
-            foreach (XmlElement m in doc.SelectNodes("//o:OTA_HotelAvailNotifRQ/o:AvailStatusMessages[@HotelCode='H100']/o:AvailStatusMessage", ns))
+            foreach (XmlElement m in doc.SelectNodes("//o:OTA_HotelAvailNotifRQ/o:AvailStatusMessages[@HotelCode='SM100']/o:AvailStatusMessage", ns))
             {
                 var sac = (XmlElement)m.FirstChild;
                 days.Add(sac.GetAttribute("InvTypeCode") + " " + sac.GetAttribute("Start") + ".." + sac.GetAttribute("End") + "=" + m.GetAttribute("BookingLimit"));
@@ -254,6 +258,30 @@ namespace Tests
             }
         }
 
+        // An answer 200 that carries Errors instead of Success is a refusal too: the partial and the full push
+        // mark the days they carried.
+        [Fact]
+        public void Inventory_AnAnswerWithErrorsMarksItsDays()
+        {
+            using (var ep = new HttpEndpoint(Errors))
+            {
+                string db = NewDb(ep.Url);
+                var inv = new GetInventorySTM { crConString = f.ConnectionString(db) };
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 102, 1, 'DBL', '"
+                    + Day(1) + "', '" + Day(2) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "')");
+                f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, IN_OUT_IND, ROOMS, ROOM_RESERVE_NO, TRN_IND) VALUES ('C1', '" + Day(1) + "', 'DBL', 'A', 'I', 4, '102', 1)");
+                string mark = "SELECT A_IND FROM YYINTT0102 WHERE CM_ID = 'STM' AND TRN_DT = '";
+
+                inv.crInvSTMPartial("C1", "STM", "H100");
+                Assert.Single(ep.Posts);
+                Assert.Equal(1, Convert.ToInt32(f.Scalar(db, mark + Day(1) + "'")));
+
+                inv.crInvSTM("C1", "STM", "H100", "F");
+                Assert.Equal(2, ep.Posts.Count);
+                Assert.Equal(1, Convert.ToInt32(f.Scalar(db, mark + Day(0) + "'")));
+            }
+        }
+
         private static List<string> Rates(string post)
         {
             var doc = new XmlDocument();
@@ -284,6 +312,8 @@ namespace Tests
             {
                 string db = NewDb(ep.Url);
                 Tariff(db);
+                // The tariff excludes tax (A5_ID 0): its amount goes out before tax.
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET A5_ID = '0'");
                 var rates = new GetRateMsgSTM { crConString = f.ConnectionString(db) };
                 Assert.Equal("", rates.crRateMsgSTM("C1", "STM", "H100", "F"));
                 Assert.Single(ep.Posts);
@@ -303,10 +333,12 @@ namespace Tests
 
         // The push is judged by the HTTP status of its own post: a refused post stamps its tariffs again
         // (UpdateForRateReSync), so they are due at the next push, past the time it records (RT_UDT).
+        // An answer 200 that carries Errors instead of Success is a refusal too.
         [Fact]
         public void Rates_ARefusedPostStampsItsTariffsAgain()
         {
-            using (var ep = new HttpEndpoint(Success))
+            bool refuse = false;
+            using (var ep = new HttpEndpoint(b => refuse ? Errors(b) : Success(b)))
             {
                 string db = NewDb(ep.Url);
                 Tariff(db);
@@ -316,6 +348,13 @@ namespace Tests
                 Assert.Single(ep.Posts);
                 DateTime stamped = Convert.ToDateTime(f.Scalar(db, "SELECT UPDATE_DT FROM FO_ROOM_TYPE_TARIFF"));
                 Assert.True(stamped >= Convert.ToDateTime(f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'STM'")));
+
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET UPDATE_DT = '2020-01-01'");
+                ep.Fail = 0;
+                refuse = true;
+                rates.crRateMsgSTM("C1", "STM", "H100", "F");
+                Assert.Equal(2, ep.Posts.Count);
+                Assert.NotEqual(new DateTime(2020, 1, 1), Convert.ToDateTime(f.Scalar(db, "SELECT UPDATE_DT FROM FO_ROOM_TYPE_TARIFF")));
             }
         }
 
@@ -326,13 +365,13 @@ namespace Tests
         {
             var inter = new clsInterSTM { crConString = "unused", strGdsCode = "STM" };
             var doc = new XmlDocument();
-            doc.LoadXml(inter.xmlFetch_STMDR("usr", "pw", "LOC1", "H100", "1", "tk"));
+            doc.LoadXml(inter.xmlFetch_STMDR("usr", "p&w", "LOC1", "H100", "1", "tk"));
             var ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
             ns.AddNamespace("w", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
             ns.AddNamespace("o", Ota);
             Assert.Equal("usr", doc.SelectSingleNode("/s:Envelope/s:Header/w:Security/w:UsernameToken/w:Username", ns).InnerText);
-            Assert.Equal("pw", doc.SelectSingleNode("//w:Password", ns).InnerText);
+            Assert.Equal("p&w", doc.SelectSingleNode("//w:Password", ns).InnerText);
             var crit = (XmlElement)doc.SelectSingleNode("/s:Envelope/s:Body/o:OTA_ReadRQ/o:ReadRequests/o:HotelReadRequest[@HotelCode='H100']/o:SelectionCriteria", ns);
             Assert.Equal("Undelivered", crit.GetAttribute("SelectionType"));
             Assert.Equal("Cancel", crit.GetAttribute("ResStatus"));
