@@ -148,8 +148,8 @@ namespace Tests
                 f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
                 string from = DateTime.Today.ToString("yyMMdd"), to = DateTime.Today.AddDays(1).ToString("yyMMdd");
                 // Saturday and Sunday sell at the weekend rate.
-                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD, W_IND, W_6, W_7, W_ADL1, W_ADL2) "
-                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + from + "', '" + to + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120, 170)");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD, W_IND, W_6, W_7, W_ADL1, W_ADL2, W_ADL3, W_ADL4) "
+                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + from + "', '" + to + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120, 170, 0, 0)");
 
                 new GetRateMsgCHMGR { crConString = f.ConnectionString(db) }.crRateMsgCHMGR("C1", "CHM", "H1", "F");
 
@@ -166,6 +166,12 @@ namespace Tests
                 Assert.Equal("true false false", ((XmlElement)msgs[0]).GetAttribute("Fri") + " " + ((XmlElement)msgs[0]).GetAttribute("Sat") + " " + ((XmlElement)msgs[0]).GetAttribute("Sun"));
                 Assert.Equal("false true true", ((XmlElement)msgs[1]).GetAttribute("Fri") + " " + ((XmlElement)msgs[1]).GetAttribute("Sat") + " " + ((XmlElement)msgs[1]).GetAttribute("Sun"));
                 Assert.Equal("120", ((XmlElement)msgs[1].SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt[@NumberOfGuests='1']", ns)).GetAttribute("AmountBeforeTax").Split('.')[0]);
+
+                // The table-driven push sends the same rates and leaves out the zero triple and quad prices, week and weekend.
+                new GetRateMsgCHMGR { crConString = f.ConnectionString(db) }.crRateMsgCHMGRLinq("C1", "CHM", "H1", "F");
+                d = Doc(ch.Posts[1]);
+                Assert.Equal(2, d.SelectNodes("//o:RateAmountMessage/o:Rates/o:Rate", Ota(d)).Count);
+                Assert.Equal(0, d.SelectNodes("//o:BaseByGuestAmt[@NumberOfGuests='3' or @NumberOfGuests='4']", Ota(d)).Count);
             }
         }
 
@@ -232,11 +238,13 @@ namespace Tests
         public void ChmgrBooking_NewModifyCancel()
         {
             string db = BookingProperty("CHM");
+            f.Exec(db, "UPDATE YYINTM0105 SET E_ID='1'");                   // the hotel keeps the guest's card
             DateTime arr = DateTime.Today.AddDays(7);
+            string card = "<PaymentForm><PaymentCard CardType=\"1\" CardCode=\"VI\" CardNumber=\"4111111111111111111\" ExpireDate=\"1229\"><CardHolderName>John Smith</CardHolderName></PaymentCard></PaymentForm>";
 
             var inter = Chmgr(db);
             Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>"
-                + Reservation("HotelReservation", "Commit", "BK1", arr, arr.AddDays(2), "", "") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
+                + Reservation("HotelReservation", "Commit", "BK1", arr, arr.AddDays(2), "", "").Replace("</Customer>", card + "</Customer>") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
             var rs = Doc(inter.crData);
             Assert.NotNull(rs.SelectSingleNode("//*[local-name()='Success']"));
             DataRow bk = Booking(db, "BK1");
@@ -245,6 +253,7 @@ namespace Tests
             Assert.Equal("DLX", bk["ROOM_TY_ID"].ToString().Trim());
             Assert.Equal(arr.AddDays(2), Convert.ToDateTime(bk["DEPARTURE_DT"]));
             Assert.Equal("SMITH, JOHN", f.Scalar(db, "SELECT GUEST_NM FROM FO_GUEST WHERE GUEST_ID='" + bk["GUEST_ID"] + "'").ToString().Trim());
+            Assert.Equal("***************1111", f.Scalar(db, "SELECT C_NO FROM FO_GUEST WHERE GUEST_ID='" + bk["GUEST_ID"] + "'").ToString().Trim());   // a 19-digit card, masked
             Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO='" + bk["RESERVE_NO"] + "' AND STATUS_DT='" + arr.ToString("MM/dd/yyyy") + "'")));
 
             inter = Chmgr(db);
@@ -292,6 +301,7 @@ namespace Tests
         public void RtrBooking_RetrievedReservationsAreCommittedModifiedAndCancelled()
         {
             string db = BookingProperty("RESAV");
+            f.Exec(db, "UPDATE FO_TRN_TYPE SET TRN_SNO=12345678 WHERE TRN_TY_ID='G'"); // a guest counter past seven digits
             DateTime arr = DateTime.Today.AddDays(7);
             Func<string, clsInterRTR> rtr = mode => new clsInterRTR { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "RESAV", crGDSCde = "RESAV",
                 crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy"), crResMode = mode };
@@ -311,6 +321,7 @@ namespace Tests
             var inter = rtr("N");
             Assert.True(inter.crProcessBooking(stays("New", 2)), inter.crError);
             Assert.Equal("1 DLX 2;1 STD 2;", lines());
+            Assert.Equal("12345679", f.Scalar(db, "SELECT MIN(GUEST_ID) FROM FO_RESERVE WHERE O_NM='RT1'").ToString().Trim());
 
             // Modified line by line (the hotel's multi-row amend); without it, the amend changes the booking's first line.
             inter = rtr("A");
@@ -394,6 +405,28 @@ namespace Tests
             page.objclsData.PropertyName = "Hotel One"; page.objclsData.DBName = "other";
             Assert.Equal("", page.fnSaveChannelManager("Open", "U1", cs));
             Assert.Equal("other", f.Scalar(db, "SELECT DB_N FROM YYINTM0100").ToString());
+        }
+
+        [Fact]
+        public void MultiRowAmend_MoreRoomsThanAreFreeIsRefused()
+        {
+            string db = BookingProperty("RESAV");
+            DateTime arr = DateTime.Today.AddDays(7);
+            // Sends RT2 (one DBL line L1 of the given rooms) as a new or a line-by-line modified booking; gives "" or the error.
+            Func<string, int, string> send = (status, rooms) =>
+            {
+                var inter = new clsInterRTR { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "RESAV", crGDSCde = "RESAV",
+                    crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy"), crResMode = status == "New" ? "N" : "A" };
+                return inter.crProcessBooking("<OTA_ResRetrieveRS" + Ns + "><Success/><ReservationsList>" + Reservation("HotelReservation", status == "New" ? "Commit" : status, "RT2", arr, arr.AddDays(2),
+                    " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr).Replace("NumberOfUnits=\"1\"", "NumberOfUnits=\"" + rooms + "\"")
+                    + "</ReservationsList></OTA_ResRetrieveRS>") ? "" : inter.crError;
+            };
+            Assert.Equal("", send("New", 1));
+            // The other 9 DLX rooms are taken, so the amend to 2 rooms is refused as such and the booking keeps its 1 room.
+            Held(db, arr, 9);
+            Held(db, arr.AddDays(1), 9);
+            Assert.Contains("Rooms Not Available", send("Modify", 2));
+            Assert.Equal("1", f.Scalar(db, "SELECT RESERVE_ROOMS FROM FO_RESERVE WHERE O_NM='RT2'").ToString());
         }
     }
 }
