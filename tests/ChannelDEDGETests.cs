@@ -112,6 +112,7 @@ namespace Tests
             var ns = ChannelEndpoint.Ota(d);
             Assert.Equal("usr", d.SelectSingleNode("/s:Envelope/s:Header/w:Security/w:UsernameToken/w:Username", ns).InnerText);
             Assert.Equal("pw", d.SelectSingleNode("//w:Password", ns).InnerText);
+            Assert.Equal("p&w<1", ChannelEndpoint.Doc(inter.xmlFetch_DEDGEDR("usr", "p&w<1", "LOC1", "DH1", "2", "tk")).SelectSingleNode("//w:Password", ns).InnerText);
             Assert.Equal("DH1", ((XmlElement)d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_ReadRQ/o:ReadRequests/o:HotelReadRequest", ns)).GetAttribute("HotelCode"));
             var crit = (XmlElement)d.SelectSingleNode("//o:SelectionCriteria", ns);
             Assert.Equal("Undelivered", crit.GetAttribute("SelectionType"));
@@ -129,6 +130,7 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
+                f.Exec(db, "UPDATE YYINTM0105 SET A_ID = 'DX1'");                    // the channel's own id for the hotel
                 f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS, OVER_BOOK_PER) VALUES ('C1', 'STD', 10, 20)");
                 f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('C1', 'DH1', 'DEDGE', 'STD', 'SGL', 1)");
                 DateTime today = DateTime.Today;
@@ -142,6 +144,7 @@ namespace Tests
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
                 Assert.Equal("dp", d.SelectSingleNode("//w:Password", ns).InnerText);
+                Assert.Equal("DX1", ((XmlElement)d.SelectSingleNode("//o:AvailStatusMessages", ns)).GetAttribute("HotelCode"));
                 var limits = Limits(ch.Posts[0], ch.Posts[1]);
                 Assert.Equal(4, limits.Count);                                   // RES_MAX nights, a range each free count: DLX 3, STD 1
                 Assert.Equal("7", limits["DBL " + today.ToString("yyyy-MM-dd")]);
@@ -160,6 +163,7 @@ namespace Tests
                 booked(2, "STD", 1);
                 r = inv.crInvDEDGEPartial("C1", "DEDGE", "DH1");
                 Assert.True(ch.Posts.Count == 3, r);
+                Assert.Contains("HotelCode=\"DX1\"", ch.Posts[2]);
                 limits = Limits(ch.Posts[2]);
                 Assert.Equal(3, limits.Count);
                 Assert.Equal("5", limits["DBL " + today.ToString("yyyy-MM-dd")]);
@@ -168,9 +172,10 @@ namespace Tests
                 Assert.Equal("Records Not Available", inv.crInvDEDGEPartial("C1", "DEDGE", "DH1"));
 
                 // The over-booking share counts only when the hotel's channel row allows it.
-                f.Exec(db, "UPDATE YYINTM0105 SET O1_IND = 1");
+                f.Exec(db, "UPDATE YYINTM0105 SET O1_IND = 1, G_PWD = 'd&p'");
                 inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
                 Assert.Equal("7", Limits(ch.Posts[3], ch.Posts[4])["DBL " + today.ToString("yyyy-MM-dd")]);   // 10 + 20% - 5
+                Assert.Equal("d&p", ChannelEndpoint.Doc(ch.Posts[3]).SelectSingleNode("//w:Password", ns).InnerText);
             }
         }
 
@@ -181,11 +186,13 @@ namespace Tests
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('INR', 'INR')");
+                f.Exec(db, "UPDATE YYINTM0101 SET C_ID = 'RS'");                     // the hotel's own id for rupees
+                f.Exec(db, "UPDATE YYINTM0105 SET G_PWD = 'd&p'");
+                f.Exec(db, "INSERT INTO MST_CURRENCY (CURRENCY_ID, ISO_CD3) VALUES ('RS', 'INR')");
                 f.Exec(db, "INSERT INTO FO_ROOM_RATE_TYPE (COMPANY_ID, RATE_TY_ID) VALUES ('C1', 'RACK')");
                 // Saturday and Sunday sell at the weekend rate.
                 f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, TAR_TRIPLE, TAR_QUADR, EXTRA_ADULT, EXTRA_CHILD, W_IND, W_6, W_7, W_ADL1) "
-                    + "VALUES ('C1', 'DLX', 'RACK', 'INR', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120)");
+                    + "VALUES ('C1', 'DLX', 'RACK', 'RS', '" + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(1).ToString("yyMMdd") + "', 100, 150, 0, 0, 0, 0, 1, 1, 1, 120)");
 
                 string r = new GetRateMsgDEDGE { crConString = f.ConnectionString(db) }.crRateMsgDEDGE("C1", "DEDGE", "DH1", "F");
 
@@ -193,12 +200,14 @@ namespace Tests
                 var d = ChannelEndpoint.Doc(ch.Posts[0]);
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.Equal("du", d.SelectSingleNode("//w:Username", ns).InnerText);
+                Assert.Equal("d&p", d.SelectSingleNode("//w:Password", ns).InnerText);
                 var msg = d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages/o:RateAmountMessage", ns);
                 var ctl = (XmlElement)msg.SelectSingleNode("o:StatusApplicationControl", ns);
                 Assert.Equal("DBL", ctl.GetAttribute("InvTypeCode"));
                 Assert.Equal("BAR", ctl.GetAttribute("RatePlanCode"));
                 var rate = (XmlElement)msg.SelectSingleNode("o:Rates/o:Rate", ns);
                 Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd") + " " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), rate.GetAttribute("Start") + " " + rate.GetAttribute("End"));
+                Assert.Equal("INR", rate.GetAttribute("CurrencyCode"));
                 Assert.Equal("100.00", ((XmlElement)rate.SelectSingleNode("o:BaseByGuestAmts/o:BaseByGuestAmt", ns)).GetAttribute("AmountBeforeTax"));
                 var wkEnd = (XmlElement)d.SelectNodes("//o:RateAmountMessage/o:Rates/o:Rate", ns)[1];   // then the weekend rate
                 Assert.Equal("1 0 0", rate.GetAttribute("Fri") + " " + rate.GetAttribute("Sat") + " " + rate.GetAttribute("Sun"));
@@ -209,6 +218,30 @@ namespace Tests
                 Assert.NotEqual(DBNull.Value, f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID='DEDGE'"));
                 Assert.Equal("Records Not Available", new GetRateMsgDEDGE { crConString = f.ConnectionString(db) }.crRateMsgDEDGE("C1", "DEDGE", "DH1", ""));
                 Assert.Single(ch.Posts);
+            }
+        }
+
+        // I-DEDGE refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for resend.
+        [Fact]
+        public void Inventory_RefusedByTheChannelIsMarkedForResend()
+        {
+            using (var ch = new HttpEndpoint(body => "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><OTA_HotelAvailNotifRS xmlns=\"http://www.opentravel.org/OTA/2003/05\">"
+                + "<Errors><Error Type=\"3\" Code=\"392\">Invalid hotel code</Error></Errors></OTA_HotelAvailNotifRS></soap:Body></soap:Envelope>"))
+            {
+                string db = Property(ch.Url);
+                var inv = new GetInventoryDEDGE { crConString = f.ConnectionString(db) };
+                inv.crInvDEDGE("C1", "DEDGE", "DH1", "F");
+                Assert.Single(ch.Posts);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='DEDGE' AND A_IND = 1")));
+
+                // A booking saved since: the partial push of its night is refused too.
+                f.Exec(db, "UPDATE YYINTT0102 SET A_IND = NULL");
+                Held(db, DateTime.Today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
+                    + DateTime.Today.ToString("MM/dd/yyyy") + "', '" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                string r = inv.crInvDEDGEPartial("C1", "DEDGE", "DH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='DEDGE' AND A_IND = 1")));
             }
         }
 
@@ -288,6 +321,21 @@ namespace Tests
                 // The channel's cancel cancels the new stay.
                 Assert.True(inter.crProcessBooking(Message("Cancel", "DB1001", arrival.AddDays(1), 3)), inter.crData);
                 Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + second).ToString());
+
+                // A guest who gives only a surname, no phone and no e-mail, on a rate whose package item's name
+                // holds an apostrophe, once guest numbers have reached eight digits.
+                f.Exec(db, "UPDATE FO_TRN_TYPE SET TRN_SNO = 12345678 WHERE TRN_TY_ID = 'G'");
+                f.Exec(db, "UPDATE FO_CONT SET M10_IND = 1");
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET PK_ID = 'BB'");
+                f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, IT_ID, IT_NM, C_UR, RT_A, SQ_NO, C_IND) VALUES ('C1', 'BB', 'BF', 'Chef''s Breakfast', 'INR', 100, 1, 0)");
+                string msg = Message("Book", "DB2001", arrival, 2).Replace("<GivenName>Anil</GivenName>", "<GivenName></GivenName>")
+                    .Replace("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>", "");
+                Assert.True(inter.crProcessBooking(msg), inter.crData + " / " + inter.crError);
+                Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:Success", ns));
+                string third = f.Scalar(db, "SELECT RESERVE_NO FROM FO_RESERVE WHERE O_NM = 'DB2001'").ToString();
+                Assert.Equal("Chef's Breakfast", f.Scalar(db, "SELECT IT_NM FROM AAFO0M0121 WHERE R_NO = " + third).ToString());
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE P1_NM = 'Rao' AND ISNULL(O1_NM, '') = ''")));
+                Assert.Equal("12345679", f.Scalar(db, "SELECT GUEST_ID FROM FO_GUEST WHERE P1_NM = 'Rao' AND ISNULL(O1_NM, '') = ''").ToString());
             }
         }
 
