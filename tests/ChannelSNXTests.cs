@@ -216,7 +216,7 @@ namespace Tests
 
         // B-SNX: new reservations are saved against the mapped room type and rate and answered with the PMS
         // number, each room with its own nightly rates; a message's two modifications move both reservations;
-        // the channel's cancel cancels one.
+        // a modification that keeps the stay is saved; the channel's cancel cancels one.
         [Fact]
         public void Booking_NewModifyAndCancel()
         {
@@ -247,8 +247,12 @@ namespace Tests
                 Assert.Equal(new[] { "1400.00 " + arrival.ToString("MM/dd") + " 1400.00", "1400.00 " + arrival.AddDays(1).ToString("MM/dd") + " 1400.00",
                     "1800.00 " + arrival.AddDays(1).ToString("MM/dd") + " 1800.00", "1800.00 " + arrival.AddDays(2).ToString("MM/dd") + " 1800.00" }, nights);
 
+                // The guest's stored birth date stays when a modification carries none.
+                f.Exec(db, "UPDATE FO_GUEST SET DOB = '1980-04-02'");
+
                 // One message modifies both reservations: each moves a day on and becomes three nights.
                 Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival.AddDays(1), 3, true)), inter.crData);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE DOB IS NULL")));
                 Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
                 res = f.Query(db, "SELECT RESERVE_NO, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('SX2001', 'SX2002') ORDER BY O_NM").Rows;
                 Assert.Equal(2, res.Count);
@@ -257,6 +261,13 @@ namespace Tests
                     Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_DT = '" + arrival.ToString("MM/dd/yyyy") + "'")));
                 Assert.Equal(4L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
+
+                // A modification that keeps the stay and changes only the guest's name is saved.
+                Assert.True(inter.crProcessBooking(Message("SX2002", arrival.AddDays(1), 3, true).Replace("<GivenName>Anil</GivenName>", "<GivenName>Sunil</GivenName>")
+                    .Replace("Start=\"" + arrival.AddDays(1).ToString("yyyy-MM-dd") + "\"", "Start=\"" + arrival.AddDays(1).ToString("yyyy-MM-dd") + "T12:00\"")
+                    .Replace("End=\"" + arrival.AddDays(4).ToString("yyyy-MM-dd") + "\"", "End=\"" + arrival.AddDays(4).ToString("yyyy-MM-dd") + "T12:00\"")), inter.crData);
+                Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
+                Assert.Equal("Rao, Sunil", f.Scalar(db, "SELECT GUEST1_NM FROM FO_RESERVE WHERE O_NM = 'SX2002'").ToString());
 
                 // The channel's cancel cancels it and frees its rooms.
                 Assert.True(inter.crProcessBooking(Cancel("SX2001")), inter.crData);
