@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
@@ -33,6 +34,20 @@ namespace Tests
                     Assert.Equal("OTA_HotelInvCountNotifRQ", d.DocumentElement.Name);
                     Assert.Equal("TH1", ((XmlElement)d.SelectSingleNode("/*/Inventories")).GetAttribute("HotelCode"));
                 });
+            }
+        }
+
+        // I-TC refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for resend.
+        [Fact]
+        public void Inventory_RefusedByTheChannelIsMarkedForResend()
+        {
+            using (var ch = new HttpEndpoint(body => "<OTA_HotelInvCountNotifRS xmlns=\"http://www.opentravel.org/OTA/2003/05\">"
+                + "<Errors><Error Type=\"3\" Code=\"392\">Invalid hotel code</Error></Errors></OTA_HotelInvCountNotifRS>"))
+            {
+                string db = Property(ch.Url);
+                new clsSyncInventoryTC { crConString = f.ConnectionString(db) }.crInvTCFull("C1", "TC", "TH1", "F");
+                Assert.Single(ch.Posts);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='TC' AND A_IND = 1")));
             }
         }
 
@@ -133,13 +148,18 @@ namespace Tests
         }
 
         // B-TC: two new reservations in one message are saved against the mapped room type and rate, each at
-        // its own nightly rates, and answered; one message's two modifications move both.
+        // its own nightly rates and with the rate's package, and answered; one message's two modifications move
+        // both; a modification to more rooms than are free is refused.
         [Fact]
         public void Booking_NewIsSavedAndAnswered()
         {
             using (var ch = new ChannelEndpoint())
             {
                 string db = BookingDb(ch.Url);
+                // The rate carries a package whose item name has an apostrophe.
+                f.Exec(db, "UPDATE FO_CONT SET M10_IND = 1");
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET PK_ID = 'PK1'");
+                f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, C_UR, IT_NM, RT_A, RT_RM, CH_TY) VALUES ('C1', 'PK1', 'INR', 'Chef''s Dinner', 500, 500, '1')");
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
                 Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival, 2, false, 1750, 2100)), inter.crData + " / " + inter.crError);
@@ -153,11 +173,39 @@ namespace Tests
                 var nights = new List<string>();
                 foreach (DataRow n in f.Query(db, "SELECT R_NO, T_TR FROM AAFO0M0018 ORDER BY R_NO, T_DT").Rows) nights.Add(n["R_NO"] + " " + n["T_TR"]);
                 Assert.Equal(new[] { res[0]["RESERVE_NO"] + " 1750.00", res[0]["RESERVE_NO"] + " 1750.00", res[1]["RESERVE_NO"] + " 2100.00", res[1]["RESERVE_NO"] + " 2100.00" }, nights);
+                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0121 WHERE IT_NM = 'Chef''s Dinner'")));
+
+                // The guest's stored birth date stays when a modification carries none.
+                f.Exec(db, "UPDATE FO_GUEST SET DOB = '1980-04-02'");
 
                 // One message modifies both: each moves a day on and becomes three nights.
                 Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival.AddDays(1), 3, true, 1750, 2100)), inter.crData);
                 foreach (DataRow r in f.Query(db, "SELECT ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002')").Rows)
                     Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE DOB IS NULL")));
+
+                // A modification to more rooms than are free is refused and changes nothing.
+                Assert.True(inter.crProcessBooking(Message("TC2001", arrival.AddDays(1), 3, true, 1750).Replace("NumberOfUnits=\"1\"", "NumberOfUnits=\"20\"")), inter.crError);
+                Assert.Contains("Rooms Not Available", inter.crData);
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT RESERVE_ROOMS FROM FO_RESERVE WHERE O_NM = 'TC2001'")));
+            }
+        }
+
+        // B-TC where reservations carry no event number (FO_CONT W3_IND 0): a modification still moves the stay.
+        [Fact]
+        public void Booking_ModifyWithoutEventNumbers()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                f.Exec(db, "UPDATE FO_CONT SET W3_IND = 0");
+                DateTime arrival = DateTime.Today.AddDays(5);
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("TC4001", arrival, 2)), inter.crData);
+                Assert.True(inter.crProcessBooking(Message("TC4001", arrival.AddDays(1), 3, true)), inter.crData);
+                Assert.Null(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//Errors"));
+                var r = f.Query(db, "SELECT ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM = 'TC4001'").Rows[0];
+                Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
             }
         }
 
