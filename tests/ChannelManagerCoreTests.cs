@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using ChannelManagerLib;
 using CommonFunction;
 using RennoLio;
@@ -71,9 +72,14 @@ namespace Tests
                 var cmd = new SqlCommand { Connection = con, Transaction = con.BeginTransaction() };
                 Assert.True(new clsCommonData().fnRoomPosCreate("H1", "A", new DateTime(2024, 5, 10), new DateTime(2024, 5, 12), 2, "DLX", "5001", 0,
                     "1", "14:00", "12:00", "", "", cmd, cs));
+                // A stay that began before the business date is written from the business date to its departure only.
+                Assert.True(new clsCommonData().fnRoomPosCreate("H1", "A", new DateTime(2024, 4, 30), new DateTime(2024, 5, 2), 1, "DLX", "5002", 0,
+                    "1", "14:00", "12:00", "", "", cmd, cs));
                 cmd.Transaction.Commit();
             }
-            DataTable t = f.Query(db, "SELECT CONVERT(VARCHAR, STATUS_DT, 111) AS D, IN_OUT_IND, ROOMS, STATUS_IND, ROOM_RESERVE_NO FROM FO_ROOM_POS ORDER BY STATUS_DT");
+            DataTable e = f.Query(db, "SELECT CONVERT(VARCHAR, STATUS_DT, 111) AS D FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '5002' ORDER BY STATUS_DT");
+            Assert.Equal(new object[] { "2024/05/01", "2024/05/02" }, e.Rows.Cast<DataRow>().Select(r => r["D"]).ToArray());
+            DataTable t = f.Query(db, "SELECT CONVERT(VARCHAR, STATUS_DT, 111) AS D, IN_OUT_IND, ROOMS, STATUS_IND, ROOM_RESERVE_NO FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '5001' ORDER BY STATUS_DT");
             Assert.Equal(new[] { "2024/05/10", "2024/05/11", "2024/05/12" }, new[] { t.Rows[0]["D"], t.Rows[1]["D"], t.Rows[2]["D"] });
             Assert.Equal(new[] { "I", " ", "O" }, new[] { t.Rows[0]["IN_OUT_IND"], t.Rows[1]["IN_OUT_IND"], t.Rows[2]["IN_OUT_IND"] });
             Assert.Equal(3, t.Rows.Count);
@@ -82,6 +88,25 @@ namespace Tests
             clsDbUtil u = OpenUtil(cs);
             Assert.Equal(2, new clsCommonData().fnGetBookedRooms("H1", "DLX", u, 0, "2024/05/11", 0, 0, "0", 1));
             u.wsCloseConnection();
+        }
+
+        [Fact]
+        public void PlanLookup_WorksUnderADottedDayFirstCulture()
+        {
+            string db = f.NewDatabase("cmcore");
+            f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, PLAN_APPL_IND, PLAN_COMPUTE_TYPE) VALUES ('H1', 0, 0)");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (var con = new SqlConnection(f.ConnectionString(db)))
+                {
+                    con.Open();
+                    Assert.Equal(0, new clsCommonData().fnRetPlanId(new SqlCommand { Connection = con }, "H1", "DLX", "BAR", "INR",
+                        new DateTime(2024, 5, 10), new DateTime(2024, 5, 12)).Rows.Count);
+                }
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         private static Routing GuestRouting() => new Routing
@@ -197,6 +222,15 @@ namespace Tests
             var got = new List<string>();
             foreach (DataRow row in r.Rows) got.Add(row["STATUS_DT"] + " " + row["ROOM_TY_ID"] + " " + row["ROOMS"]);
             Assert.Equal(new[] { t.ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(1).ToString("yyyy/MM/dd") + " DLX 8", t.AddDays(2).ToString("yyyy/MM/dd") + " DLX 5", t.AddDays(3).ToString("yyyy/MM/dd") + " DLX 10" }, got);
+
+            // A block released the day after the last push, at an earlier clock time, still has its nights sent.
+            f.Exec(db, "UPDATE YYINTM0105 SET LAST_INV_DT_PARTIAL = '" + t.AddDays(30).ToString("MM/dd/yyyy") + " 12:00:00'");
+            f.Exec(db, "INSERT INTO FO_ROOM_BLOCK (COMPANY_ID, BLOCK_TY_ID, ROOM_TY_ID, FROM_DT, TO_DT, UPDATE_DT, R_DT, R_TM) VALUES ('H1', 'R', 'DLX', '"
+                + d(40) + "', '" + d(41) + "', '" + d(-5) + "', '" + d(31) + "', '09.30')");
+            u = OpenUtil(f.ConnectionString(db));
+            r = new clsCommonData().fnGetPartialInventoryData("H1", u, "HT", "STH", t.ToString("yyyy/MM/dd"));
+            u.wsCloseConnection();
+            Assert.Contains(r.Rows.Cast<DataRow>(), row => (string)row["STATUS_DT"] == t.AddDays(40).ToString("yyyy/MM/dd") && (string)row["ROOMS"] == "10");
         }
     }
 }
