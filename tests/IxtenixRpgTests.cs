@@ -56,6 +56,9 @@ namespace Tests
             f.Exec(db, "INSERT INTO FO_GUEST (COMPANY_ID, GUEST_ID, O1_NM, P1_NM, GEND_ID, COUNTRY_ID, EMAIL, RES_TEL, AAA_IND, BB_IND, CC_IND) VALUES ('H1', 'G2', 'Jane', 'Roe', 'F', 'IND', 'jane@roe.test', '777', 0, 0, 0)");
             f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, R_NO, RESERVE_NO, RESERVE_STATUS, GUEST_ID, ROOM_TY_ID, RATE_TY_ID, TARIFF, CURRENCY_ID, ADULT, CHILD, RESERVE_ROOMS, ARRIVAL_DT, DEPARTURE_DT) VALUES ('H1', 9001, 9002, 1, 'G2', 'DLX', 'BAR', 2500, 'RS', 1, 0, 1, '"
                 + D(DateTime.Today.AddDays(1)) + "', '" + D(DateTime.Today.AddDays(3)) + "')");
+            // The rate's tariff is tax-inclusive.
+            f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, A5_ID) VALUES ('H1', 'DLX', 'BAR', 'RS', '"
+                + DateTime.Today.ToString("yyMMdd") + "', '" + DateTime.Today.AddDays(30).ToString("yyMMdd") + "', '1')");
             string r = new clsPostIxtenix { LocConStr = f.ConnectionString(db) }.fnPostResData("H1", "IXTENIX", "HX1", false);
 
             Assert.StartsWith("Success:- ", r);
@@ -97,10 +100,14 @@ namespace Tests
                 + "VALUES ('H1', 77, 9001, 9001, 1, 'G1', '101', 'DLX', 'BAR', 2500, 'RS', 2, 0, '" + D(DateTime.Today) + "', '" + D(DateTime.Today.AddDays(2)) + "')");
             f.Exec(db, "INSERT INTO ZACRSM0001 (COMPANY_ID, T_TY, G_N, R_S) VALUES ('H1', '06', 9001, 1)");
             ixt.fnPostResData("H1", "IXTENIX", "HX1", false);
+            // The check-out marker carries the registration number.
+            f.Exec(db, "INSERT INTO ZACRSM0001 (COMPANY_ID, T_TY, G_N, R_S) VALUES ('H1', '04', 77, 1)");
+            ixt.fnPostResData("H1", "IXTENIX", "HX1", false);
 
             List<JObject> sent = rx.Posts().Select(p => (JObject)JArray.Parse(p).Single()).ToList();
-            Assert.Equal(new[] { "cancel", "modify", "In-house" }, sent.Select(s => (string)s["booking_status"]));
+            Assert.Equal(new[] { "cancel", "modify", "In-house", "Check-out" }, sent.Select(s => (string)s["booking_status"]));
             Assert.Equal("101", (string)sent[2]["rooms_stay"][0]["room_no"]);
+            Assert.Equal("101", (string)sent[3]["rooms_stay"][0]["room_no"]);
         }
 
         [Fact]
@@ -123,6 +130,7 @@ namespace Tests
         public void RoomPriceGenie_PostsTheQueuedReservationAsOtaResNotif_AndTakesItOffTheQueue()
         {
             string db = Property("RPG", 1);
+            f.Exec(db, "UPDATE ZZINTM0102 SET API_PWD = 'api&pwd'");
             string r = new clsRoomPriceGenie { LocConStr = f.ConnectionString(db) }.fnPostResData("H1", "RPG", "HX1", false).Result;
 
             Assert.Equal("Reservation posted successfully", r);
@@ -132,6 +140,7 @@ namespace Tests
             ns.AddNamespace("o", "http://www.opentravel.org/OTA/2003/05");
             ns.AddNamespace("w", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
             Assert.Equal("apiuser", doc.SelectSingleNode("//w:Username", ns).InnerText);
+            Assert.Equal("api&pwd", doc.SelectSingleNode("//w:Password", ns).InnerText);
             var res = (XmlElement)doc.SelectSingleNode("//o:OTA_HotelResNotifRQ/o:HotelReservations/o:HotelReservation", ns);
             Assert.Equal("Reserved", res.GetAttribute("ResStatus"));
             Assert.Equal("9001", ((XmlElement)res.SelectSingleNode("o:UniqueID", ns)).GetAttribute("ID"));
@@ -163,6 +172,27 @@ namespace Tests
 
             f.Exec(db, "UPDATE ZZINTM0102 SET A_IND = 0");
             Assert.Equal("Room Price Genie Interface Settings not available", rpg.fnPostResData("H1", "RPG", "HX1", false).Result);
+        }
+
+        [Fact]
+        public void RoomPriceGenie_NoShowIsSent_AndStaysQueuedWhileThePostFails()
+        {
+            string db = Property("RPG", 8);
+            f.Exec(db, "UPDATE FO_RESERVE SET RESERVE_STATUS = 8");
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            f.Exec(db, "UPDATE ZZINTM0102 SET POST_RES_URL = 'http://" + l.LocalEndpoint + "/RPG/reservations'");
+            l.Stop();
+            var rpg = new clsRoomPriceGenie { LocConStr = f.ConnectionString(db) };
+            rpg.fnPostResData("H1", "RPG", "HX1", false).Wait();
+            Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM ZACRSM0001 WHERE T_TY = '06'")));
+
+            f.Exec(db, "UPDATE ZZINTM0102 SET POST_RES_URL = '" + rx.Url + "RPG/reservations'");
+            rpg.fnPostResData("H1", "RPG", "HX1", false).Wait();
+            var doc = new XmlDocument();
+            doc.LoadXml(rx.Posts().Single());
+            Assert.Equal("No-show", ((XmlElement)doc.GetElementsByTagName("HotelReservation", "http://www.opentravel.org/OTA/2003/05")[0]).GetAttribute("ResStatus"));
+            Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM ZACRSM0001 WHERE T_TY = '06'")));
         }
     }
 }
