@@ -36,7 +36,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                    crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                     crResult = "Unique Id should not be empty";
                     crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
                     crResult = crXmlDs.InnerXml.ToString();
@@ -291,7 +291,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                    crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                     crResult = "Unique Id should not be empty";
                     crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
                     crResult = crXmlDs.InnerXml.ToString();

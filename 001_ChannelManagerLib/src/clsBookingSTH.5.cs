@@ -11,6 +11,7 @@ namespace ChannelManagerLib
 
     public partial class clsBookingSTH
     {     
+        private static readonly object logFileLock = new object();
         public void LogFileErr_1(string Logerrors)
         {
             string ErrLogFolder = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile";
@@ -19,7 +20,7 @@ namespace ChannelManagerLib
             StreamWriter sw;
             try
             {
-                lock (ErrLogFolder)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(ErrLogFolder))
                     {
@@ -37,9 +38,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        // The date shown is the file's previous write time, taken before this
-                        // append.
-                        File.AppendAllText(filepath, "Date :" + File.GetLastWriteTime(filepath) + Environment.NewLine + Logerrors);
+                        File.AppendAllText(filepath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
                 }
             }

@@ -519,7 +519,7 @@ namespace ChannelManagerLib
 
                     strBlkFields.Append(" WHERE ");
                     strBlkFields.Append(" Company_Id='" + crCompanyID + "' AND");
-                    strBlkFields.Append(" R_No= " + wsPmEno + " AND");
+                    if (W3_IND == 1) strBlkFields.Append(" R_No= " + wsPmEno + " AND");
                     strBlkFields.Append(" Reserve_No= " + wsPmrno);
 
 
@@ -1268,7 +1268,7 @@ namespace ChannelManagerLib
 
                             strSQL1 = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  '" + crCompanyID + "'  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO + "  And Trn_Ind         = 6 ";
                             cmdTran.CommandText = strSQL1;
-                            cmdTran.ExecuteNonQuery();
+                            if (z == 0) cmdTran.ExecuteNonQuery();
 
                             if (strBlockType == "1")
                             {
@@ -1486,7 +1486,7 @@ namespace ChannelManagerLib
                 //**Promotions
                 string strDisFood = "";
                 string[] strArray1;
-                strDisFood = crArrival.ToString().Replace("-", "/");
+                strDisFood = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 strArray1 = strDisFood.Split('/');
 
                 if (strArray1[2].Length > 2) strArray1[2] = strArray1[2].Substring(2, 2);

@@ -24,6 +24,7 @@ namespace ChannelManagerLib
         /// fnCallBook_Modify opens it once per room stay.
         /// </summary>
         private clsDbUtil objDb = new clsDbUtil();
+        private static readonly object logFileLock = new object();
         private string _crError;
         private string _crData;
         private string _crConString;
@@ -549,9 +550,8 @@ namespace ChannelManagerLib
 
         /// <summary>
         /// Entry point for one message. It returns false when the connection string is empty, when
-        /// booking fails, when an exception occurs, or when validation fails and the message has no
-        /// UniqueID. Otherwise a validation failure still returns true, with crData holding the
-        /// validation message.
+        /// booking fails, when an exception occurs, or when validation fails; on a validation
+        /// failure crData holds the validation message.
         /// </summary>
         public bool crProcessBooking(string cData)
         {
@@ -625,7 +625,7 @@ namespace ChannelManagerLib
                         objBkEdit.crGdsCode = dtGds.Rows[0]["G_CODE"].ToString().Trim();
                     }
 
-                    return true;
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -3929,7 +3929,7 @@ namespace ChannelManagerLib
 
             try
             {
-                lock (strLogDir)
+                lock (logFileLock)
                 {
                     //Create Directory if it doesn't exist
                     if (!Directory.Exists(strLogDir))
@@ -3947,9 +3947,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        // GetLastWriteTime is evaluated before the append, so each entry is
-                        // stamped with the time of the previous write.
-                        File.AppendAllText(AppPath, "Date :" + File.GetLastWriteTime(AppPath) + System.Environment.NewLine + Logerrors);
+                        File.AppendAllText(AppPath, "Date :" + DateTime.Now + System.Environment.NewLine + Logerrors);
                     }
                 }
             }

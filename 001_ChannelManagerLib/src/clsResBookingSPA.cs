@@ -1232,7 +1232,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(OTA_LogFile, ("Date :" + File.GetLastWriteTime(OTA_LogFile) + Environment.NewLine + Logerrors));
+                    File.AppendAllText(OTA_LogFile, ("Date :" + DateTime.Now + Environment.NewLine + Logerrors));
                 }
 
             }
