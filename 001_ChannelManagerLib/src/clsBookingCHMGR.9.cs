@@ -1463,7 +1463,7 @@ namespace ChannelManagerLib
                                 "  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO + "" +
                                 "  And Trn_Ind         = 6 ";
                             cmdTran.CommandText = resProStyle;
-                            cmdTran.ExecuteNonQuery();
+                            if (i == 0) cmdTran.ExecuteNonQuery();
 
                             if (strCallP == "1")
                             {
@@ -1733,7 +1733,7 @@ namespace ChannelManagerLib
             if (wsDisFood == 1)
             {
                 dValue = "";
-                fdpExpSplitTemp = crArrival.ToString().Replace("-", "/").Split('/');
+                fdpExpSplitTemp = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 if (fdpExpSplitTemp[2].Length > 2) fdpExpSplitTemp[2] = fdpExpSplitTemp[2].Substring(2, 2);
                 if (fdpExpSplitTemp[0].Length == 1) fdpExpSplitTemp[0] = "0" + fdpExpSplitTemp[0];
                 if (fdpExpSplitTemp[1].Length == 1) fdpExpSplitTemp[1] = "0" + fdpExpSplitTemp[1];
@@ -1841,7 +1841,7 @@ namespace ChannelManagerLib
                                         crSql += "'" + expPkgCode + "' ,";
                                     else
                                         crSql += "NULL,";
-                                    crSql += cntCream + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + cc1 + "',1,'" + cc2 + "','" + expPkgName + "'," +
+                                    crSql += cntCream + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "',  1,NULL,'" + cc1 + "',1,'" + cc2 + "','" + expPkgName.Replace("'", "''") + "'," +
                                         expCrRtA + ", " + expCrRtC1 + ", " + expCrRtC2 + "," + expCrRtC3 + "," + expCrRtRm + ",'" + hdLev1Ty + "', " + expIndB + "," + expIndC + ",'" + expCrCa + "',";
                                     if (strRev != "")
                                         crSql += "'" + strRev + "' ,";

@@ -115,7 +115,8 @@ namespace ChannelManagerLib
                         // The key joins the trimmed fields with no separator, so different field
                         // values can produce the same string (for example "1"+"23" and "12"+"3")
                         // and be treated as the same tariff.
-                        id = cntDt.Rows[i]["R_TY"].ToString().Trim() + cntDt.Rows[i]["RM_TY"].ToString().Trim() + cntDt.Rows[i]["T_PX"].ToString().Trim() + cntDt.Rows[i]["C_ID"].ToString().Trim() + cntDt.Rows[i]["A_DT"].ToString().Trim() + cntDt.Rows[i]["D_DT"].ToString().Trim() + cntDt.Rows[i]["T_TR"].ToString().Trim() + cntDt.Rows[i]["T_TR2"].ToString().Trim() + cntDt.Rows[i]["T_TR3"].ToString().Trim() + cntDt.Rows[i]["T_TR4"].ToString().Trim() + cntDt.Rows[i]["T_C1"].ToString().Trim() + cntDt.Rows[i]["T_C2"].ToString().Trim() + cntDt.Rows[i]["T_C3"].ToString().Trim() + cntDt.Rows[i]["T_EA"].ToString().Trim() + cntDt.Rows[i]["RT_T"].ToString().Trim() + cntDt.Rows[i]["D_P"].ToString().Trim() + cntDt.Rows[i]["D_A"].ToString().Trim();
+                        id = cntDt.Rows[i]["R_TY"].ToString().Trim() + cntDt.Rows[i]["RM_TY"].ToString().Trim() + cntDt.Rows[i]["T_PX"].ToString().Trim() + cntDt.Rows[i]["C_ID"].ToString().Trim() + cntDt.Rows[i]["A_DT"].ToString().Trim() + cntDt.Rows[i]["D_DT"].ToString().Trim() + cntDt.Rows[i]["T_TR"].ToString().Trim() + cntDt.Rows[i]["T_TR2"].ToString().Trim() + cntDt.Rows[i]["T_TR3"].ToString().Trim() + cntDt.Rows[i]["T_TR4"].ToString().Trim() + cntDt.Rows[i]["T_C1"].ToString().Trim() + cntDt.Rows[i]["T_C2"].ToString().Trim() + cntDt.Rows[i]["T_C3"].ToString().Trim() + cntDt.Rows[i]["T_EA"].ToString().Trim() + cntDt.Rows[i]["RT_T"].ToString().Trim() + cntDt.Rows[i]["D_P"].ToString().Trim() + cntDt.Rows[i]["D_A"].ToString().Trim()
+                            + "|" + cntDt.Rows[i]["A_P"].ToString().Trim() + "|" + cntDt.Rows[i]["CHD1"].ToString().Trim() + "|" + cntDt.Rows[i]["CHD2"].ToString().Trim() + "|" + cntDt.Rows[i]["CHD3"].ToString().Trim() + "|" + cntDt.Rows[i]["C1_P"].ToString().Trim() + "|" + cntDt.Rows[i]["C2_P"].ToString().Trim() + "|" + cntDt.Rows[i]["C3_P"].ToString().Trim() + "|" + cntDt.Rows[i]["P_I"].ToString().Trim();
                         // On the first row, by is empty, so a tariff is always computed unless
                         // every key field is empty.
                         if (id != by)
@@ -272,9 +273,9 @@ namespace ChannelManagerLib
             bool check = false;
             clsCommonData oComData = new clsCommonData();
             DateTime dt = Convert.ToDateTime(oComData.fnGetGlobalTime(cmdTran, crCompanyID));
-            // Hour, minute and second are not zero-padded, so 9:05:03 is written as "T9:5:3" in
+            // Hour, minute and second are zero-padded, so 9:05:03 is written as "T09:05:03" in
             // the TimeStamp attribute.
-            crTimeSpan = dt.ToString("yyyy-MM-dd") + "T" + dt.Hour.ToString() + ":" + dt.Minute.ToString() + ":" + dt.Second.ToString();
+            crTimeSpan = dt.ToString("yyyy-MM-dd") + "T" + dt.Hour.ToString("00") + ":" + dt.Minute.ToString("00") + ":" + dt.Second.ToString("00");
             try
             {
                 string shortPattern = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;

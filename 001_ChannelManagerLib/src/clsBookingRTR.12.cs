@@ -1667,7 +1667,7 @@ namespace ChannelManagerLib
                                 str11 = this.wsRmty;
                             }
                             cmdTran.CommandText = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  '" + this.crCompanyID + "'  AND ROOM_RESERVE_NO  = " + this.wsPmrno + " And REG_BLOCK_NO =  " + this.VBLKNO + "  And Trn_Ind         = 6 ";
-                            cmdTran.ExecuteNonQuery();
+                            if (k == 0) cmdTran.ExecuteNonQuery();
                             if (str13 == "1")
                             {
                                 cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE   = 2  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
@@ -1863,7 +1863,7 @@ namespace ChannelManagerLib
             if (this.wsDisFood == 1)
             {
                 String sDtParam = "";
-                string _strDateFromat = crArrival.ToString().Replace("-", "/");
+                string _strDateFromat = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 string[] dtParams = _strDateFromat.Split('/');
                 if (dtParams[2].Length > 2) dtParams[2] = dtParams[2].Substring(2, 2);
                 if (dtParams[0].Length == 1) dtParams[0] = "0" + dtParams[0];
@@ -2031,7 +2031,7 @@ namespace ChannelManagerLib
                                     crSql += iCnt + ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) +
                                     "',  '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) +
                                     "',  1,NULL,'" + wCRCYcode +
-                                    "',1,'" + wItmId + "','" + wPlnDesc +
+                                    "',1,'" + wItmId + "','" + wPlnDesc.Replace("'", "''") +
                                     "'," + wPln_EA + ", " + wPln_C1 + ", " + wPln_C2 + "," + wPln_C3 + "," +
                                     "" + wPln_Amt + ",'" + wCHTY + "', " + wBInd + "," + wCInd + ",'" +
                                     "" + wType + "',";

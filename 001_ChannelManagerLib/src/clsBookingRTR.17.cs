@@ -87,6 +87,13 @@ namespace ChannelManagerLib
                     gblnNoGuestId = false;
                     guestMobile = "";
                     guestEmail = "";
+                    if (m > 0)
+                    {
+                        wsCctype = "";
+                        wsCcnum = "";
+                        wsCcexp = "";
+                        cardHolderName = "";
+                    }
 
                     if (crResGuest[m].gsTelRes != null)
                         guestMobile = crResGuest[m].gsTelRes.Trim();
@@ -128,7 +135,7 @@ namespace ChannelManagerLib
                         sEncrypted = "";
                         if (s.Length > 0)
                         {
-                            if (s.Length > 4 && s.Length <= 16)
+                            if (s.Length > 4)
                             {
                                 iLen = s.Length - 4;
                                 s = s.Substring(iLen, 4);
@@ -206,20 +213,20 @@ namespace ChannelManagerLib
                     if (crResGuest[m].gsFirstName.Trim() == "")
                     {
                         //If FirstName Is Blank, match on LastName with Mobile and/or Email
-                        if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() != "")
+                        if (guestMobile != "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile == "" && guestEmail == "")
                         {
                             gblnNoGuestId = true;
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() != "")
+                        else if (guestMobile == "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND EMAIL=@Email";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile != "" && guestEmail == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And ISNULL(O1_NM,'') ='' And P1_Nm=@LastNm AND MOBILE=@Mobile";
                         }
@@ -248,20 +255,20 @@ namespace ChannelManagerLib
                         //If Lastname Is Blank And FirstName Is Not Blank
                     else if (crResGuest[m].gsLastName.Trim() == "" && crResGuest[m].gsFirstName.Trim() != "")
                     {
-                        if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() != "")
+                        if (guestMobile != "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = @CompanyID And O1_Nm =@FirstNm And P1_Nm='' AND (MOBILE=@Mobile OR EMAIL=@Email)";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile == "" && guestEmail == "")
                         {
                             gblnNoGuestId = true;
                             crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm  And P1_Nm=''";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() == "" && crResGuest[m].gsEmail1.Trim() != "")
+                        else if (guestMobile == "" && guestEmail != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm And P1_Nm='' AND EMAIL=@Email";
                         }
-                        else if (crResGuest[m].gsTelRes.Trim() != "" && crResGuest[m].gsEmail1.Trim() == "")
+                        else if (guestMobile != "" && guestEmail == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST  Where  Company_ID  = @CompanyID And O1_Nm=@FirstNm  And P1_Nm='' AND MOBILE=@Mobile";
                         }

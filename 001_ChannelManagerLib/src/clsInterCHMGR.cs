@@ -3782,7 +3782,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(errPath, "Date :" + File.GetLastWriteTime(errPath) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(errPath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
 
             }

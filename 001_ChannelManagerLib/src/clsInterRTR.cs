@@ -3142,7 +3142,7 @@ namespace ChannelManagerLib
 
                 else
                 {
-                    System.IO.File.AppendAllText(logfilename, "Date :" + System.IO.File.GetLastWriteTime(logfilename) + Environment.NewLine + Logerrors);
+                    System.IO.File.AppendAllText(logfilename, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception exf)

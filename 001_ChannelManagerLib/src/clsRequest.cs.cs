@@ -86,6 +86,13 @@ namespace ChannelManagerLib
                 {
                     gsTelRes = "";
                     gsEmail1 = "";
+                    if (i > 0)
+                    {
+                        wsCctype = "";
+                        wsCcnum = "";
+                        wsCcexp = "";
+                        wsCcName = "";
+                    }
                     if (crResGuest[i].gsTelRes != null)
                         gsTelRes = crResGuest[i].gsTelRes.Trim();
                     if (crResGuest[i].gsEmail1 != null)
@@ -121,7 +128,7 @@ namespace ChannelManagerLib
                         wsCcenc = "";
                         if (gsCheckNum.Length > 0)
                         {
-                            if (gsCheckNum.Length > 4 && gsCheckNum.Length <= 16)
+                            if (gsCheckNum.Length > 4)
                             {
                                 witercount = gsCheckNum.Length - 4;
 
@@ -191,20 +198,20 @@ namespace ChannelManagerLib
 
                     if (crResGuest[i].gsFirstName.Trim() == "")
                     {
-                        if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() != "")
+                        if (gsTelRes != "" && gsEmail1 != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + gstsourceCompanyid + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnGuestSqlText(crResGuest[i].gsLastName.Trim()) + "' AND (MOBILE='" + fnGuestSqlText(crResGuest[i].gsTelRes.Trim()) + "' OR EMAIL='" + fnGuestSqlText(crResGuest[i].gsEmail1.Trim()) + "')";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (gsTelRes == "" && gsEmail1 == "")
                         {
                             FLAGNOIDMATCH = true;
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + gstsourceCompanyid + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnGuestSqlText(crResGuest[i].gsLastName.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && crResGuest[i].gsEmail1.Trim() != "")
+                        else if (gsTelRes == "" && gsEmail1 != "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + gstsourceCompanyid + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnGuestSqlText(crResGuest[i].gsLastName.Trim()) + "' AND EMAIL='" + fnGuestSqlText(crResGuest[i].gsEmail1.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() != "" && crResGuest[i].gsEmail1.Trim() == "")
+                        else if (gsTelRes != "" && gsEmail1 == "")
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + gstsourceCompanyid + "' And ISNULL(O1_NM,'') ='' And P1_Nm='" + fnGuestSqlText(crResGuest[i].gsLastName.Trim()) + "' AND MOBILE='" + fnGuestSqlText(crResGuest[i].gsTelRes.Trim()) + "'";
                         }
@@ -232,20 +239,20 @@ namespace ChannelManagerLib
                     }
                     else if (crResGuest[i].gsLastName.Trim() == "" && crResGuest[i].gsFirstName.Trim() != "")
                     {
-                        if (crResGuest[i].gsTelRes.Trim() != "" && (crResGuest[i].gsEmail1.Trim() != ""))
+                        if (gsTelRes != "" && (gsEmail1 != ""))
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where Company_ID  = '" + gstsourceCompanyid + "' And O1_Nm ='" + fnGuestSqlText(crResGuest[i].gsFirstName.Trim()) + "' And P1_Nm='' AND (MOBILE='" + fnGuestSqlText(crResGuest[i].gsTelRes.Trim()) + "' OR EMAIL='" + fnGuestSqlText(crResGuest[i].gsEmail1.Trim()) + "')";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && (crResGuest[i].gsEmail1.Trim() == ""))
+                        else if (gsTelRes == "" && (gsEmail1 == ""))
                         {
                             FLAGNOIDMATCH = true;
                             crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = '" + gstsourceCompanyid + "' And O1_Nm='" + fnGuestSqlText(crResGuest[i].gsFirstName.Trim()) + "'  And P1_Nm=''";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() == "" && (crResGuest[i].gsEmail1.Trim() != ""))
+                        else if (gsTelRes == "" && (gsEmail1 != ""))
                         {
                             crSql = " Select GUEST_ID From FO_GUEST Where  Company_ID  = '" + gstsourceCompanyid + "' And O1_Nm='" + fnGuestSqlText(crResGuest[i].gsFirstName.Trim()) + "' And P1_Nm='' AND EMAIL='" + fnGuestSqlText(crResGuest[i].gsEmail1.Trim()) + "'";
                         }
-                        else if (crResGuest[i].gsTelRes.Trim() != "" && (crResGuest[i].gsEmail1.Trim() == ""))
+                        else if (gsTelRes != "" && (gsEmail1 == ""))
                         {
                             crSql = " Select GUEST_ID From FO_GUEST  Where  Company_ID  = '" + gstsourceCompanyid + "' And O1_Nm='" + fnGuestSqlText(crResGuest[i].gsFirstName.Trim()) + "'  And P1_Nm='' AND MOBILE='" + fnGuestSqlText(crResGuest[i].gsTelRes.Trim()) + "'";
                         }
