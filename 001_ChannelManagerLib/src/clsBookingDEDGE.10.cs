@@ -314,9 +314,9 @@ namespace ChannelManagerLib
             string XmlSoapAction = "OTA_HotelResModifyNotifRS";
             clsExceptionDEDGE objErr = new clsExceptionDEDGE();
             XmlDocument Root = new XmlDocument();
-            // Hour, minute and second are not zero-padded here, so 9 h 5 m 3 s gives "T9:5:3".
-            // Create and cancel use a padded format with milliseconds and offset instead.
-            crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+            // Hour, minute and second are zero-padded here, so 9 h 5 m 3 s gives "T09:05:03".
+            // Create and cancel also add milliseconds and offset.
+            crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
             clsGDSInterDEDGE Objcrs = new clsGDSInterDEDGE();
             Objcrs.crConString = crConString;
             #endregion
@@ -649,7 +649,7 @@ namespace ChannelManagerLib
                             SqlCmd.Parameters.Clear();
                             SqlCmd.Parameters.AddWithValue("@CompanyID", crCompanyID);
                             SqlCmd.Parameters.AddWithValue("@ReserveNo", wsReservNo);
-                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
+                            crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
 
                             SqlCmd.CommandText = crSql;
                             String wsMemBo = SqlCmd.ExecuteScalar().ToString();

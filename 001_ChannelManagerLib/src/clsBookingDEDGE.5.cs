@@ -51,15 +51,15 @@ namespace ChannelManagerLib
         {
             long MyNewID = 1;
             string strSql;
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE  WHERE  COMPANY_ID = @crCompanyID ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @crCompanyID ";
             strSql = strSql + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = strSql;
             fnSetCompanyParam(cmdTran);
             string aRes = Convert.ToString(cmdTran.ExecuteScalar());
             if (aRes != "")
             {
-                // The read and the later write are separate statements. Two callers between them
-                // can get the same number unless the surrounding transaction locks the row.
+                // The read took an update lock held to the end of the transaction, so a second
+                // caller waits here until this number is written back.
                 MyNewID = Convert.ToInt64(aRes) + 1;
                 strSql = "";
                 strSql = "UPDATE FO_TRN_TYPE";
@@ -83,7 +83,7 @@ namespace ChannelManagerLib
         {
             long MyNewID = 1;
             string strSql;
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE  WHERE  COMPANY_ID = @crCompanyID ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @crCompanyID ";
             strSql = strSql + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = strSql;
             fnSetCompanyParam(cmdTran);
@@ -117,7 +117,7 @@ namespace ChannelManagerLib
         private long fnGetNewFOReserveNo(SqlCommand cmdTran)
         {
             string strSql = string.Empty;
-            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID = @crCompanyID AND TRN_TY_ID = 'R' ";
+            strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID = @crCompanyID AND TRN_TY_ID = 'R' ";
             cmdTran.CommandText = strSql;
             fnSetCompanyParam(cmdTran);
             string aRes = Convert.ToString(cmdTran.ExecuteScalar());

@@ -29,10 +29,9 @@ namespace ChannelManagerLib
             objInt.crConString = crConString;
             notifRq = "OTA_HotelResNotifRS";
             clsExceptionSNX objExcep = new clsExceptionSNX();
-            // The time part is not zero-padded. At 9:05:07 this gives "2024-03-01T9:5:7", and this
+            // The time part is zero-padded. At 9:05:07 this gives "2024-03-01T09:05:07", and this
             // value is sent as TimeStamp in both success and error replies.
-            crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString() + ":" +
-                DateTime.Now.Minute.ToString() + ":" + DateTime.Now.Second.ToString();
+            crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
             try
             {
                 XmlDocument xmlDoc = new XmlDocument();

@@ -355,7 +355,8 @@ namespace ChannelManagerLib
 
                     strUpdate.Append(" WHERE ");
                     strUpdate.Append(" Company_Id='" + crCompanyID + "' AND");
-                    strUpdate.Append(" R_No= " + wsPmEno + " AND");
+                    if (W3_IND == 1)
+                        strUpdate.Append(" R_No= " + wsPmEno + " AND");
                     strUpdate.Append(" Reserve_No= " + wsPmrno + "");
 
                     cmdTran.CommandText = strUpdate.ToString();
@@ -905,7 +906,7 @@ namespace ChannelManagerLib
                                    "'  AND ROOM_RESERVE_NO  = " + wsPmrno + " And REG_BLOCK_NO =  " + VBLKNO;
                             strInfo += "  And Trn_Ind         = 6 ";
                             cmdTran.CommandText = strInfo;
-                            cmdTran.ExecuteNonQuery();
+                            if (k == 0) cmdTran.ExecuteNonQuery();
 
                             if (strTyp == "1")
                             {
@@ -1133,7 +1134,7 @@ namespace ChannelManagerLib
                 string strMonth = "";
                 string[] wckdt1;
 
-                string strDt = crArrival.ToString().Replace("-", "/");
+                string strDt = crArrival.ToString(IsDBool ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 wckdt1 = strDt.Split('/');
 
                 if (wckdt1[2].Length > 2) wckdt1[2] = wckdt1[2].Substring(2, 2);
@@ -1300,7 +1301,7 @@ namespace ChannelManagerLib
                                              ", '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crArrival), true) + "', " +
                                              " '" + clsCommonData.GetDbDate(wsInit.csDate.wFormatDate(crDeparture), true) + "', " +
                                              " " + 1 + ",NULL,'" +
-                                             sc_ur + "'," + 1 + ",'" + sit_nm + "','" + sit_id + "'," + dsr_a + ", " +
+                                             sc_ur + "'," + 1 + ",'" + sit_nm + "','" + sit_id.Replace("'", "''") + "'," + dsr_a + ", " +
                                              "" + dsr_c1 + ", " + dsr_c2 + "," + dsr_c3 + "," + dsr_rm + ",'" + sc_n + "', " + bln + "," +
                                              "" + cmply + ",'" + p_id + "',";
                                     if (sR_id != "") crSql = crSql + "'" + sR_id + "' ,"; else crSql = crSql + "NULL,";

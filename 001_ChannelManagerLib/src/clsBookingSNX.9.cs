@@ -30,7 +30,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                    crTimeSpan = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                     crResult = "Unique Id should not be empty";
                     crResult = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan, crSoapUserId, crSoapPsw, criHResId, "");
                     return false;
@@ -76,7 +76,7 @@ namespace ChannelManagerLib
                     crSqlComm.Parameters.Clear();
                     crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
                     crSqlComm.Parameters.AddWithValue("@ReserveNo", crResNo);
-                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
+                    crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE COMPANY_ID=@CompanyID AND TRN_TY_ID='C'";
                     crSqlComm.CommandText = crSql;
                     String sTempValue1 = crSqlComm.ExecuteScalar().ToString();
                     if (sTempValue1 != "" && sTempValue1 != String.Empty)
@@ -538,9 +538,9 @@ namespace ChannelManagerLib
                         else
                             RMSRES = RMSS;
 
-                        // A block is accepted for the night when RMSRES is positive and RMSS is at
-                        // least the requested room count.
-                        if (RMSRES > 0 && RMSS >= Rms)
+                        // A block is accepted for the night when RMSRES is positive and at least
+                        // the requested room count.
+                        if (RMSRES > 0 && RMSRES >= Rms)
                         {
                             if (RMSAVL == "")
                                 RMSAVL = dt.Rows[j]["RM_BLK_NO"].ToString().Trim();
@@ -943,11 +943,10 @@ namespace ChannelManagerLib
             string wsSqlText = string.Empty;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WHERE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE "
                       + "COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
-            // The counter row is read and then written back on this same command, so it reads and
-            // increments within whatever transaction cmdTran carries; two callers outside one
-            // transaction could get the same number.
+            // The counter row is read with an update lock held to the end of the transaction
+            // cmdTran carries, so a second caller waits until this number is written back.
             cmdTran.CommandText = wsSqlText;
             //update TRN_SNO with new sequence number-------
             long wsNewSqNo;
@@ -979,7 +978,7 @@ namespace ChannelManagerLib
             string wsSqlText;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                       + " WHERE  COMPANY_ID = @COMPANY_ID "
                       + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = wsSqlText;
@@ -1009,7 +1008,7 @@ namespace ChannelManagerLib
             string wsSqlText;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                       + " WHERE  COMPANY_ID = @COMPANY_ID "
                       + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = wsSqlText;

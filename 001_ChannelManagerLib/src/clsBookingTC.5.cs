@@ -12,11 +12,10 @@ namespace ChannelManagerLib
             string wsSqlText = string.Empty;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WHERE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE "
                       + "COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
-            // The counter row is read and then written back on this same command, so it reads and
-            // increments within whatever transaction cmdTran carries; two callers outside one
-            // transaction could get the same number.
+            // The counter row is read with an update lock held to the end of the transaction
+            // cmdTran carries, so a second caller waits until this number is written back.
             cmdTran.CommandText = wsSqlText;
             //update TRN_SNO with new sequence number-------
             long wsNewSqNo;
@@ -47,7 +46,7 @@ namespace ChannelManagerLib
             string wsSqlText;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                       + " WHERE  COMPANY_ID = @COMPANY_ID "
                       + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = wsSqlText;
@@ -76,7 +75,7 @@ namespace ChannelManagerLib
             string wsSqlText;
             cmdTran.Parameters.Clear();
             cmdTran.Parameters.AddWithValue("@COMPANY_ID", this.crCompanyID ?? string.Empty);
-            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE "
+            wsSqlText = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) "
                       + " WHERE  COMPANY_ID = @COMPANY_ID "
                       + "AND TRN_TY_ID = 'F' ";
             cmdTran.CommandText = wsSqlText;

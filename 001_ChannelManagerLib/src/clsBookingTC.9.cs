@@ -30,7 +30,7 @@ namespace ChannelManagerLib
 
                 if (criHResId.Trim() == "")
                 {
-                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                    crTimeSpan = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00") + ":" + DateTime.Now.Second.ToString("00");
                     crResult = "Unique Id should not be empty";
                     crXmlDs = objException.crError(crErrMessage, crResult, crTknNo, crTimeSpan);
                     crResult = crXmlDs.InnerXml.ToString();

@@ -3292,7 +3292,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        File.AppendAllText(exLog, ("Date :" + File.GetLastWriteTime(exLog) + System.Environment.NewLine + Logerrors));
+                        File.AppendAllText(exLog, ("Date :" + DateTime.Now + System.Environment.NewLine + Logerrors));
                     }
                 }
             }

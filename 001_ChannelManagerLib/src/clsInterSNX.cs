@@ -2796,7 +2796,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(logFile, "Date :" + File.GetLastWriteTime(logFile) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(logFile, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception ex)

@@ -2290,9 +2290,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    // The stamp is the file's previous write time, taken before this append, not
-                    // the current time.
-                    File.AppendAllText(LocationFile, "Date :" + File.GetLastWriteTime(LocationFile) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(LocationFile, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception ex)

@@ -256,8 +256,8 @@ namespace ChannelManagerLib
                     String strCurrDt = objDb.wsGetVal(crSql);
                     DateTime dtDate = Convert.ToDateTime(strCurrDt);
                     // This timestamp is replaced by a local-time value for every request built
-                    // below. That later value uses unpadded hour, minute and second, for example
-                    // T9:5:3.
+                    // below. That later value has zero-padded hour, minute and second, for example
+                    // T09:05:03.
                     crTimeSpan = dtDate.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffzzz");
                     String strDateTime = dtDate.ToString("yyyyMMddHHmmss");
                     crSql = "SELECT ISNULL(COMPANY_NM,'') AS COMPANY_NM  FROM MST_COMPANY WHERE COMPANY_ID='" + fnSqlStr(crCompId) + "'";
@@ -889,7 +889,7 @@ namespace ChannelManagerLib
                                         // "1053", so different times can give the same token.
                                         strSelXml = string.Concat(System.DateTime.Now.Hour.ToString(), System.DateTime.Now.Minute.ToString(), System.DateTime.Now.Second.ToString());
                                         strDateTime = "";
-                                        crTimeSpan = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                                        crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                                         System.Text.StringBuilder crXmlDoc = new System.Text.StringBuilder();
                                         crXmlDoc.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                                         crXmlDoc.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"");
@@ -1139,7 +1139,7 @@ namespace ChannelManagerLib
                                                 if (dtParent1.Tables.Count > 0)
                                                 {
                                                     // Check Status in readxml object
-                                                    if (dtParent1.Tables[6].Rows[0]["Success"] != null)
+                                                    if (dtParent1.Tables[6].Rows.Count > 0 && dtParent1.Tables[6].Columns.Contains("Success"))
                                                     {
                                                         crErrStat = "SUCCESS:";
                                                         boolDb_Err = 1;
@@ -1572,7 +1572,7 @@ namespace ChannelManagerLib
                                     {
                                         strSelXml = string.Concat(System.DateTime.Now.Hour.ToString(), System.DateTime.Now.Minute.ToString(), System.DateTime.Now.Second.ToString());
                                         strDateTime = "";
-                                        crTimeSpan = System.DateTime.Now.ToString("yyyy-MM-dd") + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                                        crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                                         System.Text.StringBuilder crXmlDoc = new System.Text.StringBuilder();
                                         crXmlDoc.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                                         crXmlDoc.Append(" <soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"");
@@ -1793,7 +1793,7 @@ namespace ChannelManagerLib
                                                 if (dtParent1.Tables.Count > 0)
                                                 {
                                                     // Check Status in readxml object
-                                                    if (dtParent1.Tables[6].Rows[0]["Success"] != null)
+                                                    if (dtParent1.Tables[6].Rows.Count > 0 && dtParent1.Tables[6].Columns.Contains("Success"))
                                                     {
                                                         crErrStat = "SUCCESS:";
                                                         boolDb_Err = 1;

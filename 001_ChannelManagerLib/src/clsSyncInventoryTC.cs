@@ -193,9 +193,9 @@ namespace ChannelManagerLib
                         XmlElement objxmlOTA = objXmlDoc.CreateElement("OTA_HotelInvCountNotifRQ");
                         objxmlOTA.SetAttribute("EchoToken", strEchoTokenInv.Trim());
                         objxmlOTA.SetAttribute("xmlns:b", "rtav.fidelio.3.0");
-                        // The TimeStamp is built from the local clock with unpadded parts. For
-                        // example, 9:05:07 is written as 9:5:7.
-                        crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                        // The TimeStamp is built from the local clock with zero-padded parts. For
+                        // example, 9:05:07 is written as 09:05:07.
+                        crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                         objxmlOTA.SetAttribute("TimeStamp", crTimeSpan);
                         objxmlOTA.SetAttribute("SequenceNmbr", "43786");
                         objxmlOTA.SetAttribute("Version", "1.002");
@@ -563,7 +563,7 @@ namespace ChannelManagerLib
                                     {
                                         if (ds.Tables.Count > 0)
                                         {
-                                            if (ds.Tables[0].Rows[0]["Success"] == null)
+                                            if (!(ds.Tables[0].Rows.Count > 0 && ds.Tables[0].Columns.Contains("Success")))
                                             {
                                                 if (intStopLogFullInv == 0)
                                                 {
@@ -774,7 +774,7 @@ namespace ChannelManagerLib
                     System.Xml.XmlElement objxmlOTA = objXmlDoc.CreateElement("OTA_HotelInvCountNotifRQ");
                     objxmlOTA.SetAttribute("EchoToken", strEchoToken.Trim());
                     objxmlOTA.SetAttribute("xmlns:b", "rtav.fidelio.3.0");
-                    crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                    crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                     objxmlOTA.SetAttribute("TimeStamp", crTimeSpan);
                     objxmlOTA.SetAttribute("SequenceNmbr", "43786");
                     objxmlOTA.SetAttribute("Version", "1.002");
@@ -1215,7 +1215,7 @@ namespace ChannelManagerLib
                                         // row to crUpdateInvLatDetails. The flag value is 0 when
                                         // the response's first table has a Success column value
                                         // and 1 otherwise.
-                                        if (ds.Tables[0].Rows[0]["Success"] != null)
+                                        if (ds.Tables[0].Rows.Count > 0 && ds.Tables[0].Columns.Contains("Success"))
                                         {
 
                                             if (dt.Rows.Count != 0 && dt != null)
@@ -1383,7 +1383,7 @@ namespace ChannelManagerLib
                 objXmlElement = objXmlDoc.CreateElement("OTA_HotelInvCountNotifRQ");
                 objXmlElement.SetAttribute("EchoToken", crTokenNo.Trim());
                 objXmlElement.SetAttribute("xmlns:b", "rtav.fidelio.3.0");
-                crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                 objXmlElement.SetAttribute("TimeStamp", crTimeSpan);
                 objXmlElement.SetAttribute("SequenceNmbr", "43786");
                 objXmlElement.SetAttribute("Version", "1.002");
@@ -1655,7 +1655,7 @@ namespace ChannelManagerLib
                 objXmlElement = objXmlDoc.CreateElement("OTA_HotelInvCountNotifRQ");
                 objXmlElement.SetAttribute("EchoToken", crTokenNo.Trim());
                 objXmlElement.SetAttribute("xmlns:b", "rtav.fidelio.3.0");
-                crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                 objXmlElement.SetAttribute("TimeStamp", crTimeSpan);
                 objXmlElement.SetAttribute("SequenceNmbr", "43786");
                 objXmlElement.SetAttribute("Version", "1.002");
@@ -1711,7 +1711,7 @@ namespace ChannelManagerLib
                             #endregion
 
                             objSysDateTime = objStartDate;
-                            string[] strDateArry = objStartDate.ToString().Split('/');
+                            string[] strDateArry = objStartDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
 
                             intSysMonth = Convert.ToInt32(strDateArry[0]);
                             int intCheck = 1;
@@ -1898,7 +1898,7 @@ namespace ChannelManagerLib
                 objXmlElement = objXmlDoc.CreateElement("OTA_HotelInvCountNotifRQ");
                 objXmlElement.SetAttribute("EchoToken", crTokenNo.Trim());
                 objXmlElement.SetAttribute("xmlns:b", "rtav.fidelio.3.0");
-                crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                 objXmlElement.SetAttribute("TimeStamp", crTimeSpan);
                 objXmlElement.SetAttribute("SequenceNmbr", "43786");
                 objXmlElement.SetAttribute("Version", "1.002");
@@ -1948,7 +1948,7 @@ namespace ChannelManagerLib
                             #endregion
 
                             objSysDateTime = objStartDate;
-                            string[] strDateArry = objStartDate.ToString().Split('/');
+                            string[] strDateArry = objStartDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
 
                             intSysMonth = Convert.ToInt32(strDateArry[0]);
                             int intCheck = 1;
@@ -2076,8 +2076,8 @@ namespace ChannelManagerLib
 
         /// <summary>
         /// Appends a message to LogFile/iHMRmSyncLogFile.txt under the application directory,
-        /// creating the folder and file when absent. On append, the "Date" shown is the file's
-        /// previous last-write time.
+        /// creating the folder and file when absent. On append, the "Date" shown is the current
+        /// time.
         /// </summary>
         public void LogFileErr_1(string Logerrors)
         {
@@ -2100,7 +2100,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(filePath, "Date :" + File.GetLastWriteTime(filePath) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
 
             }

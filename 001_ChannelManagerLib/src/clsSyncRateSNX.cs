@@ -253,15 +253,13 @@ namespace ChannelManagerLib
                     {
                         DateTime frmdate = p_date;
 
-                        // DateTime.ToString uses the current culture. The split assumes a
-                        // slash-separated date with the year in the third field, followed by the
-                        // time. For example, "5/10/2024 12:00:00 AM" gives parts "5", "10" and
-                        // "2024 12:00:00 AM".
-                        string[] arrfrmdate = frmdate.ToString().Split('/');
+                        // The date is written day-first or month-first as the culture's pattern
+                        // says, with the year in the third field. For example, "05/10/2024" gives
+                        // parts "05", "10" and "2024".
+                        string[] arrfrmdate = frmdate.ToString(isDateFormat ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
 
-                        // Characters 2 and 3 of the year field are kept. For example, "2024
-                        // 12:00:00 AM" becomes "24", which yields a yyMMdd key matching FROM_DT
-                        // and TO_DT.
+                        // Characters 2 and 3 of the year field are kept. For example, "2024"
+                        // becomes "24", which yields a yyMMdd key matching FROM_DT and TO_DT.
                         if (arrfrmdate[2].Length > 2)
                             arrfrmdate[2] = arrfrmdate[2].Substring(2, 2);
                         if (arrfrmdate[0].Length == 1)
@@ -272,19 +270,19 @@ namespace ChannelManagerLib
                         // Both branches produce yyMMdd.
                         if (isDateFormat == true)
                         {
-                            // For example, day-first "10/05/2024 ..." gives "24" + "05" + "10" =
+                            // For example, day-first "10/05/2024" gives "24" + "05" + "10" =
                             // "240510".
                             crQryFrmDt = arrfrmdate[2] + arrfrmdate[1] + arrfrmdate[0];
                         }
                         else
                         {
-                            // For example, month-first "5/10/2024 ..." gives "24" + "05" + "10" =
-                            // "240510" after zero padding.
+                            // For example, month-first "05/10/2024" gives "24" + "05" + "10" =
+                            // "240510".
                             crQryFrmDt = arrfrmdate[2] + arrfrmdate[0] + arrfrmdate[1];
                         }
 
                         DateTime todate = Convert.ToDateTime(tdate);
-                        string[] arrtodate = todate.ToString().Split('/');
+                        string[] arrtodate = todate.ToString(isDateFormat ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                         if (arrtodate[2].Length > 2)
                             arrtodate[2] = arrtodate[2].Substring(2, 2);
                         if (arrtodate[0].Length == 1)
@@ -1652,9 +1650,9 @@ namespace ChannelManagerLib
                                             // 9:05:07 gives "957", so different times can produce
                                             // the same value.
                                             string EchoTokenId = "" + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
-                                            // The time parts are not zero padded. For example,
-                                            // 09:05:07 is written as T9:5:7.
-                                            string YQtitimestamp = DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second;
+                                            // The time parts are zero padded. For example,
+                                            // 09:05:07 is written as T09:05:07.
+                                            string YQtitimestamp = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                                             string Uniqueinstance = "" + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
                                             StringBuilder message = new StringBuilder();
                                             message.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -1755,7 +1753,7 @@ namespace ChannelManagerLib
                                                     // Success column exists on the
                                                     // OTA_HotelRateAmountNotifRS row. Any exception in
                                                     // this block leaves Resflg at 0.
-                                                    if (t2.Rows[0]["Success"] != null)
+                                                    if (t2 != null && t2.Rows.Count > 0 && t2.Columns.Contains("Success"))
                                                     {
                                                         crFLWLogStatus = "SUCCESS:";
                                                         Resflg = 1;
@@ -1878,7 +1876,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    File.AppendAllText(path, "Date :" + File.GetLastWriteTime(path) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(path, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception Ex)

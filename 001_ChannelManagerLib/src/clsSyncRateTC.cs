@@ -157,9 +157,9 @@ namespace ChannelManagerLib
                     //Create the root element 
                     XmlElement elmRoot = objXmlDoc.CreateElement("OTA_HotelRateAmountNotifRQ");
                     elmRoot.SetAttribute("EchoToken", EchoToken.Trim());
-                    // This overwrites the ISO timestamp set above. The fields are not zero padded,
-                    // so 5 March 09:07:03 becomes "2024-3-5T9:7:3".
-                    crTimeSpan = System.DateTime.Now.Year.ToString() + "-" + System.DateTime.Now.Month.ToString() + "-" + System.DateTime.Now.Day.ToString() + "T" + System.DateTime.Now.Hour.ToString() + ":" + System.DateTime.Now.Minute.ToString() + ":" + System.DateTime.Now.Second.ToString();
+                    // This overwrites the ISO timestamp set above with the local time, so 5 March
+                    // 09:07:03 becomes "2024-03-05T09:07:03".
+                    crTimeSpan = System.DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                     elmRoot.SetAttribute("TimeStamp", crTimeSpan);
                     elmRoot.SetAttribute("HotelCode", crAgentId.Trim());
                     elmRoot.SetAttribute("Target", "Production");
@@ -676,8 +676,7 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    // The stamp written is the time of the previous write, not the current time.
-                    System.IO.File.AppendAllText(strLogFile, "Date :" + File.GetLastWriteTime(strLogFile) + Environment.NewLine + Logerrors);
+                    System.IO.File.AppendAllText(strLogFile, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception ex)
