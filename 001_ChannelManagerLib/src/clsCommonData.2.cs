@@ -56,7 +56,7 @@ namespace ChannelManagerLib
                 {
                     CB_J_IND = 0;
                 }
-                string lstInvdate = "";
+                string lstInvdate = strPMSCurDt;
                 // Style 111 gives yyyy/mm/dd and style 108 gives hh:mi:ss, so LSTINVDATE reads
                 // like "yyyy/mm/dd 14:07:09". When LAST_INV_DT_PARTIAL is null, the cutoff falls
                 // back to the database server's current time minus one day.
@@ -68,9 +68,7 @@ namespace ChannelManagerLib
                     CB_O1_IND = Convert.ToInt16(dtCBIND.Rows[0]["OverBkInd"].ToString().Trim());
                     lstInvdate = dtCBIND.Rows[0]["LSTINVDATE"].ToString().Trim();
                 }
-                // lstInvdate stays empty when there is no YYINTM0105 row, and Convert.ToDateTime
-                // cannot parse an empty string. So a hotel or channel with no row ends in an
-                // exception here.
+                // lstInvdate stays strPMSCurDt when there is no YYINTM0105 row.
                 DateTime dtlastInvUpDt = Convert.ToDateTime(lstInvdate);
                 DateTime dtSysdate = Convert.ToDateTime(strPMSCurDt);
                 // The cutoff is never earlier than the front-office current date. When it is moved
@@ -213,13 +211,13 @@ namespace ChannelManagerLib
                 }
                 else
                 {
-                    // With a time, a block also qualifies when its R_DT and R_TM are at or after
-                    // the cutoff date and hour.minute. blockTime is inserted unquoted as a numeric
-                    // literal.
+                    // With a time, a block also qualifies when its R_DT is after the cutoff date,
+                    // or on it with R_TM at or after the cutoff hour.minute. blockTime is inserted
+                    // unquoted as a numeric literal.
                     strSQL = "SELECT CONVERT(VARCHAR,FROM_DT,111) AS ARRIVAL_DT,CONVERT(VARCHAR,TO_DT,111) AS DEPARTURE_DT"
                       + ",ROOM_TY_ID FROM FO_ROOM_BLOCK (NOLOCK) WHERE COMPANY_ID='" + SqlEsc(crCompId) + "'"
                       + " AND BLOCK_TY_ID IN('R','M') AND (UPDATE_DT >='" + SqlEsc(lstInvdate) + "'"
-                      + " OR (R_DT >= '" + SqlEsc(blockTime1) + "' AND R_TM>=" + blockTime + ")) AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK) "
+                      + " OR R_DT > '" + SqlEsc(blockTime1) + "' OR (R_DT = '" + SqlEsc(blockTime1) + "' AND R_TM>=" + blockTime + ")) AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK) "
                       + "WHERE COMPANY_ID ='" + SqlEsc(crCompId) + "' "
                       + " AND INT_HOTEL_ID='" + SqlEsc(crHotelCode) + "' AND CM_ID ='" + SqlEsc(crGDSCode) + "' "
                       + " AND A_IND=1) AND TO_DT>='" + SqlEsc(strPMSCurDt) + "'";
@@ -428,7 +426,7 @@ namespace ChannelManagerLib
                 {
                     CB_J_IND = 0;
                 }
-                string lstInvdate = "";
+                string lstInvdate = strPMSCurDt;
                 // When LAST_INV_DT_PARTIAL is null, the cutoff falls back to the database server's
                 // time minus one day, formatted yyyy/mm/dd hh:mi:ss.
                 strSQL = "SELECT ISNULL(T1_IND,0) AS T1_IND,ISNULL(O1_IND,0) AS OverBkInd, ISNULL(CONVERT(VARCHAR,LAST_INV_DT_PARTIAL,111) + ' ' + CONVERT(VARCHAR,LAST_INV_DT_PARTIAL,108),CONVERT(VARCHAR,GETDATE()-1,111) + ' ' + CONVERT(VARCHAR,GETDATE()-1,108)) AS LSTINVDATE FROM YYINTM0105 (NOLOCK) WHERE COMPANY_ID = '" + SqlEsc(crCompId) + "' AND INT_HOTEL_ID='" + SqlEsc(crHotelCode) + "' AND CM_ID='" + SqlEsc(crGDSCode) + "'";
@@ -439,8 +437,7 @@ namespace ChannelManagerLib
                     CB_O1_IND = Convert.ToInt16(dtCBIND.Rows[0]["OverBkInd"].ToString().Trim());
                     lstInvdate = dtCBIND.Rows[0]["LSTINVDATE"].ToString().Trim();
                 }
-                // An empty lstInvdate, from a missing YYINTM0105 row, cannot be parsed and throws
-                // here.
+                // A missing YYINTM0105 row leaves lstInvdate at strPMSCurDt.
                 DateTime dtlastInvUpDt = Convert.ToDateTime(lstInvdate);
                 DateTime dtSysdate = Convert.ToDateTime(strPMSCurDt);
                 // The cutoff is never earlier than the front-office current date. Replacing it
@@ -573,7 +570,7 @@ namespace ChannelManagerLib
                     strSQL = "SELECT CONVERT(VARCHAR,FROM_DT,111) AS ARRIVAL_DT,CONVERT(VARCHAR,TO_DT,111) AS DEPARTURE_DT"
                       + ",ROOM_TY_ID FROM FO_ROOM_BLOCK (NOLOCK) WHERE COMPANY_ID='" + SqlEsc(crCompId) + "'"
                       + " AND BLOCK_TY_ID IN('R','M') AND (UPDATE_DT >='" + SqlEsc(lstInvdate) + "'"
-                      + " OR (R_DT >= '" + SqlEsc(blockTime1) + "' AND R_TM>=" + blockTime + ")) AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK) "
+                      + " OR R_DT > '" + SqlEsc(blockTime1) + "' OR (R_DT = '" + SqlEsc(blockTime1) + "' AND R_TM>=" + blockTime + ")) AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 (NOLOCK) "
                       + "WHERE COMPANY_ID ='" + SqlEsc(crCompId) + "' "
                       + " AND INT_HOTEL_ID='" + SqlEsc(crHotelCode) + "' AND CM_ID ='" + SqlEsc(crGDSCode) + "' "
                       + " AND A_IND=1) AND TO_DT>='" + SqlEsc(strPMSCurDt) + "'";

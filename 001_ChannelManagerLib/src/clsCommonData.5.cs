@@ -373,7 +373,7 @@ namespace ChannelManagerLib
                 else
                     rmpos_stsql += " AND ROOM_TY_ID='" + fnSqlText(strRmType) + "' ";
 
-                rmpos_stsql += "GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
+                rmpos_stsql += "GROUP BY STATUS_DT ORDER BY STATUS_DT ";
 
                 // GROUP BY returns no row when nothing matches, so the result stays 0 whenever the
                 // call yields an empty string.
@@ -419,7 +419,7 @@ namespace ChannelManagerLib
                 else
                     rmpos_stsql += " AND ROOM_TY_ID='" + fnSqlText(strRmType) + "' ";
 
-                rmpos_stsql += "GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
+                rmpos_stsql += "GROUP BY STATUS_DT ORDER BY STATUS_DT ";
 
                 string rmposval = objUtil.wsGetStringValAsync_NEW(rmpos_stsql, connection);
                 if (rmposval != "") wvRooms = Convert.ToInt16(rmposval);
@@ -463,7 +463,7 @@ namespace ChannelManagerLib
                 else
                     rmpos_stsql += " AND ROOM_TY_ID=@RmType ";
 
-                rmpos_stsql += "GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
+                rmpos_stsql += "GROUP BY STATUS_DT ORDER BY STATUS_DT ";
                 using (SqlCommand cmd = new SqlCommand(rmpos_stsql, sCmd.Connection, sCmd.Transaction))
                 {
                     cmd.CommandTimeout = sCmd.CommandTimeout;
@@ -548,9 +548,8 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        // The stamp is the file's last write time from before this append, not the
-                        // current time. No newline is added after the text.
-                        File.AppendAllText(file_path, "Date :" + File.GetLastWriteTime(file_path) + Environment.NewLine + Logerrors);
+                        // The stamp is the current time. No newline is added after the text.
+                        File.AppendAllText(file_path, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
 
                 }

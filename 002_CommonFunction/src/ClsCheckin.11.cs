@@ -572,7 +572,7 @@ namespace CommonFunction
                     }
                     else
                     {
-                        File.AppendAllText(filepath, "Date :" + File.GetLastWriteTime(filepath) + System.Environment.NewLine + Logerrors + System.Environment.NewLine);
+                        File.AppendAllText(filepath, "Date :" + DateTime.Now + System.Environment.NewLine + Logerrors + System.Environment.NewLine);
                     }
                 }
             }

@@ -41,7 +41,7 @@ namespace CommonFunction
                 }
                 else
                 {
-                    File.AppendAllText(sFilepath, "Date :" + File.GetLastWriteTime(sFilepath) + Environment.NewLine + sUserInfo);
+                    File.AppendAllText(sFilepath, "Date :" + DateTime.Now + Environment.NewLine + sUserInfo);
                 }
             }
         }

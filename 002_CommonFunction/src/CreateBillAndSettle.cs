@@ -1421,7 +1421,7 @@ namespace CommonFunction
                     }
                     else
                     {
-                        System.IO.File.AppendAllText(ErrFilePth, "Date :" + System.IO.File.GetLastWriteTime(ErrFilePth) + System.Environment.NewLine + Logerrors + System.Environment.NewLine);
+                        System.IO.File.AppendAllText(ErrFilePth, "Date :" + DateTime.Now + System.Environment.NewLine + Logerrors + System.Environment.NewLine);
                     }
                 }
             }

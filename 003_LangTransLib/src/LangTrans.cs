@@ -161,7 +161,7 @@ namespace LangTransLib
                     else
                     {
                         String path = ErrorlogPath;
-                        File.AppendAllText(path, "Date :" + File.GetLastWriteTime(ErrorlogPath) + System.Environment.NewLine + Logerrors);
+                        File.AppendAllText(path, "Date :" + DateTime.Now + System.Environment.NewLine + Logerrors);
 
                     }
                 }

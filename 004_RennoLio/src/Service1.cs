@@ -1323,7 +1323,7 @@ namespace RennoLio
                     }
                     else
                     {
-                        File.AppendAllText(filepth, "Date :" + File.GetLastWriteTime(filepth) +
+                        File.AppendAllText(filepth, "Date :" + DateTime.Now +
                             Environment.NewLine + Logerrors);
                     }
                 }
@@ -1334,9 +1334,9 @@ namespace RennoLio
         }
         /// <summary>
         /// Builds the SOAP OTA_ReadRQ pull request with a WS-Security UsernameToken. TimeStamp
-        /// comes from the dtTimeSpan field, which the caller must set first. Values are joined in
-        /// unescaped, so a user, password or code containing &lt; or &amp; gives XML that fails to
-        /// load in fnGetXml, and that pull is skipped.
+        /// comes from the dtTimeSpan field, which the caller must set first. The user and password
+        /// are XML-escaped; other values are joined in unescaped, so a code containing &lt; or
+        /// &amp; gives XML that fails to load in fnGetXml, and that pull is skipped.
         /// </summary>
         public string xmlBuildFetch_STMDR(string fUsr, string fPwd, string fAid, string strGdsCode, string FetXmlType, string crEchoTkn)
         {
@@ -1352,8 +1352,8 @@ namespace RennoLio
                 strBuilder.Append("<soap:Header>");
                 strBuilder.Append("<wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\">");
                 strBuilder.Append("<wsse:UsernameToken>");
-                strBuilder.Append("<wsse:Username>" + fUsr + "</wsse:Username>");
-                strBuilder.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + fPwd + "</wsse:Password>");
+                strBuilder.Append("<wsse:Username>" + System.Security.SecurityElement.Escape(fUsr) + "</wsse:Username>");
+                strBuilder.Append("<wsse:Password Type=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-username-token-profile-1.0#PasswordText\">" + System.Security.SecurityElement.Escape(fPwd) + "</wsse:Password>");
                 strBuilder.Append("</wsse:UsernameToken>");
                 strBuilder.Append("</wsse:Security>");
                 strBuilder.Append("</soap:Header>");

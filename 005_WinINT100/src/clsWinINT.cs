@@ -2005,9 +2005,8 @@ namespace WinINT100
 
         /// <summary>
         /// Appends a message to Log\IntLog.txt under the application folder, creating the folder
-        /// and file when needed. The timestamp written is the file's last-write time before the
-        /// append, not the moment of the error. Any I/O failure is rethrown as a new Exception
-        /// carrying the message and stack trace.
+        /// and file when needed. Each appended entry is stamped with the current time. Any I/O
+        /// failure is rethrown as a new Exception carrying the message and stack trace.
         /// </summary>
         public void LogFileErr(string Logerrors)
         {
@@ -2030,7 +2029,7 @@ namespace WinINT100
                 }
                 else
                 {
-                    System.IO.File.AppendAllText(NwFile, "Date :" + System.IO.File.GetLastWriteTime(NwFile) +
+                    System.IO.File.AppendAllText(NwFile, "Date :" + DateTime.Now +
                         System.Environment.NewLine + Logerrors + System.Environment.NewLine);
                 }
             }

@@ -978,21 +978,20 @@ namespace WinTariffPosting
                 if (File.Exists(fileName) == false)
                 {
                     // A new file starts with a header of its own timestamp and path. Later entries
-                    // are appended with a "Date :" prefix taken from the file's last write time,
-                    // not the current time.
+                    // are appended with a "Date :" prefix taken from the current time.
                     using (StreamWriter sw = File.CreateText(fileName))
                         sw.WriteLine(File.GetLastWriteTime(fileName) + Environment.NewLine + fileName + Environment.NewLine + Logerrors);
                 }
                 else
                 {
-                    File.AppendAllText(fileName, "Date :" + File.GetLastWriteTime(fileName) + Environment.NewLine + Logerrors);
+                    File.AppendAllText(fileName, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch(Exception)
             {
                 // The same file is written again here. If the failure was a permission error, this
                 // call throws out of the method.
-                File.AppendAllText(fileName, "Date :" + File.GetLastWriteTime(fileName) + Environment.NewLine + "Give Access permission to LogFile");
+                File.AppendAllText(fileName, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
             }
         }
         #endregion

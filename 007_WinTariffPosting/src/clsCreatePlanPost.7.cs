@@ -101,13 +101,13 @@ namespace WinTariffPosting
                 }
                 else
                 {
-                    System.IO.File.AppendAllText(sLogPath, "Date :" + File.GetLastWriteTime(sLogPath) + Environment.NewLine + Logerrors);
+                    System.IO.File.AppendAllText(sLogPath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception)
             {
                 // Writes to the same path that just failed, so an exception here is not caught.
-                System.IO.File.AppendAllText(sLogPath, "Date :" + File.GetLastWriteTime(sLogPath) + Environment.NewLine + "Give Access permission to LogFile");
+                System.IO.File.AppendAllText(sLogPath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
             }
         }
 

@@ -584,14 +584,14 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
 
                     // Appended entries carry no trailing newline, so the next entry's "Date :"
                     // follows straight on the same line.
-                    System.IO.File.AppendAllText(filePath, "Date :" + System.IO.File.GetLastWriteTime(filePath) + Environment.NewLine + Logerrors);
+                    System.IO.File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                 }
             }
             catch (Exception)
             {
                 // This append can throw again, for example when access to the folder is denied,
                 // and that exception is not caught here.
-                System.IO.File.AppendAllText(filePath, "Date :" + System.IO.File.GetLastWriteTime(filePath) + Environment.NewLine + "Give Access permission to LogFile");
+                System.IO.File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
             }
         }
 

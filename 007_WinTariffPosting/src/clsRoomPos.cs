@@ -31,7 +31,7 @@ namespace WinTariffPosting
                     }
                     else
                     {
-                        System.IO.File.AppendAllText(Path, "Date :" + System.IO.File.GetLastWriteTime(Path) + Environment.NewLine + Logerrors);
+                        System.IO.File.AppendAllText(Path, "Date :" + DateTime.Now + Environment.NewLine + Logerrors);
                     }
                 }
             }
