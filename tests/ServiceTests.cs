@@ -173,6 +173,7 @@ namespace Tests
             string central = f.NewDatabase("svc");
             Wins(central);
             Fetching(central, central, "P2", "S200", "STM", ch.Url + "STM/pull");
+            f.Exec(central, "UPDATE YYINTM0105 SET G_PWD = 'p&w<d'");   // XML characters in the password still give a well-formed pull
             ch.Queue("STM", "S200", "001.xml", "<HotelReservation xmlns=\"http://www.opentravel.org/OTA/2003/05\" ResStatus=\"Book\"><UniqueID ID=\"STM1\"/></HotelReservation>");
             ch.Queue("STM", "S200", "002.xml", "<HotelReservation xmlns=\"http://www.opentravel.org/OTA/2003/05\" ResStatus=\"Cancel\"><UniqueID ID=\"STM2\"/></HotelReservation>");
 
