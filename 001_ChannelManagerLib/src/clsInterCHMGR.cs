@@ -1116,7 +1116,7 @@ namespace ChannelManagerLib
                         }
                         for (int uId = 0; uId < crBIDRow.Length; uId++)
                         {
-                            DataRow crUserValRow = crBIDRow[0];
+                            DataRow crUserValRow = crBIDRow[uId];
                             crId = crUserValRow["Type"].ToString();
                             if (crId == "10")
                             {
@@ -1130,7 +1130,7 @@ namespace ChannelManagerLib
                             }
                             try
                             {
-                                crResId_CXT = crUserValRow["ID_Context"].ToString();
+                                crResId_CXT = crBIDRow[0]["ID_Context"].ToString();
                                 crResId_CXT = objCom.RemoveSQLInjectionChar(crResId_CXT, ref strErr);
                             }
                             catch (Exception ex)
@@ -1218,6 +1218,9 @@ namespace ChannelManagerLib
 
                         bool blBlockRes = false;
                         SqlCommand odcmdCheck = objDb.wsOpenConnection(crConString, true);
+                        bool blRmLoopRtn = true;
+                        try
+                        {
                         for (int rId = 0; rId < crRSRow.Length; rId++)
                         {
                             #region roomLoopFetchInit
@@ -1283,6 +1286,7 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - GuestCount";
                                 return false;
                             }
+                            bAdult = 0; bChild1 = 0; bInfant = 0;
                             for (int gpcId = 0; gpcId < crRMGstCntRow.Length; gpcId++)
                             {
                                 try
@@ -1618,6 +1622,7 @@ namespace ChannelManagerLib
                                             crProfDt = cDs.Tables["AddressLine"];
                                             if (crProfDt != null)
                                             {
+                                                mgAdd1[0] = "";
                                                 DataRow[] crAddRow = crProfDt.Select("Address_Id=" + mgAdd[0]);
                                                 for (int z = 0; z < crAddRow.Length; z++)
                                                 {
@@ -1842,6 +1847,7 @@ namespace ChannelManagerLib
                                             DataRow[] crAddRow = crProfDt.Select("Address_Id=" + mgAdd[1]);
                                             if (crAddRow.Length != 0)
                                             {
+                                                mgAdd1[1] = "";
                                                 for (int z = 0; z < crAddRow.Length; z++)
                                                 {
                                                     mgAdd1[1] = mgAdd1[1] + crAddRow[z].ItemArray[0].ToString().Trim() + " ";
@@ -1978,6 +1984,7 @@ namespace ChannelManagerLib
                                         if (crProfDt != null)
                                         {
                                             DataRow[] crAddRow = crProfDt.Select("Address_Id=" + mgAdd[2]);
+                                            mgAdd1[2] = "";
                                             for (int z = 0; z < crAddRow.Length; z++)
                                             {
                                                 mgAdd1[2] = mgAdd1[2] + crAddRow[z].ItemArray[0].ToString().Trim() + " ";
@@ -2235,6 +2242,7 @@ namespace ChannelManagerLib
                                         if (crProfDt != null)
                                         {
                                             DataRow[] crAddRow = crProfDt.Select("Address_Id=" + mgAdd[4]);
+                                            mgAdd1[4] = "";
                                             for (int z = 0; z < crAddRow.Length; z++)
                                             {
                                                 mgAdd1[4] = mgAdd1[4] + crAddRow[z].ItemArray[0].ToString().Trim() + " ";
@@ -2268,6 +2276,7 @@ namespace ChannelManagerLib
                             int reqDtl = 0;
                             int resCmt = 0;
                             int resCOMPID = 0;
+                            gstSpReq = "";
                             try
                             {
                                 crProfDt = cDs.Tables["SpecialRequests"];
@@ -2324,7 +2333,6 @@ namespace ChannelManagerLib
                                 DataTable crReqDt = cDs.Tables["Comments"];
                                 DataTable crCmtDt;
                                 gstUM = "";
-                                gstSpReq = "";
                                 if (crReqDt != null)
                                 {
                                     try
@@ -3422,6 +3430,18 @@ namespace ChannelManagerLib
                             blBlockRes = true;
                             #endregion bookingSaved
                         }
+                        blRmLoopRtn = false;
+                        }
+                        catch
+                        {
+                            blRmLoopRtn = false;
+                            throw;
+                        }
+                        finally
+                        {
+                            if (blRmLoopRtn && odcmdCheck != null && odcmdCheck.Connection != null && odcmdCheck.Connection.State == ConnectionState.Open)
+                                objDb.wsCloseConnection(false, true);
+                        }
                         #endregion bLooprooms
                         #endregion bookingDetailsFetch
 
@@ -3515,7 +3535,7 @@ namespace ChannelManagerLib
                                         DataTable dtAudMsg = fnGetAuditTable(conFrontDeskAud, strSQLStrFront);
                                         strAudMsg = dtAudMsg.Rows.Count > 0 ? System.Convert.ToString(dtAudMsg.Rows[0][0]) : "";
 
-                                        strAudMsg = lngResNo.ToString();
+                                        if (strAudMsg == "") strAudMsg = lngResNo.ToString();
 
                                         strSQLStrFront = "SELECT RESERVE_NO,CONVERT(varchar,ARRIVAL_DT,101) AS ARRIVAL_DT FROM FO_RESERVE (NOLOCK) WHERE COMPANY_ID=@CompanyId AND R_NO=" + strAudMsg + " ORDER BY RESERVE_NO ASC";
 
