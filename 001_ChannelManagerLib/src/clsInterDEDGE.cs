@@ -1263,6 +1263,7 @@ namespace ChannelManagerLib
             string curr_RoomTyId = string.Empty;
             bool isGrpOutput = false;
             long iCrsNo = 0;
+            bool tranOpen = false;
 
             try
             {
@@ -1350,6 +1351,7 @@ namespace ChannelManagerLib
                         // every ...Tran call, so each room stay's lookups, log rows and booking
                         // share one connection.
                         SqlCommand myConn = objDb.wsOpenConnection(crConString, true);
+                        tranOpen = true;
 
                         #region RoomStays By Date amendment
                         ctrRms3 = dRows.Length;
@@ -1363,6 +1365,7 @@ namespace ChannelManagerLib
                         drs = dt5.Select("GuestCounts_Id = " + GuestCounts_Id); if (drs.Length == 0) { crError = "Element Missing - GuestCount"; return false; }
                         // As in crCreateBooking, AgeQualifyingCode 10, 8 and 7 fill ch1, ch2 and
                         // ch3, which later become adults, first child count and infants.
+                        ch1 = 0; ch2 = 0; ch3 = 0;
                         for (ctrGstCnt = 0; ctrGstCnt < drs.Length; ctrGstCnt++)
                         {
 
@@ -1562,8 +1565,8 @@ namespace ChannelManagerLib
                                             // The highest Profile_Id is looked up again as a
                                             // Profile_Id, so the email comes from that customer's
                                             // row.
-                                            cst_Id = Convert.ToInt16(dt5.Rows[0]["Profile_Id"].ToString());
-                                            dr = dt5.Select("Profile_Id = " + cst_Id);
+                                            int emailPrf_Id = Convert.ToInt16(dt5.Rows[0]["Profile_Id"].ToString());
+                                            dr = dt5.Select("Profile_Id = " + emailPrf_Id);
                                             if (dr.Length == 0) { return false; }
                                             csGuestEmail[0] = dr[0]["Email"].ToString();
                                         }
@@ -1665,8 +1668,8 @@ namespace ChannelManagerLib
                                             DataView tempview1 = dt5.DefaultView;
                                             tempview1.Sort = "Customer_Id DESC";
                                             dt5 = tempview1.ToTable();
-                                            cst_Id = Convert.ToInt16(dt5.Rows[0]["Customer_Id"].ToString());
-                                            drs = dt5.Select("Customer_Id = " + cst_Id);
+                                            int phoneCst_Id = Convert.ToInt16(dt5.Rows[0]["Customer_Id"].ToString());
+                                            drs = dt5.Select("Customer_Id = " + phoneCst_Id);
                                             csGuestPhone[0] = drs[0]["PhoneNumber"].ToString();
                                             csGuestPhone[0] = req.RemoveSQLInjectionChar(csGuestPhone[0], ref myTime);
 
@@ -1896,6 +1899,7 @@ namespace ChannelManagerLib
                                             dr2 = dt5.Select("Address_Id=" + strAddressID[1]);
                                             if (dr2.Length != 0)
                                             {
+                                                csGuestLine1[1] = "";
                                                 for (ctr = 0; ctr < dr2.Length; ctr++)
                                                 {
                                                     // Unlike the guest address, here column 0 of each
@@ -2000,6 +2004,7 @@ namespace ChannelManagerLib
                                         if (dt5 != null)
                                         {
                                             dr2 = dt5.Select("Address_Id=" + strAddressID[2]);
+                                            csGuestLine1[2] = "";
                                             for (ctr = 0; ctr < dr2.Length; ctr++)
                                             {
                                                 csGuestLine1[2] += dr2[ctr].ItemArray[0].ToString().Trim() + " ";
@@ -2380,9 +2385,9 @@ namespace ChannelManagerLib
                             dt_temp.Columns.Add("RateTyId");
                             dt5 = cDs.Tables["RoomRate"];
                             DataView temp_view1 = dt5.DefaultView;
-                            // The RoomRates id equals the room stay index, so this view holds all
-                            // RoomRate rows of the current room stay.
-                            temp_view1.RowFilter = "RoomRates_Id = " + ctrRms;
+                            // This view holds all RoomRate rows under the RoomRates of the current
+                            // room stay.
+                            temp_view1.RowFilter = "RoomRates_Id = " + roomRelId;
                             dt5 = temp_view1.ToTable();
                             for (ctrlp = 0; ctrlp < dt5.Rows.Count; ctrlp++)
                             {
@@ -3084,7 +3089,7 @@ namespace ChannelManagerLib
                                     cMsg = "Arrival Date should be greater than or equal to Account Date";
                                     doc = objExcept.crError(cMsg, cObjBook.crWebToken, cwebToken, crSoapUserIdInter, crSoapPswInter, iIDHotelMsgID, crResMode);
                                     crData = doc.InnerXml.ToString();
-                                    objDb.wsCloseConnection(false, true);
+                                    tranOpen = false; objDb.wsCloseConnection(false, true);
                                     return false;
                                 }
 
@@ -3139,7 +3144,7 @@ namespace ChannelManagerLib
                                 // any.
                                 if (!crStatus)
                                 {
-                                    objDb.wsCloseConnection(false, true);
+                                    tranOpen = false; objDb.wsCloseConnection(false, true);
                                     if (crData == "")
                                         return false;
                                     crError = crData;
@@ -3157,7 +3162,7 @@ namespace ChannelManagerLib
                                     chkMsg = "Invalid Room Type";
                                 doc = objExcept.crError(chkMsg, cObjBook.crWebToken, cwebToken, crSoapUserIdInter, crSoapPswInter, iIDHotelMsgID, crResMode);
                                 crError = doc.InnerXml.ToString();
-                                objDb.wsCloseConnection(false, true);
+                                tranOpen = false; objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                         }
@@ -3165,7 +3170,7 @@ namespace ChannelManagerLib
                         // so the following room stays are booked as continuations without a
                         // deposit.
                         isLastRow = true; totAmt = 0;
-                        objDb.wsCloseConnection(true, false);
+                        tranOpen = false; objDb.wsCloseConnection(true, false);
                     }
                     myCntr = 0;
                 }
@@ -3184,11 +3189,15 @@ namespace ChannelManagerLib
                 }
                 return false;
             }
+            finally
+            {
+                if (tranOpen) objDb.wsCloseConnection(false, true);
+            }
         }
 
         /// <summary>
-        /// Cancels the booking named by the message. The first UniqueID row gives the reservation
-        /// id and the second gives the message id, chosen by position and not by Type. A failure
+        /// Cancels the booking named by the message. The UniqueID row with Type 14 gives the
+        /// reservation id and the row with Type 16 gives the message id. A failure
         /// reading them is ignored and leaves the id null. The PMS numbers of the cancelled booking
         /// are kept in ExCrsNo and ExPmsNo for a following rebooking.
         /// </summary>
@@ -3209,9 +3218,9 @@ namespace ChannelManagerLib
             {
                 dt5 = cDs.Tables["UniqueID"];
                 if (dt5 == null) return false;
-                id = dt5.Rows[0]["ID"].ToString().Trim();
-                iIDHotelMsgID = dt5.Rows[1]["ID"].ToString().Trim();
+                id = dt5.Select("Type=14")[0]["ID"].ToString().Trim();
                 id = req.RemoveSQLInjectionChar(id, ref myTime);
+                iIDHotelMsgID = dt5.Select("Type=16")[0]["ID"].ToString().Trim();
                 iIDHotelMsgID = req.RemoveSQLInjectionChar(iIDHotelMsgID, ref myTime);
             }
             catch (Exception exx) { }
