@@ -624,6 +624,7 @@ namespace ChannelManagerLib
                         objBkEdit.crUser = dtGds.Rows[0]["L_UID"].ToString().Trim();
                         objBkEdit.crGdsCode = dtGds.Rows[0]["G_CODE"].ToString().Trim();
                     }
+                    objDb.wsCloseConnection();
 
                     return false;
                 }
@@ -1536,6 +1537,7 @@ namespace ChannelManagerLib
             bool crNewRmGrp = false;
             long RcPmsNo = 0;
             SqlCommand objcmd1;
+            bool blnConnOpen = false;
 
             try
             {
@@ -1646,6 +1648,7 @@ namespace ChannelManagerLib
                         // Opens a fresh command for this stay. Every lookup and booking call of
                         // the stay runs on it.
                         objcmd1 = objDb.wsOpenConnection(crConString, true);
+                        blnConnOpen = true;
 
                         // Both start as the number of RoomStay elements. CNtRmStay may shrink
                         // below to the size of this stay's group.
@@ -1677,6 +1680,9 @@ namespace ChannelManagerLib
                             crError = "Element Missing - GuestCount";
                             return false;
                         }
+                        intAdults = 0;
+                        bytChild1 = 0;
+                        bytChild2 = 0;
                         for (int i = 0; i < dr3.Length; i++)
                         {
                             strAdCode = dr3[i]["AgeQualifyingCode"].ToString();
@@ -2935,7 +2941,7 @@ namespace ChannelManagerLib
 
                         // Runs exactly once, so the Rates and Rate checks use only the first
                         // RoomRate of this stay. The nightly table below is built separately from
-                        // all RoomRate rows at this position.
+                        // all RoomRate rows of this stay's RoomRates.
                         for (int ct = 0; ct < 1; ct++)
                         {
                             int gs_Rate = Convert.ToInt16(dr3[ct]["RoomRate_Id"]);
@@ -2975,12 +2981,12 @@ namespace ChannelManagerLib
                             RoomRateDT.Columns.Add("RateTyId");
 
                             // Takes the RoomRate rows whose RoomRates_Id equals this stay's
-                            // position iRn. The filter is set on the table's shared DefaultView
+                            // RoomRates id ParentId7. The filter is set on the table's shared DefaultView
                             // and left there. DataTable.Select ignores views, so later Select
                             // calls see all rows. ToTable copies only the filtered rows.
                             DataTable dt1_Rmrate = cDs.Tables["RoomRate"];
                             DataView view1_1 = dt1_Rmrate.DefaultView;
-                            view1_1.RowFilter = ("RoomRates_Id = " + iRn);
+                            view1_1.RowFilter = ("RoomRates_Id = " + ParentId7);
                             dt1_Rmrate = view1_1.ToTable();
 
                             for (int rmRate = 0; rmRate < dt1_Rmrate.Rows.Count; rmRate++)
@@ -3068,7 +3074,7 @@ namespace ChannelManagerLib
                             for (int j = 0; j < RoomRateDT.Rows.Count; j++)
                             {
                                 crEffectiveDateArr[j] = Convert.ToDateTime(RoomRateDT.Rows[j]["ArriveDt"].ToString());
-                                clnt = Convert.ToDateTime(RoomRateDT.Rows[j]["DepartDt"].ToString());
+                                crExpireDateArr[j] = Convert.ToDateTime(RoomRateDT.Rows[j]["DepartDt"].ToString());
                                 // OTATax "1" prefers AmountAfterTax and falls back to
                                 // AmountBeforeTax when the after-tax value is 0 or does not parse.
                                 // Any other value does the reverse. A row where neither value
@@ -3374,8 +3380,8 @@ namespace ChannelManagerLib
                                         // The translated full name is split on spaces. The last
                                         // word becomes the last name, and the earlier words, each
                                         // followed by a space, become the first name: "w1 w2 w3"
-                                        // gives "w1 w2 " and "w3". A result with no space sets
-                                        // neither name here.
+                                        // gives "w1 w2 " and "w3". A result with no space keeps
+                                        // the untranslated names.
                                         if (strFirstNm != "")
                                         {
                                             if ((strFirstNm.Contains(" ")))
@@ -3395,6 +3401,11 @@ namespace ChannelManagerLib
 
                                                 GstPax[0].gsFirstName = newStr;
                                                 GstPax[0].gsLastName = strLastNm;
+                                            }
+                                            else
+                                            {
+                                                GstPax[0].gsFirstName = strGstNm[0];
+                                                GstPax[0].gsLastName = strGstLNm[0];
                                             }
                                         }
                                         else
@@ -3709,6 +3720,7 @@ namespace ChannelManagerLib
                                     xmldoc = objXd1.crError(rtnL, pObjBook.crWebToken, tempd, crSoapUserIdInter, crSoapPswInter, iIDHotelMsgID, crResMode);
                                     crData = xmldoc.InnerXml.ToString();
                                     objDb.wsCloseConnection(false, true);
+                                    blnConnOpen = false;
                                     return false;
                                 }
 
@@ -3755,6 +3767,7 @@ namespace ChannelManagerLib
                                 if (!(crRes))
                                 {
                                     objDb.wsCloseConnection(false, true);
+                                    blnConnOpen = false;
                                     if (crData == "")
                                         return false;
                                     crError = crData;
@@ -3778,6 +3791,7 @@ namespace ChannelManagerLib
                                 xmldoc = objXd1.crError(strErrMsgs, pObjBook.crWebToken, tempd, crSoapUserIdInter, crSoapPswInter, iIDHotelMsgID, crResMode);
                                 crError = xmldoc.InnerXml.ToString();
                                 objDb.wsCloseConnection(false, true);
+                                blnConnOpen = false;
 
                                 return false;
                             }
@@ -3793,8 +3807,9 @@ namespace ChannelManagerLib
 
                         // Each room stay works on the command returned by
                         // wsOpenConnection(crConString, true). It ends here with (true, false),
-                        // while the failure paths after the booking steps use (false, true).
+                        // while every failure path rolls back with (false, true).
                         objDb.wsCloseConnection(true, false);
+                        blnConnOpen = false;
                     }
                 }
 
@@ -3810,6 +3825,11 @@ namespace ChannelManagerLib
                 catch (Exception ex1) { }
 
                 return false;
+            }
+            finally
+            {
+                if (blnConnOpen)
+                    objDb.wsCloseConnection(false, true);
             }
         }
 
