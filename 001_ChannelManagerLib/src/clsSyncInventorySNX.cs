@@ -442,11 +442,10 @@ namespace ChannelManagerLib
                                 dbOvrCnt = 0;
                                 strMapRtId1 = "";
 
-                                // The day loop is always bounded by 365, set just above. Only the
+                                // The day loop is always bounded by 365, set just above. The
                                 // single-pass branch below stops earlier, at intVar. In the two-
-                                // and three-pass modes, the last pass ends at day 365 through the
-                                // checks after the XML is built, so intVar does not bound those
-                                // passes.
+                                // and three-pass modes, the last pass ends at day intVar through
+                                // the checks after the XML is built.
                                 for (int intloop1 = 1; intloop1 <= IntRmCtr; intloop1++)
                                 {
                                     if (intSevProc == 1 && intloop == 0)
@@ -775,7 +774,7 @@ namespace ChannelManagerLib
 
                                     if (intSevProc == 2 && intloop == 1)
                                     {
-                                        if (intloop1 == 365)
+                                        if (intloop1 >= intVar)
                                         {
                                             blnIsProc = true;
                                             break;
@@ -783,7 +782,7 @@ namespace ChannelManagerLib
                                     }
                                     if (intSevProc == 3 && intloop == 2)
                                     {
-                                        if (intloop1 == 365)
+                                        if (intloop1 >= intVar)
                                         {
                                             blnIsProc = true;
                                             break;
@@ -900,7 +899,7 @@ namespace ChannelManagerLib
                                         // Credentials go into the SOAP header as plain element
                                         // text. Only the copy written to the request log is passed
                                         // through fnMaskPwd.
-                                        crXmlDoc.Append(" <userName>" + XMLUsrNm + "</userName><password>" + XMLPwd + "</password>");
+                                        crXmlDoc.Append(" <userName>" + System.Security.SecurityElement.Escape(XMLUsrNm) + "</userName><password>" + System.Security.SecurityElement.Escape(XMLPwd) + "</password>");
                                         crXmlDoc.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + crTimeSpan + "</timeStamp>");
                                         crXmlDoc.Append(" <echoToken>" + strSelXml + "</echoToken><transactionId></transactionId><action>Request</action></HTNGHeader>");
                                         crXmlDoc.Append(" </soap:Header><soap:Body>");
@@ -1122,6 +1121,13 @@ namespace ChannelManagerLib
                                             catch (System.Exception Exc)
                                             {
                                             }
+                                            try
+                                            {
+                                                rnodStaus.LoadXml(crResult);
+                                            }
+                                            catch (System.Exception Exc)
+                                            {
+                                            }
                                         }
                                         DataSet dtParent1 = new DataSet();
                                         if (rnodStaus != null && rnodStaus.InnerXml.ToString() != "")
@@ -1139,7 +1145,7 @@ namespace ChannelManagerLib
                                                 if (dtParent1.Tables.Count > 0)
                                                 {
                                                     // Check Status in readxml object
-                                                    if (dtParent1.Tables[6].Rows.Count > 0 && dtParent1.Tables[6].Columns.Contains("Success"))
+                                                    if (dtParent1.Tables["OTA_HotelInvCountNotifRS"].Rows.Count > 0 && dtParent1.Tables["OTA_HotelInvCountNotifRS"].Columns.Contains("Success"))
                                                     {
                                                         crErrStat = "SUCCESS:";
                                                         boolDb_Err = 1;
@@ -1580,7 +1586,7 @@ namespace ChannelManagerLib
                                         crXmlDoc.Append(" <soap:Header>");
                                         crXmlDoc.Append(" <HTNGHeader xmlns=\"http://htng.org/1.1/Header/\">");
                                         crXmlDoc.Append(" <From><systemId>WinHMS</systemId><Credential>");
-                                        crXmlDoc.Append(" <userName>" + XMLUsrNm + "</userName><password>" + XMLPwd + "</password>");
+                                        crXmlDoc.Append(" <userName>" + System.Security.SecurityElement.Escape(XMLUsrNm) + "</userName><password>" + System.Security.SecurityElement.Escape(XMLPwd) + "</password>");
                                         crXmlDoc.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + crTimeSpan + "</timeStamp>");
                                         crXmlDoc.Append(" <echoToken>" + strSelXml + "</echoToken><transactionId></transactionId><action>Request</action></HTNGHeader>");
                                         crXmlDoc.Append(" </soap:Header><soap:Body>");
@@ -1766,6 +1772,13 @@ namespace ChannelManagerLib
                                             catch (System.Exception Exc)
                                             {
                                             }
+                                            try
+                                            {
+                                                rnodStaus.LoadXml(crResult);
+                                            }
+                                            catch (System.Exception Exc)
+                                            {
+                                            }
                                         }
 
                                         DataSet dtParent1 = new DataSet();
@@ -1793,7 +1806,7 @@ namespace ChannelManagerLib
                                                 if (dtParent1.Tables.Count > 0)
                                                 {
                                                     // Check Status in readxml object
-                                                    if (dtParent1.Tables[6].Rows.Count > 0 && dtParent1.Tables[6].Columns.Contains("Success"))
+                                                    if (dtParent1.Tables["OTA_HotelInvCountNotifRS"].Rows.Count > 0 && dtParent1.Tables["OTA_HotelInvCountNotifRS"].Columns.Contains("Success"))
                                                     {
                                                         crErrStat = "SUCCESS:";
                                                         boolDb_Err = 1;
