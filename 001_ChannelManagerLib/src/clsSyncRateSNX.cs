@@ -1483,8 +1483,8 @@ namespace ChannelManagerLib
                     crMsgRq = crDoc.InnerXml.ToString();
 
                     bool crsqlflag = false;
-                    // crDoc is always non-null here, so this branch always runs and RT_UDT is
-                    // updated after the posting loop whether or not any request succeeded.
+                    // crDoc is always non-null here, so this branch always runs. RT_UDT is
+                    // updated after the posting loop only when no posted request failed.
                     if (crDoc != null)
                     {
                         crsqlflag = true;
@@ -1661,7 +1661,7 @@ namespace ChannelManagerLib
                                             message.Append(" <soap:Header>");
                                             message.Append(" <HTNGHeader xmlns=\"http://htng.org/1.1/Header/\">");
                                             message.Append(" <From><systemId>ValdeTo</systemId><Credential>");
-                                            message.Append(" <userName>" + crUserName + "</userName><password>" + crPassword + "</password>");
+                                            message.Append(" <userName>" + System.Security.SecurityElement.Escape(crUserName) + "</userName><password>" + System.Security.SecurityElement.Escape(crPassword) + "</password>");
                                             message.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + YQtitimestamp + "</timeStamp>");
                                             message.Append(" <echoToken>" + EchoTokenId + "</echoToken><transactionId></transactionId><action>Request</action></HTNGHeader>");
                                             message.Append(" </soap:Header><soap:Body>");
@@ -1693,7 +1693,7 @@ namespace ChannelManagerLib
                                                 // The password is masked before the request bytes
                                                 // are logged. The unmasked text in message is still
                                                 // the one posted.
-                                                rawmiscdata = System.Text.Encoding.UTF8.GetBytes(message.ToString().Replace("<password>" + crPassword + "</password>", "<password>****</password>"));
+                                                rawmiscdata = System.Text.Encoding.UTF8.GetBytes(message.ToString().Replace("<password>" + System.Security.SecurityElement.Escape(crPassword) + "</password>", "<password>****</password>"));
                                                 string folconfigcat20 = "\\XmlFiles\\RateXml\\" + crHotelCode + "_RT_" + crCurMonth;
                                                 // Logging errors are swallowed so that a failed log
                                                 // write does not stop the post.
@@ -1793,6 +1793,8 @@ namespace ChannelManagerLib
                                             }
                                             else
                                                 Resflg = 9;
+                                            if (Resflg != 1)
+                                                crsqlflag = false;
                                         }
                                     }
                                 }
