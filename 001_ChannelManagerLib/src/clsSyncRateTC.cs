@@ -552,8 +552,7 @@ namespace ChannelManagerLib
                                     // Response checking                                                     
                                     string strRetDis = "";
                                     // Anything but HTTP 200 marks status 9. Either way,
-                                    // xmlretstatus and strRetDis are built but not returned or
-                                    // stored here.
+                                    // strRetDis is built but not returned or stored here.
                                     if (obj.wHttpRespCode == "200")
                                     {
                                         #region Response is sucessful
@@ -611,6 +610,7 @@ namespace ChannelManagerLib
                                     }
                                     else
                                         xmlretstatus = 9; //Server Response failed
+                                    if (xmlretstatus != 1) isDataPosted = false;
                                     #endregion
                                 }
                                 #endregion 
@@ -624,9 +624,8 @@ namespace ChannelManagerLib
                 {
                     crRetVal = "Rate Message not applicable";
                 }
-                // The sync time moves forward whenever rows were written, even if the post failed
-                // or returned errors. Those changes will not be picked up by the next incremental
-                // run.
+                // The sync time moves forward only when rows were written and the channel
+                // reported success.
                 if (isDataPosted)
                 {
                     #region Update Time To Sync1
