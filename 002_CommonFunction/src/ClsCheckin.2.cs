@@ -76,7 +76,7 @@ namespace CommonFunction
 
 
             // Only C, PC and SC requests get the full validation. Other values take the shorter
-            // room-status and block-alert path below.
+            // room-status and block-alert path below; WC and WCN skip the block alert.
             if (ReqFrm == "C" || ReqFrm == "PC" || ReqFrm == "SC")
             {
                 // The callee fills vMsg by reference, and any text in it refuses the request. This
@@ -670,7 +670,7 @@ namespace CommonFunction
             
 
             }
-            else if (ReqFrm != "WC" || ReqFrm != "WCN")
+            else
             {
                 vSql = "Select Room_Status_Ind From FO_ROOM Where Company_Id = @CompId And Room_No = @RoomNo";
                 DataTable dtRS = new DataTable();
@@ -695,12 +695,12 @@ namespace CommonFunction
                     blnShr = false;
                 }
 
-                if (!blnShr)
+                if (!blnShr && ReqFrm != "WC" && ReqFrm != "WCN")
                 {
                     DataTable dtBlk = new DataTable();
-                    // This runs only for a non-sharing check-in. Every returned row is reported
-                    // under ALERTIND 3, as one RMBLKDETAILS element per row with one child per
-                    // column.
+                    // This runs only for a non-sharing check-in other than WC and WCN. Every
+                    // returned row is reported under ALERTIND 3, as one RMBLKDETAILS element per
+                    // row with one child per column.
                     dtBlk = chkRoomBlockAlert(Room_Ty_Id, RoomNo, FrmDt, vArrTm, ToDt, vDepTm, Block_No, compId);
                     if (dtBlk != null && dtBlk.Rows.Count > 0)
                     {
