@@ -416,17 +416,16 @@ namespace CommonFunction
                     if (dt2.Rows[i]["STSDT"].ToString().Trim() != "" && ArrDt != "")
                     {
                         DateTime stsDt = wsInit.csDate.wFormatDate(dt2.Rows[i]["STSDT"].ToString().Trim());
-                        if (stsDt.ToString() == ArrDt &&
+                        if (stsDt == Convert.ToDateTime(ArrDt) &&
                             Convert.ToDouble(ArrTm.Replace(":", ".")) > Convert.ToDouble(DepTm.Replace(":", ".")))
                         {
                             continue;
                         }
 
                         // The status date is re-read here so that this comparison stands on its
-                        // own. It matches against DepDt by string, so the caller's date format
-                        // must match DateTime.ToString() for the skip to apply.
+                        // own. It is compared with DepDt as a date, not as text.
                         stsDt = wsInit.csDate.wFormatDate(dt2.Rows[i]["STSDT"].ToString().Trim());
-                        if (stsDt.ToString() == DepDt &&
+                        if (stsDt == Convert.ToDateTime(DepDt) &&
                             Convert.ToDouble(DepTm.Replace(":", ".")) < Convert.ToDouble(dt2.Rows[i]["START_TM"].ToString().Trim()))
                         {
                             continue;
