@@ -49,10 +49,11 @@ namespace CommonFunction
             DataTable dt = new DataTable();
             if (Status == "R" || Status == "C")
             {
+                strQry = "Select * from Fo_Checkin where company_id = @compId and Reg_No = @RegNo";
             }
             else if (Status == "W")
             {
-                // Only the walk-in status "W" gets a lookup query here.
+                // The walk-in status "W" uses the same lookup query.
                 strQry = "Select * from Fo_Checkin where company_id = @compId and Reg_No = @RegNo";
             }
             // Parameters are cleared first because scmd is shared with the other methods. Leftover
@@ -525,15 +526,15 @@ namespace CommonFunction
                             // A row already in the requested room keeps its own A_No and gets the
                             // reservation arrival date. Other rows take RegNo, plus either the
                             // arrival date (first assignment) or today.
-                            if (vGRoom == dt_1.Rows[j]["E_ID"].ToString().Trim())
+                            if (vGRoom == foundRows[0]["E_ID"].ToString().Trim())
                             {
-                                htTrnfDTDet.Add("A_No", dt_1.Rows[j]["A_No"].ToString().Trim());
+                                htTrnfDTDet.Add("A_No", foundRows[0]["A_No"].ToString().Trim());
                                 htTrnfDTDet.Add("A_Dt", vGArrDt);
                             }
                             else
                             {
                                 htTrnfDTDet.Add("A_No", RegNo);
-                                if (dt_1.Rows[j]["A_No"].ToString().Trim() == "")
+                                if (foundRows[0]["A_No"].ToString().Trim() == "")
                                     htTrnfDTDet.Add("A_Dt", vGArrDt);
                                 else
                                     htTrnfDTDet.Add("A_Dt", dtTime);
@@ -555,6 +556,7 @@ namespace CommonFunction
                             int intOutput = scmd.ExecuteNonQuery();
 
                             htTrnfDTDet.Clear();
+                            break;
                         }
                         else
                         {
