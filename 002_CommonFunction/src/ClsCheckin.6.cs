@@ -146,7 +146,7 @@ namespace CommonFunction
                     }
                     else
                     {
-                        guest_nm = guest_nm_cap;
+                        guest_nm_cap = guest_nm;
                     }
                     left_guest = dt.Rows[0]["GUEST_PARTY_ID"].ToString().Trim();
                     party_nm = dt.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
@@ -604,6 +604,7 @@ namespace CommonFunction
             }
             catch (Exception ex)
             {
+                LogFileErr("exception " + ex.ToString());
                 blnRes = false;
             }
             return blnRes;
