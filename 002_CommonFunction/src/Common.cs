@@ -404,7 +404,7 @@ namespace CommonFunction
                     {
                         num += 5.0 - num6;
                     }
-                    num2 = num - C_Amt;
+                    num2 = num - Math.Abs(C_Amt);
                     break;
                 // Rounds up to the next multiple of 5. For example, 12.3 gives 15 with 2.7. 10.4
                 // gives 15, because a whole multiple of 5 that had a fraction still moves up.
@@ -413,7 +413,7 @@ namespace CommonFunction
                     num6 = num % 5.0;
                     if (num6 == 0.0)
                     {
-                        if (num != C_Amt)
+                        if (num != Math.Abs(C_Amt))
                         {
                             num += 5.0;
                         }
@@ -422,7 +422,7 @@ namespace CommonFunction
                     {
                         num += 5.0 - num6;
                     }
-                    num2 = num - C_Amt;
+                    num2 = num - Math.Abs(C_Amt);
                     break;
                 // The input was divided by 10, so this rounds to the nearest ten. For example, 123
                 // becomes 12.3, rounds to 12 with -0.3, and ends as 120 with -3.
@@ -457,12 +457,12 @@ namespace CommonFunction
                 // Rounds up to the next whole unless the amount is already whole. For example,
                 // 12.3 gives Math.Round(12.8) = 13 with 0.7.
                 case 60:
-                    if (C_Amt == (Convert.ToInt64(C_Amt)))
-                        num = C_Amt;
+                    if (Math.Abs(C_Amt) == (Convert.ToInt64(Math.Abs(C_Amt))))
+                        num = Math.Abs(C_Amt);
                     else
-                        num = Math.Round((C_Amt + 0.5));
+                        num = Math.Round((Math.Abs(C_Amt) + 0.5));
 
-                    num2 = num - C_Amt;
+                    num2 = num - Math.Abs(C_Amt);
                     break;
             }
             // The sign is applied to both outputs, so -12.3 under code 1 gives -12 and 0.3.
