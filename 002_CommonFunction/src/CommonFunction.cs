@@ -141,6 +141,8 @@ namespace CommonFunction
                 }
                 else
                 {
+                    if (cFmt == "")
+                        cFmt = "M";
                     if (cFmt == "L")
                     {
                         cultInfo = CultureInfo.CreateSpecificCulture("hi-IN");
