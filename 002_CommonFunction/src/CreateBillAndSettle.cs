@@ -1547,6 +1547,7 @@ namespace CommonFunction
                         // the reason back to the caller.
                         if (!fnRoomCheckOut(m_RoomNo, p_Guest_Nm, servDtTme, servTme, m_ArrivalDt, m_DepartureDt, AccDt, ref ErrMsg, j1_Ind, m_CompId, glbalTm, objTrn, compId))
                         {
+                            objTrn.CloseConnection(false);
                             return Ret;
                         }
 
@@ -1578,6 +1579,7 @@ namespace CommonFunction
                                 //CR/DR Trfr
                                 if (!fnCreateDrCrTrnsfForLinkRoom(tblCheckIn.Rows[0]["Room_No"].ToString().Trim(), Convert.ToInt64(Ret_Orig_BillNo), Convert.ToInt64(RegNo), AccDt, glbalTm, compId, objTrn))
                                 {
+                                    objTrn.CloseConnection(false);
                                     return Ret = false;
                                 }
 
