@@ -37,6 +37,7 @@ namespace CommonFunction{
                      } 
                 } 
                  
+                conn.Dispose();
                     glbalTm = clsGMT.fnGetGMTTime ( CompId.Trim() , ConString , "1" );
 
                     GMTCurDtTm = clsGMT.fnGetGMT(GreenwichMeanTime.wGMT.wMMDDYYYYHHMMSS, glbalTm.Trim(), ref Error);
@@ -78,12 +79,12 @@ namespace CommonFunction{
                 DateParts = AccDt.Split('-');
                 s_Ac_Dt = DateParts[1] + "/" + DateParts[2].Substring(0, 2) + "/" + DateParts[0];
                     
-                        str = "select m_ind from mst_user where company_id='" + CompId.Trim() + "' and user_id='" + UserID + "'";
+                        str = "select m_ind from mst_user where company_id='" + CompId.Trim() + "' and user_id='" + UserID.Replace("'", "''") + "'";
                         Dt =objCon.GetDatatable(str);
                     if (Dt!=null  && Dt.Rows.Count>0 ){
                         if(Dt.Rows[0]["m_ind"].ToString().Trim()!="") M_IND = Dt.Rows[0]["m_ind"].ToString().Trim();
                     }
-                        Strsql = "Select F1_Ind From PRG_Menu_User Where Upper(Module_Id) = 'FO' And  Upper(Program_Link_Id) = 'FOMNUCASPTA' And ( Upper(User_Id) = '" + UserID + "' or upper(user_id) ='"+M_IND+"')";
+                        Strsql = "Select F1_Ind From PRG_Menu_User Where Upper(Module_Id) = 'FO' And  Upper(Program_Link_Id) = 'FOMNUCASPTA' And ( Upper(User_Id) = '" + UserID.Replace("'", "''") + "' or upper(user_id) ='"+M_IND.Replace("'", "''")+"')";
                         Dt = objCon.GetDatatable(Strsql);
                     if (Dt!=null  && Dt.Rows.Count>0)
                     {
@@ -94,7 +95,7 @@ namespace CommonFunction{
                         {
                             for (int i = 0; i < Dt.Rows.Count; i++)
                             {
-                                if ((Dt.Rows[0]["F1_Ind"].ToString().Trim() == "1")) EntityKeyData = true; else EntityKeyData = false;
+                                if ((Dt.Rows[i]["F1_Ind"].ToString().Trim() == "1")) { EntityKeyData = true; break; }
                             }
                         }
                     }
@@ -304,10 +305,10 @@ namespace CommonFunction{
                         // Apply the Hotel Checkin
                         if (Spec == "1") {
                             if (Type == "C"){
-                                Strsql +=" AND REG_NO IN (SELECT REG_NO FROM FO_CHECKIN WHERE COMPANY_ID = '" + CompId + "' AND STATUS_IND = 1 AND PARTY_ID ='" + TypeId + "')";
+                                Strsql +=" AND REG_NO IN (SELECT REG_NO FROM FO_CHECKIN WHERE COMPANY_ID = '" + CompId + "' AND STATUS_IND = 1 AND PARTY_ID ='" + TypeId.Replace("'", "''") + "')";
                             }
                             else if (Type == "G"){
-                                Strsql += " AND REG_NO IN (SELECT REG_NO FROM FO_CHECKIN WHERE COMPANY_ID = '" + CompId + "' AND STATUS_IND = 1 AND D2_NO ='" + TypeId + "')";
+                                Strsql += " AND REG_NO IN (SELECT REG_NO FROM FO_CHECKIN WHERE COMPANY_ID = '" + CompId + "' AND STATUS_IND = 1 AND D2_NO ='" + TypeId.Replace("'", "''") + "')";
                             }
                         }
                         Strsql = Strsql + " ORDER BY REG_NO";
@@ -1048,7 +1049,7 @@ namespace CommonFunction{
                                     GChrType = dvBReason[0]["Chr_Ty"].ToString().Trim();
                                 }
                                 
-                                if ((GChrType == "S") && (DtCheckin.Rows[j]["I_Dt"].ToString().Trim() == c_Ac_Dt) || (GChrType == "D")){
+                                if ((GChrType == "S") && (System.Convert.ToDateTime(DtCheckin.Rows[j]["I_Dt"]).Date == System.Convert.ToDateTime(c_Ac_Dt).Date) || (GChrType == "D")){
                                     C_RET_CHR_TRN_NO = 0;
                                     bool Ret = fnCreateSpAmnities(C_REG_NO, c_Ac_Dt, C_CHR_AMT, GUEST_ITEM_ID, C_QTY, C_ID, C_ROOM_NO, C_CHR_TRN_NO, ref  C_RET_CHR_TRN_NO, scmd , CompId, UserId);
 
@@ -1163,7 +1164,7 @@ namespace CommonFunction{
                     }
                 }
                 
-                C_AMT = System.Convert.ToInt64(C_CHR_AMT) * System.Convert.ToInt64(C_QTY);
+                C_AMT = System.Convert.ToDouble(C_CHR_AMT) * System.Convert.ToDouble(C_QTY);
 
                 if (C_ID != ACCURRENCYNAME) {
                     C_AMTF = C_AMT * ACCURRENCYVAL;
@@ -1272,7 +1273,7 @@ namespace CommonFunction{
                 scmd.CommandText = ssql;
                 C_PART_TY = System.Convert.ToString(scmd.ExecuteScalar());
 
-                ssql = "INSERT INTO FC_GUEST_CHR(COMPANY_ID,CHR_TRN_TY_ID,CHR_TRN_NO,TRN_DT,TRN_TM,OUTLET_ID,REVENUE_ID,REVENUE_NM,ROOM_NO,REG_NO,VOUCHER_NO,CHR_FORN_AMT,CHR_CURRENCY_ID,CHR_CONV_RATE,NARRATION,AMT,FINAL_AMT,STATUS,HS_BOY,AUDIT_IND,UPDATE_BY,UPDATE_DT) " + "VALUES('" + CompId + "','G'," + CHR_SNO + ",'" + c_Ac_Dt + "',REPLACE(SUBSTRING(CONVERT(VARCHAR," + (glbalTm.Trim() == "" ? "GETDATE()" : "SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')") + ",108),1,5),':','.'),'FO','" + REVENUE_ID + "','" + C_PART_TY + "','" + C_ROOM_NO + "'," + C_REG_NO + "," + C_NO + ",'" + c_Ac_Dt + "',";
+                ssql = "INSERT INTO FC_GUEST_CHR(COMPANY_ID,CHR_TRN_TY_ID,CHR_TRN_NO,TRN_DT,TRN_TM,OUTLET_ID,REVENUE_ID,REVENUE_NM,ROOM_NO,REG_NO,VOUCHER_NO,VOUCHER_DT,CHR_FORN_AMT,CHR_CURRENCY_ID,CHR_CONV_RATE,NARRATION,AMT,FINAL_AMT,STATUS,HS_BOY,AUDIT_IND,UPDATE_BY,UPDATE_DT) " + "VALUES('" + CompId + "','G'," + CHR_SNO + ",'" + c_Ac_Dt + "',REPLACE(SUBSTRING(CONVERT(VARCHAR," + (glbalTm.Trim() == "" ? "GETDATE()" : "SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')") + ",108),1,5),':','.'),'FO','" + REVENUE_ID + "','" + C_PART_TY + "','" + C_ROOM_NO + "'," + C_REG_NO + "," + C_NO + ",'" + c_Ac_Dt + "',";
                 if (C_ID != ACCURRENCYNAME) {
                     ssql = ssql + C_AMT + ",";
                 }
@@ -1281,26 +1282,26 @@ namespace CommonFunction{
                 }
 
                 ssql = ssql + "'" + C_ID + "'," + ACCURRENCYVAL + ",'SPL AMINITIES AUTO POSTING.'," + Math.Round(C_AMTF, System.Convert.ToInt16(LMADECLIMIT)).ToString(".00").Trim() + "," +
-                     Math.Round(C_TOT_AMT, System.Convert.ToInt16(LMADECLIMIT)).ToString(".00").Trim() + ",1,Null,5,'" + UserId + "'," + (glbalTm.Trim() == "" ? "GETDATE()" : "(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + glbalTm.Trim() + "')) ,108),8)") + ")";
+                     Math.Round(C_TOT_AMT, System.Convert.ToInt16(LMADECLIMIT)).ToString(".00").Trim() + ",1,Null,5,'" + UserId.Replace("'", "''") + "'," + (glbalTm.Trim() == "" ? "GETDATE()" : "(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + glbalTm.Trim() + "')) ,108),8)") + ")";
 
                 scmd.Connection = sqlconn;
                 scmd.CommandText = ssql;
                 RowCnt = scmd.ExecuteNonQuery();
 
-                ssql = "SELECT ISNULL(MAX(SNO),1) FROM FC_ROOM_TRN WHERE COMPANY_ID = '" + CompId + "' AND REG_NO = " + C_REG_NO;
+                ssql = "SELECT ISNULL(MAX(SNO),0) + 1 FROM FC_ROOM_TRN WHERE COMPANY_ID = '" + CompId + "' AND REG_NO = " + C_REG_NO;
 
                 scmd.CommandText = ssql;
 
                 SNO = System.Convert.ToInt64(scmd.ExecuteScalar());
 
-                ssql = "INSERT INTO FC_ROOM_TRN(COMPANY_ID,REG_NO,SNO,SPLIT_SNO,ROOM_NO,TRN_DT,TRN_IND," + "OUTLET_ID,REVENUE_ID,REVENUE_NM," + "FORN_AMT,CURRENCY_ID,CONV_RATE,DRCR_IND,AMT,REF_TRN_TY_ID,REF_BILL_NO,SPLIT_BILL_SNO,REF_NO,TAX_ID,UPDATE_BY,UPDATE_DT) " + "VALUES('" + CompId + "'," + C_REG_NO + "," + SNO + ",0,'" + C_ROOM_NO + "','" + c_Ac_Dt + "',C,'FO','" + REVENUE_ID + "','" + C_PART_TY + "',";
+                ssql = "INSERT INTO FC_ROOM_TRN(COMPANY_ID,REG_NO,SNO,SPLIT_SNO,ROOM_NO,TRN_DT,TRN_IND," + "OUTLET_ID,REVENUE_ID,REVENUE_NM," + "FORN_AMT,CURRENCY_ID,CONV_RATE,DRCR_IND,AMT,REF_TRN_TY_ID,REF_BILL_NO,SPLIT_BILL_SNO,REF_NO,TAX_ID,UPDATE_BY,UPDATE_DT) " + "VALUES('" + CompId + "'," + C_REG_NO + "," + SNO + ",0,'" + C_ROOM_NO + "','" + c_Ac_Dt + "','C','FO','" + REVENUE_ID + "','" + C_PART_TY + "',";
                 if (C_ID != ACCURRENCYNAME) {
                     ssql = ssql + C_AMT + ",";
                 }
                 else {
                     ssql += "Null,";
                 }
-                ssql = ssql + "'" + C_ID + "'," + ACCURRENCYVAL + ",1," + Math.Round( C_AMTF, System.Convert.ToInt16(LMADECLIMIT) ).ToString(".00").Trim() + ",'G'," + CHR_SNO + ",1," + C_NO + ",'" + REVENUE_ID + "','" + UserId + "'," + (glbalTm.Trim() == "" ? "GETDATE()" : "(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + glbalTm.Trim() + "')) ,108),8)") + ")"; 
+                ssql = ssql + "'" + C_ID + "'," + ACCURRENCYVAL + ",1," + Math.Round( C_AMTF, System.Convert.ToInt16(LMADECLIMIT) ).ToString(".00").Trim() + ",'G'," + CHR_SNO + ",1," + C_NO + ",'" + REVENUE_ID + "','" + UserId.Replace("'", "''") + "'," + (glbalTm.Trim() == "" ? "GETDATE()" : "(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "')) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + glbalTm.Trim() + "')) ,108),8)") + ")"; 
 
                 scmd.Connection = sqlconn;
                 scmd.CommandText = ssql;
