@@ -554,7 +554,7 @@ namespace wsInit
                 }
                 wRtDate = Convert.ToString(wtemp[0] + wtemp[1]);
             }
-            else if (isMDY && (wDtF == wDateFormat.wYYYYMMDD))
+            else if (wDtF == wDateFormat.wYYYYMMDD)
             {
                 p_strRtDate = wDate.ToString();
                 string[] wtemp = p_strRtDate.Split(' '); p_strRtDate = wtemp[0];
@@ -574,7 +574,7 @@ namespace wsInit
                         wtemp[x] = "0" + wtemp[x];
                     }
                 }
-                wRtDate = Convert.ToString(wtemp[2].Substring(0, 4) + wtemp[1] + wtemp[0]);
+                wRtDate = Convert.ToString(wtemp[2].Substring(0, 4) + (isMDY ? wtemp[1] + wtemp[0] : wtemp[0] + wtemp[1]));
             }
             else if (wNewFormat(wDtF) != "")
             {
@@ -848,7 +848,7 @@ namespace wsInit
                         wDateArr[x] = "0" + wDateArr[x];
                     }
                 }
-                wRtDate = wDateArr[1] + wDateArr[2].Substring(2);
+                wRtDate = wDateArr[1] + wDateArr[2].Split(' ')[0].Substring(2);
             }
             else if (wDtF == wDateFormat.wYYMM)
             {
@@ -869,7 +869,7 @@ namespace wsInit
                         wDateArr[x] = "0" + wDateArr[x];
                     }
                 }
-                wRtDate = wDateArr[2].Substring(2) + wDateArr[1];
+                wRtDate = wDateArr[2].Split(' ')[0].Substring(2) + wDateArr[1];
             }
             else if (wDtF == wDateFormat.wYYMMDD)
             {
@@ -890,7 +890,7 @@ namespace wsInit
                         wDateArr[x] = "0" + wDateArr[x];
                     }
                 }
-                wRtDate = wDateArr[2].Substring(2) + wDateArr[1] + wDateArr[0];
+                wRtDate = wDateArr[2].Split(' ')[0].Substring(2) + wDateArr[1] + wDateArr[0];
             }
             else if (wDtF == wDateFormat.wMMDD)
             {
