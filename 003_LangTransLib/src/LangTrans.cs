@@ -9,6 +9,7 @@ namespace LangTransLib
 {
     public class LangTrans
     {
+        private static readonly object logFileLock = new object();
         /// <summary>The language-detect address; appSettings "DetectLangUrl" or this field points it at another server.</summary>
         public static string DetectLangUrl = System.Configuration.ConfigurationManager.AppSettings["DetectLangUrl"] ?? "http://ws.detectlanguage.com/0.2/detect";
 
@@ -33,7 +34,7 @@ namespace LangTransLib
                 if(inTxt !="")
                 {
                     string[] LstConLang = null;
-                    if (LstConvLang.Contains(","))
+                    if (!string.IsNullOrEmpty(LstConvLang))
                     {
                         LstConLang = LstConvLang.Split(',');
                         if(LstConLang != null)
@@ -86,7 +87,13 @@ namespace LangTransLib
             catch (Exception e)
             {
                 translationText = inTxt;
-                LogFileErr("fnLangTrans Error:- "+e.ToString());
+                try
+                {
+                    LogFileErr("fnLangTrans Error:- "+e.ToString());
+                }
+                catch (Exception)
+                {
+                }
             }
 
             return translationText;
@@ -143,7 +150,7 @@ namespace LangTransLib
             object fileLock = null;
             try
             {
-                lock (fileLock = directoryPath)
+                lock (fileLock = logFileLock)
                 {
                     if (!Directory.Exists(directoryPath))
                         Directory.CreateDirectory(directoryPath);
