@@ -305,15 +305,16 @@ namespace RennoLio
                                                             try
                                                             {
                                                                 // The raw channel reply goes unchanged to the hotel
-                                                                // system address in objDb.PostURL. Its answer does
-                                                                // not decide whether the acknowledgement below is
-                                                                // sent.
+                                                                // system address in objDb.PostURL. An empty answer
+                                                                // or a failed post skips the acknowledgement below.
                                                                 string strPostRes = wHttpPost(objDb.PostURL, strFetchRes);
+                                                                if (strPostRes.Trim() == "") continue;
                                                                 eventLog1.WriteEntry("Reservation Fetch End HotelCode:-" + strHotelCode);
                                                             }
                                                             catch (Exception ex)
                                                             {
                                                                 timer1.Enabled = true;
+                                                                continue;
                                                             }
 
                                                             try
@@ -364,7 +365,6 @@ namespace RennoLio
                                                             }
                                                             finally
                                                             {
-                                                                base.Dispose();
                                                             }
                                                         }
                                                     }
@@ -424,15 +424,15 @@ namespace RennoLio
                                             crSql = "SELECT COMPANY_ID,INT_HOTEL_ID,G_USR,G_PWD,A_ID,CM_ID FROM YYINTM0105 WHERE COMPANY_ID='" + strPropertyId + "' AND INT_HOTEL_ID='" + strHotelCode + "' AND CM_ID ='" + strGdsCode + "' AND OFF_STATUS IS NULL AND RES_IND = 1";
 
                                             DataTable dtActiveHotel = objDb.wsGetRows(crSql);
-                                            // chgMode is reset once per property row, not per
-                                            // account row. The three-pass loop below leaves it at
-                                            // "1", so a second account row of the same property
-                                            // takes the "1" branch and pulls Book and Cancel only.
+                                            // chgMode is reset per property row and again per
+                                            // account row, because the three-pass loop below
+                                            // leaves it at "1".
                                             chgMode = "3";
                                             if (dtActiveHotel.Rows.Count > 0)
                                             {
                                                 for (int k = 0; k < dtActiveHotel.Rows.Count; k++)
                                                 {
+                                                    chgMode = "3";
                                                     eventLog1.WriteEntry("Reservation Fetch Start HotelCode:-" + strHotelCode);
                                                     crSql = "SELECT I_URL FROM YYINTM0102 WHERE COMPANY_ID='" + strPropertyId + "' AND INT_HOTEL_ID ='" + strHotelCode + "' AND CM_ID='" + strGdsCode + "' AND A_IND=1 AND I_METH='RS'";
                                                     strPostUrl = objDb.wsGetVal(crSql);
@@ -586,14 +586,14 @@ namespace RennoLio
 
                                                 DataTable dtActiveHotel = objDb.wsGetRows(crSql);
                                                 // This is the same per-property reset as in the STM
-                                                // block. After the first account row chgMode is "1",
-                                                // so later account rows of one property pull Commit
-                                                // and Cancel only.
+                                                // block. The loop below leaves chgMode at "1", so it
+                                                // is set again for each account row.
                                                 chgMode = "3";
                                                 if (dtActiveHotel.Rows.Count > 0)
                                                 {
                                                     for (int k = 0; k < dtActiveHotel.Rows.Count; k++)
                                                     {
+                                                        chgMode = "3";
                                                         eventLog1.WriteEntry("Reservation Fetch Rate Tiger HotelCode:-" + strHotelCode);
                                                         crSql = "SELECT I_URL FROM YYINTM0102 WHERE COMPANY_ID='" + strPropertyId + "' AND INT_HOTEL_ID ='" + strHotelCode + "' AND CM_ID='" + strGdsCode + "' AND A_IND=1 AND I_METH='RS'";
                                                         strPostUrl = objDb.wsGetVal(crSql);
@@ -686,6 +686,8 @@ namespace RennoLio
 
                             objDb.wsCloseConnection();
                         }
+                        else
+                            synStatus = false;
                     }
                 }
                 timer1.Enabled = true;
@@ -693,6 +695,7 @@ namespace RennoLio
             catch (Exception ex)
             {
                 timer1.Enabled = true;
+                synStatus = false;
 
                 eventLog1.WriteEntry(ex.Message.ToString());
             }
