@@ -636,7 +636,7 @@ namespace WinINT100
                 {
                     if (dsGetnr.Rows[iter]["Extn_Id"].ToString().Trim() != "")
                     {
-                        C_Room_No = dsGetnr.Rows[0]["Extn_Id"].ToString().Trim();
+                        C_Room_No = dsGetnr.Rows[iter]["Extn_Id"].ToString().Trim();
                         nw_Room_No = C_Room_No;
 
                         if (C_Guest_Nm.Length < 20) nw_Guest_Nm = C_Guest_Nm;
@@ -1203,11 +1203,11 @@ namespace WinINT100
                             Msg = objConTrn.ExecuteQry(str);
                             htRsBean.Clear();
 
-                            // Rollback or Commit
-                            if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
-
                         }
                     }
+
+                    // Rollback or Commit
+                    if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                 }
 
                 // Moving From out of order to Vacant 
@@ -1392,8 +1392,6 @@ namespace WinINT100
                             Msg = objConTrn.ExecuteQry(str);
                             htRsBean.Clear();
 
-                            // Rollback or Commit
-                            if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                         }
                     }
 
@@ -1505,10 +1503,11 @@ namespace WinINT100
                             Msg = objConTrn.ExecuteQry(str);
                             htRsBean.Clear();
 
-                            // Rollback or Commit
-                            if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                         }
                     }
+
+                    // Rollback or Commit
+                    if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                 }
 
                 // In Case of Room Chage, Move the chkin details First from (RoomNo, then ToRO			
@@ -1724,10 +1723,10 @@ namespace WinINT100
                         Msg = objConTrn.ExecuteQry(str);
                         htRsBean.Clear();
 
-                        // Rollback or Commit
-                        if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                     }
 
+                    // Rollback or Commit
+                    if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                 }
                 else if (sStatus == "5")
                 {
@@ -1765,9 +1764,10 @@ namespace WinINT100
                         Msg = objConTrn.ExecuteQry(str);
                         htRsBean.Clear();
 
-                        // Rollback or Commit
-                        if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                     }
+
+                    // Rollback or Commit
+                    if (Msg != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
                 }
                 else if (sStatus == "9")
                 {
@@ -1950,6 +1950,10 @@ namespace WinINT100
                     // Rollback or Commit
                     if (MsgIns != "") objConTrn.CloseConnection(true); else objConTrn.CloseConnection(false);
 
+                }
+                else
+                {
+                    objConTrn.CloseConnection(false);
                 }
 
             }
