@@ -266,9 +266,8 @@ namespace WinMail
                 iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserver"].Value = wHost.Trim();
                 iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/sendusing"].Value = 2;
                 iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"].Value = wPort.ToString().Trim();
-                // The login username is taken from wFrom. wUserId is not read anywhere in this
-                // method.
-                iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"].Value = wFrom.Trim();
+                // The login username is taken from wUserId.
+                iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"].Value = wUserId.Trim();
                 iMsgConfig.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"].Value = wPwd.Trim();
                 // Authentication is always written explicitly, 1 or 0, so the login fields above
                 // are used only when wAuth is true.
@@ -297,7 +296,7 @@ namespace WinMail
                             iMsgConfig.Fields[i].Value = 2;
                             break;
                         case "http://schemas.microsoft.com/cdo/configuration/sendusername":
-                            iMsgConfig.Fields[i].Value = wFrom.Trim();
+                            iMsgConfig.Fields[i].Value = wUserId.Trim();
                             break;
                         case "http://schemas.microsoft.com/cdo/configuration/sendpassword":
                             iMsgConfig.Fields[i].Value = wPwd.Trim();
