@@ -263,9 +263,9 @@ namespace WinTariffPosting
                                 {
                                     Dt_A = Dt_A + (5 - DT2);
                                 }
-                                // The adjustment is taken from the signed C_Amt, while Dt_A is
+                                // The adjustment is taken from the absolute C_Amt, as Dt_A is
                                 // absolute at this point.
-                                A = Dt_A - C_Amt;
+                                A = Dt_A - Math.Abs(C_Amt);
                                 break;
                             }
 
@@ -279,7 +279,7 @@ namespace WinTariffPosting
                                 // by 5 only when a fraction was dropped, e.g. 10.2 gives 15.
                                 if (DT1 == 0)
                                 {
-                                    if (Dt_A != C_Amt)
+                                    if (Dt_A != Math.Abs(C_Amt))
                                     {
                                         Dt_A = Dt_A + 5;
                                     }
@@ -288,7 +288,7 @@ namespace WinTariffPosting
                                 {
                                     Dt_A = Dt_A + (5 - DT1);
                                 }
-                                A = Dt_A - C_Amt;
+                                A = Dt_A - Math.Abs(C_Amt);
                                 break;
                             }
 
@@ -296,15 +296,15 @@ namespace WinTariffPosting
                             {
                                 // Rounds any fractional amount up to the next whole, e.g. 12.3 +
                                 // 0.5 = 12.8, which rounds to 13.
-                                if (C_Amt != Convert.ToInt64(C_Amt))
+                                if (Math.Abs(C_Amt) != Convert.ToInt64(Math.Abs(C_Amt)))
                                 {
-                                    Dt_A = (double)(Math.Round(C_Amt + 0.5d));
+                                    Dt_A = (double)(Math.Round(Math.Abs(C_Amt) + 0.5d));
                                 }
                                 else
                                 {
-                                    Dt_A = C_Amt;
+                                    Dt_A = Math.Abs(C_Amt);
                                 }
-                                A = Dt_A - C_Amt;
+                                A = Dt_A - Math.Abs(C_Amt);
                                 break;
                             }
                     }
