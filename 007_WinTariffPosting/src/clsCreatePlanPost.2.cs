@@ -304,9 +304,14 @@ namespace WinTariffPosting
                 if (getPlans != null && getPlans.Rows.Count > 0)
                 {
 
+                    double dChildIn = C_PLAN_AMT_CHILD, dChildFornIn = C_PLAN_AMT_FORN_CHILD, dChild2In = C_PLAN_AMT_CHILD2, dChildForn2In = C_PLAN_AMT_FORN_CHILD2, dChild3In = C_PLAN_AMT_CHILD3, dChildForn3In = C_PLAN_AMT_FORN_CHILD3;
                     for (int r = 0; r < getPlans.Rows.Count; r++)
                     {
                         sDepDt = getPlans.Rows[r]["DepDt"].ToString().Trim();
+                        sCurID = getPlans.Rows[r]["Currency_Id"].ToString().Trim();
+                        C_PLAN_AMT_CHILD = dChildIn; C_PLAN_AMT_FORN_CHILD = dChildFornIn;
+                        C_PLAN_AMT_CHILD2 = dChild2In; C_PLAN_AMT_FORN_CHILD2 = dChildForn2In;
+                        C_PLAN_AMT_CHILD3 = dChild3In; C_PLAN_AMT_FORN_CHILD3 = dChildForn3In;
 
                         #region Update CheckIn Plan Changed Tariff If Found...
 
@@ -669,7 +674,7 @@ namespace WinTariffPosting
 
                         dTemp = 0;
 
-                        if (sCurID.ToUpper() != Base_Currency_Id.ToUpper())
+                        if (sCurID.Trim() != "" && sCurID.ToUpper() != Base_Currency_Id.ToUpper())
                         {
                             if (C_CONV_RATE != 0)
                             {
@@ -1245,7 +1250,7 @@ namespace WinTariffPosting
                         if (sPlanId != "")
                             ht.Add("Class_Rev_Id", sPlanId);
 
-                        if (K_Ind == 1)
+                        if (K_Ind == 1 && getPlans.Columns.Contains("FOLIO_NO"))
                             ht.Add("FOLIO_NO", getPlans.Rows[r]["FOLIO_NO"].ToString().Trim());
 
 
