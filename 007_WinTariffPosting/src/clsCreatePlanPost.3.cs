@@ -223,9 +223,12 @@ namespace WinTariffPosting
             }
             else
             {
+                Qry = "SELECT SUBSTR(TO_CHAR(TO_DATE(:AC_DT,'MM/DD/YYYY'),'DY','NLS_DATE_LANGUAGE=ENGLISH'),1,3) AS DATNM FROM DUAL";
                 objOrlCmd.CommandText = Qry;
+                objOrlCmd.Parameters.Add("AC_DT", OracleType.VarChar).Value = c_Ac_Dt;
                 obOrlRdr = objOrlCmd.ExecuteReader();
                 DTBL.Load(obOrlRdr);
+                objOrlCmd.Parameters.Clear();
                 obOrlRdr.Close();
                 obOrlRdr.Dispose();
                 obOrlRdr = null;
