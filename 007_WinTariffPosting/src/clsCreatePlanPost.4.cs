@@ -337,7 +337,7 @@ namespace WinTariffPosting
             }
 
             cur_rte = 0;
-            if (Curr_Id.ToUpper() != Base_Currency_Id.ToUpper())
+            if (Curr_Id.Trim() != "" && Curr_Id.ToUpper() != Base_Currency_Id.ToUpper())
             {
                 sSql = "Select Sale_Conv_Rate,Currency_Id, Currency_Nm, Val_Decim_Limit, C_S_A From MST_CURRENCY where Currency_Id = '" + Curr_Id + "'";
                 DataTable dt_USD_Currency_Master = objConn.GetDT(Db_Type, sSql, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
@@ -493,6 +493,10 @@ namespace WinTariffPosting
             RET_PLAN_DISC_AMT = PLAN_DISC_AMT;
             RET_PLAN_CHILD_AMT = P_C;
             RET_PLAN_CHILD_AMT_FORN = P_C_F;
+            RET_PLAN_CHILD2_AMT = P_C2;
+            RET_PLAN_CHILD2_AMT_FORN = P_C2_F;
+            RET_PLAN_CHILD3_AMT = P_C3;
+            RET_PLAN_CHILD3_AMT_FORN = P_C3_F;
         }
     }
 }
