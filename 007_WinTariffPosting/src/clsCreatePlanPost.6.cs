@@ -335,10 +335,10 @@ namespace WinTariffPosting
                             string strCurrDiffDt6 = String.Concat(strCurrDiffDtArr6);
                             DataTable DtCurrDiffDt6 = objConn.GetDT(Db_Type, strCurrDiffDt6, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
                             // Charge type 13 bills when the posting date is on or after the item's
-                            // own start date, or on or after its end date. Without this a posting
-                            // date after the end date would also bill, since the second test alone
-                            // passes once the end date is past.
-                            if ((Convert.ToDouble(DtCurrDiffDt6.Rows[0]["PckArvlDt"].ToString().Trim()) <= 0) || Convert.ToDouble(DtCurrDiffDt6.Rows[0]["PckDeprtDt"].ToString().Trim()) <= 0)
+                            // own start date, and on or before its end date. Without the end test a
+                            // posting date after the end date would also bill, since the start test
+                            // alone passes once the start date is past.
+                            if ((Convert.ToDouble(DtCurrDiffDt6.Rows[0]["PckArvlDt"].ToString().Trim()) <= 0) && Convert.ToDouble(DtCurrDiffDt6.Rows[0]["PckDeprtDt"].ToString().Trim()) >= 0)
 							{
                                 aGuest_Amt = (aAdult * aA_Amt) + (aChild * aB_Amt) + (aChild2 * aC_Amt) + (aChild3 * aD_Amt);
                             }
