@@ -71,6 +71,7 @@ namespace WinTariffPosting
             int a14Ind = 0, x17Ind = 0, splitBillNo = 0, d12Ind = 0, d21Ind = 0, x23Ind = 0;
             double extraAdultForn = 0, extraChildForn = 0, extraChild2Forn = 0, extraChild3Forn = 0;
             double extraTaxAmt = 0;
+            double fornTariffIn = C_FORN_TARIFF;
             int msgCnt = 0, valDecimLimit = 0, x20Ind = 0, z18Ind = 0;
             double roomTaxCalcAmt = 0, roundVariance = 0, exemptTaxAmt = 0;
             string offSet = string.Empty;
@@ -645,6 +646,7 @@ namespace WinTariffPosting
                                     }
                                 }
 
+                                C_FORN_TARIFF = fornTariffIn;
                                 if (C_FORN_TARIFF == 0 || bPaxWise == true)
                                 {
                                     if (chkRow["Tariff_Forn"].ToString().Trim() != "")
@@ -2940,9 +2942,9 @@ namespace WinTariffPosting
                 blnRetVal = true;
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ErrMsg = ex.Message;
             }
 
             return blnRetVal;
