@@ -20,7 +20,7 @@ namespace WinTariffPosting
             string sIndi;
             if (pTaxStId == "")
                 return false;
-            strQry = "Select ISNULL(E_Id,'') AS E_ID From FO_TAX_STRUCTURE  Where Company_ID = '" + fnSqlStr(COMPANY_ID) + "' And Tax_Struct_Id = '" + fnSqlStr(pTaxStId) + "'";
+            strQry = "Select " + (Db_Type == "1" ? "ISNULL" : "NVL") + "(E_Id,'') AS E_ID From FO_TAX_STRUCTURE  Where Company_ID = '" + fnSqlStr(COMPANY_ID) + "' And Tax_Struct_Id = '" + fnSqlStr(pTaxStId) + "'";
             sIndi = objConn.GetStr(Db_Type, strQry, SqlCon, SqlCmd, OrlCon, OrlCmd);
             if (sIndi.Trim() == "1")
                 fncheckSlabAppl = true;
@@ -340,7 +340,7 @@ namespace WinTariffPosting
             }
             else
             {
-                strQry = " Select Cur_Dt, Audit_Ind From FO_Control Where Company_Id = '" + fnSqlStr(Company_Id) + "'";
+                strQry = " Select TO_CHAR(Cur_Dt,'MM/DD/YYYY') as Cur_Dt, Audit_Ind From FO_Control Where Company_Id = '" + fnSqlStr(Company_Id) + "'";
                 OrlCmd.CommandText = strQry;
                 orlReader = OrlCmd.ExecuteReader();
                 dtCurDate.Load(orlReader);
@@ -371,8 +371,8 @@ namespace WinTariffPosting
                         else
                         {
                             // Adding 1 to an Oracle DATE adds one day. The result is converted to
-                            // text using the client's date format rather than mm/dd/yyyy.
-                            strQry = "SELECT TO_DATE('" + fnSqlStr(Cur_Dt) + "','MM/DD/YYYY') + 1 AS CURDT FROM DUAL";
+                            // text as mm/dd/yyyy.
+                            strQry = "SELECT TO_CHAR(TO_DATE('" + fnSqlStr(Cur_Dt) + "','MM/DD/YYYY') + 1,'MM/DD/YYYY') AS CURDT FROM DUAL";
                             OrlCmd.CommandText = strQry;
                             Cur_Dt = Convert.ToString(OrlCmd.ExecuteScalar());
                         }
@@ -585,9 +585,9 @@ namespace WinTariffPosting
         public int fnGetGSTApp(string Db_Type, SqlConnection SqlCon, SqlCommand SqlCmd, OracleConnection OrlCon, OracleCommand OrlCmd, string TaxId)
         {
             string strQuery, validate;
-            // ISNULL is SQL Server syntax. An empty result is treated as 0 before conversion, so a
+            // ISNULL on SQL Server, NVL on Oracle. An empty result is treated as 0 before conversion, so a
             // missing tax returns 0.
-            strQuery = "select ISNULL(gst_app_ind,0) from fo_tax where company_id='" + fnSqlStr(Company_Id) + "' and tax_id='" + fnSqlStr(TaxId) + "'";
+            strQuery = "select " + (Db_Type == "1" ? "ISNULL" : "NVL") + "(gst_app_ind,0) from fo_tax where company_id='" + fnSqlStr(Company_Id) + "' and tax_id='" + fnSqlStr(TaxId) + "'";
             validate = objConn.GetStr(Db_Type, strQuery, SqlCon, SqlCmd, OrlCon, OrlCmd);
             if (validate == "")
                 validate = "0";
