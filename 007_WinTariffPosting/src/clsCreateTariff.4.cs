@@ -230,7 +230,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                     // The room amount counts only undivided rows (B_IND null) of revenue AMT with
                     // a non-zero amount, plus EXT rows. The category sums below also include rows
                     // whose B_IND points to this registration.
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  TRN_IND = 'C' AND ((REVENUE_ID = 'AMT' AND AMT <> 0) OR (REVENUE_ID = 'EXT')) AND B_IND IS NULL AND REG_NO=" + regNo + " AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  TRN_IND = 'C' AND ((REVENUE_ID = 'AMT' AND AMT <> 0) OR (REVENUE_ID = 'EXT')) AND B_IND IS NULL AND REG_NO=" + regNo + " AND TRN_DT =" + trnDtParam;
                     if (Db_Type == "1")
                     {
                         objSqlCmd.CommandText = strSql;
@@ -243,7 +243,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                     }
                     // The category sums come from FC_REVENUE flags. A revenue flagged in more than
                     // one category is counted in each of them.
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND A_ID = '1') AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND A_ID = '1') AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -255,7 +255,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objOrlCmd.CommandText = strSql;
                         pkgAmt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND A_ID = '2') AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND A_ID = '2') AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -267,7 +267,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objOrlCmd.CommandText = strSql;
                         extRevAmt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID1,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID1,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -279,7 +279,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objOrlCmd.CommandText = strSql;
                         revenue1Amt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID2,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID2,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -291,7 +291,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objOrlCmd.CommandText = strSql;
                         revenue2Amt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID3,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_ID3,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -303,7 +303,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
                         objOrlCmd.CommandText = strSql;
                         revenue3Amt = Convert.ToDouble(objOrlCmd.ExecuteScalar());
                     }
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_Plan_IND,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '" + Company_Id + "' AND  REVENUE_ID IN (SELECT REVENUE_ID FROM FC_REVENUE WHERE COMPANY_ID='" + Company_Id.Trim() + "' AND ISNULL(RV_Plan_IND,0) = 1) AND ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
 
                     if (Db_Type == "1")
                     {
@@ -319,7 +319,7 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
 
                     // The net amount is every row for the registration on that date, with no
                     // revenue filter and no tax removed.
-                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '"
+                    strSql = "SELECT ISNULL(SUM(AMT),0) AS AMT FROM " + ((!bCreateReservation && bCheckIn == 1) ? "FC_ROOM_TRN_RS1" : "FC_ROOM_TRN_RS") + " WHERE COMPANY_ID = '"
                         + Company_Id + "' AND  ( REG_NO=" + regNo + " OR B_IND =" + regNo + " ) AND TRN_DT =" + trnDtParam;
                     if (Db_Type == "1")
                     {
@@ -589,9 +589,15 @@ double planAmtFornChild2, int child2, double planAmtChild3, double planAmtFornCh
             }
             catch (Exception)
             {
-                // This append can throw again, for example when access to the folder is denied,
-                // and that exception is not caught here.
-                System.IO.File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                // This append can fail again, for example when access to the folder is denied;
+                // that second failure is ignored so logging never throws.
+                try
+                {
+                    System.IO.File.AppendAllText(filePath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
