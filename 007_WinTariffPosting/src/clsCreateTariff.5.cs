@@ -107,7 +107,7 @@ namespace WinTariffPosting
 
 #region CHECK ROOM CHARGES WITH TAX
 
-                    if (ltr == 1)
+                    if (ltr >= 1)
                     {
                         for (int ltr1 = ss; ltr1 < bb; ltr1++)
                         {
@@ -149,6 +149,8 @@ namespace WinTariffPosting
 
                             int iIns = objConn.InsUpdDel(Db_Type, strSql, SqlCon, SqlCmd, OrlCon, OrlCmd);
                         }
+                        ss = bb;
+                        bb = ss + (dvTarCmp.Count / iRow);
                         //END FOR LOOP- CHECK ROOM CHARGES WITH TAX
                     }
 #endregion
@@ -307,11 +309,11 @@ namespace WinTariffPosting
 
         public bool ComputeChargeBreakup(string compId, string vResNo, string UserId, string connstring, string vResTy = "R")
         {
+            SqlConnection OBJSQLCON = null;
             try
             {
                 DataTable dtResChrg = new DataTable();
                 string strSql = "";
-                SqlConnection OBJSQLCON;
                 OBJSQLCON = OBJSQLCON = new System.Data.SqlClient.SqlConnection(connstring);
                 SqlCommand OBJSQLCMD;
 
@@ -434,6 +436,11 @@ namespace WinTariffPosting
             catch (Exception ex)
             {
                 return false;
+            }
+            finally
+            {
+                if (OBJSQLCON != null)
+                    OBJSQLCON.Dispose();
             }
             return true;
         }
