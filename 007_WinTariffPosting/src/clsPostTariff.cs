@@ -431,11 +431,11 @@ namespace WinTariffPosting
                     {
                         if (sTableName != "")
                         {
-                            iComputedPax = fnComputePax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, 1, iPax, ref iInfant, RegNos);
+                            iComputedPax = fnComputePax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, 1, iPax, ref iInfant, dt.Rows[I]["Reg_No"].ToString().Trim());
                         }
                         else
                         {
-                            iComputedPax = fnComputePax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, 0, iPax, ref iInfant, RegNos);
+                            iComputedPax = fnComputePax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, 0, iPax, ref iInfant, dt.Rows[I]["Reg_No"].ToString().Trim());
                         }
                     }
 
@@ -612,7 +612,7 @@ namespace WinTariffPosting
                         {
                             sqlCmdTxt = sqlCmdTxt + " isnull(T_TR5,0) as TAR_QUIN,isnull(T_TR6,0) as TAR_HEX,";
                         }
-                        sqlCmdTxt = sqlCmdTxt + " isnull( D_A,0) as D_A, Isnull(D_P,0) as  D_P, RT_T FROM " + ((sTableName != "") ? "AAFO0M0018" : "AAFO0M0019") + " WHERE COMPANY_ID ='" + Company_Id + "' AND R_NO in (" + RegNos + ") And T_Dt ='"
+                        sqlCmdTxt = sqlCmdTxt + " isnull( D_A,0) as D_A, Isnull(D_P,0) as  D_P, RT_T FROM " + ((sTableName != "") ? "AAFO0M0018" : "AAFO0M0019") + " WHERE COMPANY_ID ='" + Company_Id + "' AND R_NO = " + lRegNo + " And T_Dt ='"
                                 + ((Convert.ToDouble(dt_DateDiff.Rows[0]["DateDiff"].ToString().Trim()) >= 0) ? sDeptDt : c_Ac_Dt) + "'";
 
                         DataTable dt_TED = new DataTable();
@@ -1471,9 +1471,12 @@ namespace WinTariffPosting
             }
             else
             {
+                sqlCmdTxt = "SELECT SUBSTR(TO_CHAR(TO_DATE(:AC_DT,'MM/DD/YYYY'),'DY','NLS_DATE_LANGUAGE=ENGLISH'),1,3) AS DATNM FROM DUAL";
                 OrlCmd.CommandText = sqlCmdTxt;
+                OrlCmd.Parameters.Add("AC_DT", OracleType.VarChar).Value = c_Ac_Dt;
                 OrlReq = OrlCmd.ExecuteReader();
                 dt_DateName.Load(OrlReq);
+                OrlCmd.Parameters.Clear();
                 OrlReq.Close();
                 OrlReq.Dispose();
                 OrlReq = null;
