@@ -111,13 +111,13 @@ namespace WinTariffPosting
                     TxId = dtTaxst.Rows[k]["TAX_ID"].ToString().Trim();
                     TxPr = Convert.ToDouble(dtTaxst.Rows[k]["TAX_PER"].ToString().Trim());
                     Tx_Strt_Srno = Convert.ToInt32(dtTaxst.Rows[k]["TAX_STRUCT_SRNO"].ToString().Trim());
-                    // Exemption matches only when Diplomat_Appl_Taxes equals exactly one quoted id
-                    // such as 'T1'; a list of several ids never matches here. An exempt tax still
+                    // Exemption matches when Diplomat_Appl_Taxes contains the quoted id such as
+                    // 'T1', alone or within a list of several ids. An exempt tax still
                     // gets a row with amount 0, so later taxes targeting it add 0.
                     if (Tax_appl_Ind == 1)
                     {
-                        int t_Indx = Diplomat_Appl_Taxes.CompareTo("'" + TxId + "'");
-                        if (t_Indx == 0)
+                        int t_Indx = Diplomat_Appl_Taxes.IndexOf("'" + TxId + "'", StringComparison.Ordinal);
+                        if (t_Indx >= 0)
                         {
                             TxPr = 0;
                         }
@@ -189,7 +189,7 @@ namespace WinTariffPosting
                         // lookup uses CalTxPer, which is the last target's contribution rather
                         // than the summed Txamt when more than one target matched.
                         slrt = fnRetTaxPerAsPerSlab(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, C_Tax_Structure_Id, TxId, CalTxPer);
-                        if (slrt != -1) TxPr = slrt;
+                        if (slrt != -1 && !(Tax_appl_Ind == 1 && Diplomat_Appl_Taxes.IndexOf("'" + TxId + "'", StringComparison.Ordinal) >= 0)) TxPr = slrt;
                         TotTrPer = TotTrPer + TxPr;
                     }
                     // Kept unrounded so later taxes build on the exact amount; rounding only
