@@ -70,12 +70,12 @@ using System.Data.OracleClient;
                     dRow["Tax_per"] = nTaxPer;
                     dRow["Tax_Amt"] = sTaxAmt;
 
-                    // Diplomat handling compares the whole list with the quoted id, as in 'ST'.
-                    // Only a list holding exactly that one quoted id keeps this tax. Every other
+                    // Diplomat handling looks for the quoted id, as in 'ST', within the list.
+                    // Only a tax whose quoted id is in the list keeps this tax. Every other
                     // tax drops to zero.
                     if (Tax_appl_Ind == 1)
                     {
-                        if (Diplomat_Appl_Taxes.CompareTo("'" + sTypeOfTax + "'") == 0)
+                        if (Diplomat_Appl_Taxes.Contains("'" + sTypeOfTax + "'"))
                         {
                         }
                         else
@@ -115,7 +115,7 @@ using System.Data.OracleClient;
                         // A return of -1 means no slab covered the tariff, so the structure
                         // percentage is kept.
                         TaxPercent = fnRetTaxPerAsPerSlab(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd,cTiD.Trim(), dRow["Tax_Id"].ToString().Trim(), dTariffChargeAmt);
-                        if (TaxPercent != -1)
+                        if (TaxPercent != -1 && !(Tax_appl_Ind == 1 && !Diplomat_Appl_Taxes.Contains("'" + sTypeOfTax + "'")))
                         {
                             nTaxPer = TaxPercent;
                             dRow["Tax_per"] = TaxPercent;
@@ -373,13 +373,17 @@ using System.Data.OracleClient;
                     {
                         Temp_TaxAmt = CTaxAmt;
                     }
+                    else
+                    {
+                        Temp_TaxAmt = 0;
+                    }
 
                     // AMT-targeted taxes add nothing to this RRT total.
                     if (tmpDT.Rows[LoopCount]["Target_Tax_ID"].ToString().Trim() == "AMT")
                         Temp_TaxAmt = 0;
 
-                    // Temp_TaxAmt is not reset per row, so a row targeting something other than
-                    // AMT or RRT carries over the previous row's value.
+                    // A row targeting something other than AMT or RRT adds nothing to this
+                    // total.
                     Temp_Per = 0;
                     if (Temp_TaxAmt > 0)
                     {
@@ -403,7 +407,7 @@ using System.Data.OracleClient;
             }
 
 
-            if (sTaxTarget == "RRT")
+            if (sTaxTarget != "")
             {
                 // For example, RRT 2000 with total taxes 12 and two decimals gives 240. Math.Round
                 // uses round-half-to-even by default.
