@@ -117,7 +117,7 @@ namespace WinTariffPosting
                     sTaxGrp = fnGetTaxGrp(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, TaxID);
                     if (Tax_appl_Ind == 1)
                     {
-                        int iDiffDip = Diplomat_Appl_Taxes.CompareTo("'" + TaxID + "'");
+                        int iDiffDip = Diplomat_Appl_Taxes.Contains("'" + TaxID + "'") ? 0 : 1;
                         if (iDiffDip != 0)
                         {
 
@@ -284,7 +284,7 @@ namespace WinTariffPosting
                                             }
                                         }
 
-                                        if (dL21_TaxAmount != -1)
+                                        if (dL21_TaxAmount != -1 && !(Tax_appl_Ind == 1 && Diplomat_Appl_Taxes.Contains("'" + TaxID + "'")))
                                             Taxper = dL21_TaxAmount;
 
                                         debit_amt = System.Math.Round(((dTaxOnAmt * Taxper) / 100), ValDecLmt);
@@ -334,7 +334,7 @@ namespace WinTariffPosting
                         dL21_TaxAmount = fnRetTaxPerAsPerSlab(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd
                             , C_Tax_Structure_Id, TaxID, dTaxOnAmt + C_Original_Amt);
                         //Bug-70711
-                        if (dL21_TaxAmount != -1)
+                        if (dL21_TaxAmount != -1 && !(Tax_appl_Ind == 1 && Diplomat_Appl_Taxes.Contains("'" + TaxID + "'")))
                             Taxper = dL21_TaxAmount;
 
                         bSplRoomTaxPerApp = false;
