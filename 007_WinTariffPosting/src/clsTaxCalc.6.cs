@@ -122,6 +122,8 @@ namespace WinTariffPosting
 
                     if (Tax_Appl_Ind == "1")
                         Tax_Per = 0;
+                    else if (Forn_Ind == "1")
+                        Tax_Per = Tax_Per_F;
                     else
                         Tax_Per = Tax_Per_I;
 
@@ -165,7 +167,7 @@ namespace WinTariffPosting
             // returned unchanged.
             if (Target_Tax_Id == "RRT")
             {
-                // Calc_Amt1 is the sum of the local percentages of rows whose own target is RRT;
+                // Calc_Amt1 is the sum of the applicable percentages of rows whose own target is RRT;
                 // rows with other targets added 0. Example: Temp_RRT 2000 and percentages 12 + 6
                 // give 2000 * 18 / 100 = 360, rounded to the company decimal limit.
                 Temp_RRT = Math.Round((Temp_RRT * Calc_Amt1) / 100, iValDecLim);
