@@ -143,7 +143,7 @@ namespace WinTariffPosting
                                         double Amtnew = 0;
                                         if (oDataRowEx[0]["Tax_Amt"].ToString().Trim() != "")
                                             Amtnew = Convert.ToDouble(oDataRowEx[0]["Tax_Amt"].ToString().Trim());
-                                        Amtnew = Amtnew - dblTaxAmt;
+                                        Amtnew = Amtnew + dblTaxAmt;
                                         oDataRowEx[0]["Tax_Amt"] = Amtnew;
                                     }
                                     else
@@ -197,6 +197,7 @@ namespace WinTariffPosting
                                     htRoomTrn.Add("TRN_IND", "C");
                                     htRoomTrn.Add("TRN_DT", C_Account_Dt);
                                     htRoomTrn.Add("TAX_ID", Tax_Id);
+                                    Irevid = fnGetTaxRevenueId(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, Tax_Id);
                                     if (Irevid != "" && Irevid != null)
                                     {
                                         htRoomTrn.Add("REVENUE_ID", Irevid);
