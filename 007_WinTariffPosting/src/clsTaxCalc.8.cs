@@ -450,9 +450,9 @@ namespace WinTariffPosting
             + " and tax_struct_id='" + fnSqlStr(TaxStID) + "' and appl_ind=1 and Target_Tax_id='VAL' and tax_Struct_srno =" + dSLTax.Rows[0][0].ToString().Trim() + "";
                 dSLTax = objConn.GetDT(Db_Type, sSql, SqlCon, SqlCmd, OrlCon, OrlCmd);
 
-                // A count(*) query always returns one row, so this is true whenever the first
-                // lookup found the tax, even at a count of zero.
-                if (dSLTax.Rows.Count > 0)
+                // A count(*) query always returns one row, so the count value itself decides
+                // whether an applicable VAL target exists.
+                if (dSLTax.Rows.Count > 0 && Convert.ToInt64(dSLTax.Rows[0][0]) > 0)
                 {
                     bTRUEVal = true;
                 }
