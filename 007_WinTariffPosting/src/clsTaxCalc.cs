@@ -151,8 +151,8 @@ namespace WinTariffPosting
                     {
                         cTemp = sDipTaxs;
 
-                        int ipos = sDipTaxs.CompareTo("'" + C_Tax_ID + "'");
-                        if (ipos == 0)
+                        int ipos = sDipTaxs.IndexOf("'" + C_Tax_ID + "'", StringComparison.Ordinal);
+                        if (ipos >= 0)
                         {
                             C_Tax_Per = 0;
                         }
@@ -207,7 +207,7 @@ namespace WinTariffPosting
                     if (C_T_A != 0)
                     {
                         double dTaxPerSlap = fnRetTaxPerAsPerSlab(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, C_Tax_Structure_Id, C_Tax_ID, C_T_A);
-                        if (dTaxPerSlap != -1)
+                        if (dTaxPerSlap != -1 && !(Tax_App_Ind == 1 && sDipTaxs.IndexOf("'" + C_Tax_ID + "'", StringComparison.Ordinal) >= 0))
                             C_Tax_Per = dTaxPerSlap;
                     }
 
@@ -468,8 +468,8 @@ namespace WinTariffPosting
 
                     if (Tax_App_Ind == 1)
                     {
-                        int ipos = sDipTaxs.CompareTo("'" + ctaxid + "'");
-                        if (ipos == 0)
+                        int ipos = sDipTaxs.IndexOf("'" + ctaxid + "'", StringComparison.Ordinal);
+                        if (ipos >= 0)
                         {
                             dGrossTax = 0;
                         }
