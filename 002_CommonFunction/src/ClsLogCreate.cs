@@ -5,6 +5,7 @@ namespace CommonFunction
 {
     public class ClsLogCreate
     {
+        private static readonly object logFileLock = new object();
         /// <summary>
         /// Appends "UserId:LogError" to WinCloudLog\ddMMyyyy\ModuleId_LogFile.txt under the
         /// application base directory, one folder per day.
@@ -26,8 +27,7 @@ namespace CommonFunction
             string sFilepath = AppDomain.CurrentDomain.BaseDirectory + "\\WinCloudLog\\" + _TodayDateString + "\\" + _FilePath;
 
 
-            // The lock is on the path string instance; separate calls build separate strings.
-            lock (sFilepath)
+            lock (logFileLock)
             {
                 if (!Directory.Exists(LogPath))
                     Directory.CreateDirectory(LogPath);
