@@ -41,6 +41,7 @@ namespace Tests
         [InlineData("M", "-1234.5", 2, "", "", "", "-1,234.50")]
         [InlineData("M", "1234.6", 0, "", "", "", "1,235")]
         [InlineData("M", "0", 2, "", "", "", "0.00")]
+        [InlineData("", "0", 2, "", "", "", "0.00")]
         [InlineData("", "1234.5", 2, " /-", ",", "Rs", "Rs1,234,50 /-")]
         public void FormatCurrency_Rules(string fmt, string val, int dec, string suf, string sep, string sym, string expected)
         {
@@ -72,6 +73,9 @@ namespace Tests
         [InlineData(1260, 40, "1300", 40)]
         [InlineData(12.3, 60, "13", 0.7)]
         [InlineData(-12.3, 1, "-12", 0.3)]
+        [InlineData(-12.3, 25, "-10", 2.3)]
+        [InlineData(-12.3, 26, "-15", -2.7)]
+        [InlineData(-12.3, 60, "-13", -0.7)]
         [InlineData(12.3, 99, "12.3", 0)]
         public void RoundOff_ByBillRoundInd(double amt, int ind, string whole, double adj)
         {

@@ -19,6 +19,7 @@ namespace Tests
             Assert.Equal("Dmitrij Ivanov", Translate("Дмитрий Иванов", "ru,ja"));
             Assert.Equal("Γιώργος", Translate("Γιώργος", "ru,ja"));      // Greek is detected but not listed
             Assert.Equal("12345", Translate("12345", "ru,ja"));          // no language detected
+            Assert.Equal("Dmitrij Ivanov", Translate("Дмитрий Иванов", "ru"));  // a list of one language
         }
     }
 }

@@ -24,6 +24,9 @@ namespace Tests
         [InlineData("13/05/2024", csDate.wDateFormat.yyyyMMdd, "20240513")]
         [InlineData("13/05/2024", csDate.wDateFormat.dtmDD_MMM_YYYY, "13-May-2024")]
         [InlineData("5/13/2024 10:00:00", csDate.wDateFormat.NonUSFormat, "05/13/2024")]
+        [InlineData("13/05/2024 14:30:00", csDate.wDateFormat.wMMYY, "0524")]
+        [InlineData("13/05/2024 14:30:00", csDate.wDateFormat.wYYMM, "2405")]
+        [InlineData("13/05/2024 14:30:00", csDate.wDateFormat.wYYMMDD, "240513")]
         [InlineData("not a date", csDate.wDateFormat.yyyy_MM_dd, "")]
         public void FormatDate_StringToLayout(string input, csDate.wDateFormat fmt, string expected)
         {
@@ -39,6 +42,10 @@ namespace Tests
             Assert.Equal("05/03/2024", csDate.wFormatDate(dt, csDate.wDateFormat.MMDDYYYY, false));
             Assert.Equal("20240503 09:05:07", "03/05/2024 09:05:07".wFormatDate(csDate.wDateFormat.yyyyMMdd, true));
             Assert.Equal("20240503", "03/05/2024".wFormatDate(csDate.wDateFormat.yyyyMMdd, true).Trim());
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try { Assert.Equal("20240503", dt.wFormatDate(csDate.wDateFormat.wYYYYMMDD)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
