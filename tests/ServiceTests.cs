@@ -37,11 +37,11 @@ namespace Tests
         }
 
         // wins.xml beside the program (here the test assembly) names the central database and the hotel system's POSTURL.
-        private void Wins(string central, string stop = "0", string server = null)
+        private void Wins(string central, string stop = "0", string server = null, string post = null)
         {
             File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wins.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><WINS><SERVER><SNM>" + (server ?? f.Server) + "</SNM><DNM>" + central + "</DNM><USR>sa</USR><PWD>sa</PWD>"
-                + "<POSTURL>" + ch.Url + "PMS/Receive</POSTURL><PARTIAL_INV_INTERVAL>1</PARTIAL_INV_INTERVAL><STOP_INVENTORY>" + stop + "</STOP_INVENTORY></SERVER></WINS>");
+                + "<POSTURL>" + (post ?? ch.Url + "PMS/Receive") + "</POSTURL><PARTIAL_INV_INTERVAL>1</PARTIAL_INV_INTERVAL><STOP_INVENTORY>" + stop + "</STOP_INVENTORY></SERVER></WINS>");
         }
 
         // A central YYINTM0100 row for property prop (hotel code hotel, channel cm) whose own database is db.
@@ -120,9 +120,18 @@ namespace Tests
         {
             string central = f.NewDatabase("svc");
             Wins(central, server: "");
-            var svc = new Service1();
+            var svc = NewService();
             typeof(Service1).GetMethod("getPanel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(svc, null);
             Assert.Equal(new[] { "Server Setting Problem" }, Log());
+
+            // A booking fetch while the settings are missing does nothing; once they are back, the next one runs.
+            Fetching(central, central, "P1", "H100", "STH", ch.Url + "STH/fetch");
+            ch.Queue("STH", "H100", "001.xml", string.Format(SthBooking, "BK1001"));
+            Tick(svc, "OnElapsedTime");
+            Assert.Empty(ch.Posts("PMS/Receive"));
+            Wins(central);
+            TickAgain(svc);
+            Assert.Contains("BK1001", ch.Posts("PMS/Receive").Single());
         }
 
         private const string SthBooking = "<OTA_HotelResNotifRQ ResStatus=\"Commit\"><HotelReservations><HotelReservation><UniqueID ID=\"{0}\" Type=\"14\"/></HotelReservation></HotelReservations></OTA_HotelResNotifRQ>";
@@ -176,13 +185,17 @@ namespace Tests
             f.Exec(central, "UPDATE YYINTM0105 SET G_PWD = 'p&w<d'");   // XML characters in the password still give a well-formed pull
             ch.Queue("STM", "S200", "001.xml", "<HotelReservation xmlns=\"http://www.opentravel.org/OTA/2003/05\" ResStatus=\"Book\"><UniqueID ID=\"STM1\"/></HotelReservation>");
             ch.Queue("STM", "S200", "002.xml", "<HotelReservation xmlns=\"http://www.opentravel.org/OTA/2003/05\" ResStatus=\"Cancel\"><UniqueID ID=\"STM2\"/></HotelReservation>");
+            // A second account of the property pulls its modified reservations too.
+            f.Exec(central, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, CM_ID, A_ID, G_USR, G_PWD, RES_IND, A_IND, INV_IND, O1_IND, T1_IND, ID_CONTEXT) VALUES ('P2', 'S200', 'STM', 'S201', 'usr2', 'pwd', 1, 1, 1, 0, 0, 'CTX')");
+            ch.Queue("STM", "S201", "003.xml", "<HotelReservation xmlns=\"http://www.opentravel.org/OTA/2003/05\" ResStatus=\"Modify\"><UniqueID ID=\"STM3\"/></HotelReservation>");
 
             Tick(NewService(), "OnElapsedTime");
 
             List<string> fwd = ch.Posts("PMS/Receive");
-            Assert.Equal(2, fwd.Count);
+            Assert.Equal(3, fwd.Count);
             Assert.Contains("STM1", fwd[0]);
             Assert.Contains("STM2", fwd[1]);
+            Assert.Contains("STM3", fwd[2]);
             Assert.True(ch.Delivered("STM", "S200", "001.xml") && ch.Delivered("STM", "S200", "002.xml"));
         }
 
@@ -298,6 +311,16 @@ namespace Tests
             Tick(NewService(), "OnElapsedTime");
             Assert.Contains(Log(), m => m.StartsWith("Post Error") && m.Contains("/STH/fetch"));
             Assert.Contains("BK1", ch.Posts("PMS/Receive").Single());
+
+            // Forwarding: the hotel system answers nothing, so the booking is not acknowledged to the channel.
+            string fwd = f.NewDatabase("svc");
+            Wins(fwd, post: "http://" + closed + "/PMS/Receive");
+            Fetching(fwd, fwd, "P2", "H200", "STH", ch.Url + "STH/fetch");
+            ch.Queue("STH", "H200", "001.xml", string.Format(SthBooking, "BK2"));
+            Tick(NewService(), "OnElapsedTime");
+            Assert.Contains(Log(), m => m.StartsWith("Post Error") && m.Contains("/PMS/Receive"));
+            Assert.DoesNotContain(ch.Posts("STH/fetch"), a => a.Contains("BK2"));
+            Assert.False(ch.Delivered("STH", "H200", "001.xml"));
 
             // Inventory: the server refuses the first property's login.
             string other = f.NewDatabase("svc");

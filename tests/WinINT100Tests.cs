@@ -78,8 +78,11 @@ namespace Tests
         public void BplSigmaTakesTheNameFromTheCheckInAndReturnsOne()
         {
             string db = Hotel("BPLSIGMA");
+            // Room 101 has a second extension, 2102.
+            f.Exec(db, "INSERT INTO TL_EXTN (COMPANY_ID, EXTN_ID, EXTN_NO, RATE_TY_ID) VALUES ('C1', '2102', '101', 'R')");
             Assert.Equal(1, Pbx(db).fnUpdateEPABXGuestInfo(5001, "101", "ignored", "C", "", "", ""));
-            Assert.Equal(new[] { "1|A 2101 " + "MRJOHN SMITH".PadRight(20) + "         03                " }, Queue(db));
+            Assert.Equal(new[] { "1|A 2101 " + "MRJOHN SMITH".PadRight(20) + "         03                ",
+                "2|A 2102 " + "MRJOHN SMITH".PadRight(20) + "         03                " }, Queue(db));
         }
 
         [Fact]
@@ -111,6 +114,15 @@ namespace Tests
             Assert.Equal(new[] { "5001", "John Smith", "1" }, Room(db, "102", "R_1", "G_N", "S_T"));
             // The old room is cleared; A_IND -3 tells that the guest moved into a category 'R' room.
             Assert.Equal(new[] { "", "", "2", "-3" }, Room(db, "101", "R_1", "G_N", "S_T", "A_IND"));
+        }
+
+        [Fact]
+        public void StatusFourFillsTheRoomAndTheToRoomFromTheirCheckIns()
+        {
+            string db = Hotel("FCS");
+            Occupancy(db, "4", "101", "5001", "102");
+            Assert.Equal(new[] { "5001", "John Smith", "1", "4" }, Room(db, "101", "R_1", "G_N", "S_T", "A_IND"));
+            Assert.Equal(new[] { "5001", "John Smith", "1", "4" }, Room(db, "102", "R_1", "G_N", "S_T", "A_IND"));
         }
 
         [Fact]
