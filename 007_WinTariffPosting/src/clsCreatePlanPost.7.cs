@@ -106,8 +106,14 @@ namespace WinTariffPosting
             }
             catch (Exception)
             {
-                // Writes to the same path that just failed, so an exception here is not caught.
-                System.IO.File.AppendAllText(sLogPath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                // Writes to the same path that just failed; a second failure is ignored so logging never throws.
+                try
+                {
+                    System.IO.File.AppendAllText(sLogPath, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
