@@ -86,6 +86,7 @@ namespace ChannelManagerLib
                 {
                     gsTelRes = "";
                     gsEmail1 = "";
+                    FLAGNOIDMATCH = false;
                     if (i > 0)
                     {
                         wsCctype = "";
@@ -148,6 +149,7 @@ namespace ChannelManagerLib
                     }
                     catch (Exception Ex)
                     {
+                        wsCcnum = "";
                         try
                         {
                             ClsDataBaseLog objLogFb = new ClsDataBaseLog();
@@ -515,7 +517,7 @@ namespace ChannelManagerLib
 
                         crSql = " update  Fo_Guest set M1_IND=1  ,Guest_Nm=LEFT('" + fnGuestSqlText(vGstNm) + "',40), O1_NM=LEFT('" + fnGuestSqlText(wsGfnm) + "',30),P1_NM=LEFT('" + fnGuestSqlText(wsGlnm.Trim()) + "',40)";
                         if (wsProf != "") crSql = crSql + ",O_A4='" + fnGuestSqlText(wsProf) + "'";
-                        if (wsDob != "") crSql = crSql + ",DOB=" + wsDob;
+                        if (wsDob != "" && wsDob != gstNullVal) crSql = crSql + ",DOB=" + wsDob;
                         if (wsDocTy != "") crSql = crSql + ",DOC_TY_ID='" + fnGuestSqlText(wsDocTy) + "'";
                         if (wsDocNo != "") crSql = crSql + ",PASS_NO='" + fnGuestSqlText(wsDocNo) + "'";
 
@@ -613,6 +615,7 @@ namespace ChannelManagerLib
                 {
 
                 }
+                return "Can't create Guest Id";
             }
             return "";
 
