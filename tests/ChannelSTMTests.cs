@@ -128,6 +128,8 @@ namespace Tests
             Assert.Equal("101/701:1:0610-0612:2", Reservations(db));
             Assert.Equal("0610 0611", Nights(db, "101"));
             Assert.Equal("RAO, ASHA", f.Scalar(db, "SELECT GUEST_NM FROM FO_GUEST WHERE COMPANY_ID = 'C1'"));
+            // The guest's date of birth, known to the hotel; the channel sends none.
+            f.Exec(db, "UPDATE FO_GUEST SET DOB = '1990-04-02' WHERE COMPANY_ID = 'C1'");
 
             // The same booking again is refused and nothing is added.
             var again = Inter(db);
@@ -142,6 +144,8 @@ namespace Tests
             Assert.Equal("101/701:9:0610-0612:2 102/701:1:0610-0613:3", Reservations(db));
             Assert.Equal("", Nights(db, "101"));
             Assert.Equal("0610 0611 0612", Nights(db, "102"));
+            // The modification finds the same guest and keeps the date of birth the message did not carry.
+            Assert.Equal(new DateTime(1990, 4, 2), Convert.ToDateTime(f.Scalar(db, "SELECT DOB FROM FO_GUEST WHERE COMPANY_ID = 'C1'")));
 
             var cancel = Inter(db);
             Assert.True(cancel.crProcessBooking(Message("Cancel", "STM1001", "m4", "", "", 0)));
@@ -176,6 +180,36 @@ namespace Tests
             Assert.False(partial.crProcessBooking(Message("Book", "STM1001", "m4", "2030-06-10", "2030-06-12", 2).Replace("<BasicPropertyInfo HotelCode=\"H100\"/>", "")));
             Assert.Equal("Element Missing - BasicPropertyInfo", partial.crData);
             Assert.Equal("", Reservations(db));
+        }
+
+        // One message may carry several rooms (RoomStay) and several reservations: each room is booked with its
+        // own guest counts, each reservation with its own nightly rates.
+        [Fact]
+        public void Booking_SeveralRoomsAndReservationsInOneMessage()
+        {
+            string db = NewDb("");
+            // STM1001 with two rooms: 2 adults and a child, then 1 adult for a second guest (RPH 2).
+            string one = Message("Book", "STM1001", "m1", "2030-06-10", "2030-06-12", 2);
+            int a = one.IndexOf("<RoomStay>"), b = one.IndexOf("</RoomStays>"), g = one.IndexOf("<ResGuest "), ge = one.IndexOf("</ResGuests>");
+            string stay = one.Substring(a, b - a);
+            string rooms = one.Insert(ge, one.Substring(g, ge - g).Replace("ResGuestRPH=\"1\"", "ResGuestRPH=\"2\"").Replace("Asha", "Ravi"))
+                .Insert(b, stay.Replace("Count=\"2\"", "Count=\"1\"").Replace("RPH=\"1\"", "RPH=\"2\""))
+                .Insert(a + stay.IndexOf("</GuestCounts>"), "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/>");
+            Assert.True(Inter(db).crProcessBooking(rooms));
+            var rows = new List<string>();
+            foreach (System.Data.DataRow r in f.Query(db, "SELECT RESERVE_NO, ADULT, CHILD FROM FO_RESERVE ORDER BY RESERVE_NO").Rows)
+                rows.Add(r[0] + ":" + r[1] + "+" + r[2]);
+            Assert.Equal("101:2+1 102:1+0", string.Join(" ", rows));
+
+            // STM2001 and STM2002 in one message, the second at another rate.
+            string r1 = Message("Book", "STM2001", "m5", "2030-06-14", "2030-06-15", 2);
+            string r2 = Message("Book", "STM2002", "m6", "2030-06-16", "2030-06-17", 1).Replace("100.00", "150.00");
+            int h = r2.IndexOf("<HotelReservation "), he = r2.IndexOf("</HotelReservations>");
+            Assert.True(Inter(db).crProcessBooking(r1.Insert(r1.IndexOf("</HotelReservations>"), r2.Substring(h, he - h))));
+            rows.Clear();
+            foreach (System.Data.DataRow r in f.Query(db, "SELECT R_NO, T_DT, T_TR FROM AAFO0M0018 WHERE R_NO > 102 ORDER BY R_NO, T_DT").Rows)
+                rows.Add(r[0] + ":" + ((DateTime)r[1]).ToString("MMdd") + "=" + Convert.ToDecimal(r[2]));
+            Assert.Equal("103:0614=100.00 104:0616=150.00", string.Join(" ", rows));
         }
 
         private static List<string> Availability(string post)
