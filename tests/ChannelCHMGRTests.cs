@@ -242,9 +242,13 @@ namespace Tests
             DateTime arr = DateTime.Today.AddDays(7);
             string card = "<PaymentForm><PaymentCard CardType=\"1\" CardCode=\"VI\" CardNumber=\"4111111111111111111\" ExpireDate=\"1229\"><CardHolderName>John Smith</CardHolderName></PaymentCard></PaymentForm>";
 
+            // The channel's own number comes before the booking id, and the room asks for a late arrival.
             var inter = Chmgr(db);
             Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>"
-                + Reservation("HotelReservation", "Commit", "BK1", arr, arr.AddDays(2), "", "").Replace("</Customer>", card + "</Customer>") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
+                + Reservation("HotelReservation", "Commit", "BK1", arr, arr.AddDays(2), "", "").Replace("</Customer>", card + "</Customer>")
+                    .Replace("<UniqueID Type=\"14\"", "<UniqueID Type=\"10\" ID=\"CRS1\"/><UniqueID Type=\"14\"")
+                    .Replace("<ResGuestRPHs>", "<SpecialRequests><SpecialRequest RequestCode=\"LA\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests><ResGuestRPHs>")
+                + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
             var rs = Doc(inter.crData);
             Assert.NotNull(rs.SelectSingleNode("//*[local-name()='Success']"));
             DataRow bk = Booking(db, "BK1");
@@ -252,6 +256,7 @@ namespace Tests
             Assert.Equal("1", bk["RESERVE_STATUS"].ToString());
             Assert.Equal("DLX", bk["ROOM_TY_ID"].ToString().Trim());
             Assert.Equal(arr.AddDays(2), Convert.ToDateTime(bk["DEPARTURE_DT"]));
+            Assert.Contains("Late arrival", f.Scalar(db, "SELECT SP_INSTRUCT FROM FO_RESERVE WHERE O_NM='BK1'").ToString());
             Assert.Equal("SMITH, JOHN", f.Scalar(db, "SELECT GUEST_NM FROM FO_GUEST WHERE GUEST_ID='" + bk["GUEST_ID"] + "'").ToString().Trim());
             Assert.Equal("***************1111", f.Scalar(db, "SELECT C_NO FROM FO_GUEST WHERE GUEST_ID='" + bk["GUEST_ID"] + "'").ToString().Trim());   // a 19-digit card, masked
             Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO='" + bk["RESERVE_NO"] + "' AND STATUS_DT='" + arr.ToString("MM/dd/yyyy") + "'")));
@@ -288,6 +293,15 @@ namespace Tests
             Assert.Contains("Invalid Room Type", inter.crError);
             Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
 
+            // A second room without its guest counts refuses the message, and the first room's booking is rolled back.
+            inter = Chmgr(db);
+            string twoRooms = Reservation("HotelReservation", "Commit", "BK3", arr, arr.AddDays(1), "", "", "");
+            int gc = twoRooms.LastIndexOf("<GuestCounts>");
+            twoRooms = twoRooms.Remove(gc, twoRooms.IndexOf("</GuestCounts>", gc) + "</GuestCounts>".Length - gc);
+            Assert.False(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + twoRooms + "</HotelReservations></OTA_HotelResNotifRQ>"));
+            Assert.Contains("Element Missing - GuestCounts", inter.crError);
+            Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+
             // The same channel booking id is taken once.
             string msg = "<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + ok + "</HotelReservations></OTA_HotelResNotifRQ>";
             Assert.True(Chmgr(db).crProcessBooking(msg));
@@ -295,6 +309,24 @@ namespace Tests
             Assert.False(inter.crProcessBooking(msg));
             Assert.Contains("Cannot create Duplicate Booking", inter.crError);
             Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+        }
+
+        // Two rooms in one CHMGR message: each room is booked with its own guest counts, and the guest's
+        // address lines are taken once for each.
+        [Fact]
+        public void ChmgrBooking_TwoRoomsKeepTheirOwnGuestCountsAndAddress()
+        {
+            string db = BookingProperty("CHM");
+            DateTime arr = DateTime.Today.AddDays(7);
+            string msg = Reservation("HotelReservation", "Commit", "BK4", arr, arr.AddDays(1), "", "", "");
+            msg = msg.Insert(msg.IndexOf("</GuestCounts>"), "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/>")     // a child in the first room only
+                .Replace("<Email>", "<Address><AddressLine>1 Main Road</AddressLine><AddressLine>Camp</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode></Address><Email>");
+            var inter = Chmgr(db);
+            Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + msg + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
+            string rooms = "";
+            foreach (DataRow r in f.Query(db, "SELECT ROOM_TY_ID, ADULT, CHILD, ADD1 FROM FO_RESERVE WHERE O_NM='BK4' ORDER BY RESERVE_NO").Rows)
+                rooms += r[0].ToString().Trim() + " " + r[1] + " " + r[2] + " " + r[3].ToString().Trim() + ";";
+            Assert.Equal("DLX 2 1 1 Main Road Camp;STD 2 0 1 Main Road Camp;", rooms);
         }
 
         [Fact]

@@ -318,8 +318,9 @@ namespace Tests
                 Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
                 Assert.Equal(4L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + second + "'")));
 
-                // The channel's cancel cancels the new stay.
-                Assert.True(inter.crProcessBooking(Message("Cancel", "DB1001", arrival.AddDays(1), 3)), inter.crData);
+                // The channel's cancel cancels the new stay, whatever the order of its ids.
+                Assert.True(inter.crProcessBooking(Message("Cancel", "DB1001", arrival.AddDays(1), 3)
+                    .Replace("<UniqueID Type=\"14\" ID=\"DB1001\"/><UniqueID Type=\"16\" ID=\"MDB1001\"/>", "<UniqueID Type=\"16\" ID=\"MDB1001\"/><UniqueID Type=\"14\" ID=\"DB1001\"/>")), inter.crData);
                 Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + second).ToString());
 
                 // A guest who gives only a surname, no phone and no e-mail, on a rate whose package item's name
@@ -336,6 +337,36 @@ namespace Tests
                 Assert.Equal("Chef's Breakfast", f.Scalar(db, "SELECT IT_NM FROM AAFO0M0121 WHERE R_NO = " + third).ToString());
                 Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE P1_NM = 'Rao' AND ISNULL(O1_NM, '') = ''")));
                 Assert.Equal("12345679", f.Scalar(db, "SELECT GUEST_ID FROM FO_GUEST WHERE P1_NM = 'Rao' AND ISNULL(O1_NM, '') = ''").ToString());
+            }
+        }
+
+        // B-DEDGE, two rooms or two reservations in one message: each room is booked with its own guest counts,
+        // its own guest (though the first room's guest gives no phone and no e-mail) and its own rate.
+        [Fact]
+        public void Booking_EachRoomKeepsItsOwnGuestCountsGuestAndRate()
+        {
+            using (var ch = new ChannelEndpoint())
+            {
+                string db = BookingDb(ch.Url);
+                string msg = Message("Book", "DB4001", DateTime.Today.AddDays(5), 2);
+                string stay = msg.Substring(msg.IndexOf("<RoomStay>"), msg.IndexOf("</RoomStays>") - msg.IndexOf("<RoomStay>"));
+                string guest = msg.Substring(msg.IndexOf("<ResGuest "), msg.IndexOf("</ResGuests>") - msg.IndexOf("<ResGuest "));
+                msg = msg.Replace(stay, stay.Replace("Count=\"2\"/>", "Count=\"2\"/><GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/>") + stay.Replace("RPH=\"1\"", "RPH=\"2\""))
+                    .Replace(guest, guest.Replace("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>", "")
+                        + guest.Replace("ResGuestRPH=\"1\" PrimaryIndicator=\"true\"", "ResGuestRPH=\"2\"").Replace("Anil", "Meera").Replace("Rao", "Iyer").Replace("Pune", "Chennai").Replace("anil@", "meera@"));
+                var inter = Inter(db);
+                Assert.True(inter.crProcessBooking(msg), inter.crData + " / " + inter.crError);
+                string rooms = "";
+                foreach (DataRow r in f.Query(db, "SELECT ADULT, CHILD, GUEST1_NM, PLACE FROM FO_RESERVE WHERE O_NM = 'DB4001' ORDER BY RESERVE_NO").Rows)
+                    rooms += r[0] + " " + r[1] + " " + r[2] + " " + r[3] + ";";
+                Assert.Equal("2 1 Rao, Anil Pune;2 0 Iyer, Meera Chennai;", rooms);
+
+                // Two reservations in one message: each is booked at its own rate.
+                string one = Message("Book", "DB5001", DateTime.Today.AddDays(5), 2), two = Message("Book", "DB5002", DateTime.Today.AddDays(5), 2).Replace("1500", "2000");
+                int from = two.IndexOf("<HotelReservation "), to = two.IndexOf("</HotelReservations>");
+                Assert.True(inter.crProcessBooking(one.Replace("</HotelReservations>", two.Substring(from, to - from) + "</HotelReservations>")), inter.crData + " / " + inter.crError);
+                Assert.Equal("1500.00", f.Scalar(db, "SELECT TARIFF FROM FO_RESERVE WHERE O_NM = 'DB5001'").ToString());
+                Assert.Equal("2000.00", f.Scalar(db, "SELECT TARIFF FROM FO_RESERVE WHERE O_NM = 'DB5002'").ToString());
             }
         }
 
