@@ -25,6 +25,7 @@ namespace ChannelManagerLib
         private bool IsDBool = false;
         private string crTimeSpan = string.Empty;
         private bool isEnableDbLog = true;
+        private static readonly object logFileLock = new object();
         #endregion
         #region LocalVariables...
         private string bbq;
@@ -1180,10 +1181,10 @@ namespace ChannelManagerLib
         {
             string strDirectory = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile";
             string strLogFile = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile/iHMRmSyncLogFile" + ".txt";
-            string strFilV = ""; StreamWriter strmWriter;
+            StreamWriter strmWriter;
             try
             {
-                lock (strFilV = strDirectory)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(strDirectory))
                         Directory.CreateDirectory(strDirectory);

@@ -586,10 +586,6 @@ namespace ChannelManagerLib
 
                                                 if (xRtMsg.Count() != 0)
                                                 {
-                                                    if (crPwd.Contains("&"))
-                                                    {
-                                                        crPwd = crPwd.Replace("&", "&amp;");
-                                                    }
                                                     for (int b = 0; b < crcountchunk; b++)
                                                     {
 
@@ -604,7 +600,7 @@ namespace ChannelManagerLib
                                                         crMsgStr.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                                                         crMsgStr.Append("<OTA_HotelRateAmountNotifRQ  EchoToken=\"" + hch + "\" TimeStamp=\"" + td + "\" Target=\"Production\" Version=\"1.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchemainstance\" schemaLocation=\"http://www.opentravel.org/2013A/OTA_HotelRateAmountNotifRQ.xsd\"  xmlns=\"http://www.opentravel.org/OTA/2003/05\" >");
 
-                                                        crMsgStr.Append("<POS><Source><RequestorID MessagePassword=\"" + crPwd + "\" ID_Context=\"" + crIdCont + "\" ID=\"" + crUsrId + "\" /></Source></POS>");
+                                                        crMsgStr.Append("<POS><Source><RequestorID MessagePassword=\"" + System.Security.SecurityElement.Escape(crPwd) + "\" ID_Context=\"" + crIdCont + "\" ID=\"" + System.Security.SecurityElement.Escape(crUsrId) + "\" /></Source></POS>");
                                                         crMsgStr.Append("<RateAmountMessages HotelName=\"" + hotelName + "\" HotelCode=\"" + crAgId.Trim() + "\">");
                                                         IEnumerable<XElement> xRtMsgDataSrc = from rtmsg in xRtEle.Descendants("RateAmountMessage").Skip(b * chunk).Take(chunk) select rtmsg;
                                                         foreach (XElement elements in xRtMsgDataSrc)
@@ -1124,10 +1120,6 @@ namespace ChannelManagerLib
 
                                                 if (xRtMsg.Count() != 0)
                                                 {
-                                                    if (crPwd.Contains("&"))
-                                                    {
-                                                        crPwd = crPwd.Replace("&", "&amp;");
-                                                    }
                                                     for (int b = 0; b < crcountchunk; b++)
                                                     {
                                                         crSql = "SELECT " + crcts + " AS CURDT";
@@ -1140,7 +1132,7 @@ namespace ChannelManagerLib
                                                         crMsgStr.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                                                         crMsgStr.Append("<OTA_HotelRateAmountNotifRQ  EchoToken=\"" + hch + "\" TimeStamp=\"" + td + "\" Target=\"Production\" Version=\"1.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchemainstance\" schemaLocation=\"http://www.opentravel.org/2013A/OTA_HotelRateAmountNotifRQ.xsd\"  xmlns=\"http://www.opentravel.org/OTA/2003/05\" >");
 
-                                                        crMsgStr.Append("<POS><Source><RequestorID MessagePassword=\"" + crPwd + "\" ID_Context=\"" + crIdCont + "\" ID=\"" + crUsrId + "\" /></Source></POS>");
+                                                        crMsgStr.Append("<POS><Source><RequestorID MessagePassword=\"" + System.Security.SecurityElement.Escape(crPwd) + "\" ID_Context=\"" + crIdCont + "\" ID=\"" + System.Security.SecurityElement.Escape(crUsrId) + "\" /></Source></POS>");
                                                         crMsgStr.Append("<RateAmountMessages HotelName=\"" + hotelName + "\" HotelCode=\"" + crAgId.Trim() + "\">");
                                                         IEnumerable<XElement> xRtMsgDataSrc = from rtmsg in xRtEle.Descendants("RateAmountMessage").Skip(b * chunk).Take(chunk) select rtmsg;
                                                         foreach (XElement elements in xRtMsgDataSrc)

@@ -154,6 +154,7 @@ namespace ChannelManagerLib
                     }
                     catch (Exception Ex)
                     {
+                        wsCcnum = "";
                         try
                         {
                             //Error Log
@@ -551,7 +552,7 @@ namespace ChannelManagerLib
                                 fnSqlText(wsGfnm) + "',30),P1_NM=LEFT('" + fnSqlText(wsGlnm.Trim()) + "',40)";
                             if (wsProf != "")
                                 _Sql += ",O_A4='" + fnSqlText(wsProf) + "'";
-                            if (wsDob != "")
+                            if (wsDob != "" && wsDob != _DMN)
                                 _Sql += ",DOB=" + wsDob;
                             if (wsDocTy != "")
                                 _Sql += ",DOC_TY_ID='" + wsDocTy + "'";

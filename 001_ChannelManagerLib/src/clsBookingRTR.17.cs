@@ -152,6 +152,7 @@ namespace ChannelManagerLib
                     }
                     catch (Exception Ex)
                     {
+                        wsCcnum = "";
                         try
                         {
                             //Error Log
@@ -530,7 +531,7 @@ namespace ChannelManagerLib
                                 fnSqlStr(wsGfnm) + "',30),P1_NM=LEFT('" + fnSqlStr(wsGlnm.Trim()) + "',40)";
                             if (wsProf != "")
                                 _Sql += ",O_A4='" + fnSqlStr(wsProf) + "'";
-                            if (wsDob != "")
+                            if (wsDob != "" && wsDob != _DMN)
                                 _Sql += ",DOB=" + wsDob;
                             if (wsDocTy != "")
                                 _Sql += ",DOC_TY_ID='" + wsDocTy + "'";
@@ -657,6 +658,7 @@ namespace ChannelManagerLib
                 catch (Exception Exc)
                 {
                 }
+                return "Can't create Guest Id";
             }
             return "";
         }

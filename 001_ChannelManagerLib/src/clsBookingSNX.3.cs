@@ -236,7 +236,7 @@ namespace ChannelManagerLib
                             objSB.Append(" <soap:Header>");
                             objSB.Append(" <HTNGHeader xmlns=\"http://htng.org/1.1/Header/\">");
                             objSB.Append(" <From><systemId>WinHMS</systemId><Credential>");
-                            objSB.Append(" <userName>" + crSoapUserId + "</userName><password>" + crSoapPsw + "</password>");
+                            objSB.Append(" <userName>" + System.Security.SecurityElement.Escape(crSoapUserId) + "</userName><password>" + System.Security.SecurityElement.Escape(crSoapPsw) + "</password>");
                             objSB.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><TimeStamp>" + crTimeSpan + "</TimeStamp>");
                             objSB.Append(" <echoToken>" + crTknNo + "</echoToken><transactionId></transactionId><action>Response</action></HTNGHeader>");
                             objSB.Append(" </soap:Header><soap:Body>");

@@ -347,10 +347,7 @@ namespace ChannelManagerLib
                                         sbsoap.Append(" <soap:Header>");
                                         sbsoap.Append(" <HTNGHeader xmlns=\"http://htng.org/1.1/Header/\">");
                                         sbsoap.Append(" <From><systemId>WinHMS</systemId><Credential>");
-                                        // The SOAP user id and password are placed into the header
-                                        // without XML escaping, so '<' or '&' in them would make
-                                        // the reply malformed.
-                                        sbsoap.Append(" <userName>" + crSoapUserId + "</userName><password>" + crSoapPsw + "</password>");
+                                        sbsoap.Append(" <userName>" + System.Security.SecurityElement.Escape(crSoapUserId) + "</userName><password>" + System.Security.SecurityElement.Escape(crSoapPsw) + "</password>");
                                         // The date from DateTime.Now is placed directly before
                                         // crTimeSpan, which already starts with its own date, so
                                         // the stamp holds two dates with no space between them.

@@ -133,6 +133,7 @@ namespace ChannelManagerLib
                     }
                     catch (Exception ex)
                     {
+                        wsCcnum = "";
                     }
 
 

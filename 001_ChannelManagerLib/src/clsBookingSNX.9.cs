@@ -220,7 +220,7 @@ namespace ChannelManagerLib
                         crRootElement.AppendChild(crElement1);
                         // The reply goes in the SOAP envelope and HTNG header of this channel's other replies.
                         crResult = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Header>"
-                            + "<HTNGHeader xmlns=\"http://htng.org/1.1/Header/\"><From><systemId>WinHMS</systemId><Credential><userName>" + crSoapUserId + "</userName><password>" + crSoapPsw
+                            + "<HTNGHeader xmlns=\"http://htng.org/1.1/Header/\"><From><systemId>WinHMS</systemId><Credential><userName>" + System.Security.SecurityElement.Escape(crSoapUserId) + "</userName><password>" + System.Security.SecurityElement.Escape(crSoapPsw)
                             + "</password></Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + crTimeSpan + "</timeStamp><echoToken>" + crTknNo
                             + "</echoToken><transactionId></transactionId><action>Response</action></HTNGHeader></soap:Header><soap:Body>" + crXmlDs.InnerXml + "</soap:Body></soap:Envelope>";
                     }

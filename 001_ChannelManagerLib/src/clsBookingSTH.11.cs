@@ -286,7 +286,7 @@ namespace ChannelManagerLib
         /// profile list for all properties), otherwise under crCompanyID; that company id is
         /// returned in gstCompanyId. An existing profile with the same names (and mobile or e-mail,
         /// when the booking gives one) is updated; without mobile and e-mail a new profile is made.
-        /// Returns "" (errors are logged), or a message when no guest id can be had.
+        /// Returns "", or a message (the error is logged) when the guest cannot be made.
         /// </summary>
         private string CreateGuest(SqlCommand cmdTran, GreenwichMeanTime objGlobTime, ref string gstCompanyId)
         {
@@ -432,6 +432,7 @@ namespace ChannelManagerLib
                 catch (Exception ex2)
                 {
                 }
+                return "Can't create Guest Id";
             }
             return "";
         }

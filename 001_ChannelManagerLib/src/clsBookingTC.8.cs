@@ -13,8 +13,8 @@ namespace ChannelManagerLib
     {
         /// <summary>
         /// Records every guest in crResGuest in FO_GUEST, either updating a matched guest or
-        /// inserting a new one. It returns "" when it finishes or when an exception is caught, and
-        /// "Can't create Guest Id" only when the number from FOTrnSno comes back empty. Every
+        /// inserting a new one. It returns "" when it finishes, and "Can't create Guest Id" when an
+        /// exception is caught or the number from FOTrnSno comes back empty. Every
         /// statement runs on cmdTran, so its connection and any transaction on it are shared across
         /// all the reads and writes.
         /// </summary>
@@ -30,7 +30,7 @@ namespace ChannelManagerLib
             try
             {
                 // Only the first row of MST_INST_CONT is read. When the table is empty, Rows[0]
-                // throws and the outer catch returns "" before any guest is written.
+                // throws and the outer catch returns an error before any guest is written.
                 sqlStr = "SELECT ISNULL(C1_IND,0) AS C1_IND, ISNULL(J1_IND,0) AS J1_IND FROM MST_INST_CONT";
                 DataTable dtRst = new DataTable();
                 cmdTran.CommandText = sqlStr;
@@ -528,6 +528,7 @@ namespace ChannelManagerLib
             }
             catch (Exception ex)
             {
+                return "Can't create Guest Id";
             }
 
             return "";

@@ -27,6 +27,7 @@ namespace ChannelManagerLib
     /// </summary>
     public class clsInterDEDGE
     {
+        private static readonly object logFileLock = new object();
 
         #region Variables
 
@@ -3279,8 +3280,7 @@ namespace ChannelManagerLib
         /// <summary>
         /// Appends an error text to LogFile/clsInterLogFile.txt under the application folder,
         /// creating the folder and file when they do not exist. A new file starts with its own
-        /// timestamp and path. Later entries are prefixed with "Date :" and the file's previous
-        /// write time, not the current time.
+        /// timestamp and path. Later entries are prefixed with "Date :" and the current time.
         /// </summary>
         public void LogFileErr_1(string Logerrors)
         {
@@ -3288,7 +3288,7 @@ namespace ChannelManagerLib
             string exLog = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile/clsInterLogFile.txt";
             try
             {
-                lock (exLogpath)
+                lock (logFileLock)
                 {
                     if (!Directory.Exists(exLogpath))
                     {

@@ -20,6 +20,7 @@ namespace CommonFunction
 {
     public partial class ClsCheckin
     {
+        private static readonly object logFileLock = new object();
         #region FINIT2K1 CheckIn
 
         private double fnGetDefaultRackRateTrf(string vRoomTyId, int pax, ref double taxTariff, ref int New_Tariff_Count, string currencyId, string vRateTyId, string cArrDt, ref int bInd, string upgRmTyId, int d2Ind, string rateCat, string cFrmDt, string cToDt, int eInd)
@@ -561,7 +562,7 @@ namespace CommonFunction
             {
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
-                lock (filepath)
+                lock (logFileLock)
                 {
                     if (!File.Exists(filepath))
                     {

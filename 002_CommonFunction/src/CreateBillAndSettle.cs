@@ -18,6 +18,7 @@ namespace CommonFunction
     /// </summary>
     public class CreateBillAndSettle
     {
+        private static readonly object logFileLock = new object();
         /// <summary>
         /// Set by fnCreateBill to the bill number it just settled, and set back to 0 whenever that
         /// call fails. The checkout step below runs only while this is above zero, so fnCreateBill
@@ -1410,7 +1411,7 @@ namespace CommonFunction
                 {
                     System.IO.Directory.CreateDirectory(ErrFileDir);
                 }
-                lock (ErrFilePth)
+                lock (logFileLock)
                 {
                     if (!System.IO.File.Exists(ErrFilePth))
                     {

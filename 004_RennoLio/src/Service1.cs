@@ -26,6 +26,7 @@ namespace RennoLio
         private EventLog eventLog1;
         private static TimeSpan waitTime = new TimeSpan(0, 0, 20);
         private static int intCon = 1;
+        private static readonly object logFileLock = new object();
         private string crSql = string.Empty;
 
         private System.Timers.Timer timer1 = new System.Timers.Timer();
@@ -1309,7 +1310,7 @@ namespace RennoLio
             string filepth = AppDomain.CurrentDomain.BaseDirectory.ToString() + "/LogFile/iHGDSSyncLogFile.txt";
             try
             {
-                lock (pth)
+                lock (logFileLock)
                 {
 
                     if (!Directory.Exists(pth))

@@ -989,9 +989,14 @@ namespace WinTariffPosting
             }
             catch(Exception)
             {
-                // The same file is written again here. If the failure was a permission error, this
-                // call throws out of the method.
-                File.AppendAllText(fileName, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                // The same file is written again here; a second failure is ignored so logging never throws.
+                try
+                {
+                    File.AppendAllText(fileName, "Date :" + DateTime.Now + Environment.NewLine + "Give Access permission to LogFile");
+                }
+                catch (Exception)
+                {
+                }
             }
         }
         #endregion

@@ -7,6 +7,7 @@ namespace WinTariffPosting
 {
     public class clsRoomPos
     {
+        private static readonly object logFileLock = new object();
         #region Log FIle
         public void LogFileError(string Logerrors)
         {
@@ -18,9 +19,7 @@ namespace WinTariffPosting
             try
             {
                 if (!System.IO.Directory.Exists(PathFoResLogfile)) System.IO.Directory.CreateDirectory(PathFoResLogfile);
-                // Path is built fresh on each call, so this lock takes a new string each time and
-                // does not stop concurrent writers.
-                lock (Path)
+                lock (logFileLock)
                 {
                     if (!System.IO.File.Exists(Path))
                     {
