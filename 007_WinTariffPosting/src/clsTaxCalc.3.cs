@@ -151,9 +151,9 @@ namespace WinTariffPosting
 
                     if (Tax_appl_Ind == 1)
                     {
-                        // CompareTo returns 0 only when the whole string equals the quoted tax id.
-                        // Under Tax_appl_Ind 1, every other tax gets a zero percent.
-                        int i = Diplomat_Appl_Taxes.CompareTo("'" + TAXid + "'");
+                        // A tax whose quoted id is in the list keeps its percent. Under
+                        // Tax_appl_Ind 1, every other tax gets a zero percent.
+                        int i = Diplomat_Appl_Taxes.Contains("'" + TAXid + "'") ? 0 : 1;
                         if (i == 0)
                         {
                             // DONE NOTHING
