@@ -1213,7 +1213,7 @@ namespace ChannelManagerLib
                                     {
                                         // Each sent date is passed to crUpdateInvLat and each log
                                         // row to crUpdateInvLatDetails. The flag value is 0 when
-                                        // the response's first table has a Success column value
+                                        // the response's first table has a Success column
                                         // and 1 otherwise.
                                         if (ds.Tables[0].Rows.Count > 0 && ds.Tables[0].Columns.Contains("Success"))
                                         {
