@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using ChannelManagerLib;
+using Tests.Support;
 using Xunit;
 
 namespace Tests
@@ -129,33 +130,83 @@ namespace Tests
         // hotel code SH1, the same at the channel (user su / sp).
         private string Property(string url) => ChannelEndpoint.Property(f, "snx", "HX", "SNX", "SH1", "su", "sp", url);
 
-        // I-SNX: the full push sends every mapped night's free rooms; the partial one only what changed.
+        // I-SNX: the full push sends every mapped night's free rooms; the partial one only what changed; the
+        // channel password may hold an ampersand. A horizon past a year (RES_MAX 367) ends the second pass there.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
         {
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
+                f.Exec(db, "UPDATE YYINTM0105 SET G_PWD = 's&p'");
                 var inv = new clsSyncInventorySNX { crConString = f.ConnectionString(db) };
                 OtaChannel.Inventory(f, ch, db, "HX", () => inv.crInvSNX("HX", "SNX", "SH1", "F"), () => inv.crInvSNXPartial("HX", "SNX", "SH1"), "o:", d =>
                 {
                     Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
-                    Assert.Equal("sp", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
+                    Assert.Equal("s&p", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
                     Assert.Equal("SH1", ((XmlElement)d.SelectSingleNode("//o:OTA_HotelInvCountNotifRQ/o:Inventories", ChannelEndpoint.Ota(d))).GetAttribute("HotelCode"));
                 });
+
+                f.Exec(db, "UPDATE YYINTM0101 SET RES_MAX = 367");
+                string r = inv.crInvSNX("HX", "SNX", "SH1", "F");
+                Assert.True(ch.Posts.Count == 4, r + " / " + ch.Posts.Count);
+                var second = ChannelEndpoint.Doc(ch.Posts[3]);
+                var last = second.SelectNodes("//o:StatusApplicationControl", ChannelEndpoint.Ota(second));
+                Assert.Equal(DateTime.Today.AddDays(366).ToString("yyyy-MM-dd"), ((XmlElement)last[last.Count - 1]).GetAttribute("End"));
             }
         }
 
-        // R-SNX: the mapped room type and rate's tariffs go to the RT URL; a child charge with no child age band set is left out.
+        // I-SNX refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for
+        // resend; a later push it accepts clears the mark of the nights it carried.
+        [Fact]
+        public void Inventory_RefusedByTheChannelIsMarkedForResend()
+        {
+            string answer = "<Errors><Error Type=\"3\" Code=\"392\">Invalid hotel code</Error></Errors>";
+            using (var ch = new HttpEndpoint(body => "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><OTA_HotelInvCountNotifRS xmlns=\"http://www.opentravel.org/OTA/2003/05\">"
+                + answer + "</OTA_HotelInvCountNotifRS></soap:Body></soap:Envelope>"))
+            {
+                string db = Property(ch.Url);
+                var inv = new clsSyncInventorySNX { crConString = f.ConnectionString(db) };
+                inv.crInvSNX("HX", "SNX", "SH1", "F");
+                Assert.Single(ch.Posts);
+                Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='SNX' AND A_IND = 1")));
+
+                // A booking saved since: the partial push carries its night and the marked night in its stay, and is
+                // accepted; only the third night stays marked.
+                answer = "<Success/>";
+                ChannelEndpoint.Held(f, db, "HX", DateTime.Today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('HX', 1, 1, 'DLX', '"
+                    + DateTime.Today.ToString("MM/dd/yyyy") + "', '" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                string r = inv.crInvSNXPartial("HX", "SNX", "SH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='SNX' AND A_IND = 1")));
+            }
+        }
+
+        // R-SNX: the mapped room type and rate's tariffs go to the RT URL (the channel password may hold an
+        // ampersand); a child charge with no child age band set is left out. A delta push the channel refuses
+        // leaves the last-sync time (RT_UDT) where it was, so its tariffs are due again.
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
         {
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                OtaChannel.Rates(f, ch, db, "HX", 25, m => new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", m), "o:",
-                    d => Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText),
+                f.Exec(db, "UPDATE YYINTM0105 SET G_PWD = 's&p'");
+                Func<string, string> push = m => new clsSyncRateSNX { crConString = f.ConnectionString(db) }.crRateMsgSNX("HX", "SNX", "SH1", m);
+                OtaChannel.Rates(f, ch, db, "HX", 25, push, "o:", d =>
+                    {
+                        Assert.Equal("su", d.GetElementsByTagName("userName", "http://htng.org/1.1/Header/")[0].InnerText);
+                        Assert.Equal("s&p", d.GetElementsByTagName("password", "http://htng.org/1.1/Header/")[0].InnerText);
+                    },
                     "//o:OTA_HotelRateAmountNotifRQ/o:RateAmountMessages[@HotelCode='SH1']/o:RateAmountMessage", "1:100.00", "2:150.00", "3:0.00", "4:0.00");
+
+                f.Exec(db, "UPDATE YYINTM0101 SET RT_UDT = '2020-01-01'");
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET UPDATE_DT = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'");
+                ch.Fail = 500;
+                string r = push("");
+                Assert.True(ch.Posts.Count == 2, r);
+                Assert.Equal(new DateTime(2020, 1, 1), Convert.ToDateTime(f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'SNX'")));
             }
         }
 

@@ -37,7 +37,8 @@ namespace Tests
             }
         }
 
-        // I-TC refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for resend.
+        // I-TC refused: when the channel answers HTTP 200 with an OTA error, the nights pushed, full or partial, stay
+        // marked for resend.
         [Fact]
         public void Inventory_RefusedByTheChannelIsMarkedForResend()
         {
@@ -45,22 +46,41 @@ namespace Tests
                 + "<Errors><Error Type=\"3\" Code=\"392\">Invalid hotel code</Error></Errors></OTA_HotelInvCountNotifRS>"))
             {
                 string db = Property(ch.Url);
-                new clsSyncInventoryTC { crConString = f.ConnectionString(db) }.crInvTCFull("C1", "TC", "TH1", "F");
+                var inv = new clsSyncInventoryTC { crConString = f.ConnectionString(db) };
+                inv.crInvTCFull("C1", "TC", "TH1", "F");
                 Assert.Single(ch.Posts);
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='TC' AND A_IND = 1")));
+
+                // A booking saved since: the partial push of its night is refused too.
+                f.Exec(db, "UPDATE YYINTT0102 SET A_IND = NULL");
+                ChannelEndpoint.Held(f, db, "C1", DateTime.Today, 2);
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('C1', 1, 1, 'DLX', '"
+                    + DateTime.Today.ToString("MM/dd/yyyy") + "', '" + DateTime.Today.AddDays(1).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddHours(1).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                string r = inv.crInvTCPartial("C1", "TC", "TH1");
+                Assert.True(ch.Posts.Count == 2, r);
+                Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM YYINTT0102 WHERE CM_ID='TC' AND A_IND = 1")));
             }
         }
 
-        // R-TC: the mapped room type and rate's tariffs go to the RT URL.
+        // R-TC: the mapped room type and rate's tariffs go to the RT URL. A delta push the channel refuses leaves
+        // the last-sync time (RT_UDT) where it was, so its tariffs are due again.
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
         {
             using (var ch = new ChannelEndpoint())
             {
                 string db = Property(ch.Url);
-                OtaChannel.Rates(f, ch, db, "C1", 0, m => new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", m), "",
+                Func<string, string> push = m => new clsSyncRateTC { crConString = f.ConnectionString(db) }.crRateMsgTC("C1", "TC", "TH1", m);
+                OtaChannel.Rates(f, ch, db, "C1", 0, push, "",
                     d => Assert.Equal("TH1", d.DocumentElement.GetAttribute("HotelCode")),
                     "/OTA_HotelRateAmountNotifRQ/RateAmountMessages/RateAmountMessage", "1:100.00", "2:150.00");
+
+                f.Exec(db, "UPDATE YYINTM0101 SET RT_UDT = '2020-01-01'");
+                f.Exec(db, "UPDATE FO_ROOM_TYPE_TARIFF SET UPDATE_DT = '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "'");
+                ch.Fail = 500;
+                string r = push("");
+                Assert.True(ch.Posts.Count == 2, r);
+                Assert.Equal(new DateTime(2020, 1, 1), Convert.ToDateTime(f.Scalar(db, "SELECT RT_UDT FROM YYINTM0101 WHERE CM_ID = 'TC'")));
             }
         }
 
