@@ -131,6 +131,51 @@ namespace Tests
             Assert.Equal(500, Convert.ToInt64(f.Scalar(db, "SELECT TRN_SNO FROM FO_TRN_TYPE WHERE TRN_TY_ID = 'W'")));
         }
 
+        // With the company's name format 1 the registration carries "Last, First" from the reservation's name parts.
+        [Fact]
+        public void Checkin_WritesGuestNameInCompanyFormat()
+        {
+            string db = NewDb();
+            f.Exec(db, "UPDATE MST_COMPANY SET D_IND = 1");
+            f.Exec(db, "UPDATE FO_RESERVE SET GUEST1_NM = 'ANIL RAO', C2_N1 = 'Anil', C2_N2 = 'Rao'");
+            Assert.Equal("1", (string)JObject.Parse(Request(db).fnFoCheckin())["RETVAL"]);
+            Assert.Equal("Rao, Anil", Convert.ToString(f.Scalar(db, "SELECT GUEST1_NM FROM FO_CHECKIN WHERE REG_NO = 501")).Trim());
+        }
+
+        // Another source's request meets a room position of another stay that ends on the arrival morning.
+        [Fact]
+        public void Checkin_OtherSourceSkipsPositionEndingBeforeArrival()
+        {
+            string db = NewDb();
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, ROOM_RESERVE_NO, ROOMS, TRN_IND, START_TM, END_TM, REG_BLOCK_NO) VALUES ('H1', '" + Today + "', 'DLX', 'R', '201', 1, 1, '00.00', '11.00', 90)");
+            var req = Request(db);
+            req.REQFRM = "CG";
+            JObject r = JObject.Parse(req.fnFoCheckin());
+            Assert.Equal("1", (string)r["RETVAL"]);
+            Assert.Equal(501, (long)r["REGNO"]);
+        }
+
+        // A walk-in request gets no block alert. The second guest comes first; the first guest then shares
+        // the room, which stays with the first registration, and his guest line takes his own registration.
+        [Fact]
+        public void Checkin_WalkInSkipsBlockAlertAndShares()
+        {
+            string db = NewDb();
+            f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, STATUS_IND, ROOM_RESERVE_NO, ROOMS, TRN_IND, START_TM, END_TM, REG_BLOCK_NO) VALUES ('H1', '" + DateTime.Now.AddDays(1).ToString("MM/dd/yyyy") + "', 'DLX', 'R', '201', 1, 1, '00.00', '11.00', 90)");
+            var req = Request(db);
+            req.REQFRM = "WC"; req.GSTID = "5002";
+            JObject r = JObject.Parse(req.fnFoCheckin());
+            Assert.Equal("1", (string)r["RETVAL"]);
+            Assert.Equal(501, (long)r["REGNO"]);
+
+            req = Request(db);
+            req.REQFRM = "WC"; req.SHARER = "Y"; req.VCHKINROOMS = "1"; req.VCHKINPAX = "2";
+            r = JObject.Parse(req.fnFoCheckin());
+            Assert.Equal("1", (string)r["RETVAL"]);
+            Assert.Equal(501, Convert.ToInt64(f.Scalar(db, "SELECT REG_NO FROM FO_ROOM WHERE ROOM_NO = '201'")));
+            Assert.Equal((long)r["REGNO"], Convert.ToInt64(f.Scalar(db, "SELECT A_NO FROM FO_RESERVE_DET WHERE G_ID = '5001'")));
+        }
+
         [Fact]
         public void Checkin_Refusals()
         {

@@ -53,6 +53,25 @@ namespace Tests
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FC_ROOM_TRN WHERE REG_NO = 9001 AND REF_TRN_TY_ID = 'R'")));
         }
 
+        // A complimentary single-day amenity issued today (2 x 250.50) is charged after the tariff, on the next ledger line.
+        [Fact]
+        public void NightPosting_PostsTheDaysComplimentaryAmenity()
+        {
+            string db = NewDb();
+            f.Exec(db, "UPDATE FO_CONT SET ZZ_IND = 1");
+            f.Exec(db, "UPDATE MST_CURRENCY SET SALE_CONV_RATE = 1");
+            f.Exec(db, "INSERT INTO FC_REVENUE (COMPANY_ID, REVENUE_ID, REVENUE_NM) VALUES ('H1', 'AM', 'Amenities')");
+            f.Exec(db, "INSERT INTO FO_GUEST_ITEM (COMPANY_ID, GUEST_ITEM_ID, CHR_TY, REVENUE_ID) VALUES ('H1', 'WB', 'S', 'AM')");
+            f.Exec(db, "INSERT INTO FO_CHECKIN_GUEST_ITEM (COMPANY_ID, REG_NO, SR_NO, GUEST_ITEM_ID, A_IND, CHR_AMT, I_QTY, R_QTY, C_ID, C_NO, I_DT) VALUES ('H1', 9001, 1, 'WB', 'C', 250.50, 2, 0, 'INR', 0, '" + Day.ToString("MM/dd/yyyy") + "')");
+            Post(db);
+            var am = f.Query(db, "SELECT SNO, TRN_IND, AMT FROM FC_ROOM_TRN WHERE REG_NO = 9001 AND REF_TRN_TY_ID = 'G'");
+            Assert.Equal(1, am.Rows.Count);
+            Assert.Equal(2, Convert.ToInt64(am.Rows[0]["SNO"]));
+            Assert.Equal("C", am.Rows[0]["TRN_IND"].ToString().Trim());
+            Assert.Equal(501m, Convert.ToDecimal(am.Rows[0]["AMT"]));
+            Assert.Equal(Day, Convert.ToDateTime(f.Scalar(db, "SELECT VOUCHER_DT FROM FC_GUEST_CHR WHERE REG_NO = 9001 AND CHR_TRN_TY_ID = 'G'")).Date);
+        }
+
         [Fact]
         public void NightPosting_SkipsBilledRoomsAndLaterArrivals()
         {
