@@ -1,5 +1,5 @@
--- The central database's property list, read by the service (004 RennoLio, Service1) and written by the
--- channel-manager setup (001 clsControlpagetTrn): one row per property and channel manager, with the
+-- The central database's property list, read by the service (RennoLio, Service1) and written by the
+-- channel-manager setup (ChannelManagerLib clsControlpagetTrn): one row per property and channel manager, with the
 -- server, database and login of that property's own database.
 CREATE TABLE YYINTM0100 (
     COMPANY_ID VARCHAR(20),

@@ -1,4 +1,4 @@
--- Tables the 002 CommonFunction jobs read and write: check-in (ClsCheckin), bill and settle
+-- Tables the CommonFunction jobs read and write: check-in (ClsCheckin), bill and settle
 -- (CreateBillAndSettle), night tariff posting (clsTariffPosting), error log and file store
 -- (ClsDataBaseLog), token and password checks (ClsTokenChk), company time (GreenwichMeanTime)
 -- and amount formats (clsFormat). The hotel tables among them (company, front office, billing) are

@@ -1,4 +1,4 @@
--- Tables the shared channel-manager core reads and writes (001_ChannelManagerLib: clsCommonData,
+-- Tables the shared channel-manager core reads and writes (ChannelManagerLib: clsCommonData,
 -- clsGDSInter, the room-position, inventory-count, routing, commission, add-on, mail and log helpers
 -- the channel jobs call), and the hotel and interface tables more than one channel uses (channel
 -- setup and mappings, the rate queue, the change and post logs), with the columns that code uses.

@@ -1,4 +1,4 @@
--- Tables the telephone-exchange interface (005 WinINT100) reads and writes: the exchange settings and
+-- Tables the telephone-exchange interface (WinINT100) reads and writes: the exchange settings and
 -- extensions, the queue of exchange commands, and the room-occupancy interface table AAFC0M0041.
 CREATE TABLE TL_CONTROL (
     COMPANY_ID VARCHAR(20),

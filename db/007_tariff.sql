@@ -1,4 +1,4 @@
--- Tables the tariff, plan, package, auto-charge, tax and room-position postings (007) read and write,
+-- Tables the tariff, plan, package, auto-charge, tax and room-position postings (WinTariffPosting) read and write,
 -- beyond the hotel tables 002_common.sql and 002_core.sql declare.
 CREATE TABLE AAFC0M0543 (
     COMPANY_ID VARCHAR(20),

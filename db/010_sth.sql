@@ -1,4 +1,4 @@
--- Tables the STH channel jobs read and write (001_ChannelManagerLib), beyond those 002_common.sql and
+-- Tables the STH channel jobs read and write (ChannelManagerLib), beyond those 002_common.sql and
 -- 002_core.sql declare: the virtual card fetch's settings and card log (clsBookingSTHCreditCardInfo:
 -- INTERFACE_SETTINGS, AAFO0M0919) and the group and nationality in the confirmation mail
 -- (clsCommonData.fnFoResvConfPrintDet: FO_GROUP, MST_NAT).

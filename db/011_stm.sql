@@ -1,4 +1,4 @@
--- Tables the STM channel jobs read and write (001_ChannelManagerLib: clsInterSTM / clsBookingSTM,
+-- Tables the STM channel jobs read and write (ChannelManagerLib: clsInterSTM / clsBookingSTM,
 -- GetInventorySTM), beyond those 002_common.sql and 002_core.sql declare; the reservation copy, the
 -- audit log and the CRS inventory are also used by the other channels.
 

@@ -1,4 +1,4 @@
--- What the reservation posts to Ixtenix (001 Ixtenix/clsPostIxtenix) and RoomPriceGenie (001 RoomPriceGenie/
+-- What the reservation posts to Ixtenix (ChannelManagerLib Ixtenix/clsPostIxtenix) and RoomPriceGenie (ChannelManagerLib RoomPriceGenie/
 -- clsRoomPriceGenie) read and write in a property database: the interface settings (ZZINTM0102), the queue of
 -- changed reservations (ZACRSM0001: T_TY 06 changed, 04 checked out, 05 posted, 010 status log), and the
 -- guest's region and state look-ups (MST_COUNTRY_CITY, ZAMSTM0012). The reservation, check-in, guest and

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The CHMGR/RTR channel manager (001_ChannelManagerLib): channel-manager setup (CM-SETUP), the
+    // The CHMGR/RTR channel manager (ChannelManagerLib): channel-manager setup (CM-SETUP), the
     // inventory and rate pushes (I-CHMGR, R-CHMGR) and the reservation imports (B-CHMGR, B-RTR).
     [Collection("sql")]
     public class ChannelCHMGRTests

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The shared core the channel jobs rest on (clsCommonData and friends in 001_ChannelManagerLib):
+    // The shared core the channel jobs rest on (clsCommonData and friends in ChannelManagerLib):
     // inventory counts, room positions, routing, OTA commission and input cleaning.
     [Collection("sql")]
     public class ChannelManagerCoreTests

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // NIGHT: post tariff, plan and tax for the account date (clsTariffPosting.fnSaveTariffAll, through 007).
+    // NIGHT: post tariff, plan and tax for the account date (clsTariffPosting.fnSaveTariffAll, through WinTariffPosting).
     [Collection("sql")]
     public class CommonFunctionNightTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>LANG: LangTrans.fnLangTrans detects the language at the detect address (the stubs/ChannelManager
-    /// stand-in) and translates names in a listed language through rosette_api (003).</summary>
+    /// stand-in) and translates names in a listed language through rosette_api (LangTransLib).</summary>
     public class LangTransTests : IClassFixture<ChannelManagerStandIn>
     {
         public LangTransTests(ChannelManagerStandIn server) { LangTrans.DetectLangUrl = server.Url + "0.2/detect"; }
