@@ -9,8 +9,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The CHMGR/RTR channel manager (ChannelManagerLib): channel-manager setup (CM-SETUP), the
-    // inventory and rate pushes (I-CHMGR, R-CHMGR) and the reservation imports (B-CHMGR, B-RTR).
+    // The CHMGR/RTR channel manager (ChannelManagerLib): channel-manager setup, the
+    // inventory and rate pushes and the reservation imports of CHMGR and RTR.
     [Collection("sql")]
     public class ChannelCHMGRTests
     {

@@ -74,8 +74,8 @@ namespace Tests
         }
     }
 
-    // The DEDGE channel: F-DEDGE (clsInterDEDGE.xmlFetch_DEDGEDR), I-DEDGE (GetInventoryDEDGE),
-    // R-DEDGE (GetRateMsgDEDGE) and B-DEDGE (clsInterDEDGE.crProcessBooking).
+    // The DEDGE channel: the fetch request (clsInterDEDGE.xmlFetch_DEDGEDR), inventory (GetInventoryDEDGE),
+    // rates (GetRateMsgDEDGE) and reservations (clsInterDEDGE.crProcessBooking).
     [Collection("sql")]
     public class ChannelDEDGETests
     {
@@ -103,7 +103,7 @@ namespace Tests
             return res;
         }
 
-        // F-DEDGE: the SOAP OTA_ReadRQ asking for the hotel's undelivered reservations of one status.
+        // The SOAP OTA_ReadRQ asking for the hotel's undelivered reservations of one status.
         [Fact]
         public void Fetch_AsksForTheHotelsUndeliveredReservations()
         {
@@ -123,7 +123,7 @@ namespace Tests
             Assert.DoesNotContain("ResStatus", inter.xmlFetch_DEDGEDR("u", "p", "L", "DH1", "3", "t"));
         }
 
-        // I-DEDGE: the full push sends every mapped night's free rooms; the partial one only what changed.
+        // The full push sends every mapped night's free rooms; the partial one only what changed.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
         {
@@ -179,7 +179,7 @@ namespace Tests
             }
         }
 
-        // R-DEDGE: the mapped room type and rate's tariffs go to the RT URL in a SOAP OTA_HotelRateAmountNotifRQ.
+        // The mapped room type and rate's tariffs go to the RT URL in a SOAP OTA_HotelRateAmountNotifRQ.
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
         {
@@ -221,7 +221,7 @@ namespace Tests
             }
         }
 
-        // I-DEDGE refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for resend.
+        // Inventory refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for resend.
         [Fact]
         public void Inventory_RefusedByTheChannelIsMarkedForResend()
         {
@@ -283,7 +283,7 @@ namespace Tests
         private clsInterDEDGE Inter(string db) => new clsInterDEDGE { crConString = f.ConnectionString(db), crCompanyID = "C1", strGdsCode = "DEDGE",
             crHotelCode = "DH1", crPropID = "C1", crSoapUserIdInter = "du", crSoapPswInter = "dp", isLangconvert = "0", crEchoTknInter = "20260101120000", crGdsDataDt = DateTime.Today.ToString("yyyyMMdd"), crGdsDataSNo = 1 };
 
-        // B-DEDGE: a new reservation is saved against the mapped room type and rate and answered with the PMS
+        // A new reservation is saved against the mapped room type and rate and answered with the PMS
         // number; a modification cancels it and books the new stay; the channel's cancel cancels that.
         [Fact]
         public void Booking_NewModifyAndCancel()
@@ -340,7 +340,7 @@ namespace Tests
             }
         }
 
-        // B-DEDGE, two rooms or two reservations in one message: each room is booked with its own guest counts,
+        // Two rooms or two reservations in one message: each room is booked with its own guest counts,
         // its own guest (though the first room's guest gives no phone and no e-mail) and its own rate.
         [Fact]
         public void Booking_EachRoomKeepsItsOwnGuestCountsGuestAndRate()
@@ -370,7 +370,7 @@ namespace Tests
             }
         }
 
-        // B-DEDGE rejected: a message that lacks an element the channel must send is answered with the
+        // A message that lacks an element the channel must send is answered with the
         // error and saves nothing.
         [Fact]
         public void Booking_MessageMissingAnElementIsRejected()

@@ -118,8 +118,8 @@ namespace Tests
         }
     }
 
-    // The SNX channel: I-SNX (clsSyncInventorySNX, which the service calls), R-SNX (clsSyncRateSNX)
-    // and B-SNX (clsInterSNX.crProcessBooking).
+    // The SNX channel: inventory (clsSyncInventorySNX, which the service calls), rates (clsSyncRateSNX)
+    // and reservations (clsInterSNX.crProcessBooking).
     [Collection("sql")]
     public class ChannelSNXTests
     {
@@ -130,7 +130,7 @@ namespace Tests
         // hotel code SH1, the same at the channel (user su / sp).
         private string Property(string url) => ChannelEndpoint.Property(f, "snx", "HX", "SNX", "SH1", "su", "sp", url);
 
-        // I-SNX: the full push sends every mapped night's free rooms; the partial one only what changed; the
+        // The full push sends every mapped night's free rooms; the partial one only what changed; the
         // channel password may hold an ampersand. A horizon past a year (RES_MAX 367) ends the second pass there.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
@@ -156,7 +156,7 @@ namespace Tests
             }
         }
 
-        // I-SNX refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for
+        // Inventory refused: when the channel answers HTTP 200 with an OTA error, the nights pushed stay marked for
         // resend; a later push it accepts clears the mark of the nights it carried.
         [Fact]
         public void Inventory_RefusedByTheChannelIsMarkedForResend()
@@ -183,7 +183,7 @@ namespace Tests
             }
         }
 
-        // R-SNX: the mapped room type and rate's tariffs go to the RT URL (the channel password may hold an
+        // The mapped room type and rate's tariffs go to the RT URL (the channel password may hold an
         // ampersand); a child charge with no child age band set is left out. A delta push the channel refuses
         // leaves the last-sync time (RT_UDT) where it was, so its tariffs are due again.
         [Fact]
@@ -265,7 +265,7 @@ namespace Tests
             return x.ToString();
         }
 
-        // B-SNX: new reservations are saved against the mapped room type and rate and answered with the PMS
+        // New reservations are saved against the mapped room type and rate and answered with the PMS
         // number, each room with its own nightly rates; a message's two modifications move both reservations;
         // a modification that keeps the stay is saved; the channel's cancel cancels one.
         [Fact]
@@ -327,7 +327,7 @@ namespace Tests
             }
         }
 
-        // B-SNX rejected: a message that lacks an element the channel must send is answered with the
+        // A message that lacks an element the channel must send is answered with the
         // error and saves nothing.
         [Fact]
         public void Booking_MessageMissingAnElementIsRejected()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // B-STH's SPA step: a booking of a hotel that makes SPA bookings (YYINTM0101.SPA_BK_IND) whose tariff carries
+    // The STH import's SPA step: a booking of a hotel that makes SPA bookings (YYINTM0101.SPA_BK_IND) whose tariff carries
     // a package mapped to a SPA outlet becomes a SPA reservation too (clsResBookingSPA.fnSPA_ResCreation).
     [Collection("sql")]
     public class ChannelSTHSpaTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // STH channel: B-STH (ClsInterSTH.crProcessBooking), I-STH (GetInventorySTH), R-STH (GetRateMsgSTH).
+    // STH channel: reservations (ClsInterSTH.crProcessBooking), inventory (GetInventorySTH), rates (GetRateMsgSTH).
     [Collection("sql")]
     public class ChannelSTHTests
     {

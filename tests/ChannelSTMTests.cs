@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Tests
 {
-    // STM channel: B-STM (clsInterSTM.crProcessBooking), I-STM (GetInventorySTM), R-STM (GetRateMsgSTM),
-    // F-STM (clsInterSTM.xmlFetch_STMDR).
+    // STM channel: reservations (clsInterSTM.crProcessBooking), inventory (GetInventorySTM), rates (GetRateMsgSTM),
+    // the fetch request (clsInterSTM.xmlFetch_STMDR).
     [Collection("sql")]
     public class ChannelSTMTests
     {
@@ -392,7 +392,7 @@ namespace Tests
             }
         }
 
-        // F-STM: the SOAP OTA_ReadRQ asking STM for the hotel's undelivered reservations; the fetch type picks
+        // The SOAP OTA_ReadRQ asking STM for the hotel's undelivered reservations; the fetch type picks
         // the status ("" new bookings, "1" cancellations, "2" modifications, "3" all of them).
         [Fact]
         public void FetchRequest_AsksForTheHotelsUndeliveredReservations()

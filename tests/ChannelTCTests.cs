@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The TC channel: I-TC (clsSyncInventoryTC), R-TC (clsSyncRateTC)
-    // and B-TC (clsInterTC.crProcessBooking).
+    // The TC channel: inventory (clsSyncInventoryTC), rates (clsSyncRateTC)
+    // and reservations (clsInterTC.crProcessBooking).
     [Collection("sql")]
     public class ChannelTCTests
     {
@@ -21,7 +21,7 @@ namespace Tests
         // Hotel C1 linked to channel TC under hotel code TH1, the same at the channel (user tu / tp).
         private string Property(string url) => ChannelEndpoint.Property(f, "tc", "C1", "TC", "TH1", "tu", "tp", url);
 
-        // I-TC: the full push sends every mapped night's free rooms; the partial one only what changed.
+        // The full push sends every mapped night's free rooms; the partial one only what changed.
         [Fact]
         public void Inventory_FullPushSendsFreeRoomsAndPartialOnlyWhatChanged()
         {
@@ -37,7 +37,7 @@ namespace Tests
             }
         }
 
-        // I-TC refused: when the channel answers HTTP 200 with an OTA error, the nights pushed, full or partial, stay
+        // Inventory refused: when the channel answers HTTP 200 with an OTA error, the nights pushed, full or partial, stay
         // marked for resend.
         [Fact]
         public void Inventory_RefusedByTheChannelIsMarkedForResend()
@@ -62,7 +62,7 @@ namespace Tests
             }
         }
 
-        // R-TC: the mapped room type and rate's tariffs go to the RT URL. A delta push the channel refuses leaves
+        // The mapped room type and rate's tariffs go to the RT URL. A delta push the channel refuses leaves
         // the last-sync time (RT_UDT) where it was, so its tariffs are due again.
         [Fact]
         public void Rates_PushSendsMappedTariffsToTheRtUrl()
@@ -95,7 +95,7 @@ namespace Tests
             + "<Verification><PersonName><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>"
             + "<ReservationTimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd") + "\" End=\"" + arrival.AddDays(2).ToString("yyyy-MM-dd") + "\"/></Verification></OTA_CancelRQ>";
 
-        // B-TC cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
+        // A cancel: the reservation the channel's id names is cancelled, its rooms released, and answered.
         [Fact]
         public void Booking_CancelReleasesTheReservation()
         {
@@ -167,7 +167,7 @@ namespace Tests
             return x.ToString();
         }
 
-        // B-TC: two new reservations in one message are saved against the mapped room type and rate, each at
+        // Two new reservations in one message are saved against the mapped room type and rate, each at
         // its own nightly rates and with the rate's package, and answered; one message's two modifications move
         // both; a modification to more rooms than are free is refused.
         [Fact]
@@ -211,7 +211,7 @@ namespace Tests
             }
         }
 
-        // B-TC where reservations carry no event number (FO_CONT W3_IND 0): a modification still moves the stay.
+        // Reservations that carry no event number (FO_CONT W3_IND 0): a modification still moves the stay.
         [Fact]
         public void Booking_ModifyWithoutEventNumbers()
         {
@@ -229,7 +229,7 @@ namespace Tests
             }
         }
 
-        // B-TC rejected: a message that lacks an element the channel must send is answered with the
+        // A message that lacks an element the channel must send is answered with the
         // error and saves nothing.
         [Fact]
         public void Booking_MessageMissingAnElementIsRejected()

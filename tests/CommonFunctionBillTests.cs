@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // BILL: self-checkout, create bill and settle (CreateBillAndSettle.fnCreateBillAndSettle).
+    // Self-checkout, create bill and settle (CreateBillAndSettle.fnCreateBillAndSettle).
     [Collection("sql")]
     public class CommonFunctionBillTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // CHK: check a reserved guest in (ClsCheckin.fnFoCheckin).
+    // Check a reserved guest in (ClsCheckin.fnFoCheckin).
     [Collection("sql")]
     public class CommonFunctionCheckinTests
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    // FMT: encrypt/decrypt and format amounts (Encrypt_Decrypt, CurrencyFormat, clsFormat, Common).
+    // Encrypt/decrypt and format amounts (Encrypt_Decrypt, CurrencyFormat, clsFormat, Common).
     [Collection("sql")]
     public class CommonFunctionFormatTests
     {

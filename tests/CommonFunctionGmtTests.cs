@@ -6,7 +6,7 @@ using G = CommonFunction.GreenwichMeanTime.wGMT;
 
 namespace Tests
 {
-    // GMT: company-local time (GreenwichMeanTime.fnGetGMTTime / fnGetGMT).
+    // Company-local time (GreenwichMeanTime.fnGetGMTTime / fnGetGMT).
     [Collection("sql")]
     public class CommonFunctionGmtTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // LOG: error row, file up and down (ClsDataBaseLog). TOKEN: web-service token and password policy (ClsTokenChk).
+    // Error row, file up and down (ClsDataBaseLog); web-service token and password policy (ClsTokenChk).
     [Collection("sql")]
     public class CommonFunctionLogTokenTests
     {

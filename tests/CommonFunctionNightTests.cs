@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // NIGHT: post tariff, plan and tax for the account date (clsTariffPosting.fnSaveTariffAll, through WinTariffPosting).
+    // Night posting: tariff, plan and tax for the account date (clsTariffPosting.fnSaveTariffAll, through WinTariffPosting).
     [Collection("sql")]
     public class CommonFunctionNightTests
     {

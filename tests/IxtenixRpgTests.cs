@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // IXT (clsPostIxtenix.fnPostResData) and RPG (clsRoomPriceGenie.fnPostResData): the reservations queued in
+    // Ixtenix (clsPostIxtenix.fnPostResData) and RoomPriceGenie (clsRoomPriceGenie.fnPostResData): the reservations queued in
     // ZACRSM0001 go to the interface's POST_RES_URL (here the channel-manager stand-in) and leave the queue.
     [Collection("sql")]
     public class IxtenixRpgTests : IDisposable

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>LANG: LangTrans.fnLangTrans detects the language at the detect address (the stubs/ChannelManager
+    /// <summary>LangTrans.fnLangTrans detects the language at the detect address (the stubs/ChannelManager
     /// stand-in) and translates names in a listed language through rosette_api (LangTransLib).</summary>
     public class LangTransTests : IClassFixture<ChannelManagerStandIn>
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The service (RennoLio, Service1): S1 start, S2 STH fetch, S3 STM pull, S4 RTR pull, S5 partial and S6 full
+    // The service (RennoLio, Service1): start, STH fetch, STM pull, RTR pull, partial and full
     // inventory, driven through its own timer handlers against the SQL Server and channel-manager stand-ins; and the
     // GDS posting entries of CommonFunction that run the same inventory and rate classes for one property.
     [Collection("sql")]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>PBX: exchange commands queued in TL_TEMP_DATA and the room-occupancy table AAFC0M0041 (WinINT100).</summary>
+    /// <summary>The telephone exchange (PBX): exchange commands queued in TL_TEMP_DATA and the room-occupancy table AAFC0M0041 (WinINT100).</summary>
     [Collection("sql")]
     public class WinINT100Tests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>MAIL: ClsMail.wMail (System.Web.Mail) and wMailVB (CDO) against an SMTP server on this machine (WinMail).</summary>
+    /// <summary>ClsMail.wMail (System.Web.Mail) and wMailVB (CDO) against an SMTP server on this machine (WinMail).</summary>
     public class WinMailTests
     {
         [Fact]
