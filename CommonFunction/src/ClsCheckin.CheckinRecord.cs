@@ -26,7 +26,7 @@ namespace CommonFunction
                 int gst_no = 0, blk_adult_no = 0, extra_adult_no = 0, extra_child_no = 0;
                 int c3_ind = 0, j1_ind = 0, ee_ind = 0, r11_ind = 0, f1_ind = 0, extra_units = 0, decl_tariff_ind = 0, d2_ind = 0, decl_tariff_amt = 0;
                 double tariff = 0, bed_tariff = 0, buffet = 0, extra_adult_forn = 0, extra_child_forn = 0;
-                int d_ind = 0; string strq3 = "", strq_1 = "";
+                int d_ind = 0; string e22_ind = "", na_pos_post_ind = "";
 
                 string strq1 = "";
                 scmd.Parameters.Clear();
@@ -63,8 +63,8 @@ namespace CommonFunction
                 if (dt34 != null && dt34.Rows.Count > 0)
                 {
                     D21_ind = Convert.ToInt32(dt34.Rows[0]["D21_ID"].ToString().Trim());
-                    strq3 = dt34.Rows[0]["E22_IND"].ToString().Trim();
-                    strq_1 = dt34.Rows[0]["NA_POS_POST_IND"].ToString().Trim();
+                    e22_ind = dt34.Rows[0]["E22_IND"].ToString().Trim();
+                    na_pos_post_ind = dt34.Rows[0]["NA_POS_POST_IND"].ToString().Trim();
                 }
 
                 strq1 = "SELECT ISNULL(D_IND,0) AS D_IND FROM MST_COMPANY WHERE COMPANY_ID = @CompId";
@@ -189,9 +189,9 @@ namespace CommonFunction
                     if (decl_tariff_ind == 1)
                     {
                         if (dt.Rows[0]["REGN_ID"].ToString().Trim() != "")
-                            temp_forn_tariff_amt = Convert.ToDouble(fnSetDecalreTariffFor(dt.Rows[0]["REGN_ID"].ToString().Trim(), rate_typ, dt.Rows[0]["CURRENCY_ID"].ToString().Trim(), GetCurDt(), d2_ind));
+                            temp_forn_tariff_amt = fnSetDecalreTariffFor(dt.Rows[0]["REGN_ID"].ToString().Trim(), rate_typ, dt.Rows[0]["CURRENCY_ID"].ToString().Trim(), GetCurDt(), d2_ind);
                         else
-                            temp_forn_tariff_amt = Convert.ToDouble(fnSetDecalreTariffFor(room_ty, rate_typ, dt.Rows[0]["CURRENCY_ID"].ToString().Trim(), GetCurDt(), d2_ind));
+                            temp_forn_tariff_amt = fnSetDecalreTariffFor(room_ty, rate_typ, dt.Rows[0]["CURRENCY_ID"].ToString().Trim(), GetCurDt(), d2_ind);
                     }
 
                     //GET Default Rate Order Tariff
@@ -203,19 +203,19 @@ namespace CommonFunction
                         scmd.Parameters.AddWithValue("@RegNo", RegNo ?? "");
                     }
 
-                    if (dt.Rows[0]["TARIFF"].ToString().Trim() != "") tariff = (double)Convert.ToDouble(dt.Rows[0]["TARIFF"].ToString().Trim());
-                    if (dt.Rows[0]["TARIFF_OCCUP_FOR"].ToString().Trim() != "") tariff_for = (double)Convert.ToDouble(dt.Rows[0]["TARIFF_OCCUP_FOR"].ToString().Trim());
-                    if (dt.Rows[0]["TARIFF_DISC_AMT"].ToString().Trim() != "") tariff_disc_amt = (double)Convert.ToDouble(dt.Rows[0]["TARIFF_DISC_AMT"].ToString().Trim());
-                    if (dt.Rows[0]["TARIFF_DISC_PER"].ToString().Trim() != "") tariff_disc_per = (double)Convert.ToDouble(dt.Rows[0]["TARIFF_DISC_PER"].ToString().Trim());
+                    if (dt.Rows[0]["TARIFF"].ToString().Trim() != "") tariff = Convert.ToDouble(dt.Rows[0]["TARIFF"].ToString().Trim());
+                    if (dt.Rows[0]["TARIFF_OCCUP_FOR"].ToString().Trim() != "") tariff_for = Convert.ToDouble(dt.Rows[0]["TARIFF_OCCUP_FOR"].ToString().Trim());
+                    if (dt.Rows[0]["TARIFF_DISC_AMT"].ToString().Trim() != "") tariff_disc_amt = Convert.ToDouble(dt.Rows[0]["TARIFF_DISC_AMT"].ToString().Trim());
+                    if (dt.Rows[0]["TARIFF_DISC_PER"].ToString().Trim() != "") tariff_disc_per = Convert.ToDouble(dt.Rows[0]["TARIFF_DISC_PER"].ToString().Trim());
                     plan_id = dt.Rows[0]["PLAN_ID"].ToString().Trim();
-                    if (dt.Rows[0]["PLAN_AMT"].ToString().Trim() != "") plan_amt = (double)Convert.ToDouble(dt.Rows[0]["PLAN_AMT"].ToString().Trim());
-                    if (dt.Rows[0]["PLAN_AMT_FORN"].ToString().Trim() != "") plan_amt_forn = (double)Convert.ToDouble(dt.Rows[0]["PLAN_AMT_FORN"].ToString().Trim());
-                    if (dt.Rows[0]["PLAN_DISC_AMT"].ToString().Trim() != "") plan_disc_amt = (double)Convert.ToDouble(dt.Rows[0]["PLAN_DISC_AMT"].ToString().Trim());
-                    if (dt.Rows[0]["PLAN_DISC_PER"].ToString().Trim() != "") plan_disc_per = (double)Convert.ToDouble(dt.Rows[0]["PLAN_DISC_PER"].ToString().Trim());
-                    if (dt.Rows[0]["B_AMT"].ToString().Trim() != "") b_amt = (double)Convert.ToDouble(dt.Rows[0]["B_AMT"].ToString().Trim());
-                    if (dt.Rows[0]["TARIFF_FORN"].ToString().Trim() != "") tariff_forn = (double)Convert.ToDouble(dt.Rows[0]["TARIFF_FORN"].ToString().Trim());
-                    if (dt.Rows[0]["EXTRA_ADULT_FORN"].ToString().Trim() != "") extra_adult_forn = (double)Convert.ToDouble(dt.Rows[0]["EXTRA_ADULT_FORN"].ToString().Trim());
-                    if (dt.Rows[0]["EXTRA_CHILD_FORN"].ToString().Trim() != "") extra_child_forn = (double)Convert.ToDouble(dt.Rows[0]["EXTRA_CHILD_FORN"].ToString().Trim());
+                    if (dt.Rows[0]["PLAN_AMT"].ToString().Trim() != "") plan_amt = Convert.ToDouble(dt.Rows[0]["PLAN_AMT"].ToString().Trim());
+                    if (dt.Rows[0]["PLAN_AMT_FORN"].ToString().Trim() != "") plan_amt_forn = Convert.ToDouble(dt.Rows[0]["PLAN_AMT_FORN"].ToString().Trim());
+                    if (dt.Rows[0]["PLAN_DISC_AMT"].ToString().Trim() != "") plan_disc_amt = Convert.ToDouble(dt.Rows[0]["PLAN_DISC_AMT"].ToString().Trim());
+                    if (dt.Rows[0]["PLAN_DISC_PER"].ToString().Trim() != "") plan_disc_per = Convert.ToDouble(dt.Rows[0]["PLAN_DISC_PER"].ToString().Trim());
+                    if (dt.Rows[0]["B_AMT"].ToString().Trim() != "") b_amt = Convert.ToDouble(dt.Rows[0]["B_AMT"].ToString().Trim());
+                    if (dt.Rows[0]["TARIFF_FORN"].ToString().Trim() != "") tariff_forn = Convert.ToDouble(dt.Rows[0]["TARIFF_FORN"].ToString().Trim());
+                    if (dt.Rows[0]["EXTRA_ADULT_FORN"].ToString().Trim() != "") extra_adult_forn = Convert.ToDouble(dt.Rows[0]["EXTRA_ADULT_FORN"].ToString().Trim());
+                    if (dt.Rows[0]["EXTRA_CHILD_FORN"].ToString().Trim() != "") extra_child_forn = Convert.ToDouble(dt.Rows[0]["EXTRA_CHILD_FORN"].ToString().Trim());
                     forn_currency_id = dt.Rows[0]["CURRENCY_ID"].ToString().Trim();
                     trv_agent_id = dt.Rows[0]["TRV_AGENT_ID"].ToString().Trim();
                     conv_rate = dt.Rows[0]["CONV_RATE"].ToString().Trim();
@@ -326,7 +326,7 @@ namespace CommonFunction
                     htInnhist.Add("Adult", cntAdult);
                     htInnhist.Add("Child", (tot_child - (ch_2 + ch_3)));
 
-                    if (strq_1.Trim() == "1" && strq3.Trim() == "1")
+                    if (na_pos_post_ind.Trim() == "1" && e22_ind.Trim() == "1")
                         PrcUpdateBarPost(compId, RegNo, USERID);
 
                     if (c3_ind == 2 || c3_ind == 3)

@@ -549,8 +549,7 @@ namespace CommonFunction
                 strCurDt = "SELECT SUBSTRING(CONVERT(VARCHAR,GETDATE(),108),0,6) AS CURTM";
             else
                 strCurDt = "SELECT SUBSTRING(CONVERT(VARCHAR,SWITCHOFFSET(SYSDATETIMEOFFSET(), '" + glbalTm.Trim() + "'),108),0,6) AS CURTM";
-            string strCurdtFmt = obj.Getstringvalue(strCurDt);
-            return strCurdtFmt;
+            return obj.Getstringvalue(strCurDt);
         }
         #endregion FINIT2K1 CheckIn
 

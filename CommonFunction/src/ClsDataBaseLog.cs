@@ -260,9 +260,7 @@ namespace CommonFunction
                 {
                     return string.Empty;
                 }
-                string contentType = (string)contentTypeValue;
-
-                return contentType;
+                return (string)contentTypeValue;
             }
             catch (Exception ex)
             {

@@ -215,16 +215,16 @@ namespace CommonFunction
         /// </summary>
         public void fnGetRoundOffAmt(double C_Amt, int Bill_Round_Ind)
         {
-            string val = "";
-            string val2 = "";
-            double num;
-            double num2 = 0.0;
-            int num3 = 0;
-            int num4 = 0;
-            double num5 = 0.0;
+            string strWholePart = "";
+            string strDecPart = "";
+            double dblWholeAmt;
+            double dblDecAmt = 0.0;
+            int iPartCnt = 0;
+            int iDecLen = 0;
+            double dblAdj = 0.0;
 
-            double num6 = 0.0;
-            double num7 = 0.0;
+            double dblRem = 0.0;
+            double dblParsed = 0.0;
 
             switch (Bill_Round_Ind)
             {
@@ -262,7 +262,7 @@ namespace CommonFunction
                 C_Amt /= 100.0;
             }
 
-            if (double.TryParse(C_Amt.ToString(), out num7) == false)
+            if (double.TryParse(C_Amt.ToString(), out dblParsed) == false)
             {
                 this.WholeAmt = C_Amt.ToString();
                 this.DecAmt = 0.0;
@@ -277,202 +277,202 @@ namespace CommonFunction
 
             // The amount is split on its text form. This assumes the current culture prints '.' as
             // the decimal separator.
-            string[] strArray = C_Amt.ToString().Split(new char[] { '.' });
-            num3 = strArray.Length;
-            if (num3 > 0)
-                val = strArray[0].ToString().Trim();
-            else if (num3 == 0)
-                val = C_Amt.ToString();
-            if (num3 > 1)
-                val2 = strArray[1].ToString().Trim();
-            else if (num3 == 0)
-                val2 = "00";
-            if ((val == "") || (val == "-"))
-                num = 0.0;
+            string[] strAmtParts = C_Amt.ToString().Split(new char[] { '.' });
+            iPartCnt = strAmtParts.Length;
+            if (iPartCnt > 0)
+                strWholePart = strAmtParts[0].ToString().Trim();
+            else if (iPartCnt == 0)
+                strWholePart = C_Amt.ToString();
+            if (iPartCnt > 1)
+                strDecPart = strAmtParts[1].ToString().Trim();
+            else if (iPartCnt == 0)
+                strDecPart = "00";
+            if ((strWholePart == "") || (strWholePart == "-"))
+                dblWholeAmt = 0.0;
             else
-                num = Convert.ToDouble(val);
+                dblWholeAmt = Convert.ToDouble(strWholePart);
             // The steps below work on the magnitude. The sign is put back once the rounding is
             // done.
-            num = Math.Abs(num);
-            if (val2 != "")
-                num2 = Convert.ToDouble("." + val2);
+            dblWholeAmt = Math.Abs(dblWholeAmt);
+            if (strDecPart != "")
+                dblDecAmt = Convert.ToDouble("." + strDecPart);
             else
-                num2 = 0.0;
+                dblDecAmt = 0.0;
             // This is the digit count used to pad DECAMT, e.g. "12.3" gives 4 - 2 = 2, so an
             // adjustment of -0.3 becomes -0.30.
-            num4 = C_Amt.ToString().Length - num3;
+            iDecLen = C_Amt.ToString().Length - iPartCnt;
             switch (Bill_Round_Ind)
             {
                 // Rounds to the nearest whole, with halves going up. For example, 12.3 gives 12
                 // with an adjustment of -0.3, and 12.6 gives 13 with 0.4.
                 case 1:
-                    if (num2 < 0.5)
+                    if (dblDecAmt < 0.5)
                     {
-                        num2 *= -1.0;
+                        dblDecAmt *= -1.0;
                     }
                     else
                     {
-                        num += 1.0;
-                        num2 = 1.0 - num2;
+                        dblWholeAmt += 1.0;
+                        dblDecAmt = 1.0 - dblDecAmt;
                     }
                     break;
                 // Rounds any fraction up, e.g. 12.3 gives 13 with an adjustment of 0.7. A whole
                 // amount stays unchanged.
                 case 2:
-                    if (num2 != 0.0)
+                    if (dblDecAmt != 0.0)
                     {
-                        num += 1.0;
-                        num2 = 1.0 - num2;
+                        dblWholeAmt += 1.0;
+                        dblDecAmt = 1.0 - dblDecAmt;
                     }
                     break;
                 // Works on the value scaled by 10, then scales back. For example, 1.23 becomes
                 // 12.3, rounds to 12 with -0.3, and ends as 1.2 with -0.03.
                 case 3:
-                    if (num2 < 0.5)
+                    if (dblDecAmt < 0.5)
                     {
-                        num2 *= -1.0;
+                        dblDecAmt *= -1.0;
                     }
                     else
                     {
-                        num += 1.0;
-                        num2 = 1.0 - num2;
+                        dblWholeAmt += 1.0;
+                        dblDecAmt = 1.0 - dblDecAmt;
                     }
-                    num /= 10.0;
-                    num2 /= 10.0;
+                    dblWholeAmt /= 10.0;
+                    dblDecAmt /= 10.0;
                     // The extra decimal place for padding makes up for the earlier scaling by 10.
-                    num4++;
+                    iDecLen++;
                     break;
                 // Rounds to the nearest half. For example, 12.3 gives 12.5 with 0.2, 12.1 gives 12
                 // with -0.1, and 12.8 gives 13 with 0.2.
                 case 10:
-                    if ((num2 > 0.0) && (num2 < 0.25))
+                    if ((dblDecAmt > 0.0) && (dblDecAmt < 0.25))
                     {
-                        num5 = num2 * -1.0;
-                        num2 = 0.0;
+                        dblAdj = dblDecAmt * -1.0;
+                        dblDecAmt = 0.0;
                     }
-                    else if ((num2 >= 0.25) && (num2 < 0.75))
+                    else if ((dblDecAmt >= 0.25) && (dblDecAmt < 0.75))
                     {
-                        num5 = 0.5 - num2;
-                        num2 = 0.5;
+                        dblAdj = 0.5 - dblDecAmt;
+                        dblDecAmt = 0.5;
                     }
-                    else if ((num2 >= 0.75) && (num2 < 1.0))
+                    else if ((dblDecAmt >= 0.75) && (dblDecAmt < 1.0))
                     {
-                        num5 = 1.0 - num2;
-                        num2 = 0.0;
-                        num += 1.0;
+                        dblAdj = 1.0 - dblDecAmt;
+                        dblDecAmt = 0.0;
+                        dblWholeAmt += 1.0;
                     }
-                    // num5 holds the adjustment. After this step num2 takes its place, so num2
-                    // carries the adjustment like the other cases.
-                    num += num2;
-                    num2 = num5;
+                    // dblAdj holds the adjustment. After this step dblDecAmt takes its place, so
+                    // dblDecAmt carries the adjustment like the other cases.
+                    dblWholeAmt += dblDecAmt;
+                    dblDecAmt = dblAdj;
                     break;
                 // This is the half rule applied after scaling by 10, so it rounds to the nearest
                 // 0.05. For example, 1.23 becomes 12.3, rounds to 12.5, and ends as 1.25 with
                 // 0.02.
                 case 20:
-                    if ((num2 > 0.0) && (num2 < 0.25))
+                    if ((dblDecAmt > 0.0) && (dblDecAmt < 0.25))
                     {
-                        num5 = num2 * -1.0;
-                        num2 = 0.0;
+                        dblAdj = dblDecAmt * -1.0;
+                        dblDecAmt = 0.0;
                     }
-                    else if ((num2 >= 0.25) && (num2 < 0.75))
+                    else if ((dblDecAmt >= 0.25) && (dblDecAmt < 0.75))
                     {
-                        num5 = 0.5 - num2;
-                        num2 = 0.5;
+                        dblAdj = 0.5 - dblDecAmt;
+                        dblDecAmt = 0.5;
                     }
-                    else if ((num2 >= 0.75) && (num2 < 1.0))
+                    else if ((dblDecAmt >= 0.75) && (dblDecAmt < 1.0))
                     {
-                        num5 = 1.0 - num2;
-                        num2 = 0.0;
-                        num += 1.0;
+                        dblAdj = 1.0 - dblDecAmt;
+                        dblDecAmt = 0.0;
+                        dblWholeAmt += 1.0;
                     }
-                    num += num2;
-                    num2 = num5;
-                    num /= 10.0;
-                    num2 /= 10.0;
-                    num4++;
+                    dblWholeAmt += dblDecAmt;
+                    dblDecAmt = dblAdj;
+                    dblWholeAmt /= 10.0;
+                    dblDecAmt /= 10.0;
+                    iDecLen++;
                     break;
                 // Rounds the whole part to the nearest 5, with remainders up to 2 going down. The
                 // fraction is dropped, e.g. 12.3 gives 10 with an adjustment of 10 - 12.3 = -2.3.
                 case 25:
-                    num6 = num % 5.0;
-                    if (num6 <= 2.0)
+                    dblRem = dblWholeAmt % 5.0;
+                    if (dblRem <= 2.0)
                     {
-                        num -= num6;
+                        dblWholeAmt -= dblRem;
                     }
-                    else if (num6 > 2.0)
+                    else if (dblRem > 2.0)
                     {
-                        num += 5.0 - num6;
+                        dblWholeAmt += 5.0 - dblRem;
                     }
-                    num2 = num - Math.Abs(C_Amt);
+                    dblDecAmt = dblWholeAmt - Math.Abs(C_Amt);
                     break;
                 // Rounds up to the next multiple of 5. For example, 12.3 gives 15 with 2.7. 10.4
                 // gives 15, because a whole multiple of 5 that had a fraction still moves up.
                 case 26:
-                    num6 = 0.0;
-                    num6 = num % 5.0;
-                    if (num6 == 0.0)
+                    dblRem = 0.0;
+                    dblRem = dblWholeAmt % 5.0;
+                    if (dblRem == 0.0)
                     {
-                        if (num != Math.Abs(C_Amt))
+                        if (dblWholeAmt != Math.Abs(C_Amt))
                         {
-                            num += 5.0;
+                            dblWholeAmt += 5.0;
                         }
                     }
-                    else if (num6 > 0.0)
+                    else if (dblRem > 0.0)
                     {
-                        num += 5.0 - num6;
+                        dblWholeAmt += 5.0 - dblRem;
                     }
-                    num2 = num - Math.Abs(C_Amt);
+                    dblDecAmt = dblWholeAmt - Math.Abs(C_Amt);
                     break;
                 // The input was divided by 10, so this rounds to the nearest ten. For example, 123
                 // becomes 12.3, rounds to 12 with -0.3, and ends as 120 with -3.
                 case 30:
-                    if (num2 < 0.5)
+                    if (dblDecAmt < 0.5)
                     {
-                        num2 *= -1.0;
+                        dblDecAmt *= -1.0;
                     }
                     else
                     {
-                        num += 1.0;
-                        num2 = 1.0 - num2;
+                        dblWholeAmt += 1.0;
+                        dblDecAmt = 1.0 - dblDecAmt;
                     }
-                    num *= 10.0;
-                    num2 *= 10.0;
+                    dblWholeAmt *= 10.0;
+                    dblDecAmt *= 10.0;
                     break;
                 // The input was divided by 100, so this rounds to the nearest hundred. For
                 // example, 1260 becomes 12.6, rounds to 13 with 0.4, and ends as 1300 with 40.
                 case 40:
-                    if (num2 < 0.5)
+                    if (dblDecAmt < 0.5)
                     {
-                        num2 *= -1.0;
+                        dblDecAmt *= -1.0;
                     }
                     else
                     {
-                        num += 1.0;
-                        num2 = 1.0 - num2;
+                        dblWholeAmt += 1.0;
+                        dblDecAmt = 1.0 - dblDecAmt;
                     }
-                    num *= 100.0;
-                    num2 *= 100.0;
+                    dblWholeAmt *= 100.0;
+                    dblDecAmt *= 100.0;
                     break;
                 // Rounds up to the next whole unless the amount is already whole. For example,
                 // 12.3 gives Math.Round(12.8) = 13 with 0.7.
                 case 60:
                     if (Math.Abs(C_Amt) == (Convert.ToInt64(Math.Abs(C_Amt))))
-                        num = Math.Abs(C_Amt);
+                        dblWholeAmt = Math.Abs(C_Amt);
                     else
-                        num = Math.Round((Math.Abs(C_Amt) + 0.5));
+                        dblWholeAmt = Math.Round((Math.Abs(C_Amt) + 0.5));
 
-                    num2 = num - Math.Abs(C_Amt);
+                    dblDecAmt = dblWholeAmt - Math.Abs(C_Amt);
                     break;
             }
             // The sign is applied to both outputs, so -12.3 under code 1 gives -12 and 0.3.
             if(IsNeg)
             {
-                num = num* -1.0;
-                num2 = num2 * -1.0;
+                dblWholeAmt = dblWholeAmt* -1.0;
+                dblDecAmt = dblDecAmt * -1.0;
             }
-            this.WholeAmt = num.ToString();
-            this.DecAmt = Convert.ToDouble(this.fnGetDecLen(num2.ToString(), num4));
+            this.WholeAmt = dblWholeAmt.ToString();
+            this.DecAmt = Convert.ToDouble(this.fnGetDecLen(dblDecAmt.ToString(), iDecLen));
         }
         /// <summary>
         /// Formats strVal with exactly decLen decimals. Shorter fractions are padded with zeros and
@@ -480,14 +480,13 @@ namespace CommonFunction
         /// </summary>
         public string fnGetDecLen(string strVal, int decLen)
         {
-            string str = strVal;
-            string[] strArray = str.Split(new char[] { '.' });
-            if (strArray.Length > 1)
+            string[] strParts = strVal.Split(new char[] { '.' });
+            if (strParts.Length > 1)
             {
-                if (strArray[1].Length <= decLen)
+                if (strParts[1].Length <= decLen)
                 {
-                    int num2 = decLen - strArray[1].Length;
-                    for (int j = 0; j < num2; j++)
+                    int iPadCnt = decLen - strParts[1].Length;
+                    for (int j = 0; j < iPadCnt; j++)
                     {
                         strVal = strVal + "0";
                     }
@@ -495,13 +494,13 @@ namespace CommonFunction
                 else
                 {
                     strVal = Convert.ToString(Math.Round(Convert.ToDouble(strVal), decLen));
-                    string[] strArray2 = strVal.Split(new char[] { '.' });
-                    if (strArray2.Length > 1)
+                    string[] strRoundParts = strVal.Split(new char[] { '.' });
+                    if (strRoundParts.Length > 1)
                     {
-                        int length = strArray2[1].Length;
+                        int length = strRoundParts[1].Length;
                         // Math.Round can shorten the fraction, e.g. 0.40 prints as "0.4", so the
                         // zeros are added back here.
-                        for (int num4 = length; num4 < decLen; num4++)
+                        for (int j = length; j < decLen; j++)
                         {
                             strVal = strVal + "0";
                         }
@@ -509,11 +508,11 @@ namespace CommonFunction
                     else if (decLen > 0)
                     {
                         strVal = strVal + ".";
-                        int num6 = 0;
-                        while (num6 < decLen)
+                        int j = 0;
+                        while (j < decLen)
                         {
                             strVal = strVal + "0";
-                            num6++;
+                            j++;
                         }
                     }
                 }

@@ -881,7 +881,7 @@ namespace CommonFunction
 
                             // The business name from MST_PARTY wins, and the check-in's party name
                             // is used only when that comes back empty.
-                            if (BnNm != "" && (object)BnNm != null)
+                            if (BnNm != "" && BnNm != null)
                                 param.Add("C_NM", BnNm);
                             else
                                 param.Add("C_NM", tblC.Rows[0]["Party_Nm"].ToString().Trim());
@@ -980,7 +980,7 @@ namespace CommonFunction
 
                             param.Add("C_ID", tblE.Rows[0]["Party_Id"].ToString().Trim());
 
-                            if (BnNm != "" && (object)BnNm != null)
+                            if (BnNm != "" && BnNm != null)
                                 param.Add("C_NM", BnNm);
                             else
                                 param.Add("C_NM", tblE.Rows[0]["Party_Nm"].ToString().Trim());
