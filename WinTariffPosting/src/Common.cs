@@ -298,7 +298,7 @@ namespace WinTariffPosting
                                 // 0.5 = 12.8, which rounds to 13.
                                 if (Math.Abs(C_Amt) != Convert.ToInt64(Math.Abs(C_Amt)))
                                 {
-                                    Dt_A = (double)(Math.Round(Math.Abs(C_Amt) + 0.5d));
+                                    Dt_A = Math.Round(Math.Abs(C_Amt) + 0.5d);
                                 }
                                 else
                                 {

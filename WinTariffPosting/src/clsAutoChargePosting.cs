@@ -691,52 +691,52 @@ namespace WinTariffPosting
                         iValT = objConn.InsUpdDel(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
                     }
 
-                    TmpAdoRecordSet.Add((object)"COMPANY_ID", (object)Company_Id);
-                    TmpAdoRecordSet.Add((object)"CHR_TRN_TY_ID", (object)"G");
-                    TmpAdoRecordSet.Add((object)"CHR_TRN_NO", (object)B_TRN_SNO);
-                    TmpAdoRecordSet.Add((object)"TRN_DT", (object)curDt);
+                    TmpAdoRecordSet.Add("COMPANY_ID", Company_Id);
+                    TmpAdoRecordSet.Add("CHR_TRN_TY_ID", "G");
+                    TmpAdoRecordSet.Add("CHR_TRN_NO", B_TRN_SNO);
+                    TmpAdoRecordSet.Add("TRN_DT", curDt);
                     if (Offset_Time_Zone.Trim() == "")
-                        TmpAdoRecordSet.Add((object)"#TRN_TM", (object)"LEFT(REPLACE(CONVERT(VARCHAR,GETDATE(),108),':','.'),5)");
+                        TmpAdoRecordSet.Add("#TRN_TM", "LEFT(REPLACE(CONVERT(VARCHAR,GETDATE(),108),':','.'),5)");
                     else
-                        TmpAdoRecordSet.Add((object)"#TRN_TM", (object)"LEFT(REPLACE(CONVERT(VARCHAR,SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + fnSqlStr(Offset_Time_Zone.Trim()) + "'),108),':','.'),5)");
-                    TmpAdoRecordSet.Add((object)"OUTLET_ID", (object)SP_OUTLET_ID);
-                    TmpAdoRecordSet.Add((object)"REVENUE_ID", (object)C_REV_ID);
+                        TmpAdoRecordSet.Add("#TRN_TM", "LEFT(REPLACE(CONVERT(VARCHAR,SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + fnSqlStr(Offset_Time_Zone.Trim()) + "'),108),':','.'),5)");
+                    TmpAdoRecordSet.Add("OUTLET_ID", SP_OUTLET_ID);
+                    TmpAdoRecordSet.Add("REVENUE_ID", C_REV_ID);
 
                     lStrSQL = "SELECT REVENUE_NM FROM FC_REVENUE WHERE COMPANY_ID = '" + fnSqlStr(Company_Id) + "' AND  REVENUE_ID = '" + fnSqlStr(C_REV_ID) + "'";
                     string strRMName;
                     strRMName = objConn.GetStr(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
 
-                    TmpAdoRecordSet.Add((object)"REVENUE_NM", (object)strRMName);
-                    TmpAdoRecordSet.Add((object)"ROOM_NO", (object)C_ROOM_NO);
-                    TmpAdoRecordSet.Add((object)"REG_NO", (object)C_REG_NO);
+                    TmpAdoRecordSet.Add("REVENUE_NM", strRMName);
+                    TmpAdoRecordSet.Add("ROOM_NO", C_ROOM_NO);
+                    TmpAdoRecordSet.Add("REG_NO", C_REG_NO);
 
                     if (B_BILL_NO != 0)
                     {
                         // VOUCHER_NO is omitted when no bill number was taken, leaving the column
                         // to its default.
-                        TmpAdoRecordSet.Add((object)"VOUCHER_NO", (object)B_BILL_NO);
+                        TmpAdoRecordSet.Add("VOUCHER_NO", B_BILL_NO);
                     }
-                    TmpAdoRecordSet.Add((object)"VOUCHER_DT", (object)curDt);
+                    TmpAdoRecordSet.Add("VOUCHER_DT", curDt);
 
                     // The foreign amount is stored only for non-base currencies. The currency id
                     // and rate are stored in every case, and the rate is 0 for base currency.
                     if (C_ID.Trim().ToUpper() != Base_Currency_Id.Trim().ToUpper())
-                        TmpAdoRecordSet.Add((object)"CHR_FORN_AMT", (object)TotChrAmt);
+                        TmpAdoRecordSet.Add("CHR_FORN_AMT", TotChrAmt);
 
-                    TmpAdoRecordSet.Add((object)"CHR_CURRENCY_ID", (object)C_ID);
-                    TmpAdoRecordSet.Add((object)"CHR_CONV_RATE", (object)C_CONV_RATE);
-                    TmpAdoRecordSet.Add((object)"NARRATION", (object)"AUTO CHARGE - N.A POSTING.");
+                    TmpAdoRecordSet.Add("CHR_CURRENCY_ID", C_ID);
+                    TmpAdoRecordSet.Add("CHR_CONV_RATE", C_CONV_RATE);
+                    TmpAdoRecordSet.Add("NARRATION", "AUTO CHARGE - N.A POSTING.");
                     // The stored amounts are rounded to the company's decimal length. FinalAmt
                     // 843.456 with 2 decimals is stored as 843.46.
-                    TmpAdoRecordSet.Add((object)"AMT", (object)System.Math.Round(NewTotAmt, CurrencyDecLength));
-                    TmpAdoRecordSet.Add((object)"FINAL_AMT", (object)System.Math.Round(FinalAmt, CurrencyDecLength));
-                    TmpAdoRecordSet.Add((object)"STATUS", (object)1);
+                    TmpAdoRecordSet.Add("AMT", System.Math.Round(NewTotAmt, CurrencyDecLength));
+                    TmpAdoRecordSet.Add("FINAL_AMT", System.Math.Round(FinalAmt, CurrencyDecLength));
+                    TmpAdoRecordSet.Add("STATUS", 1);
 
-                    TmpAdoRecordSet.Add((object)"HS_BOY", (object)null);    //EMPLOYE_ID
+                    TmpAdoRecordSet.Add("HS_BOY", null);    //EMPLOYE_ID
                     // Pickup charges are marked with audit indicator 6, and all other charges with
                     // 1.
-                    TmpAdoRecordSet.Add((object)"AUDIT_IND", (object)(bPickupChrg ? 6 : 1));
-                    TmpAdoRecordSet.Add((object)"C_BY", (object)userid);
+                    TmpAdoRecordSet.Add("AUDIT_IND", bPickupChrg ? 6 : 1);
+                    TmpAdoRecordSet.Add("C_BY", userid);
 
                     System.Text.StringBuilder strCDT;
                     System.Text.StringBuilder strUpdDT;
@@ -754,9 +754,9 @@ namespace WinTariffPosting
                         strCDT.Append("LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + Offset_Time_Zone.Trim() + "')) ,108),8)");
                     }
 
-                    TmpAdoRecordSet.Add((object)"C_DT", (object)CurDTTM);
+                    TmpAdoRecordSet.Add("C_DT", CurDTTM);
 
-                    TmpAdoRecordSet.Add((object)"UPDATE_BY", (object)userid);
+                    TmpAdoRecordSet.Add("UPDATE_BY", userid);
 
                     if (Offset_Time_Zone.Trim() == "")
                     {
@@ -771,7 +771,7 @@ namespace WinTariffPosting
                         strUpdDT.Append("LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + Offset_Time_Zone.Trim() + "')) ,108),8)");
                     }
 
-                    TmpAdoRecordSet.Add((object)"UPDATE_DT", (object)CurDTTM);
+                    TmpAdoRecordSet.Add("UPDATE_DT", CurDTTM);
 
                     lStrSQL = wsInit.cDbUntility.wInsertQry("FC_GUEST_CHR", TmpAdoRecordSet);
                     iValT = objConn.InsUpdDel(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
@@ -831,48 +831,48 @@ namespace WinTariffPosting
 
                 TmpAdoRecordSet = new System.Collections.Hashtable();
 
-                TmpAdoRecordSet.Add((object)"COMPANY_ID", (object)Company_Id);
-                TmpAdoRecordSet.Add((object)"REG_NO", (object)C_REG_NO);
-                TmpAdoRecordSet.Add((object)"SNO", (object)iMaxSNo);
-                TmpAdoRecordSet.Add((object)"SPLIT_SNO", (object)0);
-                TmpAdoRecordSet.Add((object)"ROOM_NO", (object)C_ROOM_NO);
-                TmpAdoRecordSet.Add((object)"TRN_DT", (object)curDt);
-                TmpAdoRecordSet.Add((object)"TRN_IND", (object)"C");
-                TmpAdoRecordSet.Add((object)"OUTLET_ID", (object)SP_OUTLET_ID);
-                TmpAdoRecordSet.Add((object)"REVENUE_ID", (object)C_REV_ID);
+                TmpAdoRecordSet.Add("COMPANY_ID", Company_Id);
+                TmpAdoRecordSet.Add("REG_NO", C_REG_NO);
+                TmpAdoRecordSet.Add("SNO", iMaxSNo);
+                TmpAdoRecordSet.Add("SPLIT_SNO", 0);
+                TmpAdoRecordSet.Add("ROOM_NO", C_ROOM_NO);
+                TmpAdoRecordSet.Add("TRN_DT", curDt);
+                TmpAdoRecordSet.Add("TRN_IND", "C");
+                TmpAdoRecordSet.Add("OUTLET_ID", SP_OUTLET_ID);
+                TmpAdoRecordSet.Add("REVENUE_ID", C_REV_ID);
 
                 lStrSQL = "SELECT REVENUE_NM FROM FC_REVENUE WHERE COMPANY_ID = '" + fnSqlStr(Company_Id) + "' AND  REVENUE_ID = '" + fnSqlStr(C_REV_ID) + "'";
 
                 string strRevNm;
                 strRevNm = objConn.GetStr(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
-                TmpAdoRecordSet.Add((object)"REVENUE_NM", (object)strRevNm);
+                TmpAdoRecordSet.Add("REVENUE_NM", strRevNm);
 
                 // The foreign amount, currency and rate are recorded on the room transaction only
                 // for non-base currencies.
                 if (C_ID.Trim().ToUpper() != Base_Currency_Id.Trim().ToUpper())
                 {
-                    TmpAdoRecordSet.Add((object)"FORN_AMT", (object)TotChrAmt);
-                    TmpAdoRecordSet.Add((object)"CURRENCY_ID", (object)C_ID);
-                    TmpAdoRecordSet.Add((object)"CONV_RATE", (object)C_CONV_RATE);
+                    TmpAdoRecordSet.Add("FORN_AMT", TotChrAmt);
+                    TmpAdoRecordSet.Add("CURRENCY_ID", C_ID);
+                    TmpAdoRecordSet.Add("CONV_RATE", C_CONV_RATE);
                 }
 
                 // DRCR_IND 1 marks the room transaction as a debit. REF_BILL_NO links it to the
                 // guest charge, and that link is 0 on the reservation and check-in paths.
-                TmpAdoRecordSet.Add((object)"DRCR_IND", (object)1);
-                TmpAdoRecordSet.Add((object)"AMT", (object)System.Math.Round(NewTotAmt, CurrencyDecLength));
-                TmpAdoRecordSet.Add((object)"REF_TRN_TY_ID", (object)"G");
-                TmpAdoRecordSet.Add((object)"REF_BILL_NO", (object)B_TRN_SNO);
-                TmpAdoRecordSet.Add((object)"SPLIT_BILL_SNO", (object)1);
+                TmpAdoRecordSet.Add("DRCR_IND", 1);
+                TmpAdoRecordSet.Add("AMT", System.Math.Round(NewTotAmt, CurrencyDecLength));
+                TmpAdoRecordSet.Add("REF_TRN_TY_ID", "G");
+                TmpAdoRecordSet.Add("REF_BILL_NO", B_TRN_SNO);
+                TmpAdoRecordSet.Add("SPLIT_BILL_SNO", 1);
 
                 if (B_BILL_NO != 0)
                 {
                     // REF_NO is left out when no bill number was taken.
-                    TmpAdoRecordSet.Add((object)"REF_NO", (object)B_BILL_NO);
+                    TmpAdoRecordSet.Add("REF_NO", B_BILL_NO);
                 }
 
-                TmpAdoRecordSet.Add((object)"TAX_ID", (object)C_REV_ID);
+                TmpAdoRecordSet.Add("TAX_ID", C_REV_ID);
 
-                TmpAdoRecordSet.Add((object)"C_BY", (object)userid);
+                TmpAdoRecordSet.Add("C_BY", userid);
 
                 System.Text.StringBuilder strCDTField;
                 System.Text.StringBuilder strUpdDTField;
@@ -890,9 +890,9 @@ namespace WinTariffPosting
                     strCDTField.Append("LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + Offset_Time_Zone.Trim() + "')) ,108),8)");
                 }
 
-                TmpAdoRecordSet.Add((object)"C_DT", (object)CurDTTM);
+                TmpAdoRecordSet.Add("C_DT", CurDTTM);
 
-                TmpAdoRecordSet.Add((object)"UPDATE_BY", (object)userid);
+                TmpAdoRecordSet.Add("UPDATE_BY", userid);
 
                 if (Offset_Time_Zone.Trim() == "")
                 {
@@ -907,13 +907,13 @@ namespace WinTariffPosting
                     strUpdDTField.Append("LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  '" + Offset_Time_Zone.Trim() + "')) ,108),8)");
                 }
 
-                TmpAdoRecordSet.Add((object)"UPDATE_DT", (object)CurDTTM);
+                TmpAdoRecordSet.Add("UPDATE_DT", CurDTTM);
 
 
                 // The extra narration is added only when a caller supplies one. The auto-post path
                 // never does.
                 if (AddlNarr != "")
-                    TmpAdoRecordSet.Add((object)"A_Nr", (object)AddlNarr);
+                    TmpAdoRecordSet.Add("A_Nr", AddlNarr);
 
                 // The reservation flag takes priority over the check-in flag when choosing the
                 // target table.

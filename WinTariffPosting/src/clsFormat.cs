@@ -35,9 +35,9 @@ namespace WinTariffPosting
         {
             if (txt != "" && txt != "&nbsp;" && txt != null)
             {
-                string[] text;
-                text = txt.Split('.');
-                if (text.Length > 0)
+                string[] strParts;
+                strParts = txt.Split('.');
+                if (strParts.Length > 0)
                 {
                     txt = fnGetDecLen(txt, len);
                 }

@@ -1638,9 +1638,9 @@ namespace WinTariffPosting
 
             string szSQL="";
             string szLoalCountry="";
-            int i,num;
+            int i,iComputedPax;
 
-            num = iPax + iInfant;
+            iComputedPax = iPax + iInfant;
 
             szLoalCountry="";
             szSQL=" Select Country_Id from MST_COMPANY Where Company_Id ='"+Company_Id+"'" ;
@@ -1692,9 +1692,9 @@ namespace WinTariffPosting
                 }
             }
 
-            num = iPax + iInfant;
+            iComputedPax = iPax + iInfant;
 
-            return num;
+            return iComputedPax;
 
         }
     }
