@@ -56,7 +56,7 @@ namespace ChannelManagerLib
                 string EBGGalaDinner = "";
                 string SharerNm = "";
                 string mInd = string.Empty;
-                StringBuilder stringBuilder7 = new StringBuilder();
+                StringBuilder sbMultiRoomGrid = new StringBuilder();
 
 
                 // The first daily-rate row supplies REF_LINE. When it is not empty, REF_LINE
@@ -243,9 +243,9 @@ namespace ChannelManagerLib
                                             // Fragments are appended in the row order of table 8
                                             // and inserted at the grid token in one step after the
                                             // loop.
-                                            stringBuilder7.Append(strMultiTemplate);
+                                            sbMultiRoomGrid.Append(strMultiTemplate);
                                         }
-                                        TemplateSName = TemplateSName.Replace("((Multi Room Grid_multi_Room))", stringBuilder7.ToString());
+                                        TemplateSName = TemplateSName.Replace("((Multi Room Grid_multi_Room))", sbMultiRoomGrid.ToString());
                                     }
                                 }
                             }
@@ -592,8 +592,8 @@ namespace ChannelManagerLib
                     // ((NetTrf)) is the number of reserved rooms times the first value of table 3.
                     // For example, 2 rooms at 3000 gives "6000.00". An empty RESERVE_ROOMS counts
                     // as 0, and an empty rate counts as 0.00.
-                    int i1 = Convert.ToInt32(DtResv.Rows[0]["RESERVE_ROOMS"].ToString().Trim() == "" ? "0" : DtResv.Rows[0]["RESERVE_ROOMS"].ToString().Trim());
-                    double netAmt = i1 * Convert.ToDouble(DtTotalRoomRate.Rows[0][0].ToString().Trim() != "" ? DtTotalRoomRate.Rows[0][0].ToString() : "0.00");
+                    int ReserveRooms = Convert.ToInt32(DtResv.Rows[0]["RESERVE_ROOMS"].ToString().Trim() == "" ? "0" : DtResv.Rows[0]["RESERVE_ROOMS"].ToString().Trim());
+                    double netAmt = ReserveRooms * Convert.ToDouble(DtTotalRoomRate.Rows[0][0].ToString().Trim() != "" ? DtTotalRoomRate.Rows[0][0].ToString() : "0.00");
                     if (DtTotalRoomRate.Rows.Count != 0)
                     {
                         TemplateSName = TemplateSName.Replace("((NetTrf))", netAmt.ToString("0.00"));

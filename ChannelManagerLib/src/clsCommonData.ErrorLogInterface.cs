@@ -47,12 +47,12 @@ namespace ChannelManagerLib
                 QryString = "INSERT INTO ERR_LOG(COMPANY_ID,TRN_DT,TRN_BY,ERR_DESC,MOD_ID,PROG_ID,ALERT_IND)" +
                                 " VALUES(@ErrLogCompId,@ErrLogTrnDt,@ErrLogTrnBy,@ErrLogDesc,@ErrLogModId,@ErrLogProgId," + AlertIn + ")";
                 SqlParameter[] logParams = {
-                    new SqlParameter("@ErrLogCompId", (object)CompId ?? ""),
+                    new SqlParameter("@ErrLogCompId", CompId ?? ""),
                     new SqlParameter("@ErrLogTrnDt", GMTCurDtTm.Trim()),
-                    new SqlParameter("@ErrLogTrnBy", (object)UserId ?? ""),
+                    new SqlParameter("@ErrLogTrnBy", UserId ?? ""),
                     new SqlParameter("@ErrLogDesc", ErrorMsg),
-                    new SqlParameter("@ErrLogModId", (object)ModuleId ?? ""),
-                    new SqlParameter("@ErrLogProgId", (object)ProgramId ?? "") };
+                    new SqlParameter("@ErrLogModId", ModuleId ?? ""),
+                    new SqlParameter("@ErrLogProgId", ProgramId ?? "") };
                 sCmd.CommandText = QryString;
                 sCmd.Parameters.AddRange(logParams);
                 try
@@ -92,12 +92,12 @@ namespace ChannelManagerLib
                         string QryString;
                         QryString = "INSERT INTO ERR_LOG(COMPANY_ID,TRN_DT,TRN_BY,ERR_DESC,MOD_ID,PROG_ID,ALERT_IND)" +
                                         " VALUES(@ErrLogCompId,@ErrLogTrnDt,@ErrLogTrnBy,@ErrLogDesc,@ErrLogModId,@ErrLogProgId," + AlertIn + ")";
-                        sCmd.Parameters.AddWithValue("@ErrLogCompId", (object)CompId ?? "");
+                        sCmd.Parameters.AddWithValue("@ErrLogCompId", CompId ?? "");
                         sCmd.Parameters.AddWithValue("@ErrLogTrnDt", GMTCurDtTm.Trim());
-                        sCmd.Parameters.AddWithValue("@ErrLogTrnBy", (object)UserId ?? "");
+                        sCmd.Parameters.AddWithValue("@ErrLogTrnBy", UserId ?? "");
                         sCmd.Parameters.AddWithValue("@ErrLogDesc", ErrorMsg);
-                        sCmd.Parameters.AddWithValue("@ErrLogModId", (object)ModuleId ?? "");
-                        sCmd.Parameters.AddWithValue("@ErrLogProgId", (object)ProgramId ?? "");
+                        sCmd.Parameters.AddWithValue("@ErrLogModId", ModuleId ?? "");
+                        sCmd.Parameters.AddWithValue("@ErrLogProgId", ProgramId ?? "");
                         sCmd.CommandText = QryString;
                         sCmd.ExecuteNonQuery();
                         Con.Close();
@@ -203,13 +203,13 @@ namespace ChannelManagerLib
                     cmdLocal.CommandText = strQry;
                     string rsGMT=Convert.ToString(cmdLocal.ExecuteScalar());      
 
-                    cmdLocal.Parameters.AddWithValue("@CompanyId", (object)crCompanyID ?? "");
-                    cmdLocal.Parameters.AddWithValue("@PmsRNo", (object)PMSRNO ?? "");
-                    cmdLocal.Parameters.AddWithValue("@GDSCode", (object)crGDSCde ?? "");
+                    cmdLocal.Parameters.AddWithValue("@CompanyId", crCompanyID ?? "");
+                    cmdLocal.Parameters.AddWithValue("@PmsRNo", PMSRNO ?? "");
+                    cmdLocal.Parameters.AddWithValue("@GDSCode", crGDSCde ?? "");
                     SqlParameter prmReserveNo = cmdLocal.Parameters.AddWithValue("@ReserveNo", "");
                     SqlParameter prmRNo = cmdLocal.Parameters.AddWithValue("@RNo", "");
                     SqlParameter prmMode = cmdLocal.Parameters.AddWithValue("@Mode", "");
-                    cmdLocal.Parameters.AddWithValue("@CDt", (object)rsGMT ?? "");
+                    cmdLocal.Parameters.AddWithValue("@CDt", rsGMT ?? "");
 
                     // CHECK COMMON PMS INTERFACE IND IN MST_COMPANY 
                     cmdLocal.CommandText = "SELECT ISNULL(COMMON_INTFC_IND,0) AS COMMON_INTFC_IND FROM MST_COMPANY (NOLOCK) WHERE COMPANY_ID=@CompanyId";
@@ -304,11 +304,11 @@ namespace ChannelManagerLib
 
             SqlParameter intfcRNoParam = new SqlParameter("@IntfcRNo", "");
             SqlParameter[] intfcParams = {
-                new SqlParameter("@IntfcCompanyId", (object)crCompanyID ?? ""),
-                new SqlParameter("@IntfcReserveNo", (object)strPMSRNO ?? ""),
-                new SqlParameter("@IntfcGDSCode", (object)crGDSCde ?? ""),
-                new SqlParameter("@IntfcMode", (object)strMode ?? ""),
-                new SqlParameter("@IntfcCDt", (object)rsGMT ?? ""),
+                new SqlParameter("@IntfcCompanyId", crCompanyID ?? ""),
+                new SqlParameter("@IntfcReserveNo", strPMSRNO ?? ""),
+                new SqlParameter("@IntfcGDSCode", crGDSCde ?? ""),
+                new SqlParameter("@IntfcMode", strMode ?? ""),
+                new SqlParameter("@IntfcCDt", rsGMT ?? ""),
                 intfcRNoParam };
             sCmdNew.Parameters.AddRange(intfcParams);
             try

@@ -281,8 +281,8 @@ namespace ChannelManagerLib
                 // fewer parts or no '=' throws IndexOutOfRange, and the method returns "Failed".
                 string connection_str = ConString;
                 string[] con = connection_str.Split(';');
-                string[] s1 = con[1].Trim().Split('=');
-                tmpLogInd = s1[1].Trim();
+                string[] dbNameParts = con[1].Trim().Split('=');
+                tmpLogInd = dbNameParts[1].Trim();
               
                 // FO_RESERVE is matched on RESERVE_NO with the same number. Its first row supplies
                 // the conversion rate, room number and block indicator for every day. If no row is

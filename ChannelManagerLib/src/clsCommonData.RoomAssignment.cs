@@ -602,8 +602,8 @@ namespace ChannelManagerLib
             string currDt = "";
             string currTm = "";
             string strDate = "";
-            string GG_IND = "SELECT GG_IND, Z2_IND, M1_IND FROM FO_CONT (NOLOCK) WHERE COMPANY_ID=@p0";
-            fnSetQuery(sCmd, GG_IND, compId);
+            string strContQry = "SELECT GG_IND, Z2_IND, M1_IND FROM FO_CONT (NOLOCK) WHERE COMPANY_ID=@p0";
+            fnSetQuery(sCmd, strContQry, compId);
                     SqlDataReader dr = sCmd.ExecuteReader();
             DataTable chkParam = new DataTable();
             chkParam.Load(dr);

@@ -435,7 +435,7 @@ namespace ChannelManagerLib
                                                         int N6Ind, int intConnectInd, string RegBlockNo, int TrnId)
         {
             int wvRooms = 0;
-            string aa = "";
+            string rmposval = "";
             try
             {
                 string rmpos_stsql = "SELECT ISNULL(SUM(ROOMS),0) AS ROOMS "
@@ -474,9 +474,9 @@ namespace ChannelManagerLib
                     cmd.Parameters.AddWithValue("@RegBlockNo", RegBlockNo ?? "");
                     // ExecuteScalar returns null when no group matches, and Convert.ToString turns
                     // null into "", so the count stays 0.
-                    aa = Convert.ToString(cmd.ExecuteScalar());
+                    rmposval = Convert.ToString(cmd.ExecuteScalar());
                 }
-                if (aa != "") wvRooms = Convert.ToInt16(aa);
+                if (rmposval != "") wvRooms = Convert.ToInt16(rmposval);
             }
             catch (Exception ex)
             {
@@ -579,7 +579,7 @@ namespace ChannelManagerLib
                 // request in the process. The callback accepts a certificate only when there are
                 // no policy errors.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender1, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
+                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
                 HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(wURL);
                 wr.KeepAlive = false;
                 wr.Method = "POST";
@@ -666,8 +666,8 @@ namespace ChannelManagerLib
                 using (var response = await httpClient.PostAsync(wURL, content))
                 {
                     var wResult = await response.Content.ReadAsStringAsync();
-                    wHttpRespCode = ((object)response.StatusCode).GetHashCode().ToString();
-                    wHttpRespMessage = ((object)response.StatusCode).ToString();
+                    wHttpRespCode = response.StatusCode.GetHashCode().ToString();
+                    wHttpRespMessage = response.StatusCode.ToString();
                     return wResult;
                 }
             }
@@ -685,7 +685,7 @@ namespace ChannelManagerLib
             try
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender1, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
+                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
                 HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(wURL);
 
                 byte[] bytes;

@@ -123,7 +123,7 @@ namespace ChannelManagerLib
                 objTrn.CommandText = Sql;
                 strGlbTime = Convert.ToString(objTrn.ExecuteScalar());
                 #endregion Get Global Time
-                string xx = LName + " , " + FName;
+                string GuestNm = LName + " , " + FName;
                 string znCompId = fnGetRevId(0, CompanyId, pId, objTrn);
                 if (znCompId == "")
                 {
@@ -153,7 +153,7 @@ namespace ChannelManagerLib
                 for (int i = 0; i < 2; i++)
                 {
                     DataRow drRoute = dt_Split.NewRow();
-                    if (i == 0) drRoute["Bill_Name"] = xx;
+                    if (i == 0) drRoute["Bill_Name"] = GuestNm;
                     else drRoute["Bill_Name"] = CompNm;
 
                     if (i == 0) drRoute["Type"] = "G";
@@ -200,7 +200,7 @@ namespace ChannelManagerLib
                         + " VALUES('" + fnSqlEsc(CompanyId) + "'," + ResNo + "," + (i + 1) + ",'" + (i == 0 ? "G" : "C") + "',";
                     if (i == 0)
                     {
-                        Sql = Sql + "" + 1 + ",left('" + fnSqlEsc(xx) + "',60)";
+                        Sql = Sql + "" + 1 + ",left('" + fnSqlEsc(GuestNm) + "',60)";
                     }
                     else
                         Sql += "NULL,'" + fnSqlEsc(CompNm) + "'";
@@ -265,7 +265,7 @@ namespace ChannelManagerLib
                 string Title = dt_Split.Rows[0]["Title"].ToString().Trim();
 
                 string Loc_Cd = "";
-                string xx = LName + " , " + FName;
+                string GuestNm = LName + " , " + FName;
                 string RmExColor = "";
 
                 #region Get Global Time
@@ -290,7 +290,7 @@ namespace ChannelManagerLib
                 {
                     iCount = iCount + 1;
                     Sql = "INSERT INTO FO_BS_RES(COMPANY_ID,REG_NO,BS,G_TY,G_SNO,G_NM,G_ID,P_ID,C_DT,C_BY,RM_EX,RM_NO,UPDATE_DT,UPDATE_BY)"
-                                 + " VALUES('" + fnSqlEsc(LocCompId) + "'," + ResNo + "," + iCount + ",'G',1,left('" + fnSqlEsc(Title) + " " + fnSqlEsc(xx) + "',60),";
+                                 + " VALUES('" + fnSqlEsc(LocCompId) + "'," + ResNo + "," + iCount + ",'G',1,left('" + fnSqlEsc(Title) + " " + fnSqlEsc(GuestNm) + "',60),";
                     Sql = Sql + "'" + fnSqlEsc(GID) + "',";
                     Sql = Sql + "NULL,";
                     Sql = Sql + "'" + strGlbTime + "','" + fnSqlEsc(Updated_By) + "',";

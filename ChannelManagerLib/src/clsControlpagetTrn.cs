@@ -159,8 +159,8 @@ namespace ChannelManagerLib
                     // The count comes back as text; Convert.ToInt32 turns it into a number, and
                     // any failure there lands in the catch below and the method returns an empty
                     // message.
-                    string _strOpBal = objDb.wsGetVal(crSql);
-                    if (System.Convert.ToInt32(_strOpBal) > 0)
+                    string _strCount = objDb.wsGetVal(crSql);
+                    if (System.Convert.ToInt32(_strCount) > 0)
                     {
                         objDb.wsCloseConnection();
                         crRetMasg = "Property Name already exists!...";
@@ -172,8 +172,8 @@ namespace ChannelManagerLib
                     // Both IDs are trimmed here and in the insert, so values differing only by
                     // surrounding spaces count as the same pair.
                     crSql = "Select count(*) as cnt from YYINTM0100 where  CM_HOTEL_ID='" + SqlEscape(crCMHotelId.Trim()) + "' AND INT_HOTEL_ID='"+ SqlEscape(crInternalHotelId.Trim()) +"'";
-                    string _strOpBal = objDb.wsGetVal(crSql);
-                    if (System.Convert.ToInt32(_strOpBal) > 0)
+                    string _strCount = objDb.wsGetVal(crSql);
+                    if (System.Convert.ToInt32(_strCount) > 0)
                     {
                         objDb.wsCloseConnection();
                         crRetMasg = "CM Hotel ID Name already exists!...";
@@ -260,20 +260,20 @@ namespace ChannelManagerLib
         {
 
             string currentDate = DateTime.Now.ToString("yyyy-MM-dd");
-            string LogPath1;
+            string postingFolder;
             try
             {
                 // Any unparsable or empty postingDate falls back to the "InvalidDate" folder
                 // rather than failing the log call.
                 DateTime parsedDate = DateTime.Parse(postingDate);
-                LogPath1 = parsedDate.ToString("yyyy-MM-dd");
+                postingFolder = parsedDate.ToString("yyyy-MM-dd");
             }
             catch
             {
-                LogPath1 = "InvalidDate";
+                postingFolder = "InvalidDate";
             }
 
-            string LogFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogFile", "Zoho", currentDate, LogPath1);
+            string LogFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogFile", "Zoho", currentDate, postingFolder);
             string fullPath = Path.Combine(LogFolder, StrPath.Trim() + ".txt");
 
             try

@@ -1085,9 +1085,7 @@ namespace ChannelManagerLib
         /// </summary>
         public bool ccLoadSettings_1(string ccPropID, string ccUsrId1)
         {
-            // Despite its name, this variable holds the SQL text sent to the database, not an
-            // error message.
-            string lcErrMsg = null;
+            string lcSqlQry = null;
             DataTable dtMTab = new DataTable();
 
             try
@@ -1099,9 +1097,9 @@ namespace ChannelManagerLib
                 // literal. For example, O'Hara is sent as 'O''Hara'. The ?? turns a null id into
                 // an empty string, so Replace is never called on null. ISNULL(...,0) makes each
                 // indicator column come back as 0 instead of DBNull when it is unset.
-                lcErrMsg = "SELECT ISNULL(A1_IND,0) AS A1_IND,ISNULL(B1_IND,0) AS B1_IND,ISNULL(C1_IND,0) AS C1_IND,ISNULL(D1_IND,0) AS D1_IND,ISNULL(F1_IND,0) AS F1_IND, ISNULL(G1_IND,0) AS G1_IND,ISNULL(M1_IND,0) AS M1_IND,ISNULL(N1_IND,0) AS N1_IND,ISNULL(T1_IND,0) AS T1_IND, ISNULL(U1_IND,0) AS U1_IND FROM YYINTM0105 WHERE COMPANY_ID='" + (wsCompanyID ?? "").Replace("'", "''") + "' AND A_IND=1";
+                lcSqlQry = "SELECT ISNULL(A1_IND,0) AS A1_IND,ISNULL(B1_IND,0) AS B1_IND,ISNULL(C1_IND,0) AS C1_IND,ISNULL(D1_IND,0) AS D1_IND,ISNULL(F1_IND,0) AS F1_IND, ISNULL(G1_IND,0) AS G1_IND,ISNULL(M1_IND,0) AS M1_IND,ISNULL(N1_IND,0) AS N1_IND,ISNULL(T1_IND,0) AS T1_IND, ISNULL(U1_IND,0) AS U1_IND FROM YYINTM0105 WHERE COMPANY_ID='" + (wsCompanyID ?? "").Replace("'", "''") + "' AND A_IND=1";
 
-                dtMTab =lcDbUtil.wsGetRows(lcErrMsg);
+                dtMTab =lcDbUtil.wsGetRows(lcSqlQry);
 
                 // Checked before reading Rows, because Rows.Count on a null table would throw.
                 // That throw would still end in false, but only through the catch.
