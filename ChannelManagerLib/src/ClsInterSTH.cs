@@ -15,81 +15,81 @@ namespace ChannelManagerLib
 {
     public class ClsInterSTH
     {
-        public string crError { get { return axz; } set { axz = value; } }
-        private string axz;
+        public string crError { get { return _crError; } set { _crError = value; } }
+        private string _crError;
 
-        public string crData { get { return aya; } set { aya = value; } }
-        private string aya;
+        public string crData { get { return _crData; } set { _crData = value; } }
+        private string _crData;
 
-        public string crConString { get { return ayb; } set { ayb = value; } }
-        private string ayb;
+        public string crConString { get { return _crConString; } set { _crConString = value; } }
+        private string _crConString;
 
-        public string crUId { get { return ayc; } set { ayc = value; } }
-        private string ayc;
+        public string crUId { get { return _crUId; } set { _crUId = value; } }
+        private string _crUId;
 
-        public string crFdt { get { return ayd; } set { ayd = value; } }
-        private string ayd;
+        public string crFdt { get { return _crFdt; } set { _crFdt = value; } }
+        private string _crFdt;
 
-        public string crTdt { get { return aye; } set { aye = value; } }
-        private string aye;
+        public string crTdt { get { return _crTdt; } set { _crTdt = value; } }
+        private string _crTdt;
 
-        public string crHotelCode { get { return ayf; } set { ayf = value; } }
-        private string ayf;
+        public string crHotelCode { get { return _crHotelCode; } set { _crHotelCode = value; } }
+        private string _crHotelCode;
 
-        public string crCompanyID { get { return ayg; } set { ayg = value; } }
-        private string ayg;
+        public string crCompanyID { get { return _crCompanyID; } set { _crCompanyID = value; } }
+        private string _crCompanyID;
 
-        public string crPropID { get { return ayh; } set { ayh = value; } }
-        private string ayh;
+        public string crPropID { get { return _crPropID; } set { _crPropID = value; } }
+        private string _crPropID;
 
-        public string crGDSCde { get { return ayi; } set { ayi = value; } }
-        private string ayi;
+        public string crGDSCde { get { return _crGDSCde; } set { _crGDSCde = value; } }
+        private string _crGDSCde;
 
-        public string crGdsCurrency { get { return ayj; } set { ayj = value; } }
-        private string ayj;
+        public string crGdsCurrency { get { return _crGdsCurrency; } set { _crGdsCurrency = value; } }
+        private string _crGdsCurrency;
 
-        public string crLogDt { get { return ayk; } set { ayk = value; } }
-        private string ayk;
+        public string crLogDt { get { return _crLogDt; } set { _crLogDt = value; } }
+        private string _crLogDt;
 
-        public int crGdsSNo { get { return ayl; } set { ayl = value; } }
-        private int ayl;
+        public int crGdsSNo { get { return _crGdsSNo; } set { _crGdsSNo = value; } }
+        private int _crGdsSNo;
 
-        public string crPostURL { get { return aym; } set { aym = value; } }
-        private string aym;
+        public string crPostURL { get { return _crPostURL; } set { _crPostURL = value; } }
+        private string _crPostURL;
 
-        public string crResMode { get { return ayn; } set { ayn = value; } }
-        private string ayn;
+        public string crResMode { get { return _crResMode; } set { _crResMode = value; } }
+        private string _crResMode;
 
-        public string crGdsDataDt { get { return ayo; } set { ayo = value; } }
-        private string ayo;
+        public string crGdsDataDt { get { return _crGdsDataDt; } set { _crGdsDataDt = value; } }
+        private string _crGdsDataDt;
 
-        public int crGdsDataSNo { get { return ayp; } set { ayp = value; } }
-        private int ayp;
+        public int crGdsDataSNo { get { return _crGdsDataSNo; } set { _crGdsDataSNo = value; } }
+        private int _crGdsDataSNo;
 
-        public string strGdsCode { get { return ayq; } set { ayq = value; } }
-        private string ayq;
+        public string strGdsCode { get { return _strGdsCode; } set { _strGdsCode = value; } }
+        private string _strGdsCode;
 
 
-        public string detectLangKey { get { return ayr; } set { ayr = value; } }
-        private string ayr;
+        public string detectLangKey { get { return _detectLangKey; } set { _detectLangKey = value; } }
+        private string _detectLangKey;
 
-        public string rosettApiKey { get { return ays; } set { ays = value; } }
-        private string ays;
+        public string rosettApiKey { get { return _rosettApiKey; } set { _rosettApiKey = value; } }
+        private string _rosettApiKey;
 
-        public string othLang { get { return ayt; } set { ayt = value; } }
-        private string ayt;
+        public string othLang { get { return _othLang; } set { _othLang = value; } }
+        private string _othLang;
 
-        public string crIntrLocOffline { get { return ayu; } set { ayu = value; } }
-        private string ayu;
+        public string crIntrLocOffline { get { return _crIntrLocOffline; } set { _crIntrLocOffline = value; } }
+        private string _crIntrLocOffline;
 
-        public string crIntrXmlUtc { get { return ayv; } set { ayv = value; } }
-        private string ayv;
+        public string crIntrXmlUtc { get { return _crIntrXmlUtc; } set { _crIntrXmlUtc = value; } }
+        private string _crIntrXmlUtc;
 
-        public string crResStatus { get { return ayw; } set { ayw = value; } }
-        private string ayw;
+        public string crResStatus { get { return _crResStatus; } set { _crResStatus = value; } }
+        private string _crResStatus;
 
-        public string PropertyIdInter { get { return ayx; } set { ayx = value; } }
-        private string ayx;
+        public string PropertyIdInter { get { return _PropertyIdInter; } set { _PropertyIdInter = value; } }
+        private string _PropertyIdInter;
 
         private string intrOTAId = "";
         clsDbUtil objDb = new clsDbUtil();
@@ -437,7 +437,7 @@ namespace ChannelManagerLib
             string wsInvBlockCode = null;
             string wsRtPkgCd = null;
             string wsRtPkg = null;
-            decimal cTxtbox2 = 0;
+            decimal bookingDeposit = 0;
             double tAmt = 0.0;
             DateTime[] locArriveDateArr, locDepartDateArr;
             int locNoofRooms = 0;
@@ -506,7 +506,7 @@ namespace ChannelManagerLib
             string chkArrmixer = string.Empty;
             string chkDepmixer = string.Empty;
             string chkInvmixer = string.Empty;
-            bool boolm = false;
+            bool rmStyCntChkFlag = false;
             #endregion
 
             if (Mode == "C")
@@ -549,7 +549,7 @@ namespace ChannelManagerLib
                         OTAId = Convert.ToInt16(dr["OTA_HotelResNotifRQ_Id"]);
                         crHResTxt = "";
                     }
-                    decimal txtNUmber = Convert.ToDecimal(dr["Version"]);
+                    decimal resVersion = Convert.ToDecimal(dr["Version"]);
 
                     #region CANCEL BOOKING
                     if (Mode == "C")
@@ -969,19 +969,19 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - ResGuests";
                                 return false;
                             }
-                            int isROH1 = Convert.ToInt16(dr1[0]["ResGuests_Id"]);
+                            int resGuestsId = Convert.ToInt16(dr1[0]["ResGuests_Id"]);
                             dt = cDs.Tables["ResGuest"];
                             if (dt == null) return false;
-                            dr1 = dt.Select("ResGuests_ID = " + isROH1);
+                            dr1 = dt.Select("ResGuests_ID = " + resGuestsId);
                             if (dr1.Length == 0)
                             {
                                 crError = "Element Missing - ResGuest";
                                 return false;
                             }
-                            int isROH2 = Convert.ToInt16(dr1[0]["ResGuest_Id"]);
+                            int resGuestId = Convert.ToInt16(dr1[0]["ResGuest_Id"]);
                             dt = cDs.Tables["Profiles"];
                             if (dt == null) return false;
-                            dr1 = dt.Select("ResGuest_Id = " + isROH2);
+                            dr1 = dt.Select("ResGuest_Id = " + resGuestId);
                             if (dr1.Length == 0)
                             {
                                 crError = "Element Missing - Profiles";
@@ -1859,11 +1859,11 @@ namespace ChannelManagerLib
                                     chkArrmixer = drinvCode[0]["ArrivalDt"].ToString().Trim();
                                     chkDepmixer = drinvCode[0]["DepartDt"].ToString().Trim();
                                     chkInvmixer = drinvCode[0]["RoomTyId"].ToString().Trim();
-                                    boolm = true;
+                                    rmStyCntChkFlag = true;
                                 }
                                 else
                                 {
-                                    boolm = false;
+                                    rmStyCntChkFlag = false;
                                 }
                             }
 
@@ -1897,19 +1897,19 @@ namespace ChannelManagerLib
                             #region "Repetitive for rooms and Children"
                             for (int i = 0; i < dr1.Length; i++)
                             {
-                                int mtCtlRecIndex = Convert.ToInt16(dr1[i]["RoomRate_Id"]);
+                                int roomRateId = Convert.ToInt16(dr1[i]["RoomRate_Id"]);
                                 dt = cDs.Tables["Rates"];
                                 if (dt == null) return false;
-                                DataRow[] drRate = dt.Select("RoomRate_Id = " + mtCtlRecIndex);
+                                DataRow[] drRate = dt.Select("RoomRate_Id = " + roomRateId);
                                 if (drRate.Length == 0)
                                 {
                                     crError = "Element Missing - Rates";
                                     return false;
                                 }
-                                int numIndex2 = Convert.ToInt16(drRate[0]["Rates_Id"]);
+                                int ratesId = Convert.ToInt16(drRate[0]["Rates_Id"]);
                                 dt = cDs.Tables["Rate"];
                                 if (dt == null) return false;
-                                drRate = dt.Select("Rates_Id = " + numIndex2);
+                                drRate = dt.Select("Rates_Id = " + ratesId);
                                 if (drRate.Length == 0)
                                 {
                                     crError = "Element Missing - Rate";
@@ -2027,8 +2027,8 @@ namespace ChannelManagerLib
                                     #region " Reading Deposit Amount"
                                     try
                                     {
-                                        decimal cTxtbox;
-                                        cTxtbox = 0;
+                                        decimal depositAmt;
+                                        depositAmt = 0;
                                         dtSub = cDs.Tables["Portal"];
                                         if (dtSub == null)
                                         {
@@ -2039,8 +2039,8 @@ namespace ChannelManagerLib
                                                 tAmt = Convert.ToDouble(drDeposit[0]["Tax"]);
                                                 if (drDeposit[0]["Deposit"] != null)
                                                 {
-                                                    cTxtbox = Convert.ToDecimal(drDeposit[0]["Deposit"]);
-                                                    if (cTxtbox > 0) cTxtbox2 = cTxtbox;
+                                                    depositAmt = Convert.ToDecimal(drDeposit[0]["Deposit"]);
+                                                    if (depositAmt > 0) bookingDeposit = depositAmt;
                                                 }
                                             }
                                         }
@@ -2074,8 +2074,8 @@ namespace ChannelManagerLib
                                                         tAmt = Convert.ToDouble(drWebDeposit[0]["Tax"]);
                                                         if (drWebDeposit[0]["Deposit"] != null)
                                                         {
-                                                            cTxtbox = Convert.ToDecimal(drWebDeposit[0]["Deposit"]);
-                                                            if (cTxtbox > 0) cTxtbox2 = cTxtbox;
+                                                            depositAmt = Convert.ToDecimal(drWebDeposit[0]["Deposit"]);
+                                                            if (depositAmt > 0) bookingDeposit = depositAmt;
                                                         }
                                                     }
                                                 }
@@ -2090,8 +2090,8 @@ namespace ChannelManagerLib
                                     }
                                     try
                                     {
-                                        decimal cTxtbox1;
-                                        cTxtbox1 = 0;
+                                        decimal totalDeposit;
+                                        totalDeposit = 0;
                                         dtSub = cDs.Tables["Total"];
                                         if (dtSub != null)
                                         {
@@ -2101,9 +2101,9 @@ namespace ChannelManagerLib
                                             {
                                                 if (drDeposit[0]["Deposit"] != null)
                                                 {
-                                                    cTxtbox1 = Convert.ToDecimal(drDeposit[0]["Deposit"]);
-                                                    if (cTxtbox1 > 0)
-                                                        cTxtbox2 = cTxtbox1;
+                                                    totalDeposit = Convert.ToDecimal(drDeposit[0]["Deposit"]);
+                                                    if (totalDeposit > 0)
+                                                        bookingDeposit = totalDeposit;
                                                 }
                                             }
                                         }
@@ -2358,7 +2358,7 @@ namespace ChannelManagerLib
                                     crResBooker = objBooker,
                                     crResBooker1 = objBooker,
                                     crRMode = crResMode,
-                                    crTotTrf = cTxtbox2,
+                                    crTotTrf = bookingDeposit,
                                     crTax = tAmt,
                                     crEffectiveDateArr = locArriveDateArr,
                                     crExpireDateArr = locDepartDateArr,
@@ -2425,12 +2425,12 @@ namespace ChannelManagerLib
 
                                     objbooking1.wsPmEno = eNo;
                                     if (crResMode == "N")
-                                        chkTxt = objbooking1.crCreateBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, out eNo, dtIDates);
+                                        chkTxt = objbooking1.crCreateBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, out eNo, dtIDates);
                                     else
                                     {
                                         if (IMArrAmend == 0)
                                         {
-                                            eNo = objbooking1.crAmendBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, dtIDates);
+                                            eNo = objbooking1.crAmendBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, dtIDates);
                                             if (eNo > 0) chkTxt = true;
                                         }
                                         else
@@ -2447,18 +2447,18 @@ namespace ChannelManagerLib
                                                         objbooking1.crRMode = "N";
                                                         objbooking1.isAllowtoCreateNewFromModifyxml = true;
                                                         objbooking1.crChmgrMode = "New";
-                                                        chkTxt = objbooking1.crCreateBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, out eNo, dtIDates);
+                                                        chkTxt = objbooking1.crCreateBooking(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, out eNo, dtIDates);
                                                     }
                                                     else
-                                                        eNo = objbooking1.crAmendBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, dtIDates);
+                                                        eNo = objbooking1.crAmendBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, dtIDates);
                                                 }
                                                 catch (Exception exr)
                                                 {
-                                                    eNo = objbooking1.crAmendBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, dtIDates);
+                                                    eNo = objbooking1.crAmendBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, dtIDates);
                                                 }
                                             }
                                             else if (wsRoomStayStatus.ToUpper() == "NEW")
-                                                chkTxt = objbooking1.crCreateBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, boolm, roomStayIdx, out eNo, dtIDates, wsRoomResId);
+                                                chkTxt = objbooking1.crCreateBooking_MultiRow(objbooking1.crWebToken, cmdTrans, segConfirmed, roomCount, mixerCount, rmStyCntChkFlag, roomStayIdx, out eNo, dtIDates, wsRoomResId);
                                             else if (wsRoomStayStatus.ToUpper() == "CANCEL")
                                                 chkTxt = objbooking1.crCancelBooking_MultiRow(objbooking1.crWebToken, wsRoomResId, cmdTrans);
                                             if (eNo > 0) chkTxt = true;

@@ -24,8 +24,8 @@ namespace ChannelManagerLib
 {
     public class GetInventorySTH
     {
-        string bbr;
-        public string crConString { set { bbr = value; } get { return bbr; } }
+        string _crConString;
+        public string crConString { set { _crConString = value; } get { return _crConString; } }
         clsDbUtil objDb = new clsDbUtil();
         string crSql = string.Empty;
 

@@ -117,13 +117,13 @@ namespace ChannelManagerLib
                 }
                 cmdTran.CommandText = crSql;
                 SqlDataReader myReader = cmdTran.ExecuteReader();
-                DataTable dt131 = new DataTable();
-                dt131.Load(myReader);
+                DataTable dtReserve = new DataTable();
+                dtReserve.Load(myReader);
                 cmdTran.Parameters.Clear();
 
-                if (dt131.Rows.Count != 0)
+                if (dtReserve.Rows.Count != 0)
                 {
-                    resvStCd = Convert.ToInt32(dt131.Rows[0]["RESERVE_STATUS"]);
+                    resvStCd = Convert.ToInt32(dtReserve.Rows[0]["RESERVE_STATUS"]);
                     // Only status 1, 2 or 3 can be amended. Statuses 5, 8 and 9 get their own
                     // messages, and any other status is reported as not found.
                     switch (resvStCd)
@@ -131,26 +131,26 @@ namespace ChannelManagerLib
                         case 1:
                         case 2:
                         case 3:
-                            crCrsNo = Convert.ToInt32(dt131.Rows[0]["R_NO"]);
-                            rsvNo = Convert.ToInt32(dt131.Rows[0]["RESERVE_NO"].ToString());
+                            crCrsNo = Convert.ToInt32(dtReserve.Rows[0]["R_NO"]);
+                            rsvNo = Convert.ToInt32(dtReserve.Rows[0]["RESERVE_NO"].ToString());
                             wsPmEno = crCrsNo;
                             wsPmrno = rsvNo;
-                            blkRoomNo = dt131.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim();
-                            crArrival = Convert.ToDateTime(dt131.Rows[0]["ARRIVAL_DT"]);
-                            crDeparture = Convert.ToDateTime(dt131.Rows[0]["DEPARTURE_DT"]);
-                            blkSNo = dt131.Rows[0]["BLOCK_SNO"].ToString().Trim();
-                            OldArrTime = dt131.Rows[0]["ARRIVAL_TM"].ToString().Trim();
-                            OldDeptTime = dt131.Rows[0]["DEPARTURE_TM"].ToString().Trim();
-                            OldGuestPartyName = dt131.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
-                            OldNoOfRooms = Convert.ToInt32(dt131.Rows[0]["RESERVE_ROOMS"].ToString());
-                            OldRmTypeID = dt131.Rows[0]["ROOM_TY_ID"].ToString().Trim();
-                            dtOldArrDt = Convert.ToDateTime(dt131.Rows[0]["ARRIVAL_DT"]);
-                            dtOldDeptDt = Convert.ToDateTime(dt131.Rows[0]["DEPARTURE_DT"]);
+                            blkRoomNo = dtReserve.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim();
+                            crArrival = Convert.ToDateTime(dtReserve.Rows[0]["ARRIVAL_DT"]);
+                            crDeparture = Convert.ToDateTime(dtReserve.Rows[0]["DEPARTURE_DT"]);
+                            blkSNo = dtReserve.Rows[0]["BLOCK_SNO"].ToString().Trim();
+                            OldArrTime = dtReserve.Rows[0]["ARRIVAL_TM"].ToString().Trim();
+                            OldDeptTime = dtReserve.Rows[0]["DEPARTURE_TM"].ToString().Trim();
+                            OldGuestPartyName = dtReserve.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
+                            OldNoOfRooms = Convert.ToInt32(dtReserve.Rows[0]["RESERVE_ROOMS"].ToString());
+                            OldRmTypeID = dtReserve.Rows[0]["ROOM_TY_ID"].ToString().Trim();
+                            dtOldArrDt = Convert.ToDateTime(dtReserve.Rows[0]["ARRIVAL_DT"]);
+                            dtOldDeptDt = Convert.ToDateTime(dtReserve.Rows[0]["DEPARTURE_DT"]);
                             try
                             {
                                 // If the stored block number cannot be parsed as an Int16,
                                 // BlockRmNo stays 0.
-                                BlockRmNo = Convert.ToInt16(dt131.Rows[0]["Rm_Blk_No"].ToString().Trim());
+                                BlockRmNo = Convert.ToInt16(dtReserve.Rows[0]["Rm_Blk_No"].ToString().Trim());
                             }
                             catch (Exception exp)
                             {
@@ -185,7 +185,7 @@ namespace ChannelManagerLib
                                     cmdTran.Parameters.AddWithValue("@UpdateBy", crGdsCode ?? "");
                                     cmdTran.Parameters.AddWithValue("@UpdateDt", dm ?? "");
                                     cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
-                                    cmdTran.Parameters.AddWithValue("@BlockSno", dt131.Rows[0]["BLOCK_SNO"].ToString().Trim());
+                                    cmdTran.Parameters.AddWithValue("@BlockSno", dtReserve.Rows[0]["BLOCK_SNO"].ToString().Trim());
                                     cmdTran.CommandText = crSql;
                                     cmdTran.ExecuteNonQuery();
                                     cmdTran.Parameters.Clear();
@@ -205,19 +205,19 @@ namespace ChannelManagerLib
                                     isRoomReAllocate = true;
                                     try
                                     {
-                                        Int32 V2;
-                                        V2 = 0;
+                                        Int32 connectInd;
+                                        connectInd = 0;
                                         crSql = "SELECT ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompanyId";
                                         cmdTran.Parameters.Clear();
                                         cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID);
                                         cmdTran.CommandText = crSql;
-                                        V2 = Convert.ToInt16(cmdTran.ExecuteScalar());
+                                        connectInd = Convert.ToInt16(cmdTran.ExecuteScalar());
                                         cmdTran.Parameters.Clear();
                                         // Only connection modes 1, 4 and 5 also hold reservation
                                         // room positions under the reservation number, so only
                                         // those are deleted. A failure here is ignored and the
                                         // amendment carries on.
-                                        switch (V2)
+                                        switch (connectInd)
                                         {
                                             case 4:
                                             case 1:
@@ -242,8 +242,8 @@ namespace ChannelManagerLib
                                     // rooms are not counted against the block.
                                     if (TrvAgentInd == 1)
                                     {
-                                        string CYTSE2 = "STADM";
-                                        crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID=@CompanyId AND (TRV_AGENT_NM LIKE '" + CYTSE2 + "' OR TRV_AGENT_NM LIKE 'DRANOVIA%') AND PARTY_TY_ID='C'";
+                                        string crAgentName = "STADM";
+                                        crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID=@CompanyId AND (TRV_AGENT_NM LIKE '" + crAgentName + "' OR TRV_AGENT_NM LIKE 'DRANOVIA%') AND PARTY_TY_ID='C'";
                                         cmdTran.Parameters.Clear();
                                         cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
                                         cmdTran.CommandText = crSql;
@@ -738,10 +738,10 @@ namespace ChannelManagerLib
             cmdTra.Parameters.Clear();
             cmdTra.CommandText = crSql;
             int noDays = Convert.ToInt32(cmdTra.ExecuteScalar());
-            string[] s = new string[noDays];
+            string[] nightBlocks = new string[noDays];
             for (int i = 0; i < noDays; i++)
             {
-                int rmsk = 0;
+                int blkPosRms = 0;
                 int avl = 0;
                 String Blk = string.Empty;
                 // These are the agent's active blocks (status 1) that cover this night, narrowed
@@ -793,7 +793,7 @@ namespace ChannelManagerLib
                         }
 
                         cmdTra.CommandText = crSql;
-                        rmsk = Convert.ToInt32(cmdTra.ExecuteScalar());
+                        blkPosRms = Convert.ToInt32(cmdTra.ExecuteScalar());
                         cmdTra.Parameters.Clear();
                         if (dt.Rows[j]["BLK_TYPE"].ToString().Trim() == "3" || dt.Rows[j]["BLK_TYPE"].ToString().Trim() == "4")
                         {
@@ -822,27 +822,27 @@ namespace ChannelManagerLib
                                 int roomConnInd1 = Convert.ToInt16(dtTempPS.Rows[0]["CONNECT_IND"].ToString().Trim());
                                 int n6Ind1 = Convert.ToInt16(dtTempPS.Rows[0]["N6_IND"].ToString().Trim());
                                 string pDate1 = ADT.ToString("yyyy-MM-dd");
-                                int blkCrRms1 = cObj.fnGetBookedRoomsTrans(crCompanyID, RMTY, cmdTra, sAutCnTrn, pDate1, n6Ind1, roomConnInd1, "", 1);
+                                int bookedRooms = cObj.fnGetBookedRoomsTrans(crCompanyID, RMTY, cmdTra, sAutCnTrn, pDate1, n6Ind1, roomConnInd1, "", 1);
                                 crSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE WHERE COMPANY_ID=@CompanyId AND ROOM_TY_ID=@Rmty AND A_IND IS NULL";
                                 cmdTra.Parameters.Clear();
                                 cmdTra.Parameters.AddWithValue("@CompanyId", crCompanyID ?? "");
                                 cmdTra.Parameters.AddWithValue("@Rmty", RMTY ?? "");
                                 cmdTra.CommandText = crSql;
-                                int rmAvl1 = Convert.ToInt16(cmdTra.ExecuteScalar());
+                                int totRooms = Convert.ToInt16(cmdTra.ExecuteScalar());
                                 cmdTra.Parameters.Clear();
                                 // Free house rooms are the type's total minus rooms booked. For
                                 // example, 20 total and 15 booked gives 5. With 8 taken in the
                                 // block, avl is 5, the smaller value.
-                                int AttRmCntBrts1 = rmAvl1 - blkCrRms1;
-                                if (AttRmCntBrts1 > rmsk)
-                                    avl = rmsk;
+                                int freeHouseRms = totRooms - bookedRooms;
+                                if (freeHouseRms > blkPosRms)
+                                    avl = blkPosRms;
                                 else
-                                    avl = AttRmCntBrts1;
+                                    avl = freeHouseRms;
                             }
 
                         }
                         else
-                            avl = rmsk;
+                            avl = blkPosRms;
 
                         if (avl > 0)
                         {
@@ -882,19 +882,19 @@ namespace ChannelManagerLib
                     RMSAVAIL = 0;
                     return RMSAVAIL;
                 }
-                s[i] = Blk;
+                nightBlocks[i] = Blk;
                 ADT = ADT.AddDays(1);
             }
             int RoomBlockNo = 0;
 
             // For a stay of several nights, GetBlkNo chooses among the per-night lists. A single
             // night takes the first qualifying block.
-            if (s.Length > 1)
-                RoomBlockNo = clsBookingRTR.GetBlkNo(s);
+            if (nightBlocks.Length > 1)
+                RoomBlockNo = clsBookingRTR.GetBlkNo(nightBlocks);
             else
             {
-                String[] ss = s[0].ToString().Trim().Split(',');
-                RoomBlockNo = Convert.ToInt32(ss[0].Trim());
+                String[] firstNightBlocks = nightBlocks[0].ToString().Trim().Split(',');
+                RoomBlockNo = Convert.ToInt32(firstNightBlocks[0].Trim());
             }
             return RoomBlockNo;
         }

@@ -73,14 +73,14 @@ namespace ChannelManagerLib
                     crTimeSpan = crDateValue + "T" + crTimeValue;
 
                     string crGMTFormat = "";
-                    string cGMTTime2 = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
-                    string cGMTTime5 = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cGMTTime2, ref crGMTFormat);
+                    string cLocalTime = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
+                    string cGmtUpdDt = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cLocalTime, ref crGMTFormat);
                     crSql = "SELECT ISNULL(MAX(TRN_SNO)+1,1) TRN_SNO FROM FO_TRN_TYPE WHERE COMPANY_ID='" + fnSqlText(crCompanyID) + "' AND TRN_TY_ID='C'";
                     crSqlComm.CommandText = crSql;
-                    String sTempValue1 = crSqlComm.ExecuteScalar().ToString();
-                    if (sTempValue1 != "" && sTempValue1 != String.Empty)
+                    String sNewTrnSno = crSqlComm.ExecuteScalar().ToString();
+                    if (sNewTrnSno != "" && sNewTrnSno != String.Empty)
                     {
-                        criNewTrnNo = Convert.ToInt64(sTempValue1);
+                        criNewTrnNo = Convert.ToInt64(sNewTrnSno);
                     }
                     SQL = " UPDATE FO_RESERVE SET A_DT = UPDATE_DT WHERE COMPANY_ID = '" + fnSqlText(crCompanyID) + "' AND RESERVE_NO = " + crResNo + " AND A_DT IS NULL";
                     crSqlComm.CommandText = SQL;
@@ -161,7 +161,7 @@ namespace ChannelManagerLib
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crttsy = cGMTTime5.Split(' ');
+                            string[] crttsy = cGmtUpdDt.Split(' ');
                             objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
                         }
                     }
@@ -169,8 +169,8 @@ namespace ChannelManagerLib
                     #endregion
                     SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
                           "Canc_No = " + criNewTrnNo + ", Canc_Reason = '" + fnSqlText(crWebSourceCode) + "', Canc_Req_By = '" + fnSqlText(crUser) + "'," +
-                          " Canc_Dt =" + cGMTTime5 + ", Canc_By = '" + fnSqlText(crUser.Trim()) + "', Update_Dt = " + cGMTTime5 + "," +
-                          " Update_By = '" + fnSqlText(crUser.Trim()) + "', A_Dt = " + cGMTTime5 + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
+                          " Canc_Dt =" + cGmtUpdDt + ", Canc_By = '" + fnSqlText(crUser.Trim()) + "', Update_Dt = " + cGmtUpdDt + "," +
+                          " Update_By = '" + fnSqlText(crUser.Trim()) + "', A_Dt = " + cGmtUpdDt + ", Reserve_Status = 9,BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL,A3_1=NULL " +
                           "  Where  Company_ID = '" + fnSqlText(crCompanyID) + "'" +
                           "  And Reserve_No = " + crResNo + "" +
                           " AND RESERVE_STATUS IN (1,2,3)";
@@ -318,8 +318,8 @@ namespace ChannelManagerLib
                     string[] crTimeSts = crTimeSpan.Split(' ');
                     crTimeSpan = crTimeSts[0].Replace("/", "-") + "T" + crTimeSts[1];
                     string crGMTFormat = "";
-                    string cGMTTime2 = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
-                    string cGMTTime5 = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cGMTTime2, ref crGMTFormat);
+                    string cLocalTime = objTz.fnGetGMTTime(crCompanyID, crConString, "1");
+                    string cGmtUpdDt = objTz.fnGetGMT(GreenwichMeanTime.wGMT.gUpdateDt, cLocalTime, ref crGMTFormat);
 
                     sCmd.Parameters.Clear();
                     sCmd.Parameters.AddWithValue("@CompanyId", crCompanyID);
@@ -385,7 +385,7 @@ namespace ChannelManagerLib
                         sCmd.Parameters.Clear();
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crttsy = cGMTTime5.Split(' ');
+                            string[] crttsy = cGmtUpdDt.Split(' ');
                             objcdata.fnSaveAdvanceAmount(crCompanyID, sCmd, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser, true);
                         }
                     }
@@ -397,8 +397,8 @@ namespace ChannelManagerLib
                     sCmd.Parameters.AddWithValue("@CancNo", criNewTrnNo);
                     sCmd.Parameters.AddWithValue("@CancReason", crWebSourceCode ?? "");
                     sCmd.Parameters.AddWithValue("@CancUser", (crUser ?? "").Trim());
-                    sCmd.CommandText = "UPDATE FO_RESERVE SET A2_IND = RESERVE_STATUS, CANC_NO=@CancNo, CANC_REASON=@CancReason, CANC_REQ_BY=@CancUser, CANC_DT=" + cGMTTime5 + ", CANC_BY=@CancUser, UPDATE_DT=" + cGMTTime5 + "," +
-                                       " UPDATE_BY=@CancUser, A_DT=" + cGMTTime5 + ", RESERVE_STATUS=9, BLOCK_ROOM_NO=NULL, BLOCK_SNO=NULL, A3_1=NULL WHERE COMPANY_ID=@CompanyId AND RESERVE_NO=@ReserveNo AND RESERVE_STATUS IN (1,2,3)";
+                    sCmd.CommandText = "UPDATE FO_RESERVE SET A2_IND = RESERVE_STATUS, CANC_NO=@CancNo, CANC_REASON=@CancReason, CANC_REQ_BY=@CancUser, CANC_DT=" + cGmtUpdDt + ", CANC_BY=@CancUser, UPDATE_DT=" + cGmtUpdDt + "," +
+                                       " UPDATE_BY=@CancUser, A_DT=" + cGmtUpdDt + ", RESERVE_STATUS=9, BLOCK_ROOM_NO=NULL, BLOCK_SNO=NULL, A3_1=NULL WHERE COMPANY_ID=@CompanyId AND RESERVE_NO=@ReserveNo AND RESERVE_STATUS IN (1,2,3)";
                     sCmd.ExecuteNonQuery();
                     sCmd.CommandText = "UPDATE FO_TRN_TYPE SET TRN_SNO=@CancNo WHERE COMPANY_ID=@CompanyId AND TRN_TY_ID='C'";
                     sCmd.ExecuteNonQuery();

@@ -111,16 +111,16 @@ namespace ChannelManagerLib
                     crCurrency = Convert.ToString(fnExecScalarWithParams(cmdTran, new SqlParameter("@COMPANY_ID", crCompanyID.Trim())));
                 }
                 Boolean updtFlg = false;
-                int rval = 0;
-                int rw = 1;
+                int blkNo = 0;
+                int rmsAvail = 1;
                 DataTable facTable = new DataTable();
-                // rw is fixed at 1 here, so execution always enters this block. GETBLOCKNO may
-                // change rw through ref.
-                if (rw != 0)
+                // rmsAvail is fixed at 1 here, so execution always enters this block. GETBLOCKNO may
+                // change rmsAvail through ref.
+                if (rmsAvail != 0)
                 {
                     // When TrvAgentInd is 1, the channel agent is looked up by name and a block is
                     // taken from GETBLOCKNO. A result of 0 means there is no block for the dates,
-                    // room type and room count. Without agent mode, rval is forced to 1 so the
+                    // room type and room count. Without agent mode, blkNo is forced to 1 so the
                     // booking goes ahead without a block.
                     if (TrvAgentInd == 1)
                     {
@@ -128,11 +128,11 @@ namespace ChannelManagerLib
                         crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID=@COMPANY_ID AND (TRV_AGENT_NM LIKE '" + TrvAgntMts + "' OR TRV_AGENT_NM LIKE 'DRANOVIA%') AND PARTY_TY_ID='C'";
                         cmdTran.CommandText = crSql;
                         crTrvAgentCode = Convert.ToString(fnExecScalarWithParams(cmdTran, new SqlParameter("@COMPANY_ID", crCompanyID.Trim())));
-                        rval = GETBLOCKNO(crArrival, crDeparture, crTrvAgentCode.Trim(), "", crRoomType.Trim(), crRooms, ref rw, cmdTran, updtFlg, ref BlockType, "");
+                        blkNo = GETBLOCKNO(crArrival, crDeparture, crTrvAgentCode.Trim(), "", crRoomType.Trim(), crRooms, ref rmsAvail, cmdTran, updtFlg, ref BlockType, "");
                     }
                     else
-                        rval = 1;
-                    if (rval != 0)
+                        blkNo = 1;
+                    if (blkNo != 0)
                     {
                         try
                         {
@@ -156,7 +156,7 @@ namespace ChannelManagerLib
                                     }
                                     // dVal + 1 is the 1-based row number, so the first row (dVal
                                     // 0) is created as row 1.
-                                    PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                    PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                 }
                                 else
                                 {
@@ -164,13 +164,13 @@ namespace ChannelManagerLib
                                     // created without an availability check.
                                     if (sPosChk == 1 && crBkLocOffline.Trim() == "1")
                                     {
-                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                     }
                                     else if (sPosChk == 1 && crBkLocOffline.Trim() != "1")
                                     {
                                         if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", Cntr, cmdTran))
                                         {
-                                            PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                            PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                         }
                                         else
                                         {
@@ -187,7 +187,7 @@ namespace ChannelManagerLib
                                             // is rejected as not available.
                                             if (timdf.TotalMinutes <= 30)
                                             {
-                                                PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                                PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                             }
                                             else
                                             {
@@ -210,7 +210,7 @@ namespace ChannelManagerLib
                                 {
                                     if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", Cntr, cmdTran))
                                     {
-                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                     }
                                     else
                                     {
@@ -225,7 +225,7 @@ namespace ChannelManagerLib
                                 {
                                     if (sPosChk == 1 && crBkLocOffline.Trim() == "1")
                                     {
-                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, rval, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
+                                        PMSNO = CREATECRRES_MultiRow(crRMode, dVal + 1, cmdTran, blkNo, true, "", crTknNo, updtResr, roomStyCnt, totRoomStyCnt, dVal, dtTariffTable);
                                     }
                                     else if (sPosChk == 1 && crBkLocOffline.Trim() != "1")
                                     {
@@ -327,7 +327,7 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        // rval 0 means GETBLOCKNO found no free block for this agent.
+                        // blkNo 0 means GETBLOCKNO found no free block for this agent.
                         crResult = "Travel Agent Block Not Available";
                         objDb.wsCloseConnection(false, true);
                         crds = objErr.crError(notifRq, crResult, crTknNo, crTimeSpan);

@@ -359,14 +359,14 @@ namespace ChannelManagerLib
                     wsRms = crRooms.ToString();
                     wsAdl = crAdults;
                     if (TrvAgentInd == 1 && BNo > 0)
-                        VBLKNO = (int)BNo;
+                        VBLKNO = BNo;
                     vUsrBlkPrv = 10;
 
                     wsCh1 = crChild1;
                     wsCh2 = crChild2;
                     wsCh3 = crChild3;
                     wsCh4 = 0;
-                    wsInf = (byte)crInfant;
+                    wsInf = crInfant;
                     wsRtty = crRateCode;
 
 
@@ -1024,14 +1024,14 @@ namespace ChannelManagerLib
                     wsRms = crRooms.ToString();
                     wsAdl = crAdults;
                     if (TrvAgentInd == 1 && BNo > 0)
-                        VBLKNO = (int)BNo;
+                        VBLKNO = BNo;
                     vUsrBlkPrv = 10;
 
                     wsCh1 = crChild1;
                     wsCh2 = crChild2;
                     wsCh3 = crChild3;
                     wsCh4 = 0;
-                    wsInf = (byte)crInfant;
+                    wsInf = crInfant;
                     wsRtty = crRateCode;
 
 

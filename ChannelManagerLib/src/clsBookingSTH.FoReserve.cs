@@ -14,14 +14,14 @@ namespace ChannelManagerLib
     {
         private bool CreateFoReserve(DataTable _dtTrfLog, int intReInst, SqlCommand cmdTran, CommonFunction.GreenwichMeanTime objGlobTime, clsCommonData objCmnData)
         {
-            int s = 0;
-            string v;
+            int intPax = 0;
+            string strSqlTxt;
             DataTable dt;
             StringBuilder sb;
             double exrt = 0;
             bool calConrate = false;
-            string resvfin = string.Empty;
-            string resvIntinsert = string.Empty;
+            string strColumns = string.Empty;
+            string strValues = string.Empty;
             DataSet custds = null;
             string spSql;
             SqlDataAdapter dacust;
@@ -29,7 +29,7 @@ namespace ChannelManagerLib
             string strTM;
             int cnt;
             string roomBlock;
-            string strA = string.Empty;
+            string strContNm = string.Empty;
             string rmBlkTy;
             int intCnt;
             DataSet blkds;
@@ -64,7 +64,7 @@ namespace ChannelManagerLib
             String strDepPretime = "NULL";
             string strGmtRef = "";
             string strGmtTime = objGlobTime.fnGetGMTTime(crCompanyID, crConString, "1");
-            strIntlgmtime = objGlobTime.fnGetGMT((CommonFunction.GreenwichMeanTime.wGMT)11, strGmtTime, ref strGmtRef);
+            strIntlgmtime = objGlobTime.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.wYYYYMMDDHHMMSS, strGmtTime, ref strGmtRef);
             CRSUserID = crGdsCode;
             strComPmsId = crCompanyCode;
             if (crGdsCode == "WIN")
@@ -115,8 +115,8 @@ namespace ChannelManagerLib
             {
                 wsTramt_f = 0;
             }
-            s = wsAdl + wsCh1 + wsCh2 + wsCh3;
-            wsTrcnt = fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), s, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
+            intPax = wsAdl + wsCh1 + wsCh2 + wsCh3;
+            wsTrcnt = fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), intPax, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
             wsPlnid = objCmnData.getPlanTrf(crCompanyID, wsRmty.Trim(), wsRtty, wsCurid,
                 wsInit.csDate.wFormatDate(wsAdt), cmdTran, IsDBool);
             try
@@ -247,8 +247,8 @@ namespace ChannelManagerLib
                 catch (Exception ex) { }
 
                 //Update Arrival Date in History table			
-                v = " Update FO_RESERVE set A_Dt = Update_Dt where  Company_Id = '" + crCompanyID.Trim() + "' and  Reserve_No = " + wsPmrno + " and A_Dt is null";
-                cmdTran.CommandText = v;
+                strSqlTxt = " Update FO_RESERVE set A_Dt = Update_Dt where  Company_Id = '" + crCompanyID.Trim() + "' and  Reserve_No = " + wsPmrno + " and A_Dt is null";
+                cmdTran.CommandText = strSqlTxt;
                 cmdTran.ExecuteNonQuery();
                 if (intReInst != 0)
                 {
@@ -293,9 +293,9 @@ namespace ChannelManagerLib
                 cnt = Convert.ToInt16(cmdTran.ExecuteScalar().ToString());
                 if (cnt == 0)
                 {
-                    v = "Insert Into FO_RESERVE1 " +
+                    strSqlTxt = "Insert Into FO_RESERVE1 " +
                         " Select * from FO_RESERVE Where Company_Id = '" + crCompanyID.Trim() + "' and Reserve_No =' " + wsPmrno + "'";
-                    cmdTran.CommandText = v;
+                    cmdTran.CommandText = strSqlTxt;
                     cmdTran.ExecuteNonQuery();
                 }
 
@@ -323,7 +323,7 @@ namespace ChannelManagerLib
                     sb.Append("Departure_Flight=NULL,");
                 }
                 sb.Append("Reserve_Rooms=" + wsRms + ",");
-                sb.Append("Pax=" + s + ",");
+                sb.Append("Pax=" + intPax + ",");
                 sb.Append("Adult=" + wsAdl + ",");
                 sb.Append("Child=" + wsCh1 + ",");
                 sb.Append("Ch_2=" + wsCh2 + ",");
@@ -369,16 +369,16 @@ namespace ChannelManagerLib
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        strA = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        strA = wsBlnm.Trim();
+                        strContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        strA = wsBfnm.Trim();
+                        strContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
-                    strA = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 else if (DefaultNameInd == 0)
-                    strA = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
               
                 sb.Append("Add1=LEFT(" + fnAddTextParam(cmdTran, "@Add1", wsGa1) + ",40),");
                 sb.Append("Add2=LEFT(" + fnAddTextParam(cmdTran, "@Add2", wsGa2) + ",40),");
@@ -392,7 +392,7 @@ namespace ChannelManagerLib
                 sb.Append("Tel=LEFT(" + fnAddTextParam(cmdTran, "@Tel", wsGmob) + ",40),");
                 sb.Append("EMail=LEFT(" + fnAddTextParam(cmdTran, "@EMail", wsGeml) + ",200),");
                 sb.Append("Mobile=LEFT(" + fnAddTextParam(cmdTran, "@Mobile", wsGrtel) + ",40),");
-                sb.Append("Cont_NM=LEFT(" + fnAddTextParam(cmdTran, "@ContNm", strA) + ",40),");
+                sb.Append("Cont_NM=LEFT(" + fnAddTextParam(cmdTran, "@ContNm", strContNm) + ",40),");
                 sb.Append("Cont_Add1=LEFT(" + fnAddTextParam(cmdTran, "@ContAdd1", wsBa1) + ",40),");
                 sb.Append("Cont_Add2=LEFT(" + fnAddTextParam(cmdTran, "@ContAdd2", wsBa2) + ",40),");
                 sb.Append("Cont_Add3=LEFT(" + fnAddTextParam(cmdTran, "@ContAdd3", wsBa3) + ",40),");
@@ -671,51 +671,51 @@ namespace ChannelManagerLib
                 catch (Exception ex)
                 {
                 }
-                resvfin = "Company_Id,";
-                resvIntinsert = resvIntinsert + "'" + crCompanyID + "',";
+                strColumns = "Company_Id,";
+                strValues = strValues + "'" + crCompanyID + "',";
                 if (W3_IND == 1)
                 {
-                    resvfin = resvfin + "R_No,";
-                    resvIntinsert = resvIntinsert + wsPmEno + ",";
+                    strColumns = strColumns + "R_No,";
+                    strValues = strValues + wsPmEno + ",";
                 }
 
-                resvfin = resvfin + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
-                resvIntinsert = resvIntinsert + wsPmrno + ",'" + pSplitTime[0].ToString() + "'," + strTM + ",'" + CRSUserID.Trim() + "',";
+                strColumns = strColumns + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
+                strValues = strValues + wsPmrno + ",'" + pSplitTime[0].ToString() + "'," + strTM + ",'" + CRSUserID.Trim() + "',";
 
                 #region MyRegion
-                resvfin = resvfin + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight," +
+                strColumns = strColumns + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight," +
                      "Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
-                s = wsAdl + wsCh1 + wsCh2 + wsCh3;
-                resvIntinsert = resvIntinsert + "'" + wsRmty.Trim() + "'," + "'" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "'," +
+                intPax = wsAdl + wsCh1 + wsCh2 + wsCh3;
+                strValues = strValues + "'" + wsRmty.Trim() + "'," + "'" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "'," +
                     fnAddTextParam(cmdTran, "@ArrivalTm", wsAtm.Trim()) + ",";
-                if (wsAfl != "") resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ArrivalFlight", wsAfl) + ",30),";
-                else resvIntinsert += "NULL,";
-                resvIntinsert += "'" + wsInit.csDate.wFormatDate(wsDdt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "'," + fnAddTextParam(cmdTran, "@DepartureTm", wsDtm.Trim()) + ",";
-                if (wsDfl != "") resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@DepartureFlight", wsDfl.Trim()) + ",30),";
-                else resvIntinsert += "NULL,";
-                resvIntinsert += wsRms + "," + s + "," + "";
-                resvIntinsert += wsAdl + "," + wsCh1 + "," + wsCh2 + "," + wsCh3 + ",";
-                resvfin += "A4_Ind,";
+                if (wsAfl != "") strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ArrivalFlight", wsAfl) + ",30),";
+                else strValues += "NULL,";
+                strValues += "'" + wsInit.csDate.wFormatDate(wsDdt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "'," + fnAddTextParam(cmdTran, "@DepartureTm", wsDtm.Trim()) + ",";
+                if (wsDfl != "") strValues += "LEFT(" + fnAddTextParam(cmdTran, "@DepartureFlight", wsDfl.Trim()) + ",30),";
+                else strValues += "NULL,";
+                strValues += wsRms + "," + intPax + "," + "";
+                strValues += wsAdl + "," + wsCh1 + "," + wsCh2 + "," + wsCh3 + ",";
+                strColumns += "A4_Ind,";
                 if (J1_IND == 1)
                 {
-                    resvIntinsert += "" + wsInf + ",";
+                    strValues += "" + wsInf + ",";
                 }
                 else
                 {
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 }
-                resvfin += "Guest_Id,Gend_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
-                resvIntinsert += wsPGid + ",";
+                strColumns += "Guest_Id,Gend_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
+                strValues += wsPGid + ",";
 
                 if (wsGgend.Trim() != "")
-                    resvIntinsert += fnAddTextParam(cmdTran, "@GendId", wsGgend.Trim()) + ",";
+                    strValues += fnAddTextParam(cmdTran, "@GendId", wsGgend.Trim()) + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
 
                 if (wsCnm.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@GuestPartyNm", wsCnm) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@GuestPartyNm", wsCnm) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 0)
                 {
@@ -729,509 +729,509 @@ namespace ChannelManagerLib
                 else if (DefaultNameInd == 2)
                     vGstNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
-                resvIntinsert += fnAddTextParam(cmdTran, "@Guest1TitleId", wsGtit.Trim()) + "," + "LEFT(" + fnAddTextParam(cmdTran, "@Guest1Nm", vGstNm.Trim()) + ",40),";
+                strValues += fnAddTextParam(cmdTran, "@Guest1TitleId", wsGtit.Trim()) + "," + "LEFT(" + fnAddTextParam(cmdTran, "@Guest1Nm", vGstNm.Trim()) + ",40),";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 2)
                 {
-                    resvfin += "C2_N1,C2_N2,";
+                    strColumns += "C2_N1,C2_N2,";
                     if (wsGfnm != "")
-                        resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@C2N1", wsGfnm) + ",30),";
+                        strValues += "LEFT(" + fnAddTextParam(cmdTran, "@C2N1", wsGfnm) + ",30),";
                     else
-                        resvIntinsert += "NULL,";
+                        strValues += "NULL,";
 
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@C2N2", wsGlnm) + ",25),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@C2N2", wsGlnm) + ",25),";
                 }
                 
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        strA = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        strA = wsBlnm.Trim();
+                        strContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        strA = wsBfnm.Trim();
+                        strContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
                 {
-                    strA = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
                 else if (DefaultNameInd == 0)
                 {
-                    strA = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
-                resvfin += "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
-                resvfin += "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
-                resvfin += "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
-                resvfin += "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
-                resvfin += "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
-                resvfin += "Reserve_Status,Reserve_Ty,DEPOSIT_AMT,CAdd1,CAdd2,";
-                resvfin += "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
-                resvfin += "Lang_Id,Cntry_Res_Id,";
+                strColumns += "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
+                strColumns += "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
+                strColumns += "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
+                strColumns += "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
+                strColumns += "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
+                strColumns += "Reserve_Status,Reserve_Ty,DEPOSIT_AMT,CAdd1,CAdd2,";
+                strColumns += "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
+                strColumns += "Lang_Id,Cntry_Res_Id,";
                 if (wsGa1.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Add1", wsGa1.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Add1", wsGa1.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGa2.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Add2", wsGa2.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Add2", wsGa2.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGa3.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Add3", wsGa3.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Add3", wsGa3.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGcity.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Place", wsGcity.Trim()) + ",25),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Place", wsGcity.Trim()) + ",25),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGzip.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@PinCd", wsGzip.Trim()) + ",10),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@PinCd", wsGzip.Trim()) + ",10),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGcntr != "")
-                    resvIntinsert += "Left(" + fnAddTextParam(cmdTran, "@CountryId", wsGcntr) + ",4),";
+                    strValues += "Left(" + fnAddTextParam(cmdTran, "@CountryId", wsGcntr) + ",4),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGmob.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Tel", wsGmob.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Tel", wsGmob.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGeml.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@EMail", wsGeml.Trim()) + ",200),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@EMail", wsGeml.Trim()) + ",200),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGrtel.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Mobile", wsGrtel.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Mobile", wsGrtel.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
-                if (strA.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContNm", strA.Trim()) + ",40),";
+                    strValues += "NULL,";
+                if (strContNm.Trim() != "")
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContNm", strContNm.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBa1.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd1", wsBa1.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd1", wsBa1.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBa2.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd2", wsBa2.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd2", wsBa2.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBa3.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd3", wsBa3.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContAdd3", wsBa3.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBcity.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContPlace", wsBcity.Trim()) + ",25),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContPlace", wsBcity.Trim()) + ",25),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBzip.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContPinCd", wsBzip.Trim()) + ",10),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContPinCd", wsBzip.Trim()) + ",10),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBrtel.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContTel", wsBrtel.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContTel", wsBrtel.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBeml.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ContEMail", wsBeml.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ContEMail", wsBeml.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsRemr1.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@SpInstruct", wsRemr1.Replace("\n", "\r\n")) + ",1000),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@SpInstruct", wsRemr1.Replace("\n", "\r\n")) + ",1000),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsRemr2.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@SpMessage", wsRemr2.Replace("\n", "\r\n")) + ",1000),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@SpMessage", wsRemr2.Replace("\n", "\r\n")) + ",1000),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBsrc.Trim() != "")
-                    resvIntinsert += "'" + wsBsrc.Trim() + "',";
+                    strValues += "'" + wsBsrc.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsMksgt.Trim() != "")
-                    resvIntinsert += "'" + wsMksgt.Trim() + "',";
+                    strValues += "'" + wsMksgt.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGTy.Trim() != "")
-                    resvIntinsert += "'" + wsGTy.Trim() + "',";
+                    strValues += "'" + wsGTy.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsBinst.Trim() != "")
-                    resvIntinsert += "'" + wsBinst.Trim() + "',";
+                    strValues += "'" + wsBinst.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsGrp.Trim() != "")
-                    resvIntinsert += "'" + wsGrp.Trim() + "',";
+                    strValues += "'" + wsGrp.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsSalp.Trim() != "")
-                    resvIntinsert += "'" + wsSalp.Trim() + "',";
+                    strValues += "'" + wsSalp.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "'" + wsTramt + "','" + wsTrcnt + "',";
+                    strValues += "NULL,";
+                strValues += "'" + wsTramt + "','" + wsTrcnt + "',";
                 if (wsTrdp != 0)
-                    resvIntinsert += wsTrdp + ",";
+                    strValues += wsTrdp + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsTrda != 0)
-                    resvIntinsert += wsTrda + ",";
+                    strValues += wsTrda + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsTrdn != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@DiscTyId", wsTrdn) + ",80),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@DiscTyId", wsTrdn) + ",80),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsTrdaF != 0)
-                    resvIntinsert += wsTrdaF + ",";
+                    strValues += wsTrdaF + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
 
-                resvIntinsert += "'" + wsPlnid + "',";
+                strValues += "'" + wsPlnid + "',";
                 if (wsEaamt != 0)
-                    resvIntinsert += wsEaamt + ",";
+                    strValues += wsEaamt + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsEcam1 != 0)
-                    resvIntinsert += wsEcam1 + ",";
+                    strValues += wsEcam1 + ",";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "'" + wsRtty + "',";
+                    strValues += "NULL,";
+                strValues += "'" + wsRtty + "',";
                 if (wsUpRms.Trim() != "")
-                    resvIntinsert += "'" + wsUpRms.Trim() + "',";
+                    strValues += "'" + wsUpRms.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsUpResTy.Trim() != "")
-                    resvIntinsert += "'" + wsUpResTy.Trim() + "',";
+                    strValues += "'" + wsUpResTy.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsUpRes.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@NNm", wsUpRes.Trim()) + ",20),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@NNm", wsUpRes.Trim()) + ",20),";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "'" + wsCurid + "',";
+                    strValues += "NULL,";
+                strValues += "'" + wsCurid + "',";
                 if (wsConvr != 0)
-                    resvIntinsert += wsConvr + ",";
+                    strValues += wsConvr + ",";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += wsStat + ",";
-                resvIntinsert += "'" + wsStat + "',";
+                    strValues += "NULL,";
+                strValues += wsStat + ",";
+                strValues += "'" + wsStat + "',";
                 //Dep Pre Time
-                resvIntinsert += strDepPretime + ",";
+                strValues += strDepPretime + ",";
 
                 if (wsCa1.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd1", wsCa1.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd1", wsCa1.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCa2.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd2", wsCa2.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd2", wsCa2.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCa3.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd3", wsCa3.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CAdd3", wsCa3.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCcity.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CPlace", wsCcity) + ",25),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CPlace", wsCcity) + ",25),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCzip.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CPinCd", wsCzip.Trim()) + ",10),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CPinCd", wsCzip.Trim()) + ",10),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCtel1.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@CTel", wsCtel1.Trim()) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@CTel", wsCtel1.Trim()) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsPaymd.Trim() != "")
-                    resvIntinsert += "'" + wsPaymd + "',";
+                    strValues += "'" + wsPaymd + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCcid != "")
-                    resvIntinsert += "'" + wsCcid.Trim() + "',";
+                    strValues += "'" + wsCcid.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCcno.Trim() != "")
-                    resvIntinsert += fnAddTextParam(cmdTran, "@CCardNo", wsCcno.Trim()) + ",";
+                    strValues += fnAddTextParam(cmdTran, "@CCardNo", wsCcno.Trim()) + ",";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsCcedt.Trim() != "")
-                    resvIntinsert += "'" + wsInit.csDate.wFormatDate(wsCcedt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "',";
+                    strValues += "'" + wsInit.csDate.wFormatDate(wsCcedt, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "',";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "NULL,'" + sLanguage + "'," + fnAddTextParam(cmdTran, "@CntryResId", wsGNat) + ",";
+                    strValues += "NULL,";
+                strValues += "NULL,'" + sLanguage + "'," + fnAddTextParam(cmdTran, "@CntryResId", wsGNat) + ",";
 
                 if ((JJ_IND == 1 || JJ_IND == 2) && K2_IND == 1)
                 {
                     if (wsPkChrg)
                     {
-                        resvfin += "A5_IND,";
-                        resvIntinsert += "'1',";
+                        strColumns += "A5_IND,";
+                        strValues += "'1',";
                     }
                     else if (wsPkup)
                     {
-                        resvfin += "A5_IND,";
-                        resvIntinsert += "'2',";
+                        strColumns += "A5_IND,";
+                        strValues += "'2',";
                     }
 
                     if (wsDpChrg)
                     {
-                        resvfin += "A1_IND,";
-                        resvIntinsert += "'1',";
+                        strColumns += "A1_IND,";
+                        strValues += "'1',";
                     }
                     else if (wsDrop)
                     {
-                        resvfin += "A1_IND,";
-                        resvIntinsert += "'2',";
+                        strColumns += "A1_IND,";
+                        strValues += "'2',";
                     }
                 }
 
                 if (J2_IND == 1)
                 {
-                    resvfin += "C8_ID,";
+                    strColumns += "C8_ID,";
                     if (strBkPmsId != "")
-                        resvIntinsert += strBkPmsId + ",";
+                        strValues += strBkPmsId + ",";
                     else
-                        resvIntinsert += "NULL,";
+                        strValues += "NULL,";
                 }
 
-                resvfin += "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
-                resvIntinsert += "'" + wsCrLid.Trim() + "',";
+                strColumns += "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
+                strValues += "'" + wsCrLid.Trim() + "',";
                 if (wsTNT_DT != "")
-                    resvIntinsert += "'" + wsInit.csDate.wFormatDate(wsTNT_DT, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "',";
+                    strValues += "'" + wsInit.csDate.wFormatDate(wsTNT_DT, wsInit.csDate.wDateFormat.yyyy_MM_dd) + "',";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "NULL,NULL,";
-                resvIntinsert += "'" + CRSUserID + "'," + strIntlgmtime + ",";
+                    strValues += "NULL,";
+                strValues += "NULL,NULL,";
+                strValues += "'" + CRSUserID + "'," + strIntlgmtime + ",";
 
-                resvfin += "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
-                resvfin += "Rm_Blk_No,";
-                if (wsTramt_f > 0) resvfin += "Tariff_Forn,";
-                resvfin += "Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
+                strColumns += "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
+                strColumns += "Rm_Blk_No,";
+                if (wsTramt_f > 0) strColumns += "Tariff_Forn,";
+                strColumns += "Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
                 if (wsGuestSta.Trim() != "")
-                    resvIntinsert += "'" + wsGuestSta.Trim() + "',";
+                    strValues += "'" + wsGuestSta.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wschannel.Trim() != "")
-                    resvIntinsert += "'" + wschannel.Trim() + "',";
+                    strValues += "'" + wschannel.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsvoucherNo != null)
                 {
                     if (wsvoucherNo.Trim() != "")
-                        resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@Rem1", wsvoucherNo) + ",80),";
+                        strValues += "LEFT(" + fnAddTextParam(cmdTran, "@Rem1", wsvoucherNo) + ",80),";
                     else
-                        resvIntinsert += "NULL,";
+                        strValues += "NULL,";
                 }
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsRefNo.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@ONm", wsRefNo) + ",40),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@ONm", wsRefNo) + ",40),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (wsProm.Trim() != "")
-                    resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@B1Id", wsProm) + ",100),";
+                    strValues += "LEFT(" + fnAddTextParam(cmdTran, "@B1Id", wsProm) + ",100),";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
 
                 if (wsRtFix != 0)
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 else
-                    resvIntinsert += "1,";
+                    strValues += "1,";
 
                 if (wsResMode.Trim() != "")
-                    resvIntinsert += "'" + wsResMode.Trim() + "',";
+                    strValues += "'" + wsResMode.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 if (VBLKNO != 0)
-                    resvIntinsert += "" + VBLKNO + ",";
+                    strValues += "" + VBLKNO + ",";
                 else
-                    resvIntinsert += "NULL,";
-                if (wsTramt_f > 0) resvIntinsert += "" + wsTramt_f + ",";
-                resvIntinsert += "" + wsEaamt_f + ",";
-                resvIntinsert += "" + wsEcam1_f + ",";
+                    strValues += "NULL,";
+                if (wsTramt_f > 0) strValues += "" + wsTramt_f + ",";
+                strValues += "" + wsEaamt_f + ",";
+                strValues += "" + wsEcam1_f + ",";
 
                 if (wsSourceID.Trim() != "")
-                    resvIntinsert += "'" + wsSourceID.Trim() + "',";
+                    strValues += "'" + wsSourceID.Trim() + "',";
                 else
-                    resvIntinsert += "NULL,";
-                resvIntinsert += "NULL,";
+                    strValues += "NULL,";
+                strValues += "NULL,";
                 if (wsTrdty.Trim() != "")
                 {
-                    resvIntinsert += "'" + wsTrdty.Trim() + "',";
+                    strValues += "'" + wsTrdty.Trim() + "',";
                 }
                 else
                 {
-                    resvIntinsert += "NULL,";
+                    strValues += "NULL,";
                 }
 
-                if (wsDisFood != 0) resvIntinsert += "" + wsDisFood + ",";
-                else resvIntinsert += "NULL,";
+                if (wsDisFood != 0) strValues += "" + wsDisFood + ",";
+                else strValues += "NULL,";
 
-                if (wsCrDR_A != 0) resvIntinsert += "" + wsCrDR_A + ",";
-                else resvIntinsert += "NULL,";
+                if (wsCrDR_A != 0) strValues += "" + wsCrDR_A + ",";
+                else strValues += "NULL,";
 
-                if (wsCrDR_D.Trim() != "") resvIntinsert += "'" + wsInit.csDate.wFormatDate(wsCrDR_D, wsInit.csDate.wDateFormat.yyyy_MM_dd).Trim() + "',";
-                else resvIntinsert += "NULL,";
+                if (wsCrDR_D.Trim() != "") strValues += "'" + wsInit.csDate.wFormatDate(wsCrDR_D, wsInit.csDate.wDateFormat.yyyy_MM_dd).Trim() + "',";
+                else strValues += "NULL,";
 
-                if (wsCmpl_Rem.Trim() != "") resvIntinsert += "LEFT(" + fnAddTextParam(cmdTran, "@A2Rm", wsCmpl_Rem) + ",20),";
-                else resvIntinsert += "NULL,";
+                if (wsCmpl_Rem.Trim() != "") strValues += "LEFT(" + fnAddTextParam(cmdTran, "@A2Rm", wsCmpl_Rem) + ",20),";
+                else strValues += "NULL,";
 
                 if (wsSharer != "")
                 {
-                    resvIntinsert += "" + wsSharer + ",NULL";
+                    strValues += "" + wsSharer + ",NULL";
                 }
                 else
                 {
-                    resvIntinsert += "NULL,NULL";
+                    strValues += "NULL,NULL";
                 }
 
-                resvfin += ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
-                resvIntinsert += "," + wsPlnAmt + "," + wsPlnAmt_f + "," + wsPcam1 + "," + wsPcam1_f;
+                strColumns += ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
+                strValues += "," + wsPlnAmt + "," + wsPlnAmt_f + "," + wsPcam1 + "," + wsPcam1_f;
 
-                resvfin += ",A3_1";
-                resvIntinsert += ",NULL";
+                strColumns += ",A3_1";
+                strValues += ",NULL";
 
-                resvfin += ",C5_ID";
-                if (wsC5Id == 1) resvIntinsert += "," + wsC5Id; else resvIntinsert += ",NULL";
+                strColumns += ",C5_ID";
+                if (wsC5Id == 1) strValues += "," + wsC5Id; else strValues += ",NULL";
 
-                resvfin += ",K_IND";
-                if (wsK_Ind != 0) resvIntinsert += "," + wsK_Ind; else resvIntinsert += ",NULL";
+                strColumns += ",K_IND";
+                if (wsK_Ind != 0) strValues += "," + wsK_Ind; else strValues += ",NULL";
 
-                resvfin += ",H2_NM";
+                strColumns += ",H2_NM";
                 if (wsCheckin != "")
-                    resvIntinsert += ",LEFT(" + fnAddTextParam(cmdTran, "@H2Nm", wsCheckin.Replace("\n", "\r\n")) + ",300)";
+                    strValues += ",LEFT(" + fnAddTextParam(cmdTran, "@H2Nm", wsCheckin.Replace("\n", "\r\n")) + ",300)";
                 else
-                    resvIntinsert += ",NULL";
+                    strValues += ",NULL";
 
-                resvfin += ",REM2,PS_NAR";
+                strColumns += ",REM2,PS_NAR";
 
                 if (wsRemr3.Trim() != "")
                 {
-                    resvIntinsert += ",LEFT(" + fnAddTextParam(cmdTran, "@Rem2", wsRemr3.Replace("\n", "\r\n")) + ",240)";
+                    strValues += ",LEFT(" + fnAddTextParam(cmdTran, "@Rem2", wsRemr3.Replace("\n", "\r\n")) + ",240)";
                 }
                 else if (wsFoIns.Trim() != "")
                 {
-                    resvIntinsert += ",LEFT(" + fnAddTextParam(cmdTran, "@Rem2", wsFoIns.Replace("\n", "\r\n")) + ",240)";
+                    strValues += ",LEFT(" + fnAddTextParam(cmdTran, "@Rem2", wsFoIns.Replace("\n", "\r\n")) + ",240)";
                 }
                 else
                 {
-                    resvIntinsert += ",NULL";
+                    strValues += ",NULL";
                 }
 
                 if (wsVstSts.Trim() != "")
                 {
-                    resvIntinsert += "," + fnAddTextParam(cmdTran, "@PsNar", wsVstSts.Replace("\n", "\r\n"));
+                    strValues += "," + fnAddTextParam(cmdTran, "@PsNar", wsVstSts.Replace("\n", "\r\n"));
                 }
                 else if (wsPsNar != "")
                 {
-                    resvIntinsert += "," + fnAddTextParam(cmdTran, "@PsNar", wsPsNar);
+                    strValues += "," + fnAddTextParam(cmdTran, "@PsNar", wsPsNar);
                 }
                 else
                 {
-                    resvIntinsert += ",NULL";
+                    strValues += ",NULL";
                 }
 
                 if (wsGr_Ldr == 1)
                 {
-                    resvfin += ",C4_ID";
-                    resvIntinsert += ",1";
+                    strColumns += ",C4_ID";
+                    strValues += ",1";
                 }
 
                 if (wsVisitPurpose != "")
                 {
-                    resvfin += ",H1_ID";
-                    resvIntinsert += "," + fnAddTextParam(cmdTran, "@H1Id", wsVisitPurpose);
+                    strColumns += ",H1_ID";
+                    strValues += "," + fnAddTextParam(cmdTran, "@H1Id", wsVisitPurpose);
                 }
 
                 //GST Tax
                 if (wsGTax != "")
                 {
-                    resvfin += ",DYN1";
-                    resvIntinsert += ",'" + wsGTax + "'";
+                    strColumns += ",DYN1";
+                    strValues += ",'" + wsGTax + "'";
                 }
 
                 //GST Bill NO
                 if (wsPBillNo != "")
                 {
-                    resvfin += ",DYN1_ID";
-                    resvIntinsert += ",'" + wsPBillNo + "'";
+                    strColumns += ",DYN1_ID";
+                    strValues += ",'" + wsPBillNo + "'";
                 }
 
                 //UPLN
                 if (wsUPLN != "")
                 {
-                    resvfin += ",UPLN";
-                    resvIntinsert += ",'" + wsUPLN + "'";
+                    strColumns += ",UPLN";
+                    strValues += ",'" + wsUPLN + "'";
                 }
 
                 //Advance Dt & Exp Dt
                 if (wsAt1Dt != "")
                 {
-                    resvfin += ",AT1_DT";
-                    resvIntinsert += ",'" + wsInit.csDate.wFormatDate(wsAt1Dt, wsInit.csDate.wDateFormat.yyyy_MM_dd, true) + "'";
+                    strColumns += ",AT1_DT";
+                    strValues += ",'" + wsInit.csDate.wFormatDate(wsAt1Dt, wsInit.csDate.wDateFormat.yyyy_MM_dd, true) + "'";
                 }
                 else
                 {
-                    resvfin += ",AT1_DT";
-                    resvIntinsert += ",NULL";
+                    strColumns += ",AT1_DT";
+                    strValues += ",NULL";
                 }
 
                 if (wsED != "")
                 {
-                    resvfin += ",E_D";
-                    resvIntinsert += ",'" + wsInit.csDate.wFormatDate(wsED, wsInit.csDate.wDateFormat.yyyy_MM_dd, true) + "'";
+                    strColumns += ",E_D";
+                    strValues += ",'" + wsInit.csDate.wFormatDate(wsED, wsInit.csDate.wDateFormat.yyyy_MM_dd, true) + "'";
                 }
                 else
                 {
-                    resvfin += ",E_D";
-                    resvIntinsert += ",NULL";
+                    strColumns += ",E_D";
+                    strValues += ",NULL";
                 }
 
                 if (wsRTCLS.Trim() != "")
                 {
-                    resvfin += ",RATE_CLASS_TYPE";
-                    resvIntinsert += ",'" + wsRTCLS + "'";
+                    strColumns += ",RATE_CLASS_TYPE";
+                    strValues += ",'" + wsRTCLS + "'";
                 }
                 else
                 {
-                    resvfin += ",RATE_CLASS_TYPE";
-                    resvIntinsert += ",NULL";
+                    strColumns += ",RATE_CLASS_TYPE";
+                    strValues += ",NULL";
                 }
 
                 if(crChmgrResId != null && crChmgrResId != "")
                 {
-                    resvfin += ",O_NM_LINE";
-                    resvIntinsert += "," + fnAddTextParam(cmdTran, "@ONmLine", crChmgrResId);
+                    strColumns += ",O_NM_LINE";
+                    strValues += "," + fnAddTextParam(cmdTran, "@ONmLine", crChmgrResId);
                 }
 
                 if (TARFIXIND == 2)
                 {
-                    resvfin += ",TAR_FIX_IND";
-                    resvIntinsert += ",1";
+                    strColumns += ",TAR_FIX_IND";
+                    strValues += ",1";
                 }
 
                 if (TrvAgentInsertInd == 0 && TravelAgent == 0 || TrvAgentInsertInd == 1 && TravelAgent == 0)
                 {
-                    resvfin += ",Guest_Party_Id";
-                    resvIntinsert += ",'" + strComPmsId + "'";
+                    strColumns += ",Guest_Party_Id";
+                    strValues += ",'" + strComPmsId + "'";
                 }
 
                 if (TrvAgentInsertInd == 0 && TravelAgent == 1 || TrvAgentInsertInd == 1 && TravelAgent == 1)
                 {
-                    resvfin += ",TRV_AGENT_ID";
-                    resvIntinsert += ",'" + strBillInst + "'";
+                    strColumns += ",TRV_AGENT_ID";
+                    strValues += ",'" + strBillInst + "'";
                 }
 
                 if (TrvAgentInsertInd == 1 && TravelAgent == 0)
                 {
-                    resvfin += ",TRV_AGENT_ID";
-                    resvIntinsert += ",'" + strComPmsId + "'";
+                    strColumns += ",TRV_AGENT_ID";
+                    strValues += ",'" + strComPmsId + "'";
                 }
 
                 #endregion
 
                 try
                 {
-                    strSQL = "Insert into Fo_Reserve (" + resvfin + ") values(" + resvIntinsert + ")";
+                    strSQL = "Insert into Fo_Reserve (" + strColumns + ") values(" + strValues + ")";
                     cmdTran.CommandText = strSQL;                   
                     cmdTran.ExecuteNonQuery();
                 }
@@ -1500,9 +1500,9 @@ namespace ChannelManagerLib
             cmdTran.CommandText = " Delete From Fo_Reserve_C Where Company_ID  = '" + crCompanyID.Trim() + "'And R_No = " + wsPmrno + "";
             cmdTran.ExecuteNonQuery();
 
-            v = "insert into Fo_Reserve_C (Company_Id,R_No,E_C2,E_C3,E_C2_F,E_C3_F,P_C2,P_C3,P_C2_F,P_C3_F)" +
+            strSqlTxt = "insert into Fo_Reserve_C (Company_Id,R_No,E_C2,E_C3,E_C2_F,E_C3_F,P_C2,P_C3,P_C2_F,P_C3_F)" +
                 " values ('" + crCompanyID.ToString() + "','" + wsPmrno + "','" + wsEcam2 + "','" + wsEcam3 + "','" + wsEcam2_f + "','" + wsEcam3_f + "','" + wsPcam2 + "','" + wsPcam3 + "','"+wsPcam2_f+"','"+wsPcam3_f+"')";
-            cmdTran.CommandText = v;
+            cmdTran.CommandText = strSqlTxt;
             cmdTran.ExecuteNonQuery();
 
             //Insert Transaction dates amount
@@ -1584,7 +1584,7 @@ namespace ChannelManagerLib
                     htUpdate.Add("T_DT", wsTDate);
                     htUpdate.Add("R_TY", wsTRtty);
                     htUpdate.Add("RM_TY", wsRmty);
-                    htUpdate.Add("#T_PX", s);
+                    htUpdate.Add("#T_PX", intPax);
                     htUpdate.Add("C_ID", wsCurid);
                     htUpdate.Add("A_DT", wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.yyyy_MM_dd));
                     htUpdate.Add("D_DT", wsInit.csDate.wFormatDate(wsDdt, wsInit.csDate.wDateFormat.yyyy_MM_dd));

@@ -22,9 +22,9 @@ namespace ChannelManagerLib
             //****** DEclaration
             int Pax = 0;
             int TarCnt = 0;
-            string bnm = string.Empty;
-            string strNm = string.Empty;
-            string strNm2 = string.Empty;
+            string strContNm = string.Empty;
+            string strColumns = string.Empty;
+            string strValues = string.Empty;
             string strRes = string.Empty;
 
             StringBuilder strQry = new StringBuilder();
@@ -33,7 +33,7 @@ namespace ChannelManagerLib
             // The GMT expression built here is pasted straight into later SQL as UPDATE_DT, A_DT
             // and U_DT, so every timestamp written in this call shares one time source.
             string gmttime = objGlobTime.fnGetGMTTime(crCompanyID, crConString, "1"); //For CRS UTC Time
-            string gmtb1 = objGlobTime.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.CRS, gmttime, ref Utc); //For CRS UTC Time
+            string crsGmtExpr = objGlobTime.fnGetGMT(CommonFunction.GreenwichMeanTime.wGMT.CRS, gmttime, ref Utc); //For CRS UTC Time
 
             // Each call appends a parameter named after the current parameter count (@p0, @p1,
             // ...). That is why every statement below clears cmdTran.Parameters first: leftover
@@ -114,8 +114,8 @@ namespace ChannelManagerLib
             }
 
             //Deposit indicator and travel agent
-            int Add = 0;
-            string amt = "";
+            int depositInd = 0;
+            string trvAgentId = "";
             try
             {
                 cmdTran.Parameters.Clear();
@@ -128,7 +128,7 @@ namespace ChannelManagerLib
                 dtInd.Load(drInd);
                 if (dtInd.Rows.Count > 0)
                 {
-                    Add = Convert.ToInt32(dtInd.Rows[0]["D1IND"].ToString().Trim());
+                    depositInd = Convert.ToInt32(dtInd.Rows[0]["D1IND"].ToString().Trim());
                     TravelAgent = Convert.ToInt32(dtInd.Rows[0]["Y1IND"].ToString().Trim());
                 }
 
@@ -140,12 +140,12 @@ namespace ChannelManagerLib
                     cmdTran.Parameters.Clear();
                     crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID=" + SqlParam(crCompanyID.Trim()) + " AND T_REF_ID = " + SqlParam(crBusSource);
                     cmdTran.CommandText = crSql;
-                    amt = Convert.ToString(cmdTran.ExecuteScalar());
+                    trvAgentId = Convert.ToString(cmdTran.ExecuteScalar());
                 }
 
                 // TotTrf stays the literal "NULL" unless deposits are enabled and the total is
                 // positive. It is spliced directly into the insert as DEPOSIT_AMT.
-                if (Add == 1 && crTotTrf > 0)
+                if (depositInd == 1 && crTotTrf > 0)
                 {
                     TotTrf = crTotTrf.ToString();
                 }
@@ -377,19 +377,19 @@ namespace ChannelManagerLib
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        bnm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        bnm = wsBlnm.Trim();
+                        strContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        bnm = wsBfnm.Trim();
+                        strContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
                 {
-                    bnm = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
                 else if (DefaultNameInd == 0)
                 {
-                    bnm = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
 
                 strQry.Append(" Add1=Left(" + SqlParam(wsGa1) + ",40),");
@@ -405,7 +405,7 @@ namespace ChannelManagerLib
                 strQry.Append(" Tel=Left(" + SqlParam(wsGrtel) + ",40),");
                 strQry.Append(" EMail=Left(" + SqlParam(wsGeml) + ",200),");
                 strQry.Append(" Mobile=Left(" + SqlParam(wsGmob) + ",40),");
-                strQry.Append(" Cont_NM=Left(" + SqlParam(bnm) + ",40),");
+                strQry.Append(" Cont_NM=Left(" + SqlParam(strContNm) + ",40),");
                 strQry.Append(" Cont_Add1=Left(" + SqlParam(wsBa1) + ",40),");
                 strQry.Append(" Cont_Add2=Left(" + SqlParam(wsBa2) + ",40),");
                 strQry.Append(" Cont_Add3=Left(" + SqlParam(wsBa3) + ",40),");
@@ -545,8 +545,8 @@ namespace ChannelManagerLib
                     strQry.Append(" Cr_C_Dt=NULL,");
 
                 strQry.Append(" UPDATE_BY=" + SqlParam(CRSUserID) + ",");
-                strQry.Append(" UPDATE_DT=" + gmtb1 + ",");
-                strQry.Append(" A_DT=" + gmtb1 + ",");
+                strQry.Append(" UPDATE_DT=" + crsGmtExpr + ",");
+                strQry.Append(" A_DT=" + crsGmtExpr + ",");
                 strQry.Append(" Guest_status_Id=" + SqlParam(wsGuestSta) + ",");
                 strQry.Append(" M_Ind=" + SqlParam(wschannel) + ",");
                 strQry.Append(" Rem1=Left(" + SqlParam(wsvoucherNo) + ",80),");
@@ -643,7 +643,7 @@ namespace ChannelManagerLib
                 }
 
                 if ((TrvAgentInsertInd == 0 && TravelAgent == 1) || (TrvAgentInsertInd == 1 && TravelAgent == 1))
-                { if (amt != "") strQry.Append(",TRV_AGENT_ID=" + SqlParam(amt)); else strQry.Append(",TRV_AGENT_ID=NULL"); }
+                { if (trvAgentId != "") strQry.Append(",TRV_AGENT_ID=" + SqlParam(trvAgentId)); else strQry.Append(",TRV_AGENT_ID=NULL"); }
                 else if (TrvAgentInsertInd == 1 && TravelAgent == 0)
                 {
                     if (strComPmsId != "") strQry.Append(",TRV_AGENT_ID=" + SqlParam(strComPmsId)); else strQry.Append(",TRV_AGENT_ID=NULL");
@@ -706,11 +706,11 @@ namespace ChannelManagerLib
                     // An advance payment is recorded only when deposits are on, the total is
                     // positive and the channel's ADV_AMT_IND is 1. It is dated with the date part
                     // of the GMT time.
-                    if (Add == 1 && crTotTrf > 0 && AdvAmtInd == 1)
+                    if (depositInd == 1 && crTotTrf > 0 && AdvAmtInd == 1)
                     {
                         TotTrf = crTotTrf.ToString();
                         cmdTran.Parameters.Clear();
-                        cmdTran.CommandText = "SELECT " + gmtb1;
+                        cmdTran.CommandText = "SELECT " + crsGmtExpr;
                         CurrentTime = Convert.ToString(cmdTran.ExecuteScalar().ToString());
                         string[] dtTm = CurrentTime.Split(' ');
                         gName = Guest_Title + vGstNm;
@@ -724,53 +724,53 @@ namespace ChannelManagerLib
                 }
 
                 cmdTran.Parameters.Clear();
-                // strNm holds the column list and strNm2 the value list. Every append to one must
+                // strColumns holds the column list and strValues the value list. Every append to one must
                 // have a matching append to the other in the same order, or the INSERT's columns
                 // and values will no longer line up.
-                strNm = "Company_Id,";
-                strNm2 = strNm2 + SqlParam(crCompanyID) + ",";
+                strColumns = "Company_Id,";
+                strValues = strValues + SqlParam(crCompanyID) + ",";
                 if (W3_IND == 1)
                 {
-                    strNm = strNm + "R_No,";
-                    strNm2 = strNm2 + wsPmEno + ",";
+                    strColumns = strColumns + "R_No,";
+                    strValues = strValues + wsPmEno + ",";
                 }
-                strNm = strNm + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
-                strNm2 = strNm2 + wsPmrno + "," + SqlParam(CURTIME[0].ToString()) + "," + tme + "," + SqlParam(CRSUserID.Trim()) + ",";
-                strNm = strNm + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight,Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
+                strColumns = strColumns + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
+                strValues = strValues + wsPmrno + "," + SqlParam(CURTIME[0].ToString()) + "," + tme + "," + SqlParam(CRSUserID.Trim()) + ",";
+                strColumns = strColumns + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight,Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
                 Pax = wsAdl + wsCh1 + wsCh2 + wsCh3;
-                strNm2 = strNm2 + SqlParam(wsRmty.Trim()) + ",'" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.YMD_HMS) + "'," + SqlParam(wsAtm.Trim()) + ",";
+                strValues = strValues + SqlParam(wsRmty.Trim()) + ",'" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.YMD_HMS) + "'," + SqlParam(wsAtm.Trim()) + ",";
                 if (wsAfl != "")
-                    strNm2 = strNm2 + "Left(" + SqlParam(wsAfl) + ",30),";
+                    strValues = strValues + "Left(" + SqlParam(wsAfl) + ",30),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + "'" + wsInit.csDate.wFormatDate(wsDdt, wsInit.csDate.wDateFormat.YMD_HMS) + "'," + SqlParam(wsDtm.Trim()) + ",";
+                strValues = strValues + "'" + wsInit.csDate.wFormatDate(wsDdt, wsInit.csDate.wDateFormat.YMD_HMS) + "'," + SqlParam(wsDtm.Trim()) + ",";
                 if (wsDfl != "")
-                    strNm2 = strNm2 + "Left(" + SqlParam(wsDfl.Trim()) + ",30),";
+                    strValues = strValues + "Left(" + SqlParam(wsDfl.Trim()) + ",30),";
                 else
-                    strNm2 = strNm2 + "NULL,";
-                strNm2 = strNm2 + "" + wsRms + "," + Pax + ",";
-                strNm2 = strNm2 + "" + wsAdl + "," + wsCh1 + "," + wsCh2 + "," + wsCh3 + ",";
+                    strValues = strValues + "NULL,";
+                strValues = strValues + "" + wsRms + "," + Pax + ",";
+                strValues = strValues + "" + wsAdl + "," + wsCh1 + "," + wsCh2 + "," + wsCh3 + ",";
                 if (J1_IND == 1)
                 {
-                    strNm = strNm + "A4_Ind,";
-                    strNm2 = strNm2 + wsInf + ",";
+                    strColumns = strColumns + "A4_Ind,";
+                    strValues = strValues + wsInf + ",";
                 }
                 else
                 {
-                    strNm = strNm + "A4_Ind,";
-                    strNm2 = strNm2 + "NULL,";
+                    strColumns = strColumns + "A4_Ind,";
+                    strValues = strValues + "NULL,";
                 }
-                strNm = strNm + "Guest_Id,Gend_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
-                strNm2 = strNm2 + "" + wsPGid + ",";
+                strColumns = strColumns + "Guest_Id,Gend_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
+                strValues = strValues + "" + wsPGid + ",";
                 if (wsGgend.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsGgend.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsGgend.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsCnm.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCnm) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCnm) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (DefaultNameInd == 1 || DefaultNameInd == 0)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
@@ -785,281 +785,281 @@ namespace ChannelManagerLib
 
                 // This one value pair covers both Guest1_Title_Id and Guest1_NM. GUEST_PARTY_NM
                 // was appended just above.
-                strNm2 = strNm2 + SqlParam(wsGtit.Trim()) + ",LEFT(" + SqlParam(vGstNm.Trim()) + ",40),";
+                strValues = strValues + SqlParam(wsGtit.Trim()) + ",LEFT(" + SqlParam(vGstNm.Trim()) + ",40),";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 2)
                 {
-                    strNm = strNm + "C2_N1,C2_N2,";
+                    strColumns = strColumns + "C2_N1,C2_N2,";
                     if (wsGfnm != "")
-                        strNm2 = strNm2 + "LEFT(" + SqlParam(wsGfnm) + ",30),";
+                        strValues = strValues + "LEFT(" + SqlParam(wsGfnm) + ",30),";
                     else
-                        strNm2 = strNm2 + "NULL,";
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGlnm) + ",25),";
+                        strValues = strValues + "NULL,";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGlnm) + ",25),";
                 }
 
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        bnm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        bnm = wsBlnm.Trim();
+                        strContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        bnm = wsBfnm.Trim();
+                        strContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
                 {
-                    bnm = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
                 else if (DefaultNameInd == 0)
                 {
-                    bnm = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
 
-                strNm = strNm + "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
-                strNm = strNm + "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
-                strNm = strNm + "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
-                strNm = strNm + "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
-                strNm = strNm + "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
-                strNm = strNm + "Reserve_Status,Reserve_Ty,DEPOSIT_AMT,CAdd1,CAdd2,";
-                strNm = strNm + "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
-                strNm = strNm + "Lang_Id,Cntry_Res_Id,";
+                strColumns = strColumns + "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
+                strColumns = strColumns + "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
+                strColumns = strColumns + "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
+                strColumns = strColumns + "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
+                strColumns = strColumns + "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
+                strColumns = strColumns + "Reserve_Status,Reserve_Ty,DEPOSIT_AMT,CAdd1,CAdd2,";
+                strColumns = strColumns + "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
+                strColumns = strColumns + "Lang_Id,Cntry_Res_Id,";
 
                 if (wsGa1.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGa1.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGa1.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGa2.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGa2.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGa2.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGa3.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGa3.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGa3.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGcity.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGcity.Trim()) + ",25),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGcity.Trim()) + ",25),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGzip.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGzip.Trim()) + ",10),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGzip.Trim()) + ",10),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGcntr != "")
-                    strNm2 = strNm2 + "Left(" + SqlParam(wsGcntr) + ",4),";
+                    strValues = strValues + "Left(" + SqlParam(wsGcntr) + ",4),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGrtel.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGrtel.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGrtel.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGeml.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGeml.Trim()) + ",200),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGeml.Trim()) + ",200),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGmob.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsGmob.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsGmob.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                if (bnm.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(bnm.Trim()) + ",40),";
+                if (strContNm.Trim() != "")
+                    strValues = strValues + "LEFT(" + SqlParam(strContNm.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBa1.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBa1.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBa1.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBa2.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBa2.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBa2.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBa3.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBa3.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBa3.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBcity.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBcity.Trim()) + ",25),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBcity.Trim()) + ",25),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBzip.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBzip.Trim()) + ",10),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBzip.Trim()) + ",10),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBrtel.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBrtel.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBrtel.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBeml.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsBeml.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsBeml.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsRemr1.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsRemr1.Replace("\n", "\r\n")) + ",1000),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsRemr1.Replace("\n", "\r\n")) + ",1000),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsRemr2.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsRemr2.Replace("\n", "\r\n")) + ",1000),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsRemr2.Replace("\n", "\r\n")) + ",1000),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBsrc.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsBsrc.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsBsrc.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsMksgt.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsMksgt.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsMksgt.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGTy.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsGTy.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsGTy.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsBinst.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsBinst.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsBinst.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsGrp.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsGrp.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsGrp.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsSalp.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsSalp.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsSalp.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 // Tariff and occupancy count are quoted as strings and converted by SQL Server.
-                strNm2 = strNm2 + "'" + wsTramt + "'," + "'" + wsTrcnt + "',";
+                strValues = strValues + "'" + wsTramt + "'," + "'" + wsTrcnt + "',";
                 if (wsTrdp != 0)
-                    strNm2 = strNm2 + wsTrdp + ",";
+                    strValues = strValues + wsTrdp + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsTrda != 0)
-                    strNm2 = strNm2 + wsTrda + ",";
+                    strValues = strValues + wsTrda + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsTrdn != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsTrdn) + ",80),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsTrdn) + ",80),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsTrdaF != 0)
-                    strNm2 = strNm2 + wsTrdaF + ",";
+                    strValues = strValues + wsTrdaF + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + SqlParam(wsPlnid) + ",";
+                strValues = strValues + SqlParam(wsPlnid) + ",";
 
                 if (wsEaamt != 0)
-                    strNm2 = strNm2 + wsEaamt + ",";
+                    strValues = strValues + wsEaamt + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsEcam1 != 0)
-                    strNm2 = strNm2 + wsEcam1 + ",";
+                    strValues = strValues + wsEcam1 + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + SqlParam(wsRtty) + ",";
+                strValues = strValues + SqlParam(wsRtty) + ",";
 
                 if (wsUpRms.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsUpRms.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsUpRms.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsUpResTy.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsUpResTy.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsUpResTy.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsUpRes.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsUpRes.Trim()) + ",20),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsUpRes.Trim()) + ",20),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + SqlParam(wsCurid) + ",";
+                strValues = strValues + SqlParam(wsCurid) + ",";
                 if (wsConvr != 0)
-                    strNm2 = strNm2 + wsConvr + ",";
+                    strValues = strValues + wsConvr + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 // This fills Reserve_Status, Reserve_Ty and DEPOSIT_AMT. TotTrf is either the
                 // number or the word NULL.
-                strNm2 = strNm2 + "" + wsStat + ",'" + wsStat + "'," + TotTrf + ",";
+                strValues = strValues + "" + wsStat + ",'" + wsStat + "'," + TotTrf + ",";
 
                 if (wsCa1.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCa1.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCa1.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCa2.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCa2.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCa2.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCa3.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCa3.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCa3.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCcity.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCcity) + ",25),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCcity) + ",25),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCzip.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCzip.Trim()) + ",10),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCzip.Trim()) + ",10),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCtel1.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCtel1.Trim()) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCtel1.Trim()) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsPaymd.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsPaymd) + ",";
+                    strValues = strValues + SqlParam(wsPaymd) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCcid != "")
-                    strNm2 = strNm2 + SqlParam(wsCcid.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsCcid.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCcno.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsCcno.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsCcno.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCcedt.Trim() != "")
-                    strNm2 = strNm2 + "'" + wsInit.csDate.wFormatDate(wsCcedt, wsInit.csDate.wDateFormat.YMD_HMS) + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(wsCcedt, wsInit.csDate.wDateFormat.YMD_HMS) + "',";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 // Fills Dob, which is always NULL, then the language and nationality.
-                strNm2 = strNm2 + "NULL," + SqlParam(sLanguage) + "," + SqlParam(wsGNat) + ",";
+                strValues = strValues + "NULL," + SqlParam(sLanguage) + "," + SqlParam(wsGNat) + ",";
 
                 // Optional columns such as A5_IND, A1_IND and C8_ID are added together with their
                 // values, so leaving a flag off removes both the column and its value.
@@ -1067,290 +1067,290 @@ namespace ChannelManagerLib
                 {
                     if (wsPkChrg)
                     {
-                        strNm = strNm + "A5_IND,";
-                        strNm2 = strNm2 + "'1',";
+                        strColumns = strColumns + "A5_IND,";
+                        strValues = strValues + "'1',";
                     }
                     else if (wsPkup)
                     {
-                        strNm = strNm + "A5_IND,";
-                        strNm2 = strNm2 + "'2',";
+                        strColumns = strColumns + "A5_IND,";
+                        strValues = strValues + "'2',";
                     }
 
                     if (wsDpChrg)
                     {
-                        strNm = strNm + "A1_IND,";
-                        strNm2 = strNm2 + "'1',";
+                        strColumns = strColumns + "A1_IND,";
+                        strValues = strValues + "'1',";
                     }
                     else if (wsDrop)
                     {
-                        strNm = strNm + "A1_IND,";
-                        strNm2 = strNm2 + "'2',";
+                        strColumns = strColumns + "A1_IND,";
+                        strValues = strValues + "'2',";
                     }
                 }
 
                 if (J2_IND == 1)
                 {
-                    strNm = strNm + "C8_ID,";
+                    strColumns = strColumns + "C8_ID,";
                     if (strBkPmsId != "")
-                        strNm2 = strNm2 + SqlParam(strBkPmsId) + ",";
+                        strValues = strValues + SqlParam(strBkPmsId) + ",";
                     else
-                        strNm2 = strNm2 + "NULL,";
+                        strValues = strValues + "NULL,";
                 }
 
-                strNm = strNm + "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
-                strNm2 = strNm2 + SqlParam(wsCrLid.Trim()) + ",";
+                strColumns = strColumns + "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
+                strValues = strValues + SqlParam(wsCrLid.Trim()) + ",";
                 if (wsTNT_DT != "")
-                    strNm2 = strNm2 + "'" + wsInit.csDate.wFormatDate(wsTNT_DT, wsInit.csDate.wDateFormat.YMD_HMS) + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(wsTNT_DT, wsInit.csDate.wDateFormat.YMD_HMS) + "',";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 // Cr_Reserve_No and L_No are always inserted as NULL.
-                strNm2 = strNm2 + "NULL,NULL,";
-                strNm2 = strNm2 + SqlParam(CRSUserID) + "," + gmtb1 + ",";
+                strValues = strValues + "NULL,NULL,";
+                strValues = strValues + SqlParam(CRSUserID) + "," + crsGmtExpr + ",";
 
-                strNm = strNm + "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
-                strNm = strNm + "Rm_Blk_No,";
+                strColumns = strColumns + "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
+                strColumns = strColumns + "Rm_Blk_No,";
                 // The column list ends without a trailing comma. That is why the following groups
                 // open with a leading comma.
-                strNm = strNm + "Tariff_Forn,Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
+                strColumns = strColumns + "Tariff_Forn,Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
 
                 if (wsGuestSta.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsGuestSta.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsGuestSta.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wschannel.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wschannel.Trim()) + ",";
+                    strValues = strValues + SqlParam(wschannel.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsvoucherNo != null)
                 {
                     if (wsvoucherNo.Trim() != "")
-                        strNm2 = strNm2 + "LEFT(" + SqlParam(wsvoucherNo) + ",80),";
+                        strValues = strValues + "LEFT(" + SqlParam(wsvoucherNo) + ",80),";
                     else
-                        strNm2 = strNm2 + "NULL,";
+                        strValues = strValues + "NULL,";
                 }
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsRefNo.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsRefNo) + ",40),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsRefNo) + ",40),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsProm.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsProm) + ",100),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsProm) + ",100),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsRtFix != 0)
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 else
-                    strNm2 = strNm2 + "1,";
+                    strValues = strValues + "1,";
 
                 if (wsResMode.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsResMode.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsResMode.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (VBLKNO != 0)
-                    strNm2 = strNm2 + "" + VBLKNO + ",";
+                    strValues = strValues + "" + VBLKNO + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + "" + wsTramt_f + ",";
-                strNm2 = strNm2 + "" + wsEaamt_f + ",";
-                strNm2 = strNm2 + "" + wsEcam1_f + ",";
+                strValues = strValues + "" + wsTramt_f + ",";
+                strValues = strValues + "" + wsEaamt_f + ",";
+                strValues = strValues + "" + wsEcam1_f + ",";
 
                 if (wsSourceID.Trim() != "")
-                    strNm2 = strNm2 + SqlParam(wsSourceID.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsSourceID.Trim()) + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
-                strNm2 = strNm2 + "NULL,";
+                strValues = strValues + "NULL,";
 
                 if (wsTrdty.Trim() != "")
                 {
-                    strNm2 = strNm2 + SqlParam(wsTrdty.Trim()) + ",";
+                    strValues = strValues + SqlParam(wsTrdty.Trim()) + ",";
                 }
                 else
                 {
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
 
                 if (wsDisFood != 0)
-                    strNm2 = strNm2 + "" + wsDisFood + ",";
+                    strValues = strValues + "" + wsDisFood + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsCrDR_A != 0)
-                    strNm2 = strNm2 + "" + wsCrDR_A + ",";
+                    strValues = strValues + "" + wsCrDR_A + ",";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsCrDR_D.Trim() != "")
-                    strNm2 = strNm2 + "'" + wsInit.csDate.wFormatDate(wsCrDR_D, wsInit.csDate.wDateFormat.YMD_HMS).Trim() + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(wsCrDR_D, wsInit.csDate.wDateFormat.YMD_HMS).Trim() + "',";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 if (wsCmpl_Rem.Trim() != "")
-                    strNm2 = strNm2 + "LEFT(" + SqlParam(wsCmpl_Rem) + ",20),";
+                    strValues = strValues + "LEFT(" + SqlParam(wsCmpl_Rem) + ",20),";
                 else
-                    strNm2 = strNm2 + "NULL,";
+                    strValues = strValues + "NULL,";
 
                 if (wsSharer != "")
                 {
                     // This provides the SH_IND and A3_NO values. A3_NO is always NULL when
                     // inserting.
-                    strNm2 = strNm2 + SqlParam(wsSharer) + ",NULL";
+                    strValues = strValues + SqlParam(wsSharer) + ",NULL";
                 }
                 else
                 {
-                    strNm2 = strNm2 + "NULL,NULL";
+                    strValues = strValues + "NULL,NULL";
                 }
 
-                strNm = strNm + ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
-                strNm2 = strNm2 + "," + wsPlnAmt + "," + wsPlnAmt_f + "," + wsPcam1 + "," + wsPcam1_f;
+                strColumns = strColumns + ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
+                strValues = strValues + "," + wsPlnAmt + "," + wsPlnAmt_f + "," + wsPcam1 + "," + wsPcam1_f;
 
-                strNm = strNm + ",A3_1";
-                strNm2 = strNm2 + ",NULL";
+                strColumns = strColumns + ",A3_1";
+                strValues = strValues + ",NULL";
 
-                strNm = strNm + ",C5_ID";
+                strColumns = strColumns + ",C5_ID";
                 // Only a C5 value of exactly 1 is stored. The update path stores 1 for any
                 // non-zero value.
                 if (wsC5Id == 1)
-                    strNm2 = strNm2 + "," + wsC5Id;
+                    strValues = strValues + "," + wsC5Id;
                 else
-                    strNm2 = strNm2 + ",NULL";
+                    strValues = strValues + ",NULL";
 
-                strNm = strNm + ",K_IND";
+                strColumns = strColumns + ",K_IND";
                 if (wsK_Ind != 0)
-                    strNm2 = strNm2 + "," + wsK_Ind;
+                    strValues = strValues + "," + wsK_Ind;
                 else
-                    strNm2 = strNm2 + ",NULL";
+                    strValues = strValues + ",NULL";
 
-                strNm = strNm + ",H2_NM";
+                strColumns = strColumns + ",H2_NM";
                 if (wsCheckin != "")
-                    strNm2 = strNm2 + ",LEFT(" + SqlParam(wsCheckin.Replace("\n", "\r\n")) + ",300)";
+                    strValues = strValues + ",LEFT(" + SqlParam(wsCheckin.Replace("\n", "\r\n")) + ",300)";
                 else
-                    strNm2 = strNm2 + ",NULL";
+                    strValues = strValues + ",NULL";
 
-                strNm = strNm + ",REM2,PS_NAR";
+                strColumns = strColumns + ",REM2,PS_NAR";
                 if (wsRemr3.Trim() != "")
-                    strNm2 = strNm2 + ",LEFT(" + SqlParam(wsRemr3.Replace("\n", "\r\n")) + ",240)";
+                    strValues = strValues + ",LEFT(" + SqlParam(wsRemr3.Replace("\n", "\r\n")) + ",240)";
                 else if (wsFoIns.Trim() != "")
-                    strNm2 = strNm2 + ",LEFT(" + SqlParam(wsFoIns.Replace("\n", "\r\n")) + ",240)";
+                    strValues = strValues + ",LEFT(" + SqlParam(wsFoIns.Replace("\n", "\r\n")) + ",240)";
                 else
-                    strNm2 = strNm2 + ",NULL";
+                    strValues = strValues + ",NULL";
 
                 if (wsVstSts.Trim() != "")
                 {
-                    strNm2 = strNm2 + "," + SqlParam(wsVstSts.Replace("\n", "\r\n"));
+                    strValues = strValues + "," + SqlParam(wsVstSts.Replace("\n", "\r\n"));
                 }
                 else if (wsPsNar != "")
                 {
-                    strNm2 = strNm2 + "," + SqlParam(wsPsNar);
+                    strValues = strValues + "," + SqlParam(wsPsNar);
                 }
                 else
                 {
-                    strNm2 = strNm2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
 
                 if (wsGr_Ldr == 1)
                 {
-                    strNm = strNm + ",C4_ID";
-                    strNm2 = strNm2 + ",1";
+                    strColumns = strColumns + ",C4_ID";
+                    strValues = strValues + ",1";
                 }
 
                 //Visit Purpose
                 if (wsVisitPurpose != "")
                 {
-                    strNm = strNm + ",H1_ID";
-                    strNm2 = strNm2 + "," + SqlParam(wsVisitPurpose);
+                    strColumns = strColumns + ",H1_ID";
+                    strValues = strValues + "," + SqlParam(wsVisitPurpose);
                 }
 
                 //GST
                 if (wsGTax != "")
                 {
-                    strNm = strNm + ",DYN1";
-                    strNm2 = strNm2 + "," + SqlParam(wsGTax);
+                    strColumns = strColumns + ",DYN1";
+                    strValues = strValues + "," + SqlParam(wsGTax);
                 }
 
                 if (wsPBillNo != "")
                 {
-                    strNm = strNm + ",DYN1_ID";
-                    strNm2 = strNm2 + "," + SqlParam(wsPBillNo);
+                    strColumns = strColumns + ",DYN1_ID";
+                    strValues = strValues + "," + SqlParam(wsPBillNo);
                 }
 
                 if (wsUPLN != "")
                 {
-                    strNm = strNm + ",UPLN";
-                    strNm2 = strNm2 + "," + SqlParam(wsUPLN);
+                    strColumns = strColumns + ",UPLN";
+                    strValues = strValues + "," + SqlParam(wsUPLN);
                 }
 
                 //UDF
 
                 if (wsAt1Dt != "")
                 {
-                    strNm = strNm + ",AT1_DT";
-                    strNm2 = strNm2 + ",'" + wsInit.csDate.wFormatDate(wsAt1Dt, wsInit.csDate.wDateFormat.YMD_HMS, true) + "'";
+                    strColumns = strColumns + ",AT1_DT";
+                    strValues = strValues + ",'" + wsInit.csDate.wFormatDate(wsAt1Dt, wsInit.csDate.wDateFormat.YMD_HMS, true) + "'";
                 }
                 else
                 {
-                    strNm = strNm + ",AT1_DT";
-                    strNm2 = strNm2 + ",NULL";
+                    strColumns = strColumns + ",AT1_DT";
+                    strValues = strValues + ",NULL";
                 }
 
                 if (wsED != "")
                 {
-                    strNm = strNm + ",E_D";
-                    strNm2 = strNm2 + ",'" + wsInit.csDate.wFormatDate(wsED, wsInit.csDate.wDateFormat.YMD_HMS, true) + "'";
+                    strColumns = strColumns + ",E_D";
+                    strValues = strValues + ",'" + wsInit.csDate.wFormatDate(wsED, wsInit.csDate.wDateFormat.YMD_HMS, true) + "'";
                 }
                 else
                 {
-                    strNm = strNm + ",E_D";
-                    strNm2 = strNm2 + ",NULL";
+                    strColumns = strColumns + ",E_D";
+                    strValues = strValues + ",NULL";
                 }
 
                 if (wsRTCLS.Trim() != "")
                 {
-                    strNm = strNm + ",RATE_CLASS_TYPE";
-                    strNm2 = strNm2 + "," + SqlParam(wsRTCLS);
+                    strColumns = strColumns + ",RATE_CLASS_TYPE";
+                    strValues = strValues + "," + SqlParam(wsRTCLS);
                 }
                 else
                 {
-                    strNm = strNm + ",RATE_CLASS_TYPE";
-                    strNm2 = strNm2 + ",NULL";
+                    strColumns = strColumns + ",RATE_CLASS_TYPE";
+                    strValues = strValues + ",NULL";
                 }
 
                 if (crChmgrResId != null && crChmgrResId != "")
                 {
-                    strNm = strNm + ",O_NM_LINE";
-                    strNm2 = strNm2 + "," + SqlParam(crChmgrResId);
+                    strColumns = strColumns + ",O_NM_LINE";
+                    strValues = strValues + "," + SqlParam(crChmgrResId);
                 }
 
                 if (TARFIXIND == 2)
                 {
-                    strNm = strNm + ",TAR_FIX_IND";
-                    strNm2 = strNm2 + ",1";
+                    strColumns = strColumns + ",TAR_FIX_IND";
+                    strValues = strValues + ",1";
                 }
 
                 if ((TrvAgentInsertInd == 0 && TravelAgent == 0) || (TrvAgentInsertInd == 1 && TravelAgent == 0))
                 {
-                    strNm = strNm + ",Guest_Party_Id";
-                    strNm2 = strNm2 + "," + SqlParam(strComPmsId);
+                    strColumns = strColumns + ",Guest_Party_Id";
+                    strValues = strValues + "," + SqlParam(strComPmsId);
                 }
                 if ((TrvAgentInsertInd == 0 && TravelAgent == 1) || (TrvAgentInsertInd == 1 && TravelAgent == 1))
                 {
-                    strNm = strNm + ",TRV_AGENT_ID"; strNm2 = strNm2 + "," + SqlParam(amt);
+                    strColumns = strColumns + ",TRV_AGENT_ID"; strValues = strValues + "," + SqlParam(trvAgentId);
                 }
                 else if (TrvAgentInsertInd == 1 && TravelAgent == 0)
                 {
-                    strNm = strNm + ",TRV_AGENT_ID";
-                    strNm2 = strNm2 + "," + SqlParam(strComPmsId);
+                    strColumns = strColumns + ",TRV_AGENT_ID";
+                    strValues = strValues + "," + SqlParam(strComPmsId);
                 }
 
                 try
                 {
-                    strRes = "Insert into Fo_Reserve (" + strNm + ") values(" + strNm2 + ")";
+                    strRes = "Insert into Fo_Reserve (" + strColumns + ") values(" + strValues + ")";
                     cmdTran.CommandText = strRes;
                     cmdTran.ExecuteNonQuery();
                 }
@@ -1668,7 +1668,7 @@ namespace ChannelManagerLib
                             stSql = "INSERT INTO AAFO0M0731(COMPANY_ID,RS_TY,R_NO,S_N,T_DT,AMN_BY,AMN_DT,R_RS,R_TY,RM_TY,T_PX,C_ID, " +
                              "A_DT,D_DT,U_DT,U_BY,C_BY,C_DT,A_IND,T_TR,T_TR2,T_TR3,T_TR4,T_C1,T_C2,T_C3,T_EA,B_IND,RT_T,R_T,P_I, " +
                              "A_P,C1_P,C2_P,C3_P,R_N,R_TM,Z_IND,Y_IND,X_IND,D_P,D_A,D_R,D_TY,M_SG,B_SR,F_ID,CMP_ID,TRV_ID,ADL,CHD1,CHD2,CHD3,RS_IND) " +
-                             "SELECT " + SqlParam(crCompanyID) + " ,'R'," + wsPmrno + " ,(SELECT CASE WHEN MAX(CONVERT(NUMERIC,S_N))+1 IS NULL THEN '1'  ELSE MAX(CONVERT(NUMERIC,S_N))+1 END  FROM AAFO0M0731 WHERE COMPANY_ID=" + SqlParam(crCompanyID) + " AND  R_NO=" + wsPmrno + ") AS S_N,T_DT," + SqlParam(CRSUserID) + "," + gmtb1 + ",NULL,R_TY,RM_TY,T_PX,C_ID," +
+                             "SELECT " + SqlParam(crCompanyID) + " ,'R'," + wsPmrno + " ,(SELECT CASE WHEN MAX(CONVERT(NUMERIC,S_N))+1 IS NULL THEN '1'  ELSE MAX(CONVERT(NUMERIC,S_N))+1 END  FROM AAFO0M0731 WHERE COMPANY_ID=" + SqlParam(crCompanyID) + " AND  R_NO=" + wsPmrno + ") AS S_N,T_DT," + SqlParam(CRSUserID) + "," + crsGmtExpr + ",NULL,R_TY,RM_TY,T_PX,C_ID," +
                              "A_DT, D_DT,U_DT,U_BY,C_BY, C_DT,A_IND,T_TR,T_TR2,T_TR3,T_TR4,T_C1,T_C2,T_C3,T_EA,B_IND,RT_T,R_T,P_I,A_P,C1_P,C2_P, C3_P,R_N,R_TM,Z_IND,Y_IND,X_IND,D_P,D_A,D_R,D_TY,M_SG,B_SR,F_ID,CMP_ID,TRV_ID,ADL,CHD1,CHD2,CHD3,RS_IND from AAFO0M0018 where " +
                              " COMPANY_ID=" + SqlParam(crCompanyID) + " AND R_NO=" + wsPmrno + "";
                             cmdTran.CommandText = stSql;
@@ -1685,7 +1685,7 @@ namespace ChannelManagerLib
                     }
 
                     cmdTran.Parameters.Clear();
-                    cmdTran.CommandText = "SELECT " + gmtb1;
+                    cmdTran.CommandText = "SELECT " + crsGmtExpr;
                     string CurrentTime = Convert.ToString(cmdTran.ExecuteScalar());
                     logCnt = logCnt + 1;
 
@@ -1767,7 +1767,7 @@ namespace ChannelManagerLib
 
             if (wsDisFood == 1)
             {
-                string SQL1 = "";
+                string strPckgApply = "";
                 // Builds the tariff period key from the arrival date. With IsTrfYrAppl the key is
                 // YYMMDD or YYDDMM; without it, only month and day. For example, 05/01/2024 with
                 // IsDBool gives 240105. Which parts are day and month depends on IsDBool.
@@ -1783,22 +1783,22 @@ namespace ChannelManagerLib
                 {
                     if (IsDBool)
                     {
-                        SQL1 = Ary[2] + Ary[1] + Ary[0];
+                        strPckgApply = Ary[2] + Ary[1] + Ary[0];
                     }
                     else
                     {
-                        SQL1 = Ary[2] + Ary[0] + Ary[1];
+                        strPckgApply = Ary[2] + Ary[0] + Ary[1];
                     }
                 }
                 else
                 {
                     if (IsDBool)
                     {
-                        SQL1 = Ary[1] + Ary[0];
+                        strPckgApply = Ary[1] + Ary[0];
                     }
                     else
                     {
-                        SQL1 = Ary[0] + Ary[1];
+                        strPckgApply = Ary[0] + Ary[1];
                     }
                 }
 
@@ -1810,7 +1810,7 @@ namespace ChannelManagerLib
                          " ROOM_TY_ID =" + SqlParam(crRoomType.Trim());
                 if (crRateCode != null)
                     strPkSql = strPkSql + " AND RATE_TY_ID =" + SqlParam(crRateCode.Trim());
-                string strDtParam = SqlParam(SQL1);
+                string strDtParam = SqlParam(strPckgApply);
                 strPkSql = strPkSql + " AND " + strDtParam + " >= FROM_DT" +
                                  " AND " + strDtParam + " <= TO_DT ";
                 cmdTran.CommandText = strPkSql;
@@ -1866,7 +1866,7 @@ namespace ChannelManagerLib
                                 // result only type-1 plan rows are inserted.
                                 if (Arr[x] == dr["ID1"].ToString().Trim())
                                 {
-                                    string CHSTR21 = "0";
+                                    string strRTVal = "0";
                                     if (strPt == "1")
                                     {
                                         strPPDesc = "P";
@@ -1892,30 +1892,30 @@ namespace ChannelManagerLib
                                     if (dr["CH_TY"] != null)
                                         strCTYP = dr["CH_TY"].ToString().Trim();
                                     if (dr["RT_RM"] != null)
-                                        CHSTR21 = dr["RT_RM"].ToString().Trim();
-                                    if (CHSTR21 == "")
-                                        CHSTR21 = "0";
-                                    double dblCRate = Convert.ToDouble(CHSTR21);
+                                        strRTVal = dr["RT_RM"].ToString().Trim();
+                                    if (strRTVal == "")
+                                        strRTVal = "0";
+                                    double dblCRate = Convert.ToDouble(strRTVal);
                                     if (dr["RT_A"] != null)
-                                        CHSTR21 = dr["RT_A"].ToString().Trim();
-                                    if (CHSTR21 == "")
-                                        CHSTR21 = "0";
-                                    double dblCRateA = Convert.ToDouble(CHSTR21);
+                                        strRTVal = dr["RT_A"].ToString().Trim();
+                                    if (strRTVal == "")
+                                        strRTVal = "0";
+                                    double dblCRateA = Convert.ToDouble(strRTVal);
                                     if (dr["RT_C1"] != null)
-                                        CHSTR21 = dr["RT_C1"].ToString().Trim();
-                                    if (CHSTR21 == "")
-                                        CHSTR21 = "0";
-                                    double dblCRateCh = Convert.ToDouble(CHSTR21);
+                                        strRTVal = dr["RT_C1"].ToString().Trim();
+                                    if (strRTVal == "")
+                                        strRTVal = "0";
+                                    double dblCRateCh = Convert.ToDouble(strRTVal);
                                     if (dr["RT_C2"] != null)
-                                        CHSTR21 = dr["RT_C2"].ToString().Trim();
-                                    if (CHSTR21 == "")
-                                        CHSTR21 = "0";
-                                    double dblCRateCh2 = Convert.ToDouble(CHSTR21);
+                                        strRTVal = dr["RT_C2"].ToString().Trim();
+                                    if (strRTVal == "")
+                                        strRTVal = "0";
+                                    double dblCRateCh2 = Convert.ToDouble(strRTVal);
                                     if (dr["RT_C3"] != null)
-                                        CHSTR21 = dr["RT_C3"].ToString().Trim();
-                                    if (CHSTR21 == "")
-                                        CHSTR21 = "0";
-                                    double dblCRateCh3 = Convert.ToDouble(CHSTR21);
+                                        strRTVal = dr["RT_C3"].ToString().Trim();
+                                    if (strRTVal == "")
+                                        strRTVal = "0";
+                                    double dblCRateCh3 = Convert.ToDouble(strRTVal);
 
                                     if (dr["B_IND"] != null)
                                         intOBits = Convert.ToInt16(dr["B_IND"].ToString().Trim());
@@ -1948,7 +1948,7 @@ namespace ChannelManagerLib
                                         crSql = crSql + SqlParam(itmQty) + ",";
                                     else
                                         crSql = crSql + "NULL,";
-                                    crSql = crSql + SqlParam(crUser) + "," + gmtb1 + ")";
+                                    crSql = crSql + SqlParam(crUser) + "," + crsGmtExpr + ")";
 
                                     cmdTran.CommandText = crSql;
                                     cmdTran.ExecuteNonQuery();

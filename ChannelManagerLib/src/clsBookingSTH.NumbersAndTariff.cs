@@ -14,7 +14,7 @@ namespace ChannelManagerLib
 
             String strSql;
 
-            long flubId = 1;
+            long vNewNo = 1;
 
             strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
 
@@ -27,8 +27,8 @@ namespace ChannelManagerLib
             {
                 // The number handed out is also the value stored. For example, a stored 41 returns
                 // 42 and writes 42.
-                flubId = Convert.ToInt64(vStart) + 1;
-                strSql = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + flubId + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
+                vNewNo = Convert.ToInt64(vStart) + 1;
+                strSql = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + vNewNo + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
                 cmdTran.CommandText = strSql;
                 cmdTran.ExecuteNonQuery();
 
@@ -36,7 +36,7 @@ namespace ChannelManagerLib
             // The command is reused by the caller, so the parameter is removed here; a second
             // AddWithValue of the same name would fail.
             cmdTran.Parameters.RemoveAt("@COMPANY_ID");
-            return flubId;
+            return vNewNo;
         }
 
         private long fnGetNewFOEventNo(string strUpdRes, SqlCommand cmdTran)
@@ -44,7 +44,7 @@ namespace ChannelManagerLib
 
             String strSql;
 
-            long flubId = 1;
+            long vNewNo = 1;
 
             strSql = " SELECT TRN_SNO FROM FO_TRN_TYPE WITH (UPDLOCK, HOLDLOCK) WHERE  COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
 
@@ -57,18 +57,18 @@ namespace ChannelManagerLib
                 // and any other text returns 1.
                 if (strUpdRes.Trim() == "False")
                 {
-                    flubId = Convert.ToInt64(vStart) + 1;
-                    strSql = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + flubId + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
+                    vNewNo = Convert.ToInt64(vStart) + 1;
+                    strSql = "UPDATE FO_TRN_TYPE SET TRN_SNO=" + vNewNo + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'F' ";
                     cmdTran.CommandText = strSql;
                     cmdTran.ExecuteNonQuery();
                 }
                 else if (strUpdRes.Trim() == "True")
-                    flubId = Convert.ToInt64(vStart);
+                    vNewNo = Convert.ToInt64(vStart);
 
             }
             cmdTran.Parameters.RemoveAt("@COMPANY_ID");
 
-            return flubId;
+            return vNewNo;
         }
 
         private long fnGetNewFOReserveNo(SqlCommand cmdTran)
@@ -84,17 +84,17 @@ namespace ChannelManagerLib
             // Unlike the event counter, this value is not trimmed before the empty check.
             String vStart = Convert.ToString(cmdTran.ExecuteScalar());
 
-            long flubId = 1;
+            long vNewNo = 1;
             if (vStart != "")
             {
-                flubId = Convert.ToInt64(vStart) + 1;
-                strSql = "update FO_TRN_TYPE set TRN_SNO= " + flubId + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
+                vNewNo = Convert.ToInt64(vStart) + 1;
+                strSql = "update FO_TRN_TYPE set TRN_SNO= " + vNewNo + " WHERE COMPANY_ID = @COMPANY_ID AND TRN_TY_ID = 'R' ";
                 cmdTran.CommandText = strSql;
                 cmdTran.ExecuteNonQuery();
             }
             cmdTran.Parameters.RemoveAt("@COMPANY_ID");
 
-            return flubId;
+            return vNewNo;
         }
 
         private string fnGetCountryID(SqlCommand sCmd)

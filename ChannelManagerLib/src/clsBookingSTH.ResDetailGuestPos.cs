@@ -23,242 +23,242 @@ namespace ChannelManagerLib
     {
         private bool CreateResDetail(int Sno, SqlCommand cmdTran)
         {
-            String cs = String.Empty;
-            String cv = String.Empty;
-            String cy = String.Empty;
+            String strColumns = String.Empty;
+            String strValues = String.Empty;
+            String strSql = String.Empty;
             try
             {
                 cmdTran.Parameters.Clear();
                 if (DefaultNameInd == 1 || DefaultNameInd == 0) vGstNm = wsGlnm.Trim() + ", " + wsGfnm.Trim(); else if (DefaultNameInd == 2) vGstNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
-                cs = "Company_Id,Reserve_No,Guest_Sno,Guest_Title_Id,Guest_NM";
-                cv = "'" + crCompanyID + "','" + wsPmrno + "','" + Sno + "'," + fnAddResParam(cmdTran, wsGtit.Trim()) + ",LEFT(" + fnAddResParam(cmdTran, vGstNm) + ",40)";
+                strColumns = "Company_Id,Reserve_No,Guest_Sno,Guest_Title_Id,Guest_NM";
+                strValues = "'" + crCompanyID + "','" + wsPmrno + "','" + Sno + "'," + fnAddResParam(cmdTran, wsGtit.Trim()) + ",LEFT(" + fnAddResParam(cmdTran, vGstNm) + ",40)";
 
                 if (DefaultNameInd == 1 || DefaultNameInd == 2 || DefaultNameInd == 0)
                 {
-                    cs += ",C2_N1,C2_N2";
-                    cv += ",LEFT(" + fnAddResParam(cmdTran, wsGfnm) + ",30),LEFT(" + fnAddResParam(cmdTran, wsGlnm) + ",25)";
+                    strColumns += ",C2_N1,C2_N2";
+                    strValues += ",LEFT(" + fnAddResParam(cmdTran, wsGfnm) + ",30),LEFT(" + fnAddResParam(cmdTran, wsGlnm) + ",25)";
                 }
                 if (wsPGid.ToString().Trim() != "")
                 {
-                    cs += ",G_Id"; cv = cv + "," + fnAddResParam(cmdTran, wsPGid.ToString().Trim());
+                    strColumns += ",G_Id"; strValues = strValues + "," + fnAddResParam(cmdTran, wsPGid.ToString().Trim());
                 }
 
                 if (K2_IND == 2)
                 {
                     if (wsP_IND != 0)
                     {
-                        cs += ",F_IND"; cv = cv + "," + wsP_IND + "";
+                        strColumns += ",F_IND"; strValues = strValues + "," + wsP_IND + "";
                     }
                     if (wsA_FL != "")
                     {
-                        cs += ",F_No"; cv = cv + "," + fnAddResParam(cmdTran, wsA_FL);
+                        strColumns += ",F_No"; strValues = strValues + "," + fnAddResParam(cmdTran, wsA_FL);
                     }
                     if (wsA_DT != "")
                     {
-                        cs += ",F_TM"; cv = cv + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",F_TM"; strValues = strValues + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (wsPT_TY != "")
                     {
-                        cs += ",F_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsPT_TY);
+                        strColumns += ",F_TY"; strValues = strValues + "," + fnAddResParam(cmdTran, wsPT_TY);
                     }
                     if (wsP_DR != "")
                     {
-                        cs += ",H_ID"; cv = cv + "," + fnAddResParam(cmdTran, wsP_DR);
+                        strColumns += ",H_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, wsP_DR);
                     }
                     if (wsD_IND != 0)
                     {
-                        cs += ",DF_Ind"; cv = cv + "," + wsD_IND + "";
+                        strColumns += ",DF_Ind"; strValues = strValues + "," + wsD_IND + "";
                     }
                     if (wsD_FL != "")
                     {
-                        cs += ",DF_No"; cv = cv + "," + fnAddResParam(cmdTran, wsD_FL);
+                        strColumns += ",DF_No"; strValues = strValues + "," + fnAddResParam(cmdTran, wsD_FL);
                     }
                     if (wsD_DT != "")
                     {
-                        cs += ",DF_TM"; cv = cv + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",DF_TM"; strValues = strValues + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (wsDT_TY != "")
                     {
-                        cs += ",DF_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsDT_TY);
+                        strColumns += ",DF_TY"; strValues = strValues + "," + fnAddResParam(cmdTran, wsDT_TY);
                     }
                     if (wsD_DR != "")
                     {
-                        cs += ",AA_IND"; cv = cv + "," + fnAddResParam(cmdTran, wsD_DR);
+                        strColumns += ",AA_IND"; strValues = strValues + "," + fnAddResParam(cmdTran, wsD_DR);
                     }
                 }
                 if (Gend_Ind == 1)
                 {
                     if (wsGgend.Trim() != "")
                     {
-                        cs += ",Gend_Id"; cv = cv + "," + fnAddResParam(cmdTran, wsGgend);
+                        strColumns += ",Gend_Id"; strValues = strValues + "," + fnAddResParam(cmdTran, wsGgend);
                     }
                 }
 
                 if (wgRm_Ex != "")
                 {
-                    cs += ",RM_EX"; cv = cv + "," + fnAddResParam(cmdTran, wgRm_Ex);
+                    strColumns += ",RM_EX"; strValues = strValues + "," + fnAddResParam(cmdTran, wgRm_Ex);
                 }
                 if (wsInf_Ind == 1)
                 {
-                    cs += ",AB_IND"; cv = cv + "," + wsInf_Ind + "";
+                    strColumns += ",AB_IND"; strValues = strValues + "," + wsInf_Ind + "";
                 }
                 if (wsA_Amt != "")
                 {
-                    cs += ",F_AM"; cv = cv + "," + fnAddResParam(cmdTran, wsA_Amt);
+                    strColumns += ",F_AM"; strValues = strValues + "," + fnAddResParam(cmdTran, wsA_Amt);
                 }
                 if (wsD_Amt != "")
                 {
-                    cs += ",DF_AM"; cv = cv + "," + fnAddResParam(cmdTran, wsD_Amt);
+                    strColumns += ",DF_AM"; strValues = strValues + "," + fnAddResParam(cmdTran, wsD_Amt);
                 }
                 if (K2_IND == 3 || K2_IND == 4)
                 {
                     if (wsP_IND != 0)
                     {
-                        cs += ",F_IND"; cv = cv + "," + wsP_IND + "";
+                        strColumns += ",F_IND"; strValues = strValues + "," + wsP_IND + "";
                     }
                     if (wsA_FL != "")
                     {
-                        cs += ",F_No"; cv = cv + "," + fnAddResParam(cmdTran, wsA_FL);
+                        strColumns += ",F_No"; strValues = strValues + "," + fnAddResParam(cmdTran, wsA_FL);
                     }
                     if (wsA_DT != "")
                     {
-                        cs += ",F_TM"; cv = cv + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",F_TM"; strValues = strValues + ",'" + csDate.wFormatDate(wsA_DT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (wsPT_TY != "")
                     {
-                        cs += ",F_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsPT_TY);
+                        strColumns += ",F_TY"; strValues = strValues + "," + fnAddResParam(cmdTran, wsPT_TY);
                     }
                     if (wsP_DR != "")
                     {
-                        cs += ",H_ID"; cv = cv + "," + fnAddResParam(cmdTran, wsP_DR);
+                        strColumns += ",H_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, wsP_DR);
                     }
                     if (wsD_IND != 0)
                     {
-                        cs += ",DF_Ind"; cv = cv + "," + wsD_IND + "";
+                        strColumns += ",DF_Ind"; strValues = strValues + "," + wsD_IND + "";
                     }
                     if (wsD_FL != "")
                     {
-                        cs += ",DF_No"; cv = cv + "," + fnAddResParam(cmdTran, wsD_FL);
+                        strColumns += ",DF_No"; strValues = strValues + "," + fnAddResParam(cmdTran, wsD_FL);
                     }
                     if (wsD_DT != "")
                     {
-                        cs += ",DF_TM"; cv = cv + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",DF_TM"; strValues = strValues + ",'" + csDate.wFormatDate(wsD_DT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (wsDT_TY != "")
                     {
-                        cs += ",DF_TY"; cv = cv + "," + fnAddResParam(cmdTran, wsDT_TY);
+                        strColumns += ",DF_TY"; strValues = strValues + "," + fnAddResParam(cmdTran, wsDT_TY);
                     }
                     if (wsD_DR != "")
                     {
-                        cs += ",AA_IND"; cv = cv + "," + fnAddResParam(cmdTran, wsD_DR);
+                        strColumns += ",AA_IND"; strValues = strValues + "," + fnAddResParam(cmdTran, wsD_DR);
                     }
                     if (SECNAR != "")
                     {
-                        cs += ",SEC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, SECNAR);
+                        strColumns += ",SEC_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, SECNAR);
                     }
                     if (SECDT != "")
                     {
-                        cs += ",SEC_DT"; cv = cv + ",'" + csDate.wFormatDate(SECDT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",SEC_DT"; strValues = strValues + ",'" + csDate.wFormatDate(SECDT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (TRNSNAR != "")
                     {
-                        cs += ",TRNS_NAR"; cv = cv + "," + fnAddResParam(cmdTran, TRNSNAR);
+                        strColumns += ",TRNS_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, TRNSNAR);
                     }
                     if (TRNSDT != "")
                     {
-                        cs += ",TRNS_DT"; cv = cv + ",'" + csDate.wFormatDate(TRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",TRNS_DT"; strValues = strValues + ",'" + csDate.wFormatDate(TRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (DSECNAR != "")
                     {
-                        cs += ",DSEC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DSECNAR);
+                        strColumns += ",DSEC_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, DSECNAR);
                     }
                     if (DSECDT != "")
                     {
-                        cs += ",DSEC_DT"; cv = cv + ",'" + csDate.wFormatDate(DSECDT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",DSEC_DT"; strValues = strValues + ",'" + csDate.wFormatDate(DSECDT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (DTRNSNAR != "")
                     {
-                        cs += ",DTRNS_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DTRNSNAR);
+                        strColumns += ",DTRNS_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, DTRNSNAR);
                     }
                     if (DTRNSDT != "")
                     {
-                        cs += ",DTRNS_DT"; cv = cv + ",'" + csDate.wFormatDate(DTRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
+                        strColumns += ",DTRNS_DT"; strValues = strValues + ",'" + csDate.wFormatDate(DTRNSDT, csDate.wDateFormat.cYearMMDD) + "'";
                     }
                     if (PTC != "")
                     {
-                        cs += ",P_T_C"; cv = cv + "," + fnAddResParam(cmdTran, PTC);
+                        strColumns += ",P_T_C"; strValues = strValues + "," + fnAddResParam(cmdTran, PTC);
                     }
                     if (DTC != "")
                     {
-                        cs += ",D_T_C"; cv = cv + "," + fnAddResParam(cmdTran, DTC);
+                        strColumns += ",D_T_C"; strValues = strValues + "," + fnAddResParam(cmdTran, DTC);
                     }
                     if (PCURID != "")
                     {
-                        cs += ",P_CUR_ID"; cv = cv + "," + fnAddResParam(cmdTran, PCURID);
+                        strColumns += ",P_CUR_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, PCURID);
                     }
                     if (PTRANSID != "")
                     {
-                        cs += ",P_TRANS_ID"; cv = cv + "," + fnAddResParam(cmdTran, PTRANSID);
+                        strColumns += ",P_TRANS_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, PTRANSID);
                     }
                     if (PADLIND != "")
                     {
-                        cs += ",P_ADL_IND"; cv = cv + "," + fnAddResParam(cmdTran, PADLIND);
+                        strColumns += ",P_ADL_IND"; strValues = strValues + "," + fnAddResParam(cmdTran, PADLIND);
                     }
                     if (DCURID != "")
                     {
-                        cs += ",D_CUR_ID"; cv = cv + "," + fnAddResParam(cmdTran, DCURID);
+                        strColumns += ",D_CUR_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, DCURID);
                     }
                     if (DTRANSID != "")
                     {
-                        cs += ",D_TRANS_ID"; cv = cv + "," + fnAddResParam(cmdTran, DTRANSID);
+                        strColumns += ",D_TRANS_ID"; strValues = strValues + "," + fnAddResParam(cmdTran, DTRANSID);
                     }
                     if (DADLIND != "")
                     {
-                        cs += ",D_ADL_IND"; cv = cv + "," + fnAddResParam(cmdTran, DADLIND);
+                        strColumns += ",D_ADL_IND"; strValues = strValues + "," + fnAddResParam(cmdTran, DADLIND);
                     }
                     if (PTCCHD != "")
                     {
-                        cs += ",P_T_C_CHD"; cv = cv + "," + fnAddResParam(cmdTran, PTCCHD);
+                        strColumns += ",P_T_C_CHD"; strValues = strValues + "," + fnAddResParam(cmdTran, PTCCHD);
                     }
                     if (PDISCADL != "")
                     {
-                        cs += ",P_DISC_ADL"; cv = cv + "," + fnAddResParam(cmdTran, PDISCADL);
+                        strColumns += ",P_DISC_ADL"; strValues = strValues + "," + fnAddResParam(cmdTran, PDISCADL);
                     }
                     if (PDISCCHD != "")
                     {
-                        cs += ",P_DISC_CHD"; cv = cv + "," + fnAddResParam(cmdTran, PDISCCHD);
+                        strColumns += ",P_DISC_CHD"; strValues = strValues + "," + fnAddResParam(cmdTran, PDISCCHD);
                     }
                     if (PDISCNAR != "")
                     {
-                        cs += ",P_DISC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, PDISCNAR);
+                        strColumns += ",P_DISC_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, PDISCNAR);
                     }
                     if (DTCCHD != "")
                     {
-                        cs += ",D_T_C_CHD"; cv = cv + "," + fnAddResParam(cmdTran, DTCCHD);
+                        strColumns += ",D_T_C_CHD"; strValues = strValues + "," + fnAddResParam(cmdTran, DTCCHD);
                     }
                     if (DDISCADL != "")
                     {
-                        cs += ",D_DISC_ADL"; cv = cv + "," + fnAddResParam(cmdTran, DDISCADL);
+                        strColumns += ",D_DISC_ADL"; strValues = strValues + "," + fnAddResParam(cmdTran, DDISCADL);
                     }
                     if (DDISCCHD != "")
                     {
-                        cs += ",D_DISC_CHD"; cv = cv + "," + fnAddResParam(cmdTran, DDISCCHD);
+                        strColumns += ",D_DISC_CHD"; strValues = strValues + "," + fnAddResParam(cmdTran, DDISCCHD);
                     }
                     if (DDISCNAR != "")
                     {
-                        cs += ",D_DISC_NAR"; cv = cv + "," + fnAddResParam(cmdTran, DDISCNAR);
+                        strColumns += ",D_DISC_NAR"; strValues = strValues + "," + fnAddResParam(cmdTran, DDISCNAR);
                     }
                     if (PTRANSNO != "")
                     {
-                        cs += ",P_TRANS_NO"; cv = cv + "," + fnAddResParam(cmdTran, PTRANSNO);
+                        strColumns += ",P_TRANS_NO"; strValues = strValues + "," + fnAddResParam(cmdTran, PTRANSNO);
                     }
                     if (DTRANSNO != "")
                     {
-                        cs += ",D_TRANS_NO"; cv = cv + "," + fnAddResParam(cmdTran, DTRANSNO);
+                        strColumns += ",D_TRANS_NO"; strValues = strValues + "," + fnAddResParam(cmdTran, DTRANSNO);
                     }
                 }
-                cy = "Insert into Fo_Reserve_Det(" + cs + ")values(" + cv + ")";
-                cmdTran.CommandText = cy;  
+                strSql = "Insert into Fo_Reserve_Det(" + strColumns + ")values(" + strValues + ")";
+                cmdTran.CommandText = strSql;  
 
                 cmdTran.ExecuteNonQuery();
                 cmdTran.Parameters.Clear();
@@ -456,11 +456,11 @@ namespace ChannelManagerLib
             String strSql = " Select *  from FO_Trn_Type with (UPDLOCK, HOLDLOCK) where Company_ID = '" + strCommonCmpId + "' and  Upper(Trn_Ty_Id) = '" + Trn_Type_Id.ToUpper().Trim() + "'";
             cmdTran.CommandText = strSql;
             SqlDataAdapter adapBook = new SqlDataAdapter(cmdTran);
-            DataSet objDSO11 = new DataSet();
-            adapBook.Fill(objDSO11);
-            if (objDSO11.Tables[0].Rows.Count != 0)
+            DataSet dsTrnType = new DataSet();
+            adapBook.Fill(dsTrnType);
+            if (dsTrnType.Tables[0].Rows.Count != 0)
             {
-                wFOTrnSno = Convert.ToInt64(objDSO11.Tables[0].Rows[0]["Trn_Sno"]);
+                wFOTrnSno = Convert.ToInt64(dsTrnType.Tables[0].Rows[0]["Trn_Sno"]);
                 wFOTrnSno = wFOTrnSno + 1;
                 
                 strSql = " Update FO_Trn_Type Set  TRN_Sno = " + wFOTrnSno + " Where  Company_ID = '"+ strCommonCmpId +"' And Upper(Trn_Ty_ID) = '" + Trn_Type_Id.ToUpper().Trim() + "' ";
@@ -469,7 +469,7 @@ namespace ChannelManagerLib
                 
             }
             if (wFOTrnSno == 0) return 0;
-            return Convert.ToInt64(wFOTrnSno.ToString());
+            return wFOTrnSno;
 
         }
 
@@ -478,7 +478,7 @@ namespace ChannelManagerLib
             GreenwichMeanTime clsGMT = new GreenwichMeanTime();
             string sLocalTime = clsGMT.fnGetGMTTime(this.crCompanyID, this.crConString, "1");
             string xSpace = "";
-            string sGmtTime = clsGMT.fnGetGMT((GreenwichMeanTime.wGMT)9, sLocalTime, ref xSpace);
+            string sGmtTime = clsGMT.fnGetGMT(GreenwichMeanTime.wGMT.wHHMMSS, sLocalTime, ref xSpace);
             cmdTran.CommandText = "SELECT " + sGmtTime;
             string sysTm = Convert.ToString(cmdTran.ExecuteScalar());
 

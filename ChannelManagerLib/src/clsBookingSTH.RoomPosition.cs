@@ -321,7 +321,7 @@ namespace ChannelManagerLib
             }
         }
 
-        private DataTable fnChkBlkPos(string strCompID11, Int32 wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
+        private DataTable fnChkBlkPos(string strCompID, Int32 wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
         {
             DataTable dtAns = new DataTable();
             dtAns.Columns.Add("RM_TY");
@@ -674,7 +674,7 @@ namespace ChannelManagerLib
             return dtAns;
         }
 
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             bool fnRoomBlockPosCreate = false;
             DateTime dt, dFrDt = cFromDt;

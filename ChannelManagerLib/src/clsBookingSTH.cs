@@ -11,64 +11,64 @@ namespace ChannelManagerLib
     public partial class clsBookingSTH
     {
         #region Variables Defenition
-        public string crPromotion { get { return ze; } set { ze = value; } }
-        public crTariff[] crResTariff { get { return zf; } set { zf = value; } }
-        public crGuest[] crResGuest { get { return zg; } set { zg = value; } }
-        public crCompany crResCompany { get { return zh; } set { zh = value; } }
-        public crTrvAgent crResTrvAgent { get { return zi; } set { zi = value; } }
-        public crGroup crResGroup { get { return zj; } set { zj = value; } }
-        public crBooker crResBooker { get { return zk; } set { zk = value; } }
-        public crBooker crResBooker1 { get { return zl; } set { zl = value; } }
-        public crPackage[] crResPackage { get { return zm; } set { zm = value; } }
-        public crRouting1[] crResRoute1 { get { return zn; } set { zn = value; } }
-        public crRouting2[] crResRoute2 { get { return zo; } set { zo = value; } }
-        public crAutoCharge[] crResAutoCh { get { return zp; } set { zp = value; } }
-        public crPickDrop crResPickDrop { get { return zq; } set { zq = value; } }
-        public string crWebSource { get { return zr; } set { zr = value; } }
-        public string crWebSourceCode { get { return zs; } set { zs = value; } }
-        public string crWebRefPMS { get { return zt; } set { zt = value; } }
-        public string crWebRefCRS { get { return zu; } set { zu = value; } }
-        public string crWebToken { get { return zv; } set { zv = value; } }
-        public string crTimeSpan { get { return zw; } set { zw = value; } }
-        public string crPortal { get { return zx; } set { zx = value; } }
-        public string crBkLocOffline { get { return zy; } set { zy = value; } }
-        public string crBkXmlUtc { get { return zz; } set { zz = value; } }
-        public string crHotelCode { get { return aaa; } set { aaa = value; } }
-        public bool isAllowtoCreateNewFromModifyxml { get { return aab; } set { aab = value; } }
-        public List<clsAddon> crAddOnItems { get { return aac; } set { aac = value; } }
-        public long wsPmEno { get { return aad; } set { aad = value; } }
-        public string crChmgrMode { get { return aae; } set { aae = value; } }
-        public string crChmgrResId { get { return aaf; } set { aaf = value; } }
-        public string crCompanyID { get { return aag; } set { aag = value; } }
-        private string ze;
-        private crTariff[] zf;
-        private crGuest[] zg;
-        private crCompany zh;
-        private crTrvAgent zi;
-        private crGroup zj;
-        private crBooker zk;
-        private crBooker zl;
-        private crPackage[] zm;
-        private crRouting1[] zn;
-        private crRouting2[] zo;
-        private crAutoCharge[] zp;
-        private crPickDrop zq;
-        private string zr;
-        private string zs;
-        private string zt;
-        private string zu;
-        private string zv;
-        private string zw;
-        private string zx;
-        private string zy;
-        private string zz;
-        private string aaa;
-        private bool aab;
-        private List<clsAddon> aac;
-        private long aad;
-        private string aae;
-        private string aaf;
-        private string aag;
+        public string crPromotion { get { return _crPromotion; } set { _crPromotion = value; } }
+        public crTariff[] crResTariff { get { return _crResTariff; } set { _crResTariff = value; } }
+        public crGuest[] crResGuest { get { return _crResGuest; } set { _crResGuest = value; } }
+        public crCompany crResCompany { get { return _crResCompany; } set { _crResCompany = value; } }
+        public crTrvAgent crResTrvAgent { get { return _crResTrvAgent; } set { _crResTrvAgent = value; } }
+        public crGroup crResGroup { get { return _crResGroup; } set { _crResGroup = value; } }
+        public crBooker crResBooker { get { return _crResBooker; } set { _crResBooker = value; } }
+        public crBooker crResBooker1 { get { return _crResBooker1; } set { _crResBooker1 = value; } }
+        public crPackage[] crResPackage { get { return _crResPackage; } set { _crResPackage = value; } }
+        public crRouting1[] crResRoute1 { get { return _crResRoute1; } set { _crResRoute1 = value; } }
+        public crRouting2[] crResRoute2 { get { return _crResRoute2; } set { _crResRoute2 = value; } }
+        public crAutoCharge[] crResAutoCh { get { return _crResAutoCh; } set { _crResAutoCh = value; } }
+        public crPickDrop crResPickDrop { get { return _crResPickDrop; } set { _crResPickDrop = value; } }
+        public string crWebSource { get { return _crWebSource; } set { _crWebSource = value; } }
+        public string crWebSourceCode { get { return _crWebSourceCode; } set { _crWebSourceCode = value; } }
+        public string crWebRefPMS { get { return _crWebRefPMS; } set { _crWebRefPMS = value; } }
+        public string crWebRefCRS { get { return _crWebRefCRS; } set { _crWebRefCRS = value; } }
+        public string crWebToken { get { return _crWebToken; } set { _crWebToken = value; } }
+        public string crTimeSpan { get { return _crTimeSpan; } set { _crTimeSpan = value; } }
+        public string crPortal { get { return _crPortal; } set { _crPortal = value; } }
+        public string crBkLocOffline { get { return _crBkLocOffline; } set { _crBkLocOffline = value; } }
+        public string crBkXmlUtc { get { return _crBkXmlUtc; } set { _crBkXmlUtc = value; } }
+        public string crHotelCode { get { return _crHotelCode; } set { _crHotelCode = value; } }
+        public bool isAllowtoCreateNewFromModifyxml { get { return _isAllowtoCreateNewFromModifyxml; } set { _isAllowtoCreateNewFromModifyxml = value; } }
+        public List<clsAddon> crAddOnItems { get { return _crAddOnItems; } set { _crAddOnItems = value; } }
+        public long wsPmEno { get { return _wsPmEno; } set { _wsPmEno = value; } }
+        public string crChmgrMode { get { return _crChmgrMode; } set { _crChmgrMode = value; } }
+        public string crChmgrResId { get { return _crChmgrResId; } set { _crChmgrResId = value; } }
+        public string crCompanyID { get { return _crCompanyID; } set { _crCompanyID = value; } }
+        private string _crPromotion;
+        private crTariff[] _crResTariff;
+        private crGuest[] _crResGuest;
+        private crCompany _crResCompany;
+        private crTrvAgent _crResTrvAgent;
+        private crGroup _crResGroup;
+        private crBooker _crResBooker;
+        private crBooker _crResBooker1;
+        private crPackage[] _crResPackage;
+        private crRouting1[] _crResRoute1;
+        private crRouting2[] _crResRoute2;
+        private crAutoCharge[] _crResAutoCh;
+        private crPickDrop _crResPickDrop;
+        private string _crWebSource;
+        private string _crWebSourceCode;
+        private string _crWebRefPMS;
+        private string _crWebRefCRS;
+        private string _crWebToken;
+        private string _crTimeSpan;
+        private string _crPortal;
+        private string _crBkLocOffline;
+        private string _crBkXmlUtc;
+        private string _crHotelCode;
+        private bool _isAllowtoCreateNewFromModifyxml;
+        private List<clsAddon> _crAddOnItems;
+        private long _wsPmEno;
+        private string _crChmgrMode;
+        private string _crChmgrResId;
+        private string _crCompanyID;
        
         private int BlockType = 0;
         private bool IsTrfYrAppl = true;

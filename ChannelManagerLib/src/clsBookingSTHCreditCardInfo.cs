@@ -317,12 +317,12 @@ namespace ChannelManagerLib
 
                 // cardInfo must be JSON with data, expiry_date and card_holder_name keys. A
                 // missing key throws inside this try, and nothing is inserted.
-                JObject o1 = JObject.Parse(cardInfo);
+                JObject cardJson = JObject.Parse(cardInfo);
 
                 var ChiferId = fnRetKey(CompanyId);
                 // Only the card data is encrypted, with the company key from fnRetKey. Expiry and
                 // holder name are stored as read.
-                string EncVal = clsEnDeypt.Encrypt(ChiferId, o1["data"].ToString().Trim());
+                string EncVal = clsEnDeypt.Encrypt(ChiferId, cardJson["data"].ToString().Trim());
 
                 // Flag 1 stores CC_FOR '1' keyed by R_NO. Any other value stores CC_FOR '2' keyed
                 // by the reservation number passed in.
@@ -331,12 +331,12 @@ namespace ChannelManagerLib
                     // C_DT is local DateTime.Now formatted by the current culture, not the GMT
                     // time used for tokens. C_TY is always NULL and S_NO always '1'.
                     SqlQry = "INSERT INTO AAFO0M0919 (COMPANY_ID,CC_FOR,RS_NO,S_NO,C_ID,C_EX,C_TY,DISP_RS_NO,C_AT_A,C_BY,C_DT) VALUES('" + SqlEscape(CompanyId) + "','1','" + RNO + "','1','"
-                                    + SqlEscape(EncVal) + "','" + SqlEscape(o1["expiry_date"].ToString().Trim()) + "',NULL" + ",'" + RNO + "','" + SqlEscape(o1["card_holder_name"].ToString().Trim()) + "','admin','" + System.DateTime.Now + "'" + ")";
+                                    + SqlEscape(EncVal) + "','" + SqlEscape(cardJson["expiry_date"].ToString().Trim()) + "',NULL" + ",'" + RNO + "','" + SqlEscape(cardJson["card_holder_name"].ToString().Trim()) + "','admin','" + System.DateTime.Now + "'" + ")";
                 }
                 else
                 {
                     SqlQry = "INSERT INTO AAFO0M0919 (COMPANY_ID,CC_FOR,RS_NO,S_NO,C_ID,C_EX,C_TY,DISP_RS_NO,C_AT_A,C_BY,C_DT) VALUES('" + SqlEscape(CompanyId) + "','2','" + ReserNo + "','1','"
-                                    + SqlEscape(EncVal) + "','" + SqlEscape(o1["expiry_date"].ToString().Trim()) + "',NULL" + ",'" + RNO + "','" + SqlEscape(o1["card_holder_name"].ToString().Trim()) + "','admin','" + System.DateTime.Now + "'" + ")";
+                                    + SqlEscape(EncVal) + "','" + SqlEscape(cardJson["expiry_date"].ToString().Trim()) + "',NULL" + ",'" + RNO + "','" + SqlEscape(cardJson["card_holder_name"].ToString().Trim()) + "','admin','" + System.DateTime.Now + "'" + ")";
                 }
                 objDb.wsInsert(SqlQry);
             }

@@ -267,15 +267,15 @@ namespace ChannelManagerLib
 
         public long GetMaxGstId(string companyId)
         {
-            long fer = 1;
+            long maxGstId = 1;
             string sql = "SELECT MAX(Gs_Id) FROM MMSP0M0030 WHERE Company_Id = '" + companyId.Trim() + "'";
             string oReturn;
             oReturn = objTrn.GetStringVal(sql);
             if (oReturn != "")
             {
-                fer = Convert.ToInt64(oReturn) + 1;
+                maxGstId = Convert.ToInt64(oReturn) + 1;
             }
-            return fer;
+            return maxGstId;
         }
 
         string fnGetGender(string vTit)
@@ -373,7 +373,7 @@ namespace ChannelManagerLib
             rep = "",
             tariffId = "",
             strtariffId = "",
-            fgf = "";
+            strDdate = "";
             int pax = 0;
             string profile = "",
             profileKey = "";
@@ -565,7 +565,7 @@ namespace ChannelManagerLib
                     strAdate = (dtRes.Rows[0]["ARRIVAL_DT"].ToString().Trim());
                     iCutOff = (dtRes.Rows[0]["ARRIVAL_TM"].ToString().Trim());
                     pax = Convert.ToInt32(dtRes.Rows[0]["PAX"].ToString().Trim());
-                    fgf = dtRes.Rows[0]["DEPARTURE_DT"].ToString().Trim();
+                    strDdate = dtRes.Rows[0]["DEPARTURE_DT"].ToString().Trim();
                     curr = (dtRes.Rows[0]["CURRENCY_ID"].ToString().Trim());
                     rateTypeId = (dtRes.Rows[0]["ROOM_TY_ID"].ToString().Trim());
                     disCPer = Convert.ToDecimal(dtRes.Rows[0]["TARIFFDISCPER"] != null && dtRes.Rows[0]["TARIFFDISCPER"].ToString().Trim() != "" ? Convert.ToDouble(dtRes.Rows[0]["TARIFFDISCPER"].ToString().Trim()) : 0);
@@ -692,7 +692,7 @@ namespace ChannelManagerLib
                         if (SPA_P_ID.Length > k) s_id = SPA_P_ID[k].Trim();
                         else s_id = SPA_P_ID[0].Trim();
                         DateTime timeOne = Convert.ToDateTime(strAdate);
-                        DateTime timeTwo = Convert.ToDateTime(fgf);
+                        DateTime timeTwo = Convert.ToDateTime(strDdate);
                         DateTime checkoutDt = timeOne == timeTwo ? timeTwo : timeTwo.AddDays(-1);
                         DateTime RevDate = timeOne;
                         while (RevDate <= checkoutDt)
@@ -947,12 +947,12 @@ namespace ChannelManagerLib
                             htResDTss["C_DT"] = GlobalTime;
                             htResDTss["U_BY"] = strtariffId;
                             htResDTss["U_DT"] = GlobalTime;
-                            string kliui = Util.Insert_Data("MMSP0M0990", htResDTss);
-                            string hnhd;
-                            hnhd = objTrn.ExecuteQry(kliui);
-                            if (hnhd != "1")
+                            string sqlInsert = Util.Insert_Data("MMSP0M0990", htResDTss);
+                            string execResult;
+                            execResult = objTrn.ExecuteQry(sqlInsert);
+                            if (execResult != "1")
                             {
-                                LogFileErr("step27" + kliui);
+                                LogFileErr("step27" + sqlInsert);
                                 objTrn.CloseConnection(false);
                                 return false;
                             }
@@ -1005,28 +1005,28 @@ namespace ChannelManagerLib
         }
         public string PrcCalcTime(string vFromTime, string vToTime)
         {
-            double vDT11 = 0, vDT22 = 0,
-            x2 = 0, x3 = 0,
-            dec32 = 0, dec33 = 0,
+            double vFromNum = 0, vToNum = 0,
+            vFromMin = 0, vToMin = 0,
+            vRemMin = 0, vCarryHrs = 0,
             qty = 0, sum = 0;
 
-            vDT11 = Convert.ToDouble(vFromTime.Replace(":", "."));
-            vDT22 = Convert.ToDouble(vToTime.Replace(":", "."));
-            if (vDT22 != 0) qty = (int)vDT11 + (int)vDT22;
-            else qty = (int)vDT11;
-            string str1 = vFromTime.Length >= 5 ? vFromTime.Substring(vFromTime.Length - 2) : "00";
-            string str2 = vToTime.Length >= 5 ? vToTime.Substring(vToTime.Length - 2) : "00";
-            x2 = Convert.ToDouble(str1);
-            x3 = Convert.ToDouble(str2);
+            vFromNum = Convert.ToDouble(vFromTime.Replace(":", "."));
+            vToNum = Convert.ToDouble(vToTime.Replace(":", "."));
+            if (vToNum != 0) qty = (int)vFromNum + (int)vToNum;
+            else qty = (int)vFromNum;
+            string strFromMin = vFromTime.Length >= 5 ? vFromTime.Substring(vFromTime.Length - 2) : "00";
+            string strToMin = vToTime.Length >= 5 ? vToTime.Substring(vToTime.Length - 2) : "00";
+            vFromMin = Convert.ToDouble(strFromMin);
+            vToMin = Convert.ToDouble(strToMin);
 
-            sum = x2 + x3;
-            dec32 = sum % 60;
-            dec33 = (int)(sum / 60);
-            qty = qty + dec33;
-            string gg = qty.ToString("00");
-            string str121 = ((int)dec32).ToString("00");
+            sum = vFromMin + vToMin;
+            vRemMin = sum % 60;
+            vCarryHrs = (int)(sum / 60);
+            qty = qty + vCarryHrs;
+            string strHrs = qty.ToString("00");
+            string strMin = ((int)vRemMin).ToString("00");
 
-            return gg + ":" + str121;
+            return strHrs + ":" + strMin;
         }
         public string fnGetRevenue(string cmpId, string oId, string vCatID, string vID)
         {
@@ -1106,10 +1106,10 @@ namespace ChannelManagerLib
             try
             {
                 sqlstr = "Select Count(*) From fo_guest_inform Where Company_ID='" + CompanyId.Trim() + "' And guest_inform_ty_id = 'G' and TARIFF_APPL_IND is null and ISNULL(TAX_APPL_IND, 0) = 1 And Guest_INFORM_ID='" + vGstID + "'";
-                string gi;
-                gi = objTrn.GetStringVal(sqlstr);
-                int ci = Convert.ToInt32(gi.ToString());
-                if (ci > 0)
+                string strCnt;
+                strCnt = objTrn.GetStringVal(sqlstr);
+                int intCnt = Convert.ToInt32(strCnt.ToString());
+                if (intCnt > 0)
                 {
                     binD = true;
                 }
