@@ -79,7 +79,7 @@ namespace ChannelManagerLib
                 }
                 string strDateFormat = "";
                 string gt = objGlobTime.fnGetGMTTime(_VirtualDomain, crConString, "1");
-                string ssql10 = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TMODE, gt, ref strDateFormat);
+                string strUpdateTime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TMODE, gt, ref strDateFormat);
 
                 int m = 0;
                 for (m = 0; m < crResGuest.Length; m++)
@@ -425,7 +425,7 @@ namespace ChannelManagerLib
                             "',40),Left('" + fnSqlStr(wsGcity) + "',25),Left('" + fnSqlStr(wsGzip) + "',10)," + xCc + ",Left('" + fnSqlStr(wsGmob) +
                             "',40),Left('" + fnSqlStr(wsGeml) + "',40),'" + sLanguage + "','" + wsMksgt + "','" + wsGTy + "','" +
                             fnSqlStr(wsGgend) + "'," +
-                            xVc + ",Left('" + CRSUserID + "',6)," + ssql10 + "," + wsCGid + ",1," + wsDob +
+                            xVc + ",Left('" + CRSUserID + "',6)," + strUpdateTime + "," + wsCGid + ",1," + wsDob +
                             ",'" + wsDocTy + "','" + fnSqlStr(wsDocNo) + "','" + fnSqlStr(wsProf) + "','" + fnSqlStr(guestMobile) + "','" +
                             fnSqlStr(wsGotel) + "','" + fnSqlStr(wsG_Sal) + "','" + wsBinst + "','" + wsBsrc + "','" + wsGuestSta +
                             "','" + crCompanyCode + "'";
@@ -481,7 +481,7 @@ namespace ChannelManagerLib
                             _Sql += ",NULL";
 
                         _Sql +=
-                            ",'" + CRSUserID + "'," + ssql10 + "," + _wsLoyalty + "," + _wsGreentax + "," +
+                            ",'" + CRSUserID + "'," + strUpdateTime + "," + _wsLoyalty + "," + _wsGreentax + "," +
                             "'" + fnSqlStr(wsGWa1) + "','" + fnSqlStr(wsGWa2) + "','" + fnSqlStr(wsGWa3) + "','" + fnSqlStr(wsGWcity) + "','" + fnSqlStr(wsGWzip) +
                             "','" + fnSqlStr(wsGWcntr) + "'," + xCc + ")";
                         cmdTran.CommandText = _Sql;
@@ -623,7 +623,7 @@ namespace ChannelManagerLib
                             else
                                 _Sql += ",TT_ID = NULL";
 
-                            _Sql += " , UPDATE_BY = @UpdateBy, UPDATE_DT =  " + ssql10 + ",D1_ID=" +
+                            _Sql += " , UPDATE_BY = @UpdateBy, UPDATE_DT =  " + strUpdateTime + ",D1_ID=" +
                                      "@Loyalty,GRTX_IND=@GreenTax,O_A1 = @OA1,O_A2 = " +
                                      "@OA2,O_A3 = @OA3,O_A5 = @OA5,O_A6 = @OA6" +
                                      ",O_A7 = @OA7" + " where Company_ID = @CompanyID" +

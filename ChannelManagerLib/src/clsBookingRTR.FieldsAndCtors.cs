@@ -27,22 +27,22 @@ namespace ChannelManagerLib
         public crRouting2[] crResRoute2 { get => resRouting2; set => resRouting2 = value; }
         public crAutoCharge[] crResAutoCh { get => resAutoCharge; set => resAutoCharge = value; }
         public crPickDrop crResPickDrop { get => resPickDrop; set => resPickDrop = value; }
-        public string crWebSource { get => strValue1; set => strValue1 = value; }
-        public string crWebSourceCode { get => strValue2; set => strValue2 = value; }
-        public string crWebRefPMS { get => strValue3; set => strValue3 = value; }
-        public string crWebRefCRS { get => strValue4; set => strValue4 = value; }
-        public string crWebToken { get => strValue5; set => strValue5 = value; }
-        public string crTimeSpan { get => strValue6; set => strValue6 = value; }
-        public string crPortal { get => strValue7; set => strValue7 = value; }
-        public string crOtaShrtNm { get => strValue8; set => strValue8 = value; }
-        public string crChmgrMode { get => strValue9; set => strValue9 = value; }
-        public string crChmgrResId { get => strValue10; set => strValue10 = value; }
+        public string crWebSource { get => webSource; set => webSource = value; }
+        public string crWebSourceCode { get => webSourceCode; set => webSourceCode = value; }
+        public string crWebRefPMS { get => webRefPms; set => webRefPms = value; }
+        public string crWebRefCRS { get => webRefCrs; set => webRefCrs = value; }
+        public string crWebToken { get => webToken; set => webToken = value; }
+        public string crTimeSpan { get => timeSpan; set => timeSpan = value; }
+        public string crPortal { get => portal; set => portal = value; }
+        public string crOtaShrtNm { get => otaShrtNm; set => otaShrtNm = value; }
+        public string crChmgrMode { get => chmgrMode; set => chmgrMode = value; }
+        public string crChmgrResId { get => chmgrResId; set => chmgrResId = value; }
         /// <summary>
         /// The list is held by reference and is not copied. Adding to or clearing it through either
         /// this property or the caller's reference changes the same list.
         /// </summary>
-        public List<string> crLstChmgrIds { get => strList; set => strList = value; }
-        public string crCompanyID { get => strValue11; set => strValue11 = value; }
+        public List<string> crLstChmgrIds { get => chmgrIds; set => chmgrIds = value; }
+        public string crCompanyID { get => companyId; set => companyId = value; }
 
         /// <summary>
         /// Working state for one booking starts here. These fields belong to the instance, and the

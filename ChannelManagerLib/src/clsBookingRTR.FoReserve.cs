@@ -16,31 +16,31 @@ namespace ChannelManagerLib
         private bool CreateFoReserve(DataTable _dtTrfLog, int intReInst, SqlCommand cmdTran, GreenwichMeanTime objGlobTime, clsCommonData objCmnData)
         {
             XmlDocument document = new XmlDocument();
-            int num = 0;
+            int iPax = 0;
             string strSql = string.Empty;
-            string str2 = string.Empty;
+            string strContNm = string.Empty;
             bool isResDate = false;
-            string text1 = string.Empty;
-            string text2 = string.Empty;
-            string str9 = string.Empty;
-            StringBuilder builder = new StringBuilder();
+            string strColumns = string.Empty;
+            string strValues = string.Empty;
+            string strInsertSql = string.Empty;
+            StringBuilder sbUpdateSql = new StringBuilder();
             this.CRSUserID = this.crGdsCode;
             this.strComPmsId = this.crCompanyCode;
             this.wsStat = 1;
             this.wsConvr = 1M;
             this.strTravPmsId = this.crTrvAgentCode;
             string sTimeZone = "";
-            string s = objGlobTime.fnGetGMTTime(this.crCompanyID, this.crConString, "1");
-            string strUpdateTime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TimeLy, s, ref sTimeZone);
-            string strRTime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TimeWw, s, ref sTimeZone);
+            string strGmtTime = objGlobTime.fnGetGMTTime(this.crCompanyID, this.crConString, "1");
+            string strUpdateTime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TimeLy, strGmtTime, ref sTimeZone);
+            string strRTime = objGlobTime.fnGetGMT(GreenwichMeanTime.wGMT.TimeWw, strGmtTime, ref sTimeZone);
             if (this.wsGcntr == "")
             {
                 this.crSql = " SELECT COUNTRY_ID FROM MST_COMPANY WHERE COMPANY_ID='" + this.crCompanyID + "'";
                 cmdTran.CommandText = this.crSql;
                 this.wsGcntr = cmdTran.ExecuteScalar().ToString().Trim();
             }
-            num = (this.wsAdl + this.wsCh1) + this.wsCh2 + this.wsCh3;
-            this.wsTrcnt = this.fnGetNewTariffCount(this.crCompanyID, this.wsRmty.Trim(), num, this.wsCurid, this.wsRtty, this.wsAdt, this.wsAdl, 0, 0, cmdTran);
+            iPax = (this.wsAdl + this.wsCh1) + this.wsCh2 + this.wsCh3;
+            this.wsTrcnt = this.fnGetNewTariffCount(this.crCompanyID, this.wsRmty.Trim(), iPax, this.wsCurid, this.wsRtty, this.wsAdt, this.wsAdl, 0, 0, cmdTran);
             this.wsPlnid = objCmnData.getPlanTrf(this.crCompanyID, this.wsRmty.Trim(), this.wsRtty, this.wsCurid, wsInit.csDate.wFormatDate(this.wsAdt), cmdTran, this.IsDBool);
             try
             {
@@ -80,11 +80,11 @@ namespace ChannelManagerLib
             {
                 this.wsDisFood = objCmnData.fnCheckPackageApplicable(this.crCompanyID, cmdTran, this.crArrival, this.IsTrfYrAppl, this.IsDBool, this.crRoomType, this.crRateCode, this.crCurrency);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
                 try
                 {
-                    new ClsDataBaseLog().fnCreateLogtoDB(exception3.Message.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                    new ClsDataBaseLog().fnCreateLogtoDB(exception.Message.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
                 }
                 catch (Exception)
                 {
@@ -124,61 +124,61 @@ namespace ChannelManagerLib
                     cmdTran.CommandText = "Insert Into FO_RESERVE1  Select * from FO_RESERVE Where Company_Id = '" + this.crCompanyID.Trim() + "' and Reserve_No =' " + this.wsPmrno + "'";
                     cmdTran.ExecuteNonQuery();
                 }
-                builder.Append("Update Fo_Reserve set ");
-                builder.Append(" Room_Ty_Id='" + this.wsRmty.Trim() + "',");
-                builder.Append("Arrival_Dt='" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "',");
-                builder.Append("Arrival_Tm='" + this.wsAtm.Trim() + "',");
+                sbUpdateSql.Append("Update Fo_Reserve set ");
+                sbUpdateSql.Append(" Room_Ty_Id='" + this.wsRmty.Trim() + "',");
+                sbUpdateSql.Append("Arrival_Dt='" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "',");
+                sbUpdateSql.Append("Arrival_Tm='" + this.wsAtm.Trim() + "',");
                 if (this.wsAfl.Trim() != "")
                 {
-                    builder.Append("Arrival_Flight=LEFT('" + this.wsAfl + "',30),");
+                    sbUpdateSql.Append("Arrival_Flight=LEFT('" + this.wsAfl + "',30),");
                 }
                 else
                 {
-                    builder.Append("Arrival_Flight=NULL,");
+                    sbUpdateSql.Append("Arrival_Flight=NULL,");
                 }
-                builder.Append("Departure_Dt='" + wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump) + "',");
-                builder.Append("Departure_Tm='" + this.wsDtm.Trim() + "',");
+                sbUpdateSql.Append("Departure_Dt='" + wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump) + "',");
+                sbUpdateSql.Append("Departure_Tm='" + this.wsDtm.Trim() + "',");
                 if (this.wsDfl.Trim() != "")
                 {
-                    builder.Append("Departure_Flight=LEFT('" + this.wsDfl + "',30),");
+                    sbUpdateSql.Append("Departure_Flight=LEFT('" + this.wsDfl + "',30),");
                 }
                 else
                 {
-                    builder.Append("Departure_Flight=NULL,");
+                    sbUpdateSql.Append("Departure_Flight=NULL,");
                 }
-                builder.Append("Reserve_Rooms=" + this.wsRms + ",");
-                builder.Append("Pax=" + num + ",");
-                builder.Append("Adult=" + this.wsAdl + ",");
-                builder.Append("Child=" + this.wsCh1 + ",");
-                builder.Append("Ch_2=" + this.wsCh2 + ",");
-                builder.Append("Ch_3=" + this.wsCh3 + ",");
+                sbUpdateSql.Append("Reserve_Rooms=" + this.wsRms + ",");
+                sbUpdateSql.Append("Pax=" + iPax + ",");
+                sbUpdateSql.Append("Adult=" + this.wsAdl + ",");
+                sbUpdateSql.Append("Child=" + this.wsCh1 + ",");
+                sbUpdateSql.Append("Ch_2=" + this.wsCh2 + ",");
+                sbUpdateSql.Append("Ch_3=" + this.wsCh3 + ",");
                 if (this.J1_IND == 1)
                 {
-                    builder.Append("A4_Ind='" + this.wsInf + "',");
+                    sbUpdateSql.Append("A4_Ind='" + this.wsInf + "',");
                 }
                 else
                 {
-                    builder.Append("A4_Ind=NULL,");
+                    sbUpdateSql.Append("A4_Ind=NULL,");
                 }
-                builder.Append("Guest_Id=" + this.wsPGid + ",");
-                builder.Append("Gend_Id='" + this.wsGgend.Trim() + "',");
+                sbUpdateSql.Append("Guest_Id=" + this.wsPGid + ",");
+                sbUpdateSql.Append("Gend_Id='" + this.wsGgend.Trim() + "',");
                 if (this.strComPmsId.Trim() != "")
                 {
-                    builder.Append("Guest_Party_Id='" + this.strComPmsId + "',");
+                    sbUpdateSql.Append("Guest_Party_Id='" + this.strComPmsId + "',");
                 }
                 else
                 {
-                    builder.Append("Guest_Party_Id=NULL,");
+                    sbUpdateSql.Append("Guest_Party_Id=NULL,");
                 }
                 if (this.wsCnm.Trim() != "")
                 {
-                    builder.Append("GUEST_PARTY_NM=LEFT('" + this.wsCnm + "',40),");
+                    sbUpdateSql.Append("GUEST_PARTY_NM=LEFT('" + this.wsCnm + "',40),");
                 }
                 else
                 {
-                    builder.Append("GUEST_PARTY_NM=NULL,");
+                    sbUpdateSql.Append("GUEST_PARTY_NM=NULL,");
                 }
-                builder.Append("Guest1_Title_Id='" + this.wsGtit.Trim() + "',");
+                sbUpdateSql.Append("Guest1_Title_Id='" + this.wsGtit.Trim() + "',");
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 0)))
                 {
                     if (((this.wsGlnm.Trim() != "") && (this.wsGfnm.Trim() != "")))
@@ -193,512 +193,512 @@ namespace ChannelManagerLib
                     {
                         strSql = this.wsGfnm.Trim();
                     }
-                    builder.Append("Guest1_NM=LEFT('" + strSql + "',40),");
+                    sbUpdateSql.Append("Guest1_NM=LEFT('" + strSql + "',40),");
                 }
                 else if ((this.DefaultNameInd == 2))
                 {
-                    builder.Append("Guest1_NM=LEFT('" + this.wsGfnm.Trim() + " " + this.wsGlnm.Trim() + "',40),");
+                    sbUpdateSql.Append("Guest1_NM=LEFT('" + this.wsGfnm.Trim() + " " + this.wsGlnm.Trim() + "',40),");
                 }
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 2)))
                 {
-                    builder.Append("C2_N1=LEFT('" + this.wsGfnm + "',30),");
-                    builder.Append("C2_N2=LEFT('" + this.wsGlnm + "',25),");
+                    sbUpdateSql.Append("C2_N1=LEFT('" + this.wsGfnm + "',30),");
+                    sbUpdateSql.Append("C2_N2=LEFT('" + this.wsGlnm + "',25),");
                 }
                 if ((this.DefaultNameInd == 1))
                 {
                     if (((this.wsBlnm.Trim() != "") && (this.wsBfnm.Trim() != "")))
                     {
-                        str2 = this.wsBlnm.Trim() + ", " + this.wsBfnm.Trim();
+                        strContNm = this.wsBlnm.Trim() + ", " + this.wsBfnm.Trim();
                     }
                     else if ((this.wsBlnm.Trim() != ""))
                     {
-                        str2 = this.wsBlnm.Trim();
+                        strContNm = this.wsBlnm.Trim();
                     }
                     else if ((this.wsBfnm.Trim() != ""))
                     {
-                        str2 = this.wsBfnm.Trim();
+                        strContNm = this.wsBfnm.Trim();
                     }
                 }
                 else if ((this.DefaultNameInd == 2))
                 {
-                    str2 = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
+                    strContNm = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
                 }
                 else if ((this.DefaultNameInd == 0))
                 {
-                    str2 = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
+                    strContNm = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
                 }
                 if (this.wsGa1.Trim() != "")
                 {
-                    builder.Append("Add1=LEFT('" + this.wsGa1 + "',40),");
+                    sbUpdateSql.Append("Add1=LEFT('" + this.wsGa1 + "',40),");
                 }
                 if (this.wsGa2.Trim() != "")
                 {
-                    builder.Append("Add2=LEFT('" + this.wsGa2 + "',40),");
+                    sbUpdateSql.Append("Add2=LEFT('" + this.wsGa2 + "',40),");
                 }
                 if (this.wsGa3.Trim() != "")
                 {
-                    builder.Append("Add3=LEFT('" + this.wsGa3 + "',40),");
+                    sbUpdateSql.Append("Add3=LEFT('" + this.wsGa3 + "',40),");
                 }
                 if (this.wsGcity.Trim() != "")
                 {
-                    builder.Append("Place=LEFT('" + this.wsGcity + "',25),");
+                    sbUpdateSql.Append("Place=LEFT('" + this.wsGcity + "',25),");
                 }
                 if (this.wsGzip.Trim() != "")
                 {
-                    builder.Append("Pin_Cd=LEFT('" + this.wsGzip + "',10),");
+                    sbUpdateSql.Append("Pin_Cd=LEFT('" + this.wsGzip + "',10),");
                 }
-                builder.Append("Country_Id=LEFT('" + this.wsGcntr + "',4),");
+                sbUpdateSql.Append("Country_Id=LEFT('" + this.wsGcntr + "',4),");
                 if (this.wsGmob.Trim() != "")
                 {
-                    builder.Append("Tel=LEFT('" + this.wsGmob + "',40),");
+                    sbUpdateSql.Append("Tel=LEFT('" + this.wsGmob + "',40),");
                 }
                 if (this.wsGeml.Trim() != "")
                 {
-                    builder.Append("EMail=LEFT('" + this.wsGeml + "',200),");
+                    sbUpdateSql.Append("EMail=LEFT('" + this.wsGeml + "',200),");
                 }
                 if (this.wsGrtel.Trim() != "")
                 {
-                    builder.Append("Mobile=LEFT('" + this.wsGrtel + "',40),");
+                    sbUpdateSql.Append("Mobile=LEFT('" + this.wsGrtel + "',40),");
                 }
-                if (str2.Trim() != "")
+                if (strContNm.Trim() != "")
                 {
-                    builder.Append("Cont_NM=LEFT('" + str2 + "',40),");
+                    sbUpdateSql.Append("Cont_NM=LEFT('" + strContNm + "',40),");
                 }
                 if (this.wsBa1.Trim() != "")
                 {
-                    builder.Append("Cont_Add1=LEFT('" + this.wsBa1 + "',40),");
+                    sbUpdateSql.Append("Cont_Add1=LEFT('" + this.wsBa1 + "',40),");
                 }
                 if (this.wsBa2.Trim() != "")
                 {
-                    builder.Append("Cont_Add2=LEFT('" + this.wsBa2 + "',40),");
+                    sbUpdateSql.Append("Cont_Add2=LEFT('" + this.wsBa2 + "',40),");
                 }
                 if (this.wsBa3.Trim() != "")
                 {
-                    builder.Append("Cont_Add3=LEFT('" + this.wsBa3 + "',40),");
+                    sbUpdateSql.Append("Cont_Add3=LEFT('" + this.wsBa3 + "',40),");
                 }
                 if (this.wsBcity.Trim() != "")
                 {
-                    builder.Append("Cont_Place=LEFT('" + this.wsBcity + "',25),");
+                    sbUpdateSql.Append("Cont_Place=LEFT('" + this.wsBcity + "',25),");
                 }
                 if (this.wsBzip.Trim() != "")
                 {
-                    builder.Append("Cont_Pin_Cd=LEFT('" + this.wsBzip + "',10),");
+                    sbUpdateSql.Append("Cont_Pin_Cd=LEFT('" + this.wsBzip + "',10),");
                 }
                 if (this.wsBrtel.Trim() != "")
                 {
-                    builder.Append("Cont_Tel=LEFT('" + this.wsBrtel + "',40),");
+                    sbUpdateSql.Append("Cont_Tel=LEFT('" + this.wsBrtel + "',40),");
                 }
                 if (this.wsBeml.Trim() != "")
                 {
-                    builder.Append("Cont_EMail=LEFT('" + this.wsBeml + "',40),");
+                    sbUpdateSql.Append("Cont_EMail=LEFT('" + this.wsBeml + "',40),");
                 }
                 if (this.wsRemr1.Trim() != "")
                 {
-                    builder.Append("Sp_Instruct=LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),");
+                    sbUpdateSql.Append("Sp_Instruct=LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),");
                 }
                 if (this.wsRemr2.Trim() != "")
                 {
-                    builder.Append("Sp_Message=LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),");
+                    sbUpdateSql.Append("Sp_Message=LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),");
                 }
                 if (this.wsCheckin.Trim() != "")
                 {
-                    builder.Append("H2_NM=LEFT('" + this.wsCheckin.Replace("\n", "\r\n") + "',300),");
+                    sbUpdateSql.Append("H2_NM=LEFT('" + this.wsCheckin.Replace("\n", "\r\n") + "',300),");
                 }
                 if (this.wsRemr3.Trim() != "")
                 {
-                    builder.Append("Rem2=LEFT('" + this.wsRemr3.Replace("\n", "\r\n") + "',240),");
+                    sbUpdateSql.Append("Rem2=LEFT('" + this.wsRemr3.Replace("\n", "\r\n") + "',240),");
                 }
                 else if (this.wsFoIns.Trim() != "")
                 {
-                    builder.Append("Rem2=LEFT('" + this.wsFoIns.Replace("\n", "\r\n") + "',240),");
+                    sbUpdateSql.Append("Rem2=LEFT('" + this.wsFoIns.Replace("\n", "\r\n") + "',240),");
                 }
                 if (this.wsVstSts.Trim() != "")
                 {
-                    builder.Append("Ps_Nar='" + this.wsVstSts.Replace("\n", "\r\n") + "',");
+                    sbUpdateSql.Append("Ps_Nar='" + this.wsVstSts.Replace("\n", "\r\n") + "',");
                 }
                 else if (this.wsPsNar != "")
                 {
-                    builder.Append("PS_NAR='" + this.wsPsNar + "',");
+                    sbUpdateSql.Append("PS_NAR='" + this.wsPsNar + "',");
                 }
                 else
                 {
-                    builder.Append("PS_NAR=NULL,");
+                    sbUpdateSql.Append("PS_NAR=NULL,");
                 }
-                builder.Append("Busin_Source_Id='" + this.wsBsrc + "',");
-                builder.Append("Mark_Segmnt_Id='" + this.wsMksgt + "',");
+                sbUpdateSql.Append("Busin_Source_Id='" + this.wsBsrc + "',");
+                sbUpdateSql.Append("Mark_Segmnt_Id='" + this.wsMksgt + "',");
                 if (this.wsGTy.Trim() != "")
                 {
-                    builder.Append("Guest_ty_id='" + this.wsGTy + "',");
+                    sbUpdateSql.Append("Guest_ty_id='" + this.wsGTy + "',");
                 }
                 if (this.wsGrp.Trim() != "")
                 {
-                    builder.Append("d2_no=" + this.wsGrp + ",");
+                    sbUpdateSql.Append("d2_no=" + this.wsGrp + ",");
                 }
                 else
                 {
-                    builder.Append("d2_no=NULL,");
+                    sbUpdateSql.Append("d2_no=NULL,");
                 }
                 if (this.wsGTax.Trim() != "")
                 {
-                    builder.Append("DYN1='" + this.wsGTax + "',");
+                    sbUpdateSql.Append("DYN1='" + this.wsGTax + "',");
                 }
                 else
                 {
-                    builder.Append("DYN1=NULL,");
+                    sbUpdateSql.Append("DYN1=NULL,");
                 }
                 if (this.wsPBillNo.Trim() != "")
                 {
-                    builder.Append("DYN1_ID='" + this.wsPBillNo + "',");
+                    sbUpdateSql.Append("DYN1_ID='" + this.wsPBillNo + "',");
                 }
                 else
                 {
-                    builder.Append("DYN1_ID=NULL,");
+                    sbUpdateSql.Append("DYN1_ID=NULL,");
                 }
                 if (this.wsUPLN.Trim() != "")
                 {
-                    builder.Append("UPLN='" + this.wsUPLN + "',");
+                    sbUpdateSql.Append("UPLN='" + this.wsUPLN + "',");
                 }
                 else
                 {
-                    builder.Append("UPLN=NULL,");
+                    sbUpdateSql.Append("UPLN=NULL,");
                 }
                 if (this.wsAt1Dt.Trim() != "")
                 {
-                    builder.Append("AT1_DT='" + wsInit.csDate.wFormatDate(this.wsAt1Dt, wsInit.csDate.wDateFormat.Jump, true) + "',");
+                    sbUpdateSql.Append("AT1_DT='" + wsInit.csDate.wFormatDate(this.wsAt1Dt, wsInit.csDate.wDateFormat.Jump, true) + "',");
                 }
                 else
                 {
-                    builder.Append("AT1_DT=NULL,");
+                    sbUpdateSql.Append("AT1_DT=NULL,");
                 }
                 if (this.wsED.Trim() != "")
                 {
-                    builder.Append("E_D='" + wsInit.csDate.wFormatDate(this.wsED, wsInit.csDate.wDateFormat.Jump, true) + "',");
+                    sbUpdateSql.Append("E_D='" + wsInit.csDate.wFormatDate(this.wsED, wsInit.csDate.wDateFormat.Jump, true) + "',");
                 }
                 else
                 {
-                    builder.Append("E_D=NULL,");
+                    sbUpdateSql.Append("E_D=NULL,");
                 }
                 if (this.wsRTCLS.Trim() != "")
                 {
-                    builder.Append("RATE_CLASS_TYPE='" + this.wsRTCLS + "',");
+                    sbUpdateSql.Append("RATE_CLASS_TYPE='" + this.wsRTCLS + "',");
                 }
                 else
                 {
-                    builder.Append("RATE_CLASS_TYPE=NULL,");
+                    sbUpdateSql.Append("RATE_CLASS_TYPE=NULL,");
                 }
                 if (this.wsSalp.Trim() != "")
                 {
-                    builder.Append("sale_p_id='" + this.wsSalp + "',");
+                    sbUpdateSql.Append("sale_p_id='" + this.wsSalp + "',");
                 }
                 if (this.wsBinst.Trim() != "")
                 {
-                    builder.Append("Bill_Inst_Id='" + this.wsBinst + "',");
+                    sbUpdateSql.Append("Bill_Inst_Id='" + this.wsBinst + "',");
                 }
-                builder.Append("Tariff=" + this.wsTramt + ",");
-                builder.Append("Tariff_Occup_For=" + this.wsTrcnt + ",");
-                builder.Append("Tariff_Disc_Per=" + this.wsTrdp + ",");
-                builder.Append("Tariff_Disc_Amt=" + this.wsTrda + ",");
+                sbUpdateSql.Append("Tariff=" + this.wsTramt + ",");
+                sbUpdateSql.Append("Tariff_Occup_For=" + this.wsTrcnt + ",");
+                sbUpdateSql.Append("Tariff_Disc_Per=" + this.wsTrdp + ",");
+                sbUpdateSql.Append("Tariff_Disc_Amt=" + this.wsTrda + ",");
                 if (this.wsTrdn.Trim() != "")
                 {
-                    builder.Append("Disc_Ty_Id=LEFT('" + this.wsTrdn + "',80),");
+                    sbUpdateSql.Append("Disc_Ty_Id=LEFT('" + this.wsTrdn + "',80),");
                 }
-                builder.Append("DISC_LIQR=" + this.wsTrdaF + ",");
+                sbUpdateSql.Append("DISC_LIQR=" + this.wsTrdaF + ",");
                 if (this.wsPlnid != "")
                 {
-                    builder.Append("Plan_Id='" + this.wsPlnid + "',");
+                    sbUpdateSql.Append("Plan_Id='" + this.wsPlnid + "',");
                 }
-                builder.Append("Extra_Adl_Chr=" + this.wsEaamt + ",");
-                builder.Append("Extra_Child_Chr=" + this.wsEcam1 + ",");
-                builder.Append("Tariff_Forn=" + this.wsTramt_f + ",");
-                builder.Append("Extra_Adult_Forn=" + this.wsEaamt_f + ",");
-                builder.Append("Extra_Child_Forn=" + this.wsEcam1_f + ",");
-                builder.Append("Rate_Ty_Id='" + this.wsRtty + "',");
-                builder.Append("Currency_Id='" + this.wsCurid + "',");
+                sbUpdateSql.Append("Extra_Adl_Chr=" + this.wsEaamt + ",");
+                sbUpdateSql.Append("Extra_Child_Chr=" + this.wsEcam1 + ",");
+                sbUpdateSql.Append("Tariff_Forn=" + this.wsTramt_f + ",");
+                sbUpdateSql.Append("Extra_Adult_Forn=" + this.wsEaamt_f + ",");
+                sbUpdateSql.Append("Extra_Child_Forn=" + this.wsEcam1_f + ",");
+                sbUpdateSql.Append("Rate_Ty_Id='" + this.wsRtty + "',");
+                sbUpdateSql.Append("Currency_Id='" + this.wsCurid + "',");
                 if (this.wsUpRms.Trim() != "")
                 {
-                    builder.Append("REGN_ID=LEFT('" + this.wsUpRms + "',8),");
+                    sbUpdateSql.Append("REGN_ID=LEFT('" + this.wsUpRms + "',8),");
                 }
                 else
                 {
-                    builder.Append("REGN_ID=NULL,");
+                    sbUpdateSql.Append("REGN_ID=NULL,");
                 }
                 if (this.wsUpResTy.Trim() != "")
                 {
-                    builder.Append("A6_IND='" + this.wsUpResTy + "',");
+                    sbUpdateSql.Append("A6_IND='" + this.wsUpResTy + "',");
                 }
                 else
                 {
-                    builder.Append("A6_IND=NULL,");
+                    sbUpdateSql.Append("A6_IND=NULL,");
                 }
                 if (this.wsUpRes.Trim() != "")
                 {
-                    builder.Append("N_NM=LEFT('" + this.wsUpRes + "',20),");
+                    sbUpdateSql.Append("N_NM=LEFT('" + this.wsUpRes + "',20),");
                 }
                 else
                 {
-                    builder.Append("N_NM=NULL,");
+                    sbUpdateSql.Append("N_NM=NULL,");
                 }
-                builder.Append("Conv_Rate='" + this.wsConvr + "',");
-                builder.Append("Reserve_Status='" + this.wsStat + "',");
-                builder.Append("Reserve_Ty='" + this.wsStat + "',");
+                sbUpdateSql.Append("Conv_Rate='" + this.wsConvr + "',");
+                sbUpdateSql.Append("Reserve_Status='" + this.wsStat + "',");
+                sbUpdateSql.Append("Reserve_Ty='" + this.wsStat + "',");
                 if (this.wsCa1.Trim() != "")
                 {
-                    builder.Append("CAdd1=LEFT('" + this.wsCa1 + "',40),");
+                    sbUpdateSql.Append("CAdd1=LEFT('" + this.wsCa1 + "',40),");
                 }
                 if (this.wsCa2.Trim() != "")
                 {
-                    builder.Append("CAdd2=LEFT('" + this.wsCa2 + "',40),");
+                    sbUpdateSql.Append("CAdd2=LEFT('" + this.wsCa2 + "',40),");
                 }
                 if (this.wsCa3.Trim() != "")
                 {
-                    builder.Append("CAdd3=LEFT('" + this.wsCa3 + "',40),");
+                    sbUpdateSql.Append("CAdd3=LEFT('" + this.wsCa3 + "',40),");
                 }
                 if (this.wsCcity.Trim() != "")
                 {
-                    builder.Append("CPlace=LEFT('" + this.wsCcity + "',25),");
+                    sbUpdateSql.Append("CPlace=LEFT('" + this.wsCcity + "',25),");
                 }
                 if (this.wsCzip.Trim() != "")
                 {
-                    builder.Append("CPin_Cd=LEFT('" + this.wsCzip + "',10),");
+                    sbUpdateSql.Append("CPin_Cd=LEFT('" + this.wsCzip + "',10),");
                 }
                 if (this.wsCtel1.Trim() != "")
                 {
-                    builder.Append("CTel=LEFT('" + this.wsCtel1 + "',40),");
+                    sbUpdateSql.Append("CTel=LEFT('" + this.wsCtel1 + "',40),");
                 }
                 if (this.wsPaymd.Trim() != "")
                 {
-                    builder.Append("Payment_Mode_Id='" + this.wsPaymd + "',");
+                    sbUpdateSql.Append("Payment_Mode_Id='" + this.wsPaymd + "',");
                 }
                 if (this.wsCcid.Trim() != "")
                 {
-                    builder.Append("CCard_Party_Id='" + this.wsCcid + "',");
+                    sbUpdateSql.Append("CCard_Party_Id='" + this.wsCcid + "',");
                 }
                 if (this.wsCcno.Trim() != "")
                 {
-                    builder.Append("CCard_No=LEFT('" + this.wsCcno + "',20),");
+                    sbUpdateSql.Append("CCard_No=LEFT('" + this.wsCcno + "',20),");
                 }
                 if (this.wsCcedt.Trim() != "")
                 {
-                    builder.Append("CCard_Exp_Dt='" + wsInit.csDate.wFormatDate(this.wsCcedt, wsInit.csDate.wDateFormat.Jump) + "',");
+                    sbUpdateSql.Append("CCard_Exp_Dt='" + wsInit.csDate.wFormatDate(this.wsCcedt, wsInit.csDate.wDateFormat.Jump) + "',");
                 }
                 else
                 {
-                    builder.Append("CCard_Exp_Dt=NULL,");
+                    sbUpdateSql.Append("CCard_Exp_Dt=NULL,");
                 }
-                builder.Append("Dob=NULL,");
-                builder.Append("Lang_Id='" + this.sLanguage + "',");
-                builder.Append("Cntry_Res_Id='" + this.wsGNat + "',");
+                sbUpdateSql.Append("Dob=NULL,");
+                sbUpdateSql.Append("Lang_Id='" + this.sLanguage + "',");
+                sbUpdateSql.Append("Cntry_Res_Id='" + this.wsGNat + "',");
                 if ((this.JJ_IND == 1 || this.JJ_IND == 2) && this.K2_IND != 2)
                 {
                     if (this.wsPkChrg)
                     {
-                        builder.Append("A5_IND=1,");
+                        sbUpdateSql.Append("A5_IND=1,");
                     }
                     else if (this.wsPkup)
                     {
-                        builder.Append("A5_IND=2,");
+                        sbUpdateSql.Append("A5_IND=2,");
                     }
                     if (this.wsDpChrg)
                     {
-                        builder.Append("A1_IND=1,");
+                        sbUpdateSql.Append("A1_IND=1,");
                     }
                     else if (this.wsDrop)
                     {
-                        builder.Append("A1_IND=2,");
+                        sbUpdateSql.Append("A1_IND=2,");
                     }
                 }
                 if (this.J2_IND == 1)
                 {
-                    builder.Append("C8_ID=" + (this.strBkPmsId != "" ? this.strBkPmsId : "NULL") + ",");
+                    sbUpdateSql.Append("C8_ID=" + (this.strBkPmsId != "" ? this.strBkPmsId : "NULL") + ",");
                 }
                 if (this.wsTNT_DT != "")
                 {
-                    builder.Append("Cr_C_Dt='" + wsInit.csDate.wFormatDate(this.wsTNT_DT, wsInit.csDate.wDateFormat.Jump) + "',");
+                    sbUpdateSql.Append("Cr_C_Dt='" + wsInit.csDate.wFormatDate(this.wsTNT_DT, wsInit.csDate.wDateFormat.Jump) + "',");
                 }
                 else
                 {
-                    builder.Append("Cr_C_Dt=NULL,");
+                    sbUpdateSql.Append("Cr_C_Dt=NULL,");
                 }
-                builder.Append("L_No=NULL,");
-                builder.Append("UPDATE_BY='" + this.CRSUserID + "',");
-                builder.Append("UPDATE_DT=" + strUpdateTime + ",");
-                builder.Append("A_DT=" + strUpdateTime + ",");
+                sbUpdateSql.Append("L_No=NULL,");
+                sbUpdateSql.Append("UPDATE_BY='" + this.CRSUserID + "',");
+                sbUpdateSql.Append("UPDATE_DT=" + strUpdateTime + ",");
+                sbUpdateSql.Append("A_DT=" + strUpdateTime + ",");
                 if (this.wsGuestSta.Trim() != "")
                 {
-                    builder.Append("Guest_status_Id='" + this.wsGuestSta + "',");
+                    sbUpdateSql.Append("Guest_status_Id='" + this.wsGuestSta + "',");
                 }
                 if (this.wschannel != "")
                 {
-                    builder.Append("M_Ind='" + this.wschannel + "',");
+                    sbUpdateSql.Append("M_Ind='" + this.wschannel + "',");
                 }
                 if (this.wsvoucherNo != "")
                 {
-                    builder.Append("Rem1=LEFT('" + this.wsvoucherNo + "',80),");
+                    sbUpdateSql.Append("Rem1=LEFT('" + this.wsvoucherNo + "',80),");
                 }
-                builder.Append("O_Nm=LEFT('" + this.wsRefNo + "',40),");
+                sbUpdateSql.Append("O_Nm=LEFT('" + this.wsRefNo + "',40),");
                 if (this.wsProm != "")
                 {
-                    builder.Append("B1_ID=LEFT('" + this.wsProm + "',100),");
+                    sbUpdateSql.Append("B1_ID=LEFT('" + this.wsProm + "',100),");
                 }
                 if (this.wsRtFix != 0)
                 {
-                    builder.Append("F2_ID=NULL,");
+                    sbUpdateSql.Append("F2_ID=NULL,");
                 }
                 else
                 {
-                    builder.Append("F2_ID=1,");
+                    sbUpdateSql.Append("F2_ID=1,");
                 }
                 if (this.wsResMode != "")
                 {
-                    builder.Append("RESV_MODE_ID='" + this.wsResMode + "',");
+                    sbUpdateSql.Append("RESV_MODE_ID='" + this.wsResMode + "',");
                 }
-                builder.Append("Trv_Agent_Id='" + this.strTravPmsId.Trim() + "',");
+                sbUpdateSql.Append("Trv_Agent_Id='" + this.strTravPmsId.Trim() + "',");
                 if (this.VBLKNO != 0L)
                 {
-                    builder.Append("Rm_Blk_No=" + this.VBLKNO + ",");
+                    sbUpdateSql.Append("Rm_Blk_No=" + this.VBLKNO + ",");
                 }
                 else
                 {
-                    builder.Append("Rm_Blk_No=NULL,");
+                    sbUpdateSql.Append("Rm_Blk_No=NULL,");
                 }
                 if (this.wsSourceID != "")
                 {
-                    builder.Append("G1_ID= '" + this.wsSourceID.Trim() + "',");
+                    sbUpdateSql.Append("G1_ID= '" + this.wsSourceID.Trim() + "',");
                 }
-                builder.Append("BS=NULL,");
+                sbUpdateSql.Append("BS=NULL,");
                 if (this.wsTrdty.Trim() != "")
                 {
-                    builder.Append("B2_ID= '" + this.wsTrdty.Trim() + "', ");
+                    sbUpdateSql.Append("B2_ID= '" + this.wsTrdty.Trim() + "', ");
                 }
                 else
                 {
-                    builder.Append("B2_ID=NULL, ");
+                    sbUpdateSql.Append("B2_ID=NULL, ");
                 }
                 if (this.wsCrDR_A != 0.0)
                 {
-                    builder.Append(" DR_A=" + this.wsCrDR_A + ",");
+                    sbUpdateSql.Append(" DR_A=" + this.wsCrDR_A + ",");
                 }
                 else
                 {
-                    builder.Append(" DR_A=NULL,");
+                    sbUpdateSql.Append(" DR_A=NULL,");
                 }
                 if (this.wsCrDR_D.Trim() != "")
                 {
-                    builder.Append(" DR_D= '" + wsInit.csDate.wFormatDate(this.wsCrDR_D, wsInit.csDate.wDateFormat.Jump) + "',");
+                    sbUpdateSql.Append(" DR_D= '" + wsInit.csDate.wFormatDate(this.wsCrDR_D, wsInit.csDate.wDateFormat.Jump) + "',");
                 }
                 else
                 {
-                    builder.Append(" DR_D=NULL,");
+                    sbUpdateSql.Append(" DR_D=NULL,");
                 }
                 if (this.wsCmpl_Rem.Trim() != "")
                 {
-                    builder.Append(" A2_RM= LEFT('" + this.wsCmpl_Rem + "',20),");
+                    sbUpdateSql.Append(" A2_RM= LEFT('" + this.wsCmpl_Rem + "',20),");
                 }
                 else
                 {
-                    builder.Append(" A2_RM=NULL,");
+                    sbUpdateSql.Append(" A2_RM=NULL,");
                 }
                 if (this.wsDisFood != 0)
                 {
-                    builder.Append(" DISC_FOOD=" + this.wsDisFood + ", ");
+                    sbUpdateSql.Append(" DISC_FOOD=" + this.wsDisFood + ", ");
                 }
                 else
                 {
-                    builder.Append(" DISC_FOOD=NULL,");
+                    sbUpdateSql.Append(" DISC_FOOD=NULL,");
                 }
                 if (this.wsSharer != "")
                 {
-                    builder.Append(" SH_IND=" + this.wsSharer + " ");
+                    sbUpdateSql.Append(" SH_IND=" + this.wsSharer + " ");
                 }
                 else
                 {
-                    builder.Append(" SH_IND=NULL, A3_NO=NULL ");
+                    sbUpdateSql.Append(" SH_IND=NULL, A3_NO=NULL ");
                 }
-                builder.Append(" ,PLAN_AMT=" + this.wsPlnAmt);
-                builder.Append(" ,PLAN_AMT_FORN=" + this.wsPlnAmt_f);
-                builder.Append(" ,PL_C=" + this.wsPcam1);
-                builder.Append(" ,PL_C_F=" + this.wsPcam1_f);
-                builder.Append(" ,A3_1=NULL");
+                sbUpdateSql.Append(" ,PLAN_AMT=" + this.wsPlnAmt);
+                sbUpdateSql.Append(" ,PLAN_AMT_FORN=" + this.wsPlnAmt_f);
+                sbUpdateSql.Append(" ,PL_C=" + this.wsPcam1);
+                sbUpdateSql.Append(" ,PL_C_F=" + this.wsPcam1_f);
+                sbUpdateSql.Append(" ,A3_1=NULL");
                 if (this.wsC5Id != 0)
                 {
-                    builder.Append(" ,C5_ID=1");
+                    sbUpdateSql.Append(" ,C5_ID=1");
                 }
                 else
                 {
-                    builder.Append(" ,C5_ID=NULL");
+                    sbUpdateSql.Append(" ,C5_ID=NULL");
                 }
                 if (this.wsK_Ind != 0)
                 {
-                    builder.Append(" ,K_IND=1");
+                    sbUpdateSql.Append(" ,K_IND=1");
                 }
                 else
                 {
-                    builder.Append(" ,K_IND=NULL");
+                    sbUpdateSql.Append(" ,K_IND=NULL");
                 }
                 if (this.wsGr_Ldr != 0)
                 {
-                    builder.Append(" ,C4_ID=1");
+                    sbUpdateSql.Append(" ,C4_ID=1");
                 }
                 else
                 {
-                    builder.Append(" ,C4_ID=NULL");
+                    sbUpdateSql.Append(" ,C4_ID=NULL");
                 }
                 if (this.wsVisitPurpose != "")
                 {
-                    builder.Append(" ,H1_ID='" + this.wsVisitPurpose + "'");
+                    sbUpdateSql.Append(" ,H1_ID='" + this.wsVisitPurpose + "'");
                 }
                 else
                 {
-                    builder.Append(" ,H1_ID=NULL");
+                    sbUpdateSql.Append(" ,H1_ID=NULL");
                 }
-                builder.Append(" WHERE ");
-                builder.Append(" Company_Id='" + this.crCompanyID + "' AND");
-                builder.Append(" R_No= " + this.wsPmEno + " AND");
-                builder.Append(" Reserve_No= " + this.wsPmrno);
-                cmdTran.CommandText = builder.ToString();
+                sbUpdateSql.Append(" WHERE ");
+                sbUpdateSql.Append(" Company_Id='" + this.crCompanyID + "' AND");
+                sbUpdateSql.Append(" R_No= " + this.wsPmEno + " AND");
+                sbUpdateSql.Append(" Reserve_No= " + this.wsPmrno);
+                cmdTran.CommandText = sbUpdateSql.ToString();
                 cmdTran.ExecuteNonQuery();
             }
             #endregion
             #region Create Booking
             string wsTime = objCmnData.fnGetGlobalTime(cmdTran, this.crCompanyID);
-            string[] strArray2 = wsTime.ToString().Split(new char[] { ' ' });
-            wsTime = strArray2[1].ToString().Replace(':', '.').Substring(0, 5);
+            string[] strTimeParts = wsTime.ToString().Split(new char[] { ' ' });
+            wsTime = strTimeParts[1].ToString().Replace(':', '.').Substring(0, 5);
             if ((this.wsReqTy == 1) || (this.wsResty.Trim() == "N"))
             {
                 #region Insert Booking
-                text1 = text1 + "Company_Id,";
-                text2 = text2 + "'" + this.crCompanyID + "',";
+                strColumns = strColumns + "Company_Id,";
+                strValues = strValues + "'" + this.crCompanyID + "',";
                 if (this.W3_IND == 1)
                 {
-                    text1 = text1 + "R_No,";
-                    text2 = text2 + this.wsPmEno + ",";
+                    strColumns = strColumns + "R_No,";
+                    strValues = strValues + this.wsPmEno + ",";
                 }
-                text1 = text1 + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
-                text2 = text2 + this.wsPmrno + "," + strRTime + "," + wsTime + ",'" + this.CRSUserID.Trim() + "',";
-                text1 = text1 + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight,Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
-                num = (this.wsAdl + this.wsCh1) + this.wsCh2 + this.wsCh3;
-                text2 = text2 + "'" + this.wsRmty.Trim() + "','" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "','" + this.wsAtm.Trim() + "',";
+                strColumns = strColumns + "Reserve_No,Reserve_Dt,Reserve_Tm,Reserve_By,";
+                strValues = strValues + this.wsPmrno + "," + strRTime + "," + wsTime + ",'" + this.CRSUserID.Trim() + "',";
+                strColumns = strColumns + "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight,Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
+                iPax = (this.wsAdl + this.wsCh1) + this.wsCh2 + this.wsCh3;
+                strValues = strValues + "'" + this.wsRmty.Trim() + "','" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "','" + this.wsAtm.Trim() + "',";
                 if (this.wsAfl != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsAfl + "',30),";
+                    strValues = strValues + "LEFT('" + this.wsAfl + "',30),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "'" + wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump) + "','" + this.wsDtm.Trim() + "',";
+                strValues = strValues + "'" + wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump) + "','" + this.wsDtm.Trim() + "',";
                 if (this.wsDfl != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsDfl.Trim() + "',30),";
+                    strValues = strValues + "LEFT('" + this.wsDfl.Trim() + "',30),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + this.wsRms + "," + num + ",";
-                text2 = string.Concat(new object[]
+                strValues = strValues + this.wsRms + "," + iPax + ",";
+                strValues = string.Concat(new object[]
 				{
-					text2, 
+					strValues, 
 					this.wsAdl, 
 					",", 
 					this.wsCh1, 
@@ -710,39 +710,39 @@ namespace ChannelManagerLib
 				});
                 if (this.J1_IND == 1)
                 {
-                    text1 = text1 + "A4_Ind,";
-                    text2 = text2 + this.wsInf + ",";
+                    strColumns = strColumns + "A4_Ind,";
+                    strValues = strValues + this.wsInf + ",";
                 }
                 else
                 {
-                    text1 = text1 + "A4_Ind,";
-                    text2 = text2 + "NULL,";
+                    strColumns = strColumns + "A4_Ind,";
+                    strValues = strValues + "NULL,";
                 }
-                text1 = text1 + "Guest_Id,Gend_Id,Guest_Party_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
-                text2 = text2 + this.wsPGid + ",";
+                strColumns = strColumns + "Guest_Id,Gend_Id,Guest_Party_Id,GUEST_PARTY_NM,Guest1_Title_Id,Guest1_NM,";
+                strValues = strValues + this.wsPGid + ",";
                 if (this.wsGgend.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsGgend.Trim() + "',";
+                    strValues = strValues + "'" + this.wsGgend.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.strComPmsId.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.strComPmsId.Trim() + "',";
+                    strValues = strValues + "'" + this.strComPmsId.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCnm.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCnm + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsCnm + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 0)))
                 {
@@ -763,740 +763,740 @@ namespace ChannelManagerLib
                 {
                     strSql = this.wsGfnm.Trim() + " " + this.wsGlnm.Trim();
                 }
-                text2 = text2 + "'" + this.wsGtit.Trim() + "',LEFT('" + strSql.Trim() + "',40),";
+                strValues = strValues + "'" + this.wsGtit.Trim() + "',LEFT('" + strSql.Trim() + "',40),";
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 2)))
                 {
-                    text1 = text1 + "C2_N1,C2_N2,";
+                    strColumns = strColumns + "C2_N1,C2_N2,";
                     if (this.wsGfnm != "")
                     {
-                        text2 = text2 + "LEFT('" + this.wsGfnm + "',30),";
+                        strValues = strValues + "LEFT('" + this.wsGfnm + "',30),";
                     }
                     else
                     {
-                        text2 = text2 + "NULL,";
+                        strValues = strValues + "NULL,";
                     }
-                    text2 = text2 + "LEFT('" + this.wsGlnm + "',25),";
+                    strValues = strValues + "LEFT('" + this.wsGlnm + "',25),";
                 }
                 if ((this.DefaultNameInd == 1))
                 {
                     if (((this.wsBlnm.Trim() != "") && (this.wsBfnm.Trim() != "")))
                     {
-                        str2 = this.wsBlnm.Trim() + ", " + this.wsBfnm.Trim();
+                        strContNm = this.wsBlnm.Trim() + ", " + this.wsBfnm.Trim();
                     }
                     else if ((this.wsBlnm.Trim() != ""))
                     {
-                        str2 = this.wsBlnm.Trim();
+                        strContNm = this.wsBlnm.Trim();
                     }
                     else if ((this.wsBfnm.Trim() != ""))
                     {
-                        str2 = this.wsBfnm.Trim();
+                        strContNm = this.wsBfnm.Trim();
                     }
                 }
                 else if ((this.DefaultNameInd == 2))
                 {
-                    str2 = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
+                    strContNm = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
                 }
                 else if ((this.DefaultNameInd == 0))
                 {
-                    str2 = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
+                    strContNm = this.wsBfnm.Trim() + " " + this.wsBlnm.Trim();
                 }
-                text1 = text1 + "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
-                text1 = text1 + "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
-                text1 = text1 + "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
-                text1 = text1 + "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
-                text1 = text1 + "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
-                text1 = text1 + "Reserve_Status,Reserve_Ty,CAdd1,CAdd2,";
-                text1 = text1 + "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
-                text1 = text1 + "Lang_Id,Cntry_Res_Id,";
+                strColumns = strColumns + "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
+                strColumns = strColumns + "Cont_Place,Cont_Pin_Cd,Cont_Tel,Cont_EMail,Sp_Instruct,Sp_Message,Busin_Source_Id,";
+                strColumns = strColumns + "Mark_Segmnt_Id,Guest_ty_id,BILL_INST_ID,d2_no,sale_p_id,";
+                strColumns = strColumns + "Tariff,Tariff_Occup_For,Tariff_Disc_Per,Tariff_Disc_Amt,Disc_Ty_Id,DISC_LIQR,Plan_Id,";
+                strColumns = strColumns + "Extra_Adl_Chr,Extra_Child_Chr,Rate_Ty_Id,REGN_ID,A6_IND,N_NM, Currency_Id, Conv_Rate,";
+                strColumns = strColumns + "Reserve_Status,Reserve_Ty,CAdd1,CAdd2,";
+                strColumns = strColumns + "CAdd3,CPlace,CPin_Cd,CTel,Payment_Mode_Id,CCard_Party_Id,CCard_No,CCard_Exp_Dt,Dob,";
+                strColumns = strColumns + "Lang_Id,Cntry_Res_Id,";
                 if (this.wsGa1.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGa1.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsGa1.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGa2.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGa2.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsGa2.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGa3.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGa3.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsGa3.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGcity.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGcity.Trim() + "',25),";
+                    strValues = strValues + "LEFT('" + this.wsGcity.Trim() + "',25),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGzip.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGzip.Trim() + "',10),";
+                    strValues = strValues + "LEFT('" + this.wsGzip.Trim() + "',10),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGcntr != "")
                 {
-                    text2 = text2 + "Left('" + this.wsGcntr + "',4),";
+                    strValues = strValues + "Left('" + this.wsGcntr + "',4),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGmob.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGmob.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsGmob.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGeml.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGeml.Trim() + "',200),";
+                    strValues = strValues + "LEFT('" + this.wsGeml.Trim() + "',200),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGrtel.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsGrtel.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsGrtel.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                if (str2.Trim() != "")
+                if (strContNm.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + str2.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + strContNm.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBa1.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBa1.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsBa1.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBa2.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBa2.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsBa2.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBa3.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBa3.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsBa3.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBcity.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBcity.Trim() + "',25),";
+                    strValues = strValues + "LEFT('" + this.wsBcity.Trim() + "',25),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBzip.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBzip.Trim() + "',10),";
+                    strValues = strValues + "LEFT('" + this.wsBzip.Trim() + "',10),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBrtel.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBrtel.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsBrtel.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBeml.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsBeml.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsBeml.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsRemr1.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),";
+                    strValues = strValues + "LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsRemr2.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),";
+                    strValues = strValues + "LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBsrc.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsBsrc.Trim() + "',";
+                    strValues = strValues + "'" + this.wsBsrc.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsMksgt.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsMksgt.Trim() + "',";
+                    strValues = strValues + "'" + this.wsMksgt.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGTy.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsGTy.Trim() + "',";
+                    strValues = strValues + "'" + this.wsGTy.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsBinst.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsBinst.Trim() + "',";
+                    strValues = strValues + "'" + this.wsBinst.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsGrp.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsGrp.Trim() + "',";
+                    strValues = strValues + "'" + this.wsGrp.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsSalp.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsSalp.Trim() + "',";
+                    strValues = strValues + "'" + this.wsSalp.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "'" + this.wsTramt + "','" + this.wsTrcnt + "',";
+                strValues = strValues + "'" + this.wsTramt + "','" + this.wsTrcnt + "',";
                 if (this.wsTrdp != 0f)
                 {
-                    text2 = text2 + this.wsTrdp + ",";
+                    strValues = strValues + this.wsTrdp + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsTrda != 0f)
                 {
-                    text2 = text2 + this.wsTrda + ",";
+                    strValues = strValues + this.wsTrda + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsTrdn != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsTrdn + "',80),";
+                    strValues = strValues + "LEFT('" + this.wsTrdn + "',80),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsTrdaF != 0f)
                 {
-                    text2 = text2 + this.wsTrdaF + ",";
+                    strValues = strValues + this.wsTrdaF + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "'" + this.wsPlnid + "',";
+                strValues = strValues + "'" + this.wsPlnid + "',";
                 if (this.wsEaamt != 0.0)
                 {
-                    text2 = text2 + this.wsEaamt + ",";
+                    strValues = strValues + this.wsEaamt + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsEcam1 != 0.0)
                 {
-                    text2 = text2 + this.wsEcam1 + ",";
+                    strValues = strValues + this.wsEcam1 + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "'" + this.wsRtty + "',";
+                strValues = strValues + "'" + this.wsRtty + "',";
                 if (this.wsUpRms.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsUpRms.Trim() + "',";
+                    strValues = strValues + "'" + this.wsUpRms.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsUpResTy.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsUpResTy.Trim() + "',";
+                    strValues = strValues + "'" + this.wsUpResTy.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsUpRes.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsUpRes.Trim() + "',20),";
+                    strValues = strValues + "LEFT('" + this.wsUpRes.Trim() + "',20),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "'" + this.wsCurid + "',";
+                strValues = strValues + "'" + this.wsCurid + "',";
                 if (this.wsConvr != 0M)
                 {
-                    text2 = text2 + this.wsConvr + ",";
+                    strValues = strValues + this.wsConvr + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + this.wsStat + ",'" + this.wsStat + "',";
+                strValues = strValues + this.wsStat + ",'" + this.wsStat + "',";
                 if (this.wsCa1.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCa1.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsCa1.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCa2.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCa2.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsCa2.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCa3.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCa3.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsCa3.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCcity.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCcity + "',25),";
+                    strValues = strValues + "LEFT('" + this.wsCcity + "',25),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCzip.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCzip.Trim() + "',10),";
+                    strValues = strValues + "LEFT('" + this.wsCzip.Trim() + "',10),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCtel1.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCtel1.Trim() + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsCtel1.Trim() + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsPaymd.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsPaymd + "',";
+                    strValues = strValues + "'" + this.wsPaymd + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCcid != "")
                 {
-                    text2 = text2 + "'" + this.wsCcid.Trim() + "',";
+                    strValues = strValues + "'" + this.wsCcid.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCcno.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsCcno.Trim() + "',";
+                    strValues = strValues + "'" + this.wsCcno.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCcedt.Trim() != "")
                 {
-                    text2 = text2 + "'" + wsInit.csDate.wFormatDate(this.wsCcedt, wsInit.csDate.wDateFormat.Jump) + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(this.wsCcedt, wsInit.csDate.wDateFormat.Jump) + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "NULL,'" + this.sLanguage + "','" + this.wsGNat + "',";
+                strValues = strValues + "NULL,'" + this.sLanguage + "','" + this.wsGNat + "',";
                 if ((((this.JJ_IND == 1) || (this.JJ_IND == 2)) && (this.K2_IND == 1)))
                 {
                     if (this.wsPkChrg)
                     {
-                        text1 = text1 + "A5_IND,";
-                        text2 = text2 + "'1',";
+                        strColumns = strColumns + "A5_IND,";
+                        strValues = strValues + "'1',";
                     }
                     else if (this.wsPkup)
                     {
-                        text1 = text1 + "A5_IND,";
-                        text2 = text2 + "'2',";
+                        strColumns = strColumns + "A5_IND,";
+                        strValues = strValues + "'2',";
                     }
                     if (this.wsDpChrg)
                     {
-                        text1 = text1 + "A1_IND,";
-                        text2 = text2 + "'1',";
+                        strColumns = strColumns + "A1_IND,";
+                        strValues = strValues + "'1',";
                     }
                     else if (this.wsDrop)
                     {
-                        text1 = text1 + "A1_IND,";
-                        text2 = text2 + "'2',";
+                        strColumns = strColumns + "A1_IND,";
+                        strValues = strValues + "'2',";
                     }
                 }
                 if (this.J2_IND == 1)
                 {
-                    text1 = text1 + "C8_ID,";
+                    strColumns = strColumns + "C8_ID,";
                     if (this.strBkPmsId != "")
                     {
-                        text2 = text2 + strBkPmsId + ",";
+                        strValues = strValues + strBkPmsId + ",";
                     }
                     else
                     {
-                        text2 = text2 + "NULL,";
+                        strValues = strValues + "NULL,";
                     }
                 }
-                text1 = text1 + "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
-                text2 = text2 + "'" + this.wsCrLid.Trim() + "',";
+                strColumns = strColumns + "Cr_Loc_ID,Cr_C_Dt,Cr_Reserve_No,L_No,UPDATE_BY,UPDATE_DT,";
+                strValues = strValues + "'" + this.wsCrLid.Trim() + "',";
                 if (this.wsTNT_DT != "")
                 {
-                    text2 = text2 + "'" + wsInit.csDate.wFormatDate(this.wsTNT_DT, wsInit.csDate.wDateFormat.Jump) + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(this.wsTNT_DT, wsInit.csDate.wDateFormat.Jump) + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + "NULL,NULL,";
-                text2 = text2 + "'" + this.CRSUserID + "'," + strUpdateTime + ",";
-                text1 = text1 + "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
-                text1 = text1 + "Trv_Agent_Id,Rm_Blk_No,";
-                text1 = text1 + "Tariff_Forn,Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
+                strValues = strValues + "NULL,NULL,";
+                strValues = strValues + "'" + this.CRSUserID + "'," + strUpdateTime + ",";
+                strColumns = strColumns + "Guest_status_Id,M_Ind,Rem1,O_Nm,B1_ID,F2_ID,RESV_MODE_ID,";
+                strColumns = strColumns + "Trv_Agent_Id,Rm_Blk_No,";
+                strColumns = strColumns + "Tariff_Forn,Extra_Adult_Forn,Extra_Child_Forn,G1_ID,BS,B2_ID,DISC_FOOD,DR_A,DR_D,A2_RM,SH_IND,A3_NO ";
                 if (this.wsGuestSta.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsGuestSta.Trim() + "',";
+                    strValues = strValues + "'" + this.wsGuestSta.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wschannel.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wschannel.Trim() + "',";
+                    strValues = strValues + "'" + this.wschannel.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsvoucherNo.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsvoucherNo + "',80),";
+                    strValues = strValues + "LEFT('" + this.wsvoucherNo + "',80),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsRefNo.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsRefNo + "',40),";
+                    strValues = strValues + "LEFT('" + this.wsRefNo + "',40),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsProm.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsProm + "',100),";
+                    strValues = strValues + "LEFT('" + this.wsProm + "',100),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsRtFix != 0)
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 else
                 {
-                    text2 = text2 + "1,";
+                    strValues = strValues + "1,";
                 }
                 if (this.wsResMode.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsResMode.Trim() + "',";
+                    strValues = strValues + "'" + this.wsResMode.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.strTravPmsId.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.strTravPmsId.Trim() + "',";
+                    strValues = strValues + "'" + this.strTravPmsId.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.VBLKNO != 0L)
                 {
-                    text2 = text2 + this.VBLKNO + ",";
+                    strValues = strValues + this.VBLKNO + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
-                text2 = text2 + this.wsTramt_f + ",";
-                text2 = text2 + this.wsEaamt_f + ",";
-                text2 = text2 + this.wsEcam1_f + ",";
+                strValues = strValues + this.wsTramt_f + ",";
+                strValues = strValues + this.wsEaamt_f + ",";
+                strValues = strValues + this.wsEcam1_f + ",";
                 if (this.wsSourceID.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsSourceID.Trim() + "',";
+                    strValues = strValues + "'" + this.wsSourceID.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 XmlNodeList list = null;
                 if (list != null)
                 {
-                    text2 = text2 + list.Count + ",";
+                    strValues = strValues + list.Count + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsTrdty.Trim() != "")
                 {
-                    text2 = text2 + "'" + this.wsTrdty.Trim() + "',";
+                    strValues = strValues + "'" + this.wsTrdty.Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsDisFood != 0)
                 {
-                    text2 = text2 + this.wsDisFood + ",";
+                    strValues = strValues + this.wsDisFood + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCrDR_A != 0.0)
                 {
-                    text2 = text2 + this.wsCrDR_A + ",";
+                    strValues = strValues + this.wsCrDR_A + ",";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCrDR_D.Trim() != "")
                 {
-                    text2 = text2 + "'" + wsInit.csDate.wFormatDate(this.wsCrDR_D, wsInit.csDate.wDateFormat.Jump).Trim() + "',";
+                    strValues = strValues + "'" + wsInit.csDate.wFormatDate(this.wsCrDR_D, wsInit.csDate.wDateFormat.Jump).Trim() + "',";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsCmpl_Rem.Trim() != "")
                 {
-                    text2 = text2 + "LEFT('" + this.wsCmpl_Rem + "',20),";
+                    strValues = strValues + "LEFT('" + this.wsCmpl_Rem + "',20),";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,";
+                    strValues = strValues + "NULL,";
                 }
                 if (this.wsSharer != "")
                 {
-                    text2 = text2 + this.wsSharer + ",NULL";
+                    strValues = strValues + this.wsSharer + ",NULL";
                 }
                 else
                 {
-                    text2 = text2 + "NULL,NULL";
+                    strValues = strValues + "NULL,NULL";
                 }
-                text1 = text1 + ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
-                text2 = text2 + "," + this.wsPlnAmt + "," + this.wsPlnAmt_f + "," + this.wsPcam1 + "," + this.wsPcam1_f;
-                text1 = text1 + ",A3_1";
-                text2 = text2 + ",NULL";
-                text1 = text1 + ",C5_ID";
+                strColumns = strColumns + ",PLAN_AMT,PLAN_AMT_FORN,PL_C,PL_C_F";
+                strValues = strValues + "," + this.wsPlnAmt + "," + this.wsPlnAmt_f + "," + this.wsPcam1 + "," + this.wsPcam1_f;
+                strColumns = strColumns + ",A3_1";
+                strValues = strValues + ",NULL";
+                strColumns = strColumns + ",C5_ID";
                 if (this.wsC5Id == 1)
                 {
-                    text2 = text2 + "," + this.wsC5Id;
+                    strValues = strValues + "," + this.wsC5Id;
                 }
                 else
                 {
-                    text2 = text2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
-                text1 = text1 + ",K_IND";
+                strColumns = strColumns + ",K_IND";
                 if (this.wsK_Ind != 0)
                 {
-                    text2 = text2 + "," + this.wsK_Ind;
+                    strValues = strValues + "," + this.wsK_Ind;
                 }
                 else
                 {
-                    text2 = text2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
-                text1 = text1 + ",H2_NM";
+                strColumns = strColumns + ",H2_NM";
                 if (this.wsCheckin != "")
                 {
-                    text2 = text2 + ",LEFT('" + this.wsCheckin.Replace("\n", "\r\n") + "',300)";
+                    strValues = strValues + ",LEFT('" + this.wsCheckin.Replace("\n", "\r\n") + "',300)";
                 }
                 else
                 {
-                    text2 = text2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
-                text1 = text1 + ",REM2,PS_NAR";
+                strColumns = strColumns + ",REM2,PS_NAR";
                 if (this.wsRemr3.Trim() != "")
                 {
-                    text2 = text2 + ",LEFT('" + this.wsRemr3.Replace("\n", "\r\n") + "',240)";
+                    strValues = strValues + ",LEFT('" + this.wsRemr3.Replace("\n", "\r\n") + "',240)";
                 }
                 else if (this.wsFoIns.Trim() != "")
                 {
-                    text2 = text2 + ",LEFT('" + this.wsFoIns.Replace("\n", "\r\n") + "',240)";
+                    strValues = strValues + ",LEFT('" + this.wsFoIns.Replace("\n", "\r\n") + "',240)";
                 }
                 else
                 {
-                    text2 = text2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
                 if (this.wsVstSts.Trim() != "")
                 {
-                    text2 = text2 + ",'" + this.wsVstSts.Replace("\n", "\r\n") + "'";
+                    strValues = strValues + ",'" + this.wsVstSts.Replace("\n", "\r\n") + "'";
                 }
                 else if (this.wsPsNar != "")
                 {
-                    text2 = text2 + ",'" + this.wsPsNar + "'";
+                    strValues = strValues + ",'" + this.wsPsNar + "'";
                 }
                 else
                 {
-                    text2 = text2 + ",NULL";
+                    strValues = strValues + ",NULL";
                 }
                 if (this.wsGr_Ldr == 1)
                 {
-                    text1 = text1 + ",C4_ID";
-                    text2 = text2 + ",1";
+                    strColumns = strColumns + ",C4_ID";
+                    strValues = strValues + ",1";
                 }
                 if (this.wsVisitPurpose != "")
                 {
-                    text1 = text1 + ",H1_ID";
-                    text2 = text2 + ",'" + this.wsVisitPurpose + "'";
+                    strColumns = strColumns + ",H1_ID";
+                    strValues = strValues + ",'" + this.wsVisitPurpose + "'";
                 }
                 if (this.wsGTax != "")
                 {
-                    text1 = text1 + ",DYN1";
-                    text2 = text2 + ",'" + this.wsGTax + "'";
+                    strColumns = strColumns + ",DYN1";
+                    strValues = strValues + ",'" + this.wsGTax + "'";
                 }
                 if (this.wsPBillNo != "")
                 {
-                    text1 = text1 + ",DYN1_ID";
-                    text2 = text2 + ",'" + this.wsPBillNo + "'";
+                    strColumns = strColumns + ",DYN1_ID";
+                    strValues = strValues + ",'" + this.wsPBillNo + "'";
                 }
                 if (this.wsUPLN != "")
                 {
-                    text1 = text1 + ",UPLN";
-                    text2 = text2 + ",'" + this.wsUPLN + "'";
+                    strColumns = strColumns + ",UPLN";
+                    strValues = strValues + ",'" + this.wsUPLN + "'";
                 }
                 if (this.wsAt1Dt != "")
                 {
-                    text1 = text1 + ",AT1_DT";
-                    text2 = text2 + ",'" + wsInit.csDate.wFormatDate(this.wsAt1Dt, wsInit.csDate.wDateFormat.Jump, true) + "'";
+                    strColumns = strColumns + ",AT1_DT";
+                    strValues = strValues + ",'" + wsInit.csDate.wFormatDate(this.wsAt1Dt, wsInit.csDate.wDateFormat.Jump, true) + "'";
                 }
                 else
                 {
-                    text1 = text1 + ",AT1_DT";
-                    text2 = text2 + ",NULL";
+                    strColumns = strColumns + ",AT1_DT";
+                    strValues = strValues + ",NULL";
                 }
                 if (this.wsED != "")
                 {
-                    text1 = text1 + ",E_D";
-                    text2 = text2 + ",'" + wsInit.csDate.wFormatDate(this.wsED, wsInit.csDate.wDateFormat.Jump, true) + "'";
+                    strColumns = strColumns + ",E_D";
+                    strValues = strValues + ",'" + wsInit.csDate.wFormatDate(this.wsED, wsInit.csDate.wDateFormat.Jump, true) + "'";
                 }
                 else
                 {
-                    text1 = text1 + ",E_D";
-                    text2 = text2 + ",NULL";
+                    strColumns = strColumns + ",E_D";
+                    strValues = strValues + ",NULL";
                 }
                 if (this.wsRTCLS.Trim() != "")
                 {
-                    text1 = text1 + ",RATE_CLASS_TYPE";
-                    text2 = text2 + ",'" + this.wsRTCLS + "'";
+                    strColumns = strColumns + ",RATE_CLASS_TYPE";
+                    strValues = strValues + ",'" + this.wsRTCLS + "'";
                 }
                 else
                 {
-                    text1 = text1 + ",RATE_CLASS_TYPE";
-                    text2 = text2 + ",NULL";
+                    strColumns = strColumns + ",RATE_CLASS_TYPE";
+                    strValues = strValues + ",NULL";
                 }
                 if ((this.crChmgrResId != null && this.crChmgrResId != ""))
                 {
-                    text1 = text1 + ",O_NM_LINE";
-                    text2 = text2 + ",'" + this.crChmgrResId + "'";
+                    strColumns = strColumns + ",O_NM_LINE";
+                    strValues = strValues + ",'" + this.crChmgrResId + "'";
                 }
                 try
                 {
-                    str9 = "Insert into Fo_Reserve (" + text1 + ") values(" + text2 + ")";
-                    cmdTran.CommandText = str9;
+                    strInsertSql = "Insert into Fo_Reserve (" + strColumns + ") values(" + strValues + ")";
+                    cmdTran.CommandText = strInsertSql;
                     cmdTran.ExecuteNonQuery();
                 }
-                catch (Exception exception5)
+                catch (Exception exception)
                 {
                     try
                     {
-                        string strLogSql = str9;
+                        string strLogSql = strInsertSql;
                         if (this.wsCcno.Trim() != "")
                         {
                             strLogSql = strLogSql.Replace(this.wsCcno.Trim(), "****");
                         }
                         new ClsDataBaseLog().fnCreateLogtoDB(strLogSql, this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
-                        new ClsDataBaseLog().fnCreateLogtoDB(exception5.Message.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
+                        new ClsDataBaseLog().fnCreateLogtoDB(exception.Message.ToString(), this.crCompanyID, this.crGdsCode, this.crConString, this.crGdsCode, "", null, null, null, null, null);
                     }
                     catch (Exception)
                     {
@@ -1510,91 +1510,91 @@ namespace ChannelManagerLib
             #region Room Block Creation
             if (this.VBLKNO != 0L)
             {
-                string str11 = "";
-                DateTime time = wsInit.csDate.wFormatDate(this.wsDdt);
-                DateTime time2 = wsInit.csDate.wFormatDate(this.wsAdt);
-                TimeSpan span = time.Subtract(time2);
-                int num3 = span.Days;
-                if (num3 != 0)
+                string strBlkRoomTy = "";
+                DateTime dtDptDt = wsInit.csDate.wFormatDate(this.wsDdt);
+                DateTime dtArvlDt = wsInit.csDate.wFormatDate(this.wsAdt);
+                TimeSpan spanStay = dtDptDt.Subtract(dtArvlDt);
+                int intStayDays = spanStay.Days;
+                if (intStayDays != 0)
                 {
-                    time = time.AddDays(-1.0);
+                    dtDptDt = dtDptDt.AddDays(-1.0);
                 }
-                string str12 = string.Empty;
-                string str13 = string.Empty;
+                string strBlkQry = string.Empty;
+                string strBlkType = string.Empty;
                 if (this.strTravPmsId != "")
                 {
                     if (this.wsBlkAdj == 0)
                     {
                         if (this.wsFlxiRmTy != "")
                         {
-                            str11 = this.wsFlxiRmTy;
+                            strBlkRoomTy = this.wsFlxiRmTy;
                         }
                         else
                         {
-                            str11 = this.wsRmty;
+                            strBlkRoomTy = this.wsRmty;
                         }
-                        str12 = " Select Rm_Blk_No, Room_Ty_Id, Rate_Ty_Id, Blk_Type From Fo_Rm_Blk  Where  Company_Id   = '" + this.crCompanyID + "' And Room_Ty_Id   = '" + str11 + "' And Trv_Agent_Id = '" + this.strTravPmsId.Trim() + "'  And Status_Ind   = 1  And Rm_Blk_No   = " + this.VBLKNO + " And ('" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'>= Fr_Dt And '" + wsInit.csDate.wFormatDate(time, wsInit.csDate.wDateFormat.Jump) + "' <=To_Dt ) And Blk_Type in(1,2,3,4) Order By Rm_Blk_No";
-                        cmdTran.CommandText = str12;
-                        DataSet set = new DataSet();
-                        SqlDataAdapter adapter2 = new SqlDataAdapter(cmdTran);
-                        adapter2.Fill(set);
-                        for (int i = 0; i < set.Tables[0].Rows.Count; i++)
+                        strBlkQry = " Select Rm_Blk_No, Room_Ty_Id, Rate_Ty_Id, Blk_Type From Fo_Rm_Blk  Where  Company_Id   = '" + this.crCompanyID + "' And Room_Ty_Id   = '" + strBlkRoomTy + "' And Trv_Agent_Id = '" + this.strTravPmsId.Trim() + "'  And Status_Ind   = 1  And Rm_Blk_No   = " + this.VBLKNO + " And ('" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'>= Fr_Dt And '" + wsInit.csDate.wFormatDate(dtDptDt, wsInit.csDate.wDateFormat.Jump) + "' <=To_Dt ) And Blk_Type in(1,2,3,4) Order By Rm_Blk_No";
+                        cmdTran.CommandText = strBlkQry;
+                        DataSet dsBlk = new DataSet();
+                        SqlDataAdapter adapterBlk = new SqlDataAdapter(cmdTran);
+                        adapterBlk.Fill(dsBlk);
+                        for (int i = 0; i < dsBlk.Tables[0].Rows.Count; i++)
                         {
-                            str13 = set.Tables[0].Rows[i]["Blk_Type"].ToString().Trim();
-                            str12 = " Select Sum(Room) as Rooms, Status_Dt, Room_Ty_Id  From Fo_Rm_Blk_Pos  Where  Company_Id     = '" + this.crCompanyID + "'  And Room_Ty_Id = '" + set.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "'  And Rm_Blk_No  = " + set.Tables[0].Rows[i]["Rm_Blk_No"].ToString().Trim() + "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'  And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(time, wsInit.csDate.wDateFormat.Jump) + "') ";
+                            strBlkType = dsBlk.Tables[0].Rows[i]["Blk_Type"].ToString().Trim();
+                            strBlkQry = " Select Sum(Room) as Rooms, Status_Dt, Room_Ty_Id  From Fo_Rm_Blk_Pos  Where  Company_Id     = '" + this.crCompanyID + "'  And Room_Ty_Id = '" + dsBlk.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "'  And Rm_Blk_No  = " + dsBlk.Tables[0].Rows[i]["Rm_Blk_No"].ToString().Trim() + "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'  And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(dtDptDt, wsInit.csDate.wDateFormat.Jump) + "') ";
                             if ((this.wsReqTy == 2) && (this.wsResty == "E"))
                             {
-                                str12 = str12 + " And Res_No<>" + this.wsPmrno;
+                                strBlkQry = strBlkQry + " And Res_No<>" + this.wsPmrno;
                             }
-                            str12 = str12 + " Group By Status_Dt, Room_Ty_Id  Order By Room_Ty_Id, Status_Dt ";
-                            DataSet set2 = new DataSet();
-                            cmdTran.CommandText = str12;
-                            SqlDataAdapter adapter3 = new SqlDataAdapter(cmdTran);
-                            adapter3.Fill(set2);
-                            int num5 = 0;
-                            int num6 = 0;
-                            int num7 = 0;
-                            int num8 = 0;
-                            string str14 = "";
+                            strBlkQry = strBlkQry + " Group By Status_Dt, Room_Ty_Id  Order By Room_Ty_Id, Status_Dt ";
+                            DataSet dsBlkPos = new DataSet();
+                            cmdTran.CommandText = strBlkQry;
+                            SqlDataAdapter adapterBlkPos = new SqlDataAdapter(cmdTran);
+                            adapterBlkPos.Fill(dsBlkPos);
+                            int intBlkRooms = 0;
+                            int intFreeRooms = 0;
+                            int intTotRooms = 0;
+                            int intBookedRooms = 0;
+                            string strQry = "";
                             SqlDataAdapter adapter = new SqlDataAdapter();
-                            DataSet set3 = new DataSet();
-                            string str15 = "";
+                            DataSet dsControl = new DataSet();
+                            string strN6Ind = "";
                             if ((this.wsCrcby == "IRS"))
                             {
-                                str14 = "SELECT ISNULL(N6_IND,0) AS N6_IND FROM FO_CONTROL WHERE COMPANY_ID='" + this.crCompanyID.Trim() + "'";
-                                cmdTran.CommandText = str14;
+                                strQry = "SELECT ISNULL(N6_IND,0) AS N6_IND FROM FO_CONTROL WHERE COMPANY_ID='" + this.crCompanyID.Trim() + "'";
+                                cmdTran.CommandText = strQry;
                                 adapter = new SqlDataAdapter(cmdTran);
-                                adapter.Fill(set3);
-                                if (set3.Tables[0].Rows.Count != 0)
+                                adapter.Fill(dsControl);
+                                if (dsControl.Tables[0].Rows.Count != 0)
                                 {
-                                    str15 = set3.Tables[0].Rows[0]["N6_IND"].ToString();
+                                    strN6Ind = dsControl.Tables[0].Rows[0]["N6_IND"].ToString();
                                 }
-                                str14 = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE WHERE COMPANY_ID='" + this.crCompanyID + "' AND ROOM_TY_ID='" + set.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "'";
-                                cmdTran.CommandText = str14;
-                                num7 = Convert.ToInt32(cmdTran.ExecuteScalar());
-                                str14 = "SELECT SUM(ROOMS) AS ROOMS FROM FO_ROOM_POS WHERE COMPANY_ID='" + this.crCompanyID + "' AND ROOM_TY_ID='" + set.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "' AND STATUS_DT='" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'";
-                                if ((str15 == "1"))
+                                strQry = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE WHERE COMPANY_ID='" + this.crCompanyID + "' AND ROOM_TY_ID='" + dsBlk.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "'";
+                                cmdTran.CommandText = strQry;
+                                intTotRooms = Convert.ToInt32(cmdTran.ExecuteScalar());
+                                strQry = "SELECT SUM(ROOMS) AS ROOMS FROM FO_ROOM_POS WHERE COMPANY_ID='" + this.crCompanyID + "' AND ROOM_TY_ID='" + dsBlk.Tables[0].Rows[i]["Room_Ty_Id"].ToString().Trim() + "' AND STATUS_DT='" + wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump) + "'";
+                                if ((strN6Ind == "1"))
                                 {
-                                    str14 = str14 + " AND (STATUS_IND IN ('A','M','B') OR (STATUS_IND='R' AND A_IND=1))";
+                                    strQry = strQry + " AND (STATUS_IND IN ('A','M','B') OR (STATUS_IND='R' AND A_IND=1))";
                                 }
                                 else
                                 {
-                                    str14 = str14 + " AND STATUS_IND IN ('A','M','B','R')";
+                                    strQry = strQry + " AND STATUS_IND IN ('A','M','B','R')";
                                 }
                                 if ((this.wsReqTy == 2) && (this.wsResty == "E"))
                                 {
-                                    str14 = str14 + " And Room_Reserve_No<>" + this.wsPmrno;
+                                    strQry = strQry + " And Room_Reserve_No<>" + this.wsPmrno;
                                 }
-                                str14 = str14 + " AND IN_OUT_IND IN (' ','I') AND (W_IND<>1 OR W_IND IS NULL) GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
-                                cmdTran.CommandText = str14;
-                                num8 = Convert.ToInt32(cmdTran.ExecuteScalar());
-                                for (int j = 0; j < set2.Tables[0].Rows.Count; j++)
+                                strQry = strQry + " AND IN_OUT_IND IN (' ','I') AND (W_IND<>1 OR W_IND IS NULL) GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
+                                cmdTran.CommandText = strQry;
+                                intBookedRooms = Convert.ToInt32(cmdTran.ExecuteScalar());
+                                for (int j = 0; j < dsBlkPos.Tables[0].Rows.Count; j++)
                                 {
-                                    if (set2.Tables[0].Rows[j]["Rooms"].ToString() != "")
+                                    if (dsBlkPos.Tables[0].Rows[j]["Rooms"].ToString() != "")
                                     {
-                                        num5 = Convert.ToInt32(set2.Tables[0].Rows[j]["Rooms"].ToString());
-                                        num6 = num7 - num8;
-                                        if (((num6 <= 0) && (vUsrBlkPrv == 0)))
+                                        intBlkRooms = Convert.ToInt32(dsBlkPos.Tables[0].Rows[j]["Rooms"].ToString());
+                                        intFreeRooms = intTotRooms - intBookedRooms;
+                                        if (((intFreeRooms <= 0) && (vUsrBlkPrv == 0)))
                                         {
                                             throw new Exception("Block Rooms not available");
                                         }
@@ -1604,48 +1604,48 @@ namespace ChannelManagerLib
                         }
                         cmdTran.CommandText = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  '" + this.crCompanyID + "'  AND ROOM_RESERVE_NO  = " + this.wsPmrno + " And REG_BLOCK_NO =  " + this.VBLKNO + "  And Trn_Ind         = 6 ";
                         cmdTran.ExecuteNonQuery();
-                        if (str13 == "1")
+                        if (strBlkType == "1")
                         {
                             cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE   = 2  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                             cmdTran.ExecuteNonQuery();
-                            if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
+                            if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
                             {
                                 throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                             }
-                            int num2 = 2;
-                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num2.ToString(), Convert.ToString(this.wsStat), cmdTran))
+                            int intTrnInd = 2;
+                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
                             }
                         }
-                        else if (str13 == "2")
+                        else if (strBlkType == "2")
                         {
                             cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE IN(2,3,4)  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                             cmdTran.ExecuteNonQuery();
-                            if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
+                            if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
                             {
                                 throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                             }
-                            int num9 = 2;
+                            int intTrnInd = 2;
                             if (this.wsFlxiRmTy != "")
                             {
-                                num9 = 3;
+                                intTrnInd = 3;
                             }
-                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num9.ToString(), Convert.ToString(this.wsStat), cmdTran))
+                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
                             }
                         }
-                        else if ((str13 == "3") || (str13 == "4"))
+                        else if ((strBlkType == "3") || (strBlkType == "4"))
                         {
                             cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE IN(2,3,6) AND RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                             cmdTran.ExecuteNonQuery();
-                            int num9 = 6;
+                            int intTrnInd = 6;
                             if (this.wsFlxiRmTy != "")
                             {
-                                num9 = 3;
+                                intTrnInd = 3;
                             }
-                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num9.ToString(), Convert.ToString(this.wsStat), cmdTran))
+                            if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
                             }
@@ -1658,58 +1658,58 @@ namespace ChannelManagerLib
                         {
                             if (k == 1)
                             {
-                                str13 = "3";
-                                str11 = this.wsFlxiRmTy;
+                                strBlkType = "3";
+                                strBlkRoomTy = this.wsFlxiRmTy;
                             }
                             else
                             {
-                                str13 = "2";
-                                str11 = this.wsRmty;
+                                strBlkType = "2";
+                                strBlkRoomTy = this.wsRmty;
                             }
                             cmdTran.CommandText = " DELETE FROM FO_ROOM_POS  WHERE  Company_Id      =  '" + this.crCompanyID + "'  AND ROOM_RESERVE_NO  = " + this.wsPmrno + " And REG_BLOCK_NO =  " + this.VBLKNO + "  And Trn_Ind         = 6 ";
                             if (k == 0) cmdTran.ExecuteNonQuery();
-                            if (str13 == "1")
+                            if (strBlkType == "1")
                             {
                                 cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE   = 2  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                                 cmdTran.ExecuteNonQuery();
-                                if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
+                                if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
                                 {
                                     throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                                 }
-                                int num9 = 2;
-                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num9.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
+                                int intTrnInd = 2;
+                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
                                 }
                             }
-                            else if (str13 == "2")
+                            else if (strBlkType == "2")
                             {
                                 cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE IN(2,3,4)  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                                 cmdTran.ExecuteNonQuery();
-                                if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
+                                if (!this.fnFORoomPosCreateAgnstBlkNew(this.crCompanyID.Trim(), "B", wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, "6", this.wsAtm.ToString().Trim(), this.wsDtm.ToString().Trim(), Convert.ToString(this.wsStat), cmdTran))
                                 {
                                     throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                                 }
-                                int num9 = 2;
+                                int intTrnInd = 2;
                                 if ((k == 1))
                                 {
-                                    num9 = 3;
+                                    intTrnInd = 3;
                                 }
-                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num9.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
+                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
                                 }
                             }
-                            else if ((str13 == "3") || (str13 == "4"))
+                            else if ((strBlkType == "3") || (strBlkType == "4"))
                             {
                                 cmdTran.CommandText = " DELETE FROM FO_RM_BLK_POS  WHERE  COMPANY_ID = '" + this.crCompanyID + "'  AND  TRN_TYPE   = 6  AND  RM_BLK_NO  = " + this.VBLKNO + "  AND  RES_NO     = " + this.wsPmrno;
                                 cmdTran.ExecuteNonQuery();
-                                int num9 = 6;
+                                int intTrnInd = 6;
                                 if (this.wsFlxiRmTy != "")
                                 {
-                                    num9 = 3;
+                                    intTrnInd = 3;
                                 }
-                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), str11.Trim(), this.wsPmrno.ToString(), this.VBLKNO, num9.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
+                                if (!this.fnRoomBlockPosCreate(this.crCompanyID.Trim(), wsInit.csDate.wFormatDate(this.wsAdt), wsInit.csDate.wFormatDate(this.wsDdt), Convert.ToInt16(this.wsRms), strBlkRoomTy.Trim(), this.wsPmrno.ToString(), this.VBLKNO, intTrnInd.ToString(), Convert.ToString(this.wsStat), _table, cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
                                 }
@@ -1724,15 +1724,15 @@ namespace ChannelManagerLib
             cmdTran.CommandText = "insert into Fo_Reserve_C (Company_Id,R_No,E_C2,E_C3,E_C2_F,E_C3_F,P_C2,P_C3,P_C2_F,P_C3_F) values ('" + this.crCompanyID.ToString() + "','" + this.wsPmrno + "','" + this.wsEcam2 + "','" + this.wsEcam3 + "','" + this.wsEcam2_f + "','" + this.wsEcam3_f + "','" + this.wsPcam2 + "','" + this.wsPcam3 + "','" + this.wsPcam2_f + "','" + this.wsPcam3_f + "')";
             cmdTran.ExecuteNonQuery();
             int basecntr = 0;
-            string str16 = "";
+            string strBulkSql = "";
             string wUpTime = "";
             #region Tariff Log Update
             if (_dtTrfLog.Rows.Count > 0)
             {
                 for (int l = 0; l <= _dtTrfLog.Rows.Count - 1; l++)
                 {
-                    DateTime time3 = Convert.ToDateTime(_dtTrfLog.Rows[l]["ArriveDt"]);
-                    this.wsTDate = time3.ToString("yyyy-MM-dd");
+                    DateTime dtTrfDate = Convert.ToDateTime(_dtTrfLog.Rows[l]["ArriveDt"]);
+                    this.wsTDate = dtTrfDate.ToString("yyyy-MM-dd");
                     this.wsTRtty = this.crRateCode;
                     if (_dtTrfLog.Rows[l]["TarifAmt"].ToString().Trim() != "")
                     {
@@ -1774,82 +1774,82 @@ namespace ChannelManagerLib
                     cmdTran.CommandText = "SELECT " + strUpdateTime;
                     wUpTime = Convert.ToString(cmdTran.ExecuteScalar());
                     basecntr += 1;
-                    Hashtable hashtable2 = new Hashtable();
-                    hashtable2.Add("COMPANY_ID", this.crCompanyID);
-                    hashtable2.Add("#R_NO", this.wsPmrno);
-                    hashtable2.Add("T_DT", this.wsTDate);
-                    hashtable2.Add("R_TY", this.wsTRtty);
-                    hashtable2.Add("RM_TY", this.wsRmty);
-                    hashtable2.Add("#T_PX", num);
-                    hashtable2.Add("C_ID", this.wsCurid);
-                    hashtable2.Add("A_DT", wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump));
-                    hashtable2.Add("D_DT", wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump));
-                    hashtable2.Add("U_DT", wUpTime);
-                    hashtable2.Add("U_BY", this.CRSUserID);
-                    hashtable2.Add("C_BY", this.CRSUserID);
-                    hashtable2.Add("C_DT", wUpTime);
-                    hashtable2.Add("#T_TR", this.wsCTTa1);
-                    hashtable2.Add("#T_TR2", this.wsCTTa2);
-                    hashtable2.Add("#T_TR3", this.wsCTTa3);
-                    hashtable2.Add("#T_TR4", this.wsCTTa4);
+                    Hashtable htTrfLog = new Hashtable();
+                    htTrfLog.Add("COMPANY_ID", this.crCompanyID);
+                    htTrfLog.Add("#R_NO", this.wsPmrno);
+                    htTrfLog.Add("T_DT", this.wsTDate);
+                    htTrfLog.Add("R_TY", this.wsTRtty);
+                    htTrfLog.Add("RM_TY", this.wsRmty);
+                    htTrfLog.Add("#T_PX", iPax);
+                    htTrfLog.Add("C_ID", this.wsCurid);
+                    htTrfLog.Add("A_DT", wsInit.csDate.wFormatDate(this.wsAdt, wsInit.csDate.wDateFormat.Jump));
+                    htTrfLog.Add("D_DT", wsInit.csDate.wFormatDate(this.wsDdt, wsInit.csDate.wDateFormat.Jump));
+                    htTrfLog.Add("U_DT", wUpTime);
+                    htTrfLog.Add("U_BY", this.CRSUserID);
+                    htTrfLog.Add("C_BY", this.CRSUserID);
+                    htTrfLog.Add("C_DT", wUpTime);
+                    htTrfLog.Add("#T_TR", this.wsCTTa1);
+                    htTrfLog.Add("#T_TR2", this.wsCTTa2);
+                    htTrfLog.Add("#T_TR3", this.wsCTTa3);
+                    htTrfLog.Add("#T_TR4", this.wsCTTa4);
                     if (this.wsCTEcAmt1 > 0.0)
                     {
-                        hashtable2.Add("#T_C1", this.wsCTEcAmt1);
+                        htTrfLog.Add("#T_C1", this.wsCTEcAmt1);
                     }
                     if (this.wsCTEcAmt2 > 0.0)
                     {
-                        hashtable2.Add("#T_C2", this.wsCTEcAmt2);
+                        htTrfLog.Add("#T_C2", this.wsCTEcAmt2);
                     }
                     if (this.wsCTEcAmt3 > 0.0)
                     {
-                        hashtable2.Add("#T_C3", this.wsCTEcAmt3);
+                        htTrfLog.Add("#T_C3", this.wsCTEcAmt3);
                     }
-                    hashtable2.Add("#T_EA", this.wsCTEaAmt);
-                    hashtable2.Add("RT_T", this.wsCTRtTyn);
+                    htTrfLog.Add("#T_EA", this.wsCTEaAmt);
+                    htTrfLog.Add("RT_T", this.wsCTRtTyn);
                     if (this.wsTrfDPER > 0.0)
                     {
-                        hashtable2.Add("#D_P", this.wsTrfDPER);
+                        htTrfLog.Add("#D_P", this.wsTrfDPER);
                     }
                     if (this.wsTrfDAMT > 0.0)
                     {
-                        hashtable2.Add("#D_A", this.wsTrfDAMT);
+                        htTrfLog.Add("#D_A", this.wsTrfDAMT);
                     }
-                    hashtable2.Add("D_R", this.wsTrfDRES);
-                    hashtable2.Add("D_TY", this.wsTrfDTY);
-                    hashtable2.Add("CMP_ID", this.wsETECmpId);
-                    hashtable2.Add("TRV_ID", this.wsETETrvId);
+                    htTrfLog.Add("D_R", this.wsTrfDRES);
+                    htTrfLog.Add("D_TY", this.wsTrfDTY);
+                    htTrfLog.Add("CMP_ID", this.wsETECmpId);
+                    htTrfLog.Add("TRV_ID", this.wsETETrvId);
                     if (this.wsETEaAmt > 0.0)
                     {
-                        hashtable2.Add("#ADL", this.wsETEaAmt);
+                        htTrfLog.Add("#ADL", this.wsETEaAmt);
                     }
                     if (this.wsETEcAmt1 > 0.0)
                     {
-                        hashtable2.Add("#CHD1", this.wsETEcAmt1);
+                        htTrfLog.Add("#CHD1", this.wsETEcAmt1);
                     }
                     if (this.wsETEcAmt2 > 0.0)
                     {
-                        hashtable2.Add("#CHD2", this.wsETEcAmt2);
+                        htTrfLog.Add("#CHD2", this.wsETEcAmt2);
                     }
                     if (this.wsETEcAmt3 > 0.0)
                     {
-                        hashtable2.Add("#CHD3", this.wsETEcAmt3);
+                        htTrfLog.Add("#CHD3", this.wsETEcAmt3);
                     }
                     if (this.wsRS_IND > 0)
                     {
-                        hashtable2.Add("#RS_IND", this.wsRS_IND);
+                        htTrfLog.Add("#RS_IND", this.wsRS_IND);
                     }
-                    str16 = clsCommonData.Insert_DataBulk("AAFO0M0018", hashtable2, str16);
+                    strBulkSql = clsCommonData.Insert_DataBulk("AAFO0M0018", htTrfLog, strBulkSql);
                     if ((basecntr == 100) || (((_dtTrfLog.Rows.Count - 1) == l)))
                     {
                         string cmdBulk = "";
-                        cmdBulk = str16 + ";";
+                        cmdBulk = strBulkSql + ";";
                         if (cmdBulk != "")
                         {
                             cmdTran.CommandText = cmdBulk;
                             cmdTran.ExecuteNonQuery();
                         }
                         basecntr = 0;
-                        str16 = "";
+                        strBulkSql = "";
                     }
                 }
             }

@@ -22,15 +22,15 @@ namespace ChannelManagerLib
 
             // Find no of pax
             int iPax = 0;
-            string v;
+            string lcSql;
             string lcRest = string.Empty;
             string lcGname = String.Empty;
-            string lcGname1 = String.Empty;
+            string lcContNm = String.Empty;
 
             bool IsSuccess = false;
 
             string lcField = String.Empty;
-            string lcField1 = String.Empty;
+            string lcInsertSql = String.Empty;
             string lcStr = String.Empty;
 
             StringBuilder sql = new StringBuilder();
@@ -141,12 +141,12 @@ namespace ChannelManagerLib
                 {
                     return false;
                 }
-                v = " Update FO_RESERVE set A_Dt = Update_Dt where  Company_Id = '" + crCompanyID.Trim() + "' and  Reserve_No = " + wsPmrno + " and A_Dt is null";
+                lcSql = " Update FO_RESERVE set A_Dt = Update_Dt where  Company_Id = '" + crCompanyID.Trim() + "' and  Reserve_No = " + wsPmrno + " and A_Dt is null";
 
                 if (crChmgrResId != null && crChmgrResId != "")
-                    v = v + " AND O_NM_LINE='" + crChmgrResId + "'";
+                    lcSql = lcSql + " AND O_NM_LINE='" + crChmgrResId + "'";
 
-                cmdTran.CommandText = v;
+                cmdTran.CommandText = lcSql;
                 cmdTran.ExecuteNonQuery();
 
                 if (intReInst != 0)
@@ -186,8 +186,8 @@ namespace ChannelManagerLib
 
                 if (cnt == 0)
                 {
-                    v = "Insert Into FO_RESERVE1  Select * from FO_RESERVE Where Company_Id = '" + crCompanyID.Trim() + "' and Reserve_No =' " + wsPmrno + "'";
-                    cmdTran.CommandText = v;
+                    lcSql = "Insert Into FO_RESERVE1  Select * from FO_RESERVE Where Company_Id = '" + crCompanyID.Trim() + "' and Reserve_No =' " + wsPmrno + "'";
+                    cmdTran.CommandText = lcSql;
                     cmdTran.ExecuteNonQuery();
                 }
 
@@ -256,17 +256,17 @@ namespace ChannelManagerLib
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        lcGname1 = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        lcContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        lcGname1 = wsBlnm.Trim();
+                        lcContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        lcGname1 = wsBfnm.Trim();
+                        lcContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
-                    lcGname1 = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    lcContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 else if (DefaultNameInd == 0)
                 {
-                    lcGname1 = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    lcContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
 
                 if (wsGa1.Trim() != "")
@@ -295,8 +295,8 @@ namespace ChannelManagerLib
                 if (wsGmob.Trim() != "")
                     sql.Append("Mobile=LEFT('" + wsGmob.Replace("'", "''") + "',40),");
 
-                if (lcGname1.Trim() != "")
-                    sql.Append("Cont_NM=LEFT('" + lcGname1.Replace("'", "''") + "',40),");
+                if (lcContNm.Trim() != "")
+                    sql.Append("Cont_NM=LEFT('" + lcContNm.Replace("'", "''") + "',40),");
 
                 if (wsBa1.Trim() != "")
                     sql.Append("Cont_Add1=LEFT('" + wsBa1.Replace("'", "''") + "',40),");
@@ -689,19 +689,19 @@ namespace ChannelManagerLib
                 if (DefaultNameInd == 1)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
-                        lcGname1 = wsBlnm.Trim() + ", " + wsBfnm.Trim();
+                        lcContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                     else if (wsBlnm.Trim() != "")
-                        lcGname1 = wsBlnm.Trim();
+                        lcContNm = wsBlnm.Trim();
                     else if (wsBfnm.Trim() != "")
-                        lcGname1 = wsBfnm.Trim();
+                        lcContNm = wsBfnm.Trim();
                 }
                 else if (DefaultNameInd == 2)
                 {
-                    lcGname1 = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    lcContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
                 else if (DefaultNameInd == 0)
                 {
-                    lcGname1 = wsBfnm.Trim() + " " + wsBlnm.Trim();
+                    lcContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
 
                 lcField = lcField + "Add1,Add2,Add3,Place,Pin_Cd,Country_Id,Tel,EMail,Mobile,Cont_NM,Cont_Add1,Cont_Add2,Cont_Add3,";
@@ -760,8 +760,8 @@ namespace ChannelManagerLib
                 else
                     lcStr = lcStr + "NULL,";
 
-                if (lcGname1.Trim() != "")
-                    lcStr = lcStr + "LEFT('" + lcGname1.Trim().Replace("'", "''") + "',40),";
+                if (lcContNm.Trim() != "")
+                    lcStr = lcStr + "LEFT('" + lcContNm.Trim().Replace("'", "''") + "',40),";
                 else
                     lcStr = lcStr + "NULL,";
 
@@ -1219,8 +1219,8 @@ namespace ChannelManagerLib
                 }
                 try
                 {
-                    lcField1 = "Insert into Fo_Reserve (" + lcField + ") values(" + lcStr + ")";
-                    cmdTran.CommandText = lcField1;
+                    lcInsertSql = "Insert into Fo_Reserve (" + lcField + ") values(" + lcStr + ")";
+                    cmdTran.CommandText = lcInsertSql;
                     cmdTran.ExecuteNonQuery();
                 }
                 catch (Exception ex)
@@ -1229,7 +1229,7 @@ namespace ChannelManagerLib
                     {
                         ClsDataBaseLog objLog = new ClsDataBaseLog();
                         objLog.fnCreateLogtoDB("" + ex.Message.ToString() + "", crCompanyID, crGdsCode, crConString, crGdsCode);
-                        objLog.fnCreateLogtoDB("" + lcField1 + "", crCompanyID, crGdsCode, crConString, crGdsCode);
+                        objLog.fnCreateLogtoDB("" + lcInsertSql + "", crCompanyID, crGdsCode, crConString, crGdsCode);
                     }
                     catch (Exception exp)
                     { }
@@ -1549,15 +1549,15 @@ namespace ChannelManagerLib
                 }
             }
 
-            v = " Delete From Fo_Reserve_C Where Company_ID  = '" + crCompanyID.Trim() + "'And R_No = " + wsPmrno;
-            cmdTran.CommandText = v;
+            lcSql = " Delete From Fo_Reserve_C Where Company_ID  = '" + crCompanyID.Trim() + "'And R_No = " + wsPmrno;
+            cmdTran.CommandText = lcSql;
             cmdTran.ExecuteNonQuery();
 
-            v = " insert into Fo_Reserve_C (Company_Id,R_No,E_C2,E_C3,E_C2_F,E_C3_F,P_C2,P_C3,P_C2_F,P_C3_F) values (" +
+            lcSql = " insert into Fo_Reserve_C (Company_Id,R_No,E_C2,E_C3,E_C2_F,E_C3_F,P_C2,P_C3,P_C2_F,P_C3_F) values (" +
                             "'" + crCompanyID.ToString() + "','" + wsPmrno + "','" + wsEcam2 + "','" + wsEcam3 + "','" + wsEcam2_f + "'," +
                             "'" + wsEcam3_f + "','" + wsPcam2 + "','" + wsPcam3 + "','" + wsPcam2_f + "','" + wsPcam3_f + "')";
 
-            cmdTran.CommandText = v;
+            cmdTran.CommandText = lcSql;
             cmdTran.ExecuteNonQuery();
 
             int k1 = 0;
@@ -1813,8 +1813,8 @@ namespace ChannelManagerLib
                     string wsCity;
                     string wsCU;
                     string wsItNm;
-                    string wsStr2;
-                    string wsStr3;
+                    string wsRevId;
+                    string wsOutletId;
                     string wsRmTy;
                     int B_IND;
                     int C_IND;
@@ -1829,8 +1829,8 @@ namespace ChannelManagerLib
                     wsCity = "";
                     wsCU = "";
                     wsItNm = "";
-                    wsStr2 = "";
-                    wsStr3 = "";
+                    wsRevId = "";
+                    wsOutletId = "";
                     B_IND = 0;
                     C_IND = 0;
                     for (j2 = 0; j2 < wsPk_id.Length; j2++)
@@ -1852,8 +1852,8 @@ namespace ChannelManagerLib
                                         if (dtr["IT_ID"].ToString().Trim() != "")
                                             ws_InIt = dtr["IT_ID"].ToString().Trim();
 
-                                        wsStr2 = "";
-                                        wsStr3 = "";
+                                        wsRevId = "";
+                                        wsOutletId = "";
                                     }
                                     else
                                     {
@@ -1861,8 +1861,8 @@ namespace ChannelManagerLib
                                         wsCity = "";
                                         ws_InIt = "";
 
-                                        wsStr2 = dtr["ID3"].ToString().Trim(); //revenue
-                                        wsStr3 = dtr["ID2"].ToString().Trim(); //outlet
+                                        wsRevId = dtr["ID3"].ToString().Trim(); //revenue
+                                        wsOutletId = dtr["ID2"].ToString().Trim(); //outlet
                                     }
 
                                     wsItNm = dtr["NAME"].ToString().Trim();
@@ -1919,8 +1919,8 @@ namespace ChannelManagerLib
                                     "1,NULL,'" + wsCU + "',1,'" + ws_InIt + "','" + wsItNm.Replace("'", "''") + "'," + R_A + ", " + R_C1 + ", " + R_C2 + "," + R_C3 + "," + R_RM + ",'" + wsRmTy + "', " +
                                     "" + B_IND + "," + C_IND + ",'" + wsPn_ty + "',"; 
                                     
-                                    if (wsStr2 != "") crSql = crSql + "'" + wsStr2 + "' ,"; else crSql = crSql + "NULL,";
-                                    if (wsStr3 != "") crSql = crSql + "'" + wsStr3 + "',"; else crSql = crSql + "NULL,";
+                                    if (wsRevId != "") crSql = crSql + "'" + wsRevId + "' ,"; else crSql = crSql + "NULL,";
+                                    if (wsOutletId != "") crSql = crSql + "'" + wsOutletId + "',"; else crSql = crSql + "NULL,";
                                     crSql = crSql + "'" + crUser + "'," + A_Dt + ")";
                                     
                                     

@@ -228,8 +228,8 @@ namespace ChannelManagerLib
                 decimal Sixth_Val = new Decimal(0);
 
                 string[] C_ARR_DT_spilt = null;
-                string str2 = "";
-                string str1 = "";
+                string strMonth = "";
+                string strDay = "";
 
                 if (C_ARR_DT.Contains("/"))
                 {
@@ -241,17 +241,17 @@ namespace ChannelManagerLib
                 }
                 // The date must have three parts in day, month, year order. Any other shape throws
                 // here and falls to the catch, which returns Pax.
-                str2 = C_ARR_DT_spilt[1];
+                strMonth = C_ARR_DT_spilt[1];
 
-                if (str2.Length == 1)
-                    str2 = "0" + str2;
-                str1 = C_ARR_DT_spilt[0];
-                if (str1.Length == 1)
-                    str1 = "0" + str1;
+                if (strMonth.Length == 1)
+                    strMonth = "0" + strMonth;
+                strDay = C_ARR_DT_spilt[0];
+                if (strDay.Length == 1)
+                    strDay = "0" + strDay;
 
                 // Builds a yyMMdd string for comparison with FROM_DT/TO_DT, e.g. "5/3/2024"
                 // becomes "240305". The year needs four digits.
-                C_ARR_DT = C_ARR_DT_spilt[2].Substring(2, 2) + str2 + str1;
+                C_ARR_DT = C_ARR_DT_spilt[2].Substring(2, 2) + strMonth + strDay;
 
                 sS = "Select Tar_Single, Tar_Double, Tar_Triple, Tar_Quadr, Extra_Adult, Extra_Child, Tar_Quin,Tar_Hex "
                      + "from FO_Room_Type_Tariff Where  Company_Id = @CmpId and (Room_Ty_ID = @RoomTyId"
@@ -333,9 +333,9 @@ namespace ChannelManagerLib
                     // stays 0 and rate = Type wins.
                     if (C_Adult != -1 && R11_Ind == 1)
                     {
-                        Pax = (int)C_Adult;
+                        Pax = C_Adult;
                     }
-                    rate = (int)Pax;
+                    rate = Pax;
                     if (rate > 4)
                         rate = 4;
                     if (D21_IND == 1)
@@ -352,13 +352,13 @@ namespace ChannelManagerLib
                 // for the guest count.
                 if (C_Adult != -1 && R11_Ind == 1)
                 {
-                    Pax = (int)C_Adult;
+                    Pax = C_Adult;
                 }
                 // With no tariff column filled, the guest count is capped at 4, e.g. 7 guests
                 // gives 4.
                 if (Type == 0)
                 {
-                    Type = (int)Pax;
+                    Type = Pax;
                     if (Type > 4)
                         Type = 4;
                 }

@@ -100,10 +100,10 @@ namespace ChannelManagerLib
         crRouting2[] resRouting2;
         crAutoCharge[] resAutoCharge;
         crPickDrop resPickDrop;
-        string strValue1, strValue2, strValue3, strValue4, strValue5, strValue6;
-        string strValue7, strValue8, strValue9, strValue10;
-        List<string> strList;
-        string strValue11;
+        string webSource, webSourceCode, webRefPms, webRefCrs, webToken, timeSpan;
+        string portal, otaShrtNm, chmgrMode, chmgrResId;
+        List<string> chmgrIds;
+        string companyId;
         protected short Gend_Ind;
         protected bool wsPkup, wsDrop;
         protected byte wsStat;
