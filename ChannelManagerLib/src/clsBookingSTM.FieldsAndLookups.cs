@@ -13,40 +13,40 @@ namespace ChannelManagerLib
         string _cmpNm = "";
 
         string strTrvAgentId = string.Empty;
-        private crCompanySTM aex;
-        private crTrvAgentSTM aey;
-        private crGroupSTM aez;
-        private crBookerSTM afa;
-        private crBookerSTM afb;
-        private crPackageSTM[] afc;
-        private crRouting1STM[] afd;
-        private crRouting2STM[] afe;
-        private crAutoChargeSTM[] aff;
-        private crPickDropSTM afg;
-        private string afh;
-        private string afi;
-        private string afj;
-        private string afk;
-        private string afl;
-        private string afm;
-        private string afn;
-        private string afo;
-        private string afp;
-        private string afq;
-        private Int32 afr;
-        private Int32 afs;
-        private long aft;
-        private string afu;
+        private crCompanySTM _crResCompany;
+        private crTrvAgentSTM _crResTrvAgent;
+        private crGroupSTM _crResGroup;
+        private crBookerSTM _crResBooker;
+        private crBookerSTM _crResBooker1;
+        private crPackageSTM[] _crResPackage;
+        private crRouting1STM[] _crResRoute1;
+        private crRouting2STM[] _crResRoute2;
+        private crAutoChargeSTM[] _crResAutoCh;
+        private crPickDropSTM _crResPickDrop;
+        private string _crWebSource;
+        private string _crWebSourceCode;
+        private string _crWebRefPMS;
+        private string _crWebRefCRS;
+        private string _crWebToken;
+        private string _crTimeSpan;
+        private string _crPortal;
+        private string _crSoapUserId;
+        private string _crSoapPsw;
+        private string _crActualMode;
+        private Int32 _crExCrsNo;
+        private Int32 _crExPmsRNo;
+        private long _wsPmEno;
+        private string _crCompanyID;
 
         public crCompanySTM crResCompany
         {
             get
             {
-                return aex;
+                return _crResCompany;
             }
             set
             {
-                aex = value;
+                _crResCompany = value;
             }
         }
 
@@ -54,11 +54,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return aey;
+                return _crResTrvAgent;
             }
             set
             {
-                aey = value;
+                _crResTrvAgent = value;
             }
         }
 
@@ -66,11 +66,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return aez;
+                return _crResGroup;
             }
             set
             {
-                aez = value;
+                _crResGroup = value;
             }
         }
 
@@ -78,11 +78,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afa;
+                return _crResBooker;
             }
             set
             {
-                afa = value;
+                _crResBooker = value;
             }
         }
 
@@ -90,11 +90,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afb;
+                return _crResBooker1;
             }
             set
             {
-                afb = value;
+                _crResBooker1 = value;
             }
         }
 
@@ -106,11 +106,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afc;
+                return _crResPackage;
             }
             set
             {
-                afc = value;
+                _crResPackage = value;
             }
         }
 
@@ -118,11 +118,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afd;
+                return _crResRoute1;
             }
             set
             {
-                afd = value;
+                _crResRoute1 = value;
             }
         }
 
@@ -130,11 +130,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afe;
+                return _crResRoute2;
             }
             set
             {
-                afe = value;
+                _crResRoute2 = value;
             }
         }
 
@@ -142,11 +142,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return aff;
+                return _crResAutoCh;
             }
             set
             {
-                aff = value;
+                _crResAutoCh = value;
             }
         }
 
@@ -154,11 +154,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afg;
+                return _crResPickDrop;
             }
             set
             {
-                afg = value;
+                _crResPickDrop = value;
             }
         }
 
@@ -166,22 +166,22 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afh;
+                return _crWebSource;
             }
             set
             {
-                afh = value;
+                _crWebSource = value;
             }
         }
         public string crWebSourceCode
         {
             get
             {
-                return afi;
+                return _crWebSourceCode;
             }
             set
             {
-                afi = value;
+                _crWebSourceCode = value;
             }
         }
 
@@ -189,11 +189,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afj;
+                return _crWebRefPMS;
             }
             set
             {
-                afj = value;
+                _crWebRefPMS = value;
             }
         }
 
@@ -201,11 +201,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afk;
+                return _crWebRefCRS;
             }
             set
             {
-                afk = value;
+                _crWebRefCRS = value;
             }
         }
 
@@ -213,11 +213,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afl;
+                return _crWebToken;
             }
             set
             {
-                afl = value;
+                _crWebToken = value;
             }
         }
 
@@ -225,11 +225,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afm;
+                return _crTimeSpan;
             }
             set
             {
-                afm = value;
+                _crTimeSpan = value;
             }
         }
 
@@ -237,11 +237,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afn;
+                return _crPortal;
             }
             set
             {
-                afn = value;
+                _crPortal = value;
             }
         }
 
@@ -249,11 +249,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afo;
+                return _crSoapUserId;
             }
             set
             {
-                afo = value;
+                _crSoapUserId = value;
             }
         }
 
@@ -261,11 +261,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afp;
+                return _crSoapPsw;
             }
             set
             {
-                afp = value;
+                _crSoapPsw = value;
             }
         }
 
@@ -273,11 +273,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afq;
+                return _crActualMode;
             }
             set
             {
-                afq = value;
+                _crActualMode = value;
             }
         }
 
@@ -285,11 +285,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afr;
+                return _crExCrsNo;
             }
             set
             {
-                afr = value;
+                _crExCrsNo = value;
             }
         }
 
@@ -297,11 +297,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afs;
+                return _crExPmsRNo;
             }
             set
             {
-                afs = value;
+                _crExPmsRNo = value;
             }
         }
 
@@ -309,11 +309,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return aft;
+                return _wsPmEno;
             }
             set
             {
-                aft = value;
+                _wsPmEno = value;
             }
         }
 
@@ -321,11 +321,11 @@ namespace ChannelManagerLib
         {
             get
             {
-                return afu;
+                return _crCompanyID;
             }
             set
             {
-                afu = value;
+                _crCompanyID = value;
             }
         }
 

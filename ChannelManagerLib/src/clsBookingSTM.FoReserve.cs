@@ -26,7 +26,7 @@ namespace ChannelManagerLib
             //for timezone, optBkDate is set to true
             bool optBkDate = true;
             XmlDocument objXDOC = new XmlDocument();
-            int v = 0;
+            int intPax = 0;
             string SQL1 = "";
             string strFields = ""; StringBuilder strBlkFields = new StringBuilder(); string strInTotTartiff = "NULL"; string strNullVal = "NULL";
             string strGmt = string.Empty;
@@ -84,8 +84,8 @@ namespace ChannelManagerLib
             }
             #endregion
 
-            v = wsAdl + wsCh1 + wsCh2 + wsCh3;
-            wsTrcnt = fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), v, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
+            intPax = wsAdl + wsCh1 + wsCh2 + wsCh3;
+            wsTrcnt = fnGetNewTariffCount(crCompanyID, wsRmty.Trim(), intPax, wsCurid, wsRtty, wsAdt, wsAdl, 0, 0, cmdTran);
 
             #region "Get Package at Booking"
             wsPlnid = objCmnData.getPlanTrf(crCompanyID, wsRmty.Trim(), wsRtty, wsCurid, wsAdt.wFormatDate(), cmdTran, IsDBool);
@@ -203,7 +203,7 @@ namespace ChannelManagerLib
                         strBlkFields.Append("Departure_Flight=NULL,");
                     }
                     strBlkFields.Append("Reserve_Rooms=" + wsRms + ",");
-                    strBlkFields.Append("Pax=" + v + ",");
+                    strBlkFields.Append("Pax=" + intPax + ",");
                     strBlkFields.Append("Adult=" + wsAdl + ",");
                     strBlkFields.Append("Child=" + wsCh1 + ",");
                     strBlkFields.Append("Ch_2=" + wsCh2 + ",");
@@ -554,7 +554,7 @@ namespace ChannelManagerLib
 
 
                 strFields += "Room_Ty_Id,Arrival_Dt,Arrival_Tm,Arrival_Flight,Departure_Dt,Departure_Tm,Departure_Flight,Reserve_Rooms,Pax,Adult,Child,Ch_2,Ch_3,";
-                v = wsAdl + wsCh1 + wsCh2 + wsCh3;
+                intPax = wsAdl + wsCh1 + wsCh2 + wsCh3;
                 strDT = strDT + "'" + wsRmty.Trim() + "','" + wsAdt.wFormatDate(csDate.wDateFormat.Ymd) + "','" + wsAtm.Trim() + "',";
 
                 if (wsAfl != "")
@@ -568,7 +568,7 @@ namespace ChannelManagerLib
                 else
                     strDT = strDT + "NULL,";
 
-                strDT = strDT + wsRms + "," + v + ",";
+                strDT = strDT + wsRms + "," + intPax + ",";
                 strDT = strDT + wsAdl + "," + wsCh1 + "," + wsCh2 + "," + wsCh3 + ",";
 
                 if (J1_IND == 1)
@@ -1079,7 +1079,7 @@ namespace ChannelManagerLib
             if (VBLKNO != 0)
             {
                 string strRmTy = "";
-                int r = 0;
+                int intTrnType = 0;
                 DateTime pdtTo = wsDdt.wFormatDate();
                 DateTime pdtFrom = wsAdt.wFormatDate();
                 TimeSpan ts = pdtTo.Subtract(pdtFrom);
@@ -1200,8 +1200,8 @@ namespace ChannelManagerLib
                                 throw new Exception("fnFORoomPosCreateAgnstBlkNew");
 
                             }
-                            r = 2;
-                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                            intTrnType = 2;
+                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
 
@@ -1221,9 +1221,9 @@ namespace ChannelManagerLib
 
                             }
 
-                            r = 2;
-                            if (wsFlxiRmTy != "") r = 3;
-                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                            intTrnType = 2;
+                            if (wsFlxiRmTy != "") intTrnType = 3;
+                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
 
@@ -1237,9 +1237,9 @@ namespace ChannelManagerLib
                             cmdTran.ExecuteNonQuery();
 
                             //'IRS for Date wise Blocking *******************************************
-                            r = 6;
-                            if (wsFlxiRmTy != "") r = 3;
-                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                            intTrnType = 6;
+                            if (wsFlxiRmTy != "") intTrnType = 3;
+                            if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                             {
                                 throw new Exception("fnRoomBlockPosCreate");
                             }
@@ -1281,8 +1281,8 @@ namespace ChannelManagerLib
                                     throw new Exception("fnFORoomPosCreateAgnstBlkNew");
 
                                 }
-                                r = 2;
-                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                                intTrnType = 2;
+                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
                                 }
@@ -1299,12 +1299,12 @@ namespace ChannelManagerLib
 
                                 }
 
-                                r = 2;
+                                intTrnType = 2;
                                 if (z == 1)
                                 {
-                                    r = 3;
+                                    intTrnType = 3;
                                 }
-                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
 
@@ -1319,9 +1319,9 @@ namespace ChannelManagerLib
                                 cmdTran.ExecuteNonQuery();
 
                                 //'IRS for Date wise Blocking *******************************************
-                                r = 6;
-                                if (wsFlxiRmTy != "") r = 3;
-                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, r.ToString(), Convert.ToString(wsStat), cmdTran))
+                                intTrnType = 6;
+                                if (wsFlxiRmTy != "") intTrnType = 3;
+                                if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsAdt.wFormatDate(), wsDdt.wFormatDate(), Convert.ToInt16(wsRms), strRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intTrnType.ToString(), Convert.ToString(wsStat), cmdTran))
                                 {
                                     throw new Exception("fnRoomBlockPosCreate");
                                 }
@@ -1407,7 +1407,7 @@ namespace ChannelManagerLib
                     ht.Add("T_DT", wsTDate);
                     ht.Add("R_TY", wsCTRtTyn);
                     ht.Add("RM_TY", wsRmty);
-                    ht.Add("#T_PX", v);
+                    ht.Add("#T_PX", intPax);
                     ht.Add("C_ID", wsCurid);
                     ht.Add("A_DT", wsAdt.wFormatDate(csDate.wDateFormat.Ymd));
                     ht.Add("D_DT", wsDdt.wFormatDate(csDate.wDateFormat.Ymd));

@@ -153,7 +153,7 @@ namespace ChannelManagerLib
                         try
                         {
                             ClsDataBaseLog objLogFb = new ClsDataBaseLog();
-                            objLogFb.fnCreateLogtoDB(Ex.ToString(), (string)crCompanyID, (string)crGdsCode, (string)crConString, (string)crGdsCode, "", null, null, null, null, (string)null);
+                            objLogFb.fnCreateLogtoDB(Ex.ToString(), crCompanyID, crGdsCode, crConString, crGdsCode, "", null, null, null, null, null);
                         }
                         catch (Exception ex)
                         {
@@ -609,7 +609,7 @@ namespace ChannelManagerLib
                 {
 
                     ClsDataBaseLog objLogFb = new ClsDataBaseLog();
-                    objLogFb.fnCreateLogtoDB(Ex.ToString(), (string)crCompanyID, (string)crGdsCode, (string)crConString, (string)crGdsCode, "", null, null, null, null, (string)null);
+                    objLogFb.fnCreateLogtoDB(Ex.ToString(), crCompanyID, crGdsCode, crConString, crGdsCode, "", null, null, null, null, null);
                 }
                 catch (Exception ex2)
                 {

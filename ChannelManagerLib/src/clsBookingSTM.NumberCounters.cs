@@ -44,8 +44,7 @@ namespace ChannelManagerLib
             try
             {
                 // Throws if the company has no row, since ExecuteScalar then returns null.
-                string crCountryID = sCmd.ExecuteScalar().ToString();
-                return crCountryID;
+                return sCmd.ExecuteScalar().ToString();
             }
             finally
             {

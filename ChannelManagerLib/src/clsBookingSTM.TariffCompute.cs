@@ -23,11 +23,11 @@ namespace ChannelManagerLib
         /// </summary>
         public string fnResTrfCompute(SqlCommand cmdTran, string lResNo)
         {
-            string isf;
+            string strSql;
             StringBuilder sb = new StringBuilder();
-            string isZ = "";
+            string strTrfKey = "";
 
-            string isZ_NA = "";
+            string strPrevTrfKey = "";
 
             long lResNoVal;
             SqlCommand cmdQry = new SqlCommand();
@@ -48,8 +48,8 @@ namespace ChannelManagerLib
 
             // The old postings are removed before any recalculation, inside the caller's
             // transaction.
-            isf = "DELETE FROM FC_ROOM_TRN_RS WHERE COMPANY_ID=@COMPANY_ID_T AND REG_NO=@RES_NO";
-            cmdQry.CommandText = isf;
+            strSql = "DELETE FROM FC_ROOM_TRN_RS WHERE COMPANY_ID=@COMPANY_ID_T AND REG_NO=@RES_NO";
+            cmdQry.CommandText = strSql;
             cmdQry.ExecuteNonQuery();
 
             sb.Clear();
@@ -76,13 +76,13 @@ namespace ChannelManagerLib
             isDB = tmpiDSN[1].Trim();
 
             strDST_TM = "";
-            isf = "SELECT ISNULL(LOC_SEQ_NO,0) FROM MST_COMPANY WHERE COMPANY_ID=@COMPANY_ID_T";
-            cmdQry.CommandText = isf.ToString();
+            strSql = "SELECT ISNULL(LOC_SEQ_NO,0) FROM MST_COMPANY WHERE COMPANY_ID=@COMPANY_ID_T";
+            cmdQry.CommandText = strSql.ToString();
             strLOC_SEQ_NO = System.Convert.ToString(cmdQry.ExecuteScalar());
 
             cmdQry.Parameters["@LOC_SEQ_NO"].Value = strLOC_SEQ_NO.Trim();
-            isf = "SELECT UTC_TM FROM MST_UTC WHERE LOC_SEQ_NO=@LOC_SEQ_NO";
-            cmdQry.CommandText = isf.ToString();
+            strSql = "SELECT UTC_TM FROM MST_UTC WHERE LOC_SEQ_NO=@LOC_SEQ_NO";
+            cmdQry.CommandText = strSql.ToString();
             strUTC_TM = System.Convert.ToString(cmdQry.ExecuteScalar());
 
             if (strUTC_TM.Trim() != "")
@@ -92,8 +92,8 @@ namespace ChannelManagerLib
                 // Picks the DST offset whose FROM_DT..TO_DATE range contains the property's
                 // current local time. That time is formatted as mm/dd/yyyy hh:mm:ss and compared
                 // as text.
-                isf = "SELECT UTC_TM FROM MST_DST WHERE LOC_SEQ_NO=@LOC_SEQ_NO AND (CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  @UTC_TM)) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),   @UTC_TM)) ,108),8) between FROM_DT and TO_DATE ";
-                cmdQry.CommandText = isf.ToString();
+                strSql = "SELECT UTC_TM FROM MST_DST WHERE LOC_SEQ_NO=@LOC_SEQ_NO AND (CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),  @UTC_TM)) ,101))+' '+LEFT(CONVERT(VARCHAR,(SWITCHOFFSET(SYSDATETIMEOFFSET(),   @UTC_TM)) ,108),8) between FROM_DT and TO_DATE ";
+                cmdQry.CommandText = strSql.ToString();
                 strDST_TM = System.Convert.ToString(cmdQry.ExecuteScalar());
             }
 
@@ -126,7 +126,7 @@ namespace ChannelManagerLib
                         // That night then gets the amounts still held in oTarRat from the last
                         // computed night. Only the immediately preceding computed key is compared,
                         // not all earlier nights.
-                        isZ = dt.Rows[h]["R_TY"].ToString().Trim()
+                        strTrfKey = dt.Rows[h]["R_TY"].ToString().Trim()
                                 + dt.Rows[h]["RM_TY"].ToString().Trim()
                                 + dt.Rows[h]["T_PX"].ToString().Trim()
                                 + dt.Rows[h]["C_ID"].ToString().Trim()
@@ -157,7 +157,7 @@ namespace ChannelManagerLib
                         // being updated.
                         cmdQry.Parameters["@T_DT"].Value = dt.Rows[h]["T_DT"].ToString().Trim();
 
-                        if (isZ != isZ_NA)
+                        if (strTrfKey != strPrevTrfKey)
                         {
 
                             sb.Clear();
@@ -220,7 +220,7 @@ namespace ChannelManagerLib
                             }
                             // The key is recorded even when fnResTarCmp returns false, so
                             // following identical nights will not retry the computation.
-                            isZ_NA = isZ;
+                            strPrevTrfKey = strTrfKey;
                         }
                         else
                         {

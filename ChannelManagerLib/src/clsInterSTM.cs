@@ -592,8 +592,8 @@ namespace ChannelManagerLib
                 else
                 {
 
-                    string gh1 = "";
-                    clsCommonData obj1 = new clsCommonData();
+                    string strRetMsg = "";
+                    clsCommonData objcom = new clsCommonData();
 
                     crData = crError;
 
@@ -606,7 +606,7 @@ namespace ChannelManagerLib
                     {
                         UNID2 = dr["ID"].ToString();
                         // Keeps the ID of the last UniqueID row.
-                        UNID2 = obj1.RemoveSQLInjectionChar(UNID2, ref gh1);
+                        UNID2 = objcom.RemoveSQLInjectionChar(UNID2, ref strRetMsg);
                     }
 
                     // Single quotes in crCompanyID are doubled so the value stays inside the SQL
