@@ -28,17 +28,17 @@ namespace ChannelManagerLib
         private static readonly object logFileLock = new object();
         #endregion
         #region LocalVariables...
-        private string bbq;
+        private string _crConString;
         #endregion
         public string crConString
         {
             get
             {
-                return bbq;
+                return _crConString;
             }
             set
             {
-                bbq = value;
+                _crConString = value;
             }
         }
         #region fnInventoryDEDGE Method
@@ -1698,10 +1698,7 @@ namespace ChannelManagerLib
                                 if (dt_StatusApplicationControl.Rows.Count != 0 && dt_StatusApplicationControl != null)
                                 {
                                     crSql = " UPDATE YYINTT0102 SET A_IND=1 ";
-                                    string ccb;
-                                    ccb = crSql;
-                                    ccb = ccb + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='" + crGdsCode + "' AND ROOM_TY='" + RoomTypeId + "'";
-                                    crSql = ccb;
+                                    crSql = crSql + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='" + crGdsCode + "' AND ROOM_TY='" + RoomTypeId + "'";
                                     objDb.wsInsert(crSql);
                                 }
 
@@ -1710,11 +1707,8 @@ namespace ChannelManagerLib
                                     if (IsInvDetailTblAvail == true)
                                     {
                                         crSql = " UPDATE YYINTT0103 SET A_IND=1 ";
-                                        string ccb;
-                                        ccb = crSql;
-                                        ccb = ccb + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='"
+                                        crSql = crSql + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='"
                                             + crGdsCode + "' AND ROOM_TY= '" + RoomTypeId + "' AND LOG_DT >='" + frmtime + "' AND LOG_DT <='" + totime + "'";
-                                        crSql = ccb;
                                         objDb.wsInsert(crSql);
                                     }
                                 }
@@ -1755,10 +1749,7 @@ namespace ChannelManagerLib
                     if (dt_StatusApplicationControl.Rows.Count != 0 && dt_StatusApplicationControl != null)
                     {
                         crSql = " UPDATE YYINTT0102 SET A_IND=1 ";
-                        string ccc;
-                        ccc = crSql;
-                        ccc = ccc + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='" + crGdsCode + "' AND ROOM_TY='" + RoomTypeId + "'";
-                        crSql = ccc;
+                        crSql = crSql + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='" + crGdsCode + "' AND ROOM_TY='" + RoomTypeId + "'";
                         objDb.wsInsert(crSql);
                     }
 
@@ -1767,11 +1758,8 @@ namespace ChannelManagerLib
                         if (IsInvDetailTblAvail == true)
                         {
                             crSql = " UPDATE YYINTT0103 SET A_IND=1 ";
-                            string ccc;
-                            ccc = crSql;
-                            ccc = ccc + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='"
+                            crSql = crSql + " WHERE COMPANY_ID='" + crCompanyID + "' AND INT_HOTEL_ID='" + iHotelCode + "' AND CM_ID='"
                                 + crGdsCode + "' AND ROOM_TY= '" + RoomTypeId + "' AND LOG_DT >='" + frmtime + "' AND LOG_DT <='" + totime + "'";
-                            crSql = ccc;
                             objDb.wsInsert(crSql);
                         }
                     }

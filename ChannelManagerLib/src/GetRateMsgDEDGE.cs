@@ -106,8 +106,8 @@ namespace ChannelManagerLib
                     amountType = objDb.wsGetVal(crSql);
 
                     string Utime = "";
-                    string X = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
-                    crSql = "SELECT " + X + " AS CURDT";
+                    string strGmtNowSql = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
+                    crSql = "SELECT " + strGmtNowSql + " AS CURDT";
                     string CurDt = objDb.wsGetVal(crSql);
                     crSql = " SELECT SUBSTRING(CONVERT(VARCHAR,DATEADD(DAY," + maxroom + ",GETDATE()-1),112),3,6)";
                     Id_Res = objDb.wsGetVal(crSql);
@@ -122,10 +122,10 @@ namespace ChannelManagerLib
                     objDb.wsCloseConnection();
                     XmlDocument xmldoc = new XmlDocument();
 
-                    DateTime x = Convert.ToDateTime(CurDt);
-                    string strSD = csDate.wFormatDate(x, csDate.wDateFormat.DDMMYYYY, false);
-                    DateTime y = x.AddDays(maxroom);
-                    string strED = csDate.wFormatDate(y, csDate.wDateFormat.DDMMYYYY, false);
+                    DateTime dtCurDt = Convert.ToDateTime(CurDt);
+                    string strSD = csDate.wFormatDate(dtCurDt, csDate.wDateFormat.DDMMYYYY, false);
+                    DateTime dtEndDt = dtCurDt.AddDays(maxroom);
+                    string strED = csDate.wFormatDate(dtEndDt, csDate.wDateFormat.DDMMYYYY, false);
 
                     string[] dateSplit = strSD.Split('/');
                     string[] dateSplitEnd = strED.Split('/');
@@ -148,7 +148,7 @@ namespace ChannelManagerLib
 
                     if (hotelCode.Trim() != "")
                     {
-                        DateTime sdStr = x;
+                        DateTime sdStr = dtCurDt;
                         string[] splWizSDate = sdStr.ToString(mmddyy ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                         if (splWizSDate[2].Length > 2)
                             splWizSDate[2] = splWizSDate[2].Substring(2, 2);
@@ -167,7 +167,7 @@ namespace ChannelManagerLib
                         {
                             sDateMin = splWizSDate[2] + splWizSDate[0] + splWizSDate[1];
                         }
-                        DateTime edStr = y;
+                        DateTime edStr = dtEndDt;
                         string[] splWizEDate = edStr.ToString(mmddyy ? "dd/MM/yyyy" : "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                         if (splWizEDate[2].Length > 2)
                             splWizEDate[2] = splWizEDate[2].Substring(2, 2);
@@ -762,7 +762,7 @@ namespace ChannelManagerLib
 
                                 if (HeaderFinished && isUpdated)
                                 {
-                                    crSql = @"UPDATE YYINTM0101 SET ROLLOVER_DT= " + X + " WHERE COMPANY_ID='"
+                                    crSql = @"UPDATE YYINTM0101 SET ROLLOVER_DT= " + strGmtNowSql + " WHERE COMPANY_ID='"
                                         + crCompId.Trim() + @"' AND CM_ID='" + crGDSCode + @"' AND INT_HOTEL_ID='" + crHotelCode + @"' AND A_IND=1";
                                     objDb.wsOpenConnection(crConString);
                                     objDb.wsInsert(crSql);
@@ -1027,7 +1027,7 @@ namespace ChannelManagerLib
 
                                     for (int i = 0; i < cnt; ++i)
                                     {
-                                        crSql = "SELECT " + X + " AS CURDT";
+                                        crSql = "SELECT " + strGmtNowSql + " AS CURDT";
                                         string CurDt1 = objDb.wsGetVal(crSql);
 
                                         arrTimeSpan = CurDt1.Split(' ');
@@ -1125,8 +1125,8 @@ namespace ChannelManagerLib
                 string xmlFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"XmlFiles\RateXml\" + crHotelCode + "_Rate_" + dtNow;
                 #endregion
 
-                string X = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
-                crSql = "SELECT " + X;
+                string strGmtNowSql = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
+                crSql = "SELECT " + strGmtNowSql;
                 var currDt = objDb.wsGetVal(crSql);
                 var currDt2 = objDb.wsGetVal(crSql);
                 currDt2 = currDt2.Replace("/", "").Replace(" ", ".").Replace(":", ".");
@@ -1177,8 +1177,8 @@ namespace ChannelManagerLib
 
                         try
                         {
-                            X = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
-                            crSql = "SELECT " + X;
+                            strGmtNowSql = gmtTime.fnGetGMT(GreenwichMeanTime.wGMT.UMO, crUniXMLDate, ref Utime);
+                            crSql = "SELECT " + strGmtNowSql;
                             currDt = objDb.wsGetVal(crSql);
                             currDt2 = objDb.wsGetVal(crSql);
                             currDt2 = currDt2.Replace("/", "").Replace(" ", ".").Replace(":", ".");

@@ -16,7 +16,7 @@ namespace ChannelManagerLib
         /// </summary>
         public long crAmendBooking(string crTknNo, SqlCommand cmdTran, bool updtResr, int roomStyCnt, int totRoomStyCnt, bool rmStyCntChkFlag, int dVal, DataTable DtTariffLog, string TentativeInd)
         {
-            String m = "OTA_HotelResModifyNotifRS";
+            String functionName = "OTA_HotelResModifyNotifRS";
             clsException objExcept = new clsException();
 
             XmlDocument doc = new XmlDocument();
@@ -73,7 +73,7 @@ namespace ChannelManagerLib
                         string paxnm = "";
                         paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
 
-                        doc = objExcept.crError(m, crResult, crTknNo, timeSpanNow);
+                        doc = objExcept.crError(functionName, crResult, crTknNo, timeSpanNow);
                         crResult = doc.InnerXml.ToString();
                         return pmrno = 0;
                     }
@@ -261,7 +261,7 @@ namespace ChannelManagerLib
                                                     paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
 
                                                     objDb.wsCloseConnection(false, true);
-                                                    doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                                                    doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                                                     crResult = doc.InnerXml.ToString();
 
                                                     try
@@ -315,7 +315,7 @@ namespace ChannelManagerLib
                                                 string paxnm = "";
                                                 paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
 
-                                                doc = objExcept.crError(m, "Rooms Not Available ", crTknNo, crTimeSpan);
+                                                doc = objExcept.crError(functionName, "Rooms Not Available ", crTknNo, crTimeSpan);
                                                 crResult = doc.InnerXml.ToString();
 
                                                 pmrno = 0;
@@ -450,7 +450,7 @@ namespace ChannelManagerLib
                                     string paxnm = "";
                                     paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
 
-                                    doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                                    doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                                     crResult = doc.InnerXml.ToString();
 
                                     try
@@ -475,7 +475,7 @@ namespace ChannelManagerLib
 
                                 objDb.wsCloseConnection(false, true);
 
-                                doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                                doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 crResult = doc.InnerXml.ToString();
 
                                 try
@@ -505,7 +505,7 @@ namespace ChannelManagerLib
 
                         objDb.wsCloseConnection(false, true);
 
-                        doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                        doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                         crResult = doc.InnerXml.ToString();
                         pmrno = 0;
                         try
@@ -528,7 +528,7 @@ namespace ChannelManagerLib
 
                     objDb.wsCloseConnection(false, true);
 
-                    doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                    doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                     crResult = doc.InnerXml.ToString();
                     pmrno = 0;
                     try
@@ -594,7 +594,7 @@ namespace ChannelManagerLib
                 string paxnm = "";
                 paxnm = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
 
-                doc = objExcept.crError(m, crResult, crTknNo, crTimeSpan);
+                doc = objExcept.crError(functionName, crResult, crTknNo, crTimeSpan);
                 crResult = doc.InnerXml.ToString();
 
                 try

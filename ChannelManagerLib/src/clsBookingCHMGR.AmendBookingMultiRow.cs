@@ -20,7 +20,7 @@ namespace ChannelManagerLib
         /// </summary>
         public long crAmendBookingMultiRow(string crTknNo, SqlCommand cmdTran, Boolean updtResr, int roomStyCnt, int totRoomStyCnt,Boolean rmStyCntChkFlag,int dVal,DataTable DtTariffLog,string iHotelCode,string ResStatus)
         {
-            string who = "OTA_HotelResModifyNotifRS";
+            string functionName = "OTA_HotelResModifyNotifRS";
             clsException ClsException = new clsException();
             XmlDocument xDoc = new XmlDocument();
             XmlElement xRoot;
@@ -76,7 +76,7 @@ namespace ChannelManagerLib
                         crResult = "Unique Id should not be empty";
                         string P_GUEST_NAME = "";
                         P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
-                        xDoc = ClsException.crError(who, crResult, crTknNo, crCurTime);
+                        xDoc = ClsException.crError(functionName, crResult, crTknNo, crCurTime);
                         crResult = xDoc.InnerXml.ToString();
                         return crPmrNo = 0;
                     }
@@ -100,15 +100,15 @@ namespace ChannelManagerLib
                     // A count of zero writes the not-found error and closes the connection but
                     // does not return. Execution continues, and the later empty-row check returns
                     // the same error.
-                    int ss = Convert.ToInt16(cmdTran.ExecuteScalar());
+                    int intResCnt = Convert.ToInt16(cmdTran.ExecuteScalar());
                     cmdTran.Parameters.Clear();
-                    if (ss == 0)
+                    if (intResCnt == 0)
                     {
                         crResult = "Reservation Not Found";
                         string P_GUEST_NAME = "";
                         P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                         objDb.wsCloseConnection(false, true);
-                        xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                        xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                         crResult = xDoc.InnerXml.ToString();
                         CommonFunction.ClsDataBaseLog objLog = new CommonFunction.ClsDataBaseLog();
                         objLog.fnCreateLogtoDB(crResult, crCompanyID, crGdsCode, crConString, crGdsCode);
@@ -129,7 +129,7 @@ namespace ChannelManagerLib
                     crResult = "Reservation already created, can't modified";
                     string P_GUEST_NAME = "";
                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
-                    xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                    xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                     crResult = xDoc.InnerXml.ToString();
                     crPmrNo = 0;
                     return crPmrNo;
@@ -331,7 +331,7 @@ namespace ChannelManagerLib
                                                 P_GUEST_NAME = "";
                                                 P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                                 objDb.wsCloseConnection(false, true);
-                                                xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                                xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                                 crResult = xDoc.InnerXml.ToString();
 
                                                 try
@@ -385,7 +385,7 @@ namespace ChannelManagerLib
                                                 if (GETPOSITION(crArrival, crDeparture, crRoomType, crRooms, crPropertyID, "N", ssw, cmdTran) == false)
                                                 {
                                                     objDb.wsCloseConnection(false, true);
-                                                    xDoc = ClsException.crError(who, "Rooms Not Available ", crTknNo, crTimeSpan);
+                                                    xDoc = ClsException.crError(functionName, "Rooms Not Available ", crTknNo, crTimeSpan);
                                                     crResult = xDoc.InnerXml.ToString();
                                                     P_GUEST_NAME = "";
                                                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
@@ -505,7 +505,7 @@ namespace ChannelManagerLib
 
                                         P_GUEST_NAME = "";
                                         P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
-                                        xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                        xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                         crResult = xDoc.InnerXml.ToString();
 
                                         try
@@ -526,7 +526,7 @@ namespace ChannelManagerLib
                                     P_GUEST_NAME = "";
                                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                     objDb.wsCloseConnection(false, true);
-                                    xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                    xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                     crResult = xDoc.InnerXml.ToString();
                                     try
                                     {
@@ -546,7 +546,7 @@ namespace ChannelManagerLib
                                 string P_GUEST_NAME = "";
                                 P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                 objDb.wsCloseConnection(false, true);
-                                xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 crResult = xDoc.InnerXml.ToString();
                                 try
                                 {
@@ -564,7 +564,7 @@ namespace ChannelManagerLib
                                 string P_GUEST_NAME = "";
                                 P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                 objDb.wsCloseConnection(false, true);
-                                xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 crResult = xDoc.InnerXml.ToString();
 
                                 try
@@ -582,7 +582,7 @@ namespace ChannelManagerLib
                                 string P_GUEST_NAME = "";
                                 P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                 objDb.wsCloseConnection(false, true);
-                                xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 crResult = xDoc.InnerXml.ToString();
                                 try
                                 {
@@ -599,7 +599,7 @@ namespace ChannelManagerLib
                                 string P_GUEST_NAME = "";
                                 P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                                 objDb.wsCloseConnection(false, true);
-                                xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                                xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                                 crResult = xDoc.InnerXml.ToString();
                                 try
                                 {
@@ -619,7 +619,7 @@ namespace ChannelManagerLib
                     string P_GUEST_NAME = "";
                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
                     objDb.wsCloseConnection(false, true);
-                    xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                    xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                     crResult = xDoc.InnerXml.ToString();
                     try
                     {
@@ -683,7 +683,7 @@ namespace ChannelManagerLib
 
                     string P_GUEST_NAME = "";
                     P_GUEST_NAME = crResGuest[0].gsFirstName.Trim() + " " + crResGuest[0].gsLastName.Trim();
-                    xDoc = ClsException.crError(who, crResult, crTknNo, crTimeSpan);
+                    xDoc = ClsException.crError(functionName, crResult, crTknNo, crTimeSpan);
                     crResult = xDoc.InnerXml.ToString();
 
                     try

@@ -38,12 +38,12 @@ namespace ChannelManagerLib
                 // IsDBool follows the first letter of the culture's short date pattern. A pattern
                 // that starts with neither M nor D, such as "yyyy-MM-dd", leaves IsDBool as it
                 // was.
-                String us = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
-                if (us.Substring(0, 1).ToString().ToUpper() == "M")
+                String shortDatePattern = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
+                if (shortDatePattern.Substring(0, 1).ToString().ToUpper() == "M")
                 {
                     IsDBool = false;
                 }
-                else if (us.Substring(0, 1).ToString().ToUpper() == "D")
+                else if (shortDatePattern.Substring(0, 1).ToString().ToUpper() == "D")
                 {
                     IsDBool = true;
                 }

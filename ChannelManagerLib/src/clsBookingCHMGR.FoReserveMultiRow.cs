@@ -27,7 +27,7 @@ namespace ChannelManagerLib
 
             CRSUserID = crGdsCode;
             strComPmsId = crCompanyCode;
-            wsStat = 1;
+            wsStat = (int)clsCommonData.eResStatus.eResConfirmed;
             wsConvr = Convert.ToDecimal(1.00);
             strTravPmsId = crTrvAgentCode;
 
@@ -115,7 +115,7 @@ namespace ChannelManagerLib
                 catch (Exception ex) { }
             }
 
-            if (wsReqTy == 2 && wsResty.Trim() == "E" || crChmgrMode.ToUpper() == "MODIFY")
+            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty.Trim() == "E" || crChmgrMode.ToUpper() == "MODIFY")
             {
                 strSql = "Select R_NO From Fo_Reserve (NOLOCK) Where Company_ID = '" + crCompanyID + "'";
                 if (W3_IND == 1)
@@ -223,7 +223,7 @@ namespace ChannelManagerLib
                     HText.Append("GUEST_PARTY_NM=NULL,");
                 HText.Append("Guest1_Title_Id='" + wsGtit.Trim() + "',");
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                         strGuestNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -234,18 +234,18 @@ namespace ChannelManagerLib
 
                     HText.Append("Guest1_NM=LEFT('" + strGuestNm + "',40),");
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     HText.Append("Guest1_NM=LEFT('" + wsGfnm.Trim() + " " + wsGlnm.Trim() + "',40),");
                 }
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     HText.Append("C2_N1=LEFT('" + wsGfnm + "',30),");
                     HText.Append("C2_N2=LEFT('" + wsGlnm + "',25),");
                 }
 
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
                     if (crResBooker.bkLastName != null && crResBooker.bkFirstName != null)
                     {
@@ -263,7 +263,7 @@ namespace ChannelManagerLib
                             strBooker = crResBooker.bkFirstName.Trim();
                     }
                 }
-                else if (DefaultNameInd == 2 || DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (crResBooker.bkFirstName != null && crResBooker.bkLastName != null)
                         strBooker = crResBooker.bkFirstName.Trim() + " " + crResBooker.bkLastName.Trim();
@@ -608,7 +608,7 @@ namespace ChannelManagerLib
             string[] sTime_GDS1 = sTime_GDS.Split(' ');
             locDt = sTime_GDS1[1].ToString().Replace(':', '.').Substring(0, 5);
 
-            if (wsReqTy == 1 || wsResty.Trim() == "N" || crChmgrMode.ToUpper() == "NEW")
+            if (wsReqTy == (int)clsCommonData.wResType.eResNew || wsResty.Trim() == "N" || crChmgrMode.ToUpper() == "NEW")
             {
                 HText = new System.Text.StringBuilder(); HValues = new System.Text.StringBuilder();
 
@@ -669,7 +669,7 @@ namespace ChannelManagerLib
                 else
                     HValues.Append("NULL,");
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                         strGuestNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -678,13 +678,13 @@ namespace ChannelManagerLib
                     else if (wsGfnm.Trim() != "")
                         strGuestNm = wsGfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     strGuestNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
                 HValues.Append("'" + wsGtit.Trim() + "'" + ",");
                 HValues.Append("LEFT('" + strGuestNm.Trim() + "',40),");
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     HText.Append("C2_N1,C2_N2,");
                     if (wsGfnm != "")
@@ -695,7 +695,7 @@ namespace ChannelManagerLib
                     HValues.Append("LEFT('" + wsGlnm + "',25),");
                 }
 
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
                     if (crResBooker.bkLastName != null && crResBooker.bkFirstName != null)
                     {
@@ -713,7 +713,7 @@ namespace ChannelManagerLib
                             strBooker = crResBooker.bkFirstName.Trim();
                     }
                 }
-                else if (DefaultNameInd == 2 || DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (crResBooker.bkFirstName != null && crResBooker.bkLastName != null)
                         strBooker = crResBooker.bkFirstName.Trim() + " " + crResBooker.bkLastName.Trim();
@@ -1308,7 +1308,7 @@ namespace ChannelManagerLib
                                 " And Rm_Blk_No  = " + dsTTran.Tables[0].Rows[intTLO]["Rm_Blk_No"].ToString().Trim() + "" +
                                 "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.dtmDisplay) + "'" +
                                 "   And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(chkDateSt, wsInit.csDate.wDateFormat.dtmDisplay) + "') ";
-                            if (wsReqTy == 2 && wsResty == "E")
+                            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                 strSql += " And Res_No<>" + wsPmrno + "";
                             strSql += " Group By Status_Dt, Room_Ty_Id " +
                                 " Order By Room_Ty_Id, Status_Dt ";
@@ -1341,7 +1341,7 @@ namespace ChannelManagerLib
                                     " AND STATUS_DT='" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.dtmDisplay) + "'";
                                 if (GetAC == "1")
                                     resProStyle += " AND (STATUS_IND IN ('A','M','B') OR (STATUS_IND='R' AND A_IND=1))"; else resProStyle += " AND STATUS_IND IN ('A','M','B','R')";
-                                if (wsReqTy == 2 && wsResty == "E")
+                                if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                     resProStyle += " And Room_Reserve_No<>" + wsPmrno + "";
                                 resProStyle += " AND IN_OUT_IND IN (' ','I') AND (W_IND<>1 OR W_IND IS NULL) GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
                                 cmdTran.CommandText = resProStyle;
@@ -1379,7 +1379,7 @@ namespace ChannelManagerLib
                             cmdTran.CommandText = resProStyle;
                             cmdTran.ExecuteNonQuery();
 
-                            intCurCall = 2;
+                            intCurCall = (int)clsCommonData.wStockTran.eStockTranReservation;
                             if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                                 Convert.ToInt16(wsRms), strBlkRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                                 Convert.ToString(wsStat), cmdTran))
@@ -1416,8 +1416,8 @@ namespace ChannelManagerLib
                             {
                                 throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                             }
-                            intCurCall = 2;
-                            if (wsFlxiRmTy != "") intCurCall = 3;
+                            intCurCall = (int)clsCommonData.wStockTran.eStockTranReservation;
+                            if (wsFlxiRmTy != "") intCurCall = (int)clsCommonData.wStockTran.eStockTranFlxi;
                             if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                                 Convert.ToInt16(wsRms), strBlkRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                                 Convert.ToString(wsStat), cmdTran))
@@ -1433,8 +1433,8 @@ namespace ChannelManagerLib
                             cmdTran.ExecuteNonQuery();
 
 
-                            intCurCall = 6;
-                            if (wsFlxiRmTy != "") intCurCall = 3;
+                            intCurCall = (int)clsCommonData.wStockTran.eStockTranResFlxiRoom;
+                            if (wsFlxiRmTy != "") intCurCall = (int)clsCommonData.wStockTran.eStockTranFlxi;
                             if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                             Convert.ToInt16(wsRms), strBlkRmTy.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                             Convert.ToString(wsStat), cmdTran))
@@ -1478,7 +1478,7 @@ namespace ChannelManagerLib
                                 {
                                     throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                                 }
-                                intCurCall = 2;
+                                intCurCall = (int)clsCommonData.wStockTran.eStockTranReservation;
                                 if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                                     Convert.ToInt16(wsRms), strSql.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                                     Convert.ToString(wsStat), figchkblk, cmdTran))
@@ -1500,8 +1500,8 @@ namespace ChannelManagerLib
                                 {
                                     throw new Exception("fnFORoomPosCreateAgnstBlkNew");
                                 }
-                                intCurCall = 2;
-                                if (i == 1) intCurCall = 3;
+                                intCurCall = (int)clsCommonData.wStockTran.eStockTranReservation;
+                                if (i == 1) intCurCall = (int)clsCommonData.wStockTran.eStockTranFlxi;
                                 if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                                     Convert.ToInt16(wsRms), strSql.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                                     Convert.ToString(wsStat), figchkblk, cmdTran))
@@ -1516,8 +1516,8 @@ namespace ChannelManagerLib
                                 cmdTran.CommandText = resProStyle;
                                 cmdTran.ExecuteNonQuery();
 
-                                intCurCall = 6;
-                                if (wsFlxiRmTy != "") intCurCall = 3;
+                                intCurCall = (int)clsCommonData.wStockTran.eStockTranResFlxiRoom;
+                                if (wsFlxiRmTy != "") intCurCall = (int)clsCommonData.wStockTran.eStockTranFlxi;
                                 if (!fnRoomBlockPosCreate(crCompanyID.Trim(), wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                                 Convert.ToInt16(wsRms), strSql.Trim(), wsPmrno.ToString(), VBLKNO, intCurCall.ToString(),
                                 Convert.ToString(wsStat), figchkblk, cmdTran))
@@ -1578,7 +1578,7 @@ namespace ChannelManagerLib
                     wsTERmTy = crRoomType;
 
                     strSql = string.Empty;
-                    if (wsReqTy == 2)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResEdit)
                     {
                         if (fillChk == 0)
                         {
@@ -1866,7 +1866,7 @@ namespace ChannelManagerLib
             if (!fnRoomPosDelete(crCompanyID.Trim(), "A", wsPmrno.ToString(), "1", "", cmdTran))
                 throw new Exception("fnRoomPosDelete");
 
-            if (wsStat == 1)
+            if (wsStat == (int)clsCommonData.eResStatus.eResConfirmed)
             {
                 if (!objCmnData.fnRoomPosCreate(crCompanyID.Trim(), "A",
                     wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
@@ -1874,7 +1874,7 @@ namespace ChannelManagerLib
                     "1", wsAtm.Trim(), wsDtm.Trim(), "", "", cmdTran, crConString))
                     throw new Exception("fnRoomPosCreate");
             }
-            else if (wsStat == 2)
+            else if (wsStat == (int)clsCommonData.eResStatus.eResCancelled)
             {
                 if (!objCmnData.fnRoomPosCreate(crCompanyID.Trim(), "A",
                     wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
@@ -1882,7 +1882,7 @@ namespace ChannelManagerLib
                     "1", wsAtm.Trim(), wsDtm.Trim(), "", "1", cmdTran, crConString))
                     throw new Exception("fnRoomPosCreate");
             }
-            else if (wsStat == 3)
+            else if (wsStat == (int)clsCommonData.eResStatus.eResTentative)
             {
                 if (!objCmnData.fnRoomPosCreate(crCompanyID.Trim(), "A",
                     wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),

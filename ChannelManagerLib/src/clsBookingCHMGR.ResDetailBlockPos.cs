@@ -40,9 +40,9 @@ namespace ChannelManagerLib
 
                 // Modes 0 and 1 give "Last, First" (Smith, John). Mode 2 gives "First Last" (John
                 // Smith). Any other mode leaves the name empty.
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     wsGuestNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     wsGuestNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
                 wsField = "Company_Id,Reserve_No,Guest_Sno,Guest_Title_Id,Guest_NM";
@@ -51,7 +51,7 @@ namespace ChannelManagerLib
                 wsValues = fnAddSqlParam(cmdTran, crCompanyID) + "," + fnAddSqlParam(cmdTran, wsPmrno) + ",'" + Sno + "'," + fnAddSqlParam(cmdTran, wsGtit.Trim()) + ",LEFT(" + fnAddSqlParam(cmdTran, wsGuestNm) + ",40)";
                 // The first name and last name columns are capped at 30 and 25 characters to match
                 // the LEFT calls.
-                if (DefaultNameInd == 1 || DefaultNameInd == 2 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     wsField = wsField + ",C2_N1,C2_N2";
 

@@ -45,7 +45,7 @@ namespace ChannelManagerLib
             if (crChild3 != 0)
                 GS = GS + crChild3;
 
-            int Nay = 0;
+            int intRooms = 0;
 
 
             // Days is the whole-day difference. For example, arrival on the 10th and departure on
@@ -53,7 +53,7 @@ namespace ChannelManagerLib
             TimeSpan tsStay = crDeparture.Subtract(crArrival);
             int Days = tsStay.Days;
 
-            Nay = crRooms;
+            intRooms = crRooms;
 
             CommonFunction.GreenwichMeanTime clsGT = new CommonFunction.GreenwichMeanTime();
 
@@ -288,11 +288,11 @@ namespace ChannelManagerLib
                 // A new reservation number is drawn only for request type 1 or for a new booking.
                 // On an edit, wsPmrno keeps the number already set, so the existing reservation is
                 // updated rather than duplicated.
-                if (wsReqTy == 1)
+                if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                     wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                else if (wsReqTy == 2 && wsResty == "N")
+                else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                     wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                else if (wsReqTy == 2 && wsResty == "E") //Edit-Confirm 
+                else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E") //Edit-Confirm 
                 {
                     //GET COVER NO NOT TO GENERATE
                 }
@@ -586,7 +586,7 @@ namespace ChannelManagerLib
                 // Forcing request type 2 with wsResty "E" means no new reservation number is drawn
                 // in this branch. Nor is a new event number: the assignment below runs only for
                 // MODE "N", so wsPmEno keeps its current value.
-                wsReqTy = 2;
+                wsReqTy = (int)clsCommonData.wResType.eResEdit;
 
                 #region CurrencyFormat Maintenance
 
@@ -681,11 +681,11 @@ namespace ChannelManagerLib
 
                 wsCrDR_A = 0;
 
-                if (wsReqTy == 1)
+                if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                     wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                else if (wsReqTy == 2 && wsResty == "N")
+                else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                     wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                else if (wsReqTy == 2 && wsResty == "E") //Edit-Confirm 
+                else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E") //Edit-Confirm 
                 {
                     //GET COVER NO NOT TO GENERATE
                 }
@@ -804,7 +804,7 @@ namespace ChannelManagerLib
                     param.Add("FROM_IND", "");
 
 
-                    string str2 = objCom.fnRmRoomAllocates(param, crCompanyID, cmdTran, crGdsCode);
+                    string rmAllocRes = objCom.fnRmRoomAllocates(param, crCompanyID, cmdTran, crGdsCode);
 
                 }
                 catch (Exception ex)

@@ -137,7 +137,7 @@ namespace ChannelManagerLib
 
                     // On an amend request, this reservation's own block usage is left out, so the
                     // rooms it already holds do not count against it.
-                    if (wsReqTy == 2)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResEdit)
                         if (wsResty == "E")
                             sqlComm += " And Res_No<>@Res_No";
                     sqlComm += " Group By Status_Dt, Room_Ty_Id " +
@@ -729,9 +729,9 @@ namespace ChannelManagerLib
                 cmdTran.CommandText = sqlComm;
                 cmdTran.Parameters.Clear();
                 fnAddParam(cmdTran, "@Company_Id", cCompanyID.Trim());
-                string str = Convert.ToString(cmdTran.ExecuteScalar());
-                if (str != "")
-                    cSysDate = csDate.wFormatDate(str);
+                string strCurDt = Convert.ToString(cmdTran.ExecuteScalar());
+                if (strCurDt != "")
+                    cSysDate = csDate.wFormatDate(strCurDt);
                 else
                     return false;
 

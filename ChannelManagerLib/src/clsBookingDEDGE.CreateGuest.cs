@@ -403,10 +403,10 @@ namespace ChannelManagerLib
                         cmdTran.CommandText = _Query;
                         sLanguage = Convert.ToString(cmdTran.ExecuteScalar());
 
-                        if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                        if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                             vGstNm = crResGuest[m].gsLastName.ToUpper().Trim() + ", " +
                                      (crResGuest[m].gsFirstName.ToUpper().Trim());
-                        else if (DefaultNameInd == 2)
+                        else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                             vGstNm = crResGuest[m].gsFirstName.ToUpper().Trim() + " " +
                                      (crResGuest[m].gsLastName.ToUpper().Trim());
 
@@ -512,10 +512,10 @@ namespace ChannelManagerLib
                     {
                         if (_Exists == true)
                         {
-                            if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                            if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                                 vGstNm = crResGuest[m].gsLastName.ToUpper().Trim() + ", " +
                                          (crResGuest[m].gsFirstName.ToUpper().Trim());
-                            else if (DefaultNameInd == 2)
+                            else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                                 vGstNm = crResGuest[m].gsFirstName.ToUpper().Trim() + " " +
                                          (crResGuest[m].gsLastName.ToUpper().Trim());
 

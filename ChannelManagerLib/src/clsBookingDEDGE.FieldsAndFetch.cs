@@ -26,14 +26,14 @@ namespace ChannelManagerLib
         /// Each public property only reads and writes its private backing field. No validation or
         /// copying is done.
         /// </summary>
-        public crGroupDEDGE crResGroup { get { return km; } set { km = value; } }
-        public crBookerDEDGE crResBooker { get { return kn; } set { kn = value; } }
-        public crBookerDEDGE crResBooker1 { get { return ko; } set { ko = value; } }
-        public crPackageDEDGE[] crResPackage { get { return kp; } set { kp = value; } }
-        public crRouting1DEDGE[] crResRoute1 { get { return kq; } set { kq = value; } }
-        public crRouting2DEDGE[] crResRoute2 { get { return kr; } set { kr = value; } }
-        public crAutoChargeDEDGE[] crResAutoCh { get { return ks; } set { ks = value; } }
-        public crPickDropDEDGE crResPickDrop { get { return kt; } set { kt = value; } }
+        public crGroupDEDGE crResGroup { get { return _crResGroup; } set { _crResGroup = value; } }
+        public crBookerDEDGE crResBooker { get { return _crResBooker; } set { _crResBooker = value; } }
+        public crBookerDEDGE crResBooker1 { get { return _crResBooker1; } set { _crResBooker1 = value; } }
+        public crPackageDEDGE[] crResPackage { get { return _crResPackage; } set { _crResPackage = value; } }
+        public crRouting1DEDGE[] crResRoute1 { get { return _crResRoute1; } set { _crResRoute1 = value; } }
+        public crRouting2DEDGE[] crResRoute2 { get { return _crResRoute2; } set { _crResRoute2 = value; } }
+        public crAutoChargeDEDGE[] crResAutoCh { get { return _crResAutoCh; } set { _crResAutoCh = value; } }
+        public crPickDropDEDGE crResPickDrop { get { return _crResPickDrop; } set { _crResPickDrop = value; } }
         /// <summary>
         /// 
         /// Source of reservation ,
@@ -43,62 +43,62 @@ namespace ChannelManagerLib
         /// "CRS" for CRS reservation
         /// "GDS" for GDS reservation
         /// </summary>
-        public string crWebSource { get { return ku; } set { ku = value; } }
+        public string crWebSource { get { return _crWebSource; } set { _crWebSource = value; } }
         /// <summary>
         /// Web Source code should be get from CRM/CRS/GDS depending upon crWebSource
         /// </summary>
-        public string crWebSourceCode { get { return kv; } set { kv = value; } }
+        public string crWebSourceCode { get { return _crWebSourceCode; } set { _crWebSourceCode = value; } }
         /// <summary>
         /// The PMS-side web reference has no summary. It pairs with crWebRefCRS below.
         /// </summary>
-        public string crWebRefPMS { get { return kw; } set { kw = value; } }
+        public string crWebRefPMS { get { return _crWebRefPMS; } set { _crWebRefPMS = value; } }
         /// <summary>
         /// Booking Source  ID should be fetched from CRM if booking from CRM
         /// Booking Source  ID should be fetched from CRS if booking from CRS
         /// Booking Source  ID should be fetched from GDS if booking from GDS
         /// </summary>
-        public string crWebRefCRS { get { return kx; } set { kx = value; } }
+        public string crWebRefCRS { get { return _crWebRefCRS; } set { _crWebRefCRS = value; } }
         /// <summary>
         /// Web token-id
         /// </summary>
-        public string crWebToken { get { return ky; } set { ky = value; } }
+        public string crWebToken { get { return _crWebToken; } set { _crWebToken = value; } }
         /// <summary>
         /// Web Time span
         /// </summary>
-        public string crTimeSpan { get { return kz; } set { kz = value; } }
+        public string crTimeSpan { get { return _crTimeSpan; } set { _crTimeSpan = value; } }
         /// <summary>
         /// Web portalkey
         /// </summary>
-        public string crPortal { get { return la; } set { la = value; } }
+        public string crPortal { get { return _crPortal; } set { _crPortal = value; } }
         /// <summary>
         /// ETA Soap web service user id
         /// </summary>
-        public string crSoapUserId { get { return lb; } set { lb = value; } }
+        public string crSoapUserId { get { return _crSoapUserId; } set { _crSoapUserId = value; } }
         /// <summary>
         /// ETA Soap web service password
         /// </summary>
-        public string crSoapPsw { get { return lc; } set { lc = value; } }
+        public string crSoapPsw { get { return _crSoapPsw; } set { _crSoapPsw = value; } }
         /// <summary>
         /// booking mode of ETA web service
         /// </summary>
-        public string crActualMode { get { return ld; } set { ld = value; } }
+        public string crActualMode { get { return _crActualMode; } set { _crActualMode = value; } }
         /// <summary>
         /// External Reservation Number comes function will return crs reservation number
         /// </summary>
-        public Int32 crExCrsNo { get { return le; } set { le = value; } }
+        public Int32 crExCrsNo { get { return _crExCrsNo; } set { _crExCrsNo = value; } }
         /// <summary>
         /// External Reservation Number comes function will return pms reservation number
         /// </summary>
-        public Int32 crExPmsRNo { get { return lf; } set { lf = value; } }
+        public Int32 crExPmsRNo { get { return _crExPmsRNo; } set { _crExPmsRNo = value; } }
 
         /// <summary>
         /// pms primary key of Guest profile table is required for internet booking
         /// </summary>
-        public Int64 wsPmEno { get { return lg; } set { lg = value; } }
+        public Int64 wsPmEno { get { return _wsPmEno; } set { _wsPmEno = value; } }
         /// <summary>
         /// company code should be provided
         /// </summary>
-        public string crCompanyID { get { return lh; } set { lh = value; } }
+        public string crCompanyID { get { return _crCompanyID; } set { _crCompanyID = value; } }
         /// <summary>
         /// GDS code
         /// </summary>
@@ -115,16 +115,16 @@ namespace ChannelManagerLib
 
         #region "Variables"
 
-        private crGroupDEDGE km;
-        private crBookerDEDGE kn, ko;
-        private crPackageDEDGE[] kp;
-        private crRouting1DEDGE[] kq;
-        private crRouting2DEDGE[] kr;
-        private crAutoChargeDEDGE[] ks;
-        private crPickDropDEDGE kt;
-        private string ku, kv, kw, kx, ky, kz, la, lb, lc, ld, lh;
-        private Int32 le, lf;
-        private Int64 lg;
+        private crGroupDEDGE _crResGroup;
+        private crBookerDEDGE _crResBooker, _crResBooker1;
+        private crPackageDEDGE[] _crResPackage;
+        private crRouting1DEDGE[] _crResRoute1;
+        private crRouting2DEDGE[] _crResRoute2;
+        private crAutoChargeDEDGE[] _crResAutoCh;
+        private crPickDropDEDGE _crResPickDrop;
+        private string _crWebSource, _crWebSourceCode, _crWebRefPMS, _crWebRefCRS, _crWebToken, _crTimeSpan, _crPortal, _crSoapUserId, _crSoapPsw, _crActualMode, _crCompanyID;
+        private Int32 _crExCrsNo, _crExPmsRNo;
+        private Int64 _wsPmEno;
 
         string _cmpNm = "";
         private string vGstNm = string.Empty;

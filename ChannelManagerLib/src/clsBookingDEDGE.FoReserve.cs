@@ -48,7 +48,7 @@ namespace ChannelManagerLib
 
             CRSUserID = crGdsCode;
             strComPmsId = crCompanyCode;
-            wsStat = 1;
+            wsStat = (int)clsCommonData.eResStatus.eResConfirmed;
             wsConvr = 1;
             strTravPmsId = crTrvAgentCode;
             Pax = wsAdl + wsCh1 + wsCh2 + wsCh3;
@@ -110,7 +110,7 @@ namespace ChannelManagerLib
 
             #region Modify Record
 
-            if (wsReqTy == 2 && wsResty.Trim() == "E")
+            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty.Trim() == "E")
             {
                 rQuery = "Select * From Fo_Reserve Where Company_ID = '" + crCompanyID + "'";
                 if (W3_IND == 1)
@@ -213,7 +213,7 @@ namespace ChannelManagerLib
                 else
                     sbQry.Append("GUEST_PARTY_NM=NULL,");
                 sbQry.Append("Guest1_Title_Id='" + wsGtit.Trim() + "',");
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                         vGstNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -223,16 +223,16 @@ namespace ChannelManagerLib
                         vGstNm = wsGfnm.Trim();
                     sbQry.Append("Guest1_NM=LEFT(" + fnResvTextParam(cmdTran, "@GstNm", vGstNm) + ",40),");
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     sbQry.Append("Guest1_NM=LEFT(" + fnResvTextParam(cmdTran, "@GstNm", wsGfnm.Trim() + " " + wsGlnm.Trim()) + ",40),");
                 }
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     sbQry.Append("C2_N1=LEFT(" + fnResvTextParam(cmdTran, "@GFnm", wsGfnm) + ",30),");
                     sbQry.Append("C2_N2=LEFT(" + fnResvTextParam(cmdTran, "@GLnm", wsGlnm) + ",25),");
                 }
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
                         Bycom = wsBlnm.Trim() + ", " + wsBfnm.Trim();
@@ -241,9 +241,9 @@ namespace ChannelManagerLib
                     else if (wsBfnm.Trim() != "")
                         Bycom = wsBfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     Bycom = wsBfnm.Trim() + " " + wsBlnm.Trim();
-                else if (DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     Bycom = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
@@ -464,7 +464,7 @@ namespace ChannelManagerLib
             string wsGMTTime = objCmnData.fnGetGlobalTime(cmdTran, crCompanyID);
             string[] vDateTime = wsGMTTime.Split(' ');
             Rhms = vDateTime[1].ToString().Replace(':', '.').Substring(0, 5);
-            if (wsReqTy == 1 || wsResty.Trim() == "N")
+            if (wsReqTy == (int)clsCommonData.wResType.eResNew || wsResty.Trim() == "N")
             {
                 SQLv1 = "Company_Id,";
                 SQLv2 = SQLv2 + "'" + crCompanyID + "',";
@@ -513,7 +513,7 @@ namespace ChannelManagerLib
                     SQLv2 = SQLv2 + "LEFT(" + fnResvTextParam(cmdTran, "@Cnm", wsCnm) + ",40),";
                 else
                     SQLv2 = SQLv2 + "NULL,";
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                         vGstNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -522,10 +522,10 @@ namespace ChannelManagerLib
                     else if (wsGfnm.Trim() != "")
                         vGstNm = wsGfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     vGstNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
                 SQLv2 = SQLv2 + "'" + wsGtit.Trim() + "',LEFT(" + fnResvTextParam(cmdTran, "@GstNm", vGstNm.Trim()) + ",40),";
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     SQLv1 += "C2_N1,C2_N2,";
                     if (wsGfnm != "")
@@ -534,7 +534,7 @@ namespace ChannelManagerLib
                         SQLv2 = SQLv2 + "NULL,";
                     SQLv2 = SQLv2 + "LEFT(" + fnResvTextParam(cmdTran, "@GLnm", wsGlnm) + ",25),";
                 }
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
                         Bycom = wsBlnm.Trim() + ", " + wsBfnm.Trim();
@@ -543,11 +543,11 @@ namespace ChannelManagerLib
                     else if (wsBfnm.Trim() != "")
                         Bycom = wsBfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     Bycom = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
-                else if (DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     Bycom = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
@@ -1037,7 +1037,7 @@ namespace ChannelManagerLib
                                       " And Rm_Blk_No  = " + TblData5.Tables[0].Rows[intfTr]["Rm_Blk_No"].ToString().Trim() +
                                       "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.DMY_H) + "'" +
                                       "   And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(wsDeparDate, wsInit.csDate.wDateFormat.DMY_H) + "') ";
-                            if (wsReqTy == 2 && wsResty == "E")
+                            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                 vfquery = vfquery + " And Res_No<>" + wsPmrno;
                             vfquery += " Group By Status_Dt, Room_Ty_Id " +
                                       " Order By Room_Ty_Id, Status_Dt ";
@@ -1071,7 +1071,7 @@ namespace ChannelManagerLib
                                     strCheck += " AND (STATUS_IND IN ('A','M','B') OR (STATUS_IND='R' AND A_IND=1))";
                                 else
                                     strCheck += " AND STATUS_IND IN ('A','M','B','R')";
-                                if (wsReqTy == 2 && wsResty == "E")
+                                if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                     strCheck = strCheck + " And Room_Reserve_No<>" + wsPmrno;
                                 strCheck += " AND IN_OUT_IND IN (' ','I') AND (W_IND<>1 OR W_IND IS NULL) GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT ";
                                 cmdTran.CommandText = strCheck;
@@ -1354,7 +1354,7 @@ namespace ChannelManagerLib
                     wsTERmTy = crRoomType;
                     TQuery = string.Empty;
 
-                    if (wsReqTy == 2)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResEdit)
                     {
                         if (intJ == 0)
                         {
@@ -1651,21 +1651,21 @@ namespace ChannelManagerLib
             #region room pos
             if (!fnRoomPosDelete(crCompanyID.Trim(), "A", wsPmrno.ToString(), "1", "", cmdTran))
                 throw new Exception("fnRoomPosDelete");
-            if (wsStat == 1)
+            if (wsStat == (int)clsCommonData.eResStatus.eResConfirmed)
             {
                 if (!fnRoomPosCreate(crCompanyID.Trim(), "A", wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                     Convert.ToInt16(wsRms), wsRmty.Trim(), wsPmrno.ToString(), 0, "1", wsAtm.Trim(), wsDtm.Trim(), "", "", cmdTran
                     ))
                     throw new Exception("fnRoomPosCreate");
             }
-            else if (wsStat == 2)
+            else if (wsStat == (int)clsCommonData.eResStatus.eResCancelled)
             {
                 if (!fnRoomPosCreate(crCompanyID.Trim(), "A", wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                     Convert.ToInt16(wsRms), wsRmty.Trim(), wsPmrno.ToString(), 0, "1", wsAtm.Trim(), wsDtm.Trim(), "", "1", cmdTran
                     ))
                     throw new Exception("fnRoomPosCreate");
             }
-            else if (wsStat == 3)
+            else if (wsStat == (int)clsCommonData.eResStatus.eResTentative)
             {
                 if (!fnRoomPosCreate(crCompanyID.Trim(), "A", wsInit.csDate.wFormatDate(wsAdt), wsInit.csDate.wFormatDate(wsDdt),
                     Convert.ToInt16(wsRms), wsRmty.Trim(), wsPmrno.ToString(), 0, "1", wsAtm.Trim(), wsDtm.Trim(), "", "2", cmdTran
@@ -1678,7 +1678,7 @@ namespace ChannelManagerLib
             rQuery = " Delete From Fo_Reserve_Det Where Company_ID = '" + crCompanyID + "' And Reserve_No = " + wsPmrno;
             cmdTran.CommandText = rQuery;
             cmdTran.ExecuteNonQuery();
-            if (wsReqTy == 1 || wsResty.Trim() == "N")
+            if (wsReqTy == (int)clsCommonData.wResType.eResNew || wsResty.Trim() == "N")
             {
             }
             #endregion

@@ -22,9 +22,9 @@ namespace ChannelManagerLib
         private void fnSetCompanyParam(SqlCommand sCmd)
         {
             if (sCmd.Parameters.Contains("@crCompanyID"))
-                sCmd.Parameters["@crCompanyID"].Value = (object)crCompanyID ?? string.Empty;
+                sCmd.Parameters["@crCompanyID"].Value = crCompanyID ?? string.Empty;
             else
-                sCmd.Parameters.AddWithValue("@crCompanyID", (object)crCompanyID ?? string.Empty);
+                sCmd.Parameters.AddWithValue("@crCompanyID", crCompanyID ?? string.Empty);
         }
         private void fnClearCompanyParam(SqlCommand sCmd)
         {

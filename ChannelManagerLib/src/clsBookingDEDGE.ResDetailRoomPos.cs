@@ -28,9 +28,9 @@ namespace ChannelManagerLib
             try
             {
                 //vGstNM              
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     vGstNm = wsGlnm.Trim() + ", " + wsGfnm.Trim();
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     vGstNm = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
                 cmdTran.Parameters.Clear();
@@ -45,7 +45,7 @@ namespace ChannelManagerLib
                 cmdTran.Parameters.AddWithValue("@Guest_Title_Id", wsGtit.Trim());
                 cmdTran.Parameters.AddWithValue("@Guest_NM", vGstNm ?? "");
 
-                if ((DefaultNameInd == 1) || (DefaultNameInd == 2) || (DefaultNameInd == 0))
+                if ((DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst) || (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast) || (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault))
                 {
                     fStr += ",C2_N1,C2_N2";
                     fVal = fVal + ",LEFT(@C2_N1,30),LEFT(@C2_N2,25)";

@@ -62,7 +62,7 @@ namespace ChannelManagerLib
             // lookup.
             strSql = "SELECT UTC_TM FROM MST_UTC WHERE LOC_SEQ_NO='" + strSeqNo.Trim() + "'";
             cmdTran.CommandText = strSql.ToString();
-            string strService = (string)Convert.ToString(cmdTran.ExecuteScalar());
+            string strService = Convert.ToString(cmdTran.ExecuteScalar());
             if ((strService.Trim() != ""))
             {
                 // Looks for a daylight-saving offset whose FROM_DT..TO_DATE range contains the

@@ -32,7 +32,7 @@ namespace ChannelManagerLib
             bool vIsGDS, string cVygId, string crToken, bool updRes,
             int roomStyCnt, int totRoomStyCnt, int dVal, DataTable dtTrfLogTbl)
         {
-            int m = 0;
+            int intGuestCnt = 0;
             string s = string.Empty, v = string.Empty, aBookingId = string.Empty, vComp = string.Empty;
             DataTable dt = new DataTable();
             clsCommonData clscom = new clsCommonData();
@@ -123,30 +123,30 @@ namespace ChannelManagerLib
                 {
                 }
 
-                // m counts adults and the three child bands. Infants are left out.
+                // intGuestCnt counts adults and the three child bands. Infants are left out.
                 if (crAdults != 0)
                 {
-                    m += Convert.ToInt32(crAdults);
+                    intGuestCnt += Convert.ToInt32(crAdults);
                 }
                 if (crChild1 != 0)
                 {
-                    m += Convert.ToInt32(crChild1);
+                    intGuestCnt += Convert.ToInt32(crChild1);
                 }
                 if (crChild2 != 0)
                 {
-                    m += Convert.ToInt32(crChild2);
+                    intGuestCnt += Convert.ToInt32(crChild2);
                 }
                 if (crChild3 != 0)
                 {
-                    m += Convert.ToInt32(crChild3);
+                    intGuestCnt += Convert.ToInt32(crChild3);
                 }
 
-                int ip = 0;
+                int intRooms = 0;
                 // The day count is departure minus arrival, so arriving on the 10th and leaving on
                 // the 13th gives 3 nights.
-                TimeSpan sp = crDeparture.Subtract(crArrival);
-                int bp = (sp.Days);
-                ip = crRooms;
+                TimeSpan tsStay = crDeparture.Subtract(crArrival);
+                int Days = (tsStay.Days);
+                intRooms = crRooms;
                 string rDt = "";
 
                 try
@@ -584,7 +584,7 @@ namespace ChannelManagerLib
                     int intCtrlRec = 0;
                     int intIndx = 0;
 
-                    wsReqTy = 2;
+                    wsReqTy = (int)clsCommonData.wResType.eResEdit;
                     string cLogVal = "";
                     int Results = 0;
                     string Crid = "";
@@ -711,9 +711,9 @@ namespace ChannelManagerLib
 
                     // wsReqTy is set to 2 above, and wsResty is "E", so the existing reserve
                     // number is kept for the amendment.
-                    if (wsReqTy == 1) wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "N") wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "E")
+                    if (wsReqTy == (int)clsCommonData.wResType.eResNew) wsPmrno = fnGetNewFOReserveNo(cmdTran);
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N") wsPmrno = fnGetNewFOReserveNo(cmdTran);
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                     {
                     }
 

@@ -12,13 +12,13 @@ namespace ChannelManagerLib
     {
        clsDbUtil objDb = new clsDbUtil();
        public String crSql = String.Empty;
-       private string asv;
+       private string _crConString;
        private static readonly object logFileLock = new object();
 
        public string crConString
        {
-           get { return asv; }
-           set { asv = value; }
+           get { return _crConString; }
+           set { _crConString = value; }
        }
 
        /// <summary>

@@ -610,7 +610,7 @@ namespace ChannelManagerLib
             string cwebToken = null;
             string cwebSourceCode = null;
             string ctranId = "";
-            DateTime M_p;
+            DateTime dtmCreateTime;
             string id = null;
             int noroom = 0;
             string noAdult = null;
@@ -680,7 +680,7 @@ namespace ChannelManagerLib
                     // message.
                     resId = Convert.ToInt16(dtRow["HotelReservation_Id"]);
                     if (Mode == "N") //For create booking
-                       M_p = Convert.ToDateTime(dtRow["CreateDateTime"]);
+                       dtmCreateTime = Convert.ToDateTime(dtRow["CreateDateTime"]);
                     dt5 = cDs.Tables["UniqueID"];
                     if (dt5 == null) return false;
                     // The reservation id is taken from the UniqueID row with Type 14 under this
@@ -1184,7 +1184,7 @@ namespace ChannelManagerLib
             string cwebToken = null;
             string cwebSourceCode = null;
             string ctranId = "";
-            DateTime M_p;
+            DateTime dtmCreateTime;
             string id = null;
             string iCurrency = null;
             int noroom = 0;
@@ -2163,8 +2163,8 @@ namespace ChannelManagerLib
                             { }
                         }//Reservation Guest Info
 
-                        int k1 = 0;
-                        int k5 = 0;
+                        int iCommentsId = 0;
+                        int iCommentId = 0;
                         try
                         {
                             dta = cDs.Tables["Comments"];
@@ -2181,9 +2181,9 @@ namespace ChannelManagerLib
                                         drs = dta.Select("RoomStay_Id = " + iRoomStay_Id);
                                     if (drs.Length != 0)
                                     {
-                                        k1 = Convert.ToInt16(drs[0]["Comments_Id"]);
+                                        iCommentsId = Convert.ToInt16(drs[0]["Comments_Id"]);
                                         dt5 = cDs.Tables["Comment"]; if (dt5 == null) return false;
-                                        drs = dt5.Select("Comments_Id = " + k1); if (drs.Length == 0) return false;
+                                        drs = dt5.Select("Comments_Id = " + iCommentsId); if (drs.Length == 0) return false;
                                         remarks = drs[0]["Text"].ToString();
                                         remarks = req.RemoveSQLInjectionCharAll(remarks, ref myTime);
 
@@ -2195,7 +2195,7 @@ namespace ChannelManagerLib
                                         try
                                         {
                                             if (drs[0]["CreateDateTime"] != null)
-                                                M_p = Convert.ToDateTime(drs[0]["CreateDateTime"]);
+                                                dtmCreateTime = Convert.ToDateTime(drs[0]["CreateDateTime"]);
                                         }
                                         catch (Exception exc9) { }
                                     }
@@ -2208,9 +2208,9 @@ namespace ChannelManagerLib
                                     drs = dta.Select("resglobalinfo_id = " + resInfoId);
                                 if (drs.Length != 0)
                                 {
-                                    k1 = Convert.ToInt16(drs[0]["Comments_Id"]);
+                                    iCommentsId = Convert.ToInt16(drs[0]["Comments_Id"]);
                                     dt5 = cDs.Tables["Comment"]; if (dt5 == null) return false;
-                                    drs = dt5.Select("Comments_Id = " + k1); if (drs.Length == 0) return false;
+                                    drs = dt5.Select("Comments_Id = " + iCommentsId); if (drs.Length == 0) return false;
                                     for (ctr = 0; ctr < drs.Length; ctr++)
                                     {
                                         // Several reservation comments are joined with ";". For
@@ -2221,7 +2221,7 @@ namespace ChannelManagerLib
                                     }
                                     if (resInst != null)
                                         resInst = req.RemoveSQLInjectionCharAll(resInst, ref myTime);
-                                    k5 = Convert.ToInt16(drs[0]["Comment_Id"]);
+                                    iCommentId = Convert.ToInt16(drs[0]["Comment_Id"]);
                                 }
                                 #endregion
                             }
