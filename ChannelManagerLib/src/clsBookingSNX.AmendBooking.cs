@@ -86,14 +86,14 @@ namespace ChannelManagerLib
                 cmdTran.Parameters.AddWithValue("@O_NM", criHResId.Trim());
                 SqlDataReader rsRead = cmdTran.ExecuteReader();
                 cmdTran.Parameters.Clear();
-                DataTable table = new DataTable();
-                table.Load(rsRead);
+                DataTable dtReserve = new DataTable();
+                dtReserve.Load(rsRead);
                 // Only the first matching row is used. If the same external id matches more than
                 // one reservation, the rest are ignored.
-                if (table.Rows.Count != 0)
+                if (dtReserve.Rows.Count != 0)
                 {
                     short tmpSts = 0;
-                    tmpSts = Convert.ToInt16(table.Rows[0]["RESERVE_STATUS"].ToString().Trim());
+                    tmpSts = Convert.ToInt16(dtReserve.Rows[0]["RESERVE_STATUS"].ToString().Trim());
                     int allowAmend = 1;
                     // Only statuses 1, 2 and 3 can be amended.
                     if (tmpSts == 1 || tmpSts == 2 || tmpSts == 3)
@@ -113,30 +113,30 @@ namespace ChannelManagerLib
                         // END-103
                         try
                         {
-                            long RtNo = Convert.ToInt64(table.Rows[0]["RESERVE_NO"].ToString());
+                            long RtNo = Convert.ToInt64(dtReserve.Rows[0]["RESERVE_NO"].ToString());
                             wsPmrno = RtNo;
-                            if (table.Rows[0]["R_NO"] != DBNull.Value)
-                                wsPmEno = Convert.ToInt64(table.Rows[0]["R_NO"].ToString());
-                            crClosure = table.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim();
-                            crArrival = Convert.ToDateTime(table.Rows[0]["ARRIVAL_DT"]);
-                            crDeparture = Convert.ToDateTime(table.Rows[0]["DEPARTURE_DT"]);
-                            OldBlockSno = table.Rows[0]["BLOCK_SNO"].ToString().Trim();
-                            OldArrTime = table.Rows[0]["ARRIVAL_TM"].ToString().Trim();
-                            OldDeptTime = table.Rows[0]["DEPARTURE_TM"].ToString().Trim();
-                            OldGuestPartyName = table.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
-                            OldNoOfRooms = Convert.ToInt32(table.Rows[0]["RESERVE_ROOMS"].ToString());
-                            OldRmTypeID = table.Rows[0]["ROOM_TY_ID"].ToString().Trim();
+                            if (dtReserve.Rows[0]["R_NO"] != DBNull.Value)
+                                wsPmEno = Convert.ToInt64(dtReserve.Rows[0]["R_NO"].ToString());
+                            crClosure = dtReserve.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim();
+                            crArrival = Convert.ToDateTime(dtReserve.Rows[0]["ARRIVAL_DT"]);
+                            crDeparture = Convert.ToDateTime(dtReserve.Rows[0]["DEPARTURE_DT"]);
+                            OldBlockSno = dtReserve.Rows[0]["BLOCK_SNO"].ToString().Trim();
+                            OldArrTime = dtReserve.Rows[0]["ARRIVAL_TM"].ToString().Trim();
+                            OldDeptTime = dtReserve.Rows[0]["DEPARTURE_TM"].ToString().Trim();
+                            OldGuestPartyName = dtReserve.Rows[0]["GUEST_PARTY_NM"].ToString().Trim();
+                            OldNoOfRooms = Convert.ToInt32(dtReserve.Rows[0]["RESERVE_ROOMS"].ToString());
+                            OldRmTypeID = dtReserve.Rows[0]["ROOM_TY_ID"].ToString().Trim();
                             // R_NO is read again here, and this value, converted through Int32,
                             // replaces the one set a few lines above.
-                            if (table.Rows[0]["R_NO"] != DBNull.Value)
-                                wsPmEno = Convert.ToInt32(table.Rows[0]["R_NO"].ToString());
-                            dtOldArrDt = Convert.ToDateTime(table.Rows[0]["ARRIVAL_DT"]);
-                            dtOldDeptDt = Convert.ToDateTime(table.Rows[0]["DEPARTURE_DT"]);
+                            if (dtReserve.Rows[0]["R_NO"] != DBNull.Value)
+                                wsPmEno = Convert.ToInt32(dtReserve.Rows[0]["R_NO"].ToString());
+                            dtOldArrDt = Convert.ToDateTime(dtReserve.Rows[0]["ARRIVAL_DT"]);
+                            dtOldDeptDt = Convert.ToDateTime(dtReserve.Rows[0]["DEPARTURE_DT"]);
                             try
                             {
                                 // A missing or non-numeric value leaves modDur at 0, because the
                                 // error is swallowed.
-                                modDur = Convert.ToInt16(table.Rows[0]["Rm_Blk_No"].ToString().Trim());
+                                modDur = Convert.ToInt16(dtReserve.Rows[0]["Rm_Blk_No"].ToString().Trim());
                             }
                             catch (Exception ex)
                             {
@@ -167,7 +167,7 @@ namespace ChannelManagerLib
                                     // The old block is marked with status 9 and a narration rather
                                     // than deleted. Its number is joined into the SQL text from
                                     // the row value, so it must be numeric.
-                                    crSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION=@NARRATION, UPDATE_BY=@UPDATE_BY, UPDATE_DT=@UPDATE_DT WHERE COMPANY_ID=@COMPANY_ID AND  BLOCK_SNO=" + table.Rows[0]["BLOCK_SNO"].ToString().Trim();
+                                    crSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9,NARRATION=@NARRATION, UPDATE_BY=@UPDATE_BY, UPDATE_DT=@UPDATE_DT WHERE COMPANY_ID=@COMPANY_ID AND  BLOCK_SNO=" + dtReserve.Rows[0]["BLOCK_SNO"].ToString().Trim();
                                     cmdTran.CommandText = crSql;
                                     cmdTran.Parameters.Clear();
                                     cmdTran.Parameters.AddWithValue("@NARRATION", canRem);

@@ -29,7 +29,7 @@ namespace ChannelManagerLib
          private long CREATECRRES(string MODE, int Indx, SqlCommand cmdTran, int BNo, Boolean vIsGDS, string cVygId, string crToken, Boolean updRes, int roomStyCnt, int totRoomStyCnt, int dVal, DataTable dtTrfLogTbl)
         {
             
-            int m = 0;
+            int intPax = 0;
             Decimal s = 0;
             Decimal v = 0;
             Decimal a = 0, TotDisAmt = 0, TotTarAmt = 0, TotAftDisTarAmt = 0, TotTaxAmt = 0;
@@ -52,7 +52,7 @@ namespace ChannelManagerLib
 
                
                 
-                m = 0;
+                intPax = 0;
 
 
                 // crCrsNo.ToString() is never empty for a number, so only the zero test can ever
@@ -85,19 +85,19 @@ namespace ChannelManagerLib
                 }
 
 
-                // m adds up adults and the first three child counts for this room stay. Infants
-                // are not counted. For example, 2 adults, 1 child1 and 0 others give m = 3.
+                // intPax adds up adults and the first three child counts for this room stay. Infants
+                // are not counted. For example, 2 adults, 1 child1 and 0 others give intPax = 3.
                 if (crAdults != 0)
-                    m = m + Convert.ToInt32(crAdults);
+                    intPax = intPax + Convert.ToInt32(crAdults);
 
                 if (crChild1 != 0)
-                    m = m + crChild1;
+                    intPax = intPax + crChild1;
 
                 if (crChild2 != 0)
-                    m = m + crChild2;
+                    intPax = intPax + crChild2;
 
                 if (crChild3 != 0)
-                    m = m + crChild3;
+                    intPax = intPax + crChild3;
 
 
                 #endregion
@@ -124,7 +124,7 @@ namespace ChannelManagerLib
                 // The reader is shared by several queries below. Each one must be closed before
                 // cmdTran runs another command, because the connection allows only one open reader
                 // at a time.
-                SqlDataReader dr = default(SqlDataReader);
+                SqlDataReader dr = null;
                 GreenwichMeanTime clsGTime;
                 if (MODE == "N")
                 {
@@ -410,11 +410,11 @@ namespace ChannelManagerLib
 
                     // wsReqTy 1 always takes a new reserve number. For request type 2, an
                     // amendment ("E") keeps the existing wsPmrno.
-                    if (wsReqTy == 1)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                         wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "N")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                         wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "E")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                     {
                     }
 
@@ -685,16 +685,16 @@ namespace ChannelManagerLib
 
 
 
-                            DataTable dataTable = new DataTable();
-                            dataTable.Load(SQLDC);
+                            DataTable dtBlock = new DataTable();
+                            dtBlock.Load(SQLDC);
                             cmdTran.Parameters.Clear();
 
-                            if (dataTable.Rows.Count != 0)
+                            if (dtBlock.Rows.Count != 0)
                             {
                                 // The cleanup runs only when both the block room number and the
                                 // block serial are present. A NULL reads as "", which fails the
                                 // test.
-                                if (dataTable.Rows[0]["BLOCK_ROOM_NO"].ToString() != DBNull.Value.ToString() && dataTable.Rows[0]["BLOCK_ROOM_NO"].ToString() != "" && (dataTable.Rows[0]["BLOCK_SNO"].ToString() != DBNull.Value.ToString() && dataTable.Rows[0]["BLOCK_SNO"].ToString() != ""))
+                                if (dtBlock.Rows[0]["BLOCK_ROOM_NO"].ToString() != DBNull.Value.ToString() && dtBlock.Rows[0]["BLOCK_ROOM_NO"].ToString() != "" && (dtBlock.Rows[0]["BLOCK_SNO"].ToString() != DBNull.Value.ToString() && dtBlock.Rows[0]["BLOCK_SNO"].ToString() != ""))
                                 {
                                     // Only positions with status 'G' for this block room and
                                     // serial are deleted, which returns that availability to the
@@ -704,8 +704,8 @@ namespace ChannelManagerLib
                                     cmdTran.CommandText = sqlQry;
                                     cmdTran.Parameters.Clear();
                                     cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID);
-                                    cmdTran.Parameters.AddWithValue("@BlockRoomNo", dataTable.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim());
-                                    cmdTran.Parameters.AddWithValue("@BlockSno", dataTable.Rows[0]["BLOCK_SNO"]);
+                                    cmdTran.Parameters.AddWithValue("@BlockRoomNo", dtBlock.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim());
+                                    cmdTran.Parameters.AddWithValue("@BlockSno", dtBlock.Rows[0]["BLOCK_SNO"]);
 
                                     cmdTran.ExecuteNonQuery();
                                     cmdTran.Parameters.Clear();
@@ -731,7 +731,7 @@ namespace ChannelManagerLib
 
                                         cmdTran.CommandText = sqlQry;
                                         cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
-                                        cmdTran.Parameters.AddWithValue("@BlockSno", dataTable.Rows[0]["BLOCK_SNO"]);
+                                        cmdTran.Parameters.AddWithValue("@BlockSno", dtBlock.Rows[0]["BLOCK_SNO"]);
 
                                         cmdTran.ExecuteNonQuery();
                                         cmdTran.Parameters.Clear();
@@ -764,7 +764,7 @@ namespace ChannelManagerLib
                     
                     // Forcing request type 2 together with wsResty "E" means the amendment path
                     // never takes a new reserve number and keeps wsPmrno.
-                    wsReqTy = 2;
+                    wsReqTy = (int)clsCommonData.wResType.eResEdit;
                     
                     SQL = "Select Base_Currency_Id, Currency_Format,Currency_Delimit,Val_Decim_Limit,Multi_Ln_Ind,Def_Dt_Format, isnull(D_Ind,0)as D_Ind  from MST_COMPANY Where Company_Id = @CompanyId";
 
@@ -980,11 +980,11 @@ namespace ChannelManagerLib
 
                     wsCrDR_A = 0;
 
-                    if (wsReqTy == 1)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                         wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "N")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                         wsPmrno = fnGetNewFOReserveNo(cmdTran);
-                    else if (wsReqTy == 2 && wsResty == "E")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                     {
                     }
 

@@ -20,26 +20,26 @@ namespace ChannelManagerLib
         /// changes an element of crResPackage, crResRoute1, crResRoute2 or crResAutoCh changes what
         /// this booking holds.
         /// </summary>
-        public crBookerSNX crResBooker1 { get => un; set => un = value; }
-        public crPackage[] crResPackage { get => uo; set => uo = value; }
-        public crRouting1[] crResRoute1 { get => up; set => up = value; }
-        public crRouting2[] crResRoute2 { get => uq; set => uq = value; }
-        public crAutoCharge[] crResAutoCh { get => ur; set => ur = value; }
-        public crPickDropSNX crResPickDrop { get => us; set => us = value; }
+        public crBookerSNX crResBooker1 { get => resBooker1; set => resBooker1 = value; }
+        public crPackage[] crResPackage { get => resPackage; set => resPackage = value; }
+        public crRouting1[] crResRoute1 { get => resRoute1; set => resRoute1 = value; }
+        public crRouting2[] crResRoute2 { get => resRoute2; set => resRoute2 = value; }
+        public crAutoCharge[] crResAutoCh { get => resAutoCh; set => resAutoCh = value; }
+        public crPickDropSNX crResPickDrop { get => resPickDrop; set => resPickDrop = value; }
 
         /// <summary>
         /// These are plain settable strings with no checks. Each is whatever the caller last
         /// assigned.
         /// </summary>
-        public string crWebSource { get => ut; set => ut = value; }
-        public string crWebSourceCode { get => uu; set => uu = value; }
-        public string crWebRefPMS { get => uv; set => uv = value; }
-        public string crWebRefCRS { get => uw; set => uw = value; }
-        public string crWebToken { get => ux; set => ux = value; }
-        public string crTimeSpan { get => uy; set => uy = value; }
-        public string crPortal { get => uz; set => uz = value; }
-        public string crSoapUserId { get => va; set => va = value; }
-        public string crSoapPsw { get => vb; set => vb = value; }
+        public string crWebSource { get => webSource; set => webSource = value; }
+        public string crWebSourceCode { get => webSourceCode; set => webSourceCode = value; }
+        public string crWebRefPMS { get => webRefPMS; set => webRefPMS = value; }
+        public string crWebRefCRS { get => webRefCRS; set => webRefCRS = value; }
+        public string crWebToken { get => webToken; set => webToken = value; }
+        public string crTimeSpan { get => timeSpan; set => timeSpan = value; }
+        public string crPortal { get => portal; set => portal = value; }
+        public string crSoapUserId { get => soapUserId; set => soapUserId = value; }
+        public string crSoapPsw { get => soapPsw; set => soapPsw = value; }
 
         /// <summary>
         /// This starts as true, so the flag is on until some step turns it off.

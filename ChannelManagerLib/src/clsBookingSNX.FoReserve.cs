@@ -29,7 +29,7 @@ namespace ChannelManagerLib
 
             CRSUserID = crGdsCode;
             strComPmsId = crCompanyCode;
-            wsStat = 1;
+            wsStat = (int)clsCommonData.eResStatus.eResConfirmed;
             wsConvr = 1;
             strTravPmsId = crTrvAgentCode;
 
@@ -67,7 +67,7 @@ namespace ChannelManagerLib
 
             string strInfo = "";
 
-            if (wsReqTy == 2 && wsResty.Trim() == "E")
+            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty.Trim() == "E")
             {
                 strInfo = "Select * From Fo_Reserve Where Company_ID = '" + crCompanyID + "'";
                 if (W3_IND == 1)
@@ -154,7 +154,7 @@ namespace ChannelManagerLib
                     if (wsCnm.Trim() != "") strUpdate.Append("GUEST_PARTY_NM=LEFT(" + fnSqlPrm(cmdTran, wsCnm) + ",40),"); else strUpdate.Append("GUEST_PARTY_NM=NULL,");
                     strUpdate.Append("Guest1_Title_Id=" + fnSqlPrm(cmdTran, wsGtit.Trim()) + ",");
 
-                    if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     {
                         if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "") strName = wsGlnm.Trim() + ", " + wsGfnm.Trim();
                         else if (wsGlnm.Trim() != "") strName = wsGlnm.Trim() + ", ";
@@ -162,28 +162,28 @@ namespace ChannelManagerLib
 
                         strUpdate.Append("Guest1_NM=LEFT(" + fnSqlPrm(cmdTran, strName) + ",40),");
                     }
-                    else if (DefaultNameInd == 2)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     {
                         strUpdate.Append("Guest1_NM=LEFT(" + fnSqlPrm(cmdTran, wsGfnm.Trim() + " " + wsGlnm.Trim()) + ",40),");
                     }
 
-                    if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     {
                         strUpdate.Append("C2_N1=LEFT(" + fnSqlPrm(cmdTran, wsGfnm) + ",30),");
                         strUpdate.Append("C2_N2=LEFT(" + fnSqlPrm(cmdTran, wsGlnm) + ",25),");
                     }
 
-                    if (DefaultNameInd == 1)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                     {
                         if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "") strContName = wsBlnm.Trim() + ", " + wsBfnm.Trim();
                         else if (wsBlnm.Trim() != "") strContName = wsBlnm.Trim();
                         else if (wsBfnm.Trim() != "") strContName = wsBfnm.Trim();
                     }
-                    else if (DefaultNameInd == 2)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     {
                         strContName = wsBfnm.Trim() + " " + wsBlnm.Trim();
                     }
-                    else if (DefaultNameInd == 0)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     {
                         strContName = wsBfnm.Trim() + " " + wsBlnm.Trim();
                     }
@@ -375,7 +375,7 @@ namespace ChannelManagerLib
             string[] splitTm1 = wsCurtm1.Split(' ');
             strCurTm1 = splitTm1[1].ToString().Replace(':', '.').Substring(0, 5);
 
-            if (wsReqTy == 1 || wsResty.Trim() == "N")
+            if (wsReqTy == (int)clsCommonData.wResType.eResNew || wsResty.Trim() == "N")
             {
 
                 int intInsPrm = cmdTran.Parameters.Count;
@@ -417,7 +417,7 @@ namespace ChannelManagerLib
                 if (wsGgend.Trim() != "") strInsertValues += fnSqlPrm(cmdTran, wsGgend.Trim()) + ","; else strInsertValues += "NULL,";
                 if (strComPmsId.Trim() != "") strInsertValues += fnSqlPrm(cmdTran, strComPmsId.Trim()) + ","; else strInsertValues += "NULL,";
                 if (wsCnm.Trim() != "") strInsertValues += "LEFT(" + fnSqlPrm(cmdTran, wsCnm) + ",40),"; else strInsertValues += "NULL,";
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "") strName = wsGlnm.Trim() + ", " + wsGfnm.Trim();
                     else if (wsGlnm.Trim() != "") strName = wsGlnm.Trim() + ", ";
@@ -425,11 +425,11 @@ namespace ChannelManagerLib
 
 
                 }
-                else if (DefaultNameInd == 2) strName = wsGfnm.Trim() + " " + wsGlnm.Trim();
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast) strName = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
                 strInsertValues += fnSqlPrm(cmdTran, wsGtit.Trim()) + ",LEFT(" + fnSqlPrm(cmdTran, strName.Trim()) + ",40),";
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     strInsertFields += "C2_N1,C2_N2,";
                     if (wsGfnm != "") strInsertValues += "LEFT(" + fnSqlPrm(cmdTran, wsGfnm) + ",30),"; else strInsertValues += "NULL,";
@@ -438,7 +438,7 @@ namespace ChannelManagerLib
                 }
 
 
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
 
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "") strContName = wsBlnm.Trim() + ", " + wsBfnm.Trim();
@@ -447,12 +447,12 @@ namespace ChannelManagerLib
 
 
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     strContName = wsBfnm.Trim() + " " + wsBlnm.Trim();
 
                 }
-                else if (DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     strContName = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
@@ -797,7 +797,7 @@ namespace ChannelManagerLib
                                       "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(wsAdt, wsInit.csDate.wDateFormat.yyyyMMdd) +
                                       "'  And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(wsChkDtTo, wsInit.csDate.wDateFormat.yyyyMMdd) +
                                       "') ";
-                            if (wsReqTy == 2 && wsResty == "E") strInfo += " And Res_No<>" + wsPmrno;
+                            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E") strInfo += " And Res_No<>" + wsPmrno;
 
                             strInfo += " Group By Status_Dt, Room_Ty_Id  Order By Room_Ty_Id, Status_Dt ";
                             DataSet dsBlkPos = new DataSet();
@@ -1034,7 +1034,7 @@ namespace ChannelManagerLib
 
                     string strMoveRec = string.Empty;
 
-                    if (wsReqTy == 2)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResEdit)
                     {
                         if (i == 0)
                         {

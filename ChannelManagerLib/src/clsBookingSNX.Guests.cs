@@ -390,11 +390,11 @@ namespace ChannelManagerLib
 
                         //Default Name Indicator
 
-                        if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                        if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                         {
                             vGstNm = crResGuest[i].gsLastName.ToUpper().Trim() + ", " + crResGuest[i].gsFirstName.ToUpper().Trim();
                         }
-                        else if (DefaultNameInd == 2)
+                        else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                         {
                             vGstNm = crResGuest[i].gsFirstName.ToUpper().Trim() + " " + crResGuest[i].gsLastName.ToUpper().Trim();
                         }
@@ -516,11 +516,11 @@ namespace ChannelManagerLib
                     {
                         //Default Name Indicator
 
-                        if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                        if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                         {
                             vGstNm = crResGuest[i].gsLastName.ToUpper().Trim() + ", " + crResGuest[i].gsFirstName.ToUpper().Trim();
                         }
-                        else if (DefaultNameInd == 2)
+                        else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                         {
                             vGstNm = crResGuest[i].gsFirstName.ToUpper().Trim() + " " + crResGuest[i].gsLastName.ToUpper().Trim();
                         }

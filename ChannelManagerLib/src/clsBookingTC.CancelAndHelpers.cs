@@ -171,8 +171,8 @@ namespace ChannelManagerLib
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crttsy = cGMTTime5.Split(' ');
-                            objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
+                            string[] crDtTmParts = cGMTTime5.Split(' ');
+                            objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crDtTmParts[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
                         }
                     }
                     catch (Exception exp) { }
@@ -444,9 +444,9 @@ namespace ChannelManagerLib
             {
                 // DefaultNameInd 0 or 1 gives "Last, First" and 2 gives "First Last". Any other
                 // value leaves wsName empty, and the C2 name columns below are also skipped.
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     wsName = wsGlnm.Trim() + ", " + wsGfnm.Trim();
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     wsName = wsGfnm.Trim() + " " + wsGlnm.Trim();
                 // The command is shared with other steps of the booking, so parameters left over
                 // from an earlier statement must be removed before this insert adds its own.
@@ -465,7 +465,7 @@ namespace ChannelManagerLib
                 fnAddParam(cmdTran, "@Guest_NM", wsName);
                 // First and last name are stored separately, trimmed to 30 and 25 characters, only
                 // for the name formats handled above.
-                if (DefaultNameInd == 1 || DefaultNameInd == 2 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     wsFieldsSql += ",C2_N1,C2_N2";
                     wsValuesSql += ",LEFT(@C2_N1,30),LEFT(@C2_N2,25)";

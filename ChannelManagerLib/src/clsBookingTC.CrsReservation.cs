@@ -31,7 +31,7 @@ namespace ChannelManagerLib
         int BNo, bool vIsGDS, string cVygId, string crToken, bool updRes, int roomStyCnt, int totRoomStyCnt,
         int dVal, System.Data.DataTable dtTrfLogTbl)
         {
-            string m = "";
+            string strSql = "";
             string ws_rmtypes = "";
             int Nos;
             decimal wsTAX_AMT = 0, wsTAX_AMT_F = 0, wsGRS_AMT = 0, wsGRS_AMT_F = 0, wsAmt1 = 0;
@@ -97,10 +97,10 @@ namespace ChannelManagerLib
 
                 }
 
-                int xs = 0;
+                int wsNoRoom = 0;
                 TimeSpan ts = crDeparture.Subtract(crArrival);
-                double val = ts.Days;
-                xs = crRooms;
+                double wsNoOfDays = ts.Days;
+                wsNoRoom = crRooms;
           
                 string res_credCard = "";
                 System.Data.SqlClient.SqlDataReader dr = null;
@@ -109,8 +109,8 @@ namespace ChannelManagerLib
                     // The @CompanyId parameter added here stays on cmdTran through the next four
                     // queries. Parameters.Clear is only called after the party lookup, so later
                     // queries that use @CompanyId must re-add it.
-                    m = "Select Base_Currency_Id, Currency_Format,Currency_Delimit,Val_Decim_Limit,Multi_Ln_Ind,Def_Dt_Format, isnull(D_Ind,0)as D_Ind  from MST_COMPANY Where Company_Id = @CompanyId";  
-                    cmdTran.CommandText = m;
+                    strSql = "Select Base_Currency_Id, Currency_Format,Currency_Delimit,Val_Decim_Limit,Multi_Ln_Ind,Def_Dt_Format, isnull(D_Ind,0)as D_Ind  from MST_COMPANY Where Company_Id = @CompanyId";  
+                    cmdTran.CommandText = strSql;
                     cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
                     var da = new System.Data.SqlClient.SqlDataAdapter(cmdTran);
                     var ds = new DataSet();
@@ -148,8 +148,8 @@ namespace ChannelManagerLib
 
                     DefaultDtFormat = Convert.ToInt32(ds.Tables[0].Rows[0]["Def_Dt_Format"]);
 
-                    m = " Select Decim_Nm From Mst_Currency Where Currency_Id = @CurrencyId ";  
-                    cmdTran.CommandText = m;
+                    strSql = " Select Decim_Nm From Mst_Currency Where Currency_Id = @CurrencyId ";  
+                    cmdTran.CommandText = strSql;
                     cmdTran.Parameters.AddWithValue("@CurrencyId", BaseCurId.Trim());
                     dr = cmdTran.ExecuteReader();
                     while (dr.Read())
@@ -158,17 +158,17 @@ namespace ChannelManagerLib
                     }
                     dr.Close();
 
-                    m = " Select Gend_Ind From Fo_Control  Where  Company_ID = @CompanyId";  
-                    cmdTran.CommandText = m;
+                    strSql = " Select Gend_Ind From Fo_Control  Where  Company_ID = @CompanyId";  
+                    cmdTran.CommandText = strSql;
                     string strGend = Convert.ToString(cmdTran.ExecuteScalar());
                     // The scalar is fetched a second time for the conversion. The first fetch only
                     // guards against a missing or NULL Gend_Ind.
                     if (strGend != "" && strGend != null)
                         Gend_Ind = Convert.ToInt16(cmdTran.ExecuteScalar());
 
-                    m = " Select JJ_IND, K2_IND,J1_IND, J2_IND, W3_IND From Fo_Cont Where Company_ID = @CompanyId";  
+                    strSql = " Select JJ_IND, K2_IND,J1_IND, J2_IND, W3_IND From Fo_Cont Where Company_ID = @CompanyId";  
                
-                    cmdTran.CommandText = m;
+                    cmdTran.CommandText = strSql;
                     dr = cmdTran.ExecuteReader();
                     while (dr.Read())
                     {
@@ -209,7 +209,7 @@ namespace ChannelManagerLib
                     // A null company name is sent as an empty string rather than DBNull. Because
                     // of this, the query never matches a NULL SHRT_NM or PARTY_NM, and the party
                     // defaults below stay unchanged.
-                    cmdTran.Parameters.AddWithValue("@PartyName", (object)crResCompany.cmName ?? "");
+                    cmdTran.Parameters.AddWithValue("@PartyName", crResCompany.cmName ?? "");
                     var dr1 = cmdTran.ExecuteReader();
                     DataTable dtTmp = new DataTable();
                     dtTmp.Load(dr1);
@@ -251,15 +251,15 @@ namespace ChannelManagerLib
                     // wsReqTy 1 always draws a new reserve number. Request type 2 draws one only
                     // for new bookings, so an amendment ("E") keeps the wsPmrno already set on the
                     // instance.
-                    if (wsReqTy == 1)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                     {
                         wsPmrno = this.fnGetNewFOReserveNo(cmdTran);
                     }
-                    else if (wsReqTy == 2 && wsResty == "N")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                     {
                         wsPmrno = this.fnGetNewFOReserveNo(cmdTran);
                     }
-                    else if (wsReqTy == 2 && wsResty == "E")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                     {
                     }
 
@@ -391,15 +391,15 @@ namespace ChannelManagerLib
                         // itself is also set to status 9.
                         if (wsRmBlk_Amd == 1 || wsRmChInd == 1)
                         {
-                            m = "Select BLOCK_ROOM_NO,BLOCK_SNO From Fo_Reserve Where Company_ID = @CompanyId";
+                            strSql = "Select BLOCK_ROOM_NO,BLOCK_SNO From Fo_Reserve Where Company_ID = @CompanyId";
                             // When W3_IND is 1, reservations are keyed by event number as well as
                             // reserve number. The same filter must be applied to the UPDATE below
                             // so that it hits the same row.
                             if (W3_IND == 1)
-                                m = m + " And R_No = " + wsPmEno;
+                                strSql = strSql + " And R_No = " + wsPmEno;
 
-                            m = m + " And Reserve_No = " + wsPmrno;
-                            cmdTran.CommandText = m;
+                            strSql = strSql + " And Reserve_No = " + wsPmrno;
+                            cmdTran.CommandText = strSql;
                             cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID);
                             dr1 = cmdTran.ExecuteReader();
                             dtTmp = new DataTable();
@@ -420,19 +420,19 @@ namespace ChannelManagerLib
                                     cmdTran.Parameters.AddWithValue("@RoomReserveNo", dtTmp.Rows[0]["BLOCK_ROOM_NO"].ToString().Trim());
                                     cmdTran.ExecuteNonQuery();
                                     cmdTran.Parameters.Clear();
-                                    m = "UPDATE FO_RESERVE SET BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL WHERE  Company_ID = @CompanyId";
+                                    strSql = "UPDATE FO_RESERVE SET BLOCK_ROOM_NO=NULL,BLOCK_SNO=NULL WHERE  Company_ID = @CompanyId";
                                     if (W3_IND == 1)
-                                        m = m + " And R_No = " + wsPmEno;
-                                    m = m + " And Reserve_No = " + wsPmrno;
-                                    cmdTran.CommandText = m;
+                                        strSql = strSql + " And R_No = " + wsPmEno;
+                                    strSql = strSql + " And Reserve_No = " + wsPmrno;
+                                    cmdTran.CommandText = strSql;
                                     cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
                                     cmdTran.ExecuteNonQuery();
                                     cmdTran.Parameters.Clear();
 
                                     if (wsRmChInd == 1)
                                     {
-                                        m = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9 WHERE COMPANY_ID=@CompanyId AND  BLOCK_SNO=" + dtTmp.Rows[0]["BLOCK_SNO"].ToString().Trim();
-                                        cmdTran.CommandText = m;
+                                        strSql = "UPDATE FO_ROOM_BLOCK SET BLOCK_STATUS=9 WHERE COMPANY_ID=@CompanyId AND  BLOCK_SNO=" + dtTmp.Rows[0]["BLOCK_SNO"].ToString().Trim();
+                                        cmdTran.CommandText = strSql;
                                         cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
                                         cmdTran.ExecuteNonQuery();
                                         cmdTran.Parameters.Clear();
@@ -522,7 +522,7 @@ namespace ChannelManagerLib
                     // An amendment always runs as request type 2 with wsResty "E". No new reserve
                     // number is drawn, so wsPmrno must already identify the reservation being
                     // amended.
-                    wsReqTy = 2;
+                    wsReqTy = (int)clsCommonData.wResType.eResEdit;
                     string caCdPre = "";
                     int caCdLet = 0;
                     string Res_wsResNo = "";
@@ -534,8 +534,8 @@ namespace ChannelManagerLib
                     ccDeptTm = "";
                     System.Text.StringBuilder numbers = new System.Text.StringBuilder();
 
-                    m = "Select Base_Currency_Id, Currency_Format,Currency_Delimit,Val_Decim_Limit,Multi_Ln_Ind,Def_Dt_Format, isnull(D_Ind,0)as D_Ind  from MST_COMPANY Where Company_Id = @CompanyId";  
-                    cmdTran.CommandText = m;
+                    strSql = "Select Base_Currency_Id, Currency_Format,Currency_Delimit,Val_Decim_Limit,Multi_Ln_Ind,Def_Dt_Format, isnull(D_Ind,0)as D_Ind  from MST_COMPANY Where Company_Id = @CompanyId";  
+                    cmdTran.CommandText = strSql;
                     cmdTran.Parameters.AddWithValue("@CompanyId", crCompanyID.Trim());
                     var da = new System.Data.SqlClient.SqlDataAdapter(cmdTran);
                     var ds = new DataSet();
@@ -571,27 +571,27 @@ namespace ChannelManagerLib
                     }
 
                     DefaultDtFormat = Convert.ToInt32(ds.Tables[0].Rows[0]["Def_Dt_Format"]);
-                    m = " Select Decim_Nm From Mst_Currency Where Currency_Id = @CurrencyId ";  
+                    strSql = " Select Decim_Nm From Mst_Currency Where Currency_Id = @CurrencyId ";  
                     cmdTran.Parameters.AddWithValue("@CurrencyId", BaseCurId.Trim());
                 
-                    cmdTran.CommandText = m;
+                    cmdTran.CommandText = strSql;
                     dr = cmdTran.ExecuteReader();
                     while (dr.Read())
                     {
                         Decim_Nm = dr["Decim_Nm"].ToString();
                     }
                     dr.Close();
-                    m = " Select Gend_Ind From Fo_Control  Where  Company_ID = @CompanyId";  
+                    strSql = " Select Gend_Ind From Fo_Control  Where  Company_ID = @CompanyId";  
    
-                    cmdTran.CommandText = m;
+                    cmdTran.CommandText = strSql;
                     string strGend = Convert.ToString(cmdTran.ExecuteScalar());
 
                     if (strGend != "" && strGend != null)
                         Gend_Ind = Convert.ToInt16(cmdTran.ExecuteScalar());
 
-                    m = " Select JJ_IND, K2_IND,J1_IND, J2_IND, W3_IND From Fo_Cont Where Company_ID = @CompanyId";  
+                    strSql = " Select JJ_IND, K2_IND,J1_IND, J2_IND, W3_IND From Fo_Cont Where Company_ID = @CompanyId";  
               
-                    cmdTran.CommandText = m;
+                    cmdTran.CommandText = strSql;
                     dr = cmdTran.ExecuteReader();
                     while (dr.Read())
                     {
@@ -626,7 +626,7 @@ namespace ChannelManagerLib
                         crSql = "SELECT PARTY_ID,PARTY_NM,C_ID,D_ID,E_ID,GT_ID,BI_ID,GS_ID,PM_ID,RM_ID FROM MST_PARTY WHERE COMPANY_ID=@CompanyId AND PARTY_TY_ID='C' AND SHRT_NM=@PartyName";
 
                     cmdTran.CommandText = crSql;
-                    cmdTran.Parameters.AddWithValue("@PartyName", (object)crResCompany.cmName ?? "");
+                    cmdTran.Parameters.AddWithValue("@PartyName", crResCompany.cmName ?? "");
                     var dr1 = cmdTran.ExecuteReader();
                     DataTable dtTmp = new DataTable();
                     dtTmp.Load(dr1);
@@ -658,16 +658,16 @@ namespace ChannelManagerLib
                         wsResty = MODE;
 
                     wsCrDR_A = 0;
-                    if (wsReqTy == 1)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResNew)
                     {
                         wsPmrno = this.fnGetNewFOReserveNo(cmdTran);
                     }
-                    else if (wsReqTy == 2 && wsResty == "N")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "N")
                     {
                         wsPmrno = this.fnGetNewFOReserveNo(cmdTran);
 
                     }
-                    else if (wsReqTy == 2 && wsResty == "E")
+                    else if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                     {
                     }
 

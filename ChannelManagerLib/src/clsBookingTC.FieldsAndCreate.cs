@@ -13,15 +13,15 @@ namespace ChannelManagerLib
     {
         private bool IsTrfYrAppl = true;
         private bool IsDBool = false;
-        private crGroup ajw;
-        private crBooker ajx, ajy;
-        private crPackage[] ajz;
-        private crRouting1[] aka;
-        private crRouting2[] akb;
-        private crAutoCharge[] akc;
-        private crPickDrop akd;
-        private string ake, akf, akg, akh, aki, akj, akk, akl, akm, akn, akp;
-        private long ako;
+        private crGroup resGroup;
+        private crBooker resBooker, resBooker1;
+        private crPackage[] resPackage;
+        private crRouting1[] resRoute1;
+        private crRouting2[] resRoute2;
+        private crAutoCharge[] resAutoCh;
+        private crPickDrop resPickDrop;
+        private string webSource, webSourceCode, webRefPMS, webRefCRS, webToken, timeSpan, reserveSts, reConfirmDt, arrTm, deptTm, companyID;
+        private long pmEno;
 
         private string OldBlockSno = "";
         private string OldArrTime = "";
@@ -32,98 +32,98 @@ namespace ChannelManagerLib
 
         public crGroup crResGroup
         {
-            get { return ajw; }
-            set { ajw = value; }
+            get { return resGroup; }
+            set { resGroup = value; }
         }
         public crBooker crResBooker
         {
-            get { return ajx; }
-            set { ajx = value; }
+            get { return resBooker; }
+            set { resBooker = value; }
         }
         public crBooker crResBooker1
         {
-            get { return ajy; }
-            set { ajy = value; }
+            get { return resBooker1; }
+            set { resBooker1 = value; }
         }
         public crPackage[] crResPackage
         {
-            get { return ajz; }
-            set { ajz = value; }
+            get { return resPackage; }
+            set { resPackage = value; }
         }
         public crRouting1[] crResRoute1
         {
-            get { return aka; }
-            set { aka = value; }
+            get { return resRoute1; }
+            set { resRoute1 = value; }
         }
         public crRouting2[] crResRoute2
         {
-            get { return akb; }
-            set { akb = value; }
+            get { return resRoute2; }
+            set { resRoute2 = value; }
         }
         public crAutoCharge[] crResAutoCh
         {
-            get { return akc; }
-            set { akc = value; }
+            get { return resAutoCh; }
+            set { resAutoCh = value; }
         }
         public crPickDrop crResPickDrop
         {
-            get { return akd; }
-            set { akd = value; }
+            get { return resPickDrop; }
+            set { resPickDrop = value; }
         }
         public string crWebSource
         {
-            get { return ake; }
-            set { ake = value; }
+            get { return webSource; }
+            set { webSource = value; }
         }
         public string crWebSourceCode
         {
-            get { return akf; }
-            set { akf = value; }
+            get { return webSourceCode; }
+            set { webSourceCode = value; }
         }
         public string crWebRefPMS
         {
-            get { return akg; }
-            set { akg = value; }
+            get { return webRefPMS; }
+            set { webRefPMS = value; }
         }
         public string crWebRefCRS
         {
-            get { return akh; }
-            set { akh = value; }
+            get { return webRefCRS; }
+            set { webRefCRS = value; }
         }
         public string crWebToken
         {
-            get { return aki; }
-            set { aki = value; }
+            get { return webToken; }
+            set { webToken = value; }
         }
         public string crTimeSpan
         {
-            get { return akj; }
-            set { akj = value; }
+            get { return timeSpan; }
+            set { timeSpan = value; }
         }
         public string crReserveSts
         {
-            get { return akk; }
-            set { akk = value; }
+            get { return reserveSts; }
+            set { reserveSts = value; }
         }
         public string crReConfirmDt
         {
-            get { return akl; }
-            set { akl = value; }
+            get { return reConfirmDt; }
+            set { reConfirmDt = value; }
         }
         public string ccArrTm
         {
-            get { return akm; }
-            set { akm = value; }
+            get { return arrTm; }
+            set { arrTm = value; }
         }
         public string ccDeptTm
         {
-            get { return akn; }
-            set { akn = value; }
+            get { return deptTm; }
+            set { deptTm = value; }
         }
         public long wsPmEno
         {
-            get { return ako; }
-            set { ako = value; }
+            get { return pmEno; }
+            set { pmEno = value; }
         }
         private string vGstNm = "";
         private int BlockType = 0;
@@ -442,8 +442,8 @@ namespace ChannelManagerLib
         clsDbUtil objDb = new clsDbUtil();
         public string crCompanyID
         {
-            get { return akp; }
-            set { akp = value; }
+            get { return companyID; }
+            set { companyID = value; }
         }
 
         double wsCTTa1 = 0;
@@ -536,7 +536,7 @@ namespace ChannelManagerLib
             clsException objEr = new clsException();
             XmlDocument xd = new XmlDocument();
             // Provisional timestamp built from the local clock, for example "T09:05:03". It is
-            // replaced at line 523 once the connection is open. An exception thrown before that
+            // replaced below once the connection is open. An exception thrown before that
             // point uses this form in the error reply.
             crTimeSpan = crTimeSpan + "T" + System.DateTime.Now.Hour.ToString("00") + ":" + System.DateTime.Now.Minute.ToString("00") + ":" + System.DateTime.Now.Second.ToString("00");
 
@@ -557,12 +557,12 @@ namespace ChannelManagerLib
                 clsCommonData objCm = new clsCommonData();
                 crTimeSpan = objCm.fnGetGlobalTime(sCmd, crCompanyID);
                 // Assumes the global time string contains a space between date and time. Without
-                // one, dtArr[1] throws, and the general catch turns that into an error reply. s1
-                // and s2 are not used further here.
+                // one, dtArr[1] throws, and the general catch turns that into an error reply. sDate
+                // and sTime are not used further here.
                 string[] dtArr = crTimeSpan.Split(' ');
-                string s1 = dtArr[0];
-                string s2 = dtArr[1];
-                s1 = s1.Replace("/", "-");
+                string sDate = dtArr[0];
+                string sTime = dtArr[1];
+                sDate = sDate.Replace("/", "-");
                 // Normalised to a UTC-style stamp with milliseconds, for example 2024-03-05
                 // 14:07:09 becomes 2024-03-05T14:07:09.000Z. Convert.ToDateTime parses with the
                 // current culture, which is why the pattern check above matters.

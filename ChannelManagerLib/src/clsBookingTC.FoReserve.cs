@@ -35,7 +35,7 @@ namespace ChannelManagerLib
             if (crGdsCode == "WIN")
                 wsStat = Convert.ToByte(crReserveSts);
             else
-                wsStat = 1;
+                wsStat = (int)clsCommonData.eResStatus.eResConfirmed;
 
 
             wsConvr = 1;
@@ -86,7 +86,7 @@ namespace ChannelManagerLib
                 wsDisFood = objCmnData.fnCheckPackageApplicable(crCompanyID, cmdTran, crArrival, IsTrfYrAppl, IsDBool, crRoomType, crRateCode, crCurrency);
             }
             catch (Exception ex) { }
-            if (wsReqTy == 2 && wsResty.Trim() == "E")
+            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty.Trim() == "E")
             {
                 strSelQry = "Select * From Fo_Reserve Where Company_ID = '" + crCompanyID + "'";
                 if (W3_IND == 1)
@@ -193,7 +193,7 @@ namespace ChannelManagerLib
                     strFormula = strFormula + "Guest1_Title_Id='" + wsGtit.Trim() + "',";
 
 
-                    if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     {
                         if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                             strAdd = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -203,17 +203,17 @@ namespace ChannelManagerLib
                             strAdd = wsGfnm.Trim();
                         strFormula = strFormula + "Guest1_NM=LEFT('" + fnSqlStr(strAdd) + "',40),";
                     }
-                    else if (DefaultNameInd == 2)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     {
                         strFormula = strFormula + "Guest1_NM=LEFT('" + fnSqlStr(wsGfnm.Trim() + " " + wsGlnm.Trim()) + "',40),";
                     }
 
-                    if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     {
                         strFormula = strFormula + "C2_N1=LEFT('" + fnSqlStr(wsGfnm) + "',30),";
                         strFormula = strFormula + "C2_N2=LEFT('" + fnSqlStr(wsGlnm) + "',25),";
                     }
-                    if (DefaultNameInd == 1)
+                    if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                     {
                         if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
                             strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
@@ -222,9 +222,9 @@ namespace ChannelManagerLib
                         else if (wsBfnm.Trim() != "")
                             strContNm = wsBfnm.Trim();
                     }
-                    else if (DefaultNameInd == 2)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                         strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
-                    else if (DefaultNameInd == 0)
+                    else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                     {
                         strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                     }
@@ -465,7 +465,7 @@ namespace ChannelManagerLib
             string[] AryStrDate = strTime.Split(' ');
             strDate = AryStrDate[1].ToString().Replace(':', '.').Substring(0, 5);
 
-            if (wsReqTy == 1 || wsResty.Trim() == "N")
+            if (wsReqTy == (int)clsCommonData.wResType.eResNew || wsResty.Trim() == "N")
             {
                 strSqlComp = "Company_Id,";
                 strSqlAdd = strSqlAdd + "'" + crCompanyID + "'" + ",";
@@ -526,7 +526,7 @@ namespace ChannelManagerLib
                 else
                     strSqlAdd = strSqlAdd + "NULL,";
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     if (wsGlnm.Trim() != "" && wsGfnm.Trim() != "")
                         strAdd = wsGlnm.Trim() + ", " + wsGfnm.Trim();
@@ -535,12 +535,12 @@ namespace ChannelManagerLib
                     else if (wsGfnm.Trim() != "")
                         strAdd = wsGfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                     strAdd = wsGfnm.Trim() + " " + wsGlnm.Trim();
 
                 strSqlAdd = strSqlAdd + "'" + wsGtit.Trim() + "',LEFT('" + fnSqlStr(strAdd.Trim()) + "',40),";
 
-                if (DefaultNameInd == 1 || DefaultNameInd == 2)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     strSqlComp = strSqlComp + "C2_N1,C2_N2,";
                     if (wsGfnm != "")
@@ -550,7 +550,7 @@ namespace ChannelManagerLib
                     strSqlAdd = strSqlAdd + "LEFT('" + fnSqlStr(wsGlnm) + "',25),";
                 }
 
-                if (DefaultNameInd == 1)
+                if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst)
                 {
                     if (wsBlnm.Trim() != "" && wsBfnm.Trim() != "")
                         strContNm = wsBlnm.Trim() + ", " + wsBfnm.Trim();
@@ -559,11 +559,11 @@ namespace ChannelManagerLib
                     else if (wsBfnm.Trim() != "")
                         strContNm = wsBfnm.Trim();
                 }
-                else if (DefaultNameInd == 2)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                 {
                     strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
-                else if (DefaultNameInd == 0)
+                else if (DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                 {
                     strContNm = wsBfnm.Trim() + " " + wsBlnm.Trim();
                 }
@@ -1086,7 +1086,7 @@ namespace ChannelManagerLib
                                           "  And Rm_Blk_No  = " + ds.Tables[0].Rows[i]["Rm_Blk_No"].ToString().Trim() +
                                           "   And ( Status_Dt  >= '" + wsInit.csDate.wFormatDate(wsAdt, (wsInit.csDate.wDateFormat)2) +
                                           "'  And   Status_Dt  <= '" + wsInit.csDate.wFormatDate(_strDepDate, (wsInit.csDate.wDateFormat)2) + "') ";
-                            if (wsReqTy == 2 && wsResty == "E")
+                            if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                 strFormula = strFormula + " And Res_No<>" + wsPmrno;
                             strFormula = strFormula + " Group By Status_Dt, Room_Ty_Id" +
                                                      "  Order By Room_Ty_Id, Status_Dt ";
@@ -1126,7 +1126,7 @@ namespace ChannelManagerLib
                                     strresult = strresult + " AND (STATUS_IND IN ('A','M','B') OR (STATUS_IND='R' AND A_IND=1))";
                                 else
                                     strresult = strresult + " AND STATUS_IND IN ('A','M','B','R')";
-                                if (wsReqTy == 2 && wsResty == "E")
+                                if (wsReqTy == (int)clsCommonData.wResType.eResEdit && wsResty == "E")
                                     strresult = strresult + " And Room_Reserve_No<>" + wsPmrno;
                                 strresult = strresult + " AND IN_OUT_IND IN (' ','I')" +
                                                             " AND (W_IND<>1 OR W_IND IS NULL)" +
@@ -1387,7 +1387,7 @@ namespace ChannelManagerLib
                     wsRS_IND = "0";
                     wsTERmTy = crRoomType;
                     strquery = string.Empty;
-                    if (wsReqTy == 2)
+                    if (wsReqTy == (int)clsCommonData.wResType.eResEdit)
                     {
                         if (i == 0)
                         {

@@ -329,9 +329,9 @@ namespace ChannelManagerLib
                         // DefaultNameInd 0 or 1 builds "LAST, FIRST". For example, Smith and John
                         // give "SMITH, JOHN". A value of 2 gives "JOHN SMITH". Any other value
                         // leaves vGstNm as it was for the previous guest.
-                        if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                        if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                             vGstNm = ((this.crResGuest[i].gsLastName).ToUpper().Trim() + ", " + (this.crResGuest[i].gsFirstName).ToUpper().Trim());
-                        else if (DefaultNameInd == 2)
+                        else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                             vGstNm = ((this.crResGuest[i].gsFirstName).ToUpper().Trim() + " " + (this.crResGuest[i].gsLastName).ToUpper().Trim());
 
                         wsGfnm = (this.crResGuest[i].gsFirstName).Trim();
@@ -427,9 +427,9 @@ namespace ChannelManagerLib
                     }
                     else if (Istrue)
                     {
-                        if (DefaultNameInd == 1 || DefaultNameInd == 0)
+                        if (DefaultNameInd == (int)clsCommonData.wNameForm.eLastFirst || DefaultNameInd == (int)clsCommonData.wNameForm.eDefault)
                             vGstNm = ((this.crResGuest[i].gsLastName).ToUpper().Trim() + ", " + (this.crResGuest[i].gsFirstName).ToUpper().Trim());
-                        else if (DefaultNameInd == 2)
+                        else if (DefaultNameInd == (int)clsCommonData.wNameForm.eFirstLast)
                             vGstNm = ((this.crResGuest[i].gsFirstName).ToUpper().Trim() + " " + (this.crResGuest[i].gsLastName).ToUpper().Trim());
 
                         wsGfnm = (this.crResGuest[i].gsFirstName).Trim();

@@ -24,7 +24,7 @@ namespace ChannelManagerLib
         private string m_crCompanyID;
         private string m_crPropID;
         private string m_crGDSCde;
-        private string m_crGdsCh1;
+        private string m_crGdsCurrency;
         private string m_crLogDt;
         private int m_crGdsSNo;
         private string m_crPostURL;
@@ -99,8 +99,8 @@ namespace ChannelManagerLib
         }
         public string crGdsCurrency
         {
-            get { return m_crGdsCh1; }
-            set { m_crGdsCh1 = value; }
+            get { return m_crGdsCurrency; }
+            set { m_crGdsCurrency = value; }
         }
         public string crLogDt
         {
@@ -1164,7 +1164,7 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - ProfileInfo";
                                 return false;
                             }
-                            DataTable three = cDs.Tables["UniqueID"];
+                            DataTable dtUniqueId = cDs.Tables["UniqueID"];
                             for (int ip = 0; ip < dr25.Length; ip++)
                             {
                                 int iProfInfId = Convert.ToInt16(dr25[ip]["ProfileInfo_Id"]);
@@ -1387,7 +1387,7 @@ namespace ChannelManagerLib
                                 }
                                 else if (HdCustType == "3")
                                 {
-                                    DataRow[] drConf = three.Select("Type = '4'");
+                                    DataRow[] drConf = dtUniqueId.Select("Type = '4'");
                                     if (drConf.Length != 0)
                                         haConfNo[1] = drConf[0]["ID"].ToString();
 
@@ -1524,7 +1524,7 @@ namespace ChannelManagerLib
                                 //-----Travel Agent--------------------
                                 else if (HdCustType == "4")
                                 {
-                                    DataRow[] drConf = three.Select("Type = '4'");
+                                    DataRow[] drConf = dtUniqueId.Select("Type = '4'");
                                     if (drConf.Length != 0)
                                         haConfNo[2] = drConf[0]["ID"].ToString();
 
@@ -1651,7 +1651,7 @@ namespace ChannelManagerLib
                                 }
                                 else if (HdCustType == "6")
                                 {
-                                    DataRow[] drConf = three.Select("Type = '9'");
+                                    DataRow[] drConf = dtUniqueId.Select("Type = '9'");
                                     if (drConf.Length != 0)
                                         haConfNo[4] = drConf[0]["ID"].ToString();
 

@@ -74,7 +74,7 @@ namespace ChannelManagerLib
             crDblShrgVal = 0,
             crTrplShrgVal = 0,
             crQudrShrgVal = 0;
-            bool cryert = false;
+            bool crDtExpanded = false;
             string crset = "";
             bool crflg2 = false;
 
@@ -428,11 +428,11 @@ namespace ChannelManagerLib
                                                     // The system and window-end dates are rewritten once
                                                     // per call. Applying the rewrite a second time would
                                                     // prefix another "20" to an already expanded date.
-                                                    if (!cryert)
+                                                    if (!crDtExpanded)
                                                     {
                                                         crSysDt = "20" + crSysDt.Substring(0, 2) + "/" + crSysDt.Substring(2, 2) + "/" + crSysDt.Substring(4, 2);
                                                         crFLWDt = "20" + crFLWDt.Substring(0, 2) + "/" + crFLWDt.Substring(2, 2) + "/" + crFLWDt.Substring(4, 2);
-                                                        cryert = true;
+                                                        crDtExpanded = true;
                                                     }
 
                                                     DateTime dt2 = wsInit.csDate.wFormatDate(crFrmDt);
@@ -1491,7 +1491,7 @@ namespace ChannelManagerLib
                         XmlDocument xmldoc = new XmlDocument();
                         DataSet thisDataSet = new DataSet();
                         DataTable thisDataTable = new DataTable();
-                        DataTable satusa = new DataTable();
+                        DataTable dtRate = new DataTable();
                         string crpath;
                         StringReader reqbody = new StringReader(crDoc.InnerXml.ToString());
                         String reqbody1 = crDoc.InnerXml.ToString();
@@ -1499,15 +1499,15 @@ namespace ChannelManagerLib
                         // names, and attributes become columns such as Start, InvTypeCode and
                         // RatePlanCode.
                         thisDataSet.ReadXml(reqbody);
-                        satusa = thisDataSet.Tables["Rate"];
-                        if (satusa != null)
+                        dtRate = thisDataSet.Tables["Rate"];
+                        if (dtRate != null)
                         {
                             // Only the first Rate row supplies these dates. A missing Rate table
                             // skips every post.
-                            DateTime dttrrfrmdt = Convert.ToDateTime((satusa.Rows[0]["Start"]).ToString().Trim());
-                            DateTime dttrrtodt = Convert.ToDateTime((satusa.Rows[0]["End"]).ToString().Trim());
-                            string ffdd = dttrrfrmdt.ToString("yyyy/MM/dd");
-                            string gddd = dttrrtodt.ToString("yyyy/MM/dd");
+                            DateTime dttrrfrmdt = Convert.ToDateTime((dtRate.Rows[0]["Start"]).ToString().Trim());
+                            DateTime dttrrtodt = Convert.ToDateTime((dtRate.Rows[0]["End"]).ToString().Trim());
+                            string strRateFrmDt = dttrrfrmdt.ToString("yyyy/MM/dd");
+                            string strRateToDt = dttrrtodt.ToString("yyyy/MM/dd");
 
                             TimeSpan diff = dttrrtodt.Subtract(dttrrfrmdt);
 
@@ -1652,7 +1652,7 @@ namespace ChannelManagerLib
                                             string EchoTokenId = "" + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
                                             // The time parts are zero padded. For example,
                                             // 09:05:07 is written as T09:05:07.
-                                            string YQtitimestamp = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
+                                            string strTimeStamp = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
                                             string Uniqueinstance = "" + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
                                             StringBuilder message = new StringBuilder();
                                             message.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -1662,13 +1662,13 @@ namespace ChannelManagerLib
                                             message.Append(" <HTNGHeader xmlns=\"http://htng.org/1.1/Header/\">");
                                             message.Append(" <From><systemId>ValdeTo</systemId><Credential>");
                                             message.Append(" <userName>" + System.Security.SecurityElement.Escape(crUserName) + "</userName><password>" + System.Security.SecurityElement.Escape(crPassword) + "</password>");
-                                            message.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + YQtitimestamp + "</timeStamp>");
+                                            message.Append(" </Credential></From><To><systemId>SynxisCrs</systemId></To><timeStamp>" + strTimeStamp + "</timeStamp>");
                                             message.Append(" <echoToken>" + EchoTokenId + "</echoToken><transactionId></transactionId><action>Request</action></HTNGHeader>");
                                             message.Append(" </soap:Header><soap:Body>");
                                             // The TimeSpan attribute value is quoted with single
                                             // quotes. This is valid XML, and the timestamp
                                             // contains no quote characters.
-                                            message.Append(" <OTA_HotelRateAmountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" Version=\"4\" TimeStamp='" + YQtitimestamp + "'>");
+                                            message.Append(" <OTA_HotelRateAmountNotifRQ xmlns=\"http://www.opentravel.org/OTA/2003/05\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" Version=\"4\" TimeStamp='" + strTimeStamp + "'>");
                                             message.Append(" <UniqueID Type=\"16\" ID='" + Uniqueinstance + "' Instance=\"DeltaLoad\" />");
                                             crMsgRq = xmldoc.InnerXml.ToString();
                                             // Only the bare opening root tag is dropped, because
@@ -1694,10 +1694,10 @@ namespace ChannelManagerLib
                                                 // are logged. The unmasked text in message is still
                                                 // the one posted.
                                                 rawmiscdata = System.Text.Encoding.UTF8.GetBytes(message.ToString().Replace("<password>" + System.Security.SecurityElement.Escape(crPassword) + "</password>", "<password>****</password>"));
-                                                string folconfigcat20 = "\\XmlFiles\\RateXml\\" + crHotelCode + "_RT_" + crCurMonth;
+                                                string strRqLogFolder = "\\XmlFiles\\RateXml\\" + crHotelCode + "_RT_" + crCurMonth;
                                                 // Logging errors are swallowed so that a failed log
                                                 // write does not stop the post.
-                                                objCommonTable.fnCreateDBLog("RT_" + crRtCurrDt, rawmiscdata, crCompId, crGDSCode, crConString, 0, folconfigcat20, "RQ", crCurrDt, objDb);
+                                                objCommonTable.fnCreateDBLog("RT_" + crRtCurrDt, rawmiscdata, crCompId, crGDSCode, crConString, 0, strRqLogFolder, "RQ", crCurrDt, objDb);
                                             }
                                             catch (Exception)
                                             {
@@ -1721,8 +1721,8 @@ namespace ChannelManagerLib
                                                     crSql = "SELECT CONVERT(VARCHAR,GETDATE(),112) +'.'+ REPLACE(CONVERT(VARCHAR,GETDATE(),108),':','.')";
                                                     crRtCurrDt = objDb.wsGetVal(crSql);
                                                     rawmiscdata = System.Text.Encoding.UTF8.GetBytes(crRs);
-                                                    string folconfigcat21 = "\\XmlFiles\\RateXml\\" + crHotelCode + "_RT_" + crCurMonth;
-                                                    objCommonTable.fnCreateDBLog("RT_" + crRtCurrDt, rawmiscdata, crCompId, crGDSCode, crConString, 0, folconfigcat21, "RS", crCurrDt, objDb);
+                                                    string strRsLogFolder = "\\XmlFiles\\RateXml\\" + crHotelCode + "_RT_" + crCurMonth;
+                                                    objCommonTable.fnCreateDBLog("RT_" + crRtCurrDt, rawmiscdata, crCompId, crGDSCode, crConString, 0, strRsLogFolder, "RS", crCurrDt, objDb);
                                                 }
                                                 catch (Exception)
                                                 {
@@ -1738,22 +1738,22 @@ namespace ChannelManagerLib
                                             {
                                                 try
                                                 {
-                                                    DataSet y1 = new DataSet();
-                                                    DataTable t2 = new DataTable();
+                                                    DataSet dsResp = new DataSet();
+                                                    DataTable dtResp = new DataTable();
                                                     StringReader reqbody2 = new StringReader(crRs);
                                                     XmlReaderSettings crRsSettings = new XmlReaderSettings();
                                                     // Any DTD in the response is ignored and no external
                                                     // resolver is used while the response is read.
                                                     crRsSettings.DtdProcessing = DtdProcessing.Ignore;
                                                     crRsSettings.XmlResolver = null;
-                                                    y1.ReadXml(XmlReader.Create(reqbody2, crRsSettings));
+                                                    dsResp.ReadXml(XmlReader.Create(reqbody2, crRsSettings));
 
-                                                    t2 = y1.Tables["OTA_HotelRateAmountNotifRS"];
+                                                    dtResp = dsResp.Tables["OTA_HotelRateAmountNotifRS"];
                                                     // The response counts as a success only when a
                                                     // Success column exists on the
                                                     // OTA_HotelRateAmountNotifRS row. Any exception in
                                                     // this block leaves Resflg at 0.
-                                                    if (t2 != null && t2.Rows.Count > 0 && t2.Columns.Contains("Success"))
+                                                    if (dtResp != null && dtResp.Rows.Count > 0 && dtResp.Columns.Contains("Success"))
                                                     {
                                                         crFLWLogStatus = "SUCCESS:";
                                                         Resflg = 1;
