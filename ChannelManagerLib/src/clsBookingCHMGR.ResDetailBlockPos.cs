@@ -345,7 +345,7 @@ namespace ChannelManagerLib
         /// Same as the overload above, but the room count for each day comes from dtBlkPos instead
         /// of cRooms. Days with no usable count in the table get no row.
         /// </summary>
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             DateTime wsDate1;
 

@@ -27,9 +27,9 @@ namespace ChannelManagerLib
         /// reads the flexible type (flxRmTy) and merges its counts into those rows by STS_DT.
         /// Unless vUsrBlkPrv is non-zero, a missing block or a shortage throws.
         /// </summary>
-        private DataTable fnChkBlkPos(String strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
+        private DataTable fnChkBlkPos(String strCompID, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
         {
-            return fnChkBlkPos(strCompID11, wsReqTy, strTravPmsId, VBLKNO, rmTy, wsAdt, depDt, flxRmTy, vUsrBlkPrv, wsRms, ovrBlkNg, cmdTran, crCompanyID, wsPmrno, wsResty);
+            return fnChkBlkPos(strCompID, wsReqTy, strTravPmsId, VBLKNO, rmTy, wsAdt, depDt, flxRmTy, vUsrBlkPrv, wsRms, ovrBlkNg, cmdTran, crCompanyID, wsPmrno, wsResty);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace ChannelManagerLib
         /// (left out of the count on an amendment) and its reservation type ("E" for an amendment)
         /// are passed in.
         /// </summary>
-        internal static DataTable fnChkBlkPos(String strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran, string crCompanyID, long wsPmrno, string wsResty)
+        internal static DataTable fnChkBlkPos(String strCompID, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran, string crCompanyID, long wsPmrno, string wsResty)
         {
             DataTable dtbProcRates = new DataTable();
 

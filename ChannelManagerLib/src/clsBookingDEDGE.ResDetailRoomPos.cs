@@ -858,7 +858,7 @@ namespace ChannelManagerLib
         /// non-zero FLX_RMS (flexi room type) or FIX_RMS (other types) for that STS_DT. Nights with
         /// no allotment row are skipped silently.
         /// </summary>
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, Int16 cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             bool Res = false;
             DateTime StrDt, dtSTSD;

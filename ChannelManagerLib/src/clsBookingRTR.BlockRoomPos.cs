@@ -10,7 +10,7 @@ namespace ChannelManagerLib
 {
     public partial class clsBookingRTR
     {
-        protected DataTable fnChkBlkPos(string strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
+        protected DataTable fnChkBlkPos(string strCompID, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
         {
             DataTable wsh = new DataTable();
             wsh.Columns.Add("RM_TY");

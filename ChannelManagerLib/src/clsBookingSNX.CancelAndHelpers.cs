@@ -843,7 +843,7 @@ namespace ChannelManagerLib
         /// fixed cRooms value. A night with no matching row, or with a zero or blank count, gets no
         /// row.
         /// </summary>
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             bool vRtn = false;
             DateTime vFrmDt, vTDt;

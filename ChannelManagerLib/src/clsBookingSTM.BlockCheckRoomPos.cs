@@ -25,7 +25,7 @@ namespace ChannelManagerLib
         /// rooms, unless vUsrBlkPrv is non-zero. When ovrBlkNg is 1 the split follows the first
         /// branch at the end, and otherwise the second.
         /// </summary>
-        private DataTable fnChkBlkPos(string strCompID11, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt,string depDt, string  flxRmTy, int vUsrBlkPrv,int wsRms, int ovrBlkNg,SqlCommand cmdTran)
+        private DataTable fnChkBlkPos(string strCompID, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt,string depDt, string  flxRmTy, int vUsrBlkPrv,int wsRms, int ovrBlkNg,SqlCommand cmdTran)
         {
            
             DataTable dtblRooms = new DataTable();

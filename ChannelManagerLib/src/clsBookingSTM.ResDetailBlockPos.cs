@@ -680,7 +680,7 @@ namespace ChannelManagerLib
         /// dates where dtBlkPos lists a non-zero allocation. The room count for each date comes
         /// from that row, not from cRooms.
         /// </summary>
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType, string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             try
             {

@@ -350,7 +350,7 @@ namespace ChannelManagerLib
         /// matching dtBlkPos row for that day. Days with no match are skipped. cRooms is
         /// overwritten per day, so the passed value is not used.
         /// </summary>
-        private bool fnRoomBlockPosCreate(string cCompanyID22, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType,
+        private bool fnRoomBlockPosCreate(string cCompanyID, DateTime cFromDt, DateTime cToDt, short cRooms, string cRoomType,
                                           string cRoomReserveNo, long cRegBlockNo, string cTrnInd, string cWLInd, DataTable dtBlkPos, SqlCommand cmdTran)
         {
             bool fnBPOS = false;

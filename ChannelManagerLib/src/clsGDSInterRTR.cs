@@ -14,11 +14,11 @@ namespace ChannelManagerLib
     public string crSql = string.Empty;
     clsDbUtil objDb = new clsDbUtil();
 
-    private string asw;
+    private string _crConString;
     public string crConString
     {
-      get { return asw; }
-      set { asw = value; }
+      get { return _crConString; }
+      set { _crConString = value; }
     }
 
     public clsGDSInterRTR()
