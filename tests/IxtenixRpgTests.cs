@@ -119,6 +119,10 @@ namespace Tests
             var ixt = new clsPostIxtenix { LocConStr = f.ConnectionString(db) };
 
             Assert.Equal("Ixtenix Interface settings not available", ixt.fnPostResData("H1", "IXTENIX", "OTHER", false));
+            // With no URL set yet nothing goes, and the booking stays queued until one is.
+            f.Exec(db, "UPDATE ZZINTM0102 SET POST_RES_URL = ''");
+            Assert.Equal("Error:- Post Url should not be empty", ixt.fnPostResData("H1", "IXTENIX", "HX1", false));
+            f.Exec(db, "UPDATE ZZINTM0102 SET POST_RES_URL = '" + rx.Url + "IXTENIX/reservations'");
             ixt.fnPostResData("H1", "IXTENIX", "HX1", false);
             Assert.Equal("Reservation not available", ixt.fnPostResData("H1", "IXTENIX", "HX1", false));
 

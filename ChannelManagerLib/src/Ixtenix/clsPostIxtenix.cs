@@ -53,7 +53,7 @@ namespace ChannelManagerLib.Ixtenix
                 if (loDt.Rows.Count > 0)
                 {
                     // Only the first matching settings row is used. An empty URL still lets the
-                    // queue be processed, but nothing is posted.
+                    // queue be read, but nothing is posted and the markers stay queued.
                     strur = loDt.Rows[0]["POST_RES_URL"].ToString().Trim();
                 }
                 else
@@ -72,6 +72,7 @@ namespace ChannelManagerLib.Ixtenix
                 if (rt.Rows.Count > 0)
                 {
                     List<clsRes> response = new List<clsRes>();
+                    List<string> doneQry = new List<string>();
                     clsRes res = null;
                     for (int i1 = 0; i1 < rt.Rows.Count; i1++)
                     {
@@ -149,19 +150,19 @@ namespace ChannelManagerLib.Ixtenix
                         {
                             response.Add(res);
                         }
-                        // Each handled marker is written back as type 05 with its status, and only
-                        // then is the original marker deleted. If the insert fails, the delete is
-                        // skipped and the marker stays queued for the next run.
+                        // Once the post has succeeded, each handled marker is written back as type 05
+                        // with its status, and only then is the original marker deleted. If the insert
+                        // fails, the delete is skipped and the marker stays queued for the next run.
                         str = "INSERT INTO ZACRSM0001(COMPANY_ID,T_TY,G_N,R_S,U_BY,U_DT) VALUES('" + fnSqlText(LocCompId) + "','05'," + CAM_RES_NO +
                             "," + STATUS_IND + ",'IXTENIX',GETDATE())";
-                        Local_DB.wsExecuteQry(str);
+                        doneQry.Add(str);
 
                         str = "DELETE FROM ZACRSM0001 WHERE COMPANY_ID='" + fnSqlText(LocCompId) + "' AND G_N=" + CAM_RES_NO +
                             " AND T_TY='" + fnSqlText(REMARKS) + "'";
-                        Local_DB.wsExecuteQry(str);
+                        doneQry.Add(str);
                     }
-                    // All bookings go in one request body, so a single failed post affects every
-                    // marker in this run, and those markers have already been requeued above.
+                    // All bookings go in one request body, so a single failed post, or an empty URL,
+                    // leaves every marker of this run queued for the next run.
                     string json = JsonConvert.SerializeObject(response);
 
                     fnCreateTextLog("Request Json:- " + json, LocCompId, InterfaceType, LocConStr);
@@ -208,6 +209,7 @@ namespace ChannelManagerLib.Ixtenix
                         fnCreateTextLog("Response Json:- " + responseData, LocCompId, InterfaceType, LocConStr);
 
                         gstrrest = "Success:- " + responseData;
+                        foreach (string qry in doneQry) Local_DB.wsExecuteQry(qry);
 
 
                         // The response is logged with the same pattern as the request, and logging
