@@ -61,6 +61,7 @@ namespace Tests
             Assert.Empty(log.fnDownFileFromDB("H1", "U1", cs, "R11", out ct, out fn));
             Assert.Equal("", fn);
             Assert.Equal("0", log.fnUploadFileToDB("H1", "U1", cs, path, "DOC", "R12"));
+            Assert.Equal("0", log.fnByteFileToDB("H1", "U1", cs, null, bytes, "CC", "R13"));
         }
 
         // Central database (AAMST0M0114, key in MST_COMPANY 'WS') pointing at a tenant database with MST_USER.

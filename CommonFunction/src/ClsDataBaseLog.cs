@@ -136,8 +136,8 @@ namespace CommonFunction
                                 if (conn.State == ConnectionState.Open)
                                 {
                                     conn.Close();
-                                    return "0";
                                 }
+                                return "0";
                             }
                         }
                     }
@@ -191,8 +191,8 @@ namespace CommonFunction
                         if (conn.State == ConnectionState.Open)
                         {
                             conn.Close();
-                            return "0";
                         }
+                        return "0";
                     }
                 }
                 return "1";
