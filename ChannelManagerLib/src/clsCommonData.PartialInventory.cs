@@ -492,7 +492,7 @@ namespace ChannelManagerLib
                         {
                             // Contains is a substring test on SOURCE_STATUS.
                             var addRows = dtResult1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
-                            addRows.ForEach(dtMain.Rows.Add);
+                            addRows.ForEach(r => dtMain.ImportRow(r));
                         }
                     }
                 }
@@ -529,7 +529,7 @@ namespace ChannelManagerLib
                                 if (dtResvMod1.Rows.Count > 0)
                                 {
                                     var addRows = dtResvMod1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
-                                    addRows.ForEach(dtMain.Rows.Add);
+                                    addRows.ForEach(r => dtMain.ImportRow(r));
                                 }
                             }
                         }
@@ -645,7 +645,7 @@ namespace ChannelManagerLib
                                 CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"",connection);
                             if (dtCkin1.Rows.Count > 0)
                             {
-                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(dtMain.Rows.Add);
+                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(r => dtMain.ImportRow(r));
                             }
                         }
                     }
@@ -682,7 +682,7 @@ namespace ChannelManagerLib
                                             CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"",connection);
                                         if (dtCkin3.Rows.Count > 0)
                                         {
-                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(dtMain.Rows.Add);
+                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(r => dtMain.ImportRow(r));
                                         }
                                     }
                                 }
