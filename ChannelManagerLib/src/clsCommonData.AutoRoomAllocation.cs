@@ -84,8 +84,8 @@ namespace ChannelManagerLib
                 wDt.Load(sdr);
                 if (wDt.Rows.Count > 0)
                 {
-                    wGGInd = wDt.Rows[0]["GG_IND"].ToString() == "" ? 0 : 1;
-                    wM1Ind = wDt.Rows[0]["M1_IND"].ToString() == "" ? 0 : 1;
+                    wGGInd = wDt.Rows[0]["GG_IND"].ToString() == "" ? 0 : Convert.ToInt32(wDt.Rows[0]["GG_IND"].ToString());
+                    wM1Ind = wDt.Rows[0]["M1_IND"].ToString() == "" ? 0 : Convert.ToInt32(wDt.Rows[0]["M1_IND"].ToString());
                     wCurrTm = wDt.Rows[0]["CURTM"].ToString().Trim().Replace(":", ".");
                 }
                 wSQrYComm = " SELECT ISNULL(RESRV_LOG_IND,0)AS RESRV_LOG_IND,CONVERT(VARCHAR,CUR_DT,111)AS CUR_DT,ISNULL(A27_IND,0) A27_IND,CONVERT(VARCHAR,DATEADD(DAY,ISNULL(A27_IND,0),CUR_DT),111) AUTO_ALLOC_TO_DT,ISNULL(CONNECT_IND,0) AS CONNECT_IND  FROM FO_CONTROL (NOLOCK) WHERE COMPANY_ID =@AllocCompanyId";
@@ -217,6 +217,41 @@ namespace ChannelManagerLib
                                 wAllocRst_Count = wAllocRst_Count + 1;
                                 continue;
                             }
+                            try
+                            {
+                                try
+                                {
+                                    if (wConnId == 4 || wConnId == 1 || wConnId == 5)
+                                    {
+                                        wSQrYComm = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = @AllocCompanyId AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = " + (wReserveRoomNo);
+                                        sCmd.CommandText = wSQrYComm;
+                                        fnBindParam(sCmd, "@AllocCompanyId", compId);
+                                        sCmd.ExecuteNonQuery();
+                                    }
+                                }
+                                catch (Exception)
+                                {
+                                }
+
+                                bool wOk = fnAutoRoomBlock(sCmd, compId, wReserveRoomNo, rtnRoomPos, wGArrTm, wGDepTm, wArrTm, wDepTm, wCurrTm);
+                                if (wOk)
+                                {
+                                    wSQrYComm = "SELECT ISNULL(CONNECT_ID,0) AS CONNECT_ID  FROM FO_ROOM (NOLOCK) WHERE COMPANY_ID=@AllocCompanyId AND ROOM_NO='" + rtnRoomPos + "'";
+                                    sCmd.CommandText = wSQrYComm;
+                                    fnBindParam(sCmd, "@AllocCompanyId", compId.Trim());
+                                    int gMxConnectId = Convert.ToInt32(sCmd.ExecuteScalar());
+                                    if (gMxConnectId > 0)
+                                    {
+                                        wSQrYComm = "UPDATE FO_RESERVE SET CONNECT_ID=" + gMxConnectId + " WHERE COMPANY_ID=@AllocCompanyId AND RESERVE_NO=" + wReserveRoomNo + "";
+                                        sCmd.CommandText = wSQrYComm;
+                                        fnBindParam(sCmd, "@AllocCompanyId", compId.Trim());
+                                        sCmd.ExecuteNonQuery();
+                                    }
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
                             wAllocRst_Success = wAllocRst_Success + 1;
                             continue;
                         }
@@ -230,41 +265,6 @@ namespace ChannelManagerLib
                 }
                 if (wAllocRst_Success > 0)
                 {
-                    try
-                    {
-                        try
-                        {
-                            if (wConnId == 4 || wConnId == 1 || wConnId == 5)
-                            {
-                                wSQrYComm = "DELETE FROM FO_ROOM_POS WHERE COMPANY_ID = @AllocCompanyId AND STATUS_IND='V' AND TRN_IND=1 AND REG_BLOCK_NO = " + (wReserveRoomNo);
-                                sCmd.CommandText = wSQrYComm;
-                                fnBindParam(sCmd, "@AllocCompanyId", compId);
-                                sCmd.ExecuteNonQuery();
-                            }
-                        }
-                        catch (Exception)
-                        {
-                        }
-
-                        bool wOk = fnAutoRoomBlock(sCmd, compId, wReserveRoomNo, rtnRoomPos, wGArrTm, wGDepTm, wArrTm, wDepTm, wCurrTm);
-                        if (wOk)
-                        {
-                            wSQrYComm = "SELECT ISNULL(CONNECT_ID,0) AS CONNECT_ID  FROM FO_ROOM (NOLOCK) WHERE COMPANY_ID=@AllocCompanyId AND ROOM_NO='" + rtnRoomPos + "'";
-                            sCmd.CommandText = wSQrYComm;
-                            fnBindParam(sCmd, "@AllocCompanyId", compId.Trim());
-                            int gMxConnectId = Convert.ToInt32(sCmd.ExecuteScalar());
-                            if (gMxConnectId > 0)
-                            {
-                                wSQrYComm = "UPDATE FO_RESERVE SET CONNECT_ID=" + gMxConnectId + " WHERE COMPANY_ID=@AllocCompanyId AND RESERVE_NO=" + wReserveRoomNo + "";
-                                sCmd.CommandText = wSQrYComm;
-                                fnBindParam(sCmd, "@AllocCompanyId", compId.Trim());
-                                sCmd.ExecuteNonQuery();
-                            }
-                        }
-                    }
-                    catch (Exception)
-                    {
-                    }
                     Tuple<long, long, long, string, string> results = new Tuple<long, long, long, string, string>(wAllocRst_Success, wAllocRst_Count, wMinReserveRooms, "1", "Rooms Allocated Successfully");
                     wData = Newtonsoft.Json.JsonConvert.SerializeObject(results);
                 }
