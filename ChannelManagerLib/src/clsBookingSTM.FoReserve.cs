@@ -63,9 +63,12 @@ namespace ChannelManagerLib
                             DateTime vdt = wsAdt.wFormatDate();
                             wsTramt_f = Math.Round(Convert.ToDouble(crTariffForn), 2);
 
-                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID='" + crCurrency + "' AND E_DT<='" + vdt.ToString("yyyy-MM-dd") + "'";
+                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID=@CurrencyId AND E_DT<='" + vdt.ToString("yyyy-MM-dd") + "'";
                             cmdTran.CommandText = crSql;
+                            cmdTran.Parameters.Clear();
+                            cmdTran.Parameters.AddWithValue("@CurrencyId", crCurrency);
                             conv_rate_f = Convert.ToDouble(cmdTran.ExecuteScalar());
+                            cmdTran.Parameters.Clear();
                             if (conv_rate_f > 0)
                             {
                                 wsTramt *= Convert.ToDecimal(conv_rate_f);
@@ -371,7 +374,7 @@ namespace ChannelManagerLib
                     strBlkFields.Append("Extra_Child_Forn=" + wsEcam1_f + ",");
 
                     strBlkFields.Append("Rate_Ty_Id='" + wsRtty + "',");
-                    strBlkFields.Append("Currency_Id='" + wsCurid + "',");
+                    strBlkFields.Append("Currency_Id=@CurrencyId,");
                     if (wsUpRms.Trim() != "")
                         strBlkFields.Append("REGN_ID=LEFT('" + fnSqlText(wsUpRms) + "',8),");
                     else
@@ -524,7 +527,10 @@ namespace ChannelManagerLib
 
 
                     cmdTran.CommandText = strBlkFields.ToString();
+                    cmdTran.Parameters.Clear();
+                    cmdTran.Parameters.AddWithValue("@CurrencyId", wsCurid);
                     cmdTran.ExecuteNonQuery();
+                    cmdTran.Parameters.Clear();
                 }
                 else
                 {
@@ -815,7 +821,7 @@ namespace ChannelManagerLib
                     strDT = strDT + "LEFT('" + fnSqlText(wsUpRes.Trim()) + "',20),";
                 else
                     strDT = strDT + "NULL,";
-                strDT = strDT + "'" + wsCurid + "',";
+                strDT = strDT + "@CurrencyId,";
                 if (wsConvr != 0)
                     strDT = strDT + wsConvr + ",";
                 else
@@ -1072,7 +1078,10 @@ namespace ChannelManagerLib
                 strSql = "Insert into Fo_Reserve (" + strFields + ") values(" + strDT + ")";
 
                 cmdTran.CommandText = strSql;
+                cmdTran.Parameters.Clear();
+                cmdTran.Parameters.AddWithValue("@CurrencyId", wsCurid);
                 cmdTran.ExecuteNonQuery();
+                cmdTran.Parameters.Clear();
             }
 
             #region Room Blocking
@@ -1518,13 +1527,16 @@ namespace ChannelManagerLib
                     }
                 }
                 #region "Promotion detail Spliting"
-                strSql = " SELECT PK_ID FROM FO_ROOM_TYPE_TARIFF  WHERE  COMPANY_ID='" + crCompanyID + "' AND CURRENCY_ID ='" + crCurrency.Trim() + "' AND ROOM_TY_ID ='" + crRoomType.Trim() + "' ";
+                strSql = " SELECT PK_ID FROM FO_ROOM_TYPE_TARIFF  WHERE  COMPANY_ID='" + crCompanyID + "' AND CURRENCY_ID =@CurrencyId AND ROOM_TY_ID ='" + crRoomType.Trim() + "' ";
                 if (crRateCode != null)
                     strSql = strSql + " AND RATE_TY_ID ='" + crRateCode.Trim() + "'";
                 strSql = strSql + " AND '" + strDisFood + "' >= FROM_DT AND '" + strDisFood + "' <= TO_DT ";
 
                 cmdTran.CommandText = strSql;
+                cmdTran.Parameters.Clear();
+                cmdTran.Parameters.AddWithValue("@CurrencyId", crCurrency.Trim());
                 strSql = Convert.ToString(cmdTran.ExecuteScalar());
+                cmdTran.Parameters.Clear();
 
                 string[] strArrayDtl;
                 int cnt = 1;
