@@ -474,7 +474,7 @@ namespace ChannelManagerLib
                 hex = 0;
 
 
-                // C_ARR_DT is read as month/day/year with '/' or '-'. Any other separator leaves
+                // C_ARR_DT is read as day/month/year with '/' or '-'. Any other separator leaves
                 // strFromDate null, and the exception that follows lands in the catch.
                 string[] strFromDate = null;
                 if (C_ARR_DT.Contains("/"))
@@ -488,7 +488,7 @@ namespace ChannelManagerLib
                 string mm1 = strFromDate[0];
                 if (mm1.Length == 1)
                     mm1 = '0' + mm1;
-                // Builds yyddmm with a two-digit year, for example "3/7/2024" gives "240703".
+                // Builds yymmdd with a two-digit year, for example "3/7/2024" gives "240703".
                 // FROM_DT and TO_DT are compared against this as a number, so the stored values
                 // must use the same ordering.
                 C_ARR_DT = strFromDate[2].Substring(2, 2) + dd1 + mm1;
