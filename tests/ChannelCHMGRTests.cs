@@ -367,6 +367,15 @@ namespace Tests
             inter = rtr("C");
             Assert.True(inter.crProcessBooking(rs("<HotelReservation ResStatus=\"Cancel\">" + PosRtr + "<UniqueID Type=\"14\" ID=\"RT1\"/>" + Cancel("RT1", arr, arr.AddDays(3)) + "</HotelReservation>")), inter.crError);
             Assert.Equal("9 DLX 3;9 STD 4;", lines());
+
+            // A second room without guest counts fails the booking; the first room is rolled back at once, so the next booking goes through.
+            string two = rs(Reservation("HotelReservation", "Commit", "RT4", arr, arr.AddDays(1), "", PosRtr, ""));
+            int gc = two.LastIndexOf("<GuestCounts>");
+            inter = rtr("N");
+            Assert.False(inter.crProcessBooking(two.Remove(gc, two.IndexOf("<TimeSpan", gc) - gc)));
+            inter = rtr("N");
+            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Commit", "RT5", arr, arr.AddDays(1), "", PosRtr))), inter.crError);
+            Assert.Equal("0", f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM='RT4'").ToString());
         }
 
         [Fact]

@@ -1119,24 +1119,32 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["GuestCounts"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - GuestCounts";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int GuestCnts_Id = Convert.ToInt16(myRows4[0]["GuestCounts_Id"]);	//get GuestCnts_Id
 
                             myTable = cDs.Tables["GuestCount"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("GuestCounts_Id = " + GuestCnts_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - GuestCount";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1161,12 +1169,16 @@ namespace ChannelManagerLib
                             }
                             myTable = cDs.Tables["TimeSpan"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - TimeSpan";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1205,24 +1217,32 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["BasicPropertyInfo"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - BasicPropertyInfo";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             pmsId = myRows4[0]["HotelCode"].ToString();
 
                             myTable = cDs.Tables["ResGuests"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("HotelReservation_Id = " + globalResId);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ResGuests";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1230,24 +1250,32 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["ResGuest"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("ResGuests_ID = " + ResGuests_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ResGuest";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int ResGuest_Id = Convert.ToInt16(myRows4[0]["ResGuest_Id"]);
 
                             myTable = cDs.Tables["Profiles"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("ResGuest_Id = " + ResGuest_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - Profiles";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int Profiles_Id = Convert.ToInt16(myRows4[0]["Profiles_Id"]);
@@ -1256,11 +1284,15 @@ namespace ChannelManagerLib
                             myTable = cDs.Tables["ProfileInfo"];
                             myTable1 = cDs.Tables["ProfileInfo"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
                             myRows4 = myTable.Select("Profiles_Id = " + Profiles_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ProfileInfo";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             myTable2 = cDs.Tables["UniqueID"];
@@ -1271,7 +1303,10 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Profile"];
                                 if (myTable == null)
+                                {
+                                    objDb.wsCloseConnection(false, true);
                                     return false;
+                                }
 
                                 myRows4 = myTable.Select("ProfileInfo_Id = " + Profileinfo_Id);
                                 if (myRows4.Length == 0)
@@ -1289,11 +1324,17 @@ namespace ChannelManagerLib
                                 {
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
                                     try
@@ -1307,11 +1348,17 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     gstNmAr[0] = myRows4[0]["GivenName"].ToString();
 
@@ -1486,11 +1533,17 @@ namespace ChannelManagerLib
 
                                                 myTable = cDs.Tables["PaymentCard"];
                                                 if (myTable == null)
+                                                {
+                                                    objDb.wsCloseConnection(false, true);
                                                     return false;
+                                                }
 
                                                 myRows4 = myTable.Select("PaymentForm_Id = " + PaymentForm_Id);
                                                 if (myRows4.Length == 0)
+                                                {
+                                                    objDb.wsCloseConnection(false, true);
                                                     return false; //error
+                                                }
 
                                                 crdHldNmArr[0] = myRows4[0]["CardHolderName"].ToString();
                                                 crdHldNmArr[0] = CommDa.RemoveSQLInjectionChar(crdHldNmArr[0], ref MailErrMessage);
@@ -1530,11 +1583,17 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1552,11 +1611,17 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     gstNmAr[1] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[1] = gstNmAr[1].Replace("'", "");
@@ -1676,11 +1741,17 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1696,11 +1767,17 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     gstNmAr[2] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[2] = gstNmAr[2].Replace("'", "");
@@ -1814,11 +1891,17 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Customer"];
 
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1835,12 +1918,16 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["PersonName"];
 
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
 
                                     if (myRows4.Length == 0)
                                     {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
                                     }
 
@@ -1957,11 +2044,17 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Customer"];
 
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1978,11 +2071,17 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["PersonName"];
 
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false; //error
+                                    }
 
                                     gstNmAr[4] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[4] = gstNmAr[4].Replace("'", "");
@@ -2163,12 +2262,18 @@ namespace ChannelManagerLib
                                         myTable = cDs.Tables["Comment"];
 
                                         if (myTable == null)
+                                        {
+                                            objDb.wsCloseConnection(false, true);
                                             return false;
+                                        }
 
                                         myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
 
                                         if (myRows4.Length == 0)
+                                        {
+                                            objDb.wsCloseConnection(false, true);
                                             return false;
+                                        }
 
                                         if (myTable.Columns.Count == 3)
                                         {
@@ -2223,11 +2328,17 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Comment"];
 
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
                                     if (myRows4.Length == 0)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     for (v = 0; v < myRows4.Length; v++)
                                     {
@@ -2243,12 +2354,16 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRate"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomRates_Id =" + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRate";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2305,12 +2420,16 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRates"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRates";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2319,12 +2438,16 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRate"];
                             if (myTable == null)
+                            {
+                                objDb.wsCloseConnection(false, true);
                                 return false;
+                            }
 
                             myRows4 = myTable.Select("RoomRates_Id = " + RoomRates_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRate";
+                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2342,12 +2465,16 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Rates"];
                                 if (myTable == null)
+                                {
+                                    objDb.wsCloseConnection(false, true);
                                     return false;
+                                }
 
                                 myRows1 = myTable.Select("RoomRate_Id = " + RoomRate_Id);
                                 if (myRows1.Length == 0)
                                 {
                                     crError = "Element Missing - Rates";
+                                    objDb.wsCloseConnection(false, true);
                                     return false;
                                 }
 
@@ -2355,12 +2482,16 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Rate"];
                                 if (myTable == null)
+                                {
+                                    objDb.wsCloseConnection(false, true);
                                     return false;
+                                }
 
                                 myRows1 = myTable.Select("Rates_Id = " + Rates_Id);
                                 if (myRows1.Length == 0)
                                 {
                                     crError = "Element Missing - Rate";
+                                    objDb.wsCloseConnection(false, true);
                                     return false;
                                 }
 
@@ -2402,12 +2533,16 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Base"];
                                     if (myTable == null)
+                                    {
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
+                                    }
 
                                     myRows2 = myTable.Select("Rate_Id = " + RoomRate_Id);
                                     if (myRows2.Length == 0)
                                     {
                                         crError = "Element Missing - Rate/Base";
+                                        objDb.wsCloseConnection(false, true);
                                         return false;
                                     }
                                     if (taxInc == "1")
