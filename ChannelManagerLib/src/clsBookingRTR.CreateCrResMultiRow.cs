@@ -202,10 +202,12 @@ namespace ChannelManagerLib
                         cmdTran.CommandText = strSql;
                         fnSetCompanyParam(cmdTran, crCompanyID);
                         cmdTran.Parameters.AddWithValue("@RefNo", wsRefNo.Trim());
-                        // When no reservation carries this channel reference, ExecuteScalar
-                        // returns null, and Convert.ToInt64(null) gives 0, so wsPmEno becomes 0.
+                        // When no reservation carries this channel reference yet, a new event
+                        // number is generated.
                         wsPmEno = System.Convert.ToInt64(cmdTran.ExecuteScalar());
                         cmdTran.Parameters.Clear();
+                        if (wsPmEno == 0)
+                            wsPmEno = fnGetNewFOEventNo(cmdTran);
                     }
                     else if ((MODE == "A" && crChmgrMode.ToUpper() == "MODIFY"))
                         wsPmEno = fnGetNewFOEventNo(updRes.ToString(), cmdTran);
