@@ -62,9 +62,12 @@ namespace Tests
                 string db = NewDb(ep.Url);
                 DateTime today = DateTime.UtcNow.Date; // company time: the rows put the hotel at +00:00
                 f.Exec(db, "INSERT INTO FO_ROOM_POS (COMPANY_ID, STATUS_DT, ROOM_TY_ID, ROOMS, STATUS_IND, IN_OUT_IND) VALUES ('H1', '" + today.AddDays(1).ToString("MM/dd/yyyy") + "', 'DLX', 3, 'B', ' ')");
+                // The channel's hotel code may hold an apostrophe.
+                foreach (string t in new[] { "YYINTM0101", "YYINTM0102", "YYINTM0105", "YYINTM0107" })
+                    f.Exec(db, "UPDATE " + t + " SET INT_HOTEL_ID = 'STH''01'");
 
                 var inv = new GetInventorySTH { crConString = f.ConnectionString(db) };
-                Assert.Equal("", inv.crInvSTH("H1", "STH", "STH01", "F"));
+                Assert.Equal("", inv.crInvSTH("H1", "STH", "STH'01", "F"));
 
                 Assert.Single(ep.Posts);
                 XmlNodeList days = Counts(ep.Posts[0]);

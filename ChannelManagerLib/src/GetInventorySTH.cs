@@ -112,6 +112,9 @@ namespace ChannelManagerLib
                     {
                         SqlConOw.Open();
                         SqlCmdOw.Connection = SqlConOw;
+                        SqlCmdOw.Parameters.AddWithValue("@CompId", crCompId);
+                        SqlCmdOw.Parameters.AddWithValue("@HotelCode", crHotelCode);
+                        SqlCmdOw.Parameters.AddWithValue("@CmId", crGDSCode);
 
                         try
                         {
@@ -119,8 +122,8 @@ namespace ChannelManagerLib
                             try
                             {
                                 crSql = "SELECT ISNULL(VACT_RENT_IND,0) AS VACT_RENT_IND,ISNULL(CM_HOTEL_ID,'') AS CM_HOTEL_ID FROM YYINTM0101 " +
-                                    "WHERE COMPANY_ID='" + crCompId + "' AND  A_IND=1 " +
-                                    "AND CM_ID='" + crGDSCode + "' AND INT_HOTEL_ID='" + crHotelCode + "'";
+                                    "WHERE COMPANY_ID=@CompId AND  A_IND=1 " +
+                                    "AND CM_ID=@CmId AND INT_HOTEL_ID=@HotelCode";
                                 DataTable dtVact = new DataTable();
                                 dtVact = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
                                 if (dtVact.Rows.Count > 0)
@@ -136,14 +139,14 @@ namespace ChannelManagerLib
                             { }
                             #endregion
 
-                            crSql = "SELECT ISNULL(A_IND,0) AS A_IND FROM YYINTM0102 WHERE COMPANY_ID='" + crCompId + "' " +
-                            "AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "'  AND I_METH='RI' AND A_IND=1";
+                            crSql = "SELECT ISNULL(A_IND,0) AS A_IND FROM YYINTM0102 WHERE COMPANY_ID=@CompId " +
+                            "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId  AND I_METH='RI' AND A_IND=1";
                             iRiActive = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
 
                             if (iRiActive == 1)
                             {
-                                crSql = "SELECT L_UID,ISNULL(RES_MAX,0) AS RES_MAX FROM YYINTM0101 WHERE COMPANY_ID='" + crCompId + "' " +
-                                "AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1";
+                                crSql = "SELECT L_UID,ISNULL(RES_MAX,0) AS RES_MAX FROM YYINTM0101 WHERE COMPANY_ID=@CompId " +
+                                "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND A_IND=1";
                                 dtHotel = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
                                 if (dtHotel.Rows.Count != 0)
                                 {
@@ -155,8 +158,8 @@ namespace ChannelManagerLib
                                 if (strFullInv != "")
                                 {
 
-                                    crSql = "DELETE FROM YYINTT0102 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' " +
-                                    "AND CM_ID='" + crGDSCode + "'";
+                                    crSql = "DELETE FROM YYINTT0102 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                                    "AND CM_ID=@CmId";
                                     GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
                                 }
                                 #endregion Sending Entire Inv
@@ -164,7 +167,7 @@ namespace ChannelManagerLib
                                 #region TRAVELAGENT
                                 try
                                 {
-                                    crSql = "SELECT ISNULL(J_IND,0) AS TRVAGENDIND FROM FO_CONTROL WHERE COMPANY_ID='" + crCompId + "'";
+                                    crSql = "SELECT ISNULL(J_IND,0) AS TRVAGENDIND FROM FO_CONTROL WHERE COMPANY_ID=@CompId";
                                     iTrvAgentInd = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
                                 }
                                 catch (Exception)
@@ -172,12 +175,12 @@ namespace ChannelManagerLib
                                 #endregion TRAVELAGENT
 
                                 #region Prepare Xml Nodes
-                                crSql = "SELECT ISNULL(N6_IND,0) AS N6_IND,ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID = '" + crCompId + "'";
+                                crSql = "SELECT ISNULL(N6_IND,0) AS N6_IND,ISNULL(CONNECT_IND,0) AS CONNECT_IND FROM FO_CONTROL WHERE COMPANY_ID = @CompId";
                                 dtFoControl = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
                                 iConnectInd = Convert.ToInt16(dtFoControl.Rows[0]["CONNECT_IND"].ToString().Trim());
 
-                                crSql = "SELECT A_ID,G_USR,G_PWD,ISNULL(O1_IND,0) AS OverBkInd FROM YYINTM0105 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' " +
-                                " AND CM_ID='" + crGDSCode + "' AND A_IND=1 AND INV_IND=1";
+                                crSql = "SELECT A_ID,G_USR,G_PWD,ISNULL(O1_IND,0) AS OverBkInd FROM YYINTM0105 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                                " AND CM_ID=@CmId AND A_IND=1 AND INV_IND=1";
                                 dtAuth = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
                                 if (dtAuth.Rows.Count > 0)
                                 {
@@ -186,14 +189,14 @@ namespace ChannelManagerLib
                                     iOverBookInd = System.Convert.ToInt16(dtAuth.Rows[0]["OverBkInd"].ToString());
                                 }
 
-                                crSql = "SELECT ISNULL(T1_IND,0) AS T1_IND FROM YYINTM0105 WHERE COMPANY_ID = '" + crCompId + "'";
+                                crSql = "SELECT ISNULL(T1_IND,0) AS T1_IND FROM YYINTM0105 WHERE COMPANY_ID = @CompId";
                                 iT1Ind = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
-                                crSql = "SELECT ISNULL(N6_IND,0) AS N6_IND FROM FO_CONTROL WHERE COMPANY_ID = '" + crCompId + "'";
+                                crSql = "SELECT ISNULL(N6_IND,0) AS N6_IND FROM FO_CONTROL WHERE COMPANY_ID = @CompId";
                                 strN6Ind = GetDB1.fnGetStringVal(SqlCmdOw, crSql).Trim();
-                                crSql = "SELECT ISNULL(V18_IND,0) AS V18_IND FROM FO_CONTROL WHERE COMPANY_ID='" + crCompId + "'";
+                                crSql = "SELECT ISNULL(V18_IND,0) AS V18_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompId";
                                 iV18Ind = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
                                 crSql = "SELECT ISNULL(SUM(ROOMS),0),CONVERT(VARCHAR,STATUS_DT,101) AS STATUS_DT, ROOM_TY_ID FROM FO_ROOM_POS " +
-                                   "WHERE COMPANY_ID='" + crCompId.Trim() + "' AND ";
+                                   "WHERE COMPANY_ID=@CompId AND ";
 
                                 if (strN6Ind == "1") crSql += " (STATUS_IND IN ('A', 'M','B','V') OR (STATUS_IND = 'R' AND A_IND = 1 )) ";
                                 else crSql += " STATUS_IND IN ('A', 'M','B','R','V') ";
@@ -209,22 +212,22 @@ namespace ChannelManagerLib
                                 if (iOverBookInd == 1)
                                 {
                                     crSql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER,ROOM_TY_ID FROM FO_ROOM_TYPE " +
-                                    "WHERE COMPANY_ID='" + crCompId.Trim() + "' AND A_IND IS NULL ";
+                                    "WHERE COMPANY_ID=@CompId AND A_IND IS NULL ";
                                     dtOverBook = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
                                 }
 
-                                crSql = "SELECT ISNULL(A_ID,'') AS A_ID,RM_TY FROM YYINTM0107 WHERE COMPANY_ID='" + crCompId + "' " +
-                                "AND  INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1 ";
+                                crSql = "SELECT ISNULL(A_ID,'') AS A_ID,RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompId " +
+                                "AND  INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND A_IND=1 ";
                                 dtRoomMap = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
-                                crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID='" + crCompId + "' " +
-                                 "AND PARTY_TY_ID='C' AND (TRV_AGENT_NM LIKE '" + crGDSCode.Trim() + "%' OR TRV_AGENT_NM LIKE 'DRANOVIA%') ";
+                                crSql = "SELECT TRV_AGENT_ID FROM FO_TRV_AGENT WHERE COMPANY_ID=@CompId " +
+                                 "AND PARTY_TY_ID='C' AND (TRV_AGENT_NM LIKE @CmId + '%' OR TRV_AGENT_NM LIKE 'DRANOVIA%') ";
                                 strTrvAgentId = GetDB1.fnGetStringVal(SqlCmdOw, crSql).Trim();
 
                                 crSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS,ROOM_TY_ID FROM FO_ROOM_TYPE " +
-                                    "WHERE COMPANY_ID='" + crCompId + "' AND A_IND IS NULL AND ROOM_TY_ID IN" +
-                                    "(SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID='" + crCompId + "' " +
-                                    "AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1)";
+                                    "WHERE COMPANY_ID=@CompId AND A_IND IS NULL AND ROOM_TY_ID IN" +
+                                    "(SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompId " +
+                                    "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND A_IND=1)";
                                 dtMapRoomTot = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
                                 #region 'Prepare Blockings'
@@ -237,8 +240,8 @@ namespace ChannelManagerLib
                                 { }
                                 #endregion
 
-                                crSql = "SELECT I_URL FROM YYINTM0102 WHERE COMPANY_ID='" + crCompId.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode + "' " +
-                                "AND CM_ID='" + crGDSCode + "' AND A_IND=1 AND I_METH='RI'";
+                                crSql = "SELECT I_URL FROM YYINTM0102 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                                "AND CM_ID=@CmId AND A_IND=1 AND I_METH='RI'";
                                 strPostUrl = GetDB1.fnGetStringVal(SqlCmdOw, crSql);
 
                                 #region TravelAgent
@@ -246,16 +249,16 @@ namespace ChannelManagerLib
                                 {
                                     crSql = "SELECT CONVERT(VARCHAR,A.STATUS_DT,101) AS STATUS_DT,SUM(A.ROOM) AS CNT,B.BLK_TYPE as BLK_TYPE,A.ROOM_TY_ID " +
                                     "FROM FO_RM_BLK_POS A INNER JOIN FO_RM_BLK B ON A.COMPANY_ID=B.COMPANY_ID AND A.RM_BLK_NO=B.RM_BLK_NO AND A.ROOM_TY_ID = B.ROOM_TY_ID " +
-                                    "WHERE A.COMPANY_ID='" + crCompId + "' AND B.TRV_AGENT_ID='" + strTrvAgentId + "' AND A.STATUS_DT BETWEEN B.FR_DT AND B.TO_DT AND A.TRN_TYPE !=9 GROUP BY A.STATUS_DT,B.BLK_TYPE,A.ROOM_TY_ID ORDER BY A.STATUS_DT,B.BLK_TYPE,A.ROOM_TY_ID  ";
+                                    "WHERE A.COMPANY_ID=@CompId AND B.TRV_AGENT_ID='" + strTrvAgentId + "' AND A.STATUS_DT BETWEEN B.FR_DT AND B.TO_DT AND A.TRN_TYPE !=9 GROUP BY A.STATUS_DT,B.BLK_TYPE,A.ROOM_TY_ID ORDER BY A.STATUS_DT,B.BLK_TYPE,A.ROOM_TY_ID  ";
                                     dtTrvBlocks = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
                                     //Block Rooms 
                                     crSql = "SELECT ISNULL(SUM(ROOM),0),ROOM_TY_ID, CONVERT(VARCHAR,STATUS_DT,101) AS STATUS_DT FROM FO_RM_BLK_POS " +
-                                    "WHERE COMPANY_ID='" + crCompId.Trim() + "'  AND TRN_TYPE<>9 GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT";
+                                    "WHERE COMPANY_ID=@CompId  AND TRN_TYPE<>9 GROUP BY STATUS_DT, ROOM_TY_ID ORDER BY ROOM_TY_ID,STATUS_DT";
                                     dtBlockRooms = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
                                     crSql = "SELECT ISNULL(SUM(ROOMS),0) AS ROOMS,ROOM_TY_ID, CONVERT(VARCHAR,STATUS_DT,101) AS STATUS_DT FROM FO_ROOM_POS " +
-                                    "WHERE COMPANY_ID  = '" + crCompId + "'  ";
+                                    "WHERE COMPANY_ID  = @CompId  ";
 
                                     if (strN6Ind == "1") crSql += " AND (STATUS_IND IN ('A', 'M','B','V') OR (STATUS_IND = 'R' AND A_IND = 1 )) ";
                                     else crSql += " AND STATUS_IND IN ('A', 'M','B','R','V') ";
@@ -274,13 +277,13 @@ namespace ChannelManagerLib
 
                                 //Mstr : Total Rooms
                                 crSql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS , ROOM_TY_ID FROM FO_ROOM_TYPE " +
-                                "WHERE COMPANY_ID='" + crCompId.Trim() + "' AND A_IND IS NULL ";
+                                "WHERE COMPANY_ID=@CompId AND A_IND IS NULL ";
                                 dtTotRooms = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
                                 //********Mapped Roomtypes
-                                crSql = "SELECT ROOM_TY_ID FROM FO_ROOM_TYPE WHERE COMPANY_ID='" + crCompId + "' " +
-                                 "AND A_IND IS NULL AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID='" + crCompId + "' " +
-                                 "AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1)";
+                                crSql = "SELECT ROOM_TY_ID FROM FO_ROOM_TYPE WHERE COMPANY_ID=@CompId " +
+                                 "AND A_IND IS NULL AND ROOM_TY_ID IN(SELECT RM_TY FROM YYINTM0107 WHERE COMPANY_ID=@CompId " +
+                                 "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND A_IND=1)";
                                 dtRoomTypes = GetDB1.fnGetDataTable(SqlCmdOw, crSql);
 
                                 for (int i = 0; i < dtRoomTypes.Rows.Count; i++)
@@ -440,8 +443,8 @@ namespace ChannelManagerLib
                                                                 crSql = "SELECT " + strGmtExpr;
                                                                 strLogDt = GetDB1.fnGetStringVal(SqlCmdOw, crSql);
 
-                                                                crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID='" + crCompId.Trim() + "' " +
-                                                               "AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' AND CM_ID='" + crGDSCode + "'  AND ROOM_TY='" + strRoomTy + "' AND TRN_DT= '" + strTrnDt + "'";
+                                                                crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID=@CompId " +
+                                                               "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId  AND ROOM_TY='" + strRoomTy + "' AND TRN_DT= '" + strTrnDt + "'";
                                                                 iSerialNo = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
                                                                 iSerialNo++;
 
@@ -591,8 +594,8 @@ namespace ChannelManagerLib
                                                         {
                                                             crSql = "SELECT " + strGmtExpr;
                                                             strLogDt = GetDB1.fnGetStringVal(SqlCmdOw, crSql);
-                                                            crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID='" + crCompId.Trim() + "' " +
-                                                            "AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' AND CM_ID='" + crGDSCode + "'  AND ROOM_TY='" + strRoomTy + "' AND TRN_DT= '" + strTrnDt + "'";
+                                                            crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID=@CompId " +
+                                                            "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId  AND ROOM_TY='" + strRoomTy + "' AND TRN_DT= '" + strTrnDt + "'";
                                                             iSerialNo = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
                                                             iSerialNo++;
 
@@ -783,14 +786,14 @@ namespace ChannelManagerLib
                             {
                                 string ldt1 = strCurDate;
                                 string[] ldtarr1 = ldt1.Split(' ');
-                                crSql = "UPDATE YYINTM0105 SET LAST_INV_DT='" + ldtarr1[0] + "', LAST_INV_DT_PARTIAL='" + strCurDate + "' WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' AND CM_ID='" + crGDSCode + "'";
+                                crSql = "UPDATE YYINTM0105 SET LAST_INV_DT='" + ldtarr1[0] + "', LAST_INV_DT_PARTIAL='" + strCurDate + "' WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId";
                                 GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
 
                                 crSql = "SELECT CONVERT(VARCHAR,GETDATE()-60,111) AS PASTDATE";
                                 string pastdt = GetDB1.fnGetStringVal(SqlCmdOw, crSql);
-                                crSql = "DELETE FROM YYINTT0100 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND LOG_DT <='" + pastdt + "'";
+                                crSql = "DELETE FROM YYINTT0100 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND LOG_DT <='" + pastdt + "'";
                                 GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
-                                crSql = "DELETE FROM YYINTT0101 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND LOG_DT <='" + pastdt + "'";
+                                crSql = "DELETE FROM YYINTT0101 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND LOG_DT <='" + pastdt + "'";
                                 GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
 
                                 try
@@ -799,7 +802,7 @@ namespace ChannelManagerLib
                                     int cnt = GetDB1.fnGetIntegerVal(SqlCmdOw, crSql);
                                     if (cnt > 0)
                                     {
-                                        crSql = "DELETE FROM YYINTT0103 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND LOG_DT <='" + pastdt + "'";
+                                        crSql = "DELETE FROM YYINTT0103 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND LOG_DT <='" + pastdt + "'";
                                         GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
                                     }
                                 }
@@ -809,7 +812,7 @@ namespace ChannelManagerLib
                                 {
                                     crSql = "SELECT CONVERT(VARCHAR,GETDATE()-30,111) AS PASTDATE";
                                     pastdt = GetDB1.fnGetStringVal(SqlCmdOw, crSql);
-                                    crSql = "DELETE FROM DB_TEMP_FILES WHERE COMPANY_ID='" + crCompId + "' AND USER_ID='" + crGDSCode + "' AND TRN_DT <='" + pastdt + "'";
+                                    crSql = "DELETE FROM DB_TEMP_FILES WHERE COMPANY_ID=@CompId AND USER_ID=@CmId AND TRN_DT <='" + pastdt + "'";
                                     GetDB1.fnExecuteQuery(SqlCmdOw, crSql);
                                 }
                                 catch (Exception)
@@ -865,7 +868,11 @@ namespace ChannelManagerLib
                 clsCommonData objd1 = new clsCommonData();
                 CommonFunction.GreenwichMeanTime objGTime1 = new CommonFunction.GreenwichMeanTime();
                 string GMTDateTime1 = objGTime1.fnGetGMTTime(crCompId, crConString, "1");
-                objDb.wsOpenConnection(crConString);
+                SqlCommand objCmd = objDb.wsOpenConnection(crConString, false);
+                objCmd.Parameters.Clear();
+                objCmd.Parameters.AddWithValue("@CompId", crCompId);
+                objCmd.Parameters.AddWithValue("@HotelCode", crHotelCode);
+                objCmd.Parameters.AddWithValue("@CmId", crGDSCode);
 
                 int confirm = objd1.fnCheckAvailInv(crCompId, crHotelCode, crGDSCode, objDb);
                 if (confirm == 1)
@@ -874,7 +881,7 @@ namespace ChannelManagerLib
                     try
                     {
                         crSql = "SELECT ISNULL(VACT_RENT_IND,0) AS VACT_RENT_IND,ISNULL(CM_HOTEL_ID,'') AS CM_HOTEL_ID FROM YYINTM0101 " +
-                            "WHERE COMPANY_ID='" + crCompId + "' AND  A_IND=1 AND CM_ID='" + crGDSCode + "' AND INT_HOTEL_ID='" + crHotelCode + "'";
+                            "WHERE COMPANY_ID=@CompId AND  A_IND=1 AND CM_ID=@CmId AND INT_HOTEL_ID=@HotelCode";
                         DataTable dtVact = new DataTable();
                         dtVact = objDb.wsGetRows(crSql);
                         if (dtVact.Rows.Count > 0)
@@ -888,8 +895,8 @@ namespace ChannelManagerLib
                     }
                     catch (Exception)
                     { }
-                    crSql = "SELECT L_UID,ISNULL(RES_MAX,0) AS RES_MAX FROM YYINTM0101 WHERE COMPANY_ID='" + crCompId + "' " +
-                    "AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1";
+                    crSql = "SELECT L_UID,ISNULL(RES_MAX,0) AS RES_MAX FROM YYINTM0101 WHERE COMPANY_ID=@CompId " +
+                    "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND A_IND=1";
                     DataTable dtHotel = objDb.wsGetRows(crSql);
                     if (dtHotel.Rows.Count != 0)
                     {
@@ -897,8 +904,8 @@ namespace ChannelManagerLib
                         iResMax = Convert.ToInt32(dtHotel.Rows[0]["RES_MAX"]);
                     }
                     #region Prepare Xml Nodes
-                    crSql = "SELECT A_ID,G_USR,G_PWD FROM YYINTM0105 WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode + "' " +
-                    " AND CM_ID='" + crGDSCode + "' AND A_IND=1 AND INV_IND=1";
+                    crSql = "SELECT A_ID,G_USR,G_PWD FROM YYINTM0105 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                    " AND CM_ID=@CmId AND A_IND=1 AND INV_IND=1";
                     DataTable dtAuth = objDb.wsGetRows(crSql);
                     if (dtAuth.Rows.Count > 0)
                     {
@@ -906,7 +913,7 @@ namespace ChannelManagerLib
                         strPassword = dtAuth.Rows[0]["G_PWD"].ToString().Trim();
                     }
 
-                    crSql = "SELECT ISNULL(OB_APPL_IND,0) AS OB_APPL_IND FROM FO_CONTROL WHERE COMPANY_ID='" + crCompId + "'";
+                    crSql = "SELECT ISNULL(OB_APPL_IND,0) AS OB_APPL_IND FROM FO_CONTROL WHERE COMPANY_ID=@CompId";
                     strObApplInd = objDb.wsGetVal(crSql);
 
                     string strGmtRef = ""; string strGmtExpr = objGTime1.fnGetGMT(GreenwichMeanTime.wGMT.NORMAL, GMTDateTime1, ref strGmtRef);
@@ -979,8 +986,8 @@ namespace ChannelManagerLib
                                     int curRoms = 0;
                                     bool blinfor = false;
                                     DataTable dt = new DataTable();
-                                    crSql = "SELECT ISNULL(BAL_RM,0) AS BAL_RM,ISNULL(A_IND,0) AS A_IND FROM YYINTT0102 WHERE COMPANY_ID='" + crCompId.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode + "' " +
-                                        "AND ROOM_TY='" + Rm + "' AND CM_ID='" + crGDSCode + "' AND TRN_DT='" + strDt + "'";
+                                    crSql = "SELECT ISNULL(BAL_RM,0) AS BAL_RM,ISNULL(A_IND,0) AS A_IND FROM YYINTT0102 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                                        "AND ROOM_TY='" + Rm + "' AND CM_ID=@CmId AND TRN_DT='" + strDt + "'";
                                     dt = objDb.wsGetRows(crSql);
                                     try
                                     {
@@ -1014,8 +1021,8 @@ namespace ChannelManagerLib
 
                                             XmlElement crStatCountElem = crWXmlDoc.CreateElement("StatusApplicationControl");
                                             crStatCountElem.SetAttribute("InvCodeApplication", "InvCode");
-                                            crSql = "SELECT A_ID FROM YYINTM0107 WHERE COMPANY_ID='" + crCompId + "' " +
-                                            "AND  INT_HOTEL_ID='" + crHotelCode + "' AND RM_TY='" + Rm + "' AND CM_ID='" + crGDSCode + "' AND A_IND=1";
+                                            crSql = "SELECT A_ID FROM YYINTM0107 WHERE COMPANY_ID=@CompId " +
+                                            "AND  INT_HOTEL_ID=@HotelCode AND RM_TY='" + Rm + "' AND CM_ID=@CmId AND A_IND=1";
                                             string dty = objDb.wsGetVal(crSql);
 
                                             strDt = strDt.Replace("/", "-");
@@ -1038,13 +1045,13 @@ namespace ChannelManagerLib
 
                                             if (dt.Rows.Count == 0)
                                             {
-                                                crSql = " INSERT INTO YYINTT0102 VALUES('" + crCompId.Trim() + "','" + crHotelCode.Trim() + "','" + crGDSCode + "', '" + Rm + "','" + strDt + "', " + Rms + ",NULL,'" + crGDSCode + "'," + strGmtExpr + ",'" + crGDSCode + "'," + strGmtExpr + ")";
+                                                crSql = " INSERT INTO YYINTT0102 VALUES(@CompId,@HotelCode,@CmId, '" + Rm + "','" + strDt + "', " + Rms + ",NULL,@CmId," + strGmtExpr + ",@CmId," + strGmtExpr + ")";
                                             }
                                             else
                                             {
                                                 crSql = " UPDATE YYINTT0102 SET BAL_RM = " + Rms + ",U_DT=" + strGmtExpr + "" +
-                                                 " WHERE COMPANY_ID='" + crCompId.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' " +
-                                                "AND CM_ID='" + crGDSCode + "'  AND ROOM_TY='" + Rm + "'  AND TRN_DT= '" + strDt + "'";
+                                                 " WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode " +
+                                                "AND CM_ID=@CmId  AND ROOM_TY='" + Rm + "'  AND TRN_DT= '" + strDt + "'";
 
                                             }
                                             objDb.wsInsert(crSql);
@@ -1060,11 +1067,11 @@ namespace ChannelManagerLib
                                                     strCurDt = objDb.wsGetVal(crSql);
                                                     objclsInvDetLog = new clsInvDetailsLog();
 
-                                                    crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID='" + crCompId.Trim() + "' " +
-                                                   "AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' AND CM_ID='" + crGDSCode + "'  AND ROOM_TY='" + Rm + "' AND TRN_DT= '" + strDt + "'";
+                                                    crSql = "SELECT ISNULL(MAX(S_NO),0) AS S_NO FROM YYINTT0103 WHERE COMPANY_ID=@CompId " +
+                                                   "AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId  AND ROOM_TY='" + Rm + "' AND TRN_DT= '" + strDt + "'";
                                                     int icnt = objDb.wsGetInt(crSql);
                                                     icnt++;
-                                                    crSql = " INSERT INTO YYINTT0103 VALUES('" + crCompId.Trim() + "','" + crHotelCode.Trim() + "','" + crGDSCode + "', '" + Rm + "','" + strDt + "','" + strCurDt + "'," + icnt + ", " + Rms + ",NULL,'" + crGDSCode + "'," + strGmtExpr + ",'" + crGDSCode + "','" + strCurDt + "')";
+                                                    crSql = " INSERT INTO YYINTT0103 VALUES(@CompId,@HotelCode,@CmId, '" + Rm + "','" + strDt + "','" + strCurDt + "'," + icnt + ", " + Rms + ",NULL,@CmId," + strGmtExpr + ",@CmId,'" + strCurDt + "')";
                                                     objDb.wsInsert(crSql);
                                                     //Update Success Inv Status in Log
 
@@ -1188,7 +1195,7 @@ namespace ChannelManagerLib
                                     {
                                         if (bInvSent)
                                         {
-                                            crSql = "UPDATE YYINTM0105 SET LAST_INV_DT_PARTIAL='" + strCurDate + "' WHERE COMPANY_ID='" + crCompId + "' AND INT_HOTEL_ID='" + crHotelCode.Trim() + "' AND CM_ID='" + crGDSCode + "'";
+                                            crSql = "UPDATE YYINTM0105 SET LAST_INV_DT_PARTIAL='" + strCurDate + "' WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId";
                                             objDb.wsInsert(crSql);
                                         }
                                         if (IDErr.Tables.Count > 0)
@@ -1300,15 +1307,15 @@ namespace ChannelManagerLib
             return strResult;
         }
 
-        //Flag the unsent inventory of a room type for resending
+        //Flag the unsent inventory of a room type for resending (objCmd carries @CompId, @HotelCode and @CmId)
         private void fnFlagInvFailed(clsDbUtil objUtil, SqlCommand objCmd, string crCompId, string crGDSCode, string crHotelCode, string strRoomTy, string strFromLogDt, string strToLogDt)
         {
-            crSql = " UPDATE YYINTT0102 SET A_IND=1 WHERE COMPANY_ID='" + crCompId.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND ROOM_TY='" + strRoomTy + "'";
+            crSql = " UPDATE YYINTT0102 SET A_IND=1 WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND ROOM_TY='" + strRoomTy + "'";
             objUtil.fnExecuteQuery(objCmd, crSql);
             try
             {
                 crSql = " UPDATE YYINTT0103 SET A_IND=1 ";
-                crSql = crSql + " WHERE COMPANY_ID='" + crCompId.Trim() + "' AND INT_HOTEL_ID='" + crHotelCode + "' AND CM_ID='" + crGDSCode + "' AND ROOM_TY= '" + strRoomTy + "' AND LOG_DT >='" + strFromLogDt + "' AND LOG_DT <='" + strToLogDt + "'";
+                crSql = crSql + " WHERE COMPANY_ID=@CompId AND INT_HOTEL_ID=@HotelCode AND CM_ID=@CmId AND ROOM_TY= '" + strRoomTy + "' AND LOG_DT >='" + strFromLogDt + "' AND LOG_DT <='" + strToLogDt + "'";
                 objUtil.fnExecuteQuery(objCmd, crSql);
             }
             catch (Exception)
