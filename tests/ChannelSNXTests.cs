@@ -276,7 +276,8 @@ namespace Tests
                 string db = BookingDb(ch.Url);
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival, 2)), inter.crData + " / " + inter.crError);
+                // Each reservation carries the PMS number (type 10) ahead of its CRS confirmation number (type 14).
+                Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival, 2).Replace("<UniqueID Type=\"14\"", "<UniqueID Type=\"10\" ID=\"P1\" ID_Context=\"PMS\"/><UniqueID Type=\"14\"")), inter.crData + " / " + inter.crError);
                 var d = ChannelEndpoint.Doc(inter.crData);
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelResNotifRS/o:Success", ns));
@@ -290,8 +291,11 @@ namespace Tests
                 Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE EMAIL = 'anil@example.com'")));
 
-                // Two rooms at different rates, the second a day later: each room's nightly tariff rows are its own, one a night.
-                Assert.True(inter.crProcessBooking(Message("SX2003", arrival, 2, false, 1400, 1800)), inter.crData);
+                // Two rooms at different rates, the second a day later, each with a child of 6: each room's nightly tariff rows
+                // and its child are its own.
+                inter.crGdsCh1AgLmt = "0-12";
+                Assert.True(inter.crProcessBooking(Message("SX2003", arrival, 2, false, 1400, 1800).Replace("Count=\"2\"/>", "Count=\"2\"/><GuestCount AgeQualifyingCode=\"8\" Age=\"6\" Count=\"1\"/>")), inter.crData);
+                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM = 'SX2003' AND CHILD = 1")));
                 var nights = new List<string>();
                 foreach (DataRow n in f.Query(db, "SELECT B.TARIFF, A.T_DT, A.T_TR FROM AAFO0M0018 A JOIN FO_RESERVE B ON B.RESERVE_NO = A.R_NO WHERE B.O_NM = 'SX2003' ORDER BY B.RESERVE_NO, A.T_DT").Rows)
                     nights.Add(n["TARIFF"] + " " + ((DateTime)n["T_DT"]).ToString("MM/dd") + " " + n["T_TR"]);

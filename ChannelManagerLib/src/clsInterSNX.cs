@@ -797,11 +797,11 @@ namespace ChannelManagerLib
                         }
                         for (int i = 0; i < dr.Length; i++)
                         {
-                            crNotifType = dr[0]["Type"].ToString();
+                            crNotifType = dr[i]["Type"].ToString();
                             if (crNotifType == "10")
-                                CrsConfNo1 = dr[0]["ID"].ToString();
+                                CrsConfNo1 = dr[i]["ID"].ToString();
                             if (crNotifType == "14")
-                                CrsConfNo = dr[0]["ID"].ToString();
+                                CrsConfNo = dr[i]["ID"].ToString();
                         }
                         dt = cDs.Tables["ResGlobalInfo"];
                         if (dt == null)
@@ -1006,6 +1006,7 @@ namespace ChannelManagerLib
                                 return false;
                             }
 
+                            iChildCnt1 = 0; iChildCnt2 = 0; iChildCnt3 = 0; InfantQnty = 0;
                             for (int i20 = 0; i20 < foundRows30.Length; i20++)
                             {
                                 strAgeCode = foundRows30[i20]["AgeQualifyingCode"].ToString();
@@ -1033,27 +1034,27 @@ namespace ChannelManagerLib
                                 iMinCh3 = Convert.ToInt32(ch3AgeArr[0]); iMaxCh3 = Convert.ToInt32(ch3AgeArr[1]);
                             }
 
-                            for (int i15 = 0; i15 < dt.Rows.Count; i15++)
+                            for (int i15 = 0; i15 < foundRows30.Length; i15++)
                             {
-                                if (Convert.ToInt32(dt.Rows[i15]["AgeQualifyingCode"].ToString()) == 8)
+                                if (Convert.ToInt32(foundRows30[i15]["AgeQualifyingCode"].ToString()) == 8)
                                 {
                                     try
                                     {
-                                        if (Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) >= iMinCh1 && Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) <= iMaxCh1)
-                                            iChildCnt1 += Convert.ToInt32(dt.Rows[i15]["Count"]);
-                                        if (Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) >= iMinCh2 && Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) <= iMaxCh2)
-                                            iChildCnt2 += Convert.ToInt32(dt.Rows[i15]["Count"]);
-                                        if (Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) >= iMinCh3 && Convert.ToInt32(dt.Rows[i15]["Age"].ToString()) <= iMaxCh3)
-                                            iChildCnt3 += Convert.ToInt32(dt.Rows[i15]["Count"]);
+                                        if (Convert.ToInt32(foundRows30[i15]["Age"].ToString()) >= iMinCh1 && Convert.ToInt32(foundRows30[i15]["Age"].ToString()) <= iMaxCh1)
+                                            iChildCnt1 += Convert.ToInt32(foundRows30[i15]["Count"]);
+                                        if (Convert.ToInt32(foundRows30[i15]["Age"].ToString()) >= iMinCh2 && Convert.ToInt32(foundRows30[i15]["Age"].ToString()) <= iMaxCh2)
+                                            iChildCnt2 += Convert.ToInt32(foundRows30[i15]["Count"]);
+                                        if (Convert.ToInt32(foundRows30[i15]["Age"].ToString()) >= iMinCh3 && Convert.ToInt32(foundRows30[i15]["Age"].ToString()) <= iMaxCh3)
+                                            iChildCnt3 += Convert.ToInt32(foundRows30[i15]["Count"]);
                                     }
                                     catch (Exception ex50)
                                     {
                                         iChildCnt1 = 0;
-                                        for (int j11 = 0; j11 < dt.Rows.Count; j11++)
+                                        for (int j11 = 0; j11 < foundRows30.Length; j11++)
                                         {
-                                            if (Convert.ToInt32(dt.Rows[j11]["AgeQualifyingCode"].ToString()) == 8)
+                                            if (Convert.ToInt32(foundRows30[j11]["AgeQualifyingCode"].ToString()) == 8)
                                             {
-                                                iChildCnt1 = iChildCnt1 + Convert.ToInt32(dt.Rows[j11]["Count"]);
+                                                iChildCnt1 = iChildCnt1 + Convert.ToInt32(foundRows30[j11]["Count"]);
                                             }
                                         }
                                     }
