@@ -355,6 +355,21 @@ namespace Tests
             Assert.Equal("1 DLX 2;1 STD 2;", lines());
             Assert.Equal("12345679", f.Scalar(db, "SELECT MIN(GUEST_ID) FROM FO_RESERVE WHERE O_NM='RT1'").ToString().Trim());
 
+            // The booking class's own entry points, as the hotel system calls them: guest O'Brien booked, then amended with a remark.
+            foreach (string mode in new[] { "N", "A" })
+                using (var cn = new System.Data.SqlClient.SqlConnection(f.ConnectionString(db)))
+                {
+                    var bk = new clsBookingRTR { crConString = f.ConnectionString(db), crCompanyID = "C1", crGdsCode = "RESAV", crHotelCode = "H1", criHResId = "RT9", crArrival = arr, crDeparture = arr.AddDays(1),
+                        crRooms = 1, crAdults = 2, crRoomType = "DLX", crRateCode = "RACK", crTariffAmt = 100, crRMode = mode, crResInst = mode == "A" ? "Guest's cot" : "", crGstSpReq = "", crVouchNo = "",
+                        ccArrTm = "", ccDeptTm = "", crCompanyCode = "", crTrvAgentCode = "", crResGuest = new[] { new crGuestCHMGR { gsFirstName = "John", gsLastName = "O'Brien" } }, crResCompany = new crCompany { cmName = "" } };
+                    cn.Open();
+                    var cmd = new System.Data.SqlClient.SqlCommand("", cn, cn.BeginTransaction());
+                    long no;
+                    Assert.True(mode == "N" ? bk.crCreateBooking("T", cmd, true, 1, 1, false, 0, out no, new DataTable()) : bk.crAmendBooking("T", cmd, true, 1, 1, false, 0, new DataTable()) > 0, bk.crResult);
+                    cmd.Transaction.Commit();
+                }
+            Assert.Equal("O'Brien, John Guest's cot", f.Scalar(db, "SELECT GUEST1_NM + ' ' + SP_INSTRUCT FROM FO_RESERVE WHERE O_NM='RT9'").ToString());
+
             // Modified line by line (the hotel's multi-row amend); without it, the amend changes the booking's first line.
             inter = rtr("A");
             Assert.True(inter.crProcessBooking(stays("Modify", 4)), inter.crError);

@@ -24,6 +24,7 @@ namespace ChannelManagerLib
             string strValues = string.Empty;
             string strInsertSql = string.Empty;
             StringBuilder sbUpdateSql = new StringBuilder();
+            ArrayList sqlValues = new ArrayList();
             this.CRSUserID = this.crGdsCode;
             this.strComPmsId = this.crCompanyCode;
             this.wsStat = 1;
@@ -172,7 +173,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsCnm.Trim() != "")
                 {
-                    sbUpdateSql.Append("GUEST_PARTY_NM=LEFT('" + this.wsCnm + "',40),");
+                    sbUpdateSql.Append("GUEST_PARTY_NM=LEFT(@p" + sqlValues.Add(this.wsCnm) + ",40),");
                 }
                 else
                 {
@@ -193,16 +194,16 @@ namespace ChannelManagerLib
                     {
                         strSql = this.wsGfnm.Trim();
                     }
-                    sbUpdateSql.Append("Guest1_NM=LEFT('" + strSql + "',40),");
+                    sbUpdateSql.Append("Guest1_NM=LEFT(@p" + sqlValues.Add(strSql) + ",40),");
                 }
                 else if ((this.DefaultNameInd == 2))
                 {
-                    sbUpdateSql.Append("Guest1_NM=LEFT('" + this.wsGfnm.Trim() + " " + this.wsGlnm.Trim() + "',40),");
+                    sbUpdateSql.Append("Guest1_NM=LEFT(@p" + sqlValues.Add(this.wsGfnm.Trim() + " " + this.wsGlnm.Trim()) + ",40),");
                 }
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 2)))
                 {
-                    sbUpdateSql.Append("C2_N1=LEFT('" + this.wsGfnm + "',30),");
-                    sbUpdateSql.Append("C2_N2=LEFT('" + this.wsGlnm + "',25),");
+                    sbUpdateSql.Append("C2_N1=LEFT(@p" + sqlValues.Add(this.wsGfnm) + ",30),");
+                    sbUpdateSql.Append("C2_N2=LEFT(@p" + sqlValues.Add(this.wsGlnm) + ",25),");
                 }
                 if ((this.DefaultNameInd == 1))
                 {
@@ -229,23 +230,23 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGa1.Trim() != "")
                 {
-                    sbUpdateSql.Append("Add1=LEFT('" + this.wsGa1 + "',40),");
+                    sbUpdateSql.Append("Add1=LEFT(@p" + sqlValues.Add(this.wsGa1) + ",40),");
                 }
                 if (this.wsGa2.Trim() != "")
                 {
-                    sbUpdateSql.Append("Add2=LEFT('" + this.wsGa2 + "',40),");
+                    sbUpdateSql.Append("Add2=LEFT(@p" + sqlValues.Add(this.wsGa2) + ",40),");
                 }
                 if (this.wsGa3.Trim() != "")
                 {
-                    sbUpdateSql.Append("Add3=LEFT('" + this.wsGa3 + "',40),");
+                    sbUpdateSql.Append("Add3=LEFT(@p" + sqlValues.Add(this.wsGa3) + ",40),");
                 }
                 if (this.wsGcity.Trim() != "")
                 {
-                    sbUpdateSql.Append("Place=LEFT('" + this.wsGcity + "',25),");
+                    sbUpdateSql.Append("Place=LEFT(@p" + sqlValues.Add(this.wsGcity) + ",25),");
                 }
                 if (this.wsGzip.Trim() != "")
                 {
-                    sbUpdateSql.Append("Pin_Cd=LEFT('" + this.wsGzip + "',10),");
+                    sbUpdateSql.Append("Pin_Cd=LEFT(@p" + sqlValues.Add(this.wsGzip) + ",10),");
                 }
                 sbUpdateSql.Append("Country_Id=LEFT('" + this.wsGcntr + "',4),");
                 if (this.wsGmob.Trim() != "")
@@ -254,11 +255,11 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGeml.Trim() != "")
                 {
-                    sbUpdateSql.Append("EMail=LEFT('" + this.wsGeml + "',200),");
+                    sbUpdateSql.Append("EMail=LEFT(@p" + sqlValues.Add(this.wsGeml) + ",200),");
                 }
                 if (this.wsGrtel.Trim() != "")
                 {
-                    sbUpdateSql.Append("Mobile=LEFT('" + this.wsGrtel + "',40),");
+                    sbUpdateSql.Append("Mobile=LEFT(@p" + sqlValues.Add(this.wsGrtel) + ",40),");
                 }
                 if (strContNm.Trim() != "")
                 {
@@ -294,11 +295,11 @@ namespace ChannelManagerLib
                 }
                 if (this.wsRemr1.Trim() != "")
                 {
-                    sbUpdateSql.Append("Sp_Instruct=LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),");
+                    sbUpdateSql.Append("Sp_Instruct=LEFT(@p" + sqlValues.Add(this.wsRemr1.Replace("\n", "\r\n")) + ",800),");
                 }
                 if (this.wsRemr2.Trim() != "")
                 {
-                    sbUpdateSql.Append("Sp_Message=LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),");
+                    sbUpdateSql.Append("Sp_Message=LEFT(@p" + sqlValues.Add(this.wsRemr2.Replace("\n", "\r\n")) + ",800),");
                 }
                 if (this.wsCheckin.Trim() != "")
                 {
@@ -533,9 +534,9 @@ namespace ChannelManagerLib
                 }
                 if (this.wsvoucherNo != "")
                 {
-                    sbUpdateSql.Append("Rem1=LEFT('" + this.wsvoucherNo + "',80),");
+                    sbUpdateSql.Append("Rem1=LEFT(@p" + sqlValues.Add(this.wsvoucherNo) + ",80),");
                 }
-                sbUpdateSql.Append("O_Nm=LEFT('" + this.wsRefNo + "',40),");
+                sbUpdateSql.Append("O_Nm=LEFT(@p" + sqlValues.Add(this.wsRefNo) + ",40),");
                 if (this.wsProm != "")
                 {
                     sbUpdateSql.Append("B1_ID=LEFT('" + this.wsProm + "',100),");
@@ -655,8 +656,7 @@ namespace ChannelManagerLib
                 sbUpdateSql.Append(" Company_Id='" + this.crCompanyID + "' AND");
                 sbUpdateSql.Append(" R_No= " + this.wsPmEno + " AND");
                 sbUpdateSql.Append(" Reserve_No= " + this.wsPmrno);
-                cmdTran.CommandText = sbUpdateSql.ToString();
-                cmdTran.ExecuteNonQuery();
+                this.fnTranCommand(cmdTran, sbUpdateSql.ToString(), sqlValues.ToArray()).ExecuteNonQuery();
             }
             #endregion
             #region Create Booking
@@ -738,7 +738,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsCnm.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsCnm + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsCnm) + ",40),";
                 }
                 else
                 {
@@ -763,19 +763,19 @@ namespace ChannelManagerLib
                 {
                     strSql = this.wsGfnm.Trim() + " " + this.wsGlnm.Trim();
                 }
-                strValues = strValues + "'" + this.wsGtit.Trim() + "',LEFT('" + strSql.Trim() + "',40),";
+                strValues = strValues + "'" + this.wsGtit.Trim() + "',LEFT(@p" + sqlValues.Add(strSql.Trim()) + ",40),";
                 if (((this.DefaultNameInd == 1) || (this.DefaultNameInd == 2)))
                 {
                     strColumns = strColumns + "C2_N1,C2_N2,";
                     if (this.wsGfnm != "")
                     {
-                        strValues = strValues + "LEFT('" + this.wsGfnm + "',30),";
+                        strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGfnm) + ",30),";
                     }
                     else
                     {
                         strValues = strValues + "NULL,";
                     }
-                    strValues = strValues + "LEFT('" + this.wsGlnm + "',25),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGlnm) + ",25),";
                 }
                 if ((this.DefaultNameInd == 1))
                 {
@@ -810,7 +810,7 @@ namespace ChannelManagerLib
                 strColumns = strColumns + "Lang_Id,Cntry_Res_Id,";
                 if (this.wsGa1.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGa1.Trim() + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGa1.Trim()) + ",40),";
                 }
                 else
                 {
@@ -818,7 +818,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGa2.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGa2.Trim() + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGa2.Trim()) + ",40),";
                 }
                 else
                 {
@@ -826,7 +826,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGa3.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGa3.Trim() + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGa3.Trim()) + ",40),";
                 }
                 else
                 {
@@ -834,7 +834,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGcity.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGcity.Trim() + "',25),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGcity.Trim()) + ",25),";
                 }
                 else
                 {
@@ -842,7 +842,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGzip.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGzip.Trim() + "',10),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGzip.Trim()) + ",10),";
                 }
                 else
                 {
@@ -866,7 +866,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGeml.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGeml.Trim() + "',200),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGeml.Trim()) + ",200),";
                 }
                 else
                 {
@@ -874,7 +874,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsGrtel.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsGrtel.Trim() + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsGrtel.Trim()) + ",40),";
                 }
                 else
                 {
@@ -946,7 +946,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsRemr1.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsRemr1.Replace("\n", "\r\n") + "',800),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsRemr1.Replace("\n", "\r\n")) + ",800),";
                 }
                 else
                 {
@@ -954,7 +954,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsRemr2.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsRemr2.Replace("\n", "\r\n") + "',800),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsRemr2.Replace("\n", "\r\n")) + ",800),";
                 }
                 else
                 {
@@ -1242,7 +1242,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsvoucherNo.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsvoucherNo + "',80),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsvoucherNo) + ",80),";
                 }
                 else
                 {
@@ -1250,7 +1250,7 @@ namespace ChannelManagerLib
                 }
                 if (this.wsRefNo.Trim() != "")
                 {
-                    strValues = strValues + "LEFT('" + this.wsRefNo + "',40),";
+                    strValues = strValues + "LEFT(@p" + sqlValues.Add(this.wsRefNo) + ",40),";
                 }
                 else
                 {
@@ -1478,13 +1478,12 @@ namespace ChannelManagerLib
                 if ((this.crChmgrResId != null && this.crChmgrResId != ""))
                 {
                     strColumns = strColumns + ",O_NM_LINE";
-                    strValues = strValues + ",'" + this.crChmgrResId + "'";
+                    strValues = strValues + ",@p" + sqlValues.Add(this.crChmgrResId);
                 }
                 try
                 {
                     strInsertSql = "Insert into Fo_Reserve (" + strColumns + ") values(" + strValues + ")";
-                    cmdTran.CommandText = strInsertSql;
-                    cmdTran.ExecuteNonQuery();
+                    this.fnTranCommand(cmdTran, strInsertSql, sqlValues.ToArray()).ExecuteNonQuery();
                 }
                 catch (Exception exception)
                 {
