@@ -435,7 +435,10 @@ namespace ChannelManagerLib
                     cMode = crResMode;
 
                     if (crCreateBooking(cDs, cMode) == false)
+                    {
+                        if (objDb.wsCon.State == ConnectionState.Open) objDb.wsCloseConnection(false, true);
                         return false;
+                    }
 
                     return true;
                 }
@@ -1119,32 +1122,24 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["GuestCounts"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - GuestCounts";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int GuestCnts_Id = Convert.ToInt16(myRows4[0]["GuestCounts_Id"]);	//get GuestCnts_Id
 
                             myTable = cDs.Tables["GuestCount"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("GuestCounts_Id = " + GuestCnts_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - GuestCount";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1169,16 +1164,12 @@ namespace ChannelManagerLib
                             }
                             myTable = cDs.Tables["TimeSpan"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - TimeSpan";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1217,32 +1208,24 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["BasicPropertyInfo"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - BasicPropertyInfo";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             pmsId = myRows4[0]["HotelCode"].ToString();
 
                             myTable = cDs.Tables["ResGuests"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("HotelReservation_Id = " + globalResId);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ResGuests";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -1250,32 +1233,24 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["ResGuest"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("ResGuests_ID = " + ResGuests_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ResGuest";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int ResGuest_Id = Convert.ToInt16(myRows4[0]["ResGuest_Id"]);
 
                             myTable = cDs.Tables["Profiles"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("ResGuest_Id = " + ResGuest_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - Profiles";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             int Profiles_Id = Convert.ToInt16(myRows4[0]["Profiles_Id"]);
@@ -1284,15 +1259,11 @@ namespace ChannelManagerLib
                             myTable = cDs.Tables["ProfileInfo"];
                             myTable1 = cDs.Tables["ProfileInfo"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
                             myRows4 = myTable.Select("Profiles_Id = " + Profiles_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - ProfileInfo";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
                             myTable2 = cDs.Tables["UniqueID"];
@@ -1303,10 +1274,7 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Profile"];
                                 if (myTable == null)
-                                {
-                                    objDb.wsCloseConnection(false, true);
                                     return false;
-                                }
 
                                 myRows4 = myTable.Select("ProfileInfo_Id = " + Profileinfo_Id);
                                 if (myRows4.Length == 0)
@@ -1324,17 +1292,11 @@ namespace ChannelManagerLib
                                 {
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
                                     try
@@ -1348,17 +1310,11 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     gstNmAr[0] = myRows4[0]["GivenName"].ToString();
 
@@ -1533,17 +1489,11 @@ namespace ChannelManagerLib
 
                                                 myTable = cDs.Tables["PaymentCard"];
                                                 if (myTable == null)
-                                                {
-                                                    objDb.wsCloseConnection(false, true);
                                                     return false;
-                                                }
 
                                                 myRows4 = myTable.Select("PaymentForm_Id = " + PaymentForm_Id);
                                                 if (myRows4.Length == 0)
-                                                {
-                                                    objDb.wsCloseConnection(false, true);
                                                     return false; //error
-                                                }
 
                                                 crdHldNmArr[0] = myRows4[0]["CardHolderName"].ToString();
                                                 crdHldNmArr[0] = CommDa.RemoveSQLInjectionChar(crdHldNmArr[0], ref MailErrMessage);
@@ -1583,17 +1533,11 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1611,17 +1555,11 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     gstNmAr[1] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[1] = gstNmAr[1].Replace("'", "");
@@ -1741,17 +1679,11 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Customer"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1767,17 +1699,11 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["PersonName"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     gstNmAr[2] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[2] = gstNmAr[2].Replace("'", "");
@@ -1891,17 +1817,11 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Customer"];
 
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -1918,16 +1838,12 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["PersonName"];
 
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
 
                                     if (myRows4.Length == 0)
                                     {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
                                     }
 
@@ -2044,17 +1960,11 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Customer"];
 
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Profile_Id = " + Profile_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     int Customer_Id = Convert.ToInt16(myRows4[0]["Customer_Id"]);
 
@@ -2071,17 +1981,11 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["PersonName"];
 
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Customer_Id = " + Customer_Id);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false; //error
-                                    }
 
                                     gstNmAr[4] = myRows4[0]["GivenName"].ToString();
                                     gstNmAr[4] = gstNmAr[4].Replace("'", "");
@@ -2262,18 +2166,12 @@ namespace ChannelManagerLib
                                         myTable = cDs.Tables["Comment"];
 
                                         if (myTable == null)
-                                        {
-                                            objDb.wsCloseConnection(false, true);
                                             return false;
-                                        }
 
                                         myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
 
                                         if (myRows4.Length == 0)
-                                        {
-                                            objDb.wsCloseConnection(false, true);
                                             return false;
-                                        }
 
                                         if (myTable.Columns.Count == 3)
                                         {
@@ -2328,17 +2226,11 @@ namespace ChannelManagerLib
                                     myTable = cDs.Tables["Comment"];
 
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
                                     if (myRows4.Length == 0)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     for (v = 0; v < myRows4.Length; v++)
                                     {
@@ -2354,16 +2246,12 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRate"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomRates_Id =" + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRate";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2420,16 +2308,12 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRates"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomStay_Id = " + RoomStay_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRates";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2438,16 +2322,12 @@ namespace ChannelManagerLib
 
                             myTable = cDs.Tables["RoomRate"];
                             if (myTable == null)
-                            {
-                                objDb.wsCloseConnection(false, true);
                                 return false;
-                            }
 
                             myRows4 = myTable.Select("RoomRates_Id = " + RoomRates_Id);
                             if (myRows4.Length == 0)
                             {
                                 crError = "Element Missing - RoomRate";
-                                objDb.wsCloseConnection(false, true);
                                 return false;
                             }
 
@@ -2465,16 +2345,12 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Rates"];
                                 if (myTable == null)
-                                {
-                                    objDb.wsCloseConnection(false, true);
                                     return false;
-                                }
 
                                 myRows1 = myTable.Select("RoomRate_Id = " + RoomRate_Id);
                                 if (myRows1.Length == 0)
                                 {
                                     crError = "Element Missing - Rates";
-                                    objDb.wsCloseConnection(false, true);
                                     return false;
                                 }
 
@@ -2482,16 +2358,12 @@ namespace ChannelManagerLib
 
                                 myTable = cDs.Tables["Rate"];
                                 if (myTable == null)
-                                {
-                                    objDb.wsCloseConnection(false, true);
                                     return false;
-                                }
 
                                 myRows1 = myTable.Select("Rates_Id = " + Rates_Id);
                                 if (myRows1.Length == 0)
                                 {
                                     crError = "Element Missing - Rate";
-                                    objDb.wsCloseConnection(false, true);
                                     return false;
                                 }
 
@@ -2533,16 +2405,12 @@ namespace ChannelManagerLib
 
                                     myTable = cDs.Tables["Base"];
                                     if (myTable == null)
-                                    {
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
-                                    }
 
                                     myRows2 = myTable.Select("Rate_Id = " + RoomRate_Id);
                                     if (myRows2.Length == 0)
                                     {
                                         crError = "Element Missing - Rate/Base";
-                                        objDb.wsCloseConnection(false, true);
                                         return false;
                                     }
                                     if (taxInc == "1")
