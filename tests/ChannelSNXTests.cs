@@ -344,6 +344,13 @@ namespace Tests
                 Assert.True(inter.crProcessBooking(msg));
                 Assert.Contains("ShortText=\"Element Missing - Comments\"", inter.crData);
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+
+                // A second room without guest counts fails the booking; its first room is rolled back at once, so the next booking goes through without saving it.
+                string two = Message("SX3002", DateTime.Today.AddDays(5), 2, false, 1500, 1500);
+                int gc = two.LastIndexOf("<GuestCounts>");
+                Assert.False(inter.crProcessBooking(two.Remove(gc, two.IndexOf("<TimeSpan", gc) - gc)));
+                Assert.True(inter.crProcessBooking(Message("SX3003", DateTime.Today.AddDays(5), 2)), inter.crData + " / " + inter.crError);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM = 'SX3002'")));
             }
         }
     }

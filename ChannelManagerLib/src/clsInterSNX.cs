@@ -210,6 +210,7 @@ namespace ChannelManagerLib
                 {
                     if (!crCreateBooking(ds1, crResMode))
                     {
+                        if (objDb.wsCon.State == ConnectionState.Open) objDb.wsCloseConnection(false, true);
                         return false;
                     }
 
