@@ -235,7 +235,7 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
-                objDb.wsCloseConnection(false, true);
+                if (objDb.wsCon.State == ConnectionState.Open) objDb.wsCloseConnection(false, true);
                 if (e.ToString().Contains("Block Rooms not available"))
                     crResult = "Block Rooms not available in Travel Agent Block";
                 else if (e.ToString().Contains("ROOMS NOT AVAILABLE"))
