@@ -315,7 +315,7 @@ namespace WinTariffPosting
             long C_CHR_TRN_NO = 0;
             long C_RET_CHR_TRN_NO = 0;
             long C_REG_NO = 0;
-            bool PostInProcess = false;
+            bool PostInProcess = true;
             bool OKForChrgPost = false;
             bool fn_AUTO_CHRG_POST = false;
 
@@ -361,6 +361,8 @@ namespace WinTariffPosting
                             // result for the whole call.
                             C_REG_NO = System.Convert.ToInt32(dtT.Rows[j]["R_N"].ToString().Trim());
                         }
+                        C_CHR_AMT = 0;
+                        C_QTY = 0;
                         if (dtT.Rows[j]["C_A"].ToString().Trim() != "")
                         {
                             C_CHR_AMT = System.Convert.ToDecimal(dtT.Rows[j]["C_A"].ToString().Trim());
@@ -434,12 +436,11 @@ namespace WinTariffPosting
                             //By default the preference is set to unit-based type 
                             OKForChrgPost = true;
                         }
-                        // Each eligible row is posted on its own. The result of
-                        // fnCreateAutoChargeNA is not checked, so one failed posting does not stop
-                        // the rows after it and does not change the return value.
+                        // Each eligible row is posted on its own. One failed posting does not stop
+                        // the rows after it, but the call then returns false.
                         if (OKForChrgPost)
                         {
-                            PostInProcess = fnCreateAutoChargeNA(C_REG_NO, Cur_Dt, C_CHR_AMT, C_REV_ID, C_QTY, C_ID,
+                            PostInProcess &= fnCreateAutoChargeNA(C_REG_NO, Cur_Dt, C_CHR_AMT, C_REV_ID, C_QTY, C_ID,
                             C_ROOM_NO, C_CHR_TRN_NO, ref C_RET_CHR_TRN_NO, SP_OUTLET_ID, bCreateForReservation,
                             bCheckIn);
                         }
@@ -447,9 +448,9 @@ namespace WinTariffPosting
                     #endregion
                 }
 
-                // True only means that the query and the loop finished without an exception. It
-                // does not mean that any charge was posted.
-                fn_AUTO_CHRG_POST = true;
+                // True means that the query and the loop finished without an exception and no
+                // charge posting failed. It does not mean that any charge was posted.
+                fn_AUTO_CHRG_POST = PostInProcess;
             }
             catch (Exception)
             {
@@ -673,6 +674,7 @@ namespace WinTariffPosting
                         if (dtFolioNo.Rows[0]["I_IND"].ToString().Trim() == "1")
                         {
                             B_BILL_NO = System.Convert.ToInt32(dtFolioNo.Rows[0]["I_NO"].ToString().Trim()) + 1;
+                            intStatus = 1;
 
                             lStrSQL = "UPDATE FC_OUTLET SET I_NO=" + (System.Convert.ToInt32(dtFolioNo.Rows[0]["I_NO"].ToString().Trim()) + 1) + " WHERE COMPANY_ID = '" + fnSqlStr(Company_Id) + "' AND  OUTLET_ID  = '" + fnSqlStr(SP_OUTLET_ID) + "'";
                             iValT = objConn.InsUpdDel(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
@@ -683,8 +685,8 @@ namespace WinTariffPosting
                     // numbers are therefore taken even if the insert below fails.
                     lStrSQL = "UPDATE FC_TRN_SNO SET TRN_SNO = " + (B_TRN_SNO) + " WHERE COMPANY_ID = '" + fnSqlStr(Company_Id) + "' AND  Upper(TRN_TY_ID) = 'G'";
                     iValT = objConn.InsUpdDel(Db_Type, lStrSQL, objSqlCon, objSqlCmd, objOrlCon, objOrlCmd);
-                    // intStatus is always 0 here, so the company bill counter is always saved.
-                    // This includes the case where an outlet counter supplied the number.
+                    // The company bill counter is saved only when the outlet counter did not
+                    // supply the number.
                     if (intStatus != 1)
                     {
                         lStrSQL = "UPDATE FC_TRN_SNO SET TRN_BILL_NO = " + (B_BILL_NO) + " WHERE COMPANY_ID = '" + fnSqlStr(Company_Id) + "' AND UPPER(TRN_TY_ID) = 'G'";

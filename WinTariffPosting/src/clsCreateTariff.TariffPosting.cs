@@ -1690,7 +1690,7 @@ namespace WinTariffPosting
                                             else
                                             {
                                                 extraTaxAmt = 0;
-                                                objTaxCalc.fnCalExtraTaxRRT(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, roomTaxAmt);
+                                                extraTaxAmt = objTaxCalc.fnCalExtraTaxRRT(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, extraTaxAmt);
                                                 DT_TExtraTax = new DataTable();
                                                 DT_TExtraTax = objTaxCalc.DTTEXTRA;
                                             }
@@ -1702,12 +1702,12 @@ namespace WinTariffPosting
 
                                             if (calcMode == 2)
                                             {
-                                                objTaxCalc.fnCalExtraTax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, extraTaxAmt, false, true, false, 0d);
+                                                extraTaxAmt = objTaxCalc.fnCalExtraTax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, extraTaxAmt, false, true, false, 0d);
                                             }
                                             else
                                             {
                                                 bool extraRackAppl = (l1Ind == 1);
-                                                objTaxCalc.fnCalExtraTax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, extraTaxAmt, true, false, extraRackAppl, tariffAmt);
+                                                extraTaxAmt = objTaxCalc.fnCalExtraTax(Db_Type, SqlCon, SqlCmd, OrlCon, OrlCmd, taxApplInd.ToString(), tariffAmt, extraRackAmt, foreignerInd.ToString(), extraChrg, tarDiscAmt, true, extraTaxAmt, true, false, extraRackAppl, tariffAmt);
                                             }
 
                                             if (extraChrg > extraTaxAmt)

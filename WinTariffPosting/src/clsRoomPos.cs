@@ -181,7 +181,7 @@ namespace WinTariffPosting
                         strupdt = Convert.ToString(cmd.ExecuteScalar());
                         if (strupdt.Trim() == "") strupdt = "0";
                         // The result is parsed as Int16, so a stored maximum of 32767 or more
-                        // makes this throw. The error is then only logged.
+                        // makes this throw. The error is then logged and its message returned.
                         strupdt = Convert.ToString(Convert.ToInt16(strupdt) + 1);
 
                     }
@@ -239,6 +239,7 @@ namespace WinTariffPosting
             catch (Exception ex)
             {
                 LogFileError(Environment.NewLine + ex.ToString() + ex.InnerException + ex.Message + ex.Source + ex.StackTrace);
+                Ret = ex.Message;
             }
 
 
