@@ -132,7 +132,7 @@ namespace Tests
         private string BookingDb(string url) => OtaChannel.BookingDb(f, Property(url), "C1");
 
         // TC reservations, new or (modify) their modifications, one for each of the comma-separated ids: one room of
-        // DBL at BAR for two adults at the id's nightly rate (1500 unless told).
+        // DBL at BAR for two adults at the id's nightly rate (1500 unless told), the first for guest Anil, the others for Ravi.
         private static string Message(string ids, DateTime arrival, int nights, bool modify = false, params int[] rates)
         {
             string root = modify ? "OTA_HotelResModifyNotifRQ" : "OTA_HotelResNotifRQ", list = modify ? "HotelResModifies" : "HotelReservations", res = modify ? "HotelResModify" : "HotelReservation";
@@ -154,7 +154,7 @@ namespace Tests
                 x.Append("<Comments><Comment><Text>Late arrival</Text></Comment></Comments>");
                 x.Append("</RoomStay></RoomStays>");
                 x.Append("<ResGuests><ResGuest ResGuestRPH=\"1\" AgeQualifyingCode=\"10\" ArrivalTime=\"14:00\" DepartureTime=\"11:00\"><Profiles><ProfileInfo><Profile ProfileType=\"1\"><Customer Gender=\"Male\">");
-                x.Append("<PersonName><NameTitle>Mr</NameTitle><GivenName>Anil</GivenName><Surname>Rao</Surname></PersonName>");
+                x.Append("<PersonName><NameTitle>Mr</NameTitle><GivenName>" + (r == 0 ? "Anil" : "Ravi") + "</GivenName><Surname>Rao</Surname></PersonName>");
                 x.Append("<Telephone PhoneTechType=\"1\" PhoneNumber=\"9800000001\"/><Email>anil@example.com</Email>");
                 x.Append("<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode><CountryName>IN</CountryName></Address>");
                 x.Append("</Customer></Profile></ProfileInfo></Profiles>");
@@ -202,6 +202,7 @@ namespace Tests
                 Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival.AddDays(1), 3, true, 1750, 2100)), inter.crData);
                 foreach (DataRow r in f.Query(db, "SELECT ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002')").Rows)
                     Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
+                Assert.Contains("Ravi", f.Scalar(db, "SELECT GUEST1_NM FROM FO_RESERVE WHERE O_NM = 'TC2002'").ToString());
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE DOB IS NULL")));
 
                 // A modification to more rooms than are free is refused and changes nothing.

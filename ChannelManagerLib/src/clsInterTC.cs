@@ -846,12 +846,18 @@ namespace ChannelManagerLib
                         crRmRow = clRmStay.Select("ResGuestRPHs_Id = " + lRsGsRPHs);
                         if (crRmRow.Length == 0) { crError = "Element Missing - ResGuestRPH"; return false; }
                         cHGuesRPH = crRmRow[0]["RPH"].ToString();
+                        //'ResGuests'
+                        clRmStay = cDs.Tables["ResGuests"];
+                        if (Mode == "A") crRmRow = clRmStay.Select("HotelResModify_Id = " + lHResMod_Id);
+                        else crRmRow = clRmStay.Select("HotelReservation_Id = " + lHRes_Id);
+                        if (crRmRow.Length == 0) { crError = "Element Missing - ResGuests"; return false; }
+                        int lRsGuests = Convert.ToInt16(crRmRow[0]["ResGuests_Id"]);
                         //'ResGuest'
                         clRmStay = cDs.Tables["ResGuest"];
                         if (clRmStay == null) return false;
-                        // ResGuest is matched by its RPH attribute. Quotes are doubled so the
-                        // value stays a valid DataTable filter literal.
-                        crRmRow = clRmStay.Select("ResGuestRPH = '" + cHGuesRPH.Replace("'", "''") + "'");
+                        // ResGuest is matched by its RPH attribute among this reservation's own
+                        // ResGuests. Quotes are doubled so the value stays a valid DataTable filter literal.
+                        crRmRow = clRmStay.Select("ResGuests_Id = " + lRsGuests + " AND ResGuestRPH = '" + cHGuesRPH.Replace("'", "''") + "'");
                         if (crRmRow.Length == 0) { crError = "Element Missing - ResGuest"; return false; }
                         int lRsGuest = Convert.ToInt16(crRmRow[0]["ResGuest_Id"]);
                         cHGuesType = crRmRow[0]["AgeQualifyingCode"].ToString();
