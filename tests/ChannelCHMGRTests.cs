@@ -340,7 +340,8 @@ namespace Tests
             Func<string, string> rs = body => "<OTA_ResRetrieveRS" + Ns + "><Success/><ReservationsList>" + body + "</ReservationsList></OTA_ResRetrieveRS>";
 
             Func<string, int, string> stays = (status, nights) => rs(Reservation("HotelReservation", status == "New" ? "Commit" : status, "RT1", arr, arr.AddDays(nights),
-                " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr, " roomreservation_id=\"L2\" roomstaystatus=\"" + status + "\""));
+                " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr, " roomreservation_id=\"L2\" roomstaystatus=\"" + status + "\"")
+                .Replace("<ResGuestRPHs>", "<SpecialRequests><SpecialRequest RequestCode=\"LA\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests><ResGuestRPHs>"));
             // Each line of RT1 (by channel line id): status, room type and nights.
             Func<string> lines = () =>
             {
@@ -353,6 +354,7 @@ namespace Tests
             var inter = rtr("N");
             Assert.True(inter.crProcessBooking(stays("New", 2)), inter.crError);
             Assert.Equal("1 DLX 2;1 STD 2;", lines());
+            Assert.Contains("Late arrival", f.Scalar(db, "SELECT MIN(SP_INSTRUCT) FROM FO_RESERVE WHERE O_NM='RT1'").ToString());   // each room's own request
             Assert.Equal("12345679", f.Scalar(db, "SELECT MIN(GUEST_ID) FROM FO_RESERVE WHERE O_NM='RT1'").ToString().Trim());
 
             // The booking class's own entry points, as the hotel system calls them: guest O'Brien booked, then amended with a remark.
@@ -461,6 +463,9 @@ namespace Tests
             page.objclsData.PropertyName = "Hotel One"; page.objclsData.DBName = "other";
             Assert.Equal("", page.fnSaveChannelManager("Open", "U1", cs));
             Assert.Equal("other", f.Scalar(db, "SELECT DB_N FROM YYINTM0100").ToString());
+            // A save that fails (no password set) says so.
+            page.objclsData.Password = null;
+            Assert.NotEqual("", page.fnSaveChannelManager("Open", "U1", cs));
         }
 
         [Fact]

@@ -157,7 +157,7 @@ namespace ChannelManagerLib
                     // name was upper-cased above, so the match uses the stored upper-case form.
                     crSql = "Select count(*) as cnt from YYINTM0100 where  COMPANY_NM='" + SqlEscape(name) + "'";
                     // The count comes back as text; Convert.ToInt32 turns it into a number, and
-                    // any failure there lands in the catch below and the method returns an empty
+                    // any failure there lands in the catch below and the method returns its
                     // message.
                     string _strCount = objDb.wsGetVal(crSql);
                     if (System.Convert.ToInt32(_strCount) > 0)
@@ -231,9 +231,10 @@ namespace ChannelManagerLib
             catch (Exception ex)
             {
                
-                // Errors are logged, not rethrown; the caller sees an empty return exactly as on
-                // success. Passing "" for the date sends the entry to the InvalidDate folder, and
-                // "" for the path names the file ".txt".
+                // Errors are logged, not rethrown, and their message is returned, so the caller
+                // does not take a failed save for success. Passing "" for the date sends the
+                // entry to the InvalidDate folder, and "" for the path names the file ".txt".
+                crRetMasg = ex.Message;
                 LogFileErrInv("fnSaveChannelManager" + ex, "", "");
 
             }

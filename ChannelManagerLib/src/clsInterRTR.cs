@@ -1021,7 +1021,7 @@ namespace ChannelManagerLib
                         DataTable myTable3, myTable4;
                         DataRow[] myRowsH, myRows3, myRowsR, myRows2, myRows4;
 
-                        globalResId = 0;
+                        globalResId = HotelReservation_Id;
                         HotelResTPAExtension_Id = 0;
                         myRowsH = null;
                         myRows2 = null;
@@ -1037,7 +1037,7 @@ namespace ChannelManagerLib
                         if (myTable4 == null)
                             return false;
 
-                        crsId = myTable4.Rows[0]["ID"].ToString();
+                        crsId = myTable4.Select("HotelReservation_Id = " + HotelReservation_Id)[0]["ID"].ToString();
                         crsId = CommDa.RemoveSQLInjectionChar(crsId, ref MailErrMessage);
 
                         myTable4 = cDs.Tables["ResGlobalInfo"];
@@ -2096,6 +2096,7 @@ namespace ChannelManagerLib
                             mbrDiscount = 0;
                             mbrDtlNo = 0;
                             brPkgDetailNo = 0;
+                            guestSpReq = "";
 
                             try
                             {
@@ -2152,7 +2153,6 @@ namespace ChannelManagerLib
                             {
                                 dtComments = cDs.Tables["Comments"];
                                 brInst = "";
-                                guestSpReq = "";
 
                                 if (dtComments != null)
                                 {
