@@ -199,12 +199,13 @@ namespace ChannelManagerLib
                         }
                     }
                 }
+                objTrn.CloseConnection(true);
             }
             catch (Exception e)
             {
                 string strError = e.ToString().Trim();
                 objTrn.CloseConnection(false);
-                return true;
+                return false;
             }
             return true;
         }
