@@ -654,7 +654,10 @@ namespace ChannelManagerLib
                 }
                 sbUpdateSql.Append(" WHERE ");
                 sbUpdateSql.Append(" Company_Id='" + this.crCompanyID + "' AND");
-                sbUpdateSql.Append(" R_No= " + this.wsPmEno + " AND");
+                if (this.W3_IND == 1)
+                {
+                    sbUpdateSql.Append(" R_No= " + this.wsPmEno + " AND");
+                }
                 sbUpdateSql.Append(" Reserve_No= " + this.wsPmrno);
                 this.fnTranCommand(cmdTran, sbUpdateSql.ToString(), sqlValues.ToArray()).ExecuteNonQuery();
             }

@@ -589,7 +589,8 @@ namespace ChannelManagerLib
 
                 sql.Append(" WHERE ");
                 sql.Append(" Company_Id='" + crCompanyID + "' AND");
-                sql.Append(" R_No= " + wsPmEno + " AND");
+                if (W3_IND == 1)
+                    sql.Append(" R_No= " + wsPmEno + " AND");
                 sql.Append(" Reserve_No= " + wsPmrno);
 
 
