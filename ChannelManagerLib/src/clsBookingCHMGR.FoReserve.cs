@@ -632,7 +632,8 @@ namespace ChannelManagerLib
                 // Update Reservation
                 sbSQL.Append(" WHERE ");
                 sbSQL.Append(" Company_Id='" + crCompanyID + "' AND");
-                sbSQL.Append(" R_No= " + wsPmEno + " AND");
+                if (W3_IND == 1)
+                    sbSQL.Append(" R_No= " + wsPmEno + " AND");
                 sbSQL.Append(" Reserve_No= " + wsPmrno);
 
                 cmdTran.CommandText = sbSQL.ToString();

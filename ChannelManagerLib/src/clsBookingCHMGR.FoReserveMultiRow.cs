@@ -597,7 +597,8 @@ namespace ChannelManagerLib
 
                 HText.Append(" WHERE ");
                 HText.Append(" Company_Id='" + crCompanyID + "' AND");
-                HText.Append(" R_No= " + wsPmEno + " AND");
+                if (W3_IND == 1)
+                    HText.Append(" R_No= " + wsPmEno + " AND");
                 HText.Append(" Reserve_No= " + wsPmrno);
                 cmdTran.CommandText = HText.ToString();
                 cmdTran.ExecuteNonQuery();
