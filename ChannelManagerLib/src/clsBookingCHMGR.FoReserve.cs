@@ -1243,7 +1243,7 @@ namespace ChannelManagerLib
                     {
                         // 'bug id : 43955-flexi package not stored remove missing check in RMS
                         dtblocknums = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
-                        for (j = 0; j < 2; j++)
+                        for (j = 0; j < (wsFlxiRmTy != "" ? 2 : 1); j++)
                         {
                             if (j == 1)
                             {

@@ -1447,7 +1447,7 @@ namespace ChannelManagerLib
                     else
                     {
                         DataTable figchkblk = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
-                        for (int i = 0; i < 2; i++)
+                        for (int i = 0; i < (wsFlxiRmTy != "" ? 2 : 1); i++)
                         {
                             if (i == 1)
                             {

@@ -23,8 +23,9 @@ namespace ChannelManagerLib
 
         /// <summary>
         /// Works out, per stay date, how many allotment block rooms are fixed and how many are
-        /// flexible. Pass 0 reads the fixed room type (rmTy) and adds one row per date. Pass 1
-        /// reads the flexible type (flxRmTy) and merges its counts into those rows by STS_DT.
+        /// flexible. Pass 0 reads the fixed room type (rmTy) and adds one row per date. Pass 1, run
+        /// only when flxRmTy is set, reads that flexible type and merges its counts into those rows
+        /// by STS_DT.
         /// Unless vUsrBlkPrv is non-zero, a missing block or a shortage throws.
         /// </summary>
         private DataTable fnChkBlkPos(String strCompID, int wsReqTy, string strTravPmsId, long VBLKNO, string rmTy, string wsAdt, string depDt, string flxRmTy, int vUsrBlkPrv, int wsRms, int ovrBlkNg, SqlCommand cmdTran)
@@ -53,7 +54,7 @@ namespace ChannelManagerLib
 
             // The fixed pass must run first, because the flexible pass looks up dates in the rows
             // it creates.
-            for (I = 0; I < 2; I++)
+            for (I = 0; I < (flxRmTy != "" ? 2 : 1); I++)
             {
                 string strRoomTy = "";
                 if (I == 0)

@@ -1187,7 +1187,7 @@ namespace ChannelManagerLib
                     {
                         DataTable dtAfterCheckBlockPos = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty,
                                                           wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
-                        for (int intTr = 0; intTr < 2; intTr++)
+                        for (int intTr = 0; intTr < (wsFlxiRmTy != "" ? 2 : 1); intTr++)
                         {
                             if (intTr == 1)
                             {

@@ -21,7 +21,7 @@ namespace ChannelManagerLib
 
             string strBlkType = "", strSql = "";
 
-            for (int flxInd = 0; flxInd < 2; flxInd++)
+            for (int flxInd = 0; flxInd < (flxRmTy != "" ? 2 : 1); flxInd++)
             {
                 string tyR = "";
                 if (flxInd == 0)

@@ -1656,7 +1656,7 @@ namespace ChannelManagerLib
                     else
                     {
                         DataTable _table = this.fnChkBlkPos(this.crCompanyID, this.wsReqTy, this.strTravPmsId, this.VBLKNO, this.wsRmty, this.wsAdt, this.wsDdt, this.wsFlxiRmTy, this.vUsrBlkPrv, Convert.ToInt32(this.wsRms), this.wsOvrBlkBk, cmdTran);
-                        for (int k = 0; k < 2; k++)
+                        for (int k = 0; k < (this.wsFlxiRmTy != "" ? 2 : 1); k++)
                         {
                             if (k == 1)
                             {

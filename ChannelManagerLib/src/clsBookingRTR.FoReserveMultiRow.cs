@@ -1446,7 +1446,7 @@ namespace ChannelManagerLib
                         DataTable dtblkpos;
                         dtblkpos = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
 
-                        for (int i = 0; i < 2; i++)
+                        for (int i = 0; i < (wsFlxiRmTy != "" ? 2 : 1); i++)
                         {
                             if (i == 1)
                             {

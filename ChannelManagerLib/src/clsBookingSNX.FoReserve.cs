@@ -889,7 +889,7 @@ namespace ChannelManagerLib
                     else
                     {
                         DataTable dtRmBlk = clsBookingDEDGE.fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran, crCompanyID, wsPmrno, wsResty);
-                        for (int k = 0; k < 2; k++)  //First Run For fixed Roomtype and then if flexi exist loop Run Again with flexi room type
+                        for (int k = 0; k < (wsFlxiRmTy != "" ? 2 : 1); k++)  //First Run For fixed Roomtype and then if flexi exist loop Run Again with flexi room type
                         {
                             if (k == 1)
                             {

@@ -1399,7 +1399,7 @@ namespace ChannelManagerLib
                     {
                         blkPosDT = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy,
                                 vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
-                        for (int rmTyCnt = 0; rmTyCnt < 2; rmTyCnt++)
+                        for (int rmTyCnt = 0; rmTyCnt < (wsFlxiRmTy != "" ? 2 : 1); rmTyCnt++)
                         {
                             if (rmTyCnt == 1)
                             {

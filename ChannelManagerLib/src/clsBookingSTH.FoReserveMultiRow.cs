@@ -1518,13 +1518,13 @@ namespace ChannelManagerLib
                     }
                     else
                     {
-                        // This is the block-adjustment path. It makes two passes: pass 0 handles
-                        // the booked type as a controlled block, and pass 1 handles the flexible
-                        // type as type 3. Both passes share dtCurBlkPos, which is worked out once
+                        // This is the block-adjustment path. Pass 0 handles the booked type as a
+                        // controlled block, and pass 1, when there is a flexible type, handles it
+                        // as type 3. Both passes share dtCurBlkPos, which is worked out once
                         // beforehand.
                         DataTable dtCurBlkPos = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO, wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk, cmdTran);
 
-                        for (int i = 0; i < 2; i++)
+                        for (int i = 0; i < (wsFlxiRmTy != "" ? 2 : 1); i++)
                         {
                             if (i == 1)
                             {

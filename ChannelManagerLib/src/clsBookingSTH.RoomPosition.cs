@@ -332,7 +332,7 @@ namespace ChannelManagerLib
 
             string fblkTy = "", strSql = "";
             int i;
-            for (i = 0; i < 2; i++)
+            for (i = 0; i < (flxRmTy != "" ? 2 : 1); i++)
             {
                 string strRmty = "";
                 if (i == 0)

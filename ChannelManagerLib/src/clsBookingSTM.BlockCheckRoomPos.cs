@@ -41,9 +41,9 @@ namespace ChannelManagerLib
 
             int iCtr;
             DataRow InsRow;
-            // The first pass (0) fills rows for the fixed room type. The second pass (1) merges
-            // flexible counts into the rows the first pass made, matching on STS_DT.
-            for (iCtr = 0; iCtr < 2; iCtr++)
+            // The first pass (0) fills rows for the fixed room type. The second pass (1), run only
+            // when flxRmTy is set, merges flexible counts into the rows the first pass made, matching on STS_DT.
+            for (iCtr = 0; iCtr < (flxRmTy != "" ? 2 : 1); iCtr++)
             {
                 strTmpRmTy = "";
                 if (iCtr == 0)

@@ -1262,7 +1262,7 @@ namespace ChannelManagerLib
                         DataTable dtblkpos = fnChkBlkPos(crCompanyID, wsReqTy, strTravPmsId, VBLKNO,
                         wsRmty, wsAdt, wsDdt, wsFlxiRmTy, vUsrBlkPrv, Convert.ToInt32(wsRms), wsOvrBlkBk,
                         cmdTran);
-                        for (int z = 0; z < 2; z++)
+                        for (int z = 0; z < (wsFlxiRmTy != "" ? 2 : 1); z++)
                         {
                             if (z == 1)
                             {

@@ -1238,7 +1238,7 @@ namespace ChannelManagerLib
 
 
 
-                        for (int iBlk = 0; iBlk < 2; iBlk++)
+                        for (int iBlk = 0; iBlk < (wsFlxiRmTy != "" ? 2 : 1); iBlk++)
                         {
                             if (iBlk == 1)
                             {
