@@ -459,7 +459,7 @@ namespace ChannelManagerLib
                 String[] arrDt=null;
                 string ddStr = "";
                 string mmStr = "";
-                // The date is read as month/day/year with a four-digit year. With no '/' or '-',
+                // The date is read as day/month/year with a four-digit year. With no '/' or '-',
                 // arrDt stays null and the exception path returns Pax.
                 if(C_ARR_DT.Contains("/"))
                     arrDt = C_ARR_DT.Split('/');
@@ -473,8 +473,8 @@ namespace ChannelManagerLib
                 mmStr = arrDt[0];
                 if (mmStr.Length == 1)
                     mmStr = "0" + mmStr;
-                // Builds a yyddmm number to compare with FROM_DT/TO_DT. For example, "3/7/2024"
-                // gives "24" + "07" + "03" = 240703.
+                // Builds a yymmdd number to compare with FROM_DT/TO_DT. For example, "03/07/2024"
+                // (3 July) gives "24" + "07" + "03" = 240703.
                 C_ARR_DT = arrDt[2].Substring(2, 2) + ddStr + mmStr;
 
                 s = "Select Tar_Single, Tar_Double, Tar_Triple, Tar_Quadr, Extra_Adult, Extra_Child, Tar_Quin,Tar_Hex from FO_Room_Type_Tariff " +
