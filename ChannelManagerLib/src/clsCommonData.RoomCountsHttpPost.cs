@@ -176,16 +176,18 @@ namespace ChannelManagerLib
                     if (dt.Rows.Count > 0)
                     {
                         dr = null;
-                        // Total rooms are read only for room types whose A_IND is null. A missing
-                        // type would give an empty value and make the conversion throw.
-                        strsql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID) + "' AND ROOM_TY_ID='" + fnSqlText(strRmType) + "' AND A_IND IS NULL";
-                        wvRoomTypeCnt = Convert.ToInt16(objUtil.wsGetStringValAsync_NEW(strsql, connection));
 
                         wvRmCount = 0;
                         NoofAvlRm = 0;
                         for (int j = 0; j < dt.Rows.Count; j++)
                         {
                             wvROverBook = 0;
+                            // Total rooms are read for each row's own room type, since the connect
+                            // filter can bring in rows of other types. Only room types whose A_IND
+                            // is null count; a missing type gives an empty value and the conversion
+                            // throws.
+                            strsql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID) + "' AND ROOM_TY_ID='" + fnSqlText(dt.Rows[j]["ROOM_TY_ID"].ToString().Trim()) + "' AND A_IND IS NULL";
+                            wvRoomTypeCnt = Convert.ToInt16(objUtil.wsGetStringValAsync_NEW(strsql, connection));
                             dr = dAvlRmData.NewRow();
                             dr["STATUS_DT"] = dt.Rows[j]["STATUS_DT"].ToString().Trim();
                             dr["ROOM_TY_ID"] = dt.Rows[j]["ROOM_TY_ID"].ToString().Trim();
@@ -244,22 +246,22 @@ namespace ChannelManagerLib
                                 for (int a = 0; a < wvRoomTypeCodeCtrl.Rows.Count; a++)
                                 {
                                     dr = null;
-                                    // This overwrites the strRmType parameter, and the new value
-                                    // is still in place on later days of the loop.
-                                    strRmType = wvRoomTypeCodeCtrl.Rows[a]["ROOM_TY_ID"].ToString().Trim();
+                                    // The connected room type is held in a local, so later days
+                                    // of the loop still use the requested strRmType.
+                                    string strConnRmType = wvRoomTypeCodeCtrl.Rows[a]["ROOM_TY_ID"].ToString().Trim();
 
-                                    strsql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID) + "' AND ROOM_TY_ID='" + fnSqlText(strRmType) + "' AND A_IND IS NULL";
+                                    strsql = "SELECT ISNULL(TOT_ROOMS,0) AS TOT_ROOMS FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID) + "' AND ROOM_TY_ID='" + fnSqlText(strConnRmType) + "' AND A_IND IS NULL";
                                     wvRoomTypeCnt = Convert.ToInt16(objUtil.wsGetStringValAsync_NEW(strsql, connection));
 
                                     NoofAvlRm = 0;
 
                                     dr = dAvlRmData.NewRow();
                                     dr["STATUS_DT"] = Arrdt.ToString("yyyy/MM/dd"); ;
-                                    dr["ROOM_TY_ID"] = strRmType;
+                                    dr["ROOM_TY_ID"] = strConnRmType;
 
                                     if (IsAddOvrBook == 1 && TrvAgentInd == 0)
                                     {
-                                        strsql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + fnSqlText(strRmType) + "'";
+                                        strsql = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + fnSqlText(strCompID.Trim()) + "' AND A_IND IS NULL AND ROOM_TY_ID='" + fnSqlText(strConnRmType) + "'";
                                         wvROC = objUtil.wsGetStringValAsync_NEW(strsql, connection);
                                         wRoc = Convert.ToDecimal(wvROC);
                                         wvROverBook = Convert.ToInt16(Math.Floor(wvRoomTypeCnt * (wRoc / 100)));
@@ -704,8 +706,10 @@ namespace ChannelManagerLib
                 {
                     Stream responseStream = response.GetResponseStream();
                     string responseStr = new StreamReader(responseStream).ReadToEnd();
+                    response.Close();
                     return responseStr;
                 }
+                response.Close();
                 return "";
             }
             catch (System.Net.WebException ex)
