@@ -154,11 +154,13 @@ namespace ChannelManagerLib
                     if (objDataTable.Rows.Count > 0)
                     {
                         System.Data.DataRow oDRow = null;
-                        int iMstRoomCnt = fnGetMstRoomCount(strCompID, strRmType, objUtil);
                         int iRmOcc = 0; int iAvl = 0;
                         for (int intCnt = 0; intCnt < objDataTable.Rows.Count; intCnt++)
                         {
                             strOverBookRm = 0;
+                            // The master count is read for each row's own room type, since the
+                            // connect filter can bring in rows of other types.
+                            int iMstRoomCnt = fnGetMstRoomCount(strCompID, objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim(), objUtil);
                             oDRow = dtRmPOs.NewRow();
                             oDRow["STATUS_DT"] = objDataTable.Rows[intCnt]["STATUS_DT"].ToString().Trim();
                             oDRow["ROOM_TY_ID"] = objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim();
@@ -172,8 +174,7 @@ namespace ChannelManagerLib
                                        + " AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSqlLiteral(objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim()) + "'";
                                 decimal strOverBkPer = Convert.ToDecimal(objUtil.wsGetVal(strSQL));
                                 // The allowance is the floor of master count × percent / 100. For
-                                // example, 15 rooms at 20% gives 3. The percent is read for the
-                                // row's room type but applied to strRmType's master count.
+                                // example, 15 rooms at 20% gives 3.
                                 strOverBookRm = Convert.ToInt16(Math.Floor(iMstRoomCnt * (strOverBkPer / 100)));
                             }
 
@@ -375,13 +376,15 @@ namespace ChannelManagerLib
                     if (objDataTable.Rows.Count > 0)
                     {
                         System.Data.DataRow oDRow = null;
-                        int iMstRoomCnt = fnGetMstRoomCount(strCompID, strRmType, objUtil);
                         int iRmOcc = 0; int iAvl = 0;
                         for (int intCnt = 0; intCnt < objDataTable.Rows.Count; intCnt++)
                         {
                             // Reset for each row so an allowance from a previous room type does
                             // not carry over when the setting is off.
                             strOverBookRm = 0;
+                            // The master count is read for each row's own room type, since the
+                            // connect filter can bring in rows of other types.
+                            int iMstRoomCnt = fnGetMstRoomCount(strCompID, objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim(), objUtil);
                             oDRow = dtRmPOs.NewRow();
                             oDRow["STATUS_DT"] = objDataTable.Rows[intCnt]["STATUS_DT"].ToString().Trim();
                             oDRow["ROOM_TY_ID"] = objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim();
@@ -393,10 +396,8 @@ namespace ChannelManagerLib
                                        + " AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSqlLiteral(objDataTable.Rows[intCnt]["ROOM_TY_ID"].ToString().Trim()) + "'";
                                 decimal strOverBkPer = Convert.ToDecimal(objUtil.wsGetVal(strSQL));
                                 // The allowance is rounded down. For example, 25 rooms at 10%
-                                // gives 2.5, which floors to 2. iMstRoomCnt is the master count of
-                                // strRmType, not of the row's room type, even when connected types
-                                // bring in other rows. Convert.ToInt16 throws if the result
-                                // exceeds 32767.
+                                // gives 2.5, which floors to 2. Convert.ToInt16 throws if the
+                                // result exceeds 32767.
                                 strOverBookRm = Convert.ToInt16(Math.Floor(iMstRoomCnt * (strOverBkPer / 100)));
                             }
                             if (TrvAgentInd == 1)
@@ -429,8 +430,7 @@ namespace ChannelManagerLib
                     else
                     {
                         // When no positions exist for the date, each connected room type gets its
-                        // full master count plus allowance, or 0 for agents. strRmType is
-                        // overwritten here and stays changed for all later dates and queries.
+                        // full master count plus allowance, or 0 for agents.
                         if (intRmTyAvlCnt > 0)
                         {
                             strSQL = "SELECT ROOM_TY_ID FROM FO_ROOM (NOLOCK) WHERE COMPANY_ID='" + EscapeSqlLiteral(strCompID) + "' AND CONNECT_ID=" + intRmTyAvlCnt + " ";
@@ -440,20 +440,19 @@ namespace ChannelManagerLib
                                 for (int intCnd = 0; intCnd < dtRmTyAvlCnt.Rows.Count; intCnd++)
                                 {
                                     System.Data.DataRow oDRow = null;
-                                    // This reassignment persists past the loop. Later iterations
-                                    // of the date loop then query and count against the last
-                                    // connected type instead of the one passed in.
-                                    strRmType = dtRmTyAvlCnt.Rows[intCnd]["ROOM_TY_ID"].ToString().Trim();
-                                    int iMstRoomCnt = fnGetMstRoomCount(strCompID, strRmType, objUtil);
+                                    // The connected room type is held in a local, so later days
+                                    // of the loop still use the requested strRmType.
+                                    string strConnRmType = dtRmTyAvlCnt.Rows[intCnd]["ROOM_TY_ID"].ToString().Trim();
+                                    int iMstRoomCnt = fnGetMstRoomCount(strCompID, strConnRmType, objUtil);
                                     int iAvl = 0;
                                     oDRow = dtRmPOs.NewRow();
                                     oDRow["STATUS_DT"] = dtArrDt.ToString("yyyy/MM/dd");
-                                    oDRow["ROOM_TY_ID"] = strRmType;
+                                    oDRow["ROOM_TY_ID"] = strConnRmType;
 
                                     if (IsAddOvrBook == 1 && TrvAgentInd == 0)
                                     {
                                         strSQL = "SELECT ISNULL(OVER_BOOK_PER,0) AS OVER_BOOK_PER FROM FO_ROOM_TYPE (NOLOCK) WHERE COMPANY_ID='" + EscapeSqlLiteral(strCompID.Trim()) + "' "
-                                               + " AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSqlLiteral(strRmType) + "'";
+                                               + " AND A_IND IS NULL AND ROOM_TY_ID='" + EscapeSqlLiteral(strConnRmType) + "'";
                                         decimal strOverBkPer = Convert.ToDecimal(objUtil.wsGetVal(strSQL));
                                         strOverBookRm = Convert.ToInt16(Math.Floor(iMstRoomCnt * (strOverBkPer / 100)));
                                     }
