@@ -232,5 +232,66 @@ namespace Tests
             u.wsCloseConnection();
             Assert.Contains(r.Rows.Cast<DataRow>(), row => (string)row["STATUS_DT"] == t.AddDays(40).ToString("yyyy/MM/dd") && (string)row["ROOMS"] == "10");
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PartialInventoryData_ConnectedRoomTypesCountTheirOwnRooms_OnEveryNight_InAllThreeBuilds()
+        {
+            string db = f.NewDatabase("cmcore");
+            DateTime t = DateTime.Today;
+            Func<int, string> d = n => t.AddDays(n).ToString("MM/dd/yyyy");
+            Func<int, string> y = n => t.AddDays(n).ToString("yyyy/MM/dd");
+            // H1 sells from its own rooms, H2 through the channel's block; in both, rooms 101 (DLX) and 102 (STD) share connect id 5.
+            foreach (string c in new[] { "H1", "H2" })
+            {
+                f.Exec(db, "INSERT INTO FO_CONTROL (COMPANY_ID, N6_IND, CONNECT_IND, J_IND) VALUES ('" + c + "', 0, 4, " + (c == "H2" ? 1 : 0) + ")");
+                f.Exec(db, "INSERT INTO FO_ROOM_TYPE (COMPANY_ID, ROOM_TY_ID, TOT_ROOMS) VALUES ('" + c + "', 'DLX', 10), ('" + c + "', 'STD', 4)");
+                f.Exec(db, "INSERT INTO FO_ROOM (COMPANY_ID, ROOM_NO, ROOM_TY_ID, CONNECT_ID) VALUES ('" + c + "', '101', 'DLX', '5'), ('" + c + "', '102', 'STD', '5')");
+                f.Exec(db, "INSERT INTO YYINTM0105 (COMPANY_ID, INT_HOTEL_ID, CM_ID, A_IND, O1_IND, T1_IND) VALUES ('" + c + "', 'HT', 'STH', 1, 0, 0)");
+                f.Exec(db, "INSERT INTO YYINTM0107 (COMPANY_ID, INT_HOTEL_ID, CM_ID, RM_TY, A_ID, A_IND) VALUES ('" + c + "', 'HT', 'STH', 'DLX', 'DBL', 1), ('" + c + "', 'HT', 'STH', 'STD', 'SGL', 1)");
+                // A blocked booking (status 9) for nights 0 to 2 on room 101, whose earlier version was for last week.
+                f.Exec(db, "INSERT INTO FO_RESERVE (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT) VALUES ('" + c + "', 601, 9, 'DLX', '" + d(0) + "', '" + d(2) + "', '" + DateTime.Now.AddMinutes(5).ToString("MM/dd/yyyy HH:mm:ss") + "')");
+                f.Exec(db, "INSERT INTO FO_RESERVE1 (COMPANY_ID, RESERVE_NO, RESERVE_STATUS, ROOM_TY_ID, ARRIVAL_DT, DEPARTURE_DT, UPDATE_DT, BLOCK_ROOM_NO) VALUES ('" + c + "', 601, 1, 'DLX', '" + d(-9) + "', '" + d(-7) + "', '" + d(-9) + "', '101')");
+            }
+            Pos(db, "H1", d(0), "DLX", "A", "I", 2, "NULL", "NULL");
+            Pos(db, "H1", d(0), "STD", "A", "I", 1, "NULL", "NULL");
+            Pos(db, "H1", d(2), "DLX", "A", " ", 1, "NULL", "NULL");
+            f.Exec(db, "INSERT INTO FO_TRV_AGENT (COMPANY_ID, TRV_AGENT_ID, TRV_AGENT_NM, PARTY_TY_ID) VALUES ('H2', 'TA1', 'STH Channel', 'C')");
+            f.Exec(db, "INSERT INTO FO_RM_BLK (COMPANY_ID, RM_BLK_NO, ROOM_TY_ID, RATE_TY_ID, TRV_AGENT_ID, STATUS_IND, BLK_TYPE, FR_DT, TO_DT) VALUES ('H2', 1, 'DLX', 'BAR', 'TA1', 1, 1, '" + d(0) + "', '" + d(2) + "')");
+            f.Exec(db, "INSERT INTO FO_RM_BLK_POS (COMPANY_ID, RM_BLK_NO, ROOM_TY_ID, STATUS_DT, ROOM, TRN_TYPE) VALUES ('H2', 1, 'DLX', '" + d(1) + "', 3, 0)");
+            var want = new Dictionary<string, string[]>
+            {
+                ["H1"] = new[] { y(0) + " DLX 8", y(0) + " STD 3", y(1) + " DLX 10", y(1) + " STD 4", y(2) + " DLX 9" },
+                ["H2"] = new[] { y(0) + " DLX 0", y(0) + " STD 0", y(1) + " DLX 3", y(2) + " DLX 0", y(2) + " STD 0" },
+            };
+            foreach (string c in want.Keys)
+            {
+                clsDbUtil u = OpenUtil(f.ConnectionString(db));
+                var builds = new List<DataTable> { new clsCommonData().fnGetPartialInventoryData(c, u, "HT", "STH", y(0)) };
+                using (var con = new SqlConnection(f.ConnectionString(db)))
+                {
+                    con.Open();
+                    builds.Add(new clsCommonData().fnGetPartialInventoryDataAsync_NEW(c, u, "HT", "STH", y(0), con));
+                    builds.Add(await new clsCommonData().fnGetPartialInventoryDataAsync(c, u, "HT", "STH", y(0), con));
+                }
+                u.wsCloseConnection();
+                foreach (DataTable r in builds)
+                    Assert.Equal(want[c], r.Rows.Cast<DataRow>().Select(row => row["STATUS_DT"] + " " + row["ROOM_TY_ID"] + " " + row["ROOMS"]).OrderBy(x => x).ToArray());
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PostFendavex_ReleasesTheConnection_WhenTheReplyIsNotOk()
+        {
+            using (var ep = new Support.HttpEndpoint(b => "<Ack/>") { Fail = 202 })
+            {
+                // With one connection to the host, the second post waits until the first reply is closed.
+                System.Net.ServicePointManager.FindServicePoint(new Uri(ep.Url)).ConnectionLimit = 1;
+                var cd = new clsCommonData();
+                var posts = System.Threading.Tasks.Task.Run(() => cd.wHttpPostFENDAVEX(ep.Url, "<A/>") + cd.wHttpPostFENDAVEX(ep.Url, "<B/>"));
+                Assert.Same(posts, await System.Threading.Tasks.Task.WhenAny(posts, System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(20))));
+                Assert.Equal("", await posts);
+                Assert.Equal(2, ep.Posts.Count);
+            }
+        }
     }
 }

@@ -490,8 +490,7 @@ namespace ChannelManagerLib
                             CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, serialno, blkroomno, connection);
                         if (dtResult1.Rows.Count > 0)
                         {
-                            // Contains is a substring test on SOURCE_STATUS.
-                            var addRows = dtResult1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
+                            var addRows = dtResult1.AsEnumerable().ToList();
                             addRows.ForEach(r => dtMain.ImportRow(r));
                         }
                     }
@@ -528,7 +527,7 @@ namespace ChannelManagerLib
                                     CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1, "", connection);
                                 if (dtResvMod1.Rows.Count > 0)
                                 {
-                                    var addRows = dtResvMod1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true).ToList();
+                                    var addRows = dtResvMod1.AsEnumerable().ToList();
                                     addRows.ForEach(r => dtMain.ImportRow(r));
                                 }
                             }
@@ -599,9 +598,8 @@ namespace ChannelManagerLib
                         dtBlkRoom1 = await FnGetRmPosForGDSAsync(crCompId, RESDT_F, RESDT_T, lstrRmTypeId, objDb, 0, "0", crGDSCode, CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1, "",connection);
                         if (dtBlkRoom1.Rows.Count > 0)
                         {
-                            // Only rows whose SOURCE_STATUS contains "2" are kept, and each is
-                            // copied into a new dtMain row.
-                            dtBlkRoom1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("2") == true).Select(Rm =>
+                            // Each row is copied into a new dtMain row.
+                            dtBlkRoom1.AsEnumerable().Select(Rm =>
                             {
                                 DataRow newRow = dtMain.NewRow();
                                 newRow["STATUS_DT"] = Rm.Field<string>("STATUS_DT");
@@ -645,7 +643,7 @@ namespace ChannelManagerLib
                                 CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"",connection);
                             if (dtCkin1.Rows.Count > 0)
                             {
-                                dtCkin1.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(r => dtMain.ImportRow(r));
+                                dtCkin1.AsEnumerable().ToList().ForEach(r => dtMain.ImportRow(r));
                             }
                         }
                     }
@@ -682,7 +680,7 @@ namespace ChannelManagerLib
                                             CB_N6_IND, CB_CONNECT_IND, CB_J_IND, CB_T1_IND, CB_O1_IND, 1,"",connection);
                                         if (dtCkin3.Rows.Count > 0)
                                         {
-                                            dtCkin3.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("1") == true).ToList().ForEach(r => dtMain.ImportRow(r));
+                                            dtCkin3.AsEnumerable().ToList().ForEach(r => dtMain.ImportRow(r));
                                         }
                                     }
                                 }
@@ -701,21 +699,22 @@ namespace ChannelManagerLib
                 {
                     dtRmPosFilter = dtMain.Clone();
                     var dtV = dtMain.DefaultView;
-                    // Text sort on yyyy/MM/dd matches date order.
-                    dtV.Sort = "STATUS_DT ASC";
+                    // Text sort on yyyy/MM/dd matches date order; each date's rows are then in
+                    // room type order.
+                    dtV.Sort = "STATUS_DT ASC, ROOM_TY_ID ASC";
                     dtMain = dtV.ToTable();
                     string strStDt = "", strRmType = "";
 
                     DataRow dR = null;
                     if (dtMain.Rows.Count > 0)
-                        dtMain.AsEnumerable().Where(r => r.Field<string>("SOURCE_STATUS").Contains("0") == true
-                        || r.Field<string>("SOURCE_STATUS").Contains("2") == true).ToList().ForEach(z =>
+                        dtMain.AsEnumerable().ToList().ForEach(z =>
                         {
 
-                            // A row is written for the previous date when the date changes. The
-                            // first row only seeds strStDt.
-                            if ((z.Field<string>("STATUS_DT") != strStDt && strStDt != ""))
+                            // A row is written for each date and room type, at its first row.
+                            if (z.Field<string>("STATUS_DT") != strStDt || z.Field<string>("ROOM_TY_ID") != strRmType)
                             {
+                                strStDt = z.Field<string>("STATUS_DT");
+                                strRmType = z.Field<string>("ROOM_TY_ID");
                                 dR = dtRmPosFilter.NewRow();
                                 dR["STATUS_DT"] = strStDt;
                                 dR["ROOM_TY_ID"] = strRmType;
@@ -723,8 +722,6 @@ namespace ChannelManagerLib
                                     .Select(p => p.Field<string>("ROOMS")).FirstOrDefault() ?? DBNull.Value;
                                 dtRmPosFilter.Rows.Add(dR);
                             }
-                            strStDt = z.Field<string>("STATUS_DT");
-                            strRmType = z.Field<string>("ROOM_TY_ID");
                         });
                 }
             }
