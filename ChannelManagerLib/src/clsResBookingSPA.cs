@@ -1001,6 +1001,7 @@ namespace ChannelManagerLib
                 LogFileErr("step29" + er.ToString());
                 objTrn.CloseConnection(false);
                 string strError = er.ToString().Trim();
+                return false;
             }
             return true;
         }
