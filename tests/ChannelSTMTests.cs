@@ -201,8 +201,12 @@ namespace Tests
                 rows.Add(r[0] + ":" + r[1] + "+" + r[2]);
             Assert.Equal("101:2+1 102:1+0", string.Join(" ", rows));
 
-            // STM2001 and STM2002 in one message, the second at another rate.
-            string r1 = Message("Book", "STM2001", "m5", "2030-06-14", "2030-06-15", 2);
+            // STM2001 and STM2002 in one message, the second at another rate, both in USD: each tariff is kept in USD
+            // and in INR at the latest USD rate in force on the arrival (83).
+            f.Exec(db, "UPDATE YYINTM0101 SET GDS_CURRENCY_IND = 1");
+            f.Exec(db, "UPDATE YYINTM0105 SET FORN_CURR_IND = 1");
+            f.Exec(db, "INSERT INTO MST_CURRENCY1 (CURRENCY_ID, E_DT, SALE_CONV_RATE) VALUES ('USD', '2030-01-01', 80), ('USD', '2030-05-01', 83), ('USD', '2030-07-01', 90)");
+            string r1 = Message("Book", "STM2001", "m5", "2030-06-14", "2030-06-15", 2).Replace("INR", "USD");
             string r2 = Message("Book", "STM2002", "m6", "2030-06-16", "2030-06-17", 1).Replace("100.00", "150.00");
             int h = r2.IndexOf("<HotelReservation "), he = r2.IndexOf("</HotelReservations>");
             Assert.True(Inter(db).crProcessBooking(r1.Insert(r1.IndexOf("</HotelReservations>"), r2.Substring(h, he - h))));
@@ -210,6 +214,10 @@ namespace Tests
             foreach (System.Data.DataRow r in f.Query(db, "SELECT R_NO, T_DT, T_TR FROM AAFO0M0018 WHERE R_NO > 102 ORDER BY R_NO, T_DT").Rows)
                 rows.Add(r[0] + ":" + ((DateTime)r[1]).ToString("MMdd") + "=" + Convert.ToDecimal(r[2]));
             Assert.Equal("103:0614=100.00 104:0616=150.00", string.Join(" ", rows));
+            rows.Clear();
+            foreach (System.Data.DataRow r in f.Query(db, "SELECT RESERVE_NO, CURRENCY_ID, TARIFF_FORN, TARIFF FROM FO_RESERVE WHERE RESERVE_NO > 102 ORDER BY RESERVE_NO").Rows)
+                rows.Add(r[0] + ":" + r[1].ToString().Trim() + " " + Convert.ToDecimal(r[2]) + "=" + Convert.ToDecimal(r[3]));
+            Assert.Equal("103:USD 100.00=8300.00 104:USD 150.00=12450.00", string.Join(" ", rows));
         }
 
         private static List<string> Availability(string post)

@@ -63,7 +63,7 @@ namespace ChannelManagerLib
                             DateTime vdt = wsAdt.wFormatDate();
                             wsTramt_f = Math.Round(Convert.ToDouble(crTariffForn), 2);
 
-                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID=@CurrencyId AND E_DT<='" + vdt.ToString("yyyy-MM-dd") + "'";
+                            crSql = "SELECT TOP 1 SALE_CONV_RATE FROM MST_CURRENCY1 WHERE CURRENCY_ID=@CurrencyId AND E_DT<='" + vdt.ToString("yyyy-MM-dd") + "' ORDER BY E_DT DESC";
                             cmdTran.CommandText = crSql;
                             cmdTran.Parameters.Clear();
                             cmdTran.Parameters.AddWithValue("@CurrencyId", crCurrency);
