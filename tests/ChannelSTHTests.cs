@@ -298,8 +298,14 @@ namespace Tests
                 DateTime arrival = DateTime.Now.Date.AddDays(5);
                 var inter = Inter(db);
                 Assert.True(inter.crProcessBooking(Message("Commit", "BK4001", arrival, 2, ("BK4001-1", "DLX-OTA", 2))), inter.crData);
+                // The booking carries a deposit, refunded on the cancel.
+                f.Exec(db, "UPDATE YYINTM0105 SET ADV_AMT_IND = 1");
+                f.Exec(db, "UPDATE FO_RESERVE SET DEPOSIT_AMT = 500");
+                f.Exec(db, "INSERT INTO FO_MISC_SNO (COMPANY_ID, MISC_TY_ID, PRF, SNO, DISP_SNO) VALUES ('H1', 'R', 'RF', 10, 20)");
                 inter = Inter(db);
                 Assert.True(inter.crProcessBooking(Message("Cancel", "BK4001", arrival, 2, ("BK4001-1", "DLX-OTA", 2))), inter.crData);
+                Assert.Equal(500m, Convert.ToDecimal(f.Scalar(db, "SELECT AMT FROM FO_MISC_TRN WHERE MISC_TY_ID = 'R'")));
+                Assert.Equal(DateTime.UtcNow.Date, Convert.ToDateTime(f.Scalar(db, "SELECT TRN_DT FROM FO_MISC_TRN WHERE MISC_TY_ID = 'R'")).Date);
 
                 var doc = new XmlDocument();
                 doc.LoadXml(inter.crData);
@@ -373,6 +379,18 @@ namespace Tests
                 Assert.NotEqual(9, Convert.ToInt32(lines[0]["RESERVE_STATUS"]));
                 Assert.Equal(9, Convert.ToInt32(lines[1]["RESERVE_STATUS"]));
                 Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT SUM(ROOMS) FROM FO_ROOM_POS WHERE IN_OUT_IND = 'I'")));
+
+                // The kept line carries a deposit: cancelling it saves one refund, dated today.
+                f.Exec(db, "UPDATE YYINTM0105 SET ADV_AMT_IND = 1");
+                f.Exec(db, "UPDATE FO_RESERVE SET DEPOSIT_AMT = 500 WHERE O_NM_LINE = 'BK6001-1'");
+                f.Exec(db, "INSERT INTO FO_MISC_SNO (COMPANY_ID, MISC_TY_ID, PRF, SNO, DISP_SNO) VALUES ('H1', 'R', 'RF', 10, 20)");
+                inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("Modify", "BK6001", arrival, 2, ("BK6001-1|Cancel", "DLX-OTA", 2))), inter.crData);
+                Assert.Equal(9, Convert.ToInt32(f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE O_NM_LINE = 'BK6001-1'")));
+                var refund = f.Query(db, "SELECT AMT, TRN_DT FROM FO_MISC_TRN WHERE MISC_TY_ID = 'R'").Rows;
+                Assert.Equal(1, refund.Count);
+                Assert.Equal(500m, Convert.ToDecimal(refund[0]["AMT"]));
+                Assert.Equal(DateTime.UtcNow.Date, Convert.ToDateTime(refund[0]["TRN_DT"]).Date);
             }
         }
 

@@ -687,6 +687,7 @@ namespace ChannelManagerLib
                             crWebSourceCode = strResSrc,
                             crRMode = crResMode,
                             crPortal = wsPortal,
+                            crHotelCode = AHotelCode,
                             crWebToken = crWebTokenTxt,
                             crPropertyID = PropertyIdInter
                         };

@@ -161,11 +161,12 @@ namespace ChannelManagerLib
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crttsy = cGmtUpdDt.Split(' ');
+                            crSqlComm.CommandText = "SELECT " + cGmtUpdDt;
+                            string[] crttsy = Convert.ToString(crSqlComm.ExecuteScalar()).Split(' ');
                             objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
                         }
                     }
-                    catch (Exception exp) { }
+                    catch (Exception exp) { throw; }
                     #endregion
                     SQL = " Update Fo_Reserve Set A2_Ind = Reserve_Status," +
                           "Canc_No = " + criNewTrnNo + ", Canc_Reason = '" + fnSqlText(crWebSourceCode) + "', Canc_Req_By = '" + fnSqlText(crUser) + "'," +
@@ -386,11 +387,12 @@ namespace ChannelManagerLib
                         sCmd.Parameters.Clear();
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crttsy = cGmtUpdDt.Split(' ');
+                            sCmd.CommandText = "SELECT " + cGmtUpdDt;
+                            string[] crttsy = Convert.ToString(sCmd.ExecuteScalar()).Split(' ');
                             objcdata.fnSaveAdvanceAmount(crCompanyID, sCmd, crConString, crGuestname, crttsy[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser, true);
                         }
                     }
-                    catch (Exception exp) { }
+                    catch (Exception exp) { throw; }
                     #endregion
                     sCmd.Parameters.Clear();
                     sCmd.Parameters.AddWithValue("@CompanyId", crCompanyID);
