@@ -324,8 +324,12 @@ namespace Tests
                 Assert.NotNull(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//o:OTA_HotelResModifyNotifRS/o:Success", ns));
                 Assert.Equal("Rao, Sunil", f.Scalar(db, "SELECT GUEST1_NM FROM FO_RESERVE WHERE O_NM = 'SX2002'").ToString());
 
-                // The channel's cancel cancels it and frees its rooms.
+                // The channel's cancel cancels it, frees its rooms and refunds its deposit of 500 on the day.
+                f.Exec(db, "UPDATE YYINTM0105 SET ADV_AMT_IND = 1");
+                f.Exec(db, "UPDATE FO_RESERVE SET DEPOSIT_AMT = 500 WHERE RESERVE_NO = " + resNo);
+                f.Exec(db, "INSERT INTO FO_MISC_SNO (COMPANY_ID, MISC_TY_ID, PRF, SNO, DISP_SNO) VALUES ('HX', 'R', 'RF', 10, 20)");
                 Assert.True(inter.crProcessBooking(Cancel("SX2001")), inter.crData);
+                Assert.Equal(DateTime.UtcNow.Date, Convert.ToDateTime(f.Scalar(db, "SELECT TRN_DT FROM FO_MISC_TRN WHERE MISC_TY_ID = 'R' AND RESERVE_NO = " + resNo)).Date);
                 Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
             }

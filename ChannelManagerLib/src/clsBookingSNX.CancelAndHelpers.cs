@@ -170,11 +170,12 @@ namespace ChannelManagerLib
                         advamtind = Convert.ToInt16(crSqlComm.ExecuteScalar());
                         if (advamtind == 1 && crGussetadvanceamount > 0)
                         {
-                            string[] crDtTmParts = cGMTTime5.Split(' ');
+                            crSqlComm.CommandText = "SELECT " + cGMTTime5;
+                            string[] crDtTmParts = Convert.ToString(crSqlComm.ExecuteScalar()).Split(' ');
                             objcdata.fnSaveAdvanceAmount(crCompanyID, crSqlComm, crConString, crGuestname, crDtTmParts[0].ToString(), crResNo.ToString(), crGussetadvanceamount.ToString("0.00"), crCurrency, crUser,true);
                         }
                     }
-                    catch (Exception exp) { }
+                    catch (Exception exp) { throw; }
                     #endregion
                     crSqlComm.Parameters.Clear();
                     crSqlComm.Parameters.AddWithValue("@CompanyID", crCompanyID);
@@ -257,6 +258,7 @@ namespace ChannelManagerLib
             }
             catch (Exception e)
             {
+                if (objDb.wsCon.State == ConnectionState.Open) objDb.wsCloseConnection(false, true);
                 if (e.ToString().Contains("Block Rooms not available"))
                     crResult = "Block Rooms not available in Travel Agent Block";
                 else if (e.ToString().Contains("ROOMS NOT AVAILABLE"))

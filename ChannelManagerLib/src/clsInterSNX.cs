@@ -718,6 +718,7 @@ namespace ChannelManagerLib
                             return false;
                         }
 
+                        objBook.crHotelCode = HotelCode;
                         crUId = objBook.crGetGDSUserRmRt(crWebSource, HotelCode, RoomType, RatePlan, strGdsCode);
 
                         DateTime sendTime = DateTime.Now;
