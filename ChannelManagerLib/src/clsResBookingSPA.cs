@@ -602,7 +602,7 @@ namespace ChannelManagerLib
                     K_Tax = Convert.ToInt32(dtPower.Rows[0]["D_IND"].ToString().Trim());
                 }
 
-                if (s_id == "") return false;
+                if (s_id == "") { objTrn.CloseConnection(false); return false; }
                 #endregion
 
                 #region "DELETE RESERVE"
@@ -614,7 +614,7 @@ namespace ChannelManagerLib
                         string resDb;
                         resDb = objCon.Getstringvalue(sqlPackage);
                         long reNo = Convert.ToInt64(resDb);
-                        if (reNo == 0) return false;
+                        if (reNo == 0) { objTrn.CloseConnection(false); return false; }
 
                         sqlPackage = "Select D_No from MMSP0M0001 Where Company_ID='" + cmpId + "' And O_ID='" + oid.Trim() + "' And R_No=" + reNo + "";
                         string dNo;
@@ -829,6 +829,7 @@ namespace ChannelManagerLib
                     if (sqlRESU != "1")
                     {
                         LogFileErr("step23" + sqlPackage);
+                        objTrn.CloseConnection(false);
                         return false;
                     }
                     #region "MMSP0M0002"
