@@ -848,6 +848,7 @@ namespace ChannelManagerLib
                         cHGuesRPH = crRmRow[0]["RPH"].ToString();
                         //'ResGuests'
                         clRmStay = cDs.Tables["ResGuests"];
+                        if (clRmStay == null) return false;
                         if (Mode == "A") crRmRow = clRmStay.Select("HotelResModify_Id = " + lHResMod_Id);
                         else crRmRow = clRmStay.Select("HotelReservation_Id = " + lHRes_Id);
                         if (crRmRow.Length == 0) { crError = "Element Missing - ResGuests"; return false; }
