@@ -291,11 +291,14 @@ namespace Tests
                 Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE EMAIL = 'anil@example.com'")));
 
-                // Two rooms at different rates, the second a day later, each with a child of 6: each room's nightly tariff rows
-                // and its child are its own.
+                // Two rooms at different rates, the second a day later, each with a child of 6, and one guest entry for both: each
+                // room's nightly tariff rows and its child are its own, and both rooms are the guest's.
                 inter.crGdsCh1AgLmt = "0-12";
-                Assert.True(inter.crProcessBooking(Message("SX2003", arrival, 2, false, 1400, 1800).Replace("Count=\"2\"/>", "Count=\"2\"/><GuestCount AgeQualifyingCode=\"8\" Age=\"6\" Count=\"1\"/>")), inter.crData);
-                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM = 'SX2003' AND CHILD = 1")));
+                string two = Message("SX2003", arrival, 2, false, 1400, 1800);
+                int g = two.LastIndexOf("<ResGuest ");
+                two = two.Remove(g, two.IndexOf("</ResGuests>") - g);
+                Assert.True(inter.crProcessBooking(two.Replace("Count=\"2\"/>", "Count=\"2\"/><GuestCount AgeQualifyingCode=\"8\" Age=\"6\" Count=\"1\"/>")), inter.crData);
+                Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM = 'SX2003' AND CHILD = 1 AND GUEST1_NM = 'Rao, Anil'")));
                 var nights = new List<string>();
                 foreach (DataRow n in f.Query(db, "SELECT B.TARIFF, A.T_DT, A.T_TR FROM AAFO0M0018 A JOIN FO_RESERVE B ON B.RESERVE_NO = A.R_NO WHERE B.O_NM = 'SX2003' ORDER BY B.RESERVE_NO, A.T_DT").Rows)
                     nights.Add(n["TARIFF"] + " " + ((DateTime)n["T_DT"]).ToString("MM/dd") + " " + n["T_TR"]);

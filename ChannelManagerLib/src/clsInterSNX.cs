@@ -1144,7 +1144,7 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - ResGuest";
                                 return false;
                             }
-                            int iRes = Convert.ToInt16(dr25[i]["ResGuest_Id"]);
+                            int iRes = Convert.ToInt16(dr25[i < dr25.Length ? i : 0]["ResGuest_Id"]);
 
                             //---Profiles
                             dt = cDs.Tables["Profiles"];
