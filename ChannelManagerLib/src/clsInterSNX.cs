@@ -2161,6 +2161,7 @@ namespace ChannelManagerLib
                                 {
                                     iRateId = Convert.ToInt16(drRates[r]["Rate_Id"]);
                                     arrEffDt[r] = Convert.ToDateTime(drRates[r]["EffectiveDate"]);
+                                    arrExpDt[r] = Convert.ToDateTime(drRates[r]["ExpireDate"]);
                                 }
                                 catch (Exception exRate)
                                 {
