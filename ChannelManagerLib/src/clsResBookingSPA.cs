@@ -62,14 +62,11 @@ namespace ChannelManagerLib
                     if (HTab.Rows.Count > 0)
                     {
                         bldatafind = true;
-                        if (k == 0)
-                        {
-                            vSPA_PID = Convert.ToInt64(HTab.Rows[0]["GS_ID"]);
-                            vGstNo = Convert.ToString(HTab.Rows[0]["GS_Tl_Id"]);
-                            vGstFN = Convert.ToString(HTab.Rows[0]["GS_NM"]);
-                            vGstLN = Convert.ToString(HTab.Rows[0]["GS_NM1"]);
-                            vGstNm = Convert.ToString(HTab.Rows[0]["GS_N"]);
-                        }
+                        vSPA_PID = Convert.ToInt64(HTab.Rows[0]["GS_ID"]);
+                        vGstNo = Convert.ToString(HTab.Rows[0]["GS_Tl_Id"]);
+                        vGstFN = Convert.ToString(HTab.Rows[0]["GS_NM"]);
+                        vGstLN = Convert.ToString(HTab.Rows[0]["GS_NM1"]);
+                        vGstNm = Convert.ToString(HTab.Rows[0]["GS_N"]);
                         vSPA_GT_ID = vSPA_GT_ID + (vSPA_GT_ID != "" ? "#" : "") + vSPA_PID;
                         vSPA_GTit = vSPA_GTit + (vSPA_GTit != "" ? "#" : "") + vGstNo;
                         vSPA_GF_Nm = vSPA_GF_Nm + (k != 0 ? "#" : "") + vGstFN;
