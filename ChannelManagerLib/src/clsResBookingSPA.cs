@@ -99,7 +99,7 @@ namespace ChannelManagerLib
                             vSPA_GL_Nm = vSPA_GL_Nm + (vSPA_GL_Nm != "" ? "#" : "") + vGstLN;
                             vSPA_Gst = vSPA_Gst + (vSPA_Gst != "" ? "#" : "") + vGstNm;
                             GenderID = (Rows["Gend_ID"].ToString().Trim());
-                            if (string.IsNullOrEmpty(GenderID))
+                            if (!string.IsNullOrEmpty(GenderID))
                             {
                                 if (U2_IND == 1)
                                 {
