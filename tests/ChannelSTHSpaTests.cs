@@ -46,12 +46,12 @@ namespace Tests
             foreach (string ty in new[] { "C", "F", "G", "R" })
                 f.Exec(db, "INSERT INTO FO_TRN_TYPE (COMPANY_ID, TRN_TY_ID, TRN_SNO) VALUES ('H1', '" + ty + "', 100)");
             f.Exec(db, "INSERT INTO FO_GUEST_INFORM (COMPANY_ID, GUEST_INFORM_ID, GUEST_INFORM_TY_ID, GUEST_INFORM_NM) VALUES ('H1', 'MR', 'T', 'Mr.')");
-            // The DLX/BAR tariff carries package PK1 (a massage), which the price level maps to SPA outlet O1 of SPA company S1:
-            // SPA package SP1 at price list PL1 (2000), treatment T1 of 1 hour 30.
+            // The DLX/BAR tariff carries package PK1 (a massage, flagged B_IND), which the price level of rate BAR maps to SPA outlet O1
+            // of SPA company S1: SPA package SP1 at price list PL1 (2000), treatment T1 of 1 hour 30.
             f.Exec(db, "INSERT INTO FO_ROOM_TYPE_TARIFF (COMPANY_ID, ROOM_TY_ID, RATE_TY_ID, CURRENCY_ID, FROM_DT, TO_DT, TAR_SINGLE, TAR_DOUBLE, PK_ID) VALUES ('H1', 'DLX', 'BAR', 'INR', '"
                 + arrival.AddDays(-10).ToString("yyMMdd") + "', '" + arrival.AddDays(30).ToString("yyMMdd") + "', 1500, 1500, 'PK1')");
-            f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, SR_NO, C_UR, IT_NM, RT_A, RT_RM, CH_TY, CH_D, C_BY, U_BY) VALUES ('H1', 'PK1', 1, 'INR', 'Massage', 500, 500, '1', 1, 'U1', 'U1')");
-            f.Exec(db, "INSERT INTO AAFO0M0086 (COMPANY_ID, FO_P_ID, R_TY_ID, CURRENCY_ID, WEF, VALID_UPTO, S_CMP_ID, S_OUT_ID, S_P_ID, S_PR_ID) VALUES ('H1', 'PK1', 'DLX', 'INR', '"
+            f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, SR_NO, C_UR, IT_NM, RT_A, RT_RM, CH_TY, CH_D, C_BY, U_BY, B_IND) VALUES ('H1', 'PK1', 1, 'INR', 'Massage', 500, 500, '1', 1, 'U1', 'U1', 1)");
+            f.Exec(db, "INSERT INTO AAFO0M0086 (COMPANY_ID, FO_P_ID, R_TY_ID, CURRENCY_ID, WEF, VALID_UPTO, S_CMP_ID, S_OUT_ID, S_P_ID, S_PR_ID) VALUES ('H1', 'PK1', 'BAR', 'INR', '"
                 + DateTime.Now.AddDays(-30).ToString("MM/dd/yyyy") + "', '" + DateTime.Now.AddDays(60).ToString("MM/dd/yyyy") + "', 'S1', 'O1', 'SP1', 'PL1')");
             f.Exec(db, "INSERT INTO MMSP0M0106 (COMPANY_ID, O_ID, PK_ID, B_ID) VALUES ('S1', 'O1', 'SP1', 'REV1')");
             f.Exec(db, "INSERT INTO MMSP0M0107 (COMPANY_ID, O_ID, PK_ID, TR_ID) VALUES ('S1', 'O1', 'SP1', 'T1')");
@@ -78,7 +78,7 @@ namespace Tests
             Assert.Equal(1, res.Count);
             string rno = res[0]["RESERVE_NO"].ToString();
             // The tariff's package line is copied to the reservation, and the reservation points at the SPA booking.
-            Assert.Equal("Massage", Convert.ToString(f.Scalar(db, "SELECT IT_NM FROM AAFO0M0121 WHERE P_ID = 'PK1' AND R_NO = " + rno)).Trim());
+            Assert.Equal("Massage|1", Convert.ToString(f.Scalar(db, "SELECT RTRIM(IT_NM) + '|' + CONVERT(varchar, B_IND) FROM AAFO0M0121 WHERE P_ID = 'PK1' AND R_NO = " + rno)));
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM AAFO0M0279 WHERE RES_IND = 'R' AND P_ID = 'PK1' AND RESER_NO = " + rno)));
             Assert.Equal("S1/O1", res[0]["SP_CMP_ID"].ToString().Trim() + "/" + res[0]["SP_O_ID"].ToString().Trim());
             // The SPA outlet's day sheet (numbered from its own counter) and SPA reservation 41, of package SP1 for the guest on the arrival day.

@@ -468,7 +468,6 @@ namespace ChannelManagerLib
                             htmap.Add("P_IND", null);
                             htmap.Add("C_UR", dtTarrifProfile.Rows[row]["C_UR"].ToString().Trim());
                             htmap.Add("Q_TY", 1);
-                            if (dtTarrifProfile.Rows[row]["b_ind"].ToString().Trim() == "1") htmap.Add("b_Ind", 1);
                             htmap.Add("IT_ID", null);
                             htmap.Add("IT_NM", dtTarrifProfile.Rows[row]["IT_NM"].ToString().Trim());
                             htmap.Add("RT_A", dtTarrifProfile.Rows[row]["RT_A"].ToString().Trim());
@@ -477,7 +476,7 @@ namespace ChannelManagerLib
                             htmap.Add("RT_C3", null);
                             htmap.Add("RT_RM", dtTarrifProfile.Rows[row]["RT_RM"].ToString().Trim());
                             htmap.Add("CH_TY", dtTarrifProfile.Rows[row]["CH_TY"].ToString().Trim());
-                            htmap.Add("B_IND", null);
+                            htmap.Add("B_IND", dtTarrifProfile.Rows[row]["b_ind"].ToString().Trim() == "1" ? (object)1 : null);
                             htmap.Add("C_IND", null);
                             htmap.Add("H_IND", "P");
                             htmap.Add("C_BY", dtTarrifProfile.Rows[row]["C_BY"].ToString().Trim());
@@ -565,7 +564,7 @@ namespace ChannelManagerLib
                     pax = Convert.ToInt32(dtRes.Rows[0]["PAX"].ToString().Trim());
                     strDdate = dtRes.Rows[0]["DEPARTURE_DT"].ToString().Trim();
                     curr = (dtRes.Rows[0]["CURRENCY_ID"].ToString().Trim());
-                    rateTypeId = (dtRes.Rows[0]["ROOM_TY_ID"].ToString().Trim());
+                    rateTypeId = (dtRes.Rows[0]["RATE_TY_ID"].ToString().Trim());
                     disCPer = Convert.ToDecimal(dtRes.Rows[0]["TARIFFDISCPER"] != null && dtRes.Rows[0]["TARIFFDISCPER"].ToString().Trim() != "" ? Convert.ToDouble(dtRes.Rows[0]["TARIFFDISCPER"].ToString().Trim()) : 0);
                     disCAmt = Convert.ToDecimal(dtRes.Rows[0]["TARIFFDISCAMT"] != null && dtRes.Rows[0]["TARIFFDISCAMT"].ToString().Trim() != "" ? Convert.ToDouble(dtRes.Rows[0]["TARIFFDISCAMT"].ToString().Trim()) : 0);
                 }
