@@ -70,6 +70,17 @@ namespace Tests
             Assert.Equal("C", am.Rows[0]["TRN_IND"].ToString().Trim());
             Assert.Equal(501m, Convert.ToDecimal(am.Rows[0]["AMT"]));
             Assert.Equal(Day, Convert.ToDateTime(f.Scalar(db, "SELECT VOUCHER_DT FROM FC_GUEST_CHR WHERE REG_NO = 9001 AND CHR_TRN_TY_ID = 'G'")).Date);
+
+            // The same amenity issued without a charge amount cannot be posted: the tariff stands, but the night is not reported as all posted.
+            db = NewDb();
+            f.Exec(db, "UPDATE FO_CONT SET ZZ_IND = 1");
+            f.Exec(db, "UPDATE MST_CURRENCY SET SALE_CONV_RATE = 1");
+            f.Exec(db, "INSERT INTO FO_GUEST_ITEM (COMPANY_ID, GUEST_ITEM_ID, CHR_TY, REVENUE_ID) VALUES ('H1', 'WB', 'S', 'RM')");
+            f.Exec(db, "INSERT INTO FO_CHECKIN_GUEST_ITEM (COMPANY_ID, REG_NO, SR_NO, GUEST_ITEM_ID, A_IND, CHR_AMT, I_QTY, R_QTY, C_ID, C_NO, I_DT) VALUES ('H1', 9001, 1, 'WB', 'C', NULL, 2, 0, 'INR', 0, '" + Day.ToString("MM/dd/yyyy") + "')");
+            JObject r = Post(db);
+            Assert.Equal("0", (string)r["RETTRFALL"]);
+            Assert.Equal("1", (string)r["NOTRFPOSTED"]);
+            Assert.Equal(0, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM FC_ROOM_TRN WHERE REG_NO = 9001 AND REF_TRN_TY_ID = 'G'")));
         }
 
         [Fact]

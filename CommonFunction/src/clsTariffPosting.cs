@@ -837,8 +837,9 @@ namespace CommonFunction{
                         sqlTrans.Commit();sqlconn.Close();
 
                         // Post Spl Amt Charges
+                        bool SpAmRet = true;
                         if (CHSTAXAPPLPKG == 1){
-                            fnPostSpAmChrg(CompId , UserID, AccDt );
+                            SpAmRet = fnPostSpAmChrg(CompId , UserID, AccDt );
                         }
 
                         if (hashFlag == 0) { 
@@ -856,14 +857,14 @@ namespace CommonFunction{
                             eSingleH.AppendChild(eSingleV);
                             eSingleV = null;
                             eSingleV = Sxdoc.CreateElement("RETTRFALL");
-                            eSingleV.InnerText ="1";
+                            eSingleV.InnerText = SpAmRet ? "1" : "0";
                             eSingleH.AppendChild(eSingleV);
                         }
                         else {
                             hst.Add("ERRMSG", "");
                             hst.Add("NOTRFPOSTED", NoTariffPosted.ToString());
                             hst.Add("NOPLANPOSTED", NoPlanPosted.ToString());
-                            hst.Add("RETTRFALL", "1");
+                            hst.Add("RETTRFALL", SpAmRet ? "1" : "0");
                         } 
 
                         Strsql = "Update FO_CONT Set H4_Dt='" + AccDt + "' Where company_id='" + CompId + "'";
