@@ -469,7 +469,7 @@ namespace WinTariffPosting
                         }
                         else
                         {
-                            sqlCmdTxt = "SELECT sysdate from dual ";
+                            sqlCmdTxt = "SELECT TO_CHAR(SYSDATE,'HH24:MI') AS CURTM FROM DUAL ";
                             OrlCmd.CommandText = sqlCmdTxt;
                             strCTime = Convert.ToString(OrlCmd.ExecuteScalar());
                         }
