@@ -427,7 +427,15 @@ namespace Tests
                 Assert.Equal("12/29", card[0]["C_EX"].ToString().Trim());
                 Assert.Equal("ANIL RAO", card[0]["C_AT_A"].ToString().Trim());
                 Assert.Equal("4111111111111111", new CommonFunction.Encrypt_Decrypt().Decrypt("K1", card[0]["C_ID"].ToString().Trim()));
-                Assert.NotEqual("SUPPLIER1", Convert.ToString(f.Scalar(db, "SELECT TKN FROM INTERFACE_SETTINGS")).Trim());
+                // The new token is kept apart from the supplier key it was asked for with.
+                Assert.Equal("SUPPLIER1", Convert.ToString(f.Scalar(db, "SELECT TKN FROM INTERFACE_SETTINGS")).Trim());
+                Assert.NotEqual("", Convert.ToString(f.Scalar(db, "SELECT REFRESH_TKN FROM INTERFACE_SETTINGS")).Trim());
+
+                // A second booking within the token's 30 minutes fetches its card with the kept token.
+                File.WriteAllText(Path.Combine(cm.Data, "queue", "STHCC", "STH01", "BK7002.json"), "{\"data\":\"5500000000000004\",\"expiry_date\":\"11/28\",\"card_holder_name\":\"RAVI RAO\",\"cvv\":\"456\"}");
+                inter = Inter(db);
+                Assert.True(inter.crProcessBooking(Message("Commit", "BK7002", DateTime.Now.Date.AddDays(5), 1, ("BK7002-1", "DLX-OTA", 2))), inter.crData);
+                Assert.Equal("RAVI RAO", Convert.ToString(f.Scalar(db, "SELECT C_AT_A FROM AAFO0M0919 WHERE C_EX = '11/28'")).Trim());
             }
         }
 

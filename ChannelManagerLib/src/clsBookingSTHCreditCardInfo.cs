@@ -243,6 +243,7 @@ namespace ChannelManagerLib
                 {
                     this.apiUrl = dtable.Rows[0]["CALL_URL"].ToString().Trim();
                     ReFreshTkn = dtable.Rows[0]["REFRESH_TKN"].ToString().Trim();
+                    TokenGenerateKey = ReFreshTkn;
                     // DataTable column lookup ignores case, so "dtDiff" reads the DTDIFF alias.
                     // DTDIFF is minutes since U_DT.
                     TokenValDate = dtable.Rows[0]["dtDiff"].ToString();
@@ -259,7 +260,7 @@ namespace ChannelManagerLib
                     TokenGenerateKey = GenerateAccessToken(iHotelCode);
                     // U_DT is stamped with the same gmtDt used for DTDIFF, so the next check
                     // starts the age at 0.
-                    SqlQry = " UPDATE INTERFACE_SETTINGS SET TKN='" + SqlEscape(TokenGenerateKey) + "', U_DT = '" + SqlEscape(gmtDt) + "'  WHERE INT_TYPE = 'STHCC' and company_id='" + SqlEscape(CompanyId.Trim()) + "' ";
+                    SqlQry = " UPDATE INTERFACE_SETTINGS SET REFRESH_TKN='" + SqlEscape(TokenGenerateKey) + "', U_DT = '" + SqlEscape(gmtDt) + "'  WHERE INT_TYPE = 'STHCC' and company_id='" + SqlEscape(CompanyId.Trim()) + "' ";
                     objDb.wsInsert(SqlQry);
                 }                
             }
@@ -267,7 +268,7 @@ namespace ChannelManagerLib
             {               
                 ex.ToString();                             
             }        
-            // TokenGenerateKey is assigned in this method only on the regeneration path.
+            // TokenGenerateKey is the stored REFRESH_TKN, or the new token on the regeneration path.
             return TokenGenerateKey;
         }
 
