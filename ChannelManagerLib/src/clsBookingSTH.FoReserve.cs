@@ -670,6 +670,8 @@ namespace ChannelManagerLib
                 }
                 catch (Exception ex)
                 {
+                    wsPmEno = 0;
+                    throw;
                 }
                 strColumns = "Company_Id,";
                 strValues = strValues + "'" + crCompanyID + "',";

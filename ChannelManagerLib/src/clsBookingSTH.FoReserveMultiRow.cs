@@ -721,6 +721,8 @@ namespace ChannelManagerLib
                 }
                 catch (System.Exception excep)
                 {
+                    wsPmEno = 0;
+                    throw;
                 }
 
                 cmdTran.Parameters.Clear();
