@@ -1120,27 +1120,31 @@ namespace ChannelManagerLib
                                 }
                                 catch (Exception ex) { }
                                 try { cmState = crFRow1[0]["StateProv"].ToString(); cmState = cmState.Replace("'", ""); } catch (Exception ex) { }
-                                if (clRmStay.Columns.Contains("AddressLine") == true)
+                                try
                                 {
-                                    cmAdd1 = crFRow1[0]["AddressLine"].ToString();
-                                    cmAdd1 = cmAdd1.Replace("'", "");
-                                }
-                                else
-                                {
-                                    clRmStay = cDs.Tables["AddressLine"];
-                                    if (clRmStay != null)
+                                    if (clRmStay.Columns.Contains("AddressLine") == true)
                                     {
-                                        DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + cmAddress_ID);
-                                        if (crFRow3.Length != 0)
+                                        cmAdd1 = crFRow1[0]["AddressLine"].ToString();
+                                        cmAdd1 = cmAdd1.Replace("'", "");
+                                    }
+                                    else
+                                    {
+                                        clRmStay = cDs.Tables["AddressLine"];
+                                        if (clRmStay != null)
                                         {
-                                            for (int j = 0; j < crFRow3.Length; j++)
+                                            DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + cmAddress_ID);
+                                            if (crFRow3.Length != 0)
                                             {
-                                                cmAdd1 = cmAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
+                                                for (int j = 0; j < crFRow3.Length; j++)
+                                                {
+                                                    cmAdd1 = cmAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
+                                                }
+                                                cmAdd1 = cmAdd1.Replace("'", "");
                                             }
-                                            cmAdd1 = cmAdd1.Replace("'", "");
                                         }
                                     }
                                 }
+                                catch (Exception ex) { }
                                 try
                                 {
                                     // Company country is taken from the CountryName element text,
@@ -1210,24 +1214,28 @@ namespace ChannelManagerLib
                                 catch (Exception ex) { }
                                 try { trState = crFRow1[0]["StateProv"].ToString(); trState = trState.Replace("'", ""); } catch (Exception ex) { }
                                 try { trCountry = crFRow1[0]["CountryName"].ToString(); trCountry = trCountry.Replace("'", ""); } catch (Exception ex) { }
-                                if (clRmStay.Columns.Contains("AddressLine") == true)
+                                try
                                 {
-                                    trAdd1 = crFRow1[0]["AddressLine"].ToString();
-                                    trAdd1 = trAdd1.Replace("'", "");
-                                }
-                                else
-                                {
-                                    clRmStay = cDs.Tables["AddressLine"];
-                                    if (clRmStay != null)
+                                    if (clRmStay.Columns.Contains("AddressLine") == true)
                                     {
-                                        DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + trAddress_ID);
-                                        for (int j = 0; j < crFRow3.Length; j++)
-                                        {
-                                            trAdd1 = trAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
-                                        }
+                                        trAdd1 = crFRow1[0]["AddressLine"].ToString();
                                         trAdd1 = trAdd1.Replace("'", "");
                                     }
+                                    else
+                                    {
+                                        clRmStay = cDs.Tables["AddressLine"];
+                                        if (clRmStay != null)
+                                        {
+                                            DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + trAddress_ID);
+                                            for (int j = 0; j < crFRow3.Length; j++)
+                                            {
+                                                trAdd1 = trAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
+                                            }
+                                            trAdd1 = trAdd1.Replace("'", "");
+                                        }
+                                    }
                                 }
+                                catch (Exception ex) { }
                             }
                             #endregion
 
@@ -1286,24 +1294,28 @@ namespace ChannelManagerLib
                                 catch (Exception ex) { }
                                 try { guState = crFRow1[0]["StateProv"].ToString(); guState = guState.Replace("'", ""); } catch (Exception ex) { }
                                 try { guCountry = crFRow1[0]["CountryName"].ToString(); guCountry = guCountry.Replace("'", ""); } catch (Exception ex) { }
-                                if (clRmStay.Columns.Contains("AddressLine") == true)
+                                try
                                 {
-                                    guAdd1 = crFRow1[0]["AddressLine"].ToString();
-                                    guAdd1 = guAdd1.Replace("'", "");
-                                }
-                                else
-                                {
-                                    clRmStay = cDs.Tables["AddressLine"];
-                                    if (clRmStay != null)
+                                    if (clRmStay.Columns.Contains("AddressLine") == true)
                                     {
-                                        DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + guAddress_ID);
-                                        for (int j = 0; j < crFRow3.Length; j++)
-                                        {
-                                            guAdd1 = guAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
-                                        }
+                                        guAdd1 = crFRow1[0]["AddressLine"].ToString();
                                         guAdd1 = guAdd1.Replace("'", "");
                                     }
+                                    else
+                                    {
+                                        clRmStay = cDs.Tables["AddressLine"];
+                                        if (clRmStay != null)
+                                        {
+                                            DataRow[] crFRow3 = clRmStay.Select("Address_Id=" + guAddress_ID);
+                                            for (int j = 0; j < crFRow3.Length; j++)
+                                            {
+                                                guAdd1 = guAdd1 + crFRow3[j].ItemArray[0].ToString().Trim() + " ";
+                                            }
+                                            guAdd1 = guAdd1.Replace("'", "");
+                                        }
+                                    }
                                 }
+                                catch (Exception ex) { }
                             }
                             #endregion
 
