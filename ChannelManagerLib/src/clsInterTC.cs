@@ -711,7 +711,7 @@ namespace ChannelManagerLib
                                 DataTable clServs = cDs.Tables["Service"];
                                 if (clResGloabl != null)
                                 {
-                                    for (int i = 0; i < clServs.Rows.Count; i++)
+                                    for (int i = 0; i < clServs.Select("Services_Id = " + lSers_Id).Length; i++)
                                     {
                                         crFndRow = clServs.Select("Services_Id = " + lSers_Id);
                                         int lServ_Id = Convert.ToInt16(crFndRow[i]["Service_Id"]);
