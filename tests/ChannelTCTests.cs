@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using ChannelManagerLib;
 using Tests.Support;
@@ -171,9 +172,28 @@ namespace Tests
             return x.ToString();
         }
 
+        // Puts text before the n-th (from 0) occurrence of at.
+        private static string Before(string s, string at, int n, string text)
+        {
+            int i = -1;
+            for (int k = 0; k <= n; k++) i = s.IndexOf(at, i + 1);
+            return s.Insert(i, text);
+        }
+
+        // An add-on service of the reservation: one of the named item at the price.
+        private static string Service(string item, int price) =>
+            "<Services><Service ServiceInventoryCode=\"" + item.ToUpper() + "\" Quantity=\"1\"><Price><Total AmountBeforeTax=\"" + price + ".00\" AmountAfterTax=\"" + price + ".00\" CurrencyCode=\"INR\"/></Price>"
+            + "<ServiceDetails><Comments><Comment><Text>" + item + "</Text></Comment></Comments></ServiceDetails></Service></Services>";
+
+        // A company profile without an address, after the guest's.
+        private static string Company(string msg) => msg.Replace("</ProfileInfo></Profiles>",
+            "</ProfileInfo><ProfileInfo><Profile ProfileType=\"3\"><Customer><PersonName><GivenName>Acme</GivenName><Surname>Acme Travels</Surname></PersonName></Customer></Profile></ProfileInfo></Profiles>");
+
         // Two new reservations in one message are saved against the mapped room type and rate, each at
-        // its own nightly rates and with the rate's package, and answered; one message's two modifications move
-        // both; a modification to more rooms than are free is refused.
+        // its own nightly rates and with the rate's package, its own comment, special request and add-on service,
+        // and answered; one message's two modifications move both; a modification to more rooms than are free is refused.
+        // Each carries a company profile without an address: the first message has no Address element, the
+        // modifications only the guests'.
         [Fact]
         public void Booking_NewIsSavedAndAnswered()
         {
@@ -186,10 +206,18 @@ namespace Tests
                 f.Exec(db, "INSERT INTO AAFO0M0120 (COMPANY_ID, P_ID, C_UR, IT_NM, RT_A, RT_RM, CH_TY) VALUES ('C1', 'PK1', 'INR', 'Chef''s Dinner', 500, 500, '1')");
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
-                Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival, 2, false, 1750, 2100)), inter.crData + " / " + inter.crError);
+                // The first room stay has a comment and a special request, the second neither.
+                const string note = "<Comments><Comment><Text>Late arrival</Text></Comment></Comments>";
+                string msg = Message("TC2001,TC2002", arrival, 2, false, 1750, 2100);
+                msg = Before(msg.Remove(msg.LastIndexOf(note), note.Length), "</RoomStay>", 0, "<SpecialRequests><SpecialRequest RequestCode=\"1\"><Text>Extra pillow</Text></SpecialRequest></SpecialRequests>");
+                msg = Before(Before(msg, "<ResGuests>", 0, Service("Breakfast", 300)), "<ResGuests>", 1, Service("Dinner", 500));
+                msg = Company(Regex.Replace(msg, "<Address>.*?</Address>", ""));
+                Assert.True(inter.crProcessBooking(msg), inter.crData + " / " + inter.crError);
                 Assert.Null(ChannelEndpoint.Doc(inter.crData).SelectSingleNode("//Errors"));
-                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002') ORDER BY O_NM").Rows;
+                var res = f.Query(db, "SELECT RESERVE_NO, ROOM_TY_ID, RATE_TY_ID, RESERVE_STATUS, ADULT, TARIFF, ARRIVAL_DT, DEPARTURE_DT, SP_INSTRUCT, SP_MESSAGE FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002') ORDER BY O_NM").Rows;
                 Assert.Equal(2, res.Count);
+                Assert.Equal("Comment:Late arrival; Enhancement:Breakfast Price-300.00 / Service :Extra pillow", res[0]["SP_INSTRUCT"] + " / " + res[0]["SP_MESSAGE"]);
+                Assert.Equal("Enhancement:Dinner Price-500.00 / ", res[1]["SP_INSTRUCT"].ToString().Trim() + " / " + res[1]["SP_MESSAGE"]);
                 Assert.Equal("DLX RACK 1 2 1750.00", res[0]["ROOM_TY_ID"] + " " + res[0]["RATE_TY_ID"] + " " + res[0]["RESERVE_STATUS"] + " " + res[0]["ADULT"] + " " + res[0]["TARIFF"]);
                 Assert.Equal("2100.00", res[1]["TARIFF"].ToString());
                 Assert.Equal(arrival + " " + arrival.AddDays(2), (DateTime)res[0]["ARRIVAL_DT"] + " " + (DateTime)res[0]["DEPARTURE_DT"]);
@@ -203,7 +231,7 @@ namespace Tests
                 f.Exec(db, "UPDATE FO_GUEST SET DOB = '1980-04-02'");
 
                 // One message modifies both: each moves a day on and becomes three nights.
-                Assert.True(inter.crProcessBooking(Message("TC2001,TC2002", arrival.AddDays(1), 3, true, 1750, 2100)), inter.crData);
+                Assert.True(inter.crProcessBooking(Company(Message("TC2001,TC2002", arrival.AddDays(1), 3, true, 1750, 2100))), inter.crData + " / " + inter.crError);
                 foreach (DataRow r in f.Query(db, "SELECT ARRIVAL_DT, DEPARTURE_DT FROM FO_RESERVE WHERE O_NM IN ('TC2001', 'TC2002')").Rows)
                     Assert.Equal(arrival.AddDays(1) + " " + arrival.AddDays(4), (DateTime)r["ARRIVAL_DT"] + " " + (DateTime)r["DEPARTURE_DT"]);
                 Assert.Contains("Ravi", f.Scalar(db, "SELECT GUEST1_NM FROM FO_RESERVE WHERE O_NM = 'TC2002'").ToString());
@@ -235,7 +263,7 @@ namespace Tests
         }
 
         // A message that lacks an element the channel must send is answered with the
-        // error and saves nothing.
+        // error and saves nothing; one whose stay date cannot be read fails, says why and saves nothing.
         [Fact]
         public void Booking_MessageMissingAnElementIsRejected()
         {
@@ -246,6 +274,12 @@ namespace Tests
                 string msg = Message("TC3001", DateTime.Today.AddDays(5), 2).Replace("<InHouseTimeSpan ", "<StaySpan ");
                 Assert.True(inter.crProcessBooking(msg));
                 Assert.Equal("Element Missing - InHouseTimeSpan", inter.crError);
+                Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
+
+                DateTime arrival = DateTime.Today.AddDays(5);
+                msg = Message("TC3002", arrival, 2).Replace("<TimeSpan Start=\"" + arrival.ToString("yyyy-MM-dd"), "<TimeSpan Start=\"" + arrival.ToString("yyyy-MM") + "-45");
+                Assert.False(inter.crProcessBooking(msg), inter.crData);
+                Assert.Contains("FormatException", inter.crError);
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
             }
         }

@@ -394,8 +394,8 @@ namespace ChannelManagerLib
             // later rows are not processed.
             foreach (DataRow clDr in cProfDt.Rows)
             {
-                // Any exception inside a reservation is caught and ignored, and processing moves
-                // on to the next root row.
+                // Any exception inside a reservation ends the request with false, its text kept as
+                // the error.
                 try
                 {
                     int bHRModifies_Id = 0, bHRes_Id = 0, bCancel_Id = 0;
@@ -603,10 +603,12 @@ namespace ChannelManagerLib
                     #region HotelResModifies/HotelReservation
                     // One pass per HotelResModify or HotelReservation row. Values not reset inside
                     // the loop, such as guest, company and agent fields, carry over from the
-                    // previous reservation.
+                    // previous reservation. The comment, add-on and special request texts start
+                    // afresh for each.
                     foreach (DataRow clDr1 in clBookChnnel.Rows)
                     {
                         int lHRes_Id = 0, lHResMod_Id = 0;
+                        cmITxt = ""; cmIText = null; cSpecialReq = null;
                         if (Mode == "A") lHResMod_Id = Convert.ToInt16(clDr1["HotelResModify_Id"]);
                         else lHRes_Id = Convert.ToInt16(clDr1["HotelReservation_Id"]);
                         // RoomStayReservation must be present and true. A false value stops the
@@ -1400,8 +1402,9 @@ namespace ChannelManagerLib
                         }
 
                         #region Special Requests
-                        // Both ids stay 0 when absent. Selecting by 0 then matches no nested rows.
-                        int lSpReqsId = 0, lCmntsId = 0;
+                        // Both ids stay -1 when absent, so selecting by them matches no nested rows
+                        // (the generated ids start at 0).
+                        int lSpReqsId = -1, lCmntsId = -1;
                         try
                         {
                             clRmStay = cDs.Tables["SpecialRequests"];
@@ -1449,17 +1452,20 @@ namespace ChannelManagerLib
                                 try
                                 {
                                     crRmRow = clRmStay.Select("RoomStay_Id = " + lRmStay_Id);
-                                    if (crRmRow.Length != 0) lCmntsId = Convert.ToInt16(crRmRow[0]["Comments_Id"]);
-                                    clRmStay = cDs.Tables["Comment"];
-                                    // These returns sit inside a try, but return is not an
-                                    // exception. A Comments table without a matching Comment ends
-                                    // the whole method with false.
-                                    if (clRmStay == null) return false;
-                                    crRmRow = clRmStay.Select("Comments_Id = " + lCmntsId);
-                                    if (crRmRow.Length == 0) return false;
-                                    cmITxt = "Comment:" + crRmRow[0]["Text"].ToString();
-                                    cmITxt = cmITxt.Replace("'", "");
-                                    cCmtName = crRmRow[0]["Name"].ToString();
+                                    if (crRmRow.Length != 0)
+                                    {
+                                        lCmntsId = Convert.ToInt16(crRmRow[0]["Comments_Id"]);
+                                        clRmStay = cDs.Tables["Comment"];
+                                        // These returns sit inside a try, but return is not an
+                                        // exception. This room stay's Comments without a Comment
+                                        // ends the whole method with false.
+                                        if (clRmStay == null) return false;
+                                        crRmRow = clRmStay.Select("Comments_Id = " + lCmntsId);
+                                        if (crRmRow.Length == 0) return false;
+                                        cmITxt = "Comment:" + crRmRow[0]["Text"].ToString();
+                                        cmITxt = cmITxt.Replace("'", "");
+                                        cCmtName = crRmRow[0]["Name"].ToString();
+                                    }
                                 }
                                 catch (Exception ex) { }
                                 // cmIText is null when no add-on was found. null != "" is true, so
@@ -2007,10 +2013,11 @@ namespace ChannelManagerLib
                 }
                 catch (Exception ex)
                 {
+                    crError = ex.ToString();
+                    return false;
                 }
             }
-            // Reached when all reservations were processed, and also when an exception inside the
-            // row loop was swallowed by the empty catch. Callers therefore get true in both cases.
+            // Reached when all reservations were processed.
             return true;
         }
         /// <summary>
