@@ -2407,7 +2407,7 @@ namespace ChannelManagerLib
                                     if (myTable == null)
                                         return false;
 
-                                    myRows2 = myTable.Select("Rate_Id = " + RoomRate_Id);
+                                    myRows2 = myTable.Select("Rate_Id = " + myRows1[0]["Rate_Id"]);
                                     if (myRows2.Length == 0)
                                     {
                                         crError = "Element Missing - Rate/Base";
