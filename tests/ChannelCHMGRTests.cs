@@ -327,6 +327,16 @@ namespace Tests
             foreach (DataRow r in f.Query(db, "SELECT ROOM_TY_ID, ADULT, CHILD, ADD1 FROM FO_RESERVE WHERE O_NM='BK4' ORDER BY RESERVE_NO").Rows)
                 rooms += r[0].ToString().Trim() + " " + r[1] + " " + r[2] + " " + r[3].ToString().Trim() + ";";
             Assert.Equal("DLX 2 1 1 Main Road Camp;STD 2 0 1 Main Road Camp;", rooms);
+
+            // Two reservations in one message: each is booked with its own guest and only its own guest's address.
+            inter = Chmgr(db);
+            Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>"
+                + Reservation("HotelReservation", "Commit", "BK5", arr, arr.AddDays(1), "", "").Replace("<Email>", "<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName></Address><Email>")
+                + Reservation("HotelReservation", "Commit", "BK6", arr, arr.AddDays(1), "", "").Replace("John", "Mary") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
+            string guests = "";
+            foreach (DataRow r in f.Query(db, "SELECT O_NM, GUEST1_NM, ADD1 FROM FO_RESERVE WHERE O_NM IN ('BK5', 'BK6') ORDER BY O_NM").Rows)
+                guests += r[0].ToString().Trim() + " " + r[1].ToString().Trim() + " " + r[2].ToString().Trim() + ";";
+            Assert.Equal("BK5 Smith, John 1 Main Road;BK6 Smith, Mary ;", guests);
         }
 
         [Fact]
@@ -393,6 +403,21 @@ namespace Tests
             inter = rtr("N");
             Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Commit", "RT5", arr, arr.AddDays(1), "", PosRtr))), inter.crError);
             Assert.Equal("0", f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM='RT4'").ToString());
+
+            // Two reservations in one message, the first priced night by night and with a child: each is booked once, with its
+            // own guest, only its own guest's address, its own rate and its own guest counts.
+            string night2 = arr.AddDays(1).ToString("yyyy-MM-dd");
+            inter = rtr("N");
+            Assert.True(inter.crProcessBooking(rs(Reservation("HotelReservation", "Commit", "RT6", arr, arr.AddDays(2), "", PosRtr)
+                    .Replace("<Email>", "<Address><AddressLine>1 Main Road</AddressLine><AddressLine>Camp</AddressLine><CityName>Pune</CityName></Address><Email>")
+                    .Replace("</GuestCounts>", "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/></GuestCounts>")
+                    .Replace("ExpireDate=\"" + arr.AddDays(2).ToString("yyyy-MM-dd") + "\"", "ExpireDate=\"" + night2 + "\"").Replace("</Rate></Rates>", "</Rate><Rate EffectiveDate=\"" + night2
+                        + "\" ExpireDate=\"" + arr.AddDays(2).ToString("yyyy-MM-dd") + "\" UnitMultiplier=\"1\"><Base AmountBeforeTax=\"120\" AmountAfterTax=\"120\" CurrencyCode=\"INR\"/></Rate></Rates>")
+                + Reservation("HotelReservation", "Commit", "RT7", arr, arr.AddDays(2), "", PosRtr).Replace("John", "Mary").Replace("\"100\"", "\"90\""))), inter.crError);
+            string booked = "";
+            foreach (DataRow r in f.Query(db, "SELECT O_NM, GUEST1_NM, ADD1, TARIFF, ADULT, CHILD FROM FO_RESERVE WHERE O_NM IN ('RT6', 'RT7') ORDER BY O_NM").Rows)
+                booked += r[0].ToString().Trim() + " " + r[1].ToString().Trim() + " " + r[2].ToString().Trim() + " " + Convert.ToInt32(r[3]) + " " + r[4] + " " + r[5] + ";";
+            Assert.Equal("RT6 Smith, John 1 Main Road Camp 100 2 1;RT7 Smith, Mary  90 2 0;", booked);
         }
 
         [Fact]

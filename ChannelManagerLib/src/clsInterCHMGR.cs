@@ -1391,7 +1391,7 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - ResGuest";
                                 return false;
                             }
-                            int rgId = Convert.ToInt16(crDtlRow[0]["ResGuest_Id"]);
+                            int rgId = Convert.ToInt16(crDtlRow[rId < crDtlRow.Length ? rId : 0]["ResGuest_Id"]);   // the room's own guest of this reservation, else its first
 
                             #endregion roomLoopGuestCountResGuest
 
@@ -1426,6 +1426,8 @@ namespace ChannelManagerLib
 
                             #region profileInfoCheck
                             crBIDDt = cDs.Tables["UniqueID"];
+                            foreach (string[] prfArr in new[] { arrCmpCd, eMailArr, mgGender, mgFName, mgLName, mgTitle, mgTel, mgFax, mgAdd1, mgAdd, mgCity, mgZip, mgStProv, mgCountry, Lst_CardHolderName, Lst_CardType, gsCardCode, gsCardNumber, gsExpireDate })
+                                Array.Clear(prfArr, 0, prfArr.Length);      // each room keeps only what its own profile gives, not an earlier room's
                             for (int rowcnt = 0; rowcnt < crProfInfoDt.Rows.Count; rowcnt++)
                             {
                                 int prfInfId = 0;
@@ -1436,7 +1438,7 @@ namespace ChannelManagerLib
                                 }
                                 else
                                 {
-                                    prfInfId = rId;
+                                    prfInfId = Convert.ToInt16(crProfInfoDt.Select("Profiles_Id = " + prfId)[0]["ProfileInfo_Id"]);
                                 }
 
                                 crProfDt = cDs.Tables["Profile"];

@@ -1013,7 +1013,7 @@ namespace ChannelManagerLib
                     }
                     catch (Exception exTC) { }
 
-                    foreach (DataRow myDataRow2 in myTable.Rows)
+                    foreach (DataRow myDataRow2 in myTable.Select("HotelReservation_Id = " + HotelReservation_Id))
                     {
 
                         int globalResId = 0, HotelResGlobalInfoId = 0, HotelResTPAExtension_Id = 0;
@@ -1143,6 +1143,7 @@ namespace ChannelManagerLib
                                 return false;
                             }
 
+                            adutsIds = 0; childIds = 0; infantIds = 0;
                             for (v = 0; v < myRows4.Length; v++)
                             {
 
@@ -1241,7 +1242,7 @@ namespace ChannelManagerLib
                                 crError = "Element Missing - ResGuest";
                                 return false;
                             }
-                            int ResGuest_Id = Convert.ToInt16(myRows4[0]["ResGuest_Id"]);
+                            int ResGuest_Id = Convert.ToInt16(myRows4[j < myRows4.Length ? j : 0]["ResGuest_Id"]);   // the room's own guest of this reservation, else its first
 
                             myTable = cDs.Tables["Profiles"];
                             if (myTable == null)
@@ -1267,10 +1268,12 @@ namespace ChannelManagerLib
                                 return false;
                             }
                             myTable2 = cDs.Tables["UniqueID"];
+                            foreach (String[] prfArr in new[] { gstNmAr, lsNmAr, ntTitleArr, genderArr, emAddArr, teleresAddArr, faxAddArr, addrIdArr, add1AddArr, cityAddArr, zipAddArr, stateAddArr, cntryAddArr, trCodeArr, crdHldNmArr, crdNoArr, crdTypArr, crdExpArr, cuCodeArr })
+                                Array.Clear(prfArr, 0, prfArr.Length);      // each room keeps only what its own profile gives, not an earlier room's
 
                             for (cAddress_Id = 0; cAddress_Id < myTable1.Rows.Count; cAddress_Id++)
                             {
-                                int Profileinfo_Id = j;
+                                int Profileinfo_Id = Convert.ToInt16(myTable1.Select("Profiles_Id = " + Profiles_Id)[0]["ProfileInfo_Id"]);
 
                                 myTable = cDs.Tables["Profile"];
                                 if (myTable == null)
@@ -1424,6 +1427,7 @@ namespace ChannelManagerLib
                                             myTable = cDs.Tables["AddressLine"];
                                             if (myTable != null)
                                             {
+                                                add1AddArr[0] = "";
                                                 myRowsR = myTable.Select("Address_Id=" + addrIdArr[0]);
                                                 for (el = 0; el < myRowsR.Length; el++)
                                                 {
@@ -1644,6 +1648,7 @@ namespace ChannelManagerLib
                                         myTable = cDs.Tables["AddressLine"];
                                         if (myTable != null)
                                         {
+                                            add1AddArr[1] = "";
                                             myRowsR = myTable.Select("Address_Id=" + addrIdArr[1]);
                                             if (myRowsR.Length != 0)
                                             {
@@ -1788,6 +1793,7 @@ namespace ChannelManagerLib
                                         myTable = cDs.Tables["AddressLine"];
                                         if (myTable != null)
                                         {
+                                            add1AddArr[2] = "";
                                             myRowsR = myTable.Select("Address_Id=" + addrIdArr[2]);
 
                                             for (el = 0; el < myRowsR.Length; el++)
@@ -2067,6 +2073,7 @@ namespace ChannelManagerLib
                                         myTable = cDs.Tables["AddressLine"];
                                         if (myTable != null)
                                         {
+                                            add1AddArr[4] = "";
                                             myRowsR = myTable.Select("Address_Id=" + addrIdArr[4]);
 
                                             for (el = 0; el < myRowsR.Length; el++)
