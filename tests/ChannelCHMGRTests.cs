@@ -311,7 +311,7 @@ namespace Tests
             Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE")));
         }
 
-        // Two rooms in one CHMGR message: each room is booked with its own guest counts, and the guest's
+        // Two rooms in one CHMGR message: each room is booked with its own guest counts, its own request and comment, and the guest's
         // address lines are taken once for each.
         [Fact]
         public void ChmgrBooking_TwoRoomsKeepTheirOwnGuestCountsAndAddress()
@@ -319,7 +319,9 @@ namespace Tests
             string db = BookingProperty("CHM");
             DateTime arr = DateTime.Today.AddDays(7);
             string msg = Reservation("HotelReservation", "Commit", "BK4", arr, arr.AddDays(1), "", "", "");
-            msg = msg.Insert(msg.IndexOf("</GuestCounts>"), "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/>")     // a child in the first room only
+            msg = msg.Insert(msg.IndexOf("<ResGuestRPHs>"), "<SpecialRequests><SpecialRequest RequestCode=\"LA\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests>"
+                + "<Comments><Comment><Text>Extra cot</Text></Comment></Comments>");                                          // a request and comment in the first room only
+            msg = msg.Insert(msg.IndexOf("</GuestCounts>"), "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/>")     // and a child
                 .Replace("<Email>", "<Address><AddressLine>1 Main Road</AddressLine><AddressLine>Camp</AddressLine><CityName>Pune</CityName><PostalCode>411001</PostalCode></Address><Email>");
             var inter = Chmgr(db);
             Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>" + msg + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
@@ -327,16 +329,20 @@ namespace Tests
             foreach (DataRow r in f.Query(db, "SELECT ROOM_TY_ID, ADULT, CHILD, ADD1 FROM FO_RESERVE WHERE O_NM='BK4' ORDER BY RESERVE_NO").Rows)
                 rooms += r[0].ToString().Trim() + " " + r[1] + " " + r[2] + " " + r[3].ToString().Trim() + ";";
             Assert.Equal("DLX 2 1 1 Main Road Camp;STD 2 0 1 Main Road Camp;", rooms);
+            Assert.Equal("Service :Late arrival Extra cot;;", Texts(db, "BK4"));
 
-            // Two reservations in one message: each is booked with its own guest and only its own guest's address.
+            // Two reservations in one message: each is booked with its own guest, only its own guest's address and only its own comment.
             inter = Chmgr(db);
             Assert.True(inter.crProcessBooking("<OTA_HotelResNotifRQ" + Ns + " ResStatus=\"Commit\">" + Pos + "<HotelReservations>"
                 + Reservation("HotelReservation", "Commit", "BK5", arr, arr.AddDays(1), "", "").Replace("<Email>", "<Address><AddressLine>1 Main Road</AddressLine><CityName>Pune</CityName></Address><Email>")
+                    .Replace("</ResGlobalInfo>", "<Comments><Comment><Text>Honeymoon</Text><Portal RefName=\"Booking.com\"/></Comment></Comments></ResGlobalInfo>")
                 + Reservation("HotelReservation", "Commit", "BK6", arr, arr.AddDays(1), "", "").Replace("John", "Mary") + "</HotelReservations></OTA_HotelResNotifRQ>"), inter.crError);
             string guests = "";
             foreach (DataRow r in f.Query(db, "SELECT O_NM, GUEST1_NM, ADD1 FROM FO_RESERVE WHERE O_NM IN ('BK5', 'BK6') ORDER BY O_NM").Rows)
                 guests += r[0].ToString().Trim() + " " + r[1].ToString().Trim() + " " + r[2].ToString().Trim() + ";";
             Assert.Equal("BK5 Smith, John 1 Main Road;BK6 Smith, Mary ;", guests);
+            Assert.Equal("Honeymoon OTA:Booking.com;", Texts(db, "BK5"));
+            Assert.Equal(";", Texts(db, "BK6"));
         }
 
         [Fact]
@@ -349,9 +355,14 @@ namespace Tests
                 crHotelCode = "H1", isLangconvert = "0", crLogDt = DateTime.Today.ToString("MM/dd/yyyy"), crResMode = mode };
             Func<string, string> rs = body => "<OTA_ResRetrieveRS" + Ns + "><Success/><ReservationsList>" + body + "</ReservationsList></OTA_ResRetrieveRS>";
 
-            Func<string, int, string> stays = (status, nights) => rs(Reservation("HotelReservation", status == "New" ? "Commit" : status, "RT1", arr, arr.AddDays(nights),
-                " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr, " roomreservation_id=\"L2\" roomstaystatus=\"" + status + "\"")
-                .Replace("<ResGuestRPHs>", "<SpecialRequests><SpecialRequest RequestCode=\"LA\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests><ResGuestRPHs>"));
+            // Only the first room (L1) asks for a late arrival and has a comment.
+            Func<string, int, string> stays = (status, nights) =>
+            {
+                string res = Reservation("HotelReservation", status == "New" ? "Commit" : status, "RT1", arr, arr.AddDays(nights),
+                    " roomreservation_id=\"L1\" roomstaystatus=\"" + status + "\"", PosRtr, " roomreservation_id=\"L2\" roomstaystatus=\"" + status + "\"");
+                return rs(res.Insert(res.IndexOf("<ResGuestRPHs>"), "<SpecialRequests><SpecialRequest RequestCode=\"LA\"><Text>Late arrival</Text></SpecialRequest></SpecialRequests>"
+                    + "<Comments><Comment><Text>Extra cot</Text></Comment></Comments>"));
+            };
             // Each line of RT1 (by channel line id): status, room type and nights.
             Func<string> lines = () =>
             {
@@ -364,7 +375,7 @@ namespace Tests
             var inter = rtr("N");
             Assert.True(inter.crProcessBooking(stays("New", 2)), inter.crError);
             Assert.Equal("1 DLX 2;1 STD 2;", lines());
-            Assert.Contains("Late arrival", f.Scalar(db, "SELECT MIN(SP_INSTRUCT) FROM FO_RESERVE WHERE O_NM='RT1'").ToString());   // each room's own request
+            Assert.Equal("Service :Late arrival Extra cot;;", Texts(db, "RT1"));   // each room's own request and comment
             Assert.Equal("12345679", f.Scalar(db, "SELECT MIN(GUEST_ID) FROM FO_RESERVE WHERE O_NM='RT1'").ToString().Trim());
 
             // The booking class's own entry points, as the hotel system calls them: guest O'Brien booked, then amended with a remark.
@@ -413,11 +424,23 @@ namespace Tests
                     .Replace("</GuestCounts>", "<GuestCount AgeQualifyingCode=\"8\" Count=\"1\"/></GuestCounts>")
                     .Replace("ExpireDate=\"" + arr.AddDays(2).ToString("yyyy-MM-dd") + "\"", "ExpireDate=\"" + night2 + "\"").Replace("</Rate></Rates>", "</Rate><Rate EffectiveDate=\"" + night2
                         + "\" ExpireDate=\"" + arr.AddDays(2).ToString("yyyy-MM-dd") + "\" UnitMultiplier=\"1\"><Base AmountBeforeTax=\"120\" AmountAfterTax=\"120\" CurrencyCode=\"INR\"/></Rate></Rates>")
+                    .Replace("</ResGlobalInfo>", "<Comments><Comment><Text>Honeymoon</Text><Portal RefName=\"Booking.com\"/></Comment></Comments></ResGlobalInfo>")
                 + Reservation("HotelReservation", "Commit", "RT7", arr, arr.AddDays(2), "", PosRtr).Replace("John", "Mary").Replace("\"100\"", "\"90\""))), inter.crError);
             string booked = "";
             foreach (DataRow r in f.Query(db, "SELECT O_NM, GUEST1_NM, ADD1, TARIFF, ADULT, CHILD FROM FO_RESERVE WHERE O_NM IN ('RT6', 'RT7') ORDER BY O_NM").Rows)
                 booked += r[0].ToString().Trim() + " " + r[1].ToString().Trim() + " " + r[2].ToString().Trim() + " " + Convert.ToInt32(r[3]) + " " + r[4] + " " + r[5] + ";";
             Assert.Equal("RT6 Smith, John 1 Main Road Camp 100 2 1;RT7 Smith, Mary  90 2 0;", booked);
+            Assert.Equal("Honeymoon OTA:Booking.com;", Texts(db, "RT6"));   // only the first has a reservation comment
+            Assert.Equal(";", Texts(db, "RT7"));
+        }
+
+        // Each line of a booking (by channel id): its instructions and its message, spaces and line breaks closed up, in booking order.
+        private string Texts(string db, string resId)
+        {
+            string res = "";
+            foreach (DataRow r in f.Query(db, "SELECT SP_INSTRUCT, SP_MESSAGE FROM FO_RESERVE WHERE O_NM='" + resId + "' ORDER BY RESERVE_NO").Rows)
+                res += string.Join(" ", (r[0] + " " + r[1]).Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) + ";";
+            return res;
         }
 
         [Fact]

@@ -276,8 +276,10 @@ namespace Tests
                 string db = BookingDb(ch.Url);
                 DateTime arrival = DateTime.Today.AddDays(5);
                 var inter = Inter(db);
-                // Each reservation carries the PMS number (type 10) ahead of its CRS confirmation number (type 14).
-                Assert.True(inter.crProcessBooking(Message("SX2001,SX2002", arrival, 2).Replace("<UniqueID Type=\"14\"", "<UniqueID Type=\"10\" ID=\"P1\" ID_Context=\"PMS\"/><UniqueID Type=\"14\"")), inter.crData + " / " + inter.crError);
+                // Each reservation carries the PMS number (type 10) ahead of its CRS confirmation number (type 14); only the first has a
+                // reservation comment, which is its own alone.
+                string first = Message("SX2001,SX2002", arrival, 2).Replace("<UniqueID Type=\"14\"", "<UniqueID Type=\"10\" ID=\"P1\" ID_Context=\"PMS\"/><UniqueID Type=\"14\"");
+                Assert.True(inter.crProcessBooking(first.Insert(first.IndexOf("</ResGlobalInfo>"), "<Comments><Comment><Text>Honeymoon</Text></Comment></Comments>")), inter.crData + " / " + inter.crError);
                 var d = ChannelEndpoint.Doc(inter.crData);
                 var ns = ChannelEndpoint.Ota(d);
                 Assert.NotNull(d.SelectSingleNode("/s:Envelope/s:Body/o:OTA_HotelResNotifRS/o:Success", ns));
@@ -290,15 +292,18 @@ namespace Tests
                 Assert.Equal(3L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "' AND STATUS_IND = 'A'")));
                 Assert.Equal("Rao, Anil", f.Scalar(db, "SELECT GUEST_NM FROM FO_RESERVE_DET WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(1L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_GUEST WHERE EMAIL = 'anil@example.com'")));
+                Assert.Equal("SX2001 Honeymoon;SX2002 ;", Texts(db, "SP_INSTRUCT", "SX2001", "SX2002"));
 
                 // Two rooms at different rates, the second a day later, each with a child of 6, and one guest entry for both: each
-                // room's nightly tariff rows and its child are its own, and both rooms are the guest's.
+                // room's nightly tariff rows and its child are its own, and both rooms are the guest's; the first room's special request is its own.
                 inter.crGdsCh1AgLmt = "0-12";
                 string two = Message("SX2003", arrival, 2, false, 1400, 1800);
+                two = two.Insert(two.IndexOf("<Comments>"), "<SpecialRequests><SpecialRequest RequestCode=\"HF\" Name=\"High floor\"/></SpecialRequests>");
                 int g = two.LastIndexOf("<ResGuest ");
                 two = two.Remove(g, two.IndexOf("</ResGuests>") - g);
                 Assert.True(inter.crProcessBooking(two.Replace("Count=\"2\"/>", "Count=\"2\"/><GuestCount AgeQualifyingCode=\"8\" Age=\"6\" Count=\"1\"/>")), inter.crData);
                 Assert.Equal(2L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_RESERVE WHERE O_NM = 'SX2003' AND CHILD = 1 AND GUEST1_NM = 'Rao, Anil'")));
+                Assert.Equal("SX2003 Service :High floor;SX2003 ;", Texts(db, "SP_MESSAGE", "SX2003"));
                 var nights = new List<string>();
                 foreach (DataRow n in f.Query(db, "SELECT B.TARIFF, A.T_DT, A.T_TR FROM AAFO0M0018 A JOIN FO_RESERVE B ON B.RESERVE_NO = A.R_NO WHERE B.O_NM = 'SX2003' ORDER BY B.RESERVE_NO, A.T_DT").Rows)
                     nights.Add(n["TARIFF"] + " " + ((DateTime)n["T_DT"]).ToString("MM/dd") + " " + n["T_TR"]);
@@ -336,6 +341,15 @@ namespace Tests
                 Assert.Equal("9", f.Scalar(db, "SELECT RESERVE_STATUS FROM FO_RESERVE WHERE RESERVE_NO = " + resNo).ToString());
                 Assert.Equal(0L, Convert.ToInt64(f.Scalar(db, "SELECT COUNT(*) FROM FO_ROOM_POS WHERE ROOM_RESERVE_NO = '" + resNo + "'")));
             }
+        }
+
+        // Each booking of the channel ids with its text in column, in booking order.
+        private string Texts(string db, string column, params string[] ids)
+        {
+            string res = "";
+            foreach (DataRow r in f.Query(db, "SELECT O_NM, " + column + " FROM FO_RESERVE WHERE O_NM IN ('" + string.Join("', '", ids) + "') ORDER BY RESERVE_NO").Rows)
+                res += r[0].ToString().Trim() + " " + r[1].ToString().Trim() + ";";
+            return res;
         }
 
         // A message that lacks an element the channel must send is answered with the

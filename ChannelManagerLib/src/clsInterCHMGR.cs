@@ -2275,9 +2275,9 @@ namespace ChannelManagerLib
                             #endregion roomLoopBookerInfo
 
                             #region reqFetch
-                            int reqDtl = 0;
+                            int reqDtl = -1;
                             int resCmt = 0;
-                            int resCOMPID = 0;
+                            int resCOMPID = -1;
                             gstSpReq = "";
                             try
                             {
@@ -2341,29 +2341,31 @@ namespace ChannelManagerLib
                                     {
                                         crDtlRow = crReqDt.Select("RoomStay_Id = " + rsId);
                                         if (crDtlRow.Length != 0)
+                                        {
                                             resCmt = Convert.ToInt16(crDtlRow[0]["Comments_Id"]);
 
-                                        crCmtDt = cDs.Tables["Comment"];
-                                        if (crCmtDt == null)
-                                            return false;
-                                        crDtlRow = crCmtDt.Select("Comments_Id = " + resCmt);
-                                        if (crDtlRow.Length == 0)
-                                            return false;
+                                            crCmtDt = cDs.Tables["Comment"];
+                                            if (crCmtDt == null)
+                                                return false;
+                                            crDtlRow = crCmtDt.Select("Comments_Id = " + resCmt);
+                                            if (crDtlRow.Length == 0)
+                                                return false;
 
-                                        if (crCmtDt.Columns.Count == 3)
-                                        {
-                                            for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
+                                            if (crCmtDt.Columns.Count == 3)
                                             {
-                                                gstUM = gstUM + " " + crDtlRow[cntRc]["Text"].ToString().Replace("&#39;", "");
-                                            }
-                                            gstUM = objCom.RemoveSQLInjectionChar(gstUM, ref strErr);
-                                        }
-                                        else
-                                        {
-                                            for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
-                                            {
-                                                gstUM = gstUM + " " + crDtlRow[cntRc]["Text"].ToString();
+                                                for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
+                                                {
+                                                    gstUM = gstUM + " " + crDtlRow[cntRc]["Text"].ToString().Replace("&#39;", "");
+                                                }
                                                 gstUM = objCom.RemoveSQLInjectionChar(gstUM, ref strErr);
+                                            }
+                                            else
+                                            {
+                                                for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
+                                                {
+                                                    gstUM = gstUM + " " + crDtlRow[cntRc]["Text"].ToString();
+                                                    gstUM = objCom.RemoveSQLInjectionChar(gstUM, ref strErr);
+                                                }
                                             }
                                         }
                                     }
@@ -2392,19 +2394,19 @@ namespace ChannelManagerLib
                                     if (crDtlRow.Length != 0)
                                     {
                                         resCmt = Convert.ToInt16(crDtlRow[0]["Comments_Id"]);
+                                        crCmtDt = cDs.Tables["Comment"];
+                                        if (crCmtDt == null)
+                                            return false;
+                                        crDtlRow = crCmtDt.Select("Comments_Id = " + resCmt);
+                                        if (crDtlRow.Length == 0)
+                                            return false;
+                                        for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
+                                        {
+                                            gstSpReq = gstSpReq + " " + crDtlRow[cntRc]["Text"].ToString().Replace("&#39;", "");
+                                        }
+                                        gstSpReq = objCom.RemoveSQLInjectionChar(gstSpReq, ref strErr);
+                                        resCOMPID = Convert.ToInt16(crDtlRow[0]["Comment_Id"]);
                                     }
-                                    crCmtDt = cDs.Tables["Comment"];
-                                    if (crCmtDt == null)
-                                        return false;
-                                    crDtlRow = crCmtDt.Select("Comments_Id = " + resCmt);
-                                    if (crDtlRow.Length == 0)
-                                        return false;
-                                    for (int cntRc = 0; cntRc < crDtlRow.Length; cntRc++)
-                                    {
-                                        gstSpReq = gstSpReq + " " + crDtlRow[cntRc]["Text"].ToString().Replace("&#39;", "");
-                                    }
-                                    gstSpReq = objCom.RemoveSQLInjectionChar(gstSpReq, ref strErr);
-                                    resCOMPID = Convert.ToInt16(crDtlRow[0]["Comment_Id"]);
                                 }
                             }
                             catch (Exception ex)

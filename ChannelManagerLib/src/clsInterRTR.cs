@@ -2100,9 +2100,9 @@ namespace ChannelManagerLib
                                 }
                             }
 
-                            mbrDiscount = 0;
+                            mbrDiscount = -1;
                             mbrDtlNo = 0;
-                            brPkgDetailNo = 0;
+                            brPkgDetailNo = -1;
                             guestSpReq = "";
 
                             try
@@ -2168,31 +2168,33 @@ namespace ChannelManagerLib
                                         if (dtComments != null)
                                             myRows4 = dtComments.Select("RoomStay_Id = " + RoomStay_Id);
                                         if (myRows4.Length != 0)
+                                        {
                                             mbrDtlNo = Convert.ToInt16(myRows4[0]["Comments_Id"]);      //get the comments_id
 
-                                        myTable = cDs.Tables["Comment"];
+                                            myTable = cDs.Tables["Comment"];
 
-                                        if (myTable == null)
-                                            return false;
+                                            if (myTable == null)
+                                                return false;
 
-                                        myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
+                                            myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
 
-                                        if (myRows4.Length == 0)
-                                            return false;
+                                            if (myRows4.Length == 0)
+                                                return false;
 
-                                        if (myTable.Columns.Count == 3)
-                                        {
-                                            for (v = 0; v < myRows4.Length; v++)
-                                                brInst = brInst + " " + myRows4[v]["Text"].ToString().Replace("&#39;", "");
-                                            brInst = CommDa.RemoveSQLInjectionChar(brInst, ref MailErrMessage);
-                                        }
-
-                                        else
-                                        {
-                                            for (v = 0; v < myRows4.Length; v++)
+                                            if (myTable.Columns.Count == 3)
                                             {
-                                                brInst = brInst + " " + myRows4[v]["Text"].ToString();
+                                                for (v = 0; v < myRows4.Length; v++)
+                                                    brInst = brInst + " " + myRows4[v]["Text"].ToString().Replace("&#39;", "");
                                                 brInst = CommDa.RemoveSQLInjectionChar(brInst, ref MailErrMessage);
+                                            }
+
+                                            else
+                                            {
+                                                for (v = 0; v < myRows4.Length; v++)
+                                                {
+                                                    brInst = brInst + " " + myRows4[v]["Text"].ToString();
+                                                    brInst = CommDa.RemoveSQLInjectionChar(brInst, ref MailErrMessage);
+                                                }
                                             }
                                         }
                                     }
@@ -2228,23 +2230,23 @@ namespace ChannelManagerLib
                                     if (myRows4.Length != 0)
                                     {
                                         mbrDtlNo = Convert.ToInt16(myRows4[0]["Comments_Id"]);
+
+                                        myTable = cDs.Tables["Comment"];
+
+                                        if (myTable == null)
+                                            return false;
+
+                                        myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
+                                        if (myRows4.Length == 0)
+                                            return false;
+
+                                        for (v = 0; v < myRows4.Length; v++)
+                                        {
+                                            guestSpReq = guestSpReq + " " + myRows4[v]["Text"].ToString().Replace("&#39;", "");
+                                        }
+                                        guestSpReq = CommDa.RemoveSQLInjectionChar(guestSpReq, ref MailErrMessage);
+                                        brPkgDetailNo = Convert.ToInt16(myRows4[0]["Comment_Id"]);
                                     }
-
-                                    myTable = cDs.Tables["Comment"];
-
-                                    if (myTable == null)
-                                        return false;
-
-                                    myRows4 = myTable.Select("Comments_Id = " + mbrDtlNo);
-                                    if (myRows4.Length == 0)
-                                        return false;
-
-                                    for (v = 0; v < myRows4.Length; v++)
-                                    {
-                                        guestSpReq = guestSpReq + " " + myRows4[v]["Text"].ToString().Replace("&#39;", "");
-                                    }
-                                    guestSpReq = CommDa.RemoveSQLInjectionChar(guestSpReq, ref MailErrMessage);
-                                    brPkgDetailNo = Convert.ToInt16(myRows4[0]["Comment_Id"]);
                                 }
                             }
                             catch (Exception e2)

@@ -1809,9 +1809,10 @@ namespace ChannelManagerLib
 
                             }
                             //-------------------
-                            int kaSpReqCd = 0;
+                            int kaSpReqCd = -1;
                             int kaCmntCd1 = 0;
                             int Limiting = 0;
+                            Remarks = ""; SpRequests = "";
 
                             try
                             {
@@ -1883,21 +1884,21 @@ namespace ChannelManagerLib
                                     {
 
                                         kaCmntCd1 = Convert.ToInt16(dr25[0]["Comments_Id"]);
-                                    }
 
-                                    dt = cDs.Tables["Comment"];
-                                    if (dt == null)
-                                        return false;
-                                    dr25 = dt.Select("Comments_Id = " + kaCmntCd1);
-                                    if (dr25.Length == 0)
-                                        return false;
-                                    for (int i11 = 0; i11 < dr25.Length; i11++)
-                                    {
-                                        if (i11 == 0)
-                                            Remarks = dr25[i11]["Text"].ToString();
-                                        else
+                                        dt = cDs.Tables["Comment"];
+                                        if (dt == null)
+                                            return false;
+                                        dr25 = dt.Select("Comments_Id = " + kaCmntCd1);
+                                        if (dr25.Length == 0)
+                                            return false;
+                                        for (int i11 = 0; i11 < dr25.Length; i11++)
                                         {
-                                            Remarks = Remarks + ", " + dr25[i11]["Text"].ToString();
+                                            if (i11 == 0)
+                                                Remarks = dr25[i11]["Text"].ToString();
+                                            else
+                                            {
+                                                Remarks = Remarks + ", " + dr25[i11]["Text"].ToString();
+                                            }
                                         }
                                     }
                                     if (TrvAgentNm != "")
