@@ -2768,7 +2768,7 @@ namespace ChannelManagerLib
                             // is translated as one string. The last word becomes the surname and
                             // the rest the first name. For example, a 3-word result "A B C" gives
                             // first name "A B " and surname "C". A translation without a space
-                            // leaves the guest name unset.
+                            // becomes the first name, with the surname as given.
                             if (isLangconvert.Trim() == "1")
                             {
                                 try
@@ -2805,6 +2805,11 @@ namespace ChannelManagerLib
                                                         strGuestFirstName = strGuestFirstName + arrd1[ctrlp].ToString() + " ";
                                                 }
                                                 cRGuest[0].gsFirstName = strGuestFirstName;
+                                                cRGuest[0].gsLastName = arrd;
+                                            }
+                                            else
+                                            {
+                                                cRGuest[0].gsFirstName = trfAmt;
                                                 cRGuest[0].gsLastName = arrd;
                                             }
                                         }

@@ -2693,6 +2693,11 @@ namespace ChannelManagerLib
                                                     strGuestC[0].gsFirstName = xMailNm;
                                                     strGuestC[0].gsLastName = chkLnm;
                                                 }
+                                                else
+                                                {
+                                                    strGuestC[0].gsFirstName = chkFnm;
+                                                    strGuestC[0].gsLastName = chkLnm;
+                                                }
                                             }
                                             else
                                             {
