@@ -1173,7 +1173,7 @@ namespace ChannelManagerLib
 
             sql = "SELECT * FROM MMSP0M0024 WHERE COMPANY_ID = @CompanyId AND O_ID = @OutletId AND R_TY = @Type";
 
-            using (var sqlConn = new SqlConnection())
+            using (var sqlConn = new SqlConnection(objTrn.Constr))
             {
                 sqlConn.Open();
 
