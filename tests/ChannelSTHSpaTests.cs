@@ -92,6 +92,20 @@ namespace Tests
             Assert.Equal("41/41/1/" + arrival.ToString("yyyy-MM-dd"), res[0]["SP_RES_NO"] + "/" + spa[0]["R_NO"] + "/" + spa[0]["D_NO"] + "/" + ((DateTime)spa[0]["T_DT"]).ToString("yyyy-MM-dd"));
             Assert.Equal("MR", Convert.ToString(f.Scalar(db, "SELECT GS_TL FROM MMSP0M0003 WHERE COMPANY_ID = 'S1' AND O_ID = 'O1'")).Trim());
             Assert.Equal(1, Convert.ToInt32(f.Scalar(db, "SELECT COUNT(*) FROM MMSP0M0002 WHERE COMPANY_ID = 'S1' AND O_ID = 'O1'")));
+
+            // Once PL1 is a day-rate list, two more bookings of that night share the day's package row, which then counts both.
+            f.Exec(db, "UPDATE MMSP0M0305 SET A_8 = 2 WHERE PR_ID = 'PL1'");
+            foreach (string id in new[] { "SP1002", "SP1003" })
+            {
+                inter = new ClsInterSTH { crConString = f.ConnectionString(db), crCompanyID = "H1", strGdsCode = "STH", crHotelCode = "STH01", crGdsDataDt = DateTime.Now.ToString("MM/dd/yyyy"), crGdsDataSNo = 1 };
+                Assert.True(inter.crProcessBooking(msg.Replace("SP1001", id)), inter.crData);
+            }
+            Assert.Equal("2|4000.00|4000.00", Convert.ToString(f.Scalar(db, "SELECT CONVERT(varchar, PK_QTY) + '|' + CONVERT(varchar, AMT) + '|' + CONVERT(varchar, NET_AMT) FROM MMSP0M0990 WHERE PK_ID = 'SP1' AND T_DT = '" + arrival.ToString("yyyyMMdd") + "'")));
+            // A package without price rows still makes its SPA reservation.
+            f.Exec(db, "DELETE FROM MMSP0M0301");
+            inter = new ClsInterSTH { crConString = f.ConnectionString(db), crCompanyID = "H1", strGdsCode = "STH", crHotelCode = "STH01", crGdsDataDt = DateTime.Now.ToString("MM/dd/yyyy"), crGdsDataSNo = 1 };
+            Assert.True(inter.crProcessBooking(msg.Replace("SP1001", "SP1004")), inter.crData);
+            Assert.Equal("44", Convert.ToString(f.Scalar(db, "SELECT SP_RES_NO FROM FO_RESERVE WHERE O_NM = 'SP1004'")));
         }
     }
 }

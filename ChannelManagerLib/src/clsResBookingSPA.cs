@@ -767,7 +767,7 @@ namespace ChannelManagerLib
                     LogFileErr("step19" + sqlPackage);
                     DataTable dtChType;
                     dtChType = objTrn.GetDataTable(sqlPackage);
-                    if (dtChType.Rows.Count > 0)
+                    if (dtChType.Rows.Count > 0 && dtChType.Rows[0]["Amt"] != System.DBNull.Value)
                     {
                         htRes11["pk_am"] = (Convert.ToDecimal(dtChType.Rows[0]["Amt"].ToString().Trim()) - disCAmt);
 
@@ -894,7 +894,7 @@ namespace ChannelManagerLib
                         if (dtDestCode.Rows.Count > 0)
                         {
                             int pk_qty;
-                            pk_qty = htRes11["PK_Qty"] != null ? Convert.ToInt32(htRes11["PK_Qty"]) : 0;
+                            pk_qty = dtDestCode.Rows[0]["PK_Qty"] != System.DBNull.Value ? Convert.ToInt32(dtDestCode.Rows[0]["PK_Qty"]) : 0;
                             pk_qty = pk_qty + 1;
 
                             htResDTss["PK_Qty"] = pk_qty;
@@ -903,13 +903,24 @@ namespace ChannelManagerLib
                             aMT = Convert.ToDecimal(pRate) * Convert.ToDecimal(pk_qty);
                             htResDTss["AMT"] = aMT;
                             decimal dsam;
-                            dsam = htRes11["DS_AM"] != null ? Convert.ToDecimal(htRes11["DS_AM"]) : 0;
+                            dsam = dtDestCode.Rows[0]["DS_AM"] != System.DBNull.Value ? Convert.ToDecimal(dtDestCode.Rows[0]["DS_AM"]) : 0;
                             decimal nEt_AMT;
                             nEt_AMT = Convert.ToDecimal(aMT) - dsam;
 
                             htResDTss["NET_AMT"] = nEt_AMT;
                             htResDTss["U_By"] = strtariffId;
                             htResDTss["U_Dt"] = GlobalTime;
+                            Hashtable htWhere = new Hashtable();
+                            htWhere["Company_ID"] = cmpId;
+                            htWhere["O_ID"] = oid;
+                            htWhere["D_No"] = Dyno;
+                            htWhere["T_Dt"] = Rev_DT;
+                            htWhere["PK_ID"] = spid;
+                            if (objTrn.Update_Data_PQ("MMSP0M0990", htResDTss, htWhere) != "1")
+                            {
+                                objTrn.CloseConnection(false);
+                                return false;
+                            }
                         }
                         else
                         {
@@ -927,7 +938,7 @@ namespace ChannelManagerLib
                             htResDTss["AMT"] = aMt;
                             if (Convert.ToDecimal(disCPer) == 0)
                             {
-                                htResDTss["DS_PR"] = System.DBNull.Value;
+                                htResDTss["DS_PR"] = null;
                             }
                             else
                             {
@@ -938,7 +949,7 @@ namespace ChannelManagerLib
                             {
                                 disCAmt = Convert.ToDecimal(aMt) * Convert.ToDecimal(disCPer) / 100;
                             }
-                            htResDTss["DS_AM"] = disCAmt == 0 ? System.DBNull.Value as object : disCAmt;
+                            htResDTss["DS_AM"] = disCAmt == 0 ? null as object : disCAmt;
 
                             htResDTss["NET_AMT"] = Convert.ToDecimal(aMt) - disCAmt;
                             htResDTss["C_BY"] = rep;
